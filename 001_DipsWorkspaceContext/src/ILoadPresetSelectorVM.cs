@@ -1,0 +1,13 @@
+using System.Collections.ObjectModel;
+using LORRAVIA.CommonCode;
+
+namespace DipsWorkspaceContext;
+
+/// <summary>
+/// Exposes the load presets as an observable collection so bound lists follow additions and
+/// removals.
+/// </summary>
+public interface ILoadPresetSelectorVM
+{
+    public ObservableCollection<TemplateItemModel> LoadPresetCommands { get; }
+}

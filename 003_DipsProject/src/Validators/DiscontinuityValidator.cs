@@ -1,0 +1,39 @@
+using DipsAPI;
+using FluentValidation;
+
+namespace DipsProject.Validators {
+    public class DiscontinuityValidator : AbstractValidator<DiscontinuityData> {
+        public static readonly DiscontinuityValidator Instance = new DiscontinuityValidator();
+
+        protected DiscontinuityValidator() {
+            CommonValidations.FiniteNonNanDouble(RuleFor(d => d.Orientation1.AngleRadians));
+            CommonValidations.FiniteNonNanDouble(RuleFor(d => d.Orientation2.AngleRadians));
+            RuleFor(d => d.Quantity).GreaterThanOrEqualTo(0);
+
+            // Distance is checked only for point records and persistence only for trace records.
+            // Records of other kinds skip both checks.
+            When(d => d.Id.Kind == (int)GeometryKind.Points, () => {
+                RuleFor(d => d.Distance).GreaterThanOrEqualTo(0.0);
+            });
+            When(d => d.Id.Kind == (int)GeometryKind.Traces, () => {
+                RuleFor(d => d.Persistence).GreaterThanOrEqualTo(0.0);
+            });
+            // Position is optional, and only a position that is present is checked for finite
+            // coordinates.
+            When(d => d.Position != null, () => {
+                RuleFor(d => d.Position).SetValidator(Vector3Validator.Instance);
+            });
+        }
+    }
+
+    public class Vector3Validator : AbstractValidator<DipsAPI.CoreTypes.Vector3> {
+        public static readonly Vector3Validator Instance = new Vector3Validator();
+
+        protected Vector3Validator()
+        {
+            CommonValidations.FiniteNonNanDouble(RuleFor(sd => sd.X));
+            CommonValidations.FiniteNonNanDouble(RuleFor(sd => sd.Y));
+            CommonValidations.FiniteNonNanDouble(RuleFor(sd => sd.Z));
+        }
+    }
+}

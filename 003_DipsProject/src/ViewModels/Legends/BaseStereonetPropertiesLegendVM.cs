@@ -1,0 +1,97 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using DipsComputeFlow.Data;
+using DipsStereonet;
+using LORRAVIA.CommonCode;
+using System;
+using System.Collections.ObjectModel;
+using DipsAPI;
+
+namespace DipsProject.ViewModels.Legends;
+
+public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject, IDisposable
+{
+    #region Tracker Fields
+    protected readonly DynamicValueTracker<eVectorMode> vectorModeTracker;
+    protected readonly DynamicValueTracker<(int VisibleCount, int TotalCount)> vectorCountTracker;
+    protected readonly DynamicValueTracker<bool> isWeightedTracker;
+    protected readonly DynamicValueTracker<bool> hasIntersectionsTracker;
+    protected readonly DynamicValueTracker<eIntersectionType> intersectionTypeTracker;
+    protected readonly DynamicValueTracker<int> intersectionCountTracker;
+    protected readonly DynamicValueTracker<double> minimumBiasAngleTracker;
+    #endregion
+
+    /// <summary>
+    /// Starts empty; derived classes fill it with the rows they show.
+    /// </summary>
+    public ObservableCollection<PropertyItemVM> PropertyVMs { get; } = [];
+
+    #region Observable Property Fields
+
+    protected PropertyItemVM _vectorMode = new("Plot Mode", "");
+    protected PropertyItemVM _vectorCount = new("Vector Count", "");
+    protected PropertyItemVM _weighting = new("Terzaghi Weighting", "");
+    protected PropertyItemVM _intersectionMode = new("Intersection Mode", "");
+    protected PropertyItemVM _intersectionCount = new("Intersection Count", "");
+    #endregion
+
+    protected BaseStereonetPropertiesLegendVM(
+        DynamicValue<eVectorMode> vectorMode,
+        DynamicValue<(int VisibleCount, int TotalCount)> vectorCount,
+        DynamicValue<bool> isWeighted,
+        DynamicValue<bool> hasIntersections,
+        DynamicValue<eIntersectionType> intersectionType,
+        DynamicValue<int> intersectionCount,
+        DynamicValue<double> minimumBiasAngleDegrees)
+    {
+        // With updateLegacyValue false, rows are set only when the handlers run; this constructor
+        // does not fill them with the current values.
+        this.vectorModeTracker = new(vectorMode, this.HandleVectorModeChanged, updateLegacyValue: false);
+        this.minimumBiasAngleTracker = new(minimumBiasAngleDegrees, this.HandleMinimumBiasAngleChanged, updateLegacyValue: false);
+        this.isWeightedTracker = new(isWeighted, this.HandleWeightedChanged, updateLegacyValue: false);
+        this.vectorCountTracker = new(vectorCount, this.HandleVectorCountChanged, updateLegacyValue: false);
+        this.hasIntersectionsTracker = new(hasIntersections, this.HandleHasIntersectionsChanged, updateLegacyValue: false);
+        this.intersectionTypeTracker = new(intersectionType, this.HandleIntersectionTypeChanged, updateLegacyValue: false);
+        this.intersectionCountTracker = new(intersectionCount, this.HandleIntersectionCountChanged, updateLegacyValue: false);
+    }
+
+    #region Tracker Event Handlers
+
+    protected void HandleVectorModeChanged(eVectorMode newMode)
+    {
+        // Every mode other than Pole is shown as Dip Vector.
+        _vectorMode.PropertyValue = newMode == eVectorMode.Pole ? "Pole Vector" : "Dip Vector";
+    }
+
+    protected void HandleMinimumBiasAngleChanged(double angleDegrees)
+    {
+        UpdateWeightingPropertyValue(angleDegrees);
+    }
+
+    private void UpdateWeightingPropertyValue(double angleDegrees)
+    {
+        // Shows one decimal place; for example, 15 becomes "Minimum Bias Angle 15.0°".
+        _weighting.PropertyValue = $"Minimum Bias Angle {angleDegrees:F1}°";
+    }
+
+    /// <summary>
+    /// The argument is a flag, not a count; it shows or hides both intersection rows together.
+    /// </summary>
+    protected void HandleHasIntersectionsChanged(bool newCount)
+    {
+        _intersectionMode.IsVisible = newCount;
+        _intersectionCount.IsVisible = newCount;
+    }
+
+    protected void HandleIntersectionTypeChanged(eIntersectionType intersectTYpe)
+    {
+        // The display name comes from the IntersectionTypeVM enum wrapper, not from the enum
+        // member name.
+        _intersectionMode.PropertyValue = CommonCode.EnumViewModel<eIntersectionType, IntersectionTypeVM>.FromEnumValue(intersectTYpe).DisplayName;
+    }
+
+    protected void HandleIntersectionCountChanged(int intersectCount)
+    {
+        _intersectionCount.PropertyValue = intersectCount.ToString();
+    }
+    #endregion
+}

@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using OpenAI.Embeddings;
+namespace IxroLia
+{
+    public class VectorEmbeddings
+    {
+        public static string OpenAiApiKey {get; set;} = "";
+
+        /// <summary>
+        /// Each call creates a new client and makes one service request. Text is lower-cased first,
+        /// so labels differing only in case get the same vector.
+        /// </summary>
+        public static double[] GetEmbedding(string text)
+        {
+            // The 128-dimension setting decides the vector length used by every centroid
+            // computation.
+            var embeddingClient = new EmbeddingClient("text-embedding-3-large", OpenAiApiKey);
+            var options = new EmbeddingGenerationOptions()
+            {
+                Dimensions = 128
+            };
+
+            var _text = text.ToLower();
+            var embedding = embeddingClient.GenerateEmbedding(_text, options);
+            var embeddingVector = embedding.Value.ToFloats().ToArray();
+            return embeddingVector.Select(x => (double)x).ToArray();
+        }
+
+        //Gets embeddings for each categorical data point
+        public static IDictionary<string, double[]> GetEmbeddingDictionary(IList<string[]> catData)
+        {
+            var columns = catData[0].Length;
+
+            var catDataByColumn = new string[columns][];
+            for (int i = 0; i < columns; i++)
+            {
+                catDataByColumn[i] = new string[catData.Count];
+                for (int j = 0; j < catData.Count; j++)
+                {
+                    catDataByColumn[i][j] = catData[j][i];
+                }
+            }
+
+            var allUniqueValues = new List<string>();
+
+            for (int i = 0; i < columns; i++)
+            {
+                var uniqueValues = catDataByColumn[i].Distinct().ToList();
+                allUniqueValues.AddRange(uniqueValues);
+            }
+            var vectorEmbeddings = new Dictionary<string, double[]>();
+            for (int i = 0; i < allUniqueValues.Count; i++)
+            {
+                vectorEmbeddings.Add(allUniqueValues[i], GetEmbedding(allUniqueValues[i]));
+            }
+            return vectorEmbeddings;
+        }
+        
+
+    }
+}

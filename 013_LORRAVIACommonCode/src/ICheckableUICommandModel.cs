@@ -1,0 +1,10 @@
+namespace LORRAVIA.CommonCode
+{
+    /// <summary>
+    /// A command model that has a checked state.
+    /// </summary>
+    public interface ICheckableUICommandModel : IUICommandModel
+    {
+        bool IsChecked { get; set; }
+    }
+}

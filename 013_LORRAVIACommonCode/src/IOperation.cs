@@ -1,0 +1,10 @@
+namespace LORRAVIA.CommonCode
+{
+    /// <summary>
+    /// An operation with a description.
+    /// </summary>
+    public interface IOperation
+    {
+        string operationDescription { get; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace LORRAVIA.CommonCode
+{
+    /// <summary>
+    /// A project shown by its title.
+    /// </summary>
+    public interface IProject
+    {
+        string Title { get; }
+    }
+}

@@ -1,0 +1,56 @@
+using DevExpress.Xpf.Controls;
+using LORRAVIA.CommonCode;
+using System.ComponentModel;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace LORRAVIA.CommonCode_WPF.View
+{
+    /// <summary>
+    /// Interaction logic for WizardUC.xaml
+    /// </summary>
+    public partial class WizardUC : UserControl
+    {
+
+        public WizardUC()
+        {
+            InitializeComponent();
+            // The handler is currently empty, so data context changes need no extra wiring.
+            DataContextChanged += WizardUC_DataContextChanged;
+        }
+
+        private void WizardUC_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+        }
+
+        private void WizardControl_Finish(object sender, CancelEventArgs e)
+        {
+            // Only a WizardUCVM data context is handled; any other data context lets Finish
+            // proceed unchanged.
+            if (DataContext is WizardUCVM wiz)
+            {
+                // Steps not implementing IWizardFinish leave the finish uncancelled.
+                if (wiz?.SelectedItem is IWizardFinish finishItem)
+                {
+                    finishItem.OnFinish(e);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Runs when the wizard moves forward; the selected step may set e.Cancel to keep the
+        /// wizard on the current page.
+        /// </summary>
+        private void WizardControl_Next(object sender, CancelEventArgs e)
+        {
+            if (DataContext is WizardUCVM wiz)
+            {
+                if (wiz?.SelectedItem is IWizardNext nextItem)
+                {
+                    nextItem.OnGoForward(e);
+                }
+            }
+        }
+
+    }
+}

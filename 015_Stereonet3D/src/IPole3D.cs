@@ -1,0 +1,16 @@
+using System.Windows.Media;
+
+namespace Stereonet3D;
+
+public interface IPole3D
+{
+    /// <summary>
+    /// Angles are single-precision floats, as in IPlane3D.
+    /// </summary>
+    float Trend { get; set; }
+    float Plunge { get; set; }
+    bool Visible { get; set; }
+    bool Highlighted { get; set; }
+    bool Selected { get; set; }
+    Color Color { get; set; }
+}

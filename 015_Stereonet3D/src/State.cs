@@ -1,0 +1,12 @@
+namespace Stereonet3D;
+
+enum State
+{
+    /// <summary>
+    /// NONE means no mouse drag is active.
+    /// </summary>
+    NONE,
+    ROTATE,
+    ZOOM,
+    PAN
+}

@@ -29,14 +29,14 @@ public class CachedComputeTask<TValue> : DynamicValue<TValue>, IDisposable
     /// </summary>
     private int _dirtyGeneration = 0;
 
-    public CachedComputeTask(ComputeTask<TValue> computeTask, TValue defaultValue, bool isDirtyInitially = false)
+    public CachedComputeTask(ComputeTask<TValue> computeTask, TValue defaultValue, bool evaluateLazily = false)
     {
         // Value is set before subscribing, so an input change fired later marks dirty without
         // overwriting this default.
         Value = defaultValue;
         _computeTask = computeTask;
         _computeTask.ValueChanged += OnInputValueChanged;
-        IsDirty = isDirtyInitially;
+        IsDirty = evaluateLazily;
     }
 
     public CachedComputeTask(ComputeTask<TValue> computeTask)

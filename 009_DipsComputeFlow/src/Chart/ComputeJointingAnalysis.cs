@@ -54,11 +54,11 @@ public static class ComputeJointingAnalysis
 	/// </summary>
 	public static Dictionary<ITraverseData, List<double>> GetTraverseOrderedDistances(IEnumerable<(Maybe<double> Dist, ITraverseData Traverse)> inputList) => inputList.Where(x => x.Dist.HasValue).GroupBy(x => x.Traverse, x => x.Dist.Value).ToDictionary(x => x.Key, x => x.OrderBy(p => p).ToList());
 
-	public static Dictionary<ITraverseData, List<(double Dist, double Spacing)>> GetTraverseOrderedDistances(IEnumerable<(Maybe<double> Dist, double Spacing, ITraverseData Traverse)> inputList) => inputList.Where(x => x.Dist.HasValue).GroupBy(x => x.Traverse, x => (x.Dist.Value, x.Spacing)).ToDictionary(x => x.Key, x => x.OrderBy(p => p.Dist).ToList());
+	public static Dictionary<ITraverseData, List<(double Dist, double Spacing)>> GetTraverseOrderedDistances(IEnumerable<(Maybe<double> Dist, double Spacing, ITraverseData Traverse)> inputList) => inputList.Where(x => x.Dist.HasValue).GroupBy(x => x.Traverse, x => (Dist: x.Dist.Value, x.Spacing)).ToDictionary(x => x.Key, x => x.OrderBy(p => p.Dist).ToList());
 
 	/// <summary>
 	/// Only entries with both a distance and a set equal to the given set are kept; entries with no
 	/// set never match.
 	/// </summary>
-	public static Dictionary<ITraverseData, List<(double Dist, double Spacing)>> GetTraverseOrderedDistances(IEnumerable<(Maybe<double> Dist, double Spacing, ITraverseData Traverse, Maybe<Set> Set)> inputList, Set set) => inputList.Where(x => x.Dist.HasValue && x.Set.HasValue && x.Set.Equals((Maybe<Set>)set)).GroupBy(x => x.Traverse, x => (x.Dist.Value, x.Spacing)).ToDictionary(x => x.Key, x => x.OrderBy(p => p.Dist).ToList());
+	public static Dictionary<ITraverseData, List<(double Dist, double Spacing)>> GetTraverseOrderedDistances(IEnumerable<(Maybe<double> Dist, double Spacing, ITraverseData Traverse, Maybe<Set> Set)> inputList, Set set) => inputList.Where(x => x.Dist.HasValue && x.Set.HasValue && x.Set.Equals((Maybe<Set>)set)).GroupBy(x => x.Traverse, x => (Dist: x.Dist.Value, x.Spacing)).ToDictionary(x => x.Key, x => x.OrderBy(p => p.Dist).ToList());
 }

@@ -6,8 +6,6 @@ using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsData.IntersectionData;
 using DipsData.KinematicAnalysis;
-using DipsData.Settings;
-using DipsData.SmallCircle;
 using LORRAVIA.CommonCode;
 
 namespace DipsComputeFlow.Chart;

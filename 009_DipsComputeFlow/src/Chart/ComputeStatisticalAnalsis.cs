@@ -1,4 +1,3 @@
-using CommonCode.Helper;
 
 using DipsData.StatisticalAnalysis;
 

@@ -262,8 +262,8 @@ namespace DipsComputeFlow.Data
             {
                 return new AllIntersectionsProvider<Planar>(
                     setStatisticsResults
-                        .Where(x => x.IsValid)
-                        .Select(x => new MeanSetPlane(x))
+                        .Where(x => x.MeanSetPlane.HasValue)
+                        .Select(x => x.MeanSetPlane.Value)
                         .Concat(userPlaneList)
                         .Cast<Planar>()
                         .ToList()
@@ -288,8 +288,8 @@ namespace DipsComputeFlow.Data
             {
                 return new AllIntersectionsProvider<Planar>(
                     setStatisticsResults
-                        .Where(x => x.IsValid)
-                        .Select(x => new MeanSetPlane(x))
+                        .Where(x => x.MeanSetPlane.HasValue)
+                        .Select(x => x.MeanSetPlane.Value)
                         .Cast<Planar>()
                         .ToList()
                 );
@@ -350,9 +350,9 @@ namespace DipsComputeFlow.Data
                 // ones, so only defined bearings reach the binning step.
                 var allDefinedIntersections = allIntersections.Choose();
 
-                // The bins start at bearing 0 and cover 360 degrees in 90 steps per revolution, so
-                // each bin is 4 degrees wide (360 / 90 = 4).
-                var binningStrategy = new PolarBinningStrategy(binBearingStart: 0.0, binBearingRange: 360, numStepsPerRevolution: 90);
+                // The bins start at trend 0 and split the revolution into 90 trend bins, so each
+                // bin is 4 degrees wide (360 / 90 = 4).
+                var binningStrategy = new PolarBinningStrategy(startBinTrend: 0.0, numTrendBins: 90);
                 var binnedIntersections = CachedBinnedIntersections.GetBinnedIntersections(allDefinedIntersections, binningStrategy);
 
                 return binnedIntersections;

@@ -1,6 +1,5 @@
 using LORRAVIA.CommonCode;
 using DipsData.BearingData;
-using DipsData.Persistance;
 
 namespace DipsComputeFlow.Data;
 

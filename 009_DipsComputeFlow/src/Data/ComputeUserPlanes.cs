@@ -1,7 +1,6 @@
 using LORRAVIA.CommonCode;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
-using DipsData.Persistance;
 using DipsData.PoleData;
 using static DipsData.FeatureAnalysis.SetStatistics;
 

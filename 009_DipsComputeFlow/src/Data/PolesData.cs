@@ -1,6 +1,5 @@
 using CSharpFunctionalExtensions;
 using DipsData.BearingData;
-using DipsData.FaultSlipData;
 using DipsData.PoleData;
 
 namespace DipsComputeFlow.Data;

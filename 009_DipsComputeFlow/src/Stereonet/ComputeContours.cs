@@ -1,10 +1,6 @@
 using System.Collections.Immutable;
 using DipsData.BearingData;
 using DipsData;
-using PBPlot.StereonetPlot;
-using PBPlot.ElementDeclarations.Contours;
-using PBPlot;
-using Color = PBPlot.ElementDeclarations.Color;
 using DipsData.BinningStrategy;
 
 namespace DipsComputeFlow.Stereonet;

@@ -1,4 +1,4 @@
-using ComputeKinematicAnalysis;
+using static DipsComputeFlow.Stereonet.ComputeKinematicAnalysis;
 
 using DipsComputeFlow.Data;
 using DipsData.BearingData;
@@ -25,7 +25,7 @@ public class ComputeCriticalVectors : IDisposable
         DynamicValue<KinematicAnalysisSettings> settings,
         DynamicValue<bool> weighted)
     {
-        (CachedComputeTask<PlanarResults> planarKATask, CachedComputeTask<IntersectionResults> intersectionKATask) = ComputeKinematicAnalysis.ComputeKinematicAnalysis.CreateCachedComputeTask(polesProvider, intersectionsProvider, settings, weighted);
+        (CachedComputeTask<PlanarResults> planarKATask, CachedComputeTask<IntersectionResults> intersectionKATask) = ComputeKinematicAnalysis.CreateCachedComputeTask(polesProvider, intersectionsProvider, settings, weighted);
         PlanarKATask = planarKATask;
         IntersectionKATask = intersectionKATask;
     }

@@ -6,7 +6,6 @@ using System.Linq;
 using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsData.IntersectionData;
-using DipsData.IntersectionData.IntersectionGeneration;
 using DipsData.KinematicAnalysis;
 using DipsData.PoleData;
 using LORRAVIA.CommonCode;

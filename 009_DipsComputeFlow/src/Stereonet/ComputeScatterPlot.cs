@@ -32,9 +32,9 @@ public static class ComputeScatterPlot
                                                                                 binningStrategy,
                                                                            bool weighted, eVectorMode vectorMode)
     {
-        // Any mode other than PoleVector plots the dip vector rather than the pole.
+        // Any mode other than Pole plots the dip vector rather than the pole.
         IEnumerable<(TrendPlunge, double)> raw = polesProvider.GetAllPoles().Select(x =>
-            vectorMode == eVectorMode.PoleVector ? (x.GetPoleBearing(), x.GetQuantity(weighted)) : (x.GetDipBearing(), x.GetQuantity(weighted)));
+            vectorMode == eVectorMode.Pole ? (x.GetPoleBearing(), x.GetQuantity(weighted)) : (x.GetDipBearing(), x.GetQuantity(weighted)));
 
         // Bins are identified by an int key, and each output point sits at the bin center with the
         // summed quantity. For example, two poles in one bin with quantities 1 and 2.5 give one

@@ -141,7 +141,7 @@ public class ComputeSets : IDisposable {
         public ComputeIndividualSetStatistics(DynamicValue<Set> set, DynamicValue<SetAssociations> setAssociations, DynamicValue<SetStatisticsSettings> settings, DynamicValue<bool> weighted) : base(set, setAssociations, settings, weighted) {}
         
         protected override SetStatisticsResults ComputeFunction(Set set, SetAssociations setAssociations, SetStatisticsSettings setStatisticsSettings, bool weighted) {
-            Set.ComputeSetStatistics(setAssociations.GetPolesInSet(set).ToList(), weighted, setStatisticsSettings.Percentiles, out int numPoles, out int numEntries, out Maybe<TrendPlunge> meanPole, out Maybe<double> fisherK, out var variabilityAngles, out var confidenceAngles);
+            Set.ComputeSetStatistics(setAssociations.GetPolesInSet(set, true).ToList(), weighted, setStatisticsSettings.Percentiles, out int numPoles, out int numEntries, out Maybe<TrendPlunge> meanPole, out Maybe<double> fisherK, out var variabilityAngles, out var confidenceAngles);
             // Percentile results are built only when a Fisher K exists; otherwise SetStatistics is
             // None while counts and mean pole are still reported.
             var setStatistic = fisherK.Map(fk => {

@@ -144,7 +144,7 @@ public class FuzzyClustering
 
             // calculate the eigenvectors and eigenvalues of the matrix A (this matrix is the covariance matrix between the variables)
             Evd<double> evd_A = A.Evd();
-            Vector<Complex> evals_A = evd_A.EigenValues;
+            MathNet.Numerics.LinearAlgebra.Vector<Complex> evals_A = evd_A.EigenValues;
             Matrix<double> evecs_A = evd_A.EigenVectors;
 
             centroids[cluster] = new double[3];

@@ -352,10 +352,10 @@ namespace IxroLia
                     if(vectorEmbeddings==null)
                     {
                         distance = Distances.GowerDistCentroids(
-                        orientActual: _orientData?[i],
-                        orientCentroid: orientCentroids?[k],
-                        numericActual: _numericData?[i],
-                        numericCentroid: numericCentroids?[k],
+                        orientData1: _orientData?[i],
+                        orientData2: orientCentroids?[k],
+                        extraNumericData1: _numericData?[i],
+                        extraNumericData2: numericCentroids?[k],
                         minNumericData,
                         maxNumericData
                     );
@@ -364,14 +364,14 @@ namespace IxroLia
                     else if(vectorEmbeddings !=null)
                     {
                         distance = Distances.GowerDistCentroids(
-                        orientActual: _orientData?[i],
-                        orientCentroid: orientCentroids?[k],
-                        numericActual: _numericData?[i],
-                        numericCentroid: numericCentroids?[k],
+                        orientData1: _orientData?[i],
+                        orientData2: orientCentroids?[k],
+                        extraNumericData1: _numericData?[i],
+                        extraNumericData2: numericCentroids?[k],
                         minNumericData,
                         maxNumericData,
-                        catActual: _embeddings,
-                        catCentroid: embeddingCentroids[k]
+                        vectorEmbedding1: _embeddings,
+                        vectorEmbedding2: embeddingCentroids[k]
                     );
 
                     }

@@ -1,7 +1,6 @@
 using MathNet.Numerics.LinearAlgebra;
 using System.Collections.Concurrent;
 using System.Security.Cryptography.X509Certificates;
-using static alglib;
 
 namespace IxroLia
 {

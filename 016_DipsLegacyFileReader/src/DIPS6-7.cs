@@ -353,6 +353,7 @@ namespace DipsLegacyFileReader
         }
     }
 
+#if DIPS7_READER_COPY // DIPS7TextFile.cs holds the reader that is built; it adds the filters and the XYZ and persistence columns
     /// <summary>
     /// Reader for the version 7 text layout. It adds distance/units, desurvey and plunge-sign
     /// settings, an uncorrected dip direction, and collar/survey blocks after the traverses.
@@ -869,4 +870,5 @@ namespace DipsLegacyFileReader
             }
         }
     }
+#endif
 }

@@ -17,11 +17,11 @@ public class DipDipDirection : IConvertibleTrendPlungePole
     /// <summary>
     /// Angles are stored as FPAngle and exposed as normalised radians.
     /// </summary>
-    public double DipDirection => FPDipDirection.GetValueAsRadians(normalized:true);
+    public double DipDirection => FPDipDirection.GetValueAsRadians(false);
 
     public FPAngle FPDipDirection { get; }
 
-    public double Dip => FPDip.GetValueAsRadians(normalized:true);
+    public double Dip => FPDip.GetValueAsRadians(false);
 
     public FPAngle FPDip { get; }
     

@@ -14,11 +14,11 @@ public class StrikeLeftDip : IConvertibleTrendPlungePole
         FPDip = fpDip;
     }
 
-    public double StrikeL => FPStrikeL.GetValueAsRadians(normalized:true);
+    public double StrikeL => FPStrikeL.GetValueAsRadians(false);
     
     public FPAngle FPStrikeL { get; }
 
-    public double Dip => FPDip.GetValueAsRadians(normalized:true);
+    public double Dip => FPDip.GetValueAsRadians(false);
 
     public FPAngle FPDip { get; }
     

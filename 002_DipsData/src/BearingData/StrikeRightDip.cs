@@ -14,11 +14,11 @@ public class StrikeRightDip : IConvertibleTrendPlungePole
         FPDip = fpDip;
     }
 
-    public double StrikeR => FPStrikeR.GetValueAsRadians(normalized:true);
+    public double StrikeR => FPStrikeR.GetValueAsRadians(false);
     
     public FPAngle FPStrikeR { get; }
 
-    public double Dip => FPDip.GetValueAsRadians(normalized:true);
+    public double Dip => FPDip.GetValueAsRadians(false);
 
     public FPAngle FPDip { get; }
     

@@ -31,7 +31,7 @@ namespace DipsData.BinningStrategy
         /// Pairs each bin's aggregate with its representative value, which is the centre for
         /// HistogramBinningStrategy.
         /// </summary>
-        public static IList<(TDataValue xData, TAggregateBinValue yData)> GetXYData<TDataValue, TAggregateBinValue>(IList<TAggregateBinValue> allBinQuantities, IBinningStrategy<TDataValue, int> binningStrategy)
+        public static IList<(TDataValue xData, TAggregateBinValue yData)> GetXYData<TDataValue, TAggregateBinValue>(this IList<TAggregateBinValue> allBinQuantities, IBinningStrategy<TDataValue, int> binningStrategy)
         {
             List<(TDataValue xData, TAggregateBinValue yData)> windowXYData =
                 new List<(TDataValue xData, TAggregateBinValue yData)>(allBinQuantities.Count);

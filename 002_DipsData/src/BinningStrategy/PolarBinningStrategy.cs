@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DipsData.BearingData;
-using DipsData.Utilities;
 
 namespace DipsData.BinningStrategy
 {

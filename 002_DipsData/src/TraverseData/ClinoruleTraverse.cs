@@ -16,8 +16,8 @@ namespace DipsData.TraverseData
         {
             // Clinorule trends are measured relative to the traverse line, so the line's trend is
             // added. The plunge passes through unchanged.
-            double trend = bearing.TrendBearing + TraverseOrientation.TrendBearing;
-            double plunge = bearing.PlungeBearing;
+            var trend = bearing.TrendBearing + TraverseOrientation.TrendBearing;
+            var plunge = bearing.PlungeBearing;
             return (new TrendPlunge(trend, plunge)).EnsureBearingValidRange(false);
         }
 

@@ -219,7 +219,7 @@ public static class DipsFileReader
         DipsData data = new DipsData();
 
         // FileMode.Open throws when the file is missing, so no separate existence check is made.
-        using (FileStream stream = new FileStream(filename, FileMode.Open))
+        using (FileStream stream = new FileStream(filename, FileMode.Open, FileAccess.Read))
         {
             using (ZipArchive archive = new ZipArchive(stream, ZipArchiveMode.Read))
             {

@@ -7,7 +7,6 @@ using MessagePack.Formatters;
 
 using LORRAVIAJson;
 using LORRAVIAJson.Resolvers;
-using LORRAVIAJson.Formatters;
 
 namespace LORRAVIA.Serialization
 {

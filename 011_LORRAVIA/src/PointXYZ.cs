@@ -1,0 +1,7 @@
+namespace LORRAVIA
+{
+    public class PointXYZ : PointXY
+    {
+        public double Z;
+    }
+}

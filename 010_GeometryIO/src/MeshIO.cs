@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using ACadSharp.Entities;
-using ACadSharp.IO.DWG;
 using CSMath;
 using netDxf.Entities;
 using ObjParser;

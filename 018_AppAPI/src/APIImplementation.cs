@@ -1,0 +1,131 @@
+using System.Net;
+using System.Reflection;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Hosting.Server;
+using Microsoft.AspNetCore.Hosting.Server.Features;
+using Microsoft.AspNetCore.Server.Kestrel.Core;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Logging;
+using ProtoBuf.Grpc.Server;
+
+namespace AppAPI
+{
+    /// <summary>
+    /// The scripting server: hosts the implementations of an API definition's [Service] interfaces
+    /// over gRPC (protobuf-net code-first), on 127.0.0.1 only. A service interface deriving from
+    /// IReferenceAccessor is answered by the server itself from the references of this process.
+    /// </summary>
+    public sealed class APIImplementation
+    {
+        private readonly List<(Type Service, object Implementation)> services = new();
+        private WebApplication? app;
+        private int port;
+
+        /// <summary>
+        /// Each service interface of the definition needs one of the given objects implementing
+        /// it; a missing one is an ArgumentException.
+        /// </summary>
+        public APIImplementation(APIDefinition definition, params object[] implementations)
+        {
+            foreach (var service in definition.Services)
+            {
+                object? implementation = typeof(IReferenceAccessor).IsAssignableFrom(service)
+                    ? ReferenceAccessorProxy.CreateFor(service)
+                    : implementations.FirstOrDefault(service.IsInstanceOfType);
+                if (implementation is null)
+                    throw new ArgumentException($"No implementation of the service {service.Name} was given.", nameof(implementations));
+                services.Add((service, implementation));
+            }
+        }
+
+        /// <summary>
+        /// Starts listening on 127.0.0.1 at the given port, or at a free port the system chooses
+        /// when port is 0 (GetPort then tells which). With runInBackground false the call returns
+        /// only when the server has stopped.
+        /// </summary>
+        public void StartServer(int port, bool runInBackground)
+        {
+            if (app is not null)
+                throw new InvalidOperationException("The server is already running.");
+
+            var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
+            {
+                ContentRootPath = AppContext.BaseDirectory,
+            });
+            builder.Logging.ClearProviders();
+            builder.WebHost.ConfigureKestrel(options =>
+                options.Listen(IPAddress.Loopback, port, listen => listen.Protocols = HttpProtocols.Http2));
+            builder.Services.AddCodeFirstGrpc();
+            foreach (var (service, implementation) in services)
+                builder.Services.AddSingleton(service, implementation);
+
+            var built = builder.Build();
+            var mapService = typeof(GrpcEndpointRouteBuilderExtensions).GetMethod(nameof(GrpcEndpointRouteBuilderExtensions.MapGrpcService))!;
+            foreach (var (service, _) in services)
+                mapService.MakeGenericMethod(service).Invoke(null, new object[] { built });
+
+            app = built;
+            built.StartAsync().GetAwaiter().GetResult();
+
+            var addresses = built.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()?.Addresses;
+            var address = addresses?.FirstOrDefault();
+            this.port = address is null ? port : new Uri(address).Port;
+
+            if (!runInBackground)
+                built.WaitForShutdown();
+        }
+
+        public int GetPort() => port;
+
+        /// <summary>
+        /// Stops the server if it runs; does nothing otherwise.
+        /// </summary>
+        public void StopServer()
+        {
+            var running = app;
+            app = null;
+            if (running is null) return;
+            try
+            {
+                running.StopAsync().GetAwaiter().GetResult();
+            }
+            finally
+            {
+                running.DisposeAsync().AsTask().GetAwaiter().GetResult();
+                port = 0;
+            }
+        }
+
+        /// <summary>
+        /// Implements a reference accessor interface: each of its methods takes a ReferenceID and
+        /// answers the object of this process with that ID, packed in an AnyHelper.
+        /// </summary>
+        public class ReferenceAccessorProxy : DispatchProxy
+        {
+            internal static object CreateFor(Type accessor)
+            {
+                var create = typeof(DispatchProxy).GetMethods(BindingFlags.Public | BindingFlags.Static)
+                    .Single(m => m.Name == nameof(DispatchProxy.Create) && m.IsGenericMethodDefinition && m.GetGenericArguments().Length == 2);
+                return create.MakeGenericMethod(accessor, typeof(ReferenceAccessorProxy)).Invoke(null, null)!;
+            }
+
+            protected override object? Invoke(MethodInfo? targetMethod, object?[]? args)
+            {
+                var id = args?.OfType<ReferenceID>().FirstOrDefault()
+                    ?? throw new NotSupportedException($"{targetMethod?.Name} takes no ReferenceID.");
+                var cell = ReferenceRegistry.Find(id);
+                if (cell is null)
+                    throw new KeyNotFoundException($"No object has the ID {id.ID}.");
+                var result = AnyHelper.Pack(cell.Value);
+
+                var returnType = targetMethod!.ReturnType;
+                if (returnType == typeof(ValueTask<AnyHelper>)) return new ValueTask<AnyHelper>(result);
+                if (returnType == typeof(Task<AnyHelper>)) return Task.FromResult(result);
+                if (returnType == typeof(AnyHelper)) return result;
+                throw new NotSupportedException($"{targetMethod.Name} does not answer an AnyHelper.");
+            }
+        }
+    }
+}

@@ -131,7 +131,7 @@ public class StateTrackedModelHelper<TStateToTrack> : SettableState<TStateToTrac
     public virtual IStateChangingActionContext SetState(TStateToTrack newValue)
     {
         return new UndoableActionStateChangingAction(undoRedoManager, BuildUndoableAction(newValue),
-            [afterChanged]);
+            new HashSet<Action> { afterChanged });
     }
 
     private void SetStateInternal(TStateToTrack newValue)

@@ -21,6 +21,16 @@ public class StateTrackedSet<TStateToTrack> : ITrackableList<ITrackableSetItem<T
         public int index;
         private readonly ProtoReference<TStateToTrack> protoReference;
 
+        public StateTrackedModelHelperSet(string nameOfState, ProtoReference<TStateToTrack> protoReference,
+            StateTrackedSet<TStateToTrack> set, int index, Func<TStateToTrack, TStateToTrack> cloneState,
+            IUndoRedoManager undoRedoManager, Action toFollowWith)
+            : base(nameOfState, protoReference.Value, protoReference.SetValue, cloneState, undoRedoManager, toFollowWith)
+        {
+            this.protoReference = protoReference;
+            this.set = set;
+            this.index = index;
+        }
+
         /// <summary>
         /// Removes by reference, not by index, so the action still finds this item after other
         /// inserts or removes have moved it.

@@ -18,6 +18,12 @@ namespace LORRAVIA.CommonCode
             DataType = dataType;
             DefaultValue = defaultValue;
         }
+        /// <summary>
+        /// A numeric column of doubles without units, e.g. an X or Y coordinate.
+        /// </summary>
+        public ColumnHeader(string name) : this(name, string.Empty, true, typeof(double))
+        {
+        }
         public string Name { get; }
         public string Units { get; }
         public bool IsNumeric { get; }

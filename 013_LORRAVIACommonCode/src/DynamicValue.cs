@@ -315,9 +315,10 @@ public static class DynamicValue
             this.propName = propName;
 
             this.source = source;
-            // oldITP is taken from the source, but no PropertyChanged handler is attached until
-            // the first SourceChanged.
+            // The current item is watched from the start, so its property changes are reported
+            // before the source first changes.
             oldITP = source.Value;
+            if (oldITP.HasValue) oldITP.Value.PropertyChanged += PropertyChanged;
             source.ValueChanged += SourceChanged;
         }
 

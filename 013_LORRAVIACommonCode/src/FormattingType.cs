@@ -7,5 +7,9 @@ namespace LORRAVIA.CommonCode
     {
         Background,
         Font,
+        /// <summary>
+        /// Marks matching rows, as a background colour does.
+        /// </summary>
+        Highlight = Background,
     }
 }

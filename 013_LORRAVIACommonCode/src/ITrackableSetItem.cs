@@ -10,4 +10,8 @@ public interface ITrackableSetItem<TStateToTrack> : SettableState<TStateToTrack>
     public ProtoReference<TStateToTrack> GetProtoReference();
     TStateToTrack GetValueRaw();
     IStateChangingActionContext RemoveSelf();
+    /// <summary>
+    /// Tells listeners about a change made to the raw value outside SetState.
+    /// </summary>
+    void NotifyValueChanged();
 }

@@ -5,7 +5,8 @@ namespace LORRAVIA.CommonCode
 {
     /// <summary>
     /// A command as the ribbon, menus, shortcuts and the search bar show it: its key name, texts,
-    /// icon and the relay command that runs it.
+    /// icon and the relay command that runs it. A popup that only opens its submenu has no relay
+    /// command.
     /// </summary>
     public class UICommandModel : ObservableObject, IUICommandModel
     {
@@ -15,7 +16,7 @@ namespace LORRAVIA.CommonCode
         {
         }
 
-        public UICommandModel(string name, string title, string caption, string description, string icon, IRelayCommand relayCommand)
+        public UICommandModel(string name, string title, string caption, string description, string icon, IRelayCommand relayCommand = null)
         {
             Name = name;
             Title = title;

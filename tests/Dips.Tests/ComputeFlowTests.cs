@@ -202,6 +202,6 @@ public class ComputeFlowTests
         var girdle = fold.EigenPlanes.Value.Last().Value;
         Assert.True(Flow.AxisAngle(girdle.GetPoleBearing(), axis) < 0.1);
         Assert.True(fold.WoodcockK.Value < 1.0);
-        Assert.Equal(6.0, fold.EigenValues.Value.Sum(x => x.Value), 1e-9);
+        Assert.Equal(1.0, fold.EigenValues.Value.Sum(x => x.Value), 1e-9);
     }
 }

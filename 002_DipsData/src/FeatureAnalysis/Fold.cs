@@ -61,7 +61,7 @@ namespace DipsData.FeatureAnalysis
         /// <param name="numPoles">The sum of the pole quantities, rounded.</param>
         /// <param name="numEntries">The number of poles.</param>
         /// <param name="eigenVectors">Three eigenvectors, largest eigenvalue first; None without poles.</param>
-        /// <param name="eigenValues">The three eigenvalues, largest first; None without poles.</param>
+        /// <param name="eigenValues">The three normalized eigenvalues S1, S2, S3; None without poles.</param>
         /// <param name="woodcockS1S3">The ratio S1/S3; None when S3 is zero.</param>
         /// <param name="woodcockK">Woodcock's K; None when a ratio is undefined or S2 equals S3.</param>
         /// <param name="woodcockC">Woodcock's C; None when S3 is zero.</param>
@@ -78,8 +78,9 @@ namespace DipsData.FeatureAnalysis
             woodcockK = Maybe<double>.None;
             woodcockC = Maybe<double>.None;
 
-            if (!EigenVectorAnalysis.ComputeEigen(poleList, weighted, out var vectors, out var values,
-                    out var s1, out var s2, out var s3, out _))
+            EigenVectorAnalysis.ComputeEigen(poleList, weighted, out var vectors, out var values,
+                out var s1, out var s2, out var s3, out _);
+            if (vectors.Length == 0)
             {
                 return;
             }

@@ -204,4 +204,22 @@ public class ComputeFlowTests
         Assert.True(fold.WoodcockK.Value < 1.0);
         Assert.Equal(1.0, fold.EigenValues.Value.Sum(x => x.Value), 1e-9);
     }
+    [Fact]
+    public void JointFrequencyAndSpacingAlongATraverse()
+    {
+        // Joints at 0, 1, 2 (two of them) and 4 along a vertical hole.
+        var joints = new List<(double, double)> { (0, 1), (1, 1), (2, 2), (4, 1) };
+        Assert.Equal(new[] { (2.0, 1.0), (4.0, 1.5) },
+            DipsComputeFlow.Chart.ComputeJointingAnalysis.ComputeJointFrequencyAnalysisResults(joints, new DipsComputeFlow.Chart.JointFrequencyAnalysisSettings(true, 2, 1, null!)));
+        Assert.Equal(new[] { (2.0, 2.0), (3.0, 1.5), (4.0, 1.5) },
+            DipsComputeFlow.Chart.ComputeJointingAnalysis.ComputeJointFrequencyAnalysisResults(joints, new DipsComputeFlow.Chart.JointFrequencyAnalysisSettings(false, 2, 1, null!)));
+        Assert.Equal(1.25, DipsData.JointingAnalysis.JointFrequencyAnalysis.ComputeJointFrequencyBorehole(joints));
+
+        var apparent = DipsData.JointingAnalysis.ApparentJointSpacingAnalysis.GetJointSpacings(joints).ToList();
+        Assert.Equal(new[] { 0.0, 1.0, 1.0, 2.0 }, apparent.Select(x => x.Spacing).OrderBy(x => x));
+        // A set dipping 60 meets the vertical hole at 60° to its pole: true spacing is half the apparent one.
+        var hole = new BoreholeTeleviewerTraverse(new Linear(0, Math.PI / 2), new Vector3D(0, 0, 0), 10);
+        var trueSpacing = DipsData.JointingAnalysis.TrueJointSpacingAnalysis.GetJointSpacings(joints, Flow.Pole(60, 90), hole, Flow.R(15)).ToList();
+        Assert.Equal(new[] { 0.0, 0.5, 0.5, 1.0 }, trueSpacing.Select(x => Math.Round(x.Spacing, 3)).OrderBy(x => x));
+    }
 }

@@ -119,6 +119,35 @@ public partial class CommonCodeTests
         Assert.Equal(3, manager.RedoStack.Count);
     }
 
+    private class NameVM
+    {
+        public string Name;
+        public event Action Edited;
+        public void Rename(string name) { Name = name; Edited?.Invoke(); }
+    }
+
+    [Fact]
+    public void SetEditHelperAppliesRemovesEditsAndInsertsAsOneUndoStep()
+    {
+        var manager = new Container().UndoRedoManager;
+        var list = new[] { "A", "B", "C" }.Select(ProtoReference<string>.Create).ToList();
+        var set = new StateTrackedSet<string>("sets", list, s => s, s => s, manager);
+        var helper = new TrackedSetEditHelper<string, NameVM>(set, s => new NameVM { Name = s }, vm => vm.Name,
+            (vm, edited) => vm.Edited += edited);
+
+        helper.RemoveAt(1);
+        helper[1].Rename("C2");
+        helper.Add(new NameVM { Name = "D" });
+        helper.BuildAction().Do();
+
+        Assert.Equal(new[] { "A", "C2", "D" }, list.Select(r => r.Value()));
+        Assert.Single(manager.UndoStack);
+        manager.UndoAction();
+        Assert.Equal(new[] { "A", "B", "C" }, list.Select(r => r.Value()));
+        manager.RedoAction();
+        Assert.Equal(new[] { "A", "C2", "D" }, list.Select(r => r.Value()));
+    }
+
     [Fact]
     public void OperationStartedThroughTheManagerEndsAndRestoresIdleState()
     {

@@ -14,13 +14,8 @@ using ProtoBuf.Grpc;
 using ProtoBuf.Grpc.Configuration;
 
 using AppAPI;
-using AppAPI.Types;
 using DipsAPI.DipsModel;
-using IDefaultServices;
 using DipsAPI.CoreTypes;
-using IAppServices;
-using PelbeRo.Enviro.Platform;
-using CreateFractureModelAfterFillPlanParametersSurrogate = DipsAPI.DipsModel.CreateFractureModelAfterFillPlanParameters;
 
 using LDViewport;
 using System.Drawing;

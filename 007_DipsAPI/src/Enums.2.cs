@@ -68,19 +68,6 @@ namespace DipsAPI
         NumberCritical
     }
 
-    public enum eDataType
-    {
-        Text,
-        UnitlessNumeric,
-        Ratio,
-        Length,
-        Area,
-        Volume,
-        Force,
-        Pressure,
-        Angle
-    }
-
     /// <summary>
     /// The name is used as it stands; renaming the type would break code that refers to it.
     /// </summary>

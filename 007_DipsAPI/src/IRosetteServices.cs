@@ -1,5 +1,4 @@
 using AppAPI;
-using DipsAPI.Entities;
 using LDViewport;
 using ProtoBuf;
 using ProtoBuf.Grpc;

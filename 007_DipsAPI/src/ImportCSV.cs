@@ -17,7 +17,16 @@ namespace DipsAPI
     {
         Integer,
         Double,
-        String
+        String,
+        Text,
+        UnitlessNumeric,
+        Ratio,
+        Length,
+        Area,
+        Volume,
+        Force,
+        Pressure,
+        Angle
     }
 
 

@@ -43,5 +43,9 @@ public enum Projection
 public enum DrawMode
 {
     Filled,
-    Outline
+    Outline,
+    // Primitive kinds for RLGL2.rlBegin, with the GL primitive numbers it takes.
+    Lines = 0x0001,
+    Triangles = 0x0004,
+    Quads = 0x0007
 }

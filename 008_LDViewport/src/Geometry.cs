@@ -1,3 +1,4 @@
+using System.IO;
 using LDViewport;
 
 namespace LDViewport

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Numerics;
-using LDParse.Abstract;
 using Silk.NET.OpenGL;
 
 namespace LDViewport;

@@ -1,4 +1,3 @@
-using LDViewport.DataTypes.ProtoBufferDataTypes.Appearence;
 using ProtoBuf;
 using System.Drawing;
 using DipsAPI.CoreTypes;

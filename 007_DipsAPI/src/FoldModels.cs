@@ -1,6 +1,5 @@
 using AppAPI;
 using DipsAPI.CoreTypes;
-using LDViewport.DataTypes.ProtoBufferDataTypes.Appearence;
 using ProtoBuf;
 using System.Drawing;
 

@@ -122,8 +122,9 @@ namespace muParserNET
             public bool Is(Kind kind) => !AtEnd && _tokens[_i].Kind == kind;
         }
 
-        private static bool IsNameStart(char c) => char.IsAsciiLetter(c) || c == '_';
-        private static bool IsNameChar(char c) => char.IsAsciiLetterOrDigit(c) || c == '_';
+        // Names take any letter, so every name the tokenizer finds can also be defined.
+        private static bool IsNameStart(char c) => char.IsLetter(c) || c == '_';
+        private static bool IsNameChar(char c) => char.IsLetterOrDigit(c) || c == '_';
 
         private static readonly string[] TwoCharOps = { "==", "!=", "<=", ">=", "&&", "||" };
 

@@ -15,7 +15,7 @@ namespace StereonetRender.BaseRender
         /// </summary>
         private readonly StereographicProjection2D.eProjectionMethod projMethod;
         private readonly StereographicProjection2D.eProjectionHemisphere projHemi =
-            StereographicProjection2D.eProjectionHemisphere.Lower;
+            StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE;
 
         public LogicalToBearing(StereographicProjection2D.eProjectionMethod projectionMethod,
             StereographicProjection2D.eProjectionHemisphere projectionHemisphere)

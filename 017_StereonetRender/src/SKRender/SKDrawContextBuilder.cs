@@ -1,7 +1,6 @@
-using DipsData;
 using SkiaSharp;
 using StereonetRender.BaseRender;
-using static DipsData.BearingData;
+using DipsData.BearingData;
 
 namespace StereonetRender.SKRender
 {

@@ -1,4 +1,4 @@
-using DipsData;
+using BearingData = DipsData.BearingData;
 using DipsStereonet;
 using SkiaSharp;
 using StereonetRender.BaseRender;

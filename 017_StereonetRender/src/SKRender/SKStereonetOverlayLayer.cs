@@ -1,4 +1,3 @@
-using DipsData.DisplayStyles;
 using SkiaSharp;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender.SKEntities;

@@ -1,4 +1,4 @@
-using DipsData;
+using BearingData = DipsData.BearingData;
 using SkiaSharp;
 using StereonetRender.SKRender.SKEntities;
 using System.Drawing;

@@ -1,12 +1,10 @@
 using System;
 using DipsData;
 using DipsData.FeatureAnalysis;
-using DipsData.Foliation.FoliationInstance;
 using DipsStereonet;
 using SkiaSharp;
 using System.Drawing;
 using StereonetRender.BaseRender;
-using StereonetRender.SKRender.SKCoordinateSystem;
 
 namespace StereonetRender.SKRender.SKEntities
 {

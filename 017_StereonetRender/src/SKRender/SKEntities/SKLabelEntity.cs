@@ -1,6 +1,4 @@
 using StereonetRender.BaseRender;
-using StereonetRender.H.Extensions;
-using StereonetRender.SKRender.SKCoordinateSystem;
 using System;
 
 namespace StereonetRender.SKRender.SKEntities

@@ -1,8 +1,5 @@
-using DipsData.StructureLines;
 using SkiaSharp;
 using StereonetRender.BaseRender;
-using StereonetRender.H.Extensions;
-using StereonetRender.SKRender.SKCoordinateSystem;
 using System;
 using System.Linq;
 

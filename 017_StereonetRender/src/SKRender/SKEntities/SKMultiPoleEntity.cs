@@ -1,7 +1,6 @@
 using DipsData.BearingData;
 using SkiaSharp;
 using StereonetRender.BaseRender;
-using StereonetRender.BaseRender.Context;
 using static StereonetRender.BaseRender.DirtyState;
 using static StereonetRender.BaseRender.DirtyState.Driver;
 

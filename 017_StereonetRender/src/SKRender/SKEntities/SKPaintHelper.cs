@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using SkiaSharp;
 using StereonetRender.BaseRender;
-using StereonetRender.SKRender.SKCoordinateSystem;
 
 namespace StereonetRender.SKRender.SKEntities
 {

@@ -1,6 +1,5 @@
 using SkiaSharp;
 using StereonetRender.BaseRender;
-using StereonetRender.BaseRender.BackendT;
 using DipsData.BearingData;
 using DipsStereonet.Drawing;
 

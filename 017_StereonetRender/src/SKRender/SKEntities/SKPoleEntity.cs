@@ -1,8 +1,6 @@
 using DipsData.BearingData;
 using SkiaSharp;
 using StereonetRender.BaseRender;
-using StereonetRender.BaseRender.Context;
-using StereonetRender.SKRender.SKEntities.SummaryIcons;
 using static StereonetRender.BaseRender.DirtyState;
 using static StereonetRender.BaseRender.DirtyState.Driver;
 

@@ -1,7 +1,6 @@
 using DipsData.BearingData;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
-using StereonetRender.SKRender.SKAssets;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -135,7 +134,7 @@ namespace StereonetRender.SKRender.SKEntities
         /// lazy sequence reruns its projection each time.
         /// </summary>
         public static void DrawPointArray(SKRenderContext drawContext, IEnumerable<SkiaSharp.SKPoint> points, 
-            SkiaSharp.SKPaint paint, bool isClosed)
+            SkiaSharp.SKPaint paint, bool isClosed = false)
         {
             if (points.Any())
             {

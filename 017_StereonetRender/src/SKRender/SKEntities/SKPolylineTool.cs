@@ -1,6 +1,5 @@
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
-using StereonetRender.SKRender.SKAssets;
 using System.Linq;
 
 namespace StereonetRender.SKRender.SKEntities

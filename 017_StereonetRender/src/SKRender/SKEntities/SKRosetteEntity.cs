@@ -110,6 +110,20 @@ public class SKRosetteLeafEntity : SKEntityBase, IHighlightableEnt<SKRenderConte
     /// We have implemented IHighlightable
     /// </summary>
     public DirtyState HighlightIsDirty => highlightDirtyDriver.DirtyState;
+
+    /// <summary>
+    /// Glows the leaf outline while highlighted; the highlight state is cleaned either way.
+    /// </summary>
+    public void DrawHighlight(SKRenderContext context)
+    {
+        if (IsVisible && isHighlight)
+        {
+            using var path = GetRosetteSKPath();
+            var paint = SKPaintHelper.GetHighlightLinePaint(context, lineFormat);
+            context.canvas.DrawPath(path, paint);
+        }
+        highlightDirtyDriver.MakeClean();
+    }
 }
 
 /// <summary>

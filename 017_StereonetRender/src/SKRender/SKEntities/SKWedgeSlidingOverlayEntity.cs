@@ -129,7 +129,7 @@ namespace StereonetRender.SKRender.SKEntities
 
                 // planeIntersectBearing and rotateVector are computed but not used in the drawing
                 // below.
-                double planeIntersectBearing = effectiveSlopePlane.GetIntersectionBearing(frictionPlaneEffective);
+                var planeIntersectBearing = effectiveSlopePlane.GetIntersectionBearing(frictionPlaneEffective);
                 TrendPlunge rotateVector = new TrendPlunge(new TrendBearing(slopeDipDirection), new PlungeBearing(frictionAngle));
 
                 double nthTrend = slopeDipDirection;

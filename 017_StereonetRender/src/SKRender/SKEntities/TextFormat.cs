@@ -1,5 +1,4 @@
 using StereonetRender.BaseRender;
-using StereonetRender.H.Drawables;
 using System;
 using System.Drawing;
 

@@ -303,7 +303,7 @@ namespace StereonetWPF
             typeof(StereonetUserControl),
             new FrameworkPropertyMetadata
             {
-                DefaultValue = eVectorMode.Full,
+                DefaultValue = eVectorMode.Pole,
                 PropertyChangedCallback = ReResolveRequiredCallback
             }
         );

@@ -121,7 +121,7 @@ namespace StereonetRender.SKRender
         public static void DrawLabels(SKRenderContext context, Color color, float fontSize, string fontName, 
                                                 bool showNorth, bool showSouth, bool showEast, bool showWest)
         {
-            SKPaint paint = SKPaintHelper.GetTextPaint(context, new TextFormat(eTextAlignment.Center, color, fontName, fontSize));
+            SKPaint paint = SKPaintHelper.GetTextPaint(context, new TextFormat(eTextAlignment.Center, color, fontName, fontSize * context.canvas.TotalMatrix.ScaleX));
             // The height of "X" sets both the vertical centring and how far labels sit beyond the
             // rim.
             SKRect nMeasure = paint.GetTextPath("X", 0, 0).Bounds;
@@ -149,7 +149,7 @@ namespace StereonetRender.SKRender
             // degrees, and 120 gives 12 labels every 30 degrees.
             int tickIncrement = DegreeLabelTickIncrementFromTickIncrement(numberOfTickDivisions);
 
-            SKPaint paint = SKPaintHelper.GetTextPaint(context, new TextFormat(eTextAlignment.Center, color, fontName, fontSize));
+            SKPaint paint = SKPaintHelper.GetTextPaint(context, new TextFormat(eTextAlignment.Center, color, fontName, fontSize * context.canvas.TotalMatrix.ScaleX));
 
             SKRect nMeasure = paint.GetTextPath("X", 0, 0).Bounds;
             float verticalCenter = nMeasure.Height * 0.5f;

@@ -81,11 +81,11 @@ namespace StereonetRender.SKRender.SKEntities
         {
             foreach (var tp in this.tp)
             {
-                // In dynamic vector mode each stored vector is flipped to its normal before
+                // In dip vector mode each stored vector is flipped to its normal before
                 // plotting: the trend is turned by pi and the plunge becomes pi/2 minus the
                 // plunge. Trend 0.5, plunge 0.3 becomes trend 0.5-pi (kept in range by
                 // EnsureBearingValidRange), plunge 1.27.
-                var corTp = (context.vectorMode == eVectorMode.Dynamic)
+                var corTp = (context.vectorMode == eVectorMode.Dip)
                     ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(tp.Trend - Math.PI, Math.PI / 2 - tp.Plunge), false)
                     : tp;
                 var point = context.projectionFunction(corTp).ToSKPoint();

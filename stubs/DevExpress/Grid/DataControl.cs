@@ -123,7 +123,8 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
-        public DataViewBase? View
+        /// <summary>The view; GridControl and TreeListControl expose it as their View.</summary>
+        internal DataViewBase? ViewCore
         {
             get => _view;
             set
@@ -248,7 +249,14 @@ namespace DevExpress.Xpf.Grid
             {
                 foreach (object item in ColumnsSource)
                 {
-                    if (ColumnGeneratorTemplate.LoadContent() is ColumnBase column)
+                    // The template's root is the column, or a ContentControl holding it.
+                    object content = ColumnGeneratorTemplate.LoadContent();
+                    if (content is ContentControl holder)
+                    {
+                        content = holder.Content;
+                        holder.Content = null;
+                    }
+                    if (content is ColumnBase column)
                     {
                         column.DataContext = item;
                         _generatedColumns.Add(column);
@@ -458,7 +466,7 @@ namespace DevExpress.Xpf.Grid
             var args = new GridCellValidationEventArgs(data.RowData.RowHandle, Source, value, data.Row);
             try
             {
-                (_owner.View as TableView)?.RaiseValidateCell(args);
+                (_owner.ViewCore as TableView)?.RaiseValidateCell(args);
                 if (args.IsValid)
                     data.Value = value;
             }
@@ -503,6 +511,13 @@ namespace DevExpress.Xpf.Grid
             Grid.HeadersVisibility = DataGridHeadersVisibility.All;
         }
 
+        /// <summary>How the rows are shown.</summary>
+        public TableView? View
+        {
+            get => ViewCore as TableView;
+            set => ViewCore = value;
+        }
+
         /// <summary>The number of items, read from the source each time so that an item just added counts at once.</summary>
         public override int VisibleRowCount => ItemsSource switch
         {
@@ -531,7 +546,14 @@ namespace DevExpress.Xpf.Grid
             Grid.HeadersVisibility = DataGridHeadersVisibility.Column;
         }
 
-        private TreeListView? TreeView => View as TreeListView;
+        /// <summary>How the rows are shown.</summary>
+        public TreeListView? View
+        {
+            get => ViewCore as TreeListView;
+            set => ViewCore = value;
+        }
+
+        private TreeListView? TreeView => View;
 
         internal override ColumnBase NewAutoColumn() => new TreeListColumn();
 

@@ -149,7 +149,7 @@ namespace DevExpress.Xpf.Grid
 
         internal IReadOnlyList<RowData> Rows { get; private set; } = Array.Empty<RowData>();
 
-        internal IEnumerable<ColumnBase> AllColumns => Columns.Concat(_generatedColumns).Concat(_autoColumns);
+        internal IEnumerable<ColumnBase> AllColumns => Columns;
 
         protected override IEnumerator LogicalChildren =>
             new object[] { Grid }.Concat(AllColumns).Concat(_view == null ? Enumerable.Empty<object>() : new object[] { _view }).GetEnumerator();
@@ -239,10 +239,11 @@ namespace DevExpress.Xpf.Grid
 
         private void OnColumnsSourceItemsChanged(object? sender, NotifyCollectionChangedEventArgs e) => GenerateColumnsFromSource();
 
+        /// <summary>Remakes the generated columns; they stand in Columns after the columns given in XAML.</summary>
         private void GenerateColumnsFromSource()
         {
             foreach (var column in _generatedColumns)
-                DetachColumn(column);
+                Columns.Remove(column);
             _generatedColumns.Clear();
 
             if (ColumnsSource != null && ColumnGeneratorTemplate != null)
@@ -260,11 +261,10 @@ namespace DevExpress.Xpf.Grid
                     {
                         column.DataContext = item;
                         _generatedColumns.Add(column);
-                        AttachColumn(column);
+                        Columns.Add(column);
                     }
                 }
             }
-            SyncGridColumns();
         }
 
         private void UpdateAutoColumns()
@@ -279,7 +279,7 @@ namespace DevExpress.Xpf.Grid
                     {
                         Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
                         if ((t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime))
-                            && p.IsBrowsable && !Columns.Concat(_generatedColumns).Any(c => c.FieldName == p.Name))
+                            && p.IsBrowsable && !Columns.Except(_autoColumns).Any(c => c.FieldName == p.Name))
                             wanted.Add(p.Name);
                     }
                 }
@@ -288,7 +288,7 @@ namespace DevExpress.Xpf.Grid
                 return;
 
             foreach (var column in _autoColumns)
-                DetachColumn(column);
+                Columns.Remove(column);
             _autoColumns.Clear();
             foreach (string name in wanted)
             {
@@ -296,9 +296,8 @@ namespace DevExpress.Xpf.Grid
                 column.FieldName = name;
                 column.Header = EnableSmartColumnsGeneration ? Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])", " ") : name;
                 _autoColumns.Add(column);
-                AttachColumn(column);
+                Columns.Add(column);
             }
-            SyncGridColumns();
         }
 
         internal abstract ColumnBase NewAutoColumn();

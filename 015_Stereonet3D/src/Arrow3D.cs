@@ -147,7 +147,7 @@ namespace Stereonet3D
         /// <summary>
         /// Provide buffer info for shader profiles
         /// </summary>
-        protected override Dictionary<System.Type, (int handle, int stride)> GetBufferInfo()
+        protected override Dictionary<System.Type, (int vbo, int stride)> GetBufferInfo()
         {
             return new Dictionary<System.Type, (int handle, int stride)>
             {

@@ -48,7 +48,7 @@ namespace Stereonet3D
         /// <summary>
         /// Provide buffer info for shader profiles
         /// </summary>
-        protected override Dictionary<System.Type, (int handle, int stride)> GetBufferInfo()
+        protected override Dictionary<System.Type, (int vbo, int stride)> GetBufferInfo()
         {
             return new Dictionary<System.Type, (int handle, int stride)>
             {
@@ -67,10 +67,9 @@ namespace Stereonet3D
                 new VertexAttributeDescriptor("aColor", 3, VertexAttribPointerType.Float, typeof(CartesianVertex), 12, true)
             };
             var displayProfile = new ShaderRenderingProfile(
-                kind: ShaderProfileKind.Display,
-                attributes: attributes,
+                profileKind: ShaderProfileKind.Display,
+                attributeDescriptors: attributes,
                 primitiveType: PrimitiveType.LineStrip,
-                uniformTuner: null,
                 preRenderSetup: (shader) =>
                 {
                     // Render overrides this value with _lineWidth right after PreRenderSetup runs.

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using OpenTK.Graphics.OpenGL;
 using OpenTK.Mathematics;
-using Contour3DStencil;
-using Contour3DStencil.DipsPlot;
 using DipsData;
 
 namespace Stereonet3D
@@ -87,7 +85,7 @@ namespace Stereonet3D
 
         #region Buffer Info
 
-        protected override Dictionary<Type, (int handle, int stride)> GetBufferInfo()
+        protected override Dictionary<Type, (int vbo, int stride)> GetBufferInfo()
         {
             return new Dictionary<Type, (int handle, int stride)>
             {

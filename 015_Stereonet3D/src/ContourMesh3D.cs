@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using DipsData;
+using BearingData = DipsData.BearingData;
 using DipsStereonet;
 using SkiaSharp;
 
@@ -92,8 +93,8 @@ namespace Stereonet3D
         {
             var projection = DipsStereonet.Drawing.StereographicProjection2D.BearingToLogical(
                 tp,
-                DipsStereonet.Drawing.StereographicProjection2D.eProjectionMethod.EqualAngle,
-                DipsStereonet.Drawing.StereographicProjection2D.eProjectionHemisphere.Lower);
+                DipsStereonet.Drawing.StereographicProjection2D.eProjectionMethod.EQUAL_ANGLE,
+                DipsStereonet.Drawing.StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE);
 
             // The projection range -1..1 maps to 0..width. For example, X=0 with width 512 gives
             // u=256.

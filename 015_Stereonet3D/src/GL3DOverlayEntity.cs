@@ -1,4 +1,5 @@
 using DipsData;
+using BearingData = DipsData.BearingData;
 using System.Drawing;
 using OpenTK.Mathematics;
 

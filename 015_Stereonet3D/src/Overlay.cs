@@ -1,4 +1,5 @@
 using DipsData;
+using BearingData = DipsData.BearingData;
 using OpenTK.Graphics.OpenGL;
 using System.Drawing;
 using System.Runtime.InteropServices;
@@ -84,7 +85,7 @@ namespace Stereonet3D
 
         // ==================== 描画プロファイル ====================
         
-        protected override Dictionary<Type, (int VBO, int Stride)> GetBufferInfo()
+        protected override Dictionary<Type, (int vbo, int stride)> GetBufferInfo()
         {
             return new Dictionary<Type, (int VBO, int Stride)>
             {

@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using DipsData;
+using BearingData = DipsData.BearingData;
 using OpenTK.Graphics.OpenGL;
 using System.Windows.Media;
 using System.Collections.Generic;
@@ -161,8 +162,8 @@ namespace Stereonet3D
         {
             var profile = ShaderRenderingProfileHelper.CreatePlaneGeometryDisplayProfile<PlaneFactory.PlaneTPsPacked>(
                 profileKind: ShaderProfileKind.Display,
-                trendOffset: 0,
-                plungeOffset: 12
+                positionOffset: 0,
+                otherDataOffset: 12
             );
             RegisterProfile(profile);
         }
@@ -175,8 +176,8 @@ namespace Stereonet3D
             var profile = ShaderRenderingProfileHelper.CreatePlaneGeometrySelectingProfile
                 <PlaneFactory.PlaneTPsPacked, PlaneFactory.PlaneAttributesPacked>(
                 profileKind: ShaderProfileKind.Selecting,
-                trendOffset: 0,
-                plungeOffset: 12
+                positionOffset: 0,
+                otherDataOffset: 12
             );
             RegisterProfile(profile);
         }
@@ -188,7 +189,7 @@ namespace Stereonet3D
         /// バッファと、バッファ中の構造体のサイズ（ストライド）を割り当てる。
         /// </summary>
         /// <returns>属性構造体の型をキーとした、VBOとストライドの辞書</returns>
-        protected override Dictionary<Type, (int VBO, int Stride)> GetBufferInfo()
+        protected override Dictionary<Type, (int vbo, int stride)> GetBufferInfo()
         {
             return new Dictionary<Type, (int VBO, int Stride)>
             {
@@ -208,7 +209,7 @@ namespace Stereonet3D
 
         public override Shader GetSelectionShader()
         {
-            return Stereonet3D.ShaderRegistry.SelectingPlane;
+            return ShaderRegistry.SelectingPlane;
         }
 
 

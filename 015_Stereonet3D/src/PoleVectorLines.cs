@@ -51,7 +51,7 @@ namespace Stereonet3D
             RegisterProfile(profile);
         }
 
-        protected override Dictionary<Type, (int bufferObject, int stride)> GetBufferInfo() =>
+        protected override Dictionary<Type, (int vbo, int stride)> GetBufferInfo() =>
             new Dictionary<Type, (int, int)>
             {
                 { typeof(PoleFactory.PoleTPsPacked), (_vertexBufferObject, Marshal.SizeOf(typeof(PoleFactory.PoleTPsPacked))) },

@@ -279,10 +279,9 @@ namespace Stereonet3D
             // to binding 12; any change must match the shader declarations.
             var displayProfile = ShaderRenderingProfileHelper.CreatePointDisplayProfile<PoleFactory.PoleTPsPacked, PoleFactory.PoleAttributesPacked>(
                                             ShaderProfileKind.Display,
-                                            tpBindingPoint: 0,
-                                            attributeBindingPoint: 0,
-                                            pointSize: 12,
-                                            lineWidth: 6.0f
+                                            positionOffset: 0,
+                                            colorOffset: 0,
+                                            pointSize: 12
                                         );
             RegisterProfile(displayProfile);
         }
@@ -294,8 +293,8 @@ namespace Stereonet3D
         {
             var selectionProfile = ShaderRenderingProfileHelper.CreatePointSelectingProfile<PoleFactory.PoleTPsPacked, PoleFactory.PoleAttributesPacked>(
                                             ShaderProfileKind.Selecting,
-                                            tpBindingPoint: 0,
-                                            attributeBindingPoint: 12,
+                                            positionOffset: 0,
+                                            otherDataOffset: 12,
                                             pointSize: 6.0f);
             RegisterProfile(selectionProfile);
         }
@@ -323,7 +322,7 @@ namespace Stereonet3D
         /// Strides come from Marshal.SizeOf, which gives 8 and 16 bytes from the explicit layouts;
         /// the shader's std430 structs must keep those sizes.
         /// </summary>
-        protected override Dictionary<Type, (int bufferObject, int stride)> GetBufferInfo() 
+        protected override Dictionary<Type, (int vbo, int stride)> GetBufferInfo() 
         { 
                 return new Dictionary<Type, (int, int)>
                 {

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Drawing; // For Color
 using DipsData; // For BearingData
+using BearingData = DipsData.BearingData;
 using OpenTK.Graphics.OpenGL;
 using OpenTK.Mathematics;
 using System.Runtime.InteropServices; // For Marshal.SizeOf
@@ -81,7 +82,7 @@ namespace Stereonet3D
         /// StructType. This presumably lets the base class find the buffer and stride for each
         /// attribute.
         /// </summary>
-        protected override Dictionary<System.Type, (int bufferId, int elementSizeBytes)> GetBufferInfo()
+        protected override Dictionary<System.Type, (int vbo, int stride)> GetBufferInfo()
         {
             return new Dictionary<System.Type, (int bufferId, int elementSizeBytes)>
             {
@@ -98,20 +99,18 @@ namespace Stereonet3D
             var attributes = new VertexAttributeDescriptor[]
             {
                 new VertexAttributeDescriptor(
-                    AttributeName: "aPosition",
-                    ComponentCount: 2, // Vector2 for Trend (x) and Plunge (y)
-                    ComponentType: VertexAttribPointerType.Float,
-                    StructType: typeof(PolylineVertex),
-                    RelativeOffsetBytes: 0, // Trend/Plunge at the beginning of the struct
-                    Normalized: true
+                    attributeName: "aPosition",
+                    componentCount: 2, // Vector2 for Trend (x) and Plunge (y)
+                    dataType: VertexAttribPointerType.Float,
+                    structType: typeof(PolylineVertex),
+                    offsetInStruct: 0 // Trend/Plunge at the beginning of the struct
                 ),
                 new VertexAttributeDescriptor(
-                    AttributeName: "aColor",
-                    ComponentCount: 3, // R, G, B
-                    ComponentType: VertexAttribPointerType.Float,
-                    StructType: typeof(PolylineVertex),
-                    RelativeOffsetBytes: 8, // Color after two floats (2 * 4 bytes = 8 bytes)
-                    Normalized: true
+                    attributeName: "aColor",
+                    componentCount: 3, // R, G, B
+                    dataType: VertexAttribPointerType.Float,
+                    structType: typeof(PolylineVertex),
+                    offsetInStruct: 8 // Color after two floats (2 * 4 bytes = 8 bytes)
                 )
             };
 

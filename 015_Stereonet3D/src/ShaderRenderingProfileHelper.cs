@@ -1,4 +1,3 @@
-using DipsStereonet.Geometry;
 using OpenTK.Graphics.OpenGL;
 using System;
 

@@ -1,10 +1,8 @@
-using DipsLib;
 using OpenTK.Graphics.OpenGL;
 using OpenTK.Mathematics;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using VertexAttribType = OpenTK.Graphics.OpenGL.VertexAttribType;
 
 namespace Stereonet3D
 {
@@ -85,7 +83,7 @@ namespace Stereonet3D
         /// </summary>
         public override int VertexCount => 6; // 2 triangles = 6 verts
 
-        protected override Dictionary<Type, (int bufferId, int stride)> GetBufferInfo()
+        protected override Dictionary<Type, (int vbo, int stride)> GetBufferInfo()
         {
             return new Dictionary<Type, (int, int)>
             {

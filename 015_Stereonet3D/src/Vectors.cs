@@ -222,7 +222,7 @@ namespace Stereonet3D
                       BufferUsageHint.DynamicDraw);
         }
 
-        protected override Dictionary<Type, (int bufferObject, int stride)> GetBufferInfo() =>
+        protected override Dictionary<Type, (int vbo, int stride)> GetBufferInfo() =>
             new Dictionary<Type, (int, int)>
             {
                 { typeof(PolylineFactory.PolylinePointPacked), (_vertexBufferObject, Marshal.SizeOf(typeof(PolylineFactory.PolylinePointPacked))) },

@@ -19,7 +19,7 @@ namespace Stereonet3D
             public static List<List<TrendPlunge>> BuildPolylinesForWindow(IPoleWindow window, int sampleCount = 1000)
             {
                 // Small-circle / great-circle boundary
-                window.GetWindowGeneric(sampleCount, out IList<TrendPlunge> boundaryPoints);
+                WindowDrawing.GetWindowGeneric(window, sampleCount, out IList<TrendPlunge> boundaryPoints);
 
                 var result = new List<List<TrendPlunge>>(6);
                 // Guards against a null or empty sample list. The caller then receives no pieces
@@ -227,7 +227,7 @@ namespace Stereonet3D
                 if (AreSameBearing(a, b))
                     return outPts; // caller filters out
 
-                var p = a.GetGreatCircleSphericalPointSegment(b);
+                var p = PlaneDrawing.GetGreatCircleSphericalPointSegment(a, b);
                 for (int k = 0; k <= steps; k++)
                 {
                     double t = (double)k / steps;

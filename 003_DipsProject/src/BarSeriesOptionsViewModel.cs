@@ -1,4 +1,3 @@
-using DipsProject.BusinessLogicApp.Settings;
 using LORRAVIA.Charting;
 using System.ComponentModel;
 

@@ -1,6 +1,3 @@
-using Charting;
-using CommonCode.Debugging;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using CSharpFunctionalExtensions;
@@ -12,11 +9,9 @@ using Microsoft.Win32;
 using LORRAVIA;
 using LORRAVIA.Charting;
 using LORRAVIA.CommonCode;
-using LORRAVIA.GeometryImport;
 using ChartOptions = LORRAVIA.Charting.ChartOptions;
 using DipsData.BearingData;
 using DipsData.StatisticalAnalysis;
-using DipsProject.Pane;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -9,7 +9,6 @@ using System;
 using LORRAVIA.CommonCode;
 using LORRAVIA.Charting;
 using DipsProject.ViewModels;
-using DipsComputeFlow.Utilities;
 using CSharpFunctionalExtensions;
 using HistogramPlotSettings = DipsAPI.HistogramPlotSettings;
 

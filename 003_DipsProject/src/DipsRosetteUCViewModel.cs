@@ -11,7 +11,6 @@ using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;
 using DipsStereonet;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Charting.BulkData;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -1,4 +1,3 @@
-using LORRAVIA.CommonCode.Annotations;
 using LORRAVIA.Charting;
 using System.Drawing;
 using System.Linq;

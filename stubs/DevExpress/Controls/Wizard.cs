@@ -66,7 +66,8 @@ namespace DevExpress.Xpf.Controls
         protected override void OnItemsChanged(System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             base.OnItemsChanged(e);
-            if (SelectedIndex < 0 && Items.Count > 0)
+            // The first page is shown unless the selection is bound, and so left to the view model.
+            if (SelectedIndex < 0 && Items.Count > 0 && !System.Windows.Data.BindingOperations.IsDataBound(this, SelectedItemProperty))
                 SelectedIndex = 0;
         }
 

@@ -294,7 +294,7 @@ namespace DevExpress.Xpf.Editors
         protected override void OnPreviewLostKeyboardFocus(KeyboardFocusChangedEventArgs e)
         {
             base.OnPreviewLostKeyboardFocus(e);
-            if (e.NewFocus is DependencyObject d && IsAncestorOf(d))
+            if (e.NewFocus is System.Windows.Media.Visual v && IsAncestorOf(v))
                 return;
             if (!Commit() && InvalidValueBehavior == InvalidValueBehavior.WaitForValidValue)
                 e.Handled = true;

@@ -82,7 +82,6 @@ public static class GL
     public static void BindVertexArray(int array) { }
     public static void EnableVertexAttribArray(int index) { }
     public static void VertexAttribPointer(int index, int size, VertexAttribPointerType type, bool normalized, int stride, int offset) { }
-    public static void VertexAttribPointer(int index, int size, VertexAttribPointerType type, bool normalized, int stride, IntPtr offset) { }
     public static void VertexAttribIPointer(int index, int size, VertexAttribPointerType type, int stride, IntPtr offset) { }
     public static void VertexAttrib3(int index, float x, float y, float z) { }
 

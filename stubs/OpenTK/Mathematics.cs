@@ -111,12 +111,10 @@ public struct Matrix4
         Row3 = new Vector4(m30, m31, m32, m33);
     }
 
-    public static Matrix4 CreateTranslation(Vector3 v) => CreateTranslation(v.X, v.Y, v.Z);
-
-    public static Matrix4 CreateTranslation(float x, float y, float z)
+    public static Matrix4 CreateTranslation(Vector3 v)
     {
         var m = Identity;
-        m.Row3 = new Vector4(x, y, z, 1);
+        m.Row3 = new Vector4(v.X, v.Y, v.Z, 1);
         return m;
     }
 

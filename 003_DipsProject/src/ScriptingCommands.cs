@@ -63,7 +63,7 @@ namespace DipsProject
                     "Launch RocScript Editor",
                     "Launch RocScript Editor",
                     "Launch RocScript Editor",
-                    DipsIconLibraryMap.LaunchRocscriptEditor.Name,
+                    DipsIconLibraryMap.LaunchSyrotroEditor.Name,
                     LaunchRocScriptEditorCommand),
                 lookup);
 

@@ -20,7 +20,6 @@ using DipsProject.ViewModels;
 using DipsProject.Dialogs;
 using LORRAVIA.CommonCode.CloseWindow;
 using System.Linq;
-using IconLibrary;
 
 namespace DipsProject;
 

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Input;
 using LORRAVIA.CommonCode;
-using Rocscience;
 using System.Windows.Controls;
 using System.Windows;
 using System;

@@ -8,27 +8,12 @@ using AppAPI;
 using LORRAVIA.CommonCode;
 using static AppAPI.Utils;
 using System.Drawing;
-using AppAPI.SaveStateLibrary;
 using DipsAPI;
-using DipsData.PoleVectorData;
 using DipsData.PoleData;
-using DipsData.CyneNix;
-using DipsData.LineData;
-using DipsData.KinematicData;
-using DipsData.TransformsData;
-using DipsLegacyFileReader.CometReading.Model;
-using NullableReferenceUtils;
 using UnitsNet;
 using UnitsNet.Units;
-using UnitsNet.Scales;
 
 using DipsProject;
-using DipsSkins;
-using DipsProject.Stereonet2D;
-using DipsPaneSystem.Panes.Stereonet;
-using DipsStereonet.Stereonet2D;
-using DipsStereonet.Stereonet2D.Services;
-using Rocscience.DataSharing;
 using DipsProject.ViewModels;
 
 namespace DipsProject

@@ -1,6 +1,5 @@
 using AppAPI;
 using CSharpFunctionalExtensions;
-using CommonCode;
 using DipsAPI;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsComputeFlow.Data;

@@ -4,12 +4,8 @@ using System.Windows;
 using CommunityToolkit.Mvvm.Input;
 using LORRAVIA.CommonCode;
 using DipsAPI;
-using DipsProject.Utility;
 using System.Collections.Generic;
-using DipsProject.Reporting;
-using DipsProject.Reporting.View_Templates;
 using DipsProject.ViewModels;
-using DipsStereonetPlugin;
 
 
 namespace DipsProject;

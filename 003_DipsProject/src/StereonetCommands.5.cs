@@ -4,13 +4,9 @@ using CommunityToolkit.Mvvm.Input;
 using AppAPI;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
-using LORRAVIA.CommonCode.Collections;
-using DipsProject.ControlCs;
 using DipsProject.Views;
 using DipsAPI;
 using LORRAVIA.CommonCode;
-using Rocscience.DataSharing;
-using LORRAVIA.CommonCode.Results;
 
 namespace DipsProject;
 public sealed partial class StereonetCommands : CommandList

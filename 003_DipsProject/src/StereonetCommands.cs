@@ -3,10 +3,8 @@ using System.Collections.Specialized;
 using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
-using IconLibrary;
 using LORRAVIA.CommonCode;
 using LORRAVIA.IconLibrary;
-using Units;
 
 namespace DipsProject;
 

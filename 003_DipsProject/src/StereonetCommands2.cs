@@ -10,8 +10,6 @@ using LORRAVIA.CommonCode;
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using DipsComputeFlow.Data;
-using Rocscience.DataProject;
-using Rocscience.DataSharing;
 using System;
 using System.Collections.Generic;
 using System.IO;

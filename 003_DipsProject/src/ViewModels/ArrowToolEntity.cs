@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using DipsAPI;
 using DipsProject.Commands;
-using DipsProject.Settings.NodeTypes;
 using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.IconLibrary;

@@ -1,7 +1,6 @@
 using DipsAPI;
 using DipsAPI.CoreTypes;
 using DipsProject.DataDescriptors;
-using Rocscience.DataSharing.Serialization;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;

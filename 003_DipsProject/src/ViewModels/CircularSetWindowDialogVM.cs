@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsAPI.CoreTypes;
-using DipsAPI.Protos;
 using DipsData;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;

@@ -4,13 +4,11 @@ using System.Drawing;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using DipsAPI.CoreTypes;
-using DipsAPI.Protos;
 using DipsData;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
 using DipsProject.Validators;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.WPF.Messaging;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
 using Cone = DipsAPI.Cone;
 

@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
-using CommonCode;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Validation;
 using DipsAPI;

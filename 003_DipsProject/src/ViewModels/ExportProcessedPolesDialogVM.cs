@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsComputeFlow.Data;
-using DipsProject.ViewModels.SettingsManagerVMs;
 using System;
 using System.Linq;
 using System.Collections.Generic;

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DipsAPI;
-using DipsComputeFlow.Data.ComputeFolds;
 using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
 using System.Drawing;

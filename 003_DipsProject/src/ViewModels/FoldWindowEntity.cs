@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using DipsData.FeatureAnalysis;
-using Helpers;
 using LORRAVIA.CommonCode;
 using System.Drawing;
 

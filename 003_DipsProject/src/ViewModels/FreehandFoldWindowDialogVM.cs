@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI.CoreTypes;
-using DipsAPI.FeatureAnalysis.WrappedParameters;
 using DipsData.FeatureAnalysis;
 using DipsProject.Validators;
 using DipsProject.ViewModels.EntityViewModels;
@@ -21,7 +20,6 @@ using System.Windows;
 using Point = DipsData.Geometry.Point;
 using static LORRAVIA.CommonCode.DialogFactories;
 using DipsData.BearingData;
-using DipsData.FoldAlgorithms;
 
 namespace DipsProject.ViewModels
 {

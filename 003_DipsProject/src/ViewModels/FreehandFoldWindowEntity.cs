@@ -6,7 +6,6 @@ using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
 using DipsProject.Commands;
 using DipsProject.ViewModels.EntityViewModels;
-using Helpers;
 using LORRAVIA.CommonCode;
 using System.Collections.Generic;
 using System.Drawing;

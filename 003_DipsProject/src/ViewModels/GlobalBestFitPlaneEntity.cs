@@ -3,7 +3,6 @@ using System.Linq;
 using LORRAVIA.CommonCode;
 using CSharpFunctionalExtensions;
 using DipsAPI;
-using DipsComputeFlow.Data.ComputeFolds;
 using DipsData.FeatureAnalysis;
 
 namespace DipsProject.ViewModels;

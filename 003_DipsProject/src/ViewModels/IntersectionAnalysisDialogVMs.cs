@@ -1,5 +1,4 @@
 using DipsAPI;
-using DipsData.Datasets;
 using DipsData.IntersectionData;
 using DipsProject.Validators;
 using FluentValidation.Results;

@@ -1,11 +1,8 @@
 using AppAPI;
 using CSharpFunctionalExtensions;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Colors;
-using LORRAVIA.CommonCode.WPF;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,7 +10,6 @@ using DipsData.IntersectionData;
 using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
-using LORRAVIA.CommonCode.Results;
 using Set = DipsData.FeatureAnalysis.Set;
 
 namespace DipsProject.ViewModels

@@ -1,5 +1,4 @@
 using AppAPI;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;

@@ -1,7 +1,6 @@
 using AppAPI;
 using System.Collections.Generic;
 using System.Linq;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;

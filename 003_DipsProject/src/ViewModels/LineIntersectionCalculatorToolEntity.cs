@@ -1,6 +1,4 @@
 using AppAPI;
-using CommonCode;
-using CommonCode_WPF;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -12,7 +10,6 @@ using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using ProtoBuf;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Dialogs;
 using LORRAVIA.CommonCode.Messages;
 using LORRAVIA.IconLibrary;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using DipsAPI;
 using DipsProject.DataDescriptors;
 using DipsProject.Validators;
 using Newtonsoft.Json;
-using Rocscience.DataSharing.Serialization;
 using LORRAVIA.CommonCode;
 
 namespace DipsProject.ViewModels;

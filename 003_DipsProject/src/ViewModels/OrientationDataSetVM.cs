@@ -1,5 +1,4 @@
 using System.Collections;
-using CommonCode;
 using DipsAPI;
 using DipsProject.DataDescriptors;
 using LORRAVIA.CommonCode;

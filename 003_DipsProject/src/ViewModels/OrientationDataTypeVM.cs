@@ -1,5 +1,4 @@
 using DipsAPI;
-using CommonCode;
 using System.Collections.Generic;
 
 namespace DipsProject.ViewModels

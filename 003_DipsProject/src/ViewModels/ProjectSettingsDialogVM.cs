@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using CommonCode;
 using DipsAPI;
 using LORRAVIA.CommonCode;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsComputeFlow.Data;

@@ -1,7 +1,5 @@
 using System.Collections.ObjectModel;
-using CommonCode;
 using DipsAPI;
-using DipsAPI.Protos;
 using DipsData;
 using DipsProject.Validators;
 using LORRAVIA.CommonCode.Validation;

@@ -1,5 +1,4 @@
 using AppAPI;
-using CommonCode;
 using DipsAPI;
 using EngineeringUnits;
 using FluentValidation;

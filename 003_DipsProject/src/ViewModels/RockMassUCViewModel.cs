@@ -11,7 +11,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Threading;
-using CommonCode.Messaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
@@ -25,7 +24,6 @@ using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;
 using LDViewport;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Messaging;
 using EntityManager = DipsProject.ViewModels.EntityViewModels.EntityManager;
 
 namespace DipsProject.ViewModels

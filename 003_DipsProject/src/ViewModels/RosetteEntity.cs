@@ -3,10 +3,8 @@ using DipsAPI;
 using DipsComputeFlow.Stereonet;
 using DipsComputeFlow.Data;
 using DipsData.FeatureAnalysis;
-using Dallatix.DataSharing;
 using LORRAVIA.CommonCode;
 using LORRAVIA.IconLibrary;
-using Typography;
 
 namespace DipsProject.ViewModels
 {

@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using DipsData.FeatureAnalysis;
-using DipsProject.ViewModels.Model;
 using System.Drawing;
 using ProtoBuf;
 using LORRAVIA.CommonCode;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Drawing;
-using CommonCode;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

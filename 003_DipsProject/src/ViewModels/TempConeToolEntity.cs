@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DipsAPI;
-using DipsData.Extensions;
 using DipsData.FeatureAnalysis;
 using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;

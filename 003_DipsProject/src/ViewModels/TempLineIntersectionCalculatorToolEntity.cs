@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DipsAPI;

@@ -10,7 +10,6 @@ using LORRAVIA.IconLibrary;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using CommonCode;
 using DipsAPI;
 using ProtoBuf;
 using AppAPI;

@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using CommunityToolkit.Mvvm.Messaging;
-using CommonCode;
 using ProtoBuf;
 using AppAPI;
 

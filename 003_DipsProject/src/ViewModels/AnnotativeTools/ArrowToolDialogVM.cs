@@ -1,6 +1,5 @@
 using System;
 using System.ComponentModel;
-using CommonCode.Validation;
 using DipsAPI;
 using DipsProject.Validators;
 using FluentValidation;

@@ -1,5 +1,4 @@
 using System.Drawing;
-using CommonCode.Validation;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 

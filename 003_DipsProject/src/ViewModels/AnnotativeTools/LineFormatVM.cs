@@ -1,5 +1,4 @@
 using System.Drawing;
-using CommonCode.Validation;
 using DipsAPI;
 using FluentValidation;
 using LORRAVIA.CommonCode.Validation;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using DipsAPI;
 using DipsProject.Validators;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.ViewModels.Validation;
 
 namespace DipsProject.ViewModels.AnnotativeTools
 {

@@ -1,4 +1,3 @@
-using LORRAVIA.CommonCode.ViewModels;
 using LORRAVIA.CommonCode;
 using System.ComponentModel;
 using System;

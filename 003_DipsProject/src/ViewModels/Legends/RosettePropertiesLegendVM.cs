@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
-using DipsComputeFlow.Analyzers;
 using DipsComputeFlow.Data;
 using DipsComputeFlow.Stereonet;
 using LORRAVIA.CommonCode;

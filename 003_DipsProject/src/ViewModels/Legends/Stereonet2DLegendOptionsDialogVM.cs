@@ -4,7 +4,6 @@ using DipsComputeFlow.Data;
 using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.ViewerViewModels.Stereonet2D;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Sets;
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;

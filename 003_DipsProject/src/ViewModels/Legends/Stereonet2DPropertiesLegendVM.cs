@@ -1,4 +1,3 @@
-using CommonCode;
 using DipsAPI;
 using DipsProject.DataManagers;
 using DipsProject.ViewModels.Legends;

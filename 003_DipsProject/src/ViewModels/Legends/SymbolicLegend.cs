@@ -2,7 +2,6 @@ using DipsComputeFlow.Data;
 using DipsProject.ViewModels.EntityViewModels;
 using DipsStereonet;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Sets;
 
 namespace DipsProject.ViewModels.Legends;
 

@@ -9,7 +9,6 @@ using Dallatix;
 using DipsAPI;
 using DipsComputeFlow.Data;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.IDataObject;
 using static DipsAPI.ModelData;
 using PoleWithExtraData = DipsComputeFlow.Data.PoleWithExtraData;
 

@@ -1,0 +1,9 @@
+namespace DipsProject.ViewModels;
+
+/// <summary>
+/// An item listed and renamed by its name, such as a saved template.
+/// </summary>
+public interface IHaveName
+{
+    string Name { get; set; }
+}

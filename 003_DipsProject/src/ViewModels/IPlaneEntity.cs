@@ -1,0 +1,11 @@
+using System;
+using DipsAPI;
+
+namespace DipsProject.ViewModels;
+
+/// <summary>
+/// A user plane shown in a view's user plane group.
+/// </summary>
+public interface IPlaneEntity : IGroupableVisibilityObject, IEntityInstance<PlaneEntityInfo>, IDisposable
+{
+}

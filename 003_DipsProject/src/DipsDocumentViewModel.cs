@@ -7,7 +7,6 @@ using DipsProject.ViewModels.Legends;
 using DipsReports;
 using DipsStereonet;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Charting.BulkData;
 using System.Collections.Generic;
 
 namespace DipsProject;

@@ -8,11 +8,9 @@ using DipsProject.ViewModels;
 using EngineeringUnits;
 using LORRAVIA.Charting;
 using LORRAVIA.CommonCode;
-using LORRAVIA.WPF.UILibrary;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using static DipsVM.OrientationDataSetVM.OrientationDataSetVM;
 using Units = EngineeringUnits.Units;
 using JointFrequencyAnalysisSettings = DipsAPI.JointFrequencyAnalysisSettings;
 namespace DipsProject
@@ -145,8 +143,8 @@ namespace DipsProject
                     // The interval is entered in its own length unit; converting it into the
                     // distance column's display unit keeps bin widths in the same scale as the
                     // plotted x values, e.g. a 1 ft interval on a metre column becomes 0.3048.
-                    var convertedInterval = new BaseUnit(settings.Value.Interval.DistanceInterval.Length, (Units.LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.SingleSci, eUnitType.LengthUnit, settings.Value.Interval.DistanceInterval.LengthUnit.DataFormat))).As(distanceChartDisplayOptions.EngineeringUnit);
-                    var convertedMoveIncrement = new BaseUnit(settings.Value.Interval.DistanceMoveIncrement.Length, (Units.LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.SingleSci, eUnitType.LengthUnit, settings.Value.Interval.DistanceMoveIncrement.LengthUnit.DataFormat))).As(distanceChartDisplayOptions.EngineeringUnit);
+                    var convertedInterval = new BaseUnit(settings.Value.Interval.DistanceInterval.Length, (Units.LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length, settings.Value.Interval.DistanceInterval.LengthUnit.DataFormat))).As(distanceChartDisplayOptions.EngineeringUnit);
+                    var convertedMoveIncrement = new BaseUnit(settings.Value.Interval.DistanceMoveIncrement.Length, (Units.LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length, settings.Value.Interval.DistanceMoveIncrement.LengthUnit.DataFormat))).As(distanceChartDisplayOptions.EngineeringUnit);
 
                     foreach (var pRef in settings.Value.Traverses)
                     {
@@ -156,9 +154,9 @@ namespace DipsProject
                         if (byTraverse.TryGetValue(engine.ProtoRef2TraverseCV[pRef].Value.Traverse, out var data))
                         {
                             // This local shadows the settings field, so the field must be reached
-                            // through this.settings inside the loop. Binning is by distance only
-                            // when the interval option is ByDistance; otherwise the flag is false.
-                            var settings = new DipsComputeFlow.Chart.JointFrequencyAnalysisSettings(this.settings.Value.Interval.IntervalOption == eIntervalOption.ByDistance, convertedInterval, convertedMoveIncrement, engine.ProtoRef2TraverseCV[pRef].Value.Traverse);
+                            // through this.settings inside the loop. The intervals are discrete only
+                            // when the interval option is Discrete; otherwise they move.
+                            var settings = new DipsComputeFlow.Chart.JointFrequencyAnalysisSettings(this.settings.Value.Interval.IntervalOption == eIntervalOption.Discrete, convertedInterval, convertedMoveIncrement, engine.ProtoRef2TraverseCV[pRef].Value.Traverse);
                             var results = DipsComputeFlow.Chart.ComputeJointingAnalysis.ComputeJointFrequencyAnalysisResults(data, settings).ToList();
                             var borehole = DipsData.JointingAnalysis.JointFrequencyAnalysis.ComputeJointFrequencyBorehole(data);
                             computationResults.Add((pRef.Value().Name, results, borehole));

@@ -1,5 +1,4 @@
 using AppAPI;
-using CommonCode;
 using CommunityToolkit.Mvvm.Messaging;
 using LORRAVIA.CommonCode;
 using LORRAVIA.Charting;

@@ -78,8 +78,8 @@ namespace DipsProject
 
         static private eChartType toChartType(eKinematicSensitivityChartType chartType) => chartType switch
         {
-            eKinematicSensitivityChartType.XY => eChartType.XY,
-            eKinematicSensitivityChartType.Polar => eChartType.Polar,
+            eKinematicSensitivityChartType.CartesianChart => eChartType.XY,
+            eKinematicSensitivityChartType.PolarChart => eChartType.Polar,
             _ => throw new System.NotImplementedException("Unknown chart type."),
         };
 

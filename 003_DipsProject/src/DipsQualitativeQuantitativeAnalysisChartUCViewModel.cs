@@ -64,11 +64,11 @@ namespace DipsProject
         {
             switch (chartType)
             {
-                case eQualitativeQuantitativeChartType.HISTOGRAM:
+                case eQualitativeQuantitativeChartType.Line:
                     return eChartType.XY;
-                case eQualitativeQuantitativeChartType.BAR:
+                case eQualitativeQuantitativeChartType.Bar:
                     return eChartType.XY;
-                case eQualitativeQuantitativeChartType.PIE:
+                case eQualitativeQuantitativeChartType.Pie:
                     return eChartType.Simple;
                 default:
                     throw new NotImplementedException("Unknown chart type.");
@@ -110,15 +110,15 @@ namespace DipsProject
 
         static SeriesType toSeriesType(eQualitativeQuantitativeChartType chartType)
         {
-            if (chartType == eQualitativeQuantitativeChartType.HISTOGRAM)
+            if (chartType == eQualitativeQuantitativeChartType.Line)
             {
                 return SeriesType.ScatterLine;
             }
-            else if (chartType == eQualitativeQuantitativeChartType.BAR)
+            else if (chartType == eQualitativeQuantitativeChartType.Bar)
             {
                 return SeriesType.SideBySideBar;
             }
-            else if (chartType == eQualitativeQuantitativeChartType.PIE)
+            else if (chartType == eQualitativeQuantitativeChartType.Pie)
             {
                 return SeriesType.Pie;
             }

@@ -5,12 +5,10 @@ using AppAPI;
 using CSharpFunctionalExtensions;
 using DataFormats = DipsProject.DataDescriptors.DataFormats;
 using RQDAnalysisSettings = DipsAPI.RQDAnalysisSettings;
-using DipsData.Common;
 using DipsData.JointingAnalysis;
 using DipsData.TraverseData;
 using DipsAPI;
 using LORRAVIA.Charting;
-using LORRAVIA.Common.Columns;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsComputeFlow.Chart;
 using DipsProject.DataDescriptors;
@@ -20,7 +18,6 @@ using EngineeringUnits;
 using EngineeringUnits.Units;
 using FluentValidation;
 using LORRAVIA.CommonCode;
-using LORRAVIA.Extensions;
 
 namespace DipsProject;
 
@@ -149,17 +146,17 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
                 // distance column's unit, so they can be compared directly with the distances.
                 var intervalLength = new BaseUnit(
                         settings.Value.Interval.DistanceInterval.Length,
-                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Metric, eUnitType.Length,
+                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length,
                             settings.Value.Interval.DistanceInterval.LengthUnit.DataFormat)))
                     .As(format.EngineeringUnit);
                 var intervalMoveIncrementLen = new BaseUnit(
                         settings.Value.Interval.DistanceMoveIncrement.Length,
-                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Metric, eUnitType.Length,
+                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length,
                             settings.Value.Interval.DistanceMoveIncrement.LengthUnit.DataFormat)))
                     .As(format.EngineeringUnit);
                 var intactRockLengthCutoff = new BaseUnit(
                         settings.Value.IntactCoreCutoffLength.Length,
-                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Metric, eUnitType.Length,
+                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length,
                             settings.Value.IntactCoreCutoffLength.LengthUnit.DataFormat)))
                     .As(format.EngineeringUnit);
 
@@ -171,7 +168,7 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
                             out List<double>? distances))
                     {
                         var rockQualityCfg = new DipsComputeFlow.Chart.RQDAnalysisSettings(
-                            settings.Value.Interval.IntervalOption == eIntervalOption.UseFullIntervals,
+                            settings.Value.Interval.IntervalOption == eIntervalOption.Discrete,
                             intervalLength,
                             intervalMoveIncrementLen,
                             intactRockLengthCutoff,

@@ -16,6 +16,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.IO;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using Vector2D = DipsStereonet.Vector2D;
 
 namespace DipsProject
 {

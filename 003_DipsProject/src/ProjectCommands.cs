@@ -21,7 +21,6 @@ using DipsProject.ImportCSV;
 using System.Collections.ObjectModel;
 using System.IO;
 using DipsProject.ImportRSLog;
-using DipsProject.ViewModels.RQDAnalysis;
 using DotNetThirdParty.RSLog;
 using System.Runtime.InteropServices;
 using ShapeMetriXDipsFileFormat;

@@ -11,12 +11,13 @@ using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;
 using DipsStereonet;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Charting.BulkData;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
 using System.IO;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using Vector2D = DipsStereonet.Vector2D;
 
 namespace DipsProject
 {

@@ -1,24 +1,14 @@
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Dialogs;
-using LORRAVIA.CommonCode.Drawing.ColorBrewer;
-using LORRAVIA.CommonCode.Operations.NewCommand;
-using LORRAVIA.CommonCode.PaneManager;
-using LORRAVIA.CommonCode.Primitives.ColorSchemes;
 using LORRAVIA.CommonCode.Themes;
 using LORRAVIA.IconLibrary;
 using CommunityToolkit.Mvvm.Input;
-using LORRAVIA.CommonCode.Messages;
 using CommunityToolkit.Mvvm.Messaging;
-using LORRAVIA.CommonCode.OperationManager;
 using AppAPI;
 using System.IO;
 using System.Windows.Input;
-using static DipsProject.NewCommandList;
 using DipsAPI;
 using DipsProject;
 using DipsProject.ViewModels;
-using DipsProject.Dialogs;
-using LORRAVIA.CommonCode.CloseWindow;
 using System.Linq;
 
 namespace DipsProject;

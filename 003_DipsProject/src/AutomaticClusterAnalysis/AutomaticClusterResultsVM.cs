@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using DipsProject.ViewModels;
 using DipsProject.Validators;
-using DipsProject.Legacy;
 
 namespace DipsProject.AutomaticClusterAnalysis
 {

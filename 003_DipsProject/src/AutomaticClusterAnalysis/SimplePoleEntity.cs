@@ -5,8 +5,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using LORRAVIA.CommonCode;
 using DipsData.BearingData;
-using static DipsAPI.StereonetView;
 using DipsProject.ViewModels;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 
 namespace DipsProject.AutomaticClusterAnalysis;

@@ -3,10 +3,8 @@ namespace DipsProject.Scripting
     using System.Linq;
     using System.Threading;
     using System.Threading.Tasks;
-    using APIv1;
     using AppAPI;
     using DipsAPI;
-    using DipsAPIExtensions;
     using DipsProject.Validators;
     using LORRAVIA.CommonCode;
 

@@ -5,7 +5,6 @@ using DipsAPI;
 using DipsProject.ViewModels.EntityViewModels;
 using FluentValidation.Results;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Commands.App;
 
 namespace DipsProject.Validators {
     public static class OrientationDataSetImportHelper {

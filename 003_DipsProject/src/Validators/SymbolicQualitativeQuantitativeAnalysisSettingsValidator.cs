@@ -1,6 +1,5 @@
 using FluentValidation;
 using DipsAPI;
-using CommonCode.Extensions.Validation;
 using DipsAPI.CoreTypes;
 
 namespace DipsProject.Validators

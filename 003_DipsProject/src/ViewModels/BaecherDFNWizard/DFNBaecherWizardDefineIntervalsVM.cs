@@ -12,8 +12,6 @@ using DevExpress.Xpf.CodeView.Extensions;
 using DipsComputeFlow.Data;
 using DipsData;
 using DipsProject.ViewModels.EntityViewModels;
-using Entities.EntityBase;
-using Entities.EntityBase.Undoable;
 using LORRAVIA.CommonCode;
 using Utils = LDViewport.Utils;
 using Rectangle = LDViewport.Rectangle;

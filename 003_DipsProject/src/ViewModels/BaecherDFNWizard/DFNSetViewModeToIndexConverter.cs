@@ -1,6 +1,6 @@
 using System;
 using System.Windows.Data;
-using static DipsProject.DFNSetVm;
+using static DipsProject.ViewModels.BaecherDFNWizard.DFNSetVm;
 
 /*
     Converts between the selected view mode of a DFN set and an index on the Tab Control to set the current focus.

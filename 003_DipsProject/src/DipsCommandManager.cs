@@ -26,7 +26,7 @@ namespace DipsProject
 
             // bool corresponds to whether undo button should be enabled
             DynamicValue<bool> canUndo = Project
-                .MapWithSubChange<IUndoRedoManager>(
+                .MapWithSubChange<Project, IUndoRedoManager>(
                     (Project p, Action a) => { if (p != null) p.UndoRedoManager.ActionTaken += a; },
                     (Project p, Action a) => { if (p != null) p.UndoRedoManager.ActionTaken -= a; },
                     (Project p) => p?.UndoRedoManager)

@@ -129,7 +129,7 @@ namespace DipsProject
                     // Any extension other than the current one counts as an older format,
                     // including .dips6, .dips7 and .dips8. The comparison ignores case, so
                     // ".DIPS9" is still treated as current.
-                    if (!string.Equals(Path.GetExtension(p.FilePath), $".{DipsFile.Header.fileExtension}", StringComparison.OrdinalIgnoreCase))
+                    if (!string.Equals(Path.GetExtension(p.FilePath), $".{DipsFile.Header.fileType}", StringComparison.OrdinalIgnoreCase))
                     {
                         dialogLauncher.ShowErrorMessageBox(
                             "Format Change Required",
@@ -158,7 +158,7 @@ namespace DipsProject
             Project? p = avr?.ActiveDocumentView?.Project as Project;            
             // If the dialog is cancelled, nothing changes, and FileSavedVersion is only updated
             // when a file name was chosen.
-            if (p is not null && dialogLauncher.ShowSaveFileDialog(p.Title, $"Dips File|*.{DipsFile.Header.fileExtension}", out string fileName))
+            if (p is not null && dialogLauncher.ShowSaveFileDialog(p.Title, $"Dips File|*.{DipsFile.Header.fileType}", out string fileName))
             {
                 p.FileSavedVersion = DipsFile.Header.fileVersion.ToString();
                 WeakReferenceMessenger.Default.Send<SaveFileMessage>(new SaveFileMessage(fileName));
@@ -169,7 +169,7 @@ namespace DipsProject
         private void OpenFile()
         {
             // Multi-select is on, and each chosen file is opened by its own message.
-            if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileExtension}", true))
+            if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileType}", true))
             {
                 foreach (string fileName in fileNames)
                     WeakReferenceMessenger.Default.Send<OpenFileMessage>(new OpenFileMessage(fileName));
@@ -220,7 +220,7 @@ namespace DipsProject
 
 				avr.OperationManager?.SetIdleState();
 			};
-			dialogLauncher.ShowDialog(dialogVM, resizeToContent: true);
+			dialogLauncher.ShowDialog(dialogVM, true);
 		}
 
 		[RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -279,7 +279,7 @@ namespace DipsProject
 		{
 			string examplesFolder = GetExamplesFolderFromRegistry();
 			
-			if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileExtension}", true, examplesFolder))
+			if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileType}", true, examplesFolder))
 			{
 				foreach (string fileName in fileNames)
 					WeakReferenceMessenger.Default.Send<OpenFileMessage>(new OpenFileMessage(fileName));
@@ -291,7 +291,7 @@ namespace DipsProject
 		{
 			string tutorialsFolder = GetTutorialsFolderFromRegistry();
 			
-			if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileExtension}", true, tutorialsFolder))
+			if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileType}", true, tutorialsFolder))
 			{
 				foreach (string fileName in fileNames)
 					WeakReferenceMessenger.Default.Send<OpenFileMessage>(new OpenFileMessage(fileName));
@@ -335,7 +335,7 @@ namespace DipsProject
 			if (string.IsNullOrWhiteSpace(initialDirectory))
 				return;
 
-			if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileExtension}", true, initialDirectory))
+			if (this.dialogLauncher.ShowOpenFileDialog(out IList<string> fileNames, $"All dips files|*.dips6;*.dips7;*.dips8;*.{DipsFile.Header.fileType}", true, initialDirectory))
 			{
 				foreach (string fileName in fileNames)
 					WeakReferenceMessenger.Default.Send(new OpenFileMessage(fileName));
@@ -421,7 +421,7 @@ namespace DipsProject
 				if (lra != null)
 				{
 					DipsResults? dataToExport = null;
-					lra.SetupLongAction("Exporting results...", false);
+					lra.SetupLongAction("Exporting results...", false, false);
 					// Exceptions thrown inside the long action may not reach the catch below,
 					// depending on how DoLongAction runs the delegate.
 					lra.DoLongAction((sender, args) =>

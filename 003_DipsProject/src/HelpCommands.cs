@@ -72,7 +72,7 @@ public sealed partial class HelpCommands : CommandList
 
         // The dialog is modal and not fire-and-forget, so this call shows the window and does not
         // return on a fire-and-forget basis.
-        dialogLauncher.ShowDialog(vm, modal: true, fireAndForget: false);
+        dialogLauncher.ShowDialog(vm, waitForClose: true);
     }
 
     [RelayCommand]
@@ -82,7 +82,7 @@ public sealed partial class HelpCommands : CommandList
         var clipboard = WeakReferenceMessenger.Default.Send(new ClipboardRequestMessage()).Response;
         
         var vm = new AboutWindowViewModel(GetApplicationInfo(systemInformation), clipboard, dialogLauncher: dialogLauncher);
-        dialogLauncher.ShowDialog(vm, modal: true, fireAndForget: false);
+        dialogLauncher.ShowDialog(vm, waitForClose: true);
     }
 
     /// <summary>

@@ -1279,7 +1279,7 @@ namespace DipsProject
             };
             // The wizard is non-modal, so this method returns at once and the DFN is added only in
             // the Closing handler.
-            dialogLauncher.ShowDialog(dialogVM, isModal: false);
+            dialogLauncher.ShowDialog(dialogVM, waitForClose: false);
         }
 
         private void OpenEditDfnWizard(DFNRealizationTemplateEntity entity)
@@ -1329,7 +1329,7 @@ namespace DipsProject
                 entity.ApplyIsVisibleWithoutRecordingUndo(previousVisibility);
                 avr?.OperationManager?.SetIdleState();
             };
-            dialogLauncher.ShowDialog(dialogVM, isModal: false);
+            dialogLauncher.ShowDialog(dialogVM, waitForClose: false);
         }
 
         private bool CanUpdateDfns()

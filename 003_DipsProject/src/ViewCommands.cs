@@ -10,6 +10,7 @@ using DipsAPI;
 using DipsProject;
 using DipsProject.ViewModels;
 using System.Linq;
+using CommandManager = LORRAVIA.CommonCode.CommandManager;
 
 namespace DipsProject;
 

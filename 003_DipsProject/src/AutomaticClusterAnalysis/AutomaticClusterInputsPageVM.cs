@@ -109,7 +109,7 @@ namespace DipsProject.AutomaticClusterAnalysis
             var validationResult = InputsViewModel.RunValidateModel();
             if (!validationResult.IsValid)
             {
-                _ = _dialogLauncher.ShowErrorMessageBox("Validation Error", validationResult.ToString());
+                _dialogLauncher.ShowErrorMessageBox("Validation Error", validationResult.ToString());
                 e.Cancel = true;
                 return;
             }
@@ -125,7 +125,7 @@ namespace DipsProject.AutomaticClusterAnalysis
                 string message = (InputsViewModel.SelectedFilterOption?.IsUnfiltered ?? false)
                     ? "No poles available for automatic cluster analysis."
                     : $"No poles available after applying filter '{InputsViewModel.SelectedFilterOption?.DisplayName}' for automatic cluster analysis.";
-                _ = _dialogLauncher.ShowErrorMessageBox("No Data", message);
+                _dialogLauncher.ShowErrorMessageBox("No Data", message);
                 e.Cancel = true;
                 return;
             }
@@ -162,7 +162,7 @@ namespace DipsProject.AutomaticClusterAnalysis
                 // than attempted.
                 if (candidate.Count == 0)
                 {
-                    _ = _dialogLauncher.ShowErrorMessageBox("No Data", "No poles available after excluding incomplete rows for automatic cluster analysis.");
+                    _dialogLauncher.ShowErrorMessageBox("No Data", "No poles available after excluding incomplete rows for automatic cluster analysis.");
                     e.Cancel = true;
                     return;
                 }

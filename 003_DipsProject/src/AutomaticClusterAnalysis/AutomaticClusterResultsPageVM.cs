@@ -11,6 +11,8 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using SetStatistics = DipsData.FeatureAnalysis.SetStatistics;
+using Cone = DipsData.FeatureAnalysis.Cone;
 
 namespace DipsProject.AutomaticClusterAnalysis
 {
@@ -89,10 +91,10 @@ namespace DipsProject.AutomaticClusterAnalysis
             StereonetViewModel = new AutomaticClusterStereonetVM(displayOptions, reportingConventionDV, defaultClusterColors);
 
             ResultsViewModel = new AutomaticClusterResultsVM(
-                refreshVisualization: () => RefreshVisualization(),
-                setLegendVisibility: isVisible => HandleLegendVisibilityChanged(isVisible),
-                setConfidenceConeVisibility: isVisible => HandleConfidenceConeVisibilityChanged(isVisible),
-                setMeanSetVisibility: isVisible => HandleMeanSetVisibilityChanged(isVisible),
+                onVisualizationRefresh: () => RefreshVisualization(),
+                onLegendVisibilityChanged: isVisible => HandleLegendVisibilityChanged(isVisible),
+                onConfidenceConeVisibilityChanged: isVisible => HandleConfidenceConeVisibilityChanged(isVisible),
+                onMeanSetVisibilityChanged: isVisible => HandleMeanSetVisibilityChanged(isVisible),
                 stereonetVM: StereonetViewModel,
                 colorsDefaultsProvider: colorsDefaultsProvider);
 
@@ -379,7 +381,7 @@ namespace DipsProject.AutomaticClusterAnalysis
                         var clusterColor = StereonetViewModel.GetClusterColor(clusterID);
                         
                         // Create Pole model and convert to ColoredPole for visualization
-                        var meanPole = new Pole(meanPolePlane, radius: 1, peakStrength: 1);
+                        var meanPole = new Pole(meanPolePlane, 1, 1, Maybe<Vector3D>.None, Maybe<double>.None);
                         var coloredMeanPole = new ColoredPole(meanPole, clusterColor, clusterID);
                         meanSetPoles.Add(coloredMeanPole);
                     }

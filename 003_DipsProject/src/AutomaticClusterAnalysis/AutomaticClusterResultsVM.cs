@@ -82,7 +82,7 @@ namespace DipsProject.AutomaticClusterAnalysis
         /// Resolved once through the messenger at construction; a reply must already be registered
         /// by then.
         /// </summary>
-        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
         #endregion
 

@@ -17,6 +17,7 @@ using LORRAVIA.CommonCode_WPF.View;
 using DipsProject.Validators;
 using LDViewport;
 using DipsProject.ViewModels.EntityViewModels;
+using DipDipDirection = DipsData.BearingData.DipDipDirection;
 
 namespace DipsProject.ViewModels.BaecherDFNWizard;
 

@@ -22,6 +22,8 @@ using DipsProject.Validators;
 using DipsAPI.DipsModel;
 using LDViewport;
 using EngineeringUnits.Units;
+using SetStatistics = DipsData.FeatureAnalysis.SetStatistics;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsProject.ViewModels.BaecherDFNWizard;
 

@@ -283,7 +283,7 @@ namespace DipsProject.ViewModels.BaecherDFNWizard
             // At least one set must always remain.
             if (DFNSetVMs.Count == 1)
             {
-                _ = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response.ShowErrorMessageBox("Error", "Cannot remove the last set.");
+                WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response.ShowErrorMessageBox("Error", "Cannot remove the last set.");
                 return;
             }
             DFNSetVm toRemove = SelectedDfnSetVmInternal;

@@ -260,7 +260,7 @@ namespace DipsProject
 					// Rewind to the beginning so the receiver reads the image from its first byte,
 					// not from the end left by the write.
 					memoryStream.Seek(0, SeekOrigin.Begin);
-					WeakReferenceMessenger.Default.Send(new ExportImageToFileMessage(fileStream: memoryStream, filename: filename));
+					WeakReferenceMessenger.Default.Send(new ExportImageToFileMessage(stream: memoryStream, filePath: filename));
 				}
 			}
 			catch (Exception ex)

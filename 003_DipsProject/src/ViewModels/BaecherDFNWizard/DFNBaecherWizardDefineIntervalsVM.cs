@@ -44,7 +44,7 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
     // - boreholes that contain only one depth distance value that is non-N/A for all poles
     public static bool IsBoreholeInvalidForP10Intervals(DFNScanlineVM scanline)
     {
-        var validPoles = scanline.Poles.Where(p => p.Distance != null).ToList();
+        var validPoles = scanline.Poles.Where(p => p.Distance.HasValue).ToList();
 
         // Invalid if fewer than 2 valid poles
         if (validPoles.Count <= 1)
@@ -368,7 +368,7 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
 
             _myUndoRedo.Command(
                 "Change estimating scanline zone",
-                execution: () =>
+                do_: () =>
                 {
                     SetProperty(ref SelectedEstimatingScanlineZoneIndexInternal, value);
                     _updateEstimatedP32();
@@ -390,7 +390,7 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
 
             _myUndoRedo.Command(
                 "Change selected estimating scanline",
-                execution: () =>
+                do_: () =>
                 {
                     SetProperty(ref SelectedEstimatingScanlineIndexInternal, value);
                     _updateSelectedScanlineZones();
@@ -588,7 +588,7 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
             var previousSelectedP32DefinedBy = SelectedP32DefinedByInternal;
 
             _myUndoRedo.Command("Change selected P32 defined by",
-                execution: () =>
+                do_: () =>
                 {
                     SetProperty(ref SelectedP32DefinedByInternal, value);
                     OnPropertyChanged(nameof(ShowTraverseCombo));
@@ -672,7 +672,7 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
             var previousSelectedScanlineRow = SelectedScanlineInternal;
             _myUndoRedo.Command(
                 "Select scanline row",
-                execution: () =>
+                do_: () =>
                 {
                     SetProperty(ref SelectedScanlineInternal, value);
                     RemoveIntervalCommand.NotifyCanExecuteChanged();
@@ -919,7 +919,7 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
             int h = _viewport.Height;
 
             var poles = currentScanlineRow.Poles
-                .Where(p => p.Distance != null)
+                .Where(p => p.Distance.HasValue)
                 .OrderBy(p => p.Distance.Value).ToList();
             
             var poleDepths = poles.Select(p => p.Distance!.Value).ToList();
@@ -974,7 +974,7 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
                 Width = w - plotMarginWidth * 2,
                 Height = h - plotMarginHeight * 2,
             };
-            drawer.DrawRect(new Vector2(plotBounds.X, plotBounds.Y), new Vector2(plotBounds.X + plotBounds.Width, plotBounds.Y + plotBounds.Height), DrawMode.Line, themeBorder);
+            drawer.DrawRect(new Vector2(plotBounds.X, plotBounds.Y), new Vector2(plotBounds.X + plotBounds.Width, plotBounds.Y + plotBounds.Height), DrawMode.Outline, themeBorder);
 
             // Left and top axis lines
             drawer.DrawLine2D(new Vector2(plotBounds.X, plotBounds.Y), new Vector2(plotBounds.X, plotBounds.Y) + Vector2.Down * plotBounds.Height, themeBorder);
@@ -1355,8 +1355,8 @@ public class DFNBaecherWizardDefineIntervalsVM : DialogViewModelBase, IOkCancelD
                 Height = rectSize * 2,
             };
             
-            drawer.DrawRect(rect.X, rect.Y, rect.Width, rect.Height, color, DrawMode.Fill);
-            drawer.DrawRect(rect.X, rect.Y, rect.Width, rect.Height, Color.Black, DrawMode.Line); // Just line to dim it slightly
+            drawer.DrawRect(rect.X, rect.Y, rect.Width, rect.Height, color, DrawMode.Filled);
+            drawer.DrawRect(rect.X, rect.Y, rect.Width, rect.Height, Color.Black, DrawMode.Outline); // Just line to dim it slightly
             return rect;
         }
     }

@@ -212,7 +212,7 @@ public class DFNSetVm : ObservableObject
     {
         switch (SelectedDataSourceInternal)
         {
-            case DipsAPI.BaecherOptionsFilterMethod.FractureSet:
+            case DipsAPI.BaecherOptionsFilterMethod.ExistingSets:
                 if (SelectedDataSourceSetIndexInternal >= 0 &&
                     SelectedDataSourceSetIndexInternal < AvailableFractureSets.Count)
                 {
@@ -225,7 +225,7 @@ public class DFNSetVm : ObservableObject
                     return AvailableFractureSets[SelectedDataSourceSetIndexInternal];
                 }
                 return "";
-            case DipsAPI.BaecherOptionsFilterMethod.FractureFilter:
+            case DipsAPI.BaecherOptionsFilterMethod.Filter:
                 if (SelectedDataSourceFilterIndexInternal >= 0 &&
                     SelectedDataSourceFilterIndexInternal < AvailableFractureFilters.Count)
                 {

@@ -27,12 +27,12 @@ namespace DipsProject.ViewModels.BaecherDFNWizard
 
             // Initial values are given in meters; every component also gets a greater-than-zero
             // check on top of the usual length validation.
-            X = new LengthValueVM(propertyName: "X", initialValue: new(xMeters, LengthUnit.Meter), dipsLengthUnit: dipsLengthUnit,
-                additionalValidator: LengthGreaterThanZeroValidator.Instance);
-            Y = new LengthValueVM(propertyName: "Y", initialValue: new(yMeters, LengthUnit.Meter), dipsLengthUnit: dipsLengthUnit,
-                additionalValidator: LengthGreaterThanZeroValidator.Instance);
-            Z = new LengthValueVM(propertyName: "Z", initialValue: new(zMeters, LengthUnit.Meter), dipsLengthUnit: dipsLengthUnit,
-                additionalValidator: LengthGreaterThanZeroValidator.Instance);
+            X = new LengthValueVM(label: "X", length: new(xMeters, LengthUnit.Meter), dipsLengthUnit: dipsLengthUnit,
+                validator: LengthGreaterThanZeroValidator.Instance);
+            Y = new LengthValueVM(label: "Y", length: new(yMeters, LengthUnit.Meter), dipsLengthUnit: dipsLengthUnit,
+                validator: LengthGreaterThanZeroValidator.Instance);
+            Z = new LengthValueVM(label: "Z", length: new(zMeters, LengthUnit.Meter), dipsLengthUnit: dipsLengthUnit,
+                validator: LengthGreaterThanZeroValidator.Instance);
 
             // The handler is static and receives the recipient as r, so the lambda captures
             // nothing and the weak registration does not keep this object alive.

@@ -189,7 +189,7 @@ public partial class ExportDfnGeometryDialogVM : DialogViewModelBase, IOkCancelD
 		{
 			addedFilesSuccessfully = true;
 		}
-		else if (geometryExtension == GeometryExtension.INVALID)
+		else if (geometryExtension == GeometryExtension.Error)
 		{
 			dialogLauncher.ShowErrorMessageBox(DefaultTitle, "Invalid export format");
 			return false;

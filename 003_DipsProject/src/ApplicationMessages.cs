@@ -1,4 +1,3 @@
-using DipsAPI.Legacy.Interfaces;
 using System.Windows;
 
 namespace DipsProject

@@ -1,5 +1,4 @@
 using System;
-using CommonCode;
 using DipsAPI;
 
 namespace DipsProject

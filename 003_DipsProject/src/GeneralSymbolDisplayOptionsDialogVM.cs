@@ -9,7 +9,6 @@ using DipsProject.Validators;
 using System.Reflection.Emit;
 using FluentValidation;
 using FluentValidation.Results;
-using CommonCode;
 using Microsoft.Win32;
 
 namespace DipsProject

@@ -1,7 +1,6 @@
 namespace DipsProject;
 
 using DipsAPI;
-using CommonCode;
 
 /// <summary>
 /// Pairs each hemisphere option with the text shown in the UI; the two static instances below are

@@ -1,5 +1,4 @@
 using AppAPI;
-using CommonCode.DataSharing;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsAPI.CoreTypes;

@@ -1,4 +1,3 @@
-using CommonCode;
 using DipsAPI;
 
 namespace DipsProject

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using DipsProject.Validators;
 using System.Drawing;
-using CommonCode;
 using DipsProject.ViewModels.AnnotativeTools;
 using FluentValidation.Results;
 using LORRAVIA.CommonCode;

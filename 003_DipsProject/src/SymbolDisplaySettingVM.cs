@@ -1,7 +1,6 @@
 namespace DipsProject;
 
 using DipsAPI;
-using CommonCode;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Validation;
 

@@ -1,5 +1,4 @@
 using DipsAPI;
-using CommonCode;
 
 namespace DipsProject;
 

@@ -1,7 +1,6 @@
 namespace DipsProject;
 
 using DipsAPI;
-using CommonCode;
 
 /// <summary>
 /// Wraps each trend label mode with a display name; the constructor is protected, so outside code

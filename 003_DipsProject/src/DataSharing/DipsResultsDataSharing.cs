@@ -11,7 +11,8 @@ using DipsData.StatisticalAnalysis;
 using DipsData.TraverseData;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
-using Rocscience.DataSharing;
+using LORRAVIA.DataSharing;
+using SetStatistics = DipsAPI.SetStatistics;
 using LORRAVIA.CommonCode;
 
 namespace DipsProject.DataSharing

@@ -11,6 +11,7 @@ using DipsData.PoleData;
 using DipsProject.ViewModels.EntityViewModels;
 using CoreTypes = DipsAPI.CoreTypes;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using SetStatisticsSettings = DipsAPI.SetStatisticsSettings;
 
 namespace DipsProject;
 
@@ -184,7 +185,7 @@ public static class ClusterSetFactory
         var quantityData = allPoles.Select(pole => pole.GetQuantity(settings.IsWeighted)).ToList();
 
         // Converts the percent setting to a fraction, so 25 becomes 0.25.
-        double? minimumMembershipDegree = settings.MinimumMembershipDegreePercent / 100.0;
+        double minimumMembershipDegree = settings.MinimumMembershipDegreePercent / 100.0;
 
         ModelResults? bestResults = null;
         var bestScore = double.MaxValue;

@@ -4,11 +4,12 @@ using DipsAPI;
 using DipsAPI.CoreTypes;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
-using DipsData.StatisticsData;
 using DipsProject.ViewModels;
 using LORRAVIA.CommonCode;
 using System.Data;
 using System.Dynamic;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using Plane = DipsAPI.Plane;
 
 namespace DipsProject
 {

@@ -7,7 +7,7 @@ using DipsProject.ViewModels.AnnotativeTools;
 using FluentValidation.Results;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Validation;
-using LORRAVIA.CommonCode.ViewModels;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace DipsProject
 {

@@ -13,6 +13,7 @@ using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.DataSharing;
 using SetStatistics = DipsAPI.SetStatistics;
+using JointSpacingAnalysisSettings = DipsComputeFlow.Chart.JointSpacingAnalysisSettings;
 using LORRAVIA.CommonCode;
 
 namespace DipsProject.DataSharing

@@ -1,9 +1,7 @@
 using System.Linq;
 using DipsAPI;
-using CommonCode;
 using LORRAVIA.CommonCode;
 using AppAPI;
-using static CommonCode.ObservableViewModelBase;
 
 namespace DipsProject
 {

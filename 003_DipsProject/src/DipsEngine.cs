@@ -1,3 +1,4 @@
+using AppAPI;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsAPI.CoreTypes;
@@ -9,10 +10,10 @@ using DipsData.PoleData;
 using DipsData.TraverseData;
 using DipsProject.DataDescriptors;
 using DipsProject.ViewModels;
+using DipsProject.ViewModels.EntityViewModels;
 using EngineeringUnits;
 using EngineeringUnits.Units;
 using LORRAVIA.CommonCode;
-using Point3D = DipsAPI.CoreTypes.Point3D;
 using SurveyData = DipsData.TraverseData.SurveyData;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
@@ -33,15 +34,15 @@ namespace DipsProject
         {
             return d switch
             {
-                eDataType.eText => DataFormats.TextFormat,
-                eDataType.eAngle => DataFormats.AngleDegree,
-                eDataType.eArea => DataFormats.AreaSquareMeter,
-                eDataType.eForce => DataFormats.ForceKilonewton,
-                eDataType.eLength => DataFormats.LengthMeter,
-                eDataType.ePressure => DataFormats.PressureKilopascal,
-                eDataType.ePercent => DataFormats.Percent,
-                eDataType.eUnitless => DataFormats.UnitlessFormat,
-                eDataType.eVolume => DataFormats.VolumeCubicMeter,
+                eDataType.Text => DataFormats.TextFormat,
+                eDataType.Angle => DataFormats.AngleDegree,
+                eDataType.Area => DataFormats.AreaSquareMeter,
+                eDataType.Force => DataFormats.ForceKilonewton,
+                eDataType.Length => DataFormats.LengthMeter,
+                eDataType.Pressure => DataFormats.PressureKilopascal,
+                eDataType.Ratio => DataFormats.Percent,
+                eDataType.UnitlessNumeric => DataFormats.UnitlessFormat,
+                eDataType.Volume => DataFormats.VolumeCubicMeter,
                 _ => throw new InvalidOperationException("inavlid dataType"),
             };
         }
@@ -453,7 +454,7 @@ namespace DipsProject
                 // Unlike the oriented-core survey branch, this reads LocalPosition through the
                 // Maybe helper and takes .Value, so a null position throws here instead of
                 // producing a default origin.
-                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.eMinimumCurvature ? SurveyData.eDesurveyOption.eMinimumCurvature : SurveyData.eDesurveyOption.eTangential, createVector3DIfNotNull(dataSet.LocalPosition, dataSet.TraverseXYZUnit).Value,
+                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.LinearAtMidPoints ? SurveyData.eDesurveyOption.LINEAR_MIDPOINTS : SurveyData.eDesurveyOption.LINEAR_ENDPOINTS, createVector3DIfNotNull(dataSet.LocalPosition, dataSet.TraverseXYZUnit).Value,
                     dataSet.SurveyList.Select(data => new SurveyData.SurveyDataPoint(new Linear(new TrendPlunge(data.Orientation.Trend.AngleRadians, data.Orientation.Plunge.AngleRadians).ApplyDeclination(declination)), RequiredLength(data.Distance, dataSet.SurveyDistanceUnit))).ToList());
                 BoreholeTeleviewerTraverse boreholeTeleviewerTraverse = new(surveyData);
                 TeleviewerTraverseData traverseData = new TeleviewerTraverseData(dataSet.Name, boreholeTeleviewerTraverse, declination);
@@ -470,7 +471,7 @@ namespace DipsProject
             }
             else if (dataSet.OrientationDataType == eOrientationDataType.eSurveyOrientedCore)
             {
-                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.eMinimumCurvature ? SurveyData.eDesurveyOption.eMinimumCurvature : SurveyData.eDesurveyOption.eTangential, GetVector3D(dataSet.LocalPosition, dataSet.TraverseXYZUnit),
+                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.LinearAtMidPoints ? SurveyData.eDesurveyOption.LINEAR_MIDPOINTS : SurveyData.eDesurveyOption.LINEAR_ENDPOINTS, GetVector3D(dataSet.LocalPosition, dataSet.TraverseXYZUnit),
                     dataSet.SurveyList.Select(data => new SurveyData.SurveyDataPoint(new Linear(new TrendPlunge(data.Orientation.Trend.AngleRadians, data.Orientation.Plunge.AngleRadians).ApplyDeclination(declination)), RequiredLength(data.Distance, dataSet.SurveyDistanceUnit))).ToList());
                 BoreholeOrientedCoreTraverse boreholeOrientedCoreTraverse = new(surveyData, dataSet.Orient1.AngleRadians);
                 OrientedCoreTraverseData data = new(dataSet.Name, boreholeOrientedCoreTraverse);

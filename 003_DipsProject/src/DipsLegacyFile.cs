@@ -1,6 +1,4 @@
 using AppAPI;
-using CommonCode;
-using CommonCode.CoreTypes;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsAPI.CoreTypes;
@@ -463,7 +461,7 @@ namespace DipsProject
             if (columnName == "Set")
                 return ColumnDataDescriptors.Set;
 
-            return new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Numeric : eDataType.String);
+            return new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Double : eDataType.String);
         }
 
         /// <summary>
@@ -735,7 +733,7 @@ namespace DipsProject
 
                     discTraverse.DiscontinuityExtraColumns.CustomColumns.Add(new FullDataFormat()
                     {
-                        Descriptor = new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Numeric : eDataType.String),
+                        Descriptor = new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Double : eDataType.String),
                         Format = new DataFormatter()
                     });
                 }

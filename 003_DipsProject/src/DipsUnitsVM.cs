@@ -42,12 +42,12 @@ namespace DipsProject
 
         public bool IsMetric
         {
-            // Only mm_kN_D counts as metric; any other value of the shared state reads as
+            // Only Metric counts as metric; any other value of the shared state reads as
             // imperial.
-            get => reportingUnitConvention.Value == eUnitSystem.mm_kN_D;
+            get => reportingUnitConvention.Value == eUnitSystem.Metric;
             // Writes go through the shared state rather than a field, so the change reaches every
             // holder of that state and comes back here through ValueChanged.
-            set => reportingUnitConvention.SetState(value ? eUnitSystem.mm_kN_D : eUnitSystem.Ft_ton_D).Do();
+            set => reportingUnitConvention.SetState(value ? eUnitSystem.Metric : eUnitSystem.Imperial).Do();
         }
 
         public DipsUnitsVM(SettableState<eUnitSystem> reportingUnitConvention)

@@ -1,5 +1,6 @@
 using AppAPI;
 using DipsAPI;
+using DipsModel = DipsAPI.DipsModel;
 using System.Collections.Generic;
 
 namespace DipsProject

@@ -1,9 +1,8 @@
 using AppAPI;
-using CommonCode.DataDescriptors;
-using CommonCode.IO.FileFormats;
 using DipsAPI;
+using ProjectSummary = DipsAPI.ProjectSummary;
 using DipsAPI.CoreTypes;
-using DipsProject.DataDescriptors.DataFormats;
+using static DipsProject.DataDescriptors.DataFormats;
 using DipsProject.ViewModels;
 using ProtoBuf;
 using LORRAVIA.CommonCode;

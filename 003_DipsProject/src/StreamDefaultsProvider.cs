@@ -27,8 +27,8 @@ namespace DipsProject
         /// Each call returns a new provider that reads its file once when built, so two providers
         /// for the same file keep separate caches.
         /// </summary>
-        public IStreamDefaultsProvider<T> Create<T>(string filename, Func<T> programDefaultsGetter, Action<Stream, T> serializer, Func<Stream, T> deserializer) => 
-            new StreamDefaultsProvider<T>(directory, filename, programDefaultsGetter, serializer, deserializer);
+        public IStreamDefaultsProvider<T> Create<T>(string fileName, Func<T> defaultGenerator, Action<Stream, T> serializer, Func<Stream, T> deserializer) => 
+            new StreamDefaultsProvider<T>(directory, fileName, defaultGenerator, serializer, deserializer);
 
         private class StreamDefaultsProvider<T> : IStreamDefaultsProvider<T>
         {

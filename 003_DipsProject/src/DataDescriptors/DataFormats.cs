@@ -34,7 +34,7 @@ public static class DataFormats
 
     // Unitless Format
     public static readonly INumericUnitHavingFormatterModel UnitlessFormat
-        = new NumericUnitDataFormatter(DataTypes.UnitlessNumericDataTypeModel, new DataFormatter(""), EngineeringUnits.Units.Unitless.unitless);
+        = new NumericUnitDataFormatter(DataTypes.UnitlessNumericDataTypeModel, new DataFormatter(""), Unitless.unitless);
 
     public static IEnumerable<INumericUnitHavingFormatterModel> UnitlessFormats
     {

@@ -15,7 +15,7 @@ using LORRAVIA.CommonCode;
 
 namespace DipsProject.ImportCSV;
 
-public abstract class CSVImportBase : ObservableObject
+public abstract partial class CSVImportBase : ObservableObject
 {
     [ObservableProperty] private string sourceFileString;
 
@@ -591,7 +591,7 @@ public abstract class CSVImportBase : ObservableObject
                         }
                         else
                         {
-                            AddCustomColumn(columns, cell, eDataType.Unknown, columnNumber: i + 1);
+                            AddCustomColumn(columns, cell, eDataType.Text, columnNumber: i + 1);
                         }
                     }
                 }
@@ -624,10 +624,10 @@ public abstract class CSVImportBase : ObservableObject
                 }
             }
         }
-        // Unit strings that match no known data format give Unknown with an empty format.
-        return (eDataType.Unknown, ""); // fallback: No match
+        // Unit strings that match no known data format give Text with an empty format.
+        return (eDataType.Text, ""); // fallback: No match
     }
-    private void AddCustomColumn(IList<CSVColumnSetupVM> columns, string colName, eDataType dataType = eDataType.Unknown, string unit = "", int? columnNumber = null)
+    private void AddCustomColumn(IList<CSVColumnSetupVM> columns, string colName, eDataType dataType = eDataType.Text, string unit = "", int? columnNumber = null)
     {
         // With no column number given, the next column after the highest assigned one is used,
         // e.g. max 4 gives 5. An empty list starts at 1.
@@ -719,7 +719,7 @@ public abstract class CSVImportBase : ObservableObject
                 }
 
                 // Numeric validation
-                if (column.dataType != eDataType.Unknown &&
+                if (column.dataType != eDataType.Text &&
                     value is string str &&
                     !double.TryParse(str, out _))
                 {

@@ -1,16 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection.Metadata;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using DipsProject;
 using DipsProject.DataDescriptors;
-using DipsProject.DataDescriptors.DistanceFormatter;
-using DipsProject.DataDescriptors.ElevationFormatter;
-using DipsProject.DataDescriptors.OrientationDataTypeDescriptor;
-using DipsProject.DataDescriptors.PersistenceFormatter;
-using DipsProject.DataDescriptors.XYZFormatter;
 using DipsProject.ViewModels;
 
 namespace DipsProject.ImportCSV;
@@ -127,7 +121,7 @@ public static class ImportCSVDataProcessor
             );
 
             // With no option selected the set defaults to Desurvey.
-            traverseDataSet.DeSurveyOption = surveyVM.selectedDesurveyOption?.enumValue ?? eDeSurveryOption.Desurvey;
+            traverseDataSet.DeSurveyOption = surveyVM.selectedDesurveyOption?.enumValue ?? eDeSurveryOption.LinearAtSegmentEnds;
 
             ApplySurveyUnits(traverseDataSet, columns);
         }

@@ -360,9 +360,9 @@ namespace DipsProject.ImportCSV
                 isInvarient: false,
                 shouldFreeze: false,
                 colHandler: new DataHandler<string, DiscontinuityData>
-                (getter: _ => string.Empty,  // This is never set, only used in the read
-                 setter: (_,  __)  => { }, // This is never set, only used in the read
-                stringGetter: (s) => s?.ToString()
+                (get: _ => string.Empty,  // This is never set, only used in the read
+                 set: (_,  __)  => { }, // This is never set, only used in the read
+                convert: (s) => s?.ToString()
                 )));
 
             // Need an orientation convention
@@ -426,7 +426,7 @@ namespace DipsProject.ImportCSV
                     {
                         ParameterName = "Distance",
                         AssignedColumn1Based = columnIndex1Based++,
-                        DataType = eDataType.Distance,
+                        DataType = eDataType.Length,
                         Unit = lengthUnitStr,
                         IsRequired = true,
                         Import = true
@@ -445,7 +445,7 @@ namespace DipsProject.ImportCSV
                     {
                         ParameterName = "X (East)",
                         AssignedColumn1Based = columnIndex1Based++,
-                        DataType = eDataType.Distance,
+                        DataType = eDataType.Length,
                         Unit = lengthUnitStr,
                         IsRequired = false,
                         Import = import
@@ -456,7 +456,7 @@ namespace DipsProject.ImportCSV
                     {
                         ParameterName = "Y (North)",
                         AssignedColumn1Based = columnIndex1Based++,
-                        DataType = eDataType.Distance,
+                        DataType = eDataType.Length,
                         Unit = lengthUnitStr,
                         IsRequired = false,
                         Import = import
@@ -467,7 +467,7 @@ namespace DipsProject.ImportCSV
                     {
                         ParameterName = "Z (Elev.)",
                         AssignedColumn1Based = columnIndex1Based++,
-                        DataType = eDataType.Distance,
+                        DataType = eDataType.Length,
                         Unit = lengthUnitStr,
                         IsRequired = false,
                         Import = import
@@ -483,7 +483,7 @@ namespace DipsProject.ImportCSV
                     {
                         ParameterName = "Persistence",
                         AssignedColumn1Based = columnIndex1Based++,
-                        DataType = eDataType.Distance,
+                        DataType = eDataType.Length,
                         Unit = lengthUnitStr,
                         IsRequired = false,
                         Import = import

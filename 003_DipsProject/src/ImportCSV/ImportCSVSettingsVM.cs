@@ -8,7 +8,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommonCode;
 using CsvHelper;
 using LORRAVIA.CommonCode;
-using LORRAVIA.DipsLegacyFileReader;
 using DipsAPI;
 using ProtoBuf;
 using System.Dynamic;

@@ -15,11 +15,11 @@ namespace DipsProject.ImportCSV
         Action<TRow, TData> setter;
         Func<object, TData> converter;
 
-        public DataHandler(Func<TRow, TData> getter, Action<TRow, TData> setter, Func<object, TData> converter)
+        public DataHandler(Func<TRow, TData> get, Action<TRow, TData> set, Func<object, TData> convert)
         {
-            this.getter = getter;
-            this.setter = setter;
-            this.converter = converter;
+            this.getter = get;
+            this.setter = set;
+            this.converter = convert;
         }
 
         public TData GetValue(TRow row)

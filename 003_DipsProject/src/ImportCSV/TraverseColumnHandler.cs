@@ -1,6 +1,5 @@
 using DipsAPI;
 using System;
-using LORRAVIA.Charting;
 using Project = DipsProject.Project;
 
 namespace DipsProject.ImportCSV

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 
 using Newtonsoft.Json.Linq;
 
-using LORRAVIA.API;
 using LORRAVIA.CommonCode;
 
 using System;

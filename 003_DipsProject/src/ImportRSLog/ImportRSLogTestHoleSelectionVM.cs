@@ -313,7 +313,7 @@ namespace DipsProject.ImportRSLog
                 // column added, so reordering or inserting a column shifts every value.
                 dataSet.DiscontinuityExtraColumns.CustomColumns.Add(new FullDataFormat
                 {
-                    Descriptor = new(new(jrcName), eDataType.Float),
+                    Descriptor = new(new(jrcName), eDataType.Double),
                     Format = new DataFormatter()
                 });
 

@@ -140,7 +140,7 @@ namespace DipsProject
             return new ProjectSettings()
             {
                 // Data group
-                ReportingUnitConvention = fileData.ProjectSettings.Units == ProjectSettingsInfo.eUnits.Si ? eUnitSystem.Standard : eUnitSystem.Imperial,
+                ReportingUnitConvention = fileData.ProjectSettings.Units == ProjectSettingsInfo.eUnits.UNITS_METRIC ? eUnitSystem.Metric : eUnitSystem.Imperial,
                 ReportingOrientationConvention = ConvertToOrientationConvention(fileData.ProjectSettings.Convention),
             };
         }
@@ -543,7 +543,7 @@ namespace DipsProject
             legacyID2Traverses = new Dictionary<string, ProtoReference<OrientationDataSet>>();
 
             // One formatter instance is shared by every length unit of every traverse.
-            var dataFormatter = unitSystem == eUnitSystem.Standard ? new DataFormatter("m") : new DataFormatter("ft");
+            var dataFormatter = unitSystem == eUnitSystem.Metric ? new DataFormatter("m") : new DataFormatter("ft");
 
             var projectSettings = fileData.ProjectSettings;
             var declination = projectSettings.Declination;

@@ -24,7 +24,6 @@ using DipsProject.ImportRSLog;
 using DipsProject.ViewModels.RQDAnalysis;
 using DotNetThirdParty.RSLog;
 using System.Runtime.InteropServices;
-using ShapeMetriXDipsFileFormat;
 using System.Threading;
 using LORRAVIA.CommonCode;
 

@@ -47,7 +47,7 @@ namespace DipsProject
         {
             var projectSettings = new ProjectSettings()
             {
-                ReportingUnitConvention = fileData.units == ShapeMetriXDipsFileReader.UnitSystem.SI ? eUnitSystem.SI_MeterNewtons : eUnitSystem.US_FeetPounds,
+                ReportingUnitConvention = fileData.units == ShapeMetriXDipsFileReader.UnitSystem.METRIC ? eUnitSystem.Metric : eUnitSystem.Imperial,
                 ReportingOrientationConvention = eOrientationConvention.dipdirection_dip
             };
 
@@ -56,7 +56,7 @@ namespace DipsProject
         public static OrientationDataSet ReadOrientationData(eUnitSystem unitSystem, ShapeMetriXDipsFileReader fileData)
         {
             // shape metrix files only support total persistence, not spacing data or rqd data - so no need to deal with special spacing parameter logic
-            DataFormatter unitFormat = unitSystem == eUnitSystem.SI_MeterNewtons ? new DataFormatter("m") : new DataFormatter("ft");
+            DataFormatter unitFormat = unitSystem == eUnitSystem.Metric ? new DataFormatter("m") : new DataFormatter("ft");
 
             // Create a new OrientationDataSet to store the data loaded from the shapemetrix file.
 

@@ -274,7 +274,7 @@ namespace DipsProject
         };
         public DipsAPI.Stereonet2DDisplayOptions GetDefaultStereonet2DDisplayOptions() => new DipsAPI.Stereonet2DDisplayOptions
         {
-            TrendLabelMode = eStereonetTrendLabelMode.None,
+            TrendLabelMode = eStereonetTrendLabelMode.NoLabel,
             ShowCrosshairs = false,
             ShowCenterCross = true,
             ShowExteriorTicks = true,
@@ -328,7 +328,7 @@ namespace DipsProject
             AllSymbolScalePercentage = 100,
             PoleVectors = new SymbolDisplaySetting
             {
-                SymbolStyle = eSymbolStyle.CircleFill,
+                SymbolStyle = eSymbolStyle.Circle,
                 BorderColor = Color.Black,
                 IsFill = true,
                 FillColor = Color.White,
@@ -336,7 +336,7 @@ namespace DipsProject
             },
             DipVectors = new SymbolDisplaySetting
             {
-                SymbolStyle = eSymbolStyle.CircleFill,
+                SymbolStyle = eSymbolStyle.Circle,
                 BorderColor = Color.Black,
                 IsFill = true,
                 FillColor = Color.White,
@@ -344,7 +344,7 @@ namespace DipsProject
             },
             CriticalVectors = new SymbolDisplaySetting
             {
-                SymbolStyle = eSymbolStyle.CircleFill,
+                SymbolStyle = eSymbolStyle.Circle,
                 BorderColor = Color.DarkRed,
                 IsFill = true,
                 FillColor = Color.Red,
@@ -384,7 +384,7 @@ namespace DipsProject
             },
             Traverses = new SymbolDisplaySetting
             {
-                SymbolStyle = eSymbolStyle.TriangleFill,
+                SymbolStyle = eSymbolStyle.TriangleUp,
                 BorderColor = Color.ForestGreen,
                 IsFill = true,
                 FillColor = Color.ForestGreen,
@@ -394,7 +394,7 @@ namespace DipsProject
 
         public DipsAPI.RosettePlotDisplayOptions GetDefaultRosettePlotDisplayOptions() => new DipsAPI.RosettePlotDisplayOptions
         {
-            TrendLabelMode = eStereonetTrendLabelMode.Quadrant,
+            TrendLabelMode = eStereonetTrendLabelMode.NSEW,
             OuterGridLine = new LineFormat { LineColor = ThemeControl.IsDarkMode() ? Color.White : Color.Black, LineWidth = 3 },
             InnerGridLine = new LineFormat { LineColor = Color.Black, LineWidth = 1 },
             StereonetColor = ThemeControl.IsDarkMode() ? Color.FromArgb(45, 45, 48) : Color.White, 
@@ -415,27 +415,27 @@ namespace DipsProject
             Intervals = 10,
             MinColor = Color.White,
             MaxColor = Color.Red,
-            ContourMode = eContourMode.Contours,
-            ColorInterpolationMethod = eColorInterpolationMethod.Linear,
+            ContourMode = eContourMode.Filled,
+            ColorInterpolationMethod = eColorInterpolationMethod.RGBLinear,
             FillBelowMinimum = true,
             FillAboveMaximum = true,
             CustomColors = new List<Color>(),
-            ContourColorTableMethod = eContourColorTableMethod.Rainbow,
+            ContourColorTableMethod = eContourColorTableMethod.Interpolate,
         };
         public VectorDensityContourSettings GetDefaultVectorDensityContourSettings() => new VectorDensityContourSettings
         {
-            DensityDistribution = eDensityDistribution.Gaussian,
+            DensityDistribution = eDensityDistribution.Fisher,
             CountCircleSizePercent = 1,
         };
         public QuantitativeContourSettings GetDefaultQuantitativeContourSettings() => new QuantitativeContourSettings
         {
-            Interpolation = eInterpolation.Linear,
+            Interpolation = eInterpolation.InverseDistance,
             LocalAngle = AngleData.FromRadians(Math.PI / 2),
             SelectedColumn = ColumnDataDescriptors.Trend,
         };
         public JointSpacingAnalysisSettings GetDefaultJointSpacingAnalysisSettings() => new JointSpacingAnalysisSettings
         {
-            SpacingOption = eSpacingOption.SetSpacing,
+            SpacingOption = eSpacingOption.TrueSpacing,
             Set = null,
             Traverses = new List<AppAPI.ProtoReference<OrientationDataSet>>(),
             NumIntervals = 20,
@@ -460,7 +460,7 @@ namespace DipsProject
         {
             Interval = new Interval
             {
-                IntervalOption = eIntervalOption.Distance,
+                IntervalOption = eIntervalOption.Discrete,
                 DistanceInterval = new LengthData(1.0, new DataFormatter("m")),
                 DistanceMoveIncrement = new LengthData(0.1, new DataFormatter("m")),
             },
@@ -472,7 +472,7 @@ namespace DipsProject
         {
             Interval = new Interval
             {
-                IntervalOption = eIntervalOption.Distance,
+                IntervalOption = eIntervalOption.Discrete,
                 DistanceInterval = new LengthData(1.0, new DataFormatter("m")),
                 DistanceMoveIncrement = new LengthData(0.1, new DataFormatter("m"))
             },
@@ -517,7 +517,7 @@ namespace DipsProject
         };
         public IntersectionOptions GetDefaultIntersectionOptions() => new IntersectionOptions
         {
-            IntersectionType = eIntersectionType.SetVersusSet,
+            IntersectionType = eIntersectionType.SetVersusSetPoleIntersections,
             SetVersusSet = new SetVersusSet
             {
                 SetA = null,
@@ -526,7 +526,7 @@ namespace DipsProject
         };
         public KinematicAnalysisSettings GetDefaultKinematicAnalysisSettings() => new KinematicAnalysisSettings
         {
-            FailureModeOption = eFailureModeOption.Planar,
+            FailureModeOption = eFailureModeOption.PlanarSliding,
             SlopeDip = AngleData.FromDegrees(70),
             SlopeDipDirection = AngleData.FromDegrees(0),
             FrictionAngle = AngleData.FromDegrees(30),
@@ -552,27 +552,27 @@ namespace DipsProject
             QualitativeQuantitativeAnalysisSettings = GetDefaultQualitativeQuantitativeAnalysisSettings(),
             LegendSymbols = new List<SymbolDisplaySetting>
             {
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.CircleFill,       BorderColor = Color.Black,          IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.X,                BorderColor = Color.Red,            IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Circle,       BorderColor = Color.Black,          IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.CrossDiagonal,                BorderColor = Color.Red,            IsFill = true, FillColor = Color.White, SymbolScale = 5 },
                 new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Square,           BorderColor = Color.Green,          IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.SquareFill,       BorderColor = Color.OrangeRed,      IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Star,             BorderColor = Color.DodgerBlue,     IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Square,       BorderColor = Color.OrangeRed,      IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Asterisk,             BorderColor = Color.DodgerBlue,     IsFill = true, FillColor = Color.White, SymbolScale = 5 },
                 new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Circle,           BorderColor = Color.Goldenrod,      IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Cross,            BorderColor = Color.Blue,           IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.TriangleFill,     BorderColor = Color.Red,            IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.CrossVertical,            BorderColor = Color.Blue,           IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.TriangleUp,     BorderColor = Color.Red,            IsFill = true, FillColor = Color.White, SymbolScale = 5 },
                 new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Diamond,          BorderColor = Color.MediumPurple,   IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Hourglass,        BorderColor = Color.Magenta,        IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.CircleFill,       BorderColor = Color.MediumPurple,   IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.X,                BorderColor = Color.OrangeRed,      IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Diamond,        BorderColor = Color.Magenta,        IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Circle,       BorderColor = Color.MediumPurple,   IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.CrossDiagonal,                BorderColor = Color.OrangeRed,      IsFill = true, FillColor = Color.White, SymbolScale = 5 },
                 new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Square,           BorderColor = Color.Goldenrod,      IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.SquareFill,       BorderColor = Color.Pink,           IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Star,             BorderColor = Color.Purple,         IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Square,       BorderColor = Color.Pink,           IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Asterisk,             BorderColor = Color.Purple,         IsFill = true, FillColor = Color.White, SymbolScale = 5 },
                 new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Circle,           BorderColor = Color.DarkGreen,      IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Cross,            BorderColor = Color.GreenYellow,    IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.TriangleFill,     BorderColor = Color.LightCoral,     IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.CrossVertical,            BorderColor = Color.GreenYellow,    IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.TriangleUp,     BorderColor = Color.LightCoral,     IsFill = true, FillColor = Color.White, SymbolScale = 5 },
                 new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Diamond,          BorderColor = Color.Maroon,         IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Hourglass,        BorderColor = Color.Indigo,         IsFill = true, FillColor = Color.White, SymbolScale = 5 },
-                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Star,             BorderColor = Color.Navy,           IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Diamond,        BorderColor = Color.Indigo,         IsFill = true, FillColor = Color.White, SymbolScale = 5 },
+                new SymbolDisplaySetting { SymbolStyle = eSymbolStyle.Asterisk,             BorderColor = Color.Navy,           IsFill = true, FillColor = Color.White, SymbolScale = 5 },
             },
         };
         public RosetteSettings GetDefaultRosetteSettings() => new RosetteSettings
@@ -596,16 +596,16 @@ namespace DipsProject
         public OrientationDataSet GetDefaultOrientationDataSet() => new OrientationDataSet
         {
             Name = "Orientation Data",
-            OrientationDataType = eOrientationDataType.Traverse,
-            OrientationConvention = eOrientationConvention.Azimuth_Dip,
-            DiscontinuityOrientationConvention = eOrientationConvention.Azimuth_Dip,
+            OrientationDataType = eOrientationDataType.SpotMapping,
+            OrientationConvention = eOrientationConvention.TrendPlungeOrientation,
+            DiscontinuityOrientationConvention = eOrientationConvention.DipDipDirectionOrientation,
             GlobalPosition = new LatLong(),
             LocalPosition = new Vector3(),
             Orient1 = AngleData.FromRadians(0),
             Orient2 = AngleData.FromRadians(0),
             Orient3 = AngleData.FromRadians(0),
             Declination = AngleData.FromRadians(0),
-            DeSurveyOption = eDeSurveryOption.Linear,
+            DeSurveyOption = eDeSurveryOption.LinearAtSegmentEnds,
             TraverseElevationUnit = LengthMeter.Formatter,
             TraverseXYZUnit = LengthMeter.Formatter,
             TraverseDepthUnit = LengthMeter.Formatter,
@@ -819,8 +819,8 @@ namespace DipsProject
             ApplyError = false,
             DipError = AngleData.FromRadians(0.0),
             DipDirectionError = AngleData.FromRadians(0.0),
-            ErrorType = eSyntheticJointError.ConstantInterval,
-            FisherDistributionDefinition = eFisherDistributionDefinition.Resultant_Length
+            ErrorType = eSyntheticJointError.RoundOff,
+            FisherDistributionDefinition = eFisherDistributionDefinition.FisherK
         };
         public RotateDataSettings GetDefaultRotateDataSettings() => new RotateDataSettings
         {
@@ -899,7 +899,7 @@ namespace DipsProject
                 IsVisible = true,
                 Options = new PoleEntityOptions
                 {
-                    PoleMode = ePoleMode.Pole_Symbol,
+                    PoleMode = ePoleMode.Vector,
                     ShowPolePlanes = false,
                     ShowPoleVectorLines = false
                 },
@@ -962,7 +962,7 @@ namespace DipsProject
                 StereonetOverlaySettings = new StereonetOverlaySettings
                 {
                     Color = Color.Gray,
-                    Option = eStereonetOverlayOption.ComboDirectional,
+                    Option = eStereonetOverlayOption.Polar,
                     CustomOrientation = TrendPlunge.FromRadianTrendPlunge(0, Math.PI / 2)
                 }
             },
@@ -998,7 +998,7 @@ namespace DipsProject
                 IsVisible = true,
                 Options =
                 {
-                    PoleMode = ePoleMode.Pole_Symbol,
+                    PoleMode = ePoleMode.Vector,
                     ShowPolePlanes = false,
                     ShowPoleVectorLines = false
                 },
@@ -1055,7 +1055,7 @@ namespace DipsProject
                 StereonetOverlaySettings = new StereonetOverlaySettings
                 {
                     Color = Color.Gray,
-                    Option = eStereonetOverlayOption.ComboDirectional,
+                    Option = eStereonetOverlayOption.Polar,
                     CustomOrientation = TrendPlunge.FromRadianTrendPlunge(0, Math.PI / 2)
                 }
             },
@@ -1089,7 +1089,7 @@ namespace DipsProject
         public ProjectSettings GetDefaultProjectSettings() => new ProjectSettings
         {
             ReportingUnitConvention = eUnitSystem.Metric,
-            ReportingOrientationConvention = eOrientationConvention.Trend_Plunge,
+            ReportingOrientationConvention = eOrientationConvention.TrendPlungeOrientation,
             UseAutomaticClusterAnalysis = false,
         };
 
@@ -1143,7 +1143,7 @@ namespace DipsProject
             FirstRowWithData = 1,
             Columns = new List<CSVColumnSetup>(),
             CustomColumns = new List<CSVColumnSetup>(),
-            SelectedTraverseFormat = eOrientationConvention.Azimuth_Dip,
+            SelectedTraverseFormat = eOrientationConvention.TrendPlungeOrientation,
             IncludeXYZ = true,
             IncludeComments = true,
             IncludeDeclination = true,
@@ -1168,7 +1168,7 @@ namespace DipsProject
             FirstRowWithData = 1,
             Columns = new List<CSVColumnSetup>(),
             CustomColumns = new List<CSVColumnSetup>(),
-            SelectedOrientationConvention = eOrientationConvention.Azimuth_Dip,
+            SelectedOrientationConvention = eOrientationConvention.DipDipDirectionOrientation,
             IncludeXYZ = true,
             IncludeQuantity = true,
             IncludePersistence = true,
@@ -1179,7 +1179,7 @@ namespace DipsProject
         public ImportCSVWizardSettings GetDefaultImportCSVWizardSettings() => new ImportCSVWizardSettings
         {
             IsImportNew = true,
-            TraverseType = eOrientationDataType.Traverse,
+            TraverseType = eOrientationDataType.SpotMapping,
         };
     }
 }

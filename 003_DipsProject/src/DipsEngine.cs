@@ -16,6 +16,9 @@ using EngineeringUnits.Units;
 using LORRAVIA.CommonCode;
 using SurveyData = DipsData.TraverseData.SurveyData;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using DipDipDirection = DipsData.BearingData.DipDipDirection;
+using SetStatisticsSettings = DipsComputeFlow.Data.SetStatisticsSettings;
 
 namespace DipsProject
 {
@@ -86,7 +89,7 @@ namespace DipsProject
             {
                 switch (x.SetWindowEntityInfo.SetWindowType)
                 {
-                    case eSetWindowType.eCircularWindow:
+                    case eSetWindowType.Circular:
                         {
                             DipsAPI.CircularWindow? circularWindow = x.SetWindowEntityInfo.CircularSetWindow;
                             // Each window type needs its matching window object, and a mismatch
@@ -95,19 +98,19 @@ namespace DipsProject
                             if (circularWindow is null) { throw new NullReferenceException(); }
                             return new SetWithID(circularWindow.ID, new DipsData.FeatureAnalysis.CircularWindow(new TrendPlunge(circularWindow.Center.Trend.AngleRadians, circularWindow.Center.Plunge.AngleRadians), circularWindow.ConeAngle.AngleRadians));
                         }
-                    case eSetWindowType.eCurvedWindow:
+                    case eSetWindowType.Curved:
                         {
                             DipsAPI.CurvedWindow? curvedWindow = x.SetWindowEntityInfo.CurvedSetWindow;
                             if (curvedWindow is null) { throw new NullReferenceException(); }
                             return new SetWithID(curvedWindow.ID, new DipsData.FeatureAnalysis.CurvedWindow(new TrendPlunge(curvedWindow.FirstCorner.Trend.AngleRadians, curvedWindow.FirstCorner.Plunge.AngleRadians), new TrendPlunge(curvedWindow.SecondCorner.Trend.AngleRadians, curvedWindow.SecondCorner.Plunge.AngleRadians)));
                         }
-                    case eSetWindowType.eWrappedFreehandWindow:
+                    case eSetWindowType.WrappedFreehand:
                         {
                             WrappedFreehandWindow? wwwWindow = x.SetWindowEntityInfo.WrappedFreehandSetWindow;
                             if (wwwWindow is null) { throw new NullReferenceException(); }
                             return new SetWithID(wwwWindow.ID, new FreehandWindowWrapped(new FreehandWindow(wwwWindow.PrimaryWindow.Polygon.Select(tp => new TrendPlunge(tp.Trend.AngleRadians, tp.Plunge.AngleRadians)).ToList(), wwwWindow.PrimaryWindow.IsWrapped), new FreehandWindow(wwwWindow.SecondaryWindow.Polygon.Select(tp => new TrendPlunge(tp.Trend.AngleRadians, tp.Plunge.AngleRadians)).ToList(), wwwWindow.SecondaryWindow.IsWrapped)));
                         }
-                    case eSetWindowType.eClusterWindow:
+                    case eSetWindowType.Cluster:
                         {
                             DipsAPI.ClusterWindow? cw = x.SetWindowEntityInfo.ClusterSetWindow;
                             if (cw is null) { throw new NullReferenceException("ClusterSetWindow is null"); };
@@ -338,10 +341,10 @@ namespace DipsProject
         {
             return convention switch
             {
-                eOrientationConvention.ePoles => new TrendPlunge(orientation1, orientation2),
-                eOrientationConvention.eDipDipDir => new DipDipDirection(orientation1, orientation2).GetPoleBearing(),
-                eOrientationConvention.eStrikeDipLeftHand => new StrikeLeftDip(orientation1, orientation2).GetPoleBearing(),
-                eOrientationConvention.eStrikeDipRightHand => new StrikeRightDip(orientation1, orientation2).GetPoleBearing(),
+                eOrientationConvention.TrendPlungeOrientation => new TrendPlunge(orientation1, orientation2),
+                eOrientationConvention.DipDipDirectionOrientation => new DipDipDirection(orientation1, orientation2).GetPoleBearing(),
+                eOrientationConvention.StrikeLeftDipOrientation => new StrikeLeftDip(orientation1, orientation2).GetPoleBearing(),
+                eOrientationConvention.StrikeRightDipOrientation => new StrikeRightDip(orientation1, orientation2).GetPoleBearing(),
                 _ => throw new NotImplementedException()
             };
         }
@@ -418,13 +421,13 @@ namespace DipsProject
         public static ITraverseClosuredOverEverythingExceptBiasAngle GetTraverseDataFromOrientationDataSet(OrientationDataSet dataSet, Func<eDataType, IDataFormatterModel> unitsForType)
         {
             var declination = new TrendBearing(dataSet.Declination.AngleRadians);
-            if (dataSet.OrientationDataType == eOrientationDataType.eSpotMapping)
+            if (dataSet.OrientationDataType == eOrientationDataType.SpotMapping)
             {
                 ISpotMappingTraverse spotMappingTraverse = new SpotMappingTraverse();
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.ePlanar)
+            else if (dataSet.OrientationDataType == eOrientationDataType.PlanarMapping)
             {
                 // The planar reference pole gets the same declination as the discontinuities, and
                 // it is read with OrientationConvention, not DiscontinuityOrientationConvention.
@@ -432,7 +435,7 @@ namespace DipsProject
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eLinear)
+            else if (dataSet.OrientationDataType == eOrientationDataType.LinearScanline)
             {
                 // The linear reference axis is always read directly as trend and plunge, whatever
                 // convention the data set declares.
@@ -440,7 +443,7 @@ namespace DipsProject
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eTeleviewer || dataSet.OrientationDataType == eOrientationDataType.eBorehole)
+            else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeTeleviewer || dataSet.OrientationDataType == eOrientationDataType.Clinorule)
             {
                 // The traverse length is the larger of the stated depth and the furthest
                 // discontinuity distance, so rows logged past the stated depth still lie on the
@@ -449,7 +452,7 @@ namespace DipsProject
                 TeleviewerTraverseData traverseDataWithOrientationConvention = new TeleviewerTraverseData(dataSet.Name, boreholeTeleviewerTraverse, declination);
                 return new internalthing<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseDataWithOrientationConvention, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eSurvey)
+            else if (dataSet.OrientationDataType == eOrientationDataType.CurvedBoreholeTeleviewer)
             {
                 // Unlike the oriented-core survey branch, this reads LocalPosition through the
                 // Maybe helper and takes .Value, so a null position throws here instead of
@@ -460,7 +463,7 @@ namespace DipsProject
                 TeleviewerTraverseData traverseData = new TeleviewerTraverseData(dataSet.Name, boreholeTeleviewerTraverse, declination);
                 return new internalthing<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseData, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eBoreholeOrientedCore)
+            else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeOrientedCore)
             {
                 // Orient3 is the trend and Orient2 minus π/2 the plunge of the core axis, so a
                 // field value of 90° gives a plunge of 0 and 180° gives a plunge of 90°; Orient1
@@ -469,7 +472,7 @@ namespace DipsProject
                 OrientedCoreTraverseData data = new(dataSet.Name, boreholeOrientedCoreTraverse);
                 return new internalthing<OrientedCoreDiscontinuity>(dataSet, (o, d) => BuildOrientedCoreDiscontinuityInputFromDataSet(o, d, boreholeOrientedCoreTraverse), data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eSurveyOrientedCore)
+            else if (dataSet.OrientationDataType == eOrientationDataType.CurvedBoreholeOrientedCore)
             {
                 SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.LinearAtMidPoints ? SurveyData.eDesurveyOption.LINEAR_MIDPOINTS : SurveyData.eDesurveyOption.LINEAR_ENDPOINTS, GetVector3D(dataSet.LocalPosition, dataSet.TraverseXYZUnit),
                     dataSet.SurveyList.Select(data => new SurveyData.SurveyDataPoint(new Linear(new TrendPlunge(data.Orientation.Trend.AngleRadians, data.Orientation.Plunge.AngleRadians).ApplyDeclination(declination)), RequiredLength(data.Distance, dataSet.SurveyDistanceUnit))).ToList());

@@ -1,3 +1,4 @@
+using AppAPI;
 using DipsAPI;
 using System.Collections.Generic;
 using DipsAPI.CoreTypes;
@@ -40,7 +41,7 @@ namespace DipsProject
             }
 
             return new ProjectData(projectSettings,
-                OrientationDataSets: new List<ProtoReference<OrientationDataSet>>() { ProtoReference<OrientationDataSet>.Create(orientationDataSet) });
+                orientationDataSets: new List<ProtoReference<OrientationDataSet>>() { ProtoReference<OrientationDataSet>.Create(orientationDataSet) });
         }
 
         public static ProjectSettings ReadProjectSettings(ShapeMetriXDipsFileReader fileData)
@@ -48,7 +49,7 @@ namespace DipsProject
             var projectSettings = new ProjectSettings()
             {
                 ReportingUnitConvention = fileData.units == ShapeMetriXDipsFileReader.UnitSystem.METRIC ? eUnitSystem.Metric : eUnitSystem.Imperial,
-                ReportingOrientationConvention = eOrientationConvention.dipdirection_dip
+                ReportingOrientationConvention = eOrientationConvention.DipDipDirectionOrientation
             };
 
             return projectSettings;
@@ -63,8 +64,8 @@ namespace DipsProject
             OrientationDataSet dataSet = new()
             {
                 Name = DefaultDatasetName,
-                OrientationDataType = eOrientationDataType.DiscDetails,
-                DiscontinuityOrientationConvention = eOrientationConvention.dipdirection_dip,
+                OrientationDataType = eOrientationDataType.SpotMapping,
+                DiscontinuityOrientationConvention = eOrientationConvention.DipDipDirectionOrientation,
                 DiscontinuityExtraColumns = new(),
                 DiscontinuityList = [], // Required to initialize the list of discontinuities before adding data.
                 GlobalPosition = new LatLong(0, 0, 0),

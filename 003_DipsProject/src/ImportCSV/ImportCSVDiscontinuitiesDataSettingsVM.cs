@@ -60,8 +60,8 @@ public class ImportCSVDiscontinuitiesDataSettingsVM : ObservableObject, IImportC
     {
         get => EnumViewModel<eOrientationConvention, OrientationConventionVM>.FromEnumValue(
             model.SelectedOrientationConvention);
-        // A null selection is stored as NotSet rather than null.
-        set => SetProperty(model.SelectedOrientationConvention, value?.enumValue ?? eOrientationConvention.NotSet,
+        // A null selection is stored as Dip/Dip Direction rather than null.
+        set => SetProperty(model.SelectedOrientationConvention, value?.enumValue ?? eOrientationConvention.DipDipDirectionOrientation,
             model, (m, v) => m.SelectedOrientationConvention = v);
     }
 

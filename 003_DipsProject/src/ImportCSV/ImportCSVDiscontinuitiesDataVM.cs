@@ -357,8 +357,8 @@ namespace DipsProject.ImportCSV
                     IsRequired = true,
                     Import = true
                 },
-                isInvarient: false,
-                shouldFreeze: false,
+                isDataTypeEnabled: false,
+                isUnitEnabled: false,
                 colHandler: new DataHandler<string, DiscontinuityData>
                 (get: _ => string.Empty,  // This is never set, only used in the read
                  set: (_,  __)  => { }, // This is never set, only used in the read
@@ -416,7 +416,7 @@ namespace DipsProject.ImportCSV
                         Unit = "",
                         IsRequired = false,
                         Import = import
-                    }, isInvarient: false, shouldFreeze: false, colHandler: DiscontinuityColumnHandler.Quantity));
+                    }, isDataTypeEnabled: false, isUnitEnabled: false, colHandler: DiscontinuityColumnHandler.Quantity));
             }
 
             if (orientationDataType.hasDiscontinuityDistance)

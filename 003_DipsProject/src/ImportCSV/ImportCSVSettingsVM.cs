@@ -459,7 +459,7 @@ public partial class ImportCSVSettingsVM : ObservableObject, IWizardPageBase
             {
                 var clonedModel = Serializer.DeepClone(templateCol);
                 var handler = new ExtraDataColumnHandler<T>(extraDataSelector, templateCol.ParameterName);
-                var newCol = new CSVColumnSetupVM(clonedModel, hasUnits: true, hasDimension: true, handler);
+                var newCol = new CSVColumnSetupVM(clonedModel, isDataTypeEnabled: true, isUnitEnabled: true, handler);
                 newCol.isCustom = true;
                 newCol.CustomColumnHandlerFactory = factory;
                 columns.Add(newCol);

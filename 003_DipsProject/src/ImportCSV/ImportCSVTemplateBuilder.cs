@@ -52,7 +52,7 @@ namespace DipsProject.ImportCSV
 
             // Missing selections fall back to Trend/Plunge and an empty delimiter, so a saved
             // template never holds a null for these.
-            template.TraverseSettings.SelectedTraverseFormat = traverseVM.selectedTraverseFormat?.enumValue ?? eOrientationConvention.TrendPlunge;
+            template.TraverseSettings.SelectedTraverseFormat = traverseVM.selectedTraverseFormat?.enumValue ?? eOrientationConvention.TrendPlungeOrientation;
             template.TraverseSettings.FirstRowWithData = traverseVM.startRow;
             template.TraverseSettings.Delimiter = traverseVM.selectedDelimiter?.Character ?? string.Empty;
             template.TraverseSettings.IncludeXYZ = traverseVM.IncludeXYZ;
@@ -88,7 +88,7 @@ namespace DipsProject.ImportCSV
                 .Where(c => c.isCustom)
                 .Select(c => c.GetModel()));
 
-            template.DiscontinuitiesSettings.SelectedOrientationConvention = discontinuitiesVM.selectedOrientationConvention?.enumValue ?? eOrientationConvention.TrendPlunge;
+            template.DiscontinuitiesSettings.SelectedOrientationConvention = discontinuitiesVM.selectedOrientationConvention?.enumValue ?? eOrientationConvention.TrendPlungeOrientation;
             template.DiscontinuitiesSettings.FirstRowWithData = discontinuitiesVM.startRow;
             template.DiscontinuitiesSettings.Delimiter = discontinuitiesVM.selectedDelimiter?.Character ?? string.Empty;
             template.DiscontinuitiesSettings.IncludeXYZ = discontinuitiesVM.IncludeXYZ;

@@ -50,7 +50,7 @@ namespace DipsProject.ImportCSV
         {
             get => OrientationConventionVM.FromEnumValue(model.SelectedTraverseFormat);
             // Assigning null stores Trend/Plunge, not an empty selection.
-            set => SetProperty(model.SelectedTraverseFormat, value?.enumValue ?? eOrientationConvention.TrendPlunge, model, (m, v) => m.SelectedTraverseFormat = v);
+            set => SetProperty(model.SelectedTraverseFormat, value?.enumValue ?? eOrientationConvention.TrendPlungeOrientation, model, (m, v) => m.SelectedTraverseFormat = v);
         }
 
         public string delimiter

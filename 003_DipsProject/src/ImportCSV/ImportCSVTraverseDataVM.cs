@@ -176,7 +176,7 @@ namespace DipsProject.ImportCSV
             }
         }
 
-        public bool IsTraverseOrientationVisible => _orientationDataType?.enumValue == eOrientationDataType.Traverse;
+        public bool IsTraverseOrientationVisible => _orientationDataType?.hasOrientation == true;
 
         [ObservableProperty]
         private bool showXYZ = true;

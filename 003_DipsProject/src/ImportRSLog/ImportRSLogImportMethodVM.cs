@@ -147,7 +147,7 @@ namespace DipsProject.ImportRSLog {
         /// Resolved once through the messenger when the page is built, so a dialog launcher must
         /// already be registered by then.
         /// </summary>
-        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() )!;
+        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() ).Response!;
 
         [RelayCommand]
         public void OpenFile () {
@@ -253,7 +253,7 @@ namespace DipsProject.ImportRSLog {
                         // Show Multi-factor Authentication dialog.
                         // Sets Login when successful.
                         var mfaVM = new ImportRSLogMultiFactorAuthenticationVM( CustomServer, company.TenantId, Company, Username, Password );
-                        _dialogLauncher.ShowDialog( mfaVM, showAsDialog: true, showCancelButton: false );
+                        _dialogLauncher.ShowDialog( mfaVM, waitForClose: true );
                         // A closed or failed code dialog cancels without any error message.
                         if ( mfaVM.DialogResult ) {
                             Login = mfaVM.LoginResponse;
@@ -308,7 +308,7 @@ namespace DipsProject.ImportRSLog {
         public RSLogLogin? Login { get; private set; }
 
         public ImportRSLogImportMethodVM () {
-            var sysInfo = WeakReferenceMessenger.Default.Send( new SystemInformationRequestMessage() )!;
+            var sysInfo = WeakReferenceMessenger.Default.Send( new SystemInformationRequestMessage() ).Response!;
             _preferences = new RSLogPreferences( sysInfo );
             // Saved fields are restored only when the user chose to keep them. UseCustomServer is
             // set before CustomServer because setting it false would reset the address.

@@ -8,7 +8,7 @@ using System;
 
 namespace DipsProject.ImportRSLog {
     public partial class ImportRSLogMultiFactorAuthenticationVM : DialogViewModelBase {
-        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() )!;
+        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() ).Response!;
 
         /// <summary>
         /// Keeps the sign-in details so the code can be submitted and resent without returning to

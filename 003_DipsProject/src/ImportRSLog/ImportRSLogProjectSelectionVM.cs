@@ -56,7 +56,7 @@ namespace DipsProject.ImportRSLog {
             }
         }
 
-        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() )!;
+        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() ).Response!;
 
         /// <summary>
         /// The count is blank when projects exist but none is selected.

@@ -260,7 +260,7 @@ namespace DipsProject.ImportRSLog
                 var dataSet = new OrientationDataSet
                 {
                     Name = testHole.Name,
-                    DiscontinuityOrientationConvention = eOrientationConvention.RHR,
+                    DiscontinuityOrientationConvention = eOrientationConvention.StrikeRightDipOrientation,
                     LocalPosition = new(testHole.Easting.GetValueOrDefault(), testHole.Northing.GetValueOrDefault(), testHole.Elevation.GetValueOrDefault()),
                     GlobalPosition = new(testHole.Longitude.GetValueOrDefault(), testHole.Latitude.GetValueOrDefault(), testHole.Elevation.GetValueOrDefault()),
                     DiscontinuityList = new(),
@@ -277,17 +277,17 @@ namespace DipsProject.ImportRSLog
                 // tangentially from the first verticality-log survey.
                 if (testHole.IsLinear)
                 {
-                    dataSet.OrientationDataType = eOrientationDataType.LinearHoleSimpleQuick;
-                    dataSet.OrientationConvention = eOrientationConvention.TrendPlunge;
+                    dataSet.OrientationDataType = eOrientationDataType.LinearBoreholeTeleviewer;
+                    dataSet.OrientationConvention = eOrientationConvention.TrendPlungeOrientation;
                     dataSet.Orient2 = AngleData.FromDegrees(testHole.Trend.Value);
                     dataSet.Orient3 = AngleData.FromDegrees(testHole.Plunge.Value);
                     dataSet.Depth = testHole.Depth.GetValueOrDefault();
                 }
                 else
                 {
-                    dataSet.OrientationDataType = eOrientationDataType.VariableDepthVerticalityLog;
-                    dataSet.OrientationConvention = eOrientationConvention.TrendPlunge;
-                    dataSet.DeSurveyOption = eDeSurveryOption.Tangential;
+                    dataSet.OrientationDataType = eOrientationDataType.CurvedBoreholeTeleviewer;
+                    dataSet.OrientationConvention = eOrientationConvention.TrendPlungeOrientation;
+                    dataSet.DeSurveyOption = eDeSurveryOption.LinearAtSegmentEnds;
 
                     if(testHole.Surveys == null) return false;
                     var verticalitySurvey = testHole.Surveys.FirstOrDefault(x => x.IsVerticalityLog);

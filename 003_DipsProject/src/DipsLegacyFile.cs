@@ -14,6 +14,7 @@ using IxroLia;
 using DipsComputeFlow;
 using static DipsLegacyFileReader.Data.ToolsInfo;
 using static DipsLegacyFileReader.Data.ViewSettingsInfo;
+using Vector2D = DipsAPI.Vector2D;
 
 namespace DipsProject
 {
@@ -123,13 +124,12 @@ namespace DipsProject
                 jointSpacingChartViews: null,
                 jointFrequencyChartViews: null,
                 rqdAnalysisChartViews: null,
-                kinematicSensitivityViews: null,
+                kinematicSensitivityChartViews: null,
                 orientationDataSets: legacyID2Traverses.Values.ToList(),
-                setEntityInfos: legacyID2Sets.Values.ToList(),
-                planeEntityInfos: userPlanes,
-                foldEntityInfos: legacyID2Folds.Values.ToList(),
-                dfnRealizationTemplates: null,
-                dfnRealizations: null);
+                sets: legacyID2Sets.Values.ToList(),
+                userPlanes: userPlanes,
+                folds: legacyID2Folds.Values.ToList(),
+                dfnSetRealizationTemplates: null);
         }
 
         // Project settings
@@ -214,7 +214,7 @@ namespace DipsProject
                     AllSymbolScalePercentage = 100,
                     PoleVectors = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Ring,
+                        SymbolStyle = eSymbolStyle.Circle,
                         BorderColor = Color.Black,
                         IsFill = true,
                         FillColor = Color.White,
@@ -222,7 +222,7 @@ namespace DipsProject
                     },
                     DipVectors = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Ring,
+                        SymbolStyle = eSymbolStyle.Circle,
                         BorderColor = Color.Black,
                         IsFill = true,
                         FillColor = Color.White,
@@ -230,7 +230,7 @@ namespace DipsProject
                     },
                     CriticalVectors = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Ring,
+                        SymbolStyle = eSymbolStyle.Circle,
                         BorderColor = Color.DarkRed,
                         IsFill = true,
                         FillColor = Color.Red,
@@ -238,7 +238,7 @@ namespace DipsProject
                     },
                     IntersectionGrid = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Triangle, /* Legacy default: eIntersectionStyle.GridMultipleIntersections */
+                        SymbolStyle = eSymbolStyle.TriangleUp, /* Legacy default: eIntersectionStyle.GridMultipleIntersections */
                         BorderColor = Color.Blue,
                         IsFill = true,
                         FillColor = Color.Gray,
@@ -246,7 +246,7 @@ namespace DipsProject
                     },
                     CriticalIntersectionGrid = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Triangle, /* Legacy default: eIntersectionStyle.GridMultipleIntersections */
+                        SymbolStyle = eSymbolStyle.TriangleUp, /* Legacy default: eIntersectionStyle.GridMultipleIntersections */
                         BorderColor = Color.Red,
                         IsFill = true,
                         FillColor = Color.Gray,
@@ -254,7 +254,7 @@ namespace DipsProject
                     },
                     IntersectionOther = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Triangle, /* Legacy default: eIntersectionStyle.NonGridMultipleIntersections */
+                        SymbolStyle = eSymbolStyle.TriangleUp, /* Legacy default: eIntersectionStyle.NonGridMultipleIntersections */
                         BorderColor = Color.Blue,
                         IsFill = true,
                         FillColor = Color.Gray,
@@ -262,7 +262,7 @@ namespace DipsProject
                     },
                     CriticalIntersectionOther = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Triangle, /* Legacy default: eIntersectionStyle.NonGridMultipleIntersections */
+                        SymbolStyle = eSymbolStyle.TriangleUp, /* Legacy default: eIntersectionStyle.NonGridMultipleIntersections */
                         BorderColor = Color.Red,
                         IsFill = true,
                         FillColor = Color.Gray,
@@ -270,7 +270,7 @@ namespace DipsProject
                     },
                     Traverses = new SymbolDisplaySetting()
                     {
-                        SymbolStyle = eSymbolStyle.Cross, /* Legacy default: eTraverseIStyle.X */
+                        SymbolStyle = eSymbolStyle.CrossDiagonal, /* Legacy default: eTraverseIStyle.X */
                         BorderColor = Color.ForestGreen,
                         IsFill = true,
                         FillColor = Color.ForestGreen,
@@ -547,9 +547,9 @@ namespace DipsProject
 
             var projectSettings = fileData.ProjectSettings;
             var declination = projectSettings.Declination;
-            // Only the duplicate-azimuth-averaging desurvey method maps to the reverse option.
-            // Every other method maps to the normal one.
-            var deSurveyingSetting = projectSettings.DesurveyMethod == ProjectSettingsInfo.eDesurveyMethod.Desurvey_Duplicate_Azimuth_Averaging ? eDeSurveryOption.ReverseDeSurveyOption : eDeSurveryOption.NormalOption;
+            // Desurveying at mid-points maps to the mid-points option; every other method maps to
+            // segment ends.
+            var deSurveyingSetting = projectSettings.DesurveyMethod == ProjectSettingsInfo.eDesurveyMethod.DESURVEY_LINEAR_AT_MID ? eDeSurveryOption.LinearAtMidPoints : eDeSurveryOption.LinearAtSegmentEnds;
             var orientationConvention = ConvertToOrientationConvention(projectSettings.Orientation);
 
             // Duplicate TraverseIDs in the traverse or collar tables make ToDictionary throw and
@@ -608,36 +608,31 @@ namespace DipsProject
                     discTraverse.DiscontinuityOrientationConvention = ConvertToOrientationConvention(traverse.Orientation);
 
                     // Calculate the correct OrientationConvention based on OrientationDataType and DiscontinuityOrientationConvention
-                    var traverseUsesTrendPlunge = discTraverse.OrientationDataType == eOrientationDataType.TrendPlunge ||
-                        discTraverse.OrientationDataType == eOrientationDataType.DownholeFifteen ||
-                        discTraverse.OrientationDataType == eOrientationDataType.BrunntonTF ||
-                        discTraverse.OrientationDataType == eOrientationDataType.Magnetic ||
-                        discTraverse.OrientationDataType == eOrientationDataType.CompassClino;
+                    // Every traverse but planar mapping lies along a line, so its discontinuities
+                    // carry a distance.
+                    var traverseUsesTrendPlunge = discTraverse.OrientationDataType != eOrientationDataType.PlanarMapping;
 
-                    // Maps the data type to the convention its raw readings are stored in. Types
-                    // not listed here, such as DirectionDip, keep whatever default
-                    // OrientationConvention the data set has.
-                    if (discTraverse.OrientationDataType == eOrientationDataType.DirectionPlungeGeographic)
+                    if (discTraverse.OrientationDataType == eOrientationDataType.PlanarMapping)
                     {
                         discTraverse.OrientationConvention = discTraverse.DiscontinuityOrientationConvention;
                     }
-                    else if (discTraverse.OrientationDataType == eOrientationDataType.TrendPlunge ||
-                        discTraverse.OrientationDataType == eOrientationDataType.DownholeFifteen ||
-                        discTraverse.OrientationDataType == eOrientationDataType.BrunntonAzDip)
+                    else if (discTraverse.OrientationDataType == eOrientationDataType.LinearScanline ||
+                        discTraverse.OrientationDataType == eOrientationDataType.LinearBoreholeTeleviewer)
                     {
-                        discTraverse.OrientationConvention = eOrientationConvention.TrendPlungeFractional;
+                        discTraverse.OrientationConvention = eOrientationConvention.TrendPlungeOrientation;
                     }
-                    else if (discTraverse.OrientationDataType == eOrientationDataType.Magnetic)
+                    else if (discTraverse.OrientationDataType == eOrientationDataType.LinearBoreholeOrientedCore ||
+                        discTraverse.OrientationDataType == eOrientationDataType.Clinorule)
                     {
-                        discTraverse.OrientationConvention = eOrientationConvention.TrendPlungeDegreeRevFront;
+                        discTraverse.OrientationConvention = eOrientationConvention.Orient123Orientation;
                     }
-                    else if (discTraverse.OrientationDataType == eOrientationDataType.BrunntonTF)
+                    else if (discTraverse.OrientationDataType == eOrientationDataType.CurvedBoreholeOrientedCore)
                     {
-                        discTraverse.OrientationConvention = eOrientationConvention.CompassGeologic;
+                        discTraverse.OrientationConvention = eOrientationConvention.Orient1SurveyDataOrientation;
                     }
-                    else if (discTraverse.OrientationDataType == eOrientationDataType.CompassClino)
+                    else if (discTraverse.OrientationDataType == eOrientationDataType.CurvedBoreholeTeleviewer)
                     {
-                        discTraverse.OrientationConvention = eOrientationConvention.CompassExtendedGeographic;
+                        discTraverse.OrientationConvention = eOrientationConvention.SurveyDataOrientation;
                     }
 
                     discTraverse.Orient1 = AngleData.FromDegrees(traverse.Coord1);
@@ -699,7 +694,7 @@ namespace DipsProject
                     // Spot mapping uses the project convention instead of a per-traverse one. Its
                     // readings are then treated as direction and dip, with the right-hand rule
                     // applied.
-                    discTraverse.OrientationDataType = eOrientationDataType.DirectionDip;
+                    discTraverse.OrientationDataType = eOrientationDataType.SpotMapping;
                     discTraverse.DiscontinuityOrientationConvention = orientationConvention;
 
                     foreach (var row in traverseData)
@@ -795,16 +790,16 @@ namespace DipsProject
             // import.
             switch (convention)
             {
-                case ProjectSettingsInfo.eDipsConvention.Alternative_AzDipRHR:
-                    return eOrientationConvention.DipDirectionDip;
-                case ProjectSettingsInfo.eDipsConvention.AzDipLHR:
-                    return eOrientationConvention.DipDipDirectionLHR;
-                case ProjectSettingsInfo.eDipsConvention.AzDipRHR:
-                    return eOrientationConvention.DipDipDirection;
-                case ProjectSettingsInfo.eDipsConvention.Horizontal_HeadingDip:
-                    return eOrientationConvention.TrendPlungeDegree;
-                case ProjectSettingsInfo.eDipsConvention.Trend_Plunge:
-                    return eOrientationConvention.TrendPlungeFractional;
+                case ProjectSettingsInfo.eDipsConvention.CONVENTION_ALPHA_BETA:
+                    return eOrientationConvention.AlphaBetaOrientation;
+                case ProjectSettingsInfo.eDipsConvention.CONVENTION_DIP_DIPDIRECTION:
+                    return eOrientationConvention.DipDipDirectionOrientation;
+                case ProjectSettingsInfo.eDipsConvention.CONVENTION_STRIKE_DIPR:
+                    return eOrientationConvention.StrikeRightDipOrientation;
+                case ProjectSettingsInfo.eDipsConvention.CONVENTION_STRIKE_DIPL:
+                    return eOrientationConvention.StrikeLeftDipOrientation;
+                case ProjectSettingsInfo.eDipsConvention.CONVENTION_TREND_PLUNGE:
+                    return eOrientationConvention.TrendPlungeOrientation;
                 default:
                     throw new NotImplementedException("Unknown orientation convention type.");
             }
@@ -817,20 +812,20 @@ namespace DipsProject
             // orientation convention set in ReadOrientationData.
             switch (traverseType)
             {
-                case TraverseInfo.eTraverseType.Clino:
-                    return eOrientationDataType.TrendPlunge;
-                case TraverseInfo.eTraverseType.Compass:
-                    return eOrientationDataType.DirectionPlungeGeographic;
-                case TraverseInfo.eTraverseType.Dip_Direction:
-                    return eOrientationDataType.BrunntonAzDip;
-                case TraverseInfo.eTraverseType.Magnetic:
-                    return eOrientationDataType.Magnetic;
-                case TraverseInfo.eTraverseType.Non_Standard_Compass:
-                    return eOrientationDataType.CompassClino;
-                case TraverseInfo.eTraverseType.Strike_Dip:
-                    return eOrientationDataType.BrunntonTF;
-                case TraverseInfo.eTraverseType.DownholeFifteen:
-                    return eOrientationDataType.DownholeFifteen;
+                case TraverseInfo.eTraverseType.TRAVERSE_LINEAR:
+                    return eOrientationDataType.LinearScanline;
+                case TraverseInfo.eTraverseType.TRAVERSE_PLANAR:
+                    return eOrientationDataType.PlanarMapping;
+                case TraverseInfo.eTraverseType.TRAVERSE_LBH_OC:
+                    return eOrientationDataType.LinearBoreholeOrientedCore;
+                case TraverseInfo.eTraverseType.TRAVERSE_CLINORULE:
+                    return eOrientationDataType.Clinorule;
+                case TraverseInfo.eTraverseType.TRAVERSE_LBH_TV:
+                    return eOrientationDataType.LinearBoreholeTeleviewer;
+                case TraverseInfo.eTraverseType.TRAVERSE_CBH_OC:
+                    return eOrientationDataType.CurvedBoreholeOrientedCore;
+                case TraverseInfo.eTraverseType.TRAVERSE_CBH_TV:
+                    return eOrientationDataType.CurvedBoreholeTeleviewer;
                 default:
                     throw new NotImplementedException("Unknown traverse type.");
             }
@@ -914,7 +909,7 @@ namespace DipsProject
                 // Get window type
                 switch (setWindow.WindowType)
                 {
-                    case SetData.eWindowType.Circular:
+                    case SetData.eWindowType.CIRCULAR_WINDOW:
                         {
                             // Cast window
                             var circularWindow = (SetData.CircularSetWindow)setWindow;
@@ -925,7 +920,7 @@ namespace DipsProject
                             setEntityInfo = new SetWindowEntityInfo()
                             {
                                 Color = circularWindow.Color,
-                                SetWindowType = eSetWindowType.CircularWindow,
+                                SetWindowType = eSetWindowType.Circular,
                                 CircularSetWindow = new CircularWindow()
                                 {
                                     ID = string.IsNullOrWhiteSpace(currentSet.MeanSetPlaneStatisticsUnweighted.Label) ? currentSet.SetID.ToString() : $"{currentSet.SetID}:{currentSet.MeanSetPlaneStatisticsUnweighted.Label}",
@@ -941,7 +936,7 @@ namespace DipsProject
 
                             break;
                         }
-                    case SetData.eWindowType.Curved:
+                    case SetData.eWindowType.CURVED_WINDOW:
                         {
                             var curvedWindow = (SetData.CurvedSetWindow)setWindow;
 
@@ -969,7 +964,7 @@ namespace DipsProject
                             setEntityInfo = new SetWindowEntityInfo()
                             {
                                 Color = curvedWindow.Color,
-                                SetWindowType = eSetWindowType.CurvedWindow,
+                                SetWindowType = eSetWindowType.Curved,
                                 CurvedSetWindow = new CurvedWindow()
                                 {
                                     ID = string.IsNullOrWhiteSpace(currentSet.MeanSetPlaneStatisticsUnweighted.Label) ? currentSet.SetID.ToString() : $"{currentSet.SetID}:{currentSet.MeanSetPlaneStatisticsUnweighted.Label}",
@@ -991,7 +986,7 @@ namespace DipsProject
                         }
                     // Freehand windows always become wrapped freehand windows. A single window
                     // gets an empty, unwrapped secondary window.
-                    case SetData.eWindowType.Freehand:
+                    case SetData.eWindowType.FREEHAND_WINDOW:
                         {
                             var freehandWindow = (SetData.FreehandSetWindow)setWindow;
 
@@ -1031,7 +1026,7 @@ namespace DipsProject
                             setEntityInfo = new SetWindowEntityInfo()
                             {
                                 Color = freehandWindow.Color,
-                                SetWindowType = eSetWindowType.WrappedFreehandWindow,
+                                SetWindowType = eSetWindowType.WrappedFreehand,
                                 WrappedFreehandSetWindow = new WrappedFreehandWindow()
                                 {
                                     ID = string.IsNullOrWhiteSpace(currentSet.MeanSetPlaneStatisticsUnweighted.Label) ? currentSet.SetID.ToString() : $"{currentSet.SetID}:{currentSet.MeanSetPlaneStatisticsUnweighted.Label}",
@@ -1529,7 +1524,7 @@ namespace DipsProject
                 // Intersection calculators share one legacy type. The Type field splits them into
                 // line and plane tools, so each tool lands in exactly one list.
                 var legacyTools = fileData.Tools.ToolList.OfType<IntersectionCalculatorData>()
-                    .Where(x => x.Type == IntersectionCalculatorData.eIntersectionCalculatorType.Line && (string.IsNullOrWhiteSpace(x.ViewID) || viewID == x.ViewID))
+                    .Where(x => x.Type == IntersectionCalculatorData.eIntersectionCalculatorType.LINE_FROM_TWO_PLANES && (string.IsNullOrWhiteSpace(x.ViewID) || viewID == x.ViewID))
                     .ToList();
                 var apiTools = new List<LineIntersectionCalculatorToolEntityInfo>(legacyTools.Count);
                 foreach (var legacyTool in legacyTools)
@@ -1550,7 +1545,7 @@ namespace DipsProject
             planeIntersectionTools = viewID =>
             {
                 var legacyTools = fileData.Tools.ToolList.OfType<IntersectionCalculatorData>()
-                    .Where(x => x.Type == IntersectionCalculatorData.eIntersectionCalculatorType.Plane && (string.IsNullOrWhiteSpace(x.ViewID) || viewID == x.ViewID))
+                    .Where(x => x.Type == IntersectionCalculatorData.eIntersectionCalculatorType.PLANE_FROM_TWO_LINES && (string.IsNullOrWhiteSpace(x.ViewID) || viewID == x.ViewID))
                     .ToList();
                 var apiTools = new List<PlaneIntersectionCalculatorToolEntityInfo>(legacyTools.Count);
                 foreach (var legacyTool in legacyTools)
@@ -1610,14 +1605,14 @@ namespace DipsProject
 
                 switch (currentView.Type)
                 {
-                    case ViewSettingsInfo.eViewType.PoleDataGrid:
+                    case ViewSettingsInfo.eViewType.GRID_DATA_VIEW:
                         // The pole data grid view takes the filter assigned to it, if any
                         poleDataGridViewActiveFilter = dataFilters.ElementAtOrDefault(currentView.FilterID - 1);
                         break;
-                    case ViewSettingsInfo.eViewType.Stereonet:
-                        // Contour and vector modes become 2D stereonets and rosette mode becomes a
+                    case ViewSettingsInfo.eViewType.STEREONET2D_PLOT_VIEW:
+                        // Pole and dip modes become 2D stereonets and rosette mode becomes a
                         // rosette view. A stereonet in any other mode is skipped without error.
-                        if (currentView.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.Contour || currentView.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.Vector)
+                        if (currentView.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.POLE || currentView.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.DIP)
                         {
                             var stereonet2DView = ReadStereonet2DView(legacyID2Sets, legacyID2Traverses, setWindowEntityVisibilities, meanSetPlaneEntityVisibilities,
                                 userPlaneEntityVisibilities, viewID2FoldWindowEntityVisibilities, viewID2FoldPlaneEntityVisibilities, dataFilters,
@@ -1626,7 +1621,7 @@ namespace DipsProject
                                 fileData.Kinematic, currentView, fileData.GridData);
                             stereonet2DViews.Add(ProtoReference<Stereonet2DView>.Create(stereonet2DView));
                         }
-                        else if (currentView.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.Rosette)
+                        else if (currentView.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.ROSETTE)
                         {
                             var rosetteView = ReadRosetteView(userPlaneEntityVisibilities, dataFilters, coneTools, trendLineTools, pitchGridTools, textTools, arrowTools, lineTools,
                                 polylineTools, polygonTools, rectangleTools, ellipseTools, measureAngleTools,
@@ -1635,7 +1630,7 @@ namespace DipsProject
                             rosetteViews.Add(ProtoReference<RosetteView>.Create(rosetteView));
                         }
                         break;
-                    case ViewSettingsInfo.eViewType.Stereonet3D:
+                    case ViewSettingsInfo.eViewType.STEREONET3D_PLOT_VIEW:
                         var stereonet3DView = ReadStereonet3DView(legacyID2Sets, legacyID2Traverses, setWindowEntityVisibilities, meanSetPlaneEntityVisibilities,
                             userPlaneEntityVisibilities, viewID2FoldWindowEntityVisibilities, viewID2FoldPlaneEntityVisibilities, dataFilters,
                             currentView);
@@ -1680,7 +1675,7 @@ namespace DipsProject
             GridDataInfo gridData)
         {
             // Guards against use outside the Contour and Vector branch of ReadViews.
-            if (viewSettings.Display.StereonetMode != StereonetViewSettings.DisplayOptions.eStereonetMode.Contour && viewSettings.Display.StereonetMode != StereonetViewSettings.DisplayOptions.eStereonetMode.Vector)
+            if (viewSettings.Display.StereonetMode != StereonetViewSettings.DisplayOptions.eStereonetMode.POLE && viewSettings.Display.StereonetMode != StereonetViewSettings.DisplayOptions.eStereonetMode.DIP)
                 throw new ArgumentException("Unexpected StereonetMode type.");
 
             var allocated = viewSettings.SymbolicPlot.Symbolic.Allocated;
@@ -1779,19 +1774,19 @@ namespace DipsProject
             var poleVectorDensityContourSettings = new VectorDensityContourSettings()
             {
                 CountCircleSizePercent = viewSettings.ContourVector.CountCircleSize,
-                DensityDistribution = viewSettings.ContourVector.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.Exponential ? eDensityDistribution.Exponential : eDensityDistribution.Linear
+                DensityDistribution = viewSettings.ContourVector.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.FISHER ? eDensityDistribution.Fisher : eDensityDistribution.Schmidt
             };
             var intersectionVectorDensityContourSettings = new VectorDensityContourSettings()
             {
                 CountCircleSizePercent = viewSettings.ContourIntersection.CountCircleSize,
-                DensityDistribution = viewSettings.ContourIntersection.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.Exponential ? eDensityDistribution.Exponential : eDensityDistribution.Linear
+                DensityDistribution = viewSettings.ContourIntersection.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.FISHER ? eDensityDistribution.Fisher : eDensityDistribution.Schmidt
             };
             // Quantitative contours are always set to Trend with natural interpolation, whatever
             // the legacy view held.
             var quantitativeContourSettings = new QuantitativeContourSettings()
             {
                 SelectedColumn = ColumnDataDescriptors.Trend,
-                Interpolation = eInterpolation.Natural,
+                Interpolation = eInterpolation.InverseDistance,
                 LocalAngle = AngleData.FromRadians(Math.PI / 2)
             };
 
@@ -1813,8 +1808,8 @@ namespace DipsProject
 
             var projectionMode = new StereonetProjectionMode()
             {
-                HemisphereDrawOption = viewSettings.Display.Hemisphere == StereonetViewSettings.DisplayOptions.eHemisphere.Lower ? eHemisphereDrawOption.Lower : eHemisphereDrawOption.Upper,
-                ProjectionMethodDrawOption = viewSettings.Display.Projection == StereonetViewSettings.DisplayOptions.eProjection.SchmidtEqualArea ? eProjectionMethodDrawOption.SchmidtNet : eProjectionMethodDrawOption.WulffNet
+                HemisphereDrawOption = viewSettings.Display.Hemisphere == StereonetViewSettings.DisplayOptions.eHemisphere.LOWER ? eHemisphereDrawOption.Lower : eHemisphereDrawOption.Upper,
+                ProjectionMethodDrawOption = viewSettings.Display.Projection == StereonetViewSettings.DisplayOptions.eProjection.EQUAL_AREA ? eProjectionMethodDrawOption.EqualArea : eProjectionMethodDrawOption.EqualAngle
             };
 
             var kinematicModeUsesIntersections = DoesKinematicModeUseIntersections(failureMode);
@@ -1828,7 +1823,7 @@ namespace DipsProject
                     IsVisible = viewSettings.Display.ShowVectors,
                     Options = new PoleEntityOptions()
                     {
-                        PoleMode = shouldReturnDefaultSymbolicSettings ? ePoleMode.DipDirectionAndDip : viewSettings.Display.VectorType == StereonetViewSettings.DisplayOptions.eVector.DipDirectionAndDip ? ePoleMode.DipDirectionAndDip : ePoleMode.Pole,
+                        PoleMode = shouldReturnDefaultSymbolicSettings ? ePoleMode.Symbolic : viewSettings.Display.VectorType == StereonetViewSettings.DisplayOptions.eVector.VECTOR_SYMBOLIC ? ePoleMode.Symbolic : ePoleMode.Vector,
                         ShowPolePlanes = viewSettings.Display.ShowGridDataPlanes
                     }
                 },
@@ -1858,7 +1853,7 @@ namespace DipsProject
                             Max = viewSettings.ContourVector.CustomMax
                         },
                         ColorInterpolationMethod = ToAPI(viewSettings.ContourVector.FillMethod),
-                        ContourColorTableMethod = viewSettings.ContourVector.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.ColorTable ? eContourColorTableMethod.UseColorTable : eContourColorTableMethod.Interpolation,
+                        ContourColorTableMethod = viewSettings.ContourVector.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.CUSTOM ? eContourColorTableMethod.Custom : eContourColorTableMethod.Interpolate,
                         ContourMode = ToAPI(viewSettings.ContourVector.FillMode),
                         CustomColors = viewSettings.ContourVector.CustomColors,
                         FillAboveMaximum = viewSettings.ContourVector.FillAboveMax,
@@ -1876,7 +1871,7 @@ namespace DipsProject
                             Max = viewSettings.ContourIntersection.CustomMax
                         },
                         ColorInterpolationMethod = ToAPI(viewSettings.ContourIntersection.FillMethod),
-                        ContourColorTableMethod = viewSettings.ContourIntersection.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.ColorTable ? eContourColorTableMethod.UseColorTable : eContourColorTableMethod.Interpolation,
+                        ContourColorTableMethod = viewSettings.ContourIntersection.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.CUSTOM ? eContourColorTableMethod.Custom : eContourColorTableMethod.Interpolate,
                         ContourMode = ToAPI(viewSettings.ContourIntersection.FillMode),
                         CustomColors = viewSettings.ContourIntersection.CustomColors,
                         FillAboveMaximum = viewSettings.ContourIntersection.FillAboveMax,
@@ -1893,9 +1888,9 @@ namespace DipsProject
                             Min = double.MinValue,
                             Max = double.MaxValue
                         },
-                        ColorInterpolationMethod = eColorInterpolationMethod.Linear,
-                        ContourColorTableMethod = eContourColorTableMethod.Interpolation,
-                        ContourMode = eContourMode.Solid,
+                        ColorInterpolationMethod = eColorInterpolationMethod.RGBLinear,
+                        ContourColorTableMethod = eContourColorTableMethod.Interpolate,
+                        ContourMode = eContourMode.Filled,
                         CustomColors = new List<Color>(),
                         FillAboveMaximum = true,
                         FillBelowMinimum = true,
@@ -1985,7 +1980,7 @@ namespace DipsProject
                 ViewName = DipsDocumentViewModel.STEREONET_2D_VIEW_NAME,
                 ActiveFilter = dataFilters.ElementAtOrDefault(viewSettings.FilterID - 1),
                 IsWeighted = viewSettings.Display.ApplyTerzaghiWeighting,
-                VectorMode = viewSettings.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.Vector ? eVectorMode.Polar : eVectorMode.Linear,
+                VectorMode = viewSettings.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.POLE ? eVectorMode.Pole : eVectorMode.Dip,
                 SymbolicSettings = symbolicSettings,
                 PoleVectorDensityContourSettings = poleVectorDensityContourSettings,
                 IntersectionVectorDensityContourSettings = intersectionVectorDensityContourSettings,
@@ -2110,17 +2105,17 @@ namespace DipsProject
             var poleVectorDensityContourSettings = new VectorDensityContourSettings()
             {
                 CountCircleSizePercent = viewSettings.ContourVector.CountCircleSize,
-                DensityDistribution = viewSettings.ContourVector.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.Exponential ? eDensityDistribution.Exponential : eDensityDistribution.Linear
+                DensityDistribution = viewSettings.ContourVector.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.FISHER ? eDensityDistribution.Fisher : eDensityDistribution.Schmidt
             };
             var intersectionVectorDensityContourSettings = new VectorDensityContourSettings()
             {
                 CountCircleSizePercent = viewSettings.ContourIntersection.CountCircleSize,
-                DensityDistribution = viewSettings.ContourIntersection.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.Exponential ? eDensityDistribution.Exponential : eDensityDistribution.Linear
+                DensityDistribution = viewSettings.ContourIntersection.DensityCalculationDistribution == StereonetViewSettings.ContourOptions.eDistribution.FISHER ? eDensityDistribution.Fisher : eDensityDistribution.Schmidt
             };
             var quantitativeContourSettings = new QuantitativeContourSettings()
             {
                 SelectedColumn = ColumnDataDescriptors.Trend,
-                Interpolation = eInterpolation.Natural,
+                Interpolation = eInterpolation.InverseDistance,
                 LocalAngle = AngleData.FromRadians(Math.PI / 2)
             };
 
@@ -2131,7 +2126,7 @@ namespace DipsProject
                     IsVisible = viewSettings.Display.ShowVectors,
                     Options = new PoleEntityOptions()
                     {
-                        PoleMode = viewSettings.Display.VectorType == StereonetViewSettings.DisplayOptions.eVector.DipDirectionAndDip ? ePoleMode.DipDirectionAndDip : ePoleMode.Pole,
+                        PoleMode = viewSettings.Display.VectorType == StereonetViewSettings.DisplayOptions.eVector.VECTOR_SYMBOLIC ? ePoleMode.Symbolic : ePoleMode.Vector,
                         ShowPolePlanes = viewSettings.Display.ShowGridDataPlanes
                     }
                 },
@@ -2161,7 +2156,7 @@ namespace DipsProject
                             Max = viewSettings.ContourVector.CustomMax
                         },
                         ColorInterpolationMethod = ToAPI(viewSettings.ContourVector.FillMethod),
-                        ContourColorTableMethod = viewSettings.ContourVector.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.ColorTable ? eContourColorTableMethod.UseColorTable : eContourColorTableMethod.Interpolation,
+                        ContourColorTableMethod = viewSettings.ContourVector.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.CUSTOM ? eContourColorTableMethod.Custom : eContourColorTableMethod.Interpolate,
                         ContourMode = ToAPI(viewSettings.ContourVector.FillMode),
                         CustomColors = viewSettings.ContourVector.CustomColors,
                         FillAboveMaximum = viewSettings.ContourVector.FillAboveMax,
@@ -2179,7 +2174,7 @@ namespace DipsProject
                             Max = viewSettings.ContourIntersection.CustomMax
                         },
                         ColorInterpolationMethod = ToAPI(viewSettings.ContourIntersection.FillMethod),
-                        ContourColorTableMethod = viewSettings.ContourIntersection.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.ColorTable ? eContourColorTableMethod.UseColorTable : eContourColorTableMethod.Interpolation,
+                        ContourColorTableMethod = viewSettings.ContourIntersection.FillMethod == StereonetViewSettings.ContourOptions.eFillMethod.CUSTOM ? eContourColorTableMethod.Custom : eContourColorTableMethod.Interpolate,
                         ContourMode = ToAPI(viewSettings.ContourIntersection.FillMode),
                         CustomColors = viewSettings.ContourIntersection.CustomColors,
                         FillAboveMaximum = viewSettings.ContourIntersection.FillAboveMax,
@@ -2196,9 +2191,9 @@ namespace DipsProject
                             Min = double.MinValue,
                             Max = double.MaxValue
                         },
-                        ColorInterpolationMethod = eColorInterpolationMethod.Linear,
-                        ContourColorTableMethod = eContourColorTableMethod.Interpolation,
-                        ContourMode = eContourMode.Solid,
+                        ColorInterpolationMethod = eColorInterpolationMethod.RGBLinear,
+                        ContourColorTableMethod = eContourColorTableMethod.Interpolate,
+                        ContourMode = eContourMode.Filled,
                         CustomColors = new List<Color>(),
                         FillAboveMaximum = true,
                         FillBelowMinimum = true,
@@ -2243,7 +2238,7 @@ namespace DipsProject
                 },
                 StereonetOverlayEntityVisibility = new StereonetOverlayEntityVisibility()
                 {
-                    IsVisible = viewSettings.Display.Stereonet3DSphereType != StereonetViewSettings.DisplayOptions.eStereonet3DSphereType.None,
+                    IsVisible = viewSettings.Display.Stereonet3DSphereType != StereonetViewSettings.DisplayOptions.eSphereType.HIDE,
                     StereonetOverlaySettings = new StereonetOverlaySettings()
                     {
                         Color = viewSettings.Display.OverlayColor,
@@ -2261,7 +2256,7 @@ namespace DipsProject
                 ViewName = DipsDocumentViewModel.STEREONET_3D_VIEW_NAME,
                 ActiveFilter = dataFilters.ElementAtOrDefault(viewSettings.FilterID - 1),
                 IsWeighted = viewSettings.Display.ApplyTerzaghiWeighting,
-                VectorMode = viewSettings.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.Vector ? eVectorMode.Polar : eVectorMode.Linear,
+                VectorMode = viewSettings.Display.StereonetMode == StereonetViewSettings.DisplayOptions.eStereonetMode.POLE ? eVectorMode.Pole : eVectorMode.Dip,
                 SymbolicSettings = symbolicSettings,
                 PoleVectorDensityContourSettings = poleVectorDensityContourSettings,
                 IntersectionVectorDensityContourSettings = intersectionVectorDensityContourSettings,
@@ -2312,7 +2307,7 @@ namespace DipsProject
             StereonetViewSettings viewSettings)
         {
             // Guards against use outside the Rosette branch of ReadViews.
-            if (viewSettings.Display.StereonetMode != StereonetViewSettings.DisplayOptions.eStereonetMode.Rosette)
+            if (viewSettings.Display.StereonetMode != StereonetViewSettings.DisplayOptions.eStereonetMode.ROSETTE)
                 throw new ArgumentException("Unexpected StereonetMode type.");
 
             var rosetteSettings = new RosetteSettings()
@@ -2328,8 +2323,8 @@ namespace DipsProject
             };
             var projectionMode = new StereonetProjectionMode()
             {
-                HemisphereDrawOption = viewSettings.Display.Hemisphere == StereonetViewSettings.DisplayOptions.eHemisphere.Lower ? eHemisphereDrawOption.Lower : eHemisphereDrawOption.Upper,
-                ProjectionMethodDrawOption = viewSettings.Display.Projection == StereonetViewSettings.DisplayOptions.eProjection.SchmidtEqualArea ? eProjectionMethodDrawOption.SchmidtNet : eProjectionMethodDrawOption.WulffNet
+                HemisphereDrawOption = viewSettings.Display.Hemisphere == StereonetViewSettings.DisplayOptions.eHemisphere.LOWER ? eHemisphereDrawOption.Lower : eHemisphereDrawOption.Upper,
+                ProjectionMethodDrawOption = viewSettings.Display.Projection == StereonetViewSettings.DisplayOptions.eProjection.EQUAL_AREA ? eProjectionMethodDrawOption.EqualArea : eProjectionMethodDrawOption.EqualAngle
             };
             var presetOptions = new RosettePresetOptions()
             {
@@ -2386,7 +2381,7 @@ namespace DipsProject
         /// </summary>
         private static bool DoesKinematicModeUseIntersections(eFailureModeOption failureMode)
         {
-            return failureMode == eFailureModeOption.Wedge || failureMode == eFailureModeOption.Combined;
+            return failureMode == eFailureModeOption.WedgeSliding || failureMode == eFailureModeOption.DirectToppling;
         }
 
         /// <summary>
@@ -2396,19 +2391,22 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.None_Single_Major:
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.None_All_Major:
-                    return eFailureModeOption.NoFailureMode;
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.Planar_First_Major:
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.Planar_All_Major:
-                    return eFailureModeOption.Planar;
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.Circular:
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.Toppling:
-                    return eFailureModeOption.Toppling;
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.Wedge:
-                    return eFailureModeOption.Combined;
-                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.Flexural_Toppling:
-                    return eFailureModeOption.Wedge;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_PLANAR_POLE:
+                    return eFailureModeOption.PlanarSlidingNoLimits;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_PLANAR_DIP:
+                    return eFailureModeOption.PlanarSlidingNoLimits;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_PLANAR_POLE_LIMIT:
+                    return eFailureModeOption.PlanarSliding;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_PLANAR_DIP_LIMIT:
+                    return eFailureModeOption.PlanarSliding;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_FLEX_POLE:
+                    return eFailureModeOption.FlexuralToppling;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_FLEX_DIP:
+                    return eFailureModeOption.FlexuralToppling;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_DIRECT:
+                    return eFailureModeOption.DirectToppling;
+                case StereonetViewSettings.KinematicOptions.eKinematicAnalysisType.KA_WEDGE:
+                    return eFailureModeOption.WedgeSliding;
                 default:
                     throw new NotImplementedException("Unknown kinematic analysis failure mode option.");
             }
@@ -2418,18 +2416,18 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.KinematicOptions.eIntersection.All:
-                    return eIntersectionType.AllPairsOfPolesOnThePerimeter;
-                case StereonetViewSettings.KinematicOptions.eIntersection.Selected_Planes:
-                    return eIntersectionType.TwoPolesVector;
-                case StereonetViewSettings.KinematicOptions.eIntersection.Selected_Sets:
-                    return eIntersectionType.SetVersusSetPolesSeparately;
-                case StereonetViewSettings.KinematicOptions.eIntersection.Circular_Intersection:
-                    return eIntersectionType.PolesOnPerimeter;
-                case StereonetViewSettings.KinematicOptions.eIntersection.Wulff_Net_Grid:
-                    return eIntersectionType.PolesOnGrid;
-                case StereonetViewSettings.KinematicOptions.eIntersection.Selected_Set:
-                    return eIntersectionType.SetVersusAllPoles;
+                case StereonetViewSettings.KinematicOptions.eIntersection.GRID_DATA_PLANES:
+                    return eIntersectionType.AllPoleIntersections;
+                case StereonetViewSettings.KinematicOptions.eIntersection.ALL_SET_PLANES:
+                    return eIntersectionType.AllSetVersusSetPoleIntersections;
+                case StereonetViewSettings.KinematicOptions.eIntersection.SET_VS_SET_PLANES:
+                    return eIntersectionType.SetVersusSetPoleIntersections;
+                case StereonetViewSettings.KinematicOptions.eIntersection.USER_AND_MEAN_SET_PLANES:
+                    return eIntersectionType.MeanSetPlaneAndUserPlaneIntersections;
+                case StereonetViewSettings.KinematicOptions.eIntersection.USER_PLANES:
+                    return eIntersectionType.UserPlaneIntersections;
+                case StereonetViewSettings.KinematicOptions.eIntersection.MEAN_SET_PLANES:
+                    return eIntersectionType.MeanSetPlaneIntersections;
                 default:
                     throw new NotImplementedException("Unknown intersection type.");
             }
@@ -2439,12 +2437,12 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.DisplayOptions.eContour.Contour:
-                    return eContourType.Contour;
-                case StereonetViewSettings.DisplayOptions.eContour.Density:
-                    return eContourType.Density;
-                case StereonetViewSettings.DisplayOptions.eContour.Quantitative:
-                    return eContourType.Quantitative;
+                case StereonetViewSettings.DisplayOptions.eContour.VECTOR:
+                    return eContourType.PoleVectorDensity;
+                case StereonetViewSettings.DisplayOptions.eContour.INTERSECTION:
+                    return eContourType.IntersectionVectorDensity;
+                case StereonetViewSettings.DisplayOptions.eContour.QUANTITATIVE:
+                    return eContourType.QuantitativeContour;
                 default:
                     throw new NotImplementedException("Unknown contour type.");
             }
@@ -2458,16 +2456,16 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.ContourOptions.eFillMethod.HotToCold:
-                    return eColorInterpolationMethod.Linear;
-                case StereonetViewSettings.ContourOptions.eFillMethod.SingleColorRed:
-                    return eColorInterpolationMethod.SingleColorRed;
-                case StereonetViewSettings.ContourOptions.eFillMethod.SingleColorGreen:
-                    return eColorInterpolationMethod.SingleColorGreen;
-                case StereonetViewSettings.ContourOptions.eFillMethod.SingleColorBlue:
-                    return eColorInterpolationMethod.SingleColorBlue;
-                case StereonetViewSettings.ContourOptions.eFillMethod.ColorTable:
-                    return eColorInterpolationMethod.Linear;
+                case StereonetViewSettings.ContourOptions.eFillMethod.HSL_SATURATED:
+                    return eColorInterpolationMethod.HSLSaturated;
+                case StereonetViewSettings.ContourOptions.eFillMethod.HSL_OBTUSE:
+                    return eColorInterpolationMethod.HSLObtuse;
+                case StereonetViewSettings.ContourOptions.eFillMethod.HSL_ACUTE:
+                    return eColorInterpolationMethod.HSLAcute;
+                case StereonetViewSettings.ContourOptions.eFillMethod.RGB_LINEAR:
+                    return eColorInterpolationMethod.RGBLinear;
+                case StereonetViewSettings.ContourOptions.eFillMethod.CUSTOM:
+                    return eColorInterpolationMethod.RGBLinear;
                 default:
                     throw new NotImplementedException("Unknown color interpolation method.");
             }
@@ -2477,12 +2475,12 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.ContourOptions.eFillMode.OutlineOnly:
-                    return eContourMode.Outline;
-                case StereonetViewSettings.ContourOptions.eFillMode.FilledContours:
-                    return eContourMode.Solid;
-                case StereonetViewSettings.ContourOptions.eFillMode.TransparentFilledContours:
-                    return eContourMode.Transparent;
+                case StereonetViewSettings.ContourOptions.eFillMode.FILLED:
+                    return eContourMode.Filled;
+                case StereonetViewSettings.ContourOptions.eFillMode.LINES:
+                    return eContourMode.Lines;
+                case StereonetViewSettings.ContourOptions.eFillMode.FILLED_WITH_LINES:
+                    return eContourMode.FilledWithLines;
                 default:
                     throw new NotImplementedException("Unknown contour mode.");
             }
@@ -2496,12 +2494,12 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.DisplayOptions.eOverlay.Principal_Stress_Direction:
-                    return eStereonetOverlayOption.PrincipalStress;
-                case StereonetViewSettings.DisplayOptions.eOverlay.Principal_Stress_Axes:
-                    return eStereonetOverlayOption.PrincipalStressWithAxes;
-                case StereonetViewSettings.DisplayOptions.eOverlay.Custom_Stress_Axes:
-                    return eStereonetOverlayOption.CustomStress;
+                case StereonetViewSettings.DisplayOptions.eOverlay.POLAR:
+                    return eStereonetOverlayOption.Polar;
+                case StereonetViewSettings.DisplayOptions.eOverlay.EQUATORIAL:
+                    return eStereonetOverlayOption.Equatorial;
+                case StereonetViewSettings.DisplayOptions.eOverlay.CUSTOM:
+                    return eStereonetOverlayOption.CustomOverlay;
                 default:
                     throw new NotImplementedException("Unknown contour mode.");
             }
@@ -2511,14 +2509,14 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.DisplayOptions.eDirectionLabels.Azimuth:
-                    return eStereonetTrendLabelMode.Azimuth;
-                case StereonetViewSettings.DisplayOptions.eDirectionLabels.None:
-                    return eStereonetTrendLabelMode.None;
-                case StereonetViewSettings.DisplayOptions.eDirectionLabels.Orientation:
-                    return eStereonetTrendLabelMode.Orientation;
-                case StereonetViewSettings.DisplayOptions.eDirectionLabels.Rosette:
-                    return eStereonetTrendLabelMode.Rosette;
+                case StereonetViewSettings.DisplayOptions.eDirectionLabels.NONE:
+                    return eStereonetTrendLabelMode.NoLabel;
+                case StereonetViewSettings.DisplayOptions.eDirectionLabels.NORTH:
+                    return eStereonetTrendLabelMode.North;
+                case StereonetViewSettings.DisplayOptions.eDirectionLabels.NSEW:
+                    return eStereonetTrendLabelMode.NSEW;
+                case StereonetViewSettings.DisplayOptions.eDirectionLabels.DEGREES:
+                    return eStereonetTrendLabelMode.Degrees;
                 default:
                     throw new NotImplementedException("Unknown trend label mode.");
             }
@@ -2528,28 +2526,28 @@ namespace DipsProject
         {
             switch (type)
             {
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.M:
-                    return eSymbolStyle.Marker;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Circle:
-                    return eSymbolStyle.Circle;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Diamond:
-                    return eSymbolStyle.Diamond;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Ring:
-                    return eSymbolStyle.Ring;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Star:
-                    return eSymbolStyle.Star;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Square:
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.SQAURE:
                     return eSymbolStyle.Square;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Cross:
-                    return eSymbolStyle.Cross;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.X:
-                    return eSymbolStyle.X;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Triangle:
-                    return eSymbolStyle.Triangle;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.InvertedTriangle:
-                    return eSymbolStyle.InvertedTriangle;
-                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.Cone:
-                    return eSymbolStyle.Cone;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.TRIANGLE_DOWN:
+                    return eSymbolStyle.TriangleDown;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.TRIANGLE_UP:
+                    return eSymbolStyle.TriangleUp;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.TRIANGLE_LEFT:
+                    return eSymbolStyle.TriangleLeft;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.TRIANGLE_RIGHT:
+                    return eSymbolStyle.TriangleRight;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.DIAMOND:
+                    return eSymbolStyle.Diamond;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.CROSS_VERTICAL:
+                    return eSymbolStyle.CrossVertical;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.CROSS_DIAGONAL:
+                    return eSymbolStyle.CrossDiagonal;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.ASTERISK:
+                    return eSymbolStyle.Asterisk;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.CIRCLE:
+                    return eSymbolStyle.Circle;
+                case StereonetViewSettings.SymbolicOptions.Symbol.eSymbolShape.NONE:
+                    return eSymbolStyle.NoSymbol;
                 default:
                     throw new NotImplementedException("Unknown symbol shape mode.");
             }

@@ -194,8 +194,8 @@ public class ColumnVM<T> : BaseColumnVM, IColumnVM<T>
 {
     #region Constructors
 
-    public ColumnVM(string fieldName, FullDataFormat unitType, bool isVisible,
-                                Func<PoleWithExtraData, T> getterFunc) : base(fieldName, unitType, isVisible,
+    public ColumnVM(string fieldName, FullDataFormat unitType, bool isVis,
+                                Func<PoleWithExtraData, T> getterFunc) : base(fieldName, unitType, isVis,
                                 (pwed) => getterFunc.Invoke(pwed))
     {
         // The typed getter is kept separately so UpdateGetter can replace it.

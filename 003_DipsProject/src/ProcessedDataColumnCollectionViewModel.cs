@@ -11,6 +11,7 @@ using DipsData.PoleData;
 using DipsProject.DataDescriptors;
 using DipsProject.ViewModels;
 using DipsComputeFlow.Data;
+using DataFormats = DipsProject.DataDescriptors.DataFormats;
 
 namespace DipsProject
 {
@@ -23,19 +24,19 @@ namespace DipsProject
         private IList<IColumnVM> columns;
 
         /// <summary>
-        /// Each tracker is created with executeOnAttach, and its ValueToTrack is read below to set
+        /// Each tracker calls its handler at once, and its ValueToTrack is read below to set
         /// the initial visibility and units of the columns.
         /// </summary>
         public ProcessedDataColumnCollectionViewModel(DynamicValue<eOrientationConvention> reportingConventionSource, DynamicValue<AllUnitFormatters> allUnitsSource, DynamicValue<bool> hasSetComputeSource)
         {
-            reportingConventionTracker = new DynamicValueTracker<eOrientationConvention>(reportingConventionSource, HandleReportingConventionChanged, executeOnAttach: true);
-            allUnitsTracker = new DynamicValueTracker<AllUnitFormatters>(allUnitsSource, HandleAllUnitsChanged, executeOnAttach: true);
-            setComputeStatusTracker = new DynamicValueTracker<bool>(hasSetComputeSource, HandleVisSettingsChanged, executeOnAttach: true);
+            reportingConventionTracker = new DynamicValueTracker<eOrientationConvention>(reportingConventionSource, HandleReportingConventionChanged, delayFirstCall: false);
+            allUnitsTracker = new DynamicValueTracker<AllUnitFormatters>(allUnitsSource, HandleAllUnitsChanged, delayFirstCall: false);
+            setComputeStatusTracker = new DynamicValueTracker<bool>(hasSetComputeSource, HandleVisSettingsChanged, delayFirstCall: false);
 
             IDataFormatterModel<double> naturalLengthModel = DipsEngine.unitsForType(eDataType.Length) as IDataFormatterModel<double>;
             INumericUnitHavingFormatterModel lengthModel = DataFormats.LengthFormatFromFormatModel(allUnitsTracker.ValueToTrack.Length);
 
-            // Angles are read in degrees with polarity off. The casts assume that the trend/plunge
+            // Angles are read in degrees within [0, 360). The casts assume that the trend/plunge
             // columns only see TrendPlunge data and that the dip and strike columns only see
             // Planar data.
             TrendColumn = new ColumnVM<double>("Trend", new FullDataFormat()
@@ -43,42 +44,42 @@ namespace DipsProject
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.Trend,
 
-            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((TrendPlunge)pwed).FPTrend.GetValueAsDegrees(polarity: false));
+            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((DipsData.BearingData.TrendPlunge)pwed).FPTrend.GetValueAsDegrees(actual: false));
 
             PlungeColumn = new ColumnVM<double>("Plunge", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.Plunge,
 
-            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((TrendPlunge)pwed).FPPlunge.GetValueAsDegrees(polarity: false));
+            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((DipsData.BearingData.TrendPlunge)pwed).FPPlunge.GetValueAsDegrees(actual: false));
 
             DipColumn = new ColumnVM<double>("Dip", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.Dip,
 
-            }, isVis: isNotTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetDipDipDirectionBearing().FPDip.GetValueAsDegrees(polarity: false));
+            }, isVis: isNotTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetDipDipDirectionBearing().FPDip.GetValueAsDegrees(actual: false));
 
             DipDirectionColumn = new ColumnVM<double>("DipDirection", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.DipDirection,
 
-            }, isVis: isDipDipDirection(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetDipDipDirectionBearing().FPDipDirection.GetValueAsDegrees(polarity: false));
+            }, isVis: isDipDipDirection(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetDipDipDirectionBearing().FPDipDirection.GetValueAsDegrees(actual: false));
 
             StrikeLeftColumn = new ColumnVM<double>("StrikeLeft", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.StrikeLeft,
 
-            }, isVis: isStrikeLeft(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetStrikeLeftDipBearing().FPStrikeL.GetValueAsDegrees(polarity: false));
+            }, isVis: isStrikeLeft(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetStrikeLeftDipBearing().FPStrikeL.GetValueAsDegrees(actual: false));
 
             StrikeRightColumn = new ColumnVM<double>("StrikeRight", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.StrikeRight,
 
-            }, isVis: isStrikeRight(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetStrikeRightDipBearing().FPStrikeR.GetValueAsDegrees(polarity: false));
+            }, isVis: isStrikeRight(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetStrikeRightDipBearing().FPStrikeR.GetValueAsDegrees(actual: false));
 
             // Quantity is read through a Planar cast and shown without unit formatting.
             QuantityColumn = new ColumnVM<double>("Quantity", new FullDataFormat()
@@ -106,7 +107,7 @@ namespace DipsProject
             // The length-based columns go through builders, so they can be rebuilt when the user's
             // length unit changes. The value is read in the engine's natural length unit and
             // converted for display.
-            DistanceBuilder = new ColumnBuilderNullableValueType<double>("Distance", ColumnDataDescriptors.Distance, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Distance.AsNullable());
+            DistanceBuilder = new ColumnBuilderNullableValueType<double>("Distance", ColumnDataDescriptors.Distance, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Distance.Map(v => (double?)v).GetValueOrDefault());
             DistanceColumn = DistanceBuilder.Build();
 
             WeightingColumn = new ColumnVM<double?>("Weighting", new FullDataFormat() {
@@ -116,16 +117,16 @@ namespace DipsProject
             }, isVis: true, (PoleWithExtraData pwed) => ((Planar)pwed).Weight);
 
             // A pole with no location gives null rather than 0.
-            XBuilder = new ColumnBuilderNullableValueType<double>("X", ColumnDataDescriptors.X, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.X).AsNullable());
+            XBuilder = new ColumnBuilderNullableValueType<double>("X", ColumnDataDescriptors.X, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.X).Map(v => (double?)v).GetValueOrDefault());
             XColumn = XBuilder.Build();
 
-            YBuilder = new ColumnBuilderNullableValueType<double>("Y", ColumnDataDescriptors.Y, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.Y).AsNullable());
+            YBuilder = new ColumnBuilderNullableValueType<double>("Y", ColumnDataDescriptors.Y, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.Y).Map(v => (double?)v).GetValueOrDefault());
             YColumn = YBuilder.Build();
 
-            ZBuilder = new ColumnBuilderNullableValueType<double>("Z", ColumnDataDescriptors.Z, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.Z).AsNullable());
+            ZBuilder = new ColumnBuilderNullableValueType<double>("Z", ColumnDataDescriptors.Z, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.Z).Map(v => (double?)v).GetValueOrDefault());
             ZColumn = ZBuilder.Build();
 
-            PersistanceBuilder = new ColumnBuilderNullableValueType<double>("Persistence", ColumnDataDescriptors.Persistence, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Persistence.AsNullable());
+            PersistanceBuilder = new ColumnBuilderNullableValueType<double>("Persistence", ColumnDataDescriptors.Persistence, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Persistence.Map(v => (double?)v).GetValueOrDefault());
             PersistenceColumn = PersistanceBuilder.Build();
 
             SetColumn = new ColumnVM<object>("Set", new FullDataFormat()
@@ -183,6 +184,16 @@ namespace DipsProject
         private readonly DynamicValueTracker<eOrientationConvention>  reportingConventionTracker;
         private readonly DynamicValueTracker<AllUnitFormatters> allUnitsTracker;
         private readonly DynamicValueTracker<bool> setComputeStatusTracker;
+
+        /// <summary>
+        /// Stops following the reporting convention, the units and the set compute status.
+        /// </summary>
+        public void Dispose()
+        {
+            reportingConventionTracker.Dispose();
+            allUnitsTracker.Dispose();
+            setComputeStatusTracker.Dispose();
+        }
 
 
         /// <summary>
@@ -384,7 +395,7 @@ namespace DipsProject
                 IDataFormatterModel<double> initialDestinationModel = GetInitialFormatModelForDataType(col.Descriptor.DataType);
                 // Extra data is cast straight to double, so a stored value of any other boxed type
                 // would fail the cast when the cell is read. A missing value becomes null.
-                var colbuilder = new ColumnBuilderNullableValueType<double>(col.Descriptor.DataName.DataName, col.Descriptor, naturalFormatModel, initialDestinationModel, (PoleWithExtraData pwed) => pwed.GetExtraData(col.Descriptor).Map((object x) => (double)x).AsNullable());
+                var colbuilder = new ColumnBuilderNullableValueType<double>(col.Descriptor.DataName.DataName, col.Descriptor, naturalFormatModel, initialDestinationModel, (PoleWithExtraData pwed) => pwed.GetExtraData(col.Descriptor).Map((object x) => (double)x).Map(v => (double?)v).GetValueOrDefault());
                 customColumnBuilders.Add(col.Descriptor, colbuilder);
                 newColVM = colbuilder.Build();
             }
@@ -410,29 +421,48 @@ namespace DipsProject
             columnViewOrder.Clear();
         }
 
+        /// <summary>
+        /// The format that a numeric column of the given data type starts in: the user's current
+        /// unit for that type, or the engine's natural format for types without a unit choice.
+        /// </summary>
+        private IDataFormatterModel<double> GetInitialFormatModelForDataType(eDataType dataType)
+        {
+            AllUnitFormatters allUnits = allUnitsTracker.ValueToTrack;
+            return dataType switch
+            {
+                eDataType.Length => DataFormats.LengthFormatFromFormatModel(allUnits.Length),
+                eDataType.Angle => DataFormats.AngleFormatFromFormatModel(allUnits.Angle),
+                eDataType.Area => DataFormats.AreaFormatFromFormatModel(allUnits.Area),
+                eDataType.Volume => DataFormats.VolumeFormatFromFormatModel(allUnits.Volume),
+                eDataType.Force => DataFormats.ForceFormatFromFormatModel(allUnits.Force),
+                eDataType.Pressure => DataFormats.PressureFormatFromFormatModel(allUnits.Pressure),
+                _ => (IDataFormatterModel<double>)DipsEngine.unitsForType(dataType),
+            };
+        }
+
         private static bool isTrendPlunge(eOrientationConvention type)
         {
-            return type == eOrientationConvention.TrendPlunge;
+            return type == eOrientationConvention.TrendPlungeOrientation;
         }
 
         private static bool isNotTrendPlunge(eOrientationConvention type)
         {
-            return type != eOrientationConvention.TrendPlunge;
+            return type != eOrientationConvention.TrendPlungeOrientation;
         }
 
         private static bool isDipDipDirection(eOrientationConvention type)
         {
-            return type == eOrientationConvention.DipDipDir;
+            return type == eOrientationConvention.DipDipDirectionOrientation;
         }
         
         private static bool isStrikeLeft(eOrientationConvention type)
         {
-            return type == eOrientationConvention.StrikeLeft;
+            return type == eOrientationConvention.StrikeLeftDipOrientation;
         }
         
         private static bool isStrikeRight(eOrientationConvention type)
         {
-            return type == eOrientationConvention.StrikeRight;
+            return type == eOrientationConvention.StrikeRightDipOrientation;
         }
 
         /// <summary>

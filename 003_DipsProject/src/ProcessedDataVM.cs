@@ -1,16 +1,14 @@
 using AppAPI;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CSharpFunctionalExtensions;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsData.FeatureAnalysis;
 using DipsData.PoleData;
 using DipsProject.DataDescriptors;
-using DipsProject.MessagingAPI;
 using DipsProject.ViewModels;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Extensions;
-using LORRAVIA.Units.Collections;
 using System.Collections;
 using System.Collections.ObjectModel;
 using System.Dynamic;
@@ -253,9 +251,9 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
 
       var setNameColumn = this.ColumnsViewModel.SetNameColumn;
       string columnName = setNameColumn.FieldName;
-      // The set association is looked up per pole and its first item taken; Unwrap assumes the
-      // lookup succeeded for every pole in the grid.
-      Set set = setAssociations.GetSetAssociation((row[PoleDataVM.ORIGINAL_ITEM] as PoleDataVM).PlanarInfo).Select(x => x.Item1).Unwrap();
+      // The set association is looked up per pole and its first item taken; a pole with no set
+      // association gets no set.
+      Set set = setAssociations.GetSetAssociation((row[PoleDataVM.ORIGINAL_ITEM] as PoleDataVM).PlanarInfo).Map(x => x.Item1).GetValueOrDefault();
       pole.Set = set;
       // Only the set-name cell is patched here, so rows already show the new set before the full
       // rebuild below replaces them.

@@ -35,4 +35,7 @@ public interface IProvideProcessedDipsData : IProvideColumnData
 public interface IPlanarInfo
 {
     PoleWithExtraData PlanarInfo { get; }
+
+    /// <summary>The set the pole belongs to, or null.</summary>
+    DipsData.FeatureAnalysis.Set? SetAssociation { get; }
 }

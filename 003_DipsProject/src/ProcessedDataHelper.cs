@@ -1,11 +1,9 @@
 using AppAPI;
-using CommonCode.DataSharing;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsAPI.CoreTypes;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
-using DipsData.StatisticsData;
 using DipsProject.ViewModels;
 using LORRAVIA.CommonCode;
 using System.Data;

@@ -10,6 +10,7 @@ using LORRAVIA;
 using LORRAVIA.Charting;
 using LORRAVIA.CommonCode;
 using ChartOptions = LORRAVIA.Charting.ChartOptions;
+using XYChartOptions = LORRAVIA.Charting.XYChartOptions;
 using DipsData.BearingData;
 using DipsData.StatisticalAnalysis;
 using System;

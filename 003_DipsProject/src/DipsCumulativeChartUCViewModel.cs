@@ -8,6 +8,8 @@ using DipsStereonet;
 using Microsoft.Win32;
 using LORRAVIA;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
+using HistogramPlotSettings = DipsComputeFlow.Chart.HistogramPlotSettings;
 using LORRAVIA.CommonCode;
 using ChartOptions = LORRAVIA.Charting.ChartOptions;
 using DipsData.BearingData;
@@ -133,12 +135,12 @@ namespace DipsProject
             if (doubleInputList.Any())
             {
                 // Range 0 to 1 with the configured bin count.
-                HistogramPlotSettings? doubleSettings = new HistogramPlotSettings(0, 1, settings.Value.NumBins);
+                HistogramPlotSettings doubleSettings = new HistogramPlotSettings(0, 1, settings.Value.NumBins);
 
                 // Get the histogram
                 HistogramPlot histo = ComputeStatisticalAnalysis.ComputeHistogramResults(doubleInputList.Where(x => x.Item1.HasValue).Select(x => (x.Item1.Value, x.Item2)).ToList(),
                                                                                          doubleSettings);
-                var dataSource = new List<object>(histo.GetCumulativeXYData(histo.GetHistogramXYData()).Select(x => new ChartDoubleData(x.Item1, x.Item2)));
+                var dataSource = new List<object>(histo.GetCumulativeXYData(histo.GetHistogramXYData(false)).Select(x => new ChartDoubleData(x.Item1, x.Item2)));
 
                 series.SetData("Argument", "Value", dataSource);
                 chartViewModel.seriesDataSource.Add(series);

@@ -8,6 +8,7 @@ using System.Linq;
 using System;
 using LORRAVIA.CommonCode;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 using DipsProject.ViewModels;
 using CSharpFunctionalExtensions;
 using HistogramPlotSettings = DipsAPI.HistogramPlotSettings;
@@ -208,7 +209,7 @@ public class DipsHistogramChartUCViewModel : DipsChartViewModel, IAppliesWeighti
         RunWithMarqueeProgress("Processing histogram data...",
             () =>
             {
-                _ = ChartDoubleData.CreateList(ApplyWeighting, dataProvider, columnVM, out doubleInputList); // only need the maybe-version (don't need to create list twice)
+                ChartDoubleData.CreateList(ApplyWeighting, dataProvider, columnVM, out doubleInputList); // only need the maybe-version (don't need to create list twice)
             });
 
         if (doubleInputList.Any())
@@ -223,7 +224,7 @@ public class DipsHistogramChartUCViewModel : DipsChartViewModel, IAppliesWeighti
             if (inputList?.Count > 0)
             {
                 var result = ComputeStatisticalAnalysis.ComputeHistogramResults(inputList, settings);
-                List<object> chartData = new List<object>(result.GetHistogramXYData(ShowRelativeFrequency).Select(x => new ChartDoubleData(x.x, x.y)));
+                List<object> chartData = new List<object>(result.GetHistogramXYData(ShowRelativeFrequency).Select(x => new ChartDoubleData(x.X, x.Y)));
                 // histogram
                 series.SetData(nameof(ChartDoubleData.Argument), nameof(ChartDoubleData.Value), chartData);
                 // Bars are sized to one bin's width so adjacent bars touch; e.g. Min 0, Max 90 and

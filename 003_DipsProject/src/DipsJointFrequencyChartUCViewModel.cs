@@ -7,6 +7,7 @@ using DipsData.TraverseData;
 using DipsProject.ViewModels;
 using EngineeringUnits;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.Generic;

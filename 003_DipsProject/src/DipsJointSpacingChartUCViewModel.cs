@@ -2,6 +2,7 @@ using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
 using LORRAVIA.CommonCode;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsData.BearingData;
 using CSharpFunctionalExtensions;
@@ -84,6 +85,155 @@ namespace DipsProject
                 // SetState so it can be undone.
                 settings.SetState(vm.JointSpacingAnalysisVM.GetModel()).Do();
             }
+        }
+
+        public override void RecomputeData()
+        {
+            // Series and their options are cleared together so the two lists stay paired.
+            chartViewModel.seriesDataSource.Clear();
+            chartOptions.clearSeriesOptions();
+            chartOptions.ChartFooterVisible = true;
+            chartOptions.ChartFooter = string.Empty;
+
+            // The two trackers call this from the constructor before the engine is assigned; the
+            // chart is computed once everything it reads is in place.
+            if (engine is null)
+                return;
+
+            var distanceColumnVM = dataProvider.GetColumnFromDescriptor<double?>(ColumnDataDescriptors.Distance);
+            var setRef = settings.Value.Set;
+            // Without a distance column or a chosen set there are no spacings to bin.
+            if (distanceColumnVM?.UnitType is null || setRef is null || !engine.ProtoRef2SetCV.TryGetValue(setRef, out var setDV))
+            {
+                AddFooterNoteIfNoData();
+                return;
+            }
+
+            Set set = setDV.Value;
+            var isTrueSpacing = settings.Value.SpacingOption == eSpacingOption.TrueSpacing;
+            var spacingName = isTrueSpacing ? "True Spacing" : "Apparent Spacing";
+            chartOptions.ChartTitle = $"Joint Spacing Analysis ({spacingName}) for Traverse(s): {string.Join(", ", settings.Value.Traverses.Select(x => x.Value().Name))}";
+            var xTitle = $"{spacingName} ({distanceColumnVM.UnitType.Format.DataFormat})";
+            var yTitle = "Frequency";
+            if (chartOptions is XYChartOptionsViewModel xyOptions)
+            {
+                xyOptions.XTitle = xTitle;
+                xyOptions.YTitle = yTitle;
+            }
+
+            if (dataProvider is IRaiseFilterChanged { AppliedFilter: not null } filterRaiser)
+            {
+                chartOptions.ChartFooter = $"Current filter applied to data: {filterRaiser.AppliedFilter.Value().FilterString}";
+            }
+
+            // True spacing is measured normal to the set, so it needs the set's mean plane; the
+            // unweighted statistics tracked above hold it.
+            var meanSetPlane = setStatisticsResultsDVT.ValueToTrack.Where(x => x.Set == set).Select(x => x.MeanSetPlane).FirstOrDefault();
+            var minBiasAngle = minBiasAngleDVT.ValueToTrack;
+
+            var computationResults = new List<(string traverseName, List<(double spacing, double quantity)> spacings)>();
+            RunWithMarqueeProgress("Computing joint spacing analysis...", () =>
+            {
+                CreateList(dataProvider, distanceColumnVM, out var orderedDistanceList);
+                if (!orderedDistanceList.Any())
+                    return;
+
+                // Only the joints of the chosen set count, each traverse's sorted by distance.
+                var byTraverse = DipsComputeFlow.Chart.ComputeJointingAnalysis.GetTraverseOrderedDistances(orderedDistanceList, set);
+                foreach (var trav in settings.Value.Traverses)
+                {
+                    var traverse = engine.ProtoRef2TraverseCV[trav].Value.Traverse;
+                    if (!byTraverse.TryGetValue(traverse, out var distances))
+                        continue;
+
+                    var spacingSettings = new DipsComputeFlow.Chart.JointSpacingAnalysisSettings(set, traverse);
+                    IEnumerable<(double, double)> spacings;
+                    if (!isTrueSpacing)
+                    {
+                        spacings = DipsComputeFlow.Chart.ComputeJointingAnalysis.ComputeApparentJointSpacingAnalysisResults(distances, spacingSettings);
+                    }
+                    else if (meanSetPlane.HasValue && traverse.Traverse is IBoreholeTraverse)
+                    {
+                        spacings = DipsComputeFlow.Chart.ComputeJointingAnalysis.ComputeTrueJointSpacingAnalysisResults(distances, spacingSettings, meanSetPlane.Value, minBiasAngle);
+                    }
+                    else
+                    {
+                        // True spacing follows the hole's axis, so a traverse that is not a
+                        // borehole, or a set without a mean plane, gives none.
+                        continue;
+                    }
+                    computationResults.Add((trav.Value().Name, spacings.ToList()));
+                }
+            });
+
+            CachedStatisticsResults = new(computationResults.Count);
+            foreach (var (traverseName, spacings) in computationResults.Where(x => x.spacings.Any()))
+            {
+                var number = spacings.Sum(x => x.quantity);
+                var total = spacings.Sum(x => x.spacing * x.quantity);
+                CachedStatisticsResults.Add((traverseName, spacings.Min(x => x.spacing), total / number, spacings.Max(x => x.spacing), total, (int)Math.Round(number)));
+            }
+
+            // The spacings of all chosen traverses are binned together into one histogram.
+            var inputList = computationResults.SelectMany(x => x.spacings).Select(x => (x.spacing, x.quantity)).ToList();
+            if (inputList.Any())
+            {
+                var customRange = settings.Value.CustomOptions?.CustomRange;
+                var histogramSettings = new DipsComputeFlow.Chart.HistogramPlotSettings(customRange?.Min ?? double.MinValue, customRange?.Max ?? double.MaxValue, settings.Value.NumIntervals, customRange?.ApplyCustomRange ?? false);
+                var result = DipsComputeFlow.Chart.ComputeStatisticalAnalysis.ComputeHistogramResults(inputList, histogramSettings);
+                var chartData = new List<object>(result.GetHistogramXYData(false).Select(x => new ChartDoubleData(x.X, x.Y)));
+
+                var seriesOptionsVM = new BarSeriesOptionsViewModel(new XYSeriesOptions())
+                {
+                    Color = Charting.ChartSeriesHelper.GetSeriesColor(0),
+                    SeriesName = spacingName,
+                    // One bin wide, so adjacent bars touch.
+                    barWidth = (result.Histogram.Max - result.Histogram.Min) / result.Histogram.GetBinCount()
+                };
+                var series = new ChartSeries(SeriesType.SideBySideBar, seriesOptionsVM)
+                {
+                    CrosshairLabelPattern = GetCrosshairLabelPattern(xTitle, yTitle)
+                };
+                series.SetData(nameof(ChartDoubleData.Argument), nameof(ChartDoubleData.Value), chartData);
+                chartViewModel.seriesDataSource.Add(series);
+                chartOptions.addSeriesOptions(seriesOptionsVM);
+
+                if (chartOptions is XYChartOptionsViewModel xy)
+                {
+                    xy.MinX = result.Histogram.Min;
+                    xy.MaxX = result.Histogram.Max;
+                }
+
+                var inputArray = inputList.ToArray();
+                if (!string.IsNullOrEmpty(chartOptions.ChartFooter))
+                {
+                    chartOptions.ChartFooter += "\n";
+                }
+                chartOptions.ChartFooter += string.Format("INPUT DATA: mean={0} std. dev.={1} min={2} max={3}",
+                    Math.Round(DipsData.StatisticalAnalysis.StatisticsUtility.Mean(inputArray), numDecimals), Math.Round(DipsData.StatisticalAnalysis.StatisticsUtility.StandardDeviation(inputArray), numDecimals),
+                    Math.Round(DipsData.StatisticalAnalysis.StatisticsUtility.Min(inputArray), numDecimals), Math.Round(DipsData.StatisticalAnalysis.StatisticsUtility.Max(inputArray), numDecimals));
+
+                // The best fit is drawn over the bars at the bins' centres, as on the histogram
+                // chart.
+                if (ShowInputDistribution && chartData.Count > 1)
+                {
+                    var distributionSeries = new ChartSeries(SeriesType.Line, inputDistOptionsVM)
+                    {
+                        CrosshairLabelPattern = GetCrosshairLabelPattern(xTitle, yTitle)
+                    };
+                    var distributionData = DipsHistogramChartUCViewModel.CreateInputDistributionSeries(inputArray, result, false, settings.Value.CustomOptions, chartData, out var statDist);
+                    distributionSeries.SetData(nameof(ChartDoubleData.Argument), nameof(ChartDoubleData.Value), distributionData);
+                    chartViewModel.seriesDataSource.Add(distributionSeries);
+                    chartOptions.addSeriesOptions(inputDistOptionsVM);
+                    if (statDist is not null)
+                    {
+                        chartOptions.ChartFooter += string.Format("\nFIT: Distribution={0} Mean={1} Std. Dev.={2} Min.={3} Max.={4}",
+                            statDist.Name, Math.Round(statDist.Mean, numDecimals), Math.Round(statDist.StandardDeviation, numDecimals), Math.Round(statDist.Minimum, numDecimals), Math.Round(statDist.Maximum, numDecimals));
+                    }
+                }
+            }
+
+            AddFooterNoteIfNoData();
         }
 
         /// <summary>

@@ -13,6 +13,8 @@ using System.Collections.Generic;
 using System.Linq;
 using CSharpFunctionalExtensions;
 using DipsData;
+using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 
 namespace DipsProject
 {
@@ -50,13 +52,13 @@ namespace DipsProject
                 var isWeighted = t.Item2.IsWeighted;
                 return options switch
                 {
-                    eIntersectionType.UnweightedMeanSetPlaneIntersections when !isWeighted => intersectionsOptions.UnweightedMeanSetPlaneIntersections,
-                    eIntersectionType.UnweightedMeanSetPlaneIntersections => intersectionsOptions.WeightedMeanSetPlaneIntersections,
-                    eIntersectionType.UnweightedMeanSetPlaneAndUserPlaneIntersections when isWeighted => intersectionsOptions.WeightedMeanSetPlaneAndUserPlaneIntersections,
-                    eIntersectionType.UnweightedMeanSetPlaneAndUserPlaneIntersections => intersectionsOptions.UnweightedMeanSetPlaneAndUserPlaneIntersections,
+                    eIntersectionType.MeanSetPlaneIntersections when !isWeighted => intersectionsOptions.UnweightedMeanSetPlaneIntersections,
+                    eIntersectionType.MeanSetPlaneIntersections => intersectionsOptions.WeightedMeanSetPlaneIntersections,
+                    eIntersectionType.MeanSetPlaneAndUserPlaneIntersections when isWeighted => intersectionsOptions.WeightedMeanSetPlaneAndUserPlaneIntersections,
+                    eIntersectionType.MeanSetPlaneAndUserPlaneIntersections => intersectionsOptions.UnweightedMeanSetPlaneAndUserPlaneIntersections,
                     eIntersectionType.AllSetVersusSetPoleIntersections => intersectionsOptions.AllSetVersusSetPoleIntersections,
-                    eIntersectionType.SetVersusSet => StereonetViewModelHelpers.GetSetIntersectionProvider(settings.Map(x => x.IntersectionOptions.SetVersusSet), intersectionsOptions.AllSetVersusSetPoleIntersections),
-                    eIntersectionType.UserPlane => intersectionsOptions.UserPlaneIntersections,
+                    eIntersectionType.SetVersusSetPoleIntersections => StereonetViewModelHelpers.GetSetIntersectionProvider(settings.Map(x => x.IntersectionOptions.SetVersusSet), intersectionsOptions.AllSetVersusSetPoleIntersections),
+                    eIntersectionType.UserPlaneIntersections => intersectionsOptions.UserPlaneIntersections,
                     _ => intersectionsOptions.AllPoleIntersections
                 };
             }).CachedDV();
@@ -110,6 +112,112 @@ namespace DipsProject
             {
                 settings.SetState(vm.GetModel()).Do();
             }
+        }
+
+        public override void RecomputeData()
+        {
+            // Series and their options are cleared together so the two lists stay paired.
+            chartViewModel.seriesDataSource.Clear();
+            chartOptions.clearSeriesOptions();
+            chartOptions.ChartFooterVisible = true;
+            chartOptions.ChartFooter = string.Empty;
+
+            var model = settings.Value;
+            var failureModeName = model.FailureModeOption switch
+            {
+                eFailureModeOption.PlanarSliding => "Planar Sliding",
+                eFailureModeOption.PlanarSlidingNoLimits => "Planar Sliding (No Limits)",
+                eFailureModeOption.WedgeSliding => "Wedge Sliding",
+                eFailureModeOption.FlexuralToppling => "Flexural Toppling",
+                eFailureModeOption.DirectToppling => "Direct Toppling",
+                _ => model.FailureModeOption.ToString()
+            };
+            chartOptions.ChartTitle = $"Kinematic Sensitivity: {failureModeName}";
+            var xTitle = "Angle (°)";
+            var yTitle = model.Critical == eCriticalType.PercentCritical ? "Critical (%)" : "Number Critical";
+            if (chartOptions is XYChartOptionsViewModel xyOptions)
+            {
+                xyOptions.XTitle = xTitle;
+                xyOptions.YTitle = yTitle;
+            }
+
+            if (dataProvider is IRaiseFilterChanged { AppliedFilter: not null } filterRaiser)
+            {
+                chartOptions.ChartFooter = $"Current filter applied to data: {filterRaiser.AppliedFilter.Value().FilterString}";
+            }
+
+            // The analyses take radians; a missing range is not swept and holds 0.
+            static DipsComputeFlow.Chart.ComputeKinematicSensitivity.AngleSensitivityRange toRange(AngleSensitivityRange? range) =>
+                range is null ? default : new(range.Apply, range.Current.AngleRadians, range.RangeFrom.AngleRadians, range.RangeTo.AngleRadians, range.Interval.AngleRadians);
+
+            // Without limits, planar sliding is tested with lateral limits of 90°, so they are not
+            // swept.
+            var lateralLimits = model.FailureModeOption == eFailureModeOption.PlanarSlidingNoLimits
+                ? new DipsComputeFlow.Chart.ComputeKinematicSensitivity.AngleSensitivityRange(false, Math.PI / 2, 0, 0, 0)
+                : toRange(model.LateralLimits);
+            var computeSettings = new DipsComputeFlow.Chart.ComputeKinematicSensitivity.KinematicSensitivitySettings(
+                toRange(model.SlopeDip), toRange(model.SlopeDipDirection), toRange(model.FrictionAngle), lateralLimits);
+
+            DipsComputeFlow.Chart.ComputeKinematicSensitivity.KinematicSensitivityResults? results = null;
+            RunWithMarqueeProgress("Computing kinematic sensitivity...", () =>
+            {
+                // Sliding on planes and flexural toppling are judged on the poles; wedge sliding
+                // and direct toppling on the intersections chosen in the settings.
+                var polesProvider = dataProvider as IPolesProvider;
+                var intersectionsProvider = intersectionsProviderDVT.ValueToTrack;
+                results = model.FailureModeOption switch
+                {
+                    eFailureModeOption.PlanarSliding or eFailureModeOption.PlanarSlidingNoLimits when polesProvider is not null =>
+                        DipsComputeFlow.Chart.ComputeKinematicSensitivity.ComputePlanarSlidingKinematicSensitivityResults(polesProvider, computeSettings, model.IsWeighted),
+                    eFailureModeOption.FlexuralToppling when polesProvider is not null =>
+                        DipsComputeFlow.Chart.ComputeKinematicSensitivity.ComputeFlexuralTopplingKinematicSensitivityResults(polesProvider, computeSettings, model.IsWeighted),
+                    eFailureModeOption.WedgeSliding when intersectionsProvider is not null =>
+                        DipsComputeFlow.Chart.ComputeKinematicSensitivity.ComputeWedgeSlidingKinematicSensitivityResults(intersectionsProvider, computeSettings, model.IsWeighted),
+                    eFailureModeOption.DirectToppling when intersectionsProvider is not null =>
+                        DipsComputeFlow.Chart.ComputeKinematicSensitivity.ComputeDirectTopplingKinematicSensitivityResults(intersectionsProvider, computeSettings, model.IsWeighted),
+                    _ => null
+                };
+            });
+
+            if (results is { } r)
+            {
+                // One series per swept parameter, in the settings' order; a parameter that is not
+                // swept gives an empty series and is left out.
+                var sweeps = new (string name, DipsComputeFlow.Chart.ComputeKinematicSensitivity.IndividualKinematicSensitivityResults result)[]
+                {
+                    ("Slope Dip", r.SlopeDip),
+                    ("Slope Dip Direction", r.SlopeDipDirection),
+                    ("Friction Angle", r.FrictionAngle),
+                    ("Lateral Limits", r.LateralLimits)
+                };
+                var ixSeries = 0;
+                foreach (var (name, result) in sweeps)
+                {
+                    var points = model.Critical == eCriticalType.PercentCritical ? result.GetPercentCritical() : result.GetNumberCritical();
+                    if (!points.Any())
+                        continue;
+
+                    var seriesOptionsVM = new XYSeriesOptionsViewModel(new XYSeriesOptions())
+                    {
+                        SeriesName = name,
+                        ShowMarkers = true,
+                        MarkerType = Charting.ChartSeriesHelper.GetSeriesMarker(ixSeries),
+                        Color = Charting.ChartSeriesHelper.GetSeriesColor(ixSeries)
+                    };
+                    var series = new ChartSeries(SeriesType.Line, seriesOptionsVM)
+                    {
+                        CrosshairLabelPattern = GetCrosshairLabelPattern(xTitle, yTitle)
+                    };
+                    // The swept angles are shown in degrees.
+                    series.SetData(nameof(ChartDoubleData.Argument), nameof(ChartDoubleData.Value),
+                        points.Select(x => (object)new ChartDoubleData(x.xAxis * 180 / Math.PI, x.yAxis)).ToList());
+                    chartViewModel.seriesDataSource.Add(series);
+                    chartOptions.addSeriesOptions(seriesOptionsVM);
+                    ixSeries++;
+                }
+            }
+
+            AddFooterNoteIfNoData();
         }
 
         protected override bool ShouldShowProgressBar()

@@ -10,6 +10,7 @@ using DipsComputeFlow.Chart;
 using DipsProject.ViewModels;
 using ProtoBuf;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 
 namespace DipsProject
 {
@@ -149,7 +150,7 @@ namespace DipsProject
             }
 
             var col = dataProvider.GetColumnFromDescriptor(settings.Value.SelectedColumn.Value);
-            chartOptions.ChartTitle = $"{(settings.Value.AnalysisType == eAnalysisType.QUALITATIVE ? "Qualitative" : "Quantitative")} Chart of {col?.Header}";
+            chartOptions.ChartTitle = $"{(settings.Value.AnalysisType == eAnalysisType.Qualitative ? "Qualitative" : "Quantitative")} Chart of {col?.Header}";
 
             var xLabel = col?.Header ?? string.Empty;
             var yLabel = "Quantity";
@@ -170,7 +171,7 @@ namespace DipsProject
             {
                 CrosshairLabelPattern = GetCrosshairLabelPattern(xLabel, yLabel)
             };
-            if (settings.Value.AnalysisType == eAnalysisType.QUALITATIVE) // Qualitative
+            if (settings.Value.AnalysisType == eAnalysisType.Qualitative) // Qualitative
             {
                 var inputList = new List<(string value, double quantity)>();
 

@@ -9,6 +9,7 @@ using DipsData.JointingAnalysis;
 using DipsData.TraverseData;
 using DipsAPI;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsComputeFlow.Chart;
 using DipsProject.DataDescriptors;
@@ -81,7 +82,7 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
             traverses.GetAllTrackedStates.Select(x=>x.GetProtoReference()).ToList(),
             pdu);
         
-        dialogLauncher.ShowDialog(dialogVM, isModalDialog: true, showMaximised: false);
+        dialogLauncher.ShowDialog(dialogVM, waitForClose: true, performValidation: false);
 
         // Settings are replaced only when the dialog is accepted. The ValueChanged handler then
         // recomputes the chart.

@@ -6,6 +6,7 @@ using DipsData.BearingData;
 using DipsData.StatisticalAnalysis;
 using DipsProject.ViewModels;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.Generic;
@@ -255,7 +256,7 @@ namespace DipsProject
                         };
 
 
-                        results.GetLinearRegression(applyManualYIntercept, ref verticalResults, ref correlation);
+                        results.GetLinearRegression(applyManualYIntercept, out verticalResults, out correlation);
 
                         // The line is drawn as y = beta * x + alpha between the x extremes; for
                         // alpha = 1, beta = 2, minX = 0 and maxX = 3 the segment runs from (0, 1)

@@ -1,6 +1,4 @@
 using AppAPI;
-using CommonCode;
-using CommonCode.CoreTypes;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsAPI.CoreTypes;
@@ -142,7 +140,7 @@ namespace DipsProject
             return new ProjectSettings()
             {
                 // Data group
-                ReportingUnitConvention = fileData.ProjectSettings.Units == ProjectSettingsInfo.eUnits.Si ? eUnitSystem.Standard : eUnitSystem.Imperial,
+                ReportingUnitConvention = fileData.ProjectSettings.Units == ProjectSettingsInfo.eUnits.UNITS_METRIC ? eUnitSystem.Metric : eUnitSystem.Imperial,
                 ReportingOrientationConvention = ConvertToOrientationConvention(fileData.ProjectSettings.Convention),
             };
         }
@@ -463,7 +461,7 @@ namespace DipsProject
             if (columnName == "Set")
                 return ColumnDataDescriptors.Set;
 
-            return new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Numeric : eDataType.String);
+            return new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Double : eDataType.String);
         }
 
         /// <summary>
@@ -545,7 +543,7 @@ namespace DipsProject
             legacyID2Traverses = new Dictionary<string, ProtoReference<OrientationDataSet>>();
 
             // One formatter instance is shared by every length unit of every traverse.
-            var dataFormatter = unitSystem == eUnitSystem.Standard ? new DataFormatter("m") : new DataFormatter("ft");
+            var dataFormatter = unitSystem == eUnitSystem.Metric ? new DataFormatter("m") : new DataFormatter("ft");
 
             var projectSettings = fileData.ProjectSettings;
             var declination = projectSettings.Declination;
@@ -735,7 +733,7 @@ namespace DipsProject
 
                     discTraverse.DiscontinuityExtraColumns.CustomColumns.Add(new FullDataFormat()
                     {
-                        Descriptor = new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Numeric : eDataType.String),
+                        Descriptor = new DataDescriptor(new DataIdentifier(columnName), isNumeric ? eDataType.Double : eDataType.String),
                         Format = new DataFormatter()
                     });
                 }

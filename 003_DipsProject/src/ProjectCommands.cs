@@ -23,7 +23,6 @@ using System.IO;
 using DipsProject.ImportRSLog;
 using DotNetThirdParty.RSLog;
 using System.Runtime.InteropServices;
-using ShapeMetriXDipsFileFormat;
 using System.Threading;
 using LORRAVIA.CommonCode;
 

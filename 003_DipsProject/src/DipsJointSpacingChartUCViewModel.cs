@@ -256,7 +256,7 @@ namespace DipsProject
                 var distanceAlongTrace = distanceColumnVM.GetDataFromPole(pole.PlanarInfo);
                 var quantity = pole.PlanarInfo.Quantity;
                 var setWithID = pole.SetAssociation.AsMaybe();
-                var traverse = pole.PlanarInfo.Traverse;
+                var traverse = (ITraverseData)pole.PlanarInfo.Traverse;
                 orderedDistanceList.Add((distanceAlongTrace.AsMaybe(), quantity, traverse, setWithID));
             }
         }

@@ -257,7 +257,7 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
         foreach (var pole in list)
         {
             var colVal = distanceColumnVM.GetDataFromPole(pole.PlanarInfo);
-            var traverse = pole.PlanarInfo.Traverse;
+            var traverse = (ITraverseData)pole.PlanarInfo.Traverse;
             orderedDistanceList.Add((colVal.AsMaybe(), traverse));
         }
     }

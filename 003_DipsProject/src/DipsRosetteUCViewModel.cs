@@ -5,7 +5,6 @@ using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsComputeFlow.Stereonet;
 using DipsData.BearingData;
-using DipsProject.DocViewModels;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;
@@ -140,8 +139,8 @@ namespace DipsProject
 
             // User planes
             this.userPlaneGroupEntity = new ImportExportableTypeGroupEntity<IPlaneEntity>("User Planes", userPlaneGroupVisibility, operationManager, undoRedoManager,
-                onImport: () => ImportExportHelper.ImportUserPlanes(entityManager),
-                onExport: () => ImportExportHelper.ExportUserPlanes(entityManager)
+                import: () => ImportExportHelper.ImportUserPlanes(entityManager),
+                export: () => ImportExportHelper.ExportUserPlanes(entityManager)
                 );
 
             // Create local RosetteEntity instance - we need the local instance
@@ -236,8 +235,8 @@ namespace DipsProject
 
             // Tools
             this.toolGroupEntity = new ImportExportableTypeGroupEntity<IGroupableVisibilityObject>("Tools", toolsGroupVisibility, operationManager, undoRedoManager,
-                    onImport: () => ImportExportHelper.ImportTools(this.ToolManager),
-                    onExport: () => ImportExportHelper.ExportTools(this.ToolManager)
+                    import: () => ImportExportHelper.ImportTools(this.ToolManager),
+                    export: () => ImportExportHelper.ExportTools(this.ToolManager)
                 );
 
             // The order added here sets the order in which the tool groups appear under "Tools".

@@ -275,8 +275,8 @@ namespace Stereonet3D
 
         protected override void RegisterDisplayProfile()
         {
-            // Both buffers use binding point 0 here, while the selection profile moves attributes
-            // to binding 12; any change must match the shader declarations.
+            // Position and colour are read at offset 0 of their structs here, while the selection
+            // profile reads aOtherData at offset 12; any change must match the shader declarations.
             var displayProfile = ShaderRenderingProfileHelper.CreatePointDisplayProfile<PoleFactory.PoleTPsPacked, PoleFactory.PoleAttributesPacked>(
                                             ShaderProfileKind.Display,
                                             positionOffset: 0,

@@ -62,7 +62,8 @@ namespace AppAPI
                 builder.Services.AddSingleton(service, implementation);
 
             var built = builder.Build();
-            var mapService = typeof(GrpcEndpointRouteBuilderExtensions).GetMethod(nameof(GrpcEndpointRouteBuilderExtensions.MapGrpcService))!;
+            var mapService = typeof(GrpcEndpointRouteBuilderExtensions).GetMethods(BindingFlags.Public | BindingFlags.Static)
+                .Single(m => m.Name == nameof(GrpcEndpointRouteBuilderExtensions.MapGrpcService) && m.IsGenericMethodDefinition && m.GetParameters().Length == 1);
             foreach (var (service, _) in services)
                 mapService.MakeGenericMethod(service).Invoke(null, new object[] { built });
 

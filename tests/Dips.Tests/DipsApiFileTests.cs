@@ -10,13 +10,6 @@ namespace Dips.Tests;
 
 public class DipsApiFileTests
 {
-    public DipsApiFileTests()
-    {
-        // The program builds its API definition at start; that takes Color's surrogate into the
-        // protobuf model the files are written with.
-        APIDef.GetDef();
-    }
-
     private static T RoundTrip<T>(T file, FileHeader header) where T : IBlobBuilder
     {
         var stream = new MemoryStream();

@@ -31,7 +31,8 @@ namespace AppAPI
         protected static byte[] Serialize<TValue>(TValue value)
         {
             using var ms = new MemoryStream();
-            Serializer.Serialize(ms, value);
+            using (ReferenceRegistry.BeginFileWrite())
+                Serializer.Serialize(ms, value);
             return ms.ToArray();
         }
 

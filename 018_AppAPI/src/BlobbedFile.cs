@@ -159,7 +159,8 @@ namespace AppAPI
     }
 
     /// <summary>
-    /// Reads a blobbed file and hands each blob to the reader, bounded to the blob's own bytes.
+    /// Reads a blobbed file and hands each blob to the reader, bounded to the blob's own bytes;
+    /// the references read inside the file's objects are then bound to the objects read with it.
     /// A file laid out by a newer writer, or cut short, is refused with an
     /// InvalidOperationException before any blob reaches the reader.
     /// </summary>
@@ -192,10 +193,13 @@ namespace AppAPI
                 blobs.Add((blobHeader, data));
             }
 
-            foreach (var (blobHeader, data) in blobs)
+            using (ReferenceRegistry.BeginFileRead())
             {
-                using var blobStream = new MemoryStream(data, writable: false);
-                reader.ReadBlobData(blobStream, blobHeader, fileHeader);
+                foreach (var (blobHeader, data) in blobs)
+                {
+                    using var blobStream = new MemoryStream(data, writable: false);
+                    reader.ReadBlobData(blobStream, blobHeader, fileHeader);
+                }
             }
         }
 

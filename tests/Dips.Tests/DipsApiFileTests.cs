@@ -100,6 +100,24 @@ public class DipsApiFileTests
     }
 
     [Fact]
+    public void ImportingAnExportOfTheProjectsOwnSets_LeavesTheProjectsReferencesOnItsOwnSets()
+    {
+        var set = ProtoReference<SetEntityInfo>.Create(new SetEntityInfo { ID = "Set 1" });
+        var visibility = new SetEntityVisibility { IsVisible = true, SetEntityReference = set };
+        var exported = new DipsSetsFile();
+        exported.Sets.FileBlobValue = [set];
+
+        var imported = RoundTrip(exported, DipsSetsFile.Header).Sets.FileBlobValue.Single();
+        // The imported copy carries the same ID, but it is another object.
+        Assert.Equal(set, imported);
+        Assert.NotSame(set.Value(), imported.Value());
+
+        // The project's state is cloned on every edit; the clone still points at the project's set.
+        var clone = Serializer.DeepClone(visibility);
+        Assert.Same(set.Value(), clone.SetEntityReference.Value());
+    }
+
+    [Fact]
     public void ViewTemplateFile_RoundTripsItsNamedPreset()
     {
         var file = new DipsStereonet2DViewTemplateFile();

@@ -66,6 +66,11 @@ namespace AppAPI
         public static void Register(ReferenceID id, ReferenceCell cell)
         {
             cellsByID[id.ID] = new WeakReference<ReferenceCell>(cell);
+            SweepNowAndThen();
+        }
+
+        private static void SweepNowAndThen()
+        {
             if (Interlocked.Increment(ref registrationsSinceSweep) >= 1024)
             {
                 registrationsSinceSweep = 0;
@@ -105,6 +110,7 @@ namespace AppAPI
                         long handle = Interlocked.Increment(ref lastHandle);
                         cellsByHandle[handle] = new WeakReference<ReferenceCell>(cell);
                         cell.Handle = handle;
+                        SweepNowAndThen();
                     }
                 }
             }

@@ -24,8 +24,9 @@ namespace AppAPI
         private int port;
 
         /// <summary>
-        /// Each service interface of the definition needs one of the given objects implementing
-        /// it; a missing one is an ArgumentException.
+        /// Each service interface of the definition is hosted by the first of the given objects
+        /// implementing it. A service that none implements is not hosted: its calls are answered
+        /// with gRPC's Unimplemented status.
         /// </summary>
         public APIImplementation(APIDefinition definition, params object[] implementations)
         {
@@ -34,9 +35,8 @@ namespace AppAPI
                 object? implementation = typeof(IReferenceAccessor).IsAssignableFrom(service)
                     ? ReferenceAccessorProxy.CreateFor(service)
                     : implementations.FirstOrDefault(service.IsInstanceOfType);
-                if (implementation is null)
-                    throw new ArgumentException($"No implementation of the service {service.Name} was given.", nameof(implementations));
-                services.Add((service, implementation));
+                if (implementation is not null)
+                    services.Add((service, implementation));
             }
         }
 

@@ -30,23 +30,8 @@ namespace DipsData.FeatureAnalysis
         /// <returns>True if poles are within the fold window.</returns>
         public bool ComputePolesInside(IEnumerable<Pole> poleList, out IList<Pole> polesInsideFold)
         {
-            polesInsideFold = new List<Pole>();
-            foreach (var pole in poleList)
-            {
-                if (_foldWindow.IsPoleInside(pole))
-                {
-                    polesInsideFold.Add(pole);
-                }
-                else
-                {
-                    var reversedPole = pole.ReversePoleDirection();
-                    if (_foldWindow.IsPoleInside(reversedPole))
-                    {
-                        polesInsideFold.Add(reversedPole);
-                    }
-                }
-            }
-            return polesInsideFold.Any();
+            // A fold window gathers its poles as a set window does.
+            return new Set(_foldWindow).ComputePolesInside(poleList, out polesInsideFold);
         }
 
         /// <summary>

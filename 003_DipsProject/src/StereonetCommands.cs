@@ -269,6 +269,9 @@ public sealed partial class StereonetCommands : CommandList
 		});
 	}
 
+	private readonly IDialogLauncher dialogLauncher;
+	private readonly ILongActionHandler longActionHandler;
+
 	/// <summary>
 	/// Initializes a new instance of the <see cref="StereonetCommands"/> class.
 	/// </summary>

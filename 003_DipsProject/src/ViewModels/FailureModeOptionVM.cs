@@ -5,7 +5,7 @@ namespace DipsProject.ViewModels
     /// <summary>
     /// Each static instance pairs an enum value with the label shown to the user.
     /// </summary>
-    public class FailureModeOptionVM : CommonCode.EnumViewModel<eFailureModeOption, FailureModeOptionVM>
+    public class FailureModeOptionVM : EnumViewModel<eFailureModeOption, FailureModeOptionVM>
     {
         protected FailureModeOptionVM(eFailureModeOption enumValue, string displayName) : base(enumValue, displayName) { }
 

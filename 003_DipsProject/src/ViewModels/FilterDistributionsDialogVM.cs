@@ -1,3 +1,7 @@
+using System.Collections.ObjectModel;
+using System.Windows.Input;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
 using DipsAPI;
 using DipsProject.Validators;
 using FluentValidation.Results;

@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DipsAPI;
+using static DipsComputeFlow.Data.ComputeFolds;
 using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
 using System.Drawing;

@@ -3,6 +3,7 @@ using System.Linq;
 using LORRAVIA.CommonCode;
 using CSharpFunctionalExtensions;
 using DipsAPI;
+using static DipsComputeFlow.Data.ComputeFolds;
 using DipsData.FeatureAnalysis;
 
 namespace DipsProject.ViewModels;

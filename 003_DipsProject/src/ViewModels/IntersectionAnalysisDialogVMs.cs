@@ -1,3 +1,4 @@
+using AppAPI;
 using DipsAPI;
 using DipsData.IntersectionData;
 using DipsProject.Validators;

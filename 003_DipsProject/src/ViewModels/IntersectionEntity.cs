@@ -324,7 +324,7 @@ namespace DipsProject.ViewModels
 
         public IEnumerable<SetVersusSetVM> SetPairs => SetVersusSetVM.GetSetPairs(this.sets.GetAllTrackedStates().Select(x => x.GetProtoReference()).ToList());
 
-        public IntersectionEntity.SetVersusSetVM? SelectedSetVersusSet
+        public SetVersusSetVM? SelectedSetVersusSet
         {
             // The selection is null until both sets are assigned. A half-filled pair shows as no
             // selection at all.

@@ -1,3 +1,5 @@
+using AppAPI;
+using CommunityToolkit.Mvvm.Input;
 using DipsAPI;
 using DipsData;
 using DipsProject.Validators;

@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsData;
+using BearingData = DipsData.BearingData;
 using LORRAVIA.CommonCode;
 using System.ComponentModel;
 

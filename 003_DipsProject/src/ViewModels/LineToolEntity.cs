@@ -8,7 +8,6 @@ using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using ProtoBuf;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Messages;
 using LORRAVIA.IconLibrary;
 using System.Collections.Generic;
 using System.Drawing;

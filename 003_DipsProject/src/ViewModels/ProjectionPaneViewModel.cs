@@ -3,7 +3,6 @@
  using DipsAPI;
  using LORRAVIA.CommonCode;
  using CommunityToolkit.Mvvm.ComponentModel;
- using CommonCode;
 
  namespace DipsProject.ViewModels
  {

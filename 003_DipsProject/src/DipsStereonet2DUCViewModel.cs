@@ -9,7 +9,6 @@ using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
 using DipsData.IntersectionData;
 using DipsData.PoleData;
-using DipsProject.DocViewModels;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;
@@ -22,8 +21,9 @@ using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;
-using DipsProject.Controls;
 using eVectorMode = DipsAPI.eVectorMode;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using Vector2D = DipsStereonet.Vector2D;
 
 namespace DipsProject
 {

@@ -11,6 +11,11 @@ using DipsProject.ViewModels.EntityViewModels;
 using Newtonsoft.Json;
 using LORRAVIA.CommonCode;
 using AppAPI;
+using CircularWindow = DipsData.FeatureAnalysis.CircularWindow;
+using CurvedWindow = DipsData.FeatureAnalysis.CurvedWindow;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject
 {

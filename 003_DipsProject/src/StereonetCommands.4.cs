@@ -6,9 +6,10 @@ using DipsData.FeatureAnalysis;
 using DipsData.PoleData;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.Views.Add;
 using LORRAVIA.CommonCode;
 using BearingData = DipsData.BearingData;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using SetStatisticsSettings = DipsAPI.SetStatisticsSettings;
 
 namespace DipsProject
 {

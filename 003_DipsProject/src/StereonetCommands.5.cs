@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using AppAPI;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.Views;
 using DipsAPI;
 using LORRAVIA.CommonCode;
 
@@ -66,7 +65,7 @@ public sealed partial class StereonetCommands : CommandList
 				stereonetCVM.SetManager.RemoveTempSetWindow(tempPrimarySetWindowEntity);
 				stereonetCVM.SetManager.RemoveTempSetWindow(tempSecondarySetWindowEntity);
 
-				projectOperationManager?.OperationManager?.SetIdleState();
+				operationMgr?.OperationManager?.SetIdleState();
 			};
 
 			// Closing is subscribed before the dialog is shown, so saving and cleanup run however
@@ -112,7 +111,7 @@ public sealed partial class StereonetCommands : CommandList
 			if (!success)
 			{
 				stereonetCVM.FoldManager.RemoveTempFoldWindow(tempPrimaryFoldWindowEntity);
-				projectOperationManager?.OperationManager?.SetIdleState();
+				operationMgr?.OperationManager?.SetIdleState();
 				return;
 			}
 			else
@@ -150,7 +149,7 @@ public sealed partial class StereonetCommands : CommandList
 					stereonetCVM.FoldManager.RemoveTempFoldWindow(tempPrimaryFoldWindowEntity);
 					stereonetCVM.FoldManager.RemoveTempFoldWindow(tempSecondaryFoldWindowEntity);
 
-					projectOperationManager?.OperationManager?.SetIdleState();
+					operationMgr?.OperationManager?.SetIdleState();
 				};
 
 				dialogLauncher.ShowDialog(dialogVM, false, false);
@@ -183,7 +182,7 @@ public sealed partial class StereonetCommands : CommandList
 				settings.SetState(viewModel.RosetteOptionsVM.GetModel()).Do();
 			}
 
-			projectOperationManager?.OperationManager?.SetIdleState();
+			operationMgr?.OperationManager?.SetIdleState();
 		};
 
 		viewModel.Closing += handler;

@@ -272,6 +272,12 @@ public sealed partial class StereonetCommands : CommandList
 	private readonly IDialogLauncher dialogLauncher;
 	private readonly ILongActionHandler longActionHandler;
 
+	// The visibility object selected in the properties pane, or null.
+	private IVisibilityObject? _selectedVisibilityObject;
+
+	// The automatic cluster analysis inputs of the last run, offered again on the next run.
+	private AutomaticClusterAnalysis.AutomaticClusterDialogState? _lastUsedDialogState;
+
 	/// <summary>
 	/// Initializes a new instance of the <see cref="StereonetCommands"/> class.
 	/// </summary>

@@ -12,8 +12,8 @@ using DipsData.BearingData;
 using DipsData.BinningStrategy;
 using DipsData.IntersectionData;
 using DipsProject.Commands;
-using DipsProject.Views;
 using LORRAVIA.CommonCode;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels
 {

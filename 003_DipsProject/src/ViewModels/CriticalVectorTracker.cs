@@ -9,6 +9,8 @@ using LORRAVIA.CommonCode;
 using System;
 using System.ComponentModel;
 using static DipsComputeFlow.Stereonet.ComputeKinematicAnalysis;
+using KinematicAnalysisSettings = DipsAPI.KinematicAnalysisSettings;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsProject.ViewModels
 {

@@ -10,6 +10,7 @@ using LORRAVIA.CommonCode;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels;
 

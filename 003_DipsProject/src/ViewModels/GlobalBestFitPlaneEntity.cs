@@ -5,6 +5,7 @@ using CSharpFunctionalExtensions;
 using DipsAPI;
 using static DipsComputeFlow.Data.ComputeFolds;
 using DipsData.FeatureAnalysis;
+using Plane = DipsData.FeatureAnalysis.Plane;
 
 namespace DipsProject.ViewModels;
 

@@ -3,6 +3,7 @@ using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsData.FeatureAnalysis;
 using LORRAVIA.CommonCode;
+using Plane = DipsData.FeatureAnalysis.Plane;
 
 namespace DipsProject.ViewModels;
 

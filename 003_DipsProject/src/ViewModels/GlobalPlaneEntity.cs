@@ -6,6 +6,7 @@ using ProtoBuf;
 using LORRAVIA.CommonCode;
 using System;
 using System.Drawing;
+using Plane = DipsData.FeatureAnalysis.Plane;
 
 namespace DipsProject.ViewModels;
 

@@ -11,6 +11,7 @@ using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
 using Set = DipsData.FeatureAnalysis.Set;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsProject.ViewModels
 {

@@ -17,6 +17,7 @@ using DipsData;
 using DipsData.BearingData;
 using DipsData.IntersectionData;
 using LORRAVIA.CommonCode;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels
 {

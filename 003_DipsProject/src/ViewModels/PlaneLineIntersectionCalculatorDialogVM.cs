@@ -9,6 +9,7 @@ using DipsData.FeatureAnalysis;
 using DipsProject.Validators;
 using LORRAVIA.CommonCode;
 using TrendPlunge = DipsAPI.TrendPlunge;
+using Plane = DipsData.FeatureAnalysis.Plane;
 
 namespace DipsProject.ViewModels;
 

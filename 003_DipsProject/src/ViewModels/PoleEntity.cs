@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels {
     public partial class PoleEntity : ObservableObject, IPoleEntity {

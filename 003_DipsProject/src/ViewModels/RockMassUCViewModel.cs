@@ -18,7 +18,6 @@ using DipsAPI.DipsModel;
 using DipsComputeFlow.Data;
 using DipsData;
 using DipsData.TraverseData;
-using DipsProject.Utilities;
 using DipsProject.ViewModels.BaecherDFNWizard;
 using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using DipsAPI;
 using DipsData.BearingData;
 using static DipsData.DipsUtility;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using DipDipDirection = DipsData.BearingData.DipDipDirection;
 
 namespace DipsProject.ViewModels;
 

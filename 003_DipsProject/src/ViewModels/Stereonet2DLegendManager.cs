@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
-using DipsProject.ViewModels.Helpers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 

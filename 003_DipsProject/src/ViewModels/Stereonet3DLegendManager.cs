@@ -1,6 +1,4 @@
 using DipsAPI;
-using DipsProject.Models.GraphicsModels;
-using DipsProject.ViewModels.Helpers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 

@@ -12,6 +12,7 @@ using CommunityToolkit.Mvvm.Messaging.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using ProtoBuf;
 using AppAPI;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 
 namespace DipsProject.ViewModels

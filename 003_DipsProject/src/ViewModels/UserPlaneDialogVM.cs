@@ -5,6 +5,7 @@ using DipsAPI;
 using DipsData.FeatureAnalysis;
 using LORRAVIA.CommonCode;
 using DipsAPI.CoreTypes;
+using Plane = DipsData.FeatureAnalysis.Plane;
 
 namespace DipsProject.ViewModels
 {

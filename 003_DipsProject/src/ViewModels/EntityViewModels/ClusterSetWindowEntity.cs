@@ -4,6 +4,8 @@ using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
 using LORRAVIA.CommonCode;
+using eVectorMode = DipsAPI.eVectorMode;
+using ClusterWindow = DipsData.FeatureAnalysis.ClusterWindow;
 
 namespace DipsProject.ViewModels.EntityViewModels;
 

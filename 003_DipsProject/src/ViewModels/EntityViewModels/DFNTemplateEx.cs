@@ -16,6 +16,7 @@ using System.Windows;
 using System.Xml.Linq;
 using LORRAVIA.CommonCode;
 using static DipsProject.ViewModels.EntityViewModels.DFNSetRealizationVM;
+using Vector3 = DipsAPI.CoreTypes.Vector3;
 
 namespace DipsProject.ViewModels.EntityViewModels;
 

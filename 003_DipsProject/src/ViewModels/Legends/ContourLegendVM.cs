@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using IxroLia;
 using DipsData.BinningStrategy;
-using DipsProject.DataManagers;
 using LORRAVIA.CommonCode;
 using System.Collections.ObjectModel;
 using System.Drawing;

@@ -7,6 +7,7 @@ using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsData.IntersectionData;
 using LORRAVIA.CommonCode;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsProject.ViewModels.Legends;
 

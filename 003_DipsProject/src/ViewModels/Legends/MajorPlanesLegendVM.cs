@@ -8,6 +8,7 @@ using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
 using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsProject.ViewModels.Legends;
 

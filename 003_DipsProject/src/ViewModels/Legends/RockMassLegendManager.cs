@@ -1,8 +1,5 @@
 using DipsAPI;
-using DipsProject.Models;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.ViewModels.ViewerViewModels.Stereonet2D;
-using DipsProject.ViewModels.ViewerViewModels.Stereonet3D;
 using DipsStereonet;
 using Newtonsoft.Json;
 using LORRAVIA.CommonCode;

@@ -2,7 +2,6 @@ using CsvHelper;
 using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.ViewModels.ViewerViewModels.Stereonet2D;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.ObjectModel;

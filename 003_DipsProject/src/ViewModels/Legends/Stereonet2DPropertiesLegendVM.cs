@@ -1,5 +1,4 @@
 using DipsAPI;
-using DipsProject.DataManagers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 

@@ -1,7 +1,6 @@
 using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.ViewModels.ViewerViewModels.Stereonet3D;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.ObjectModel;

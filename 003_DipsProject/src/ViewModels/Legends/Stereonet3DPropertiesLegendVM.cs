@@ -1,6 +1,5 @@
 using DipsAPI;
 using IxroLia;
-using DipsProject.DataManagers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 

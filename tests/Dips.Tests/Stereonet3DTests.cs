@@ -106,4 +106,14 @@ public class Stereonet3DTests
         Assert.True(minAlong >= 0f, $"arrow starts {minAlong} behind its anchor");
         Assert.Equal(0f, tipRadial, 4);
     }
+
+    [Fact]
+    public void Shader_programs_load_from_the_Shaders_folder_beside_the_binaries()
+    {
+        // Every program reads its GLSL files from disk, so a file left out of the copy throws here.
+        ShaderRegistry.InitializeShaders();
+
+        Assert.NotNull(ShaderRegistry.SelectingPlane);
+        Assert.NotNull(ShaderRegistry.TexturedQuad);
+    }
 }

@@ -10,6 +10,7 @@ using DipsComputeFlow.Chart;
 using DipsProject.ViewModels;
 using ProtoBuf;
 using LORRAVIA.Charting;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 
 namespace DipsProject
 {
@@ -64,11 +65,11 @@ namespace DipsProject
         {
             switch (chartType)
             {
-                case eQualitativeQuantitativeChartType.HISTOGRAM:
+                case eQualitativeQuantitativeChartType.Line:
                     return eChartType.XY;
-                case eQualitativeQuantitativeChartType.BAR:
+                case eQualitativeQuantitativeChartType.Bar:
                     return eChartType.XY;
-                case eQualitativeQuantitativeChartType.PIE:
+                case eQualitativeQuantitativeChartType.Pie:
                     return eChartType.Simple;
                 default:
                     throw new NotImplementedException("Unknown chart type.");
@@ -110,15 +111,15 @@ namespace DipsProject
 
         static SeriesType toSeriesType(eQualitativeQuantitativeChartType chartType)
         {
-            if (chartType == eQualitativeQuantitativeChartType.HISTOGRAM)
+            if (chartType == eQualitativeQuantitativeChartType.Line)
             {
                 return SeriesType.ScatterLine;
             }
-            else if (chartType == eQualitativeQuantitativeChartType.BAR)
+            else if (chartType == eQualitativeQuantitativeChartType.Bar)
             {
                 return SeriesType.SideBySideBar;
             }
-            else if (chartType == eQualitativeQuantitativeChartType.PIE)
+            else if (chartType == eQualitativeQuantitativeChartType.Pie)
             {
                 return SeriesType.Pie;
             }
@@ -149,7 +150,7 @@ namespace DipsProject
             }
 
             var col = dataProvider.GetColumnFromDescriptor(settings.Value.SelectedColumn.Value);
-            chartOptions.ChartTitle = $"{(settings.Value.AnalysisType == eAnalysisType.QUALITATIVE ? "Qualitative" : "Quantitative")} Chart of {col?.Header}";
+            chartOptions.ChartTitle = $"{(settings.Value.AnalysisType == eAnalysisType.Qualitative ? "Qualitative" : "Quantitative")} Chart of {col?.Header}";
 
             var xLabel = col?.Header ?? string.Empty;
             var yLabel = "Quantity";
@@ -170,7 +171,7 @@ namespace DipsProject
             {
                 CrosshairLabelPattern = GetCrosshairLabelPattern(xLabel, yLabel)
             };
-            if (settings.Value.AnalysisType == eAnalysisType.QUALITATIVE) // Qualitative
+            if (settings.Value.AnalysisType == eAnalysisType.Qualitative) // Qualitative
             {
                 var inputList = new List<(string value, double quantity)>();
 

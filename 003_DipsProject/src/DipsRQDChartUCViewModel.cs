@@ -5,12 +5,11 @@ using AppAPI;
 using CSharpFunctionalExtensions;
 using DataFormats = DipsProject.DataDescriptors.DataFormats;
 using RQDAnalysisSettings = DipsAPI.RQDAnalysisSettings;
-using DipsData.Common;
 using DipsData.JointingAnalysis;
 using DipsData.TraverseData;
 using DipsAPI;
 using LORRAVIA.Charting;
-using LORRAVIA.Common.Columns;
+using XYSeriesOptions = LORRAVIA.Charting.XYSeriesOptions;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsComputeFlow.Chart;
 using DipsProject.DataDescriptors;
@@ -20,7 +19,6 @@ using EngineeringUnits;
 using EngineeringUnits.Units;
 using FluentValidation;
 using LORRAVIA.CommonCode;
-using LORRAVIA.Extensions;
 
 namespace DipsProject;
 
@@ -84,7 +82,7 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
             traverses.GetAllTrackedStates.Select(x=>x.GetProtoReference()).ToList(),
             pdu);
         
-        dialogLauncher.ShowDialog(dialogVM, isModalDialog: true, showMaximised: false);
+        dialogLauncher.ShowDialog(dialogVM, waitForClose: true, performValidation: false);
 
         // Settings are replaced only when the dialog is accepted. The ValueChanged handler then
         // recomputes the chart.
@@ -149,17 +147,17 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
                 // distance column's unit, so they can be compared directly with the distances.
                 var intervalLength = new BaseUnit(
                         settings.Value.Interval.DistanceInterval.Length,
-                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Metric, eUnitType.Length,
+                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length,
                             settings.Value.Interval.DistanceInterval.LengthUnit.DataFormat)))
                     .As(format.EngineeringUnit);
                 var intervalMoveIncrementLen = new BaseUnit(
                         settings.Value.Interval.DistanceMoveIncrement.Length,
-                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Metric, eUnitType.Length,
+                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length,
                             settings.Value.Interval.DistanceMoveIncrement.LengthUnit.DataFormat)))
                     .As(format.EngineeringUnit);
                 var intactRockLengthCutoff = new BaseUnit(
                         settings.Value.IntactCoreCutoffLength.Length,
-                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Metric, eUnitType.Length,
+                        (LengthUnit)DipsUnitsVM.UnitTypebaseFromUnitDefinition(new UnitDefinition(eUnitFormat.Numeric, eUnitType.Length,
                             settings.Value.IntactCoreCutoffLength.LengthUnit.DataFormat)))
                     .As(format.EngineeringUnit);
 
@@ -171,7 +169,7 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
                             out List<double>? distances))
                     {
                         var rockQualityCfg = new DipsComputeFlow.Chart.RQDAnalysisSettings(
-                            settings.Value.Interval.IntervalOption == eIntervalOption.UseFullIntervals,
+                            settings.Value.Interval.IntervalOption == eIntervalOption.Discrete,
                             intervalLength,
                             intervalMoveIncrementLen,
                             intactRockLengthCutoff,
@@ -259,7 +257,7 @@ public class DipsRQDChartUCViewModel : DipsChartViewModel
         foreach (var pole in list)
         {
             var colVal = distanceColumnVM.GetDataFromPole(pole.PlanarInfo);
-            var traverse = pole.PlanarInfo.Traverse;
+            var traverse = (ITraverseData)pole.PlanarInfo.Traverse;
             orderedDistanceList.Add((colVal.AsMaybe(), traverse));
         }
     }

@@ -2,16 +2,14 @@ using AppAPI;
 using CommunityToolkit.Mvvm.Input;
 using DipsAPI;
 using DipsComputeFlow.Data;
-using DipsComputeFlow.Subprocesses.ManualClusterAnalysis;
 using DipsData.FeatureAnalysis;
 using DipsData.PoleData;
-using DipsData.SetMemberFetching;
-using DipsProject.ProjectOperations.StereonetViewSettingsOperations;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.Views.Add;
 using LORRAVIA.CommonCode;
 using BearingData = DipsData.BearingData;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using SetStatisticsSettings = DipsAPI.SetStatisticsSettings;
 
 namespace DipsProject
 {

@@ -3,10 +3,8 @@ using System.Collections.Specialized;
 using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
-using IconLibrary;
 using LORRAVIA.CommonCode;
 using LORRAVIA.IconLibrary;
-using Units;
 
 namespace DipsProject;
 
@@ -270,6 +268,15 @@ public sealed partial class StereonetCommands : CommandList
 			if (SymbolicOptionsCommand.CanExecute(null)) SymbolicOptionsCommand.Execute(null);
 		});
 	}
+
+	private readonly IDialogLauncher dialogLauncher;
+	private readonly ILongActionHandler longActionHandler;
+
+	// The visibility object selected in the properties pane, or null.
+	private IVisibilityObject? _selectedVisibilityObject;
+
+	// The automatic cluster analysis inputs of the last run, offered again on the next run.
+	private AutomaticClusterAnalysis.AutomaticClusterDialogState? _lastUsedDialogState;
 
 	/// <summary>
 	/// Initializes a new instance of the <see cref="StereonetCommands"/> class.

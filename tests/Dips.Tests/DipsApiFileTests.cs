@@ -10,13 +10,6 @@ namespace Dips.Tests;
 
 public class DipsApiFileTests
 {
-    public DipsApiFileTests()
-    {
-        // The program builds its API definition at start; that takes Color's surrogate into the
-        // protobuf model the files are written with.
-        APIDef.GetDef();
-    }
-
     private static T RoundTrip<T>(T file, FileHeader header) where T : IBlobBuilder
     {
         var stream = new MemoryStream();
@@ -104,6 +97,24 @@ public class DipsApiFileTests
         // Sections the file did not carry stay null.
         Assert.Null(read.Folds.FileBlobValue);
         Assert.Null(read.RosetteViews.FileBlobValue);
+    }
+
+    [Fact]
+    public void ImportingAnExportOfTheProjectsOwnSets_LeavesTheProjectsReferencesOnItsOwnSets()
+    {
+        var set = ProtoReference<SetEntityInfo>.Create(new SetEntityInfo { ID = "Set 1" });
+        var visibility = new SetEntityVisibility { IsVisible = true, SetEntityReference = set };
+        var exported = new DipsSetsFile();
+        exported.Sets.FileBlobValue = [set];
+
+        var imported = RoundTrip(exported, DipsSetsFile.Header).Sets.FileBlobValue.Single();
+        // The imported copy carries the same ID, but it is another object.
+        Assert.Equal(set, imported);
+        Assert.NotSame(set.Value(), imported.Value());
+
+        // The project's state is cloned on every edit; the clone still points at the project's set.
+        var clone = Serializer.DeepClone(visibility);
+        Assert.Same(set.Value(), clone.SetEntityReference.Value());
     }
 
     [Fact]

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -13,8 +12,8 @@ using DipsData.BearingData;
 using DipsData.BinningStrategy;
 using DipsData.IntersectionData;
 using DipsProject.Commands;
-using DipsProject.Views;
 using LORRAVIA.CommonCode;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels
 {

@@ -6,11 +6,11 @@ using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
 using DipsProject.Commands;
 using DipsProject.ViewModels.EntityViewModels;
-using Helpers;
 using LORRAVIA.CommonCode;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels;
 

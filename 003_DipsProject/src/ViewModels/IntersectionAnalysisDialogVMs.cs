@@ -1,5 +1,5 @@
+using AppAPI;
 using DipsAPI;
-using DipsData.Datasets;
 using DipsData.IntersectionData;
 using DipsProject.Validators;
 using FluentValidation.Results;

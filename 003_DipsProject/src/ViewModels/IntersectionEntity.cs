@@ -1,11 +1,8 @@
 using AppAPI;
 using CSharpFunctionalExtensions;
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Colors;
-using LORRAVIA.CommonCode.WPF;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -13,8 +10,8 @@ using DipsData.IntersectionData;
 using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsData.FeatureAnalysis;
-using LORRAVIA.CommonCode.Results;
 using Set = DipsData.FeatureAnalysis.Set;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsProject.ViewModels
 {
@@ -328,7 +325,7 @@ namespace DipsProject.ViewModels
 
         public IEnumerable<SetVersusSetVM> SetPairs => SetVersusSetVM.GetSetPairs(this.sets.GetAllTrackedStates().Select(x => x.GetProtoReference()).ToList());
 
-        public IntersectionEntity.SetVersusSetVM? SelectedSetVersusSet
+        public SetVersusSetVM? SelectedSetVersusSet
         {
             // The selection is null until both sets are assigned. A half-filled pair shows as no
             // selection at all.

@@ -5,8 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using CommonCode;
-using CommonCode_WPF;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -19,6 +17,7 @@ using DipsData;
 using DipsData.BearingData;
 using DipsData.IntersectionData;
 using LORRAVIA.CommonCode;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels
 {

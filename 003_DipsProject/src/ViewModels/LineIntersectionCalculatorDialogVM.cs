@@ -1,8 +1,8 @@
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsData;
+using BearingData = DipsData.BearingData;
 using LORRAVIA.CommonCode;
 using System.ComponentModel;
 

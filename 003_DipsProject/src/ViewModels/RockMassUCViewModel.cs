@@ -11,7 +11,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using System.Windows.Threading;
-using CommonCode.Messaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
@@ -19,13 +18,11 @@ using DipsAPI.DipsModel;
 using DipsComputeFlow.Data;
 using DipsData;
 using DipsData.TraverseData;
-using DipsProject.Utilities;
 using DipsProject.ViewModels.BaecherDFNWizard;
 using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;
 using LDViewport;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Messaging;
 using EntityManager = DipsProject.ViewModels.EntityViewModels.EntityManager;
 
 namespace DipsProject.ViewModels

@@ -10,9 +10,9 @@ using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using CommunityToolkit.Mvvm.Messaging;
-using CommonCode;
 using ProtoBuf;
 using AppAPI;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 
 namespace DipsProject.ViewModels

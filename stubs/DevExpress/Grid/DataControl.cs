@@ -123,7 +123,8 @@ namespace DevExpress.Xpf.Grid
             }
         }
 
-        public DataViewBase? View
+        /// <summary>The view; GridControl and TreeListControl expose it as their View.</summary>
+        internal DataViewBase? ViewCore
         {
             get => _view;
             set
@@ -148,7 +149,7 @@ namespace DevExpress.Xpf.Grid
 
         internal IReadOnlyList<RowData> Rows { get; private set; } = Array.Empty<RowData>();
 
-        internal IEnumerable<ColumnBase> AllColumns => Columns.Concat(_generatedColumns).Concat(_autoColumns);
+        internal IEnumerable<ColumnBase> AllColumns => Columns;
 
         protected override IEnumerator LogicalChildren =>
             new object[] { Grid }.Concat(AllColumns).Concat(_view == null ? Enumerable.Empty<object>() : new object[] { _view }).GetEnumerator();
@@ -238,25 +239,32 @@ namespace DevExpress.Xpf.Grid
 
         private void OnColumnsSourceItemsChanged(object? sender, NotifyCollectionChangedEventArgs e) => GenerateColumnsFromSource();
 
+        /// <summary>Remakes the generated columns; they stand in Columns after the columns given in XAML.</summary>
         private void GenerateColumnsFromSource()
         {
             foreach (var column in _generatedColumns)
-                DetachColumn(column);
+                Columns.Remove(column);
             _generatedColumns.Clear();
 
             if (ColumnsSource != null && ColumnGeneratorTemplate != null)
             {
                 foreach (object item in ColumnsSource)
                 {
-                    if (ColumnGeneratorTemplate.LoadContent() is ColumnBase column)
+                    // The template's root is the column, or a ContentControl holding it.
+                    object content = ColumnGeneratorTemplate.LoadContent();
+                    if (content is ContentControl holder)
+                    {
+                        content = holder.Content;
+                        holder.Content = null;
+                    }
+                    if (content is ColumnBase column)
                     {
                         column.DataContext = item;
                         _generatedColumns.Add(column);
-                        AttachColumn(column);
+                        Columns.Add(column);
                     }
                 }
             }
-            SyncGridColumns();
         }
 
         private void UpdateAutoColumns()
@@ -271,7 +279,7 @@ namespace DevExpress.Xpf.Grid
                     {
                         Type t = Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType;
                         if ((t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime))
-                            && p.IsBrowsable && !Columns.Concat(_generatedColumns).Any(c => c.FieldName == p.Name))
+                            && p.IsBrowsable && !Columns.Except(_autoColumns).Any(c => c.FieldName == p.Name))
                             wanted.Add(p.Name);
                     }
                 }
@@ -280,7 +288,7 @@ namespace DevExpress.Xpf.Grid
                 return;
 
             foreach (var column in _autoColumns)
-                DetachColumn(column);
+                Columns.Remove(column);
             _autoColumns.Clear();
             foreach (string name in wanted)
             {
@@ -288,9 +296,8 @@ namespace DevExpress.Xpf.Grid
                 column.FieldName = name;
                 column.Header = EnableSmartColumnsGeneration ? Regex.Replace(name, "(?<=[a-z0-9])(?=[A-Z])", " ") : name;
                 _autoColumns.Add(column);
-                AttachColumn(column);
+                Columns.Add(column);
             }
-            SyncGridColumns();
         }
 
         internal abstract ColumnBase NewAutoColumn();
@@ -458,7 +465,7 @@ namespace DevExpress.Xpf.Grid
             var args = new GridCellValidationEventArgs(data.RowData.RowHandle, Source, value, data.Row);
             try
             {
-                (_owner.View as TableView)?.RaiseValidateCell(args);
+                (_owner.ViewCore as TableView)?.RaiseValidateCell(args);
                 if (args.IsValid)
                     data.Value = value;
             }
@@ -503,6 +510,13 @@ namespace DevExpress.Xpf.Grid
             Grid.HeadersVisibility = DataGridHeadersVisibility.All;
         }
 
+        /// <summary>How the rows are shown.</summary>
+        public TableView? View
+        {
+            get => ViewCore as TableView;
+            set => ViewCore = value;
+        }
+
         /// <summary>The number of items, read from the source each time so that an item just added counts at once.</summary>
         public override int VisibleRowCount => ItemsSource switch
         {
@@ -531,7 +545,14 @@ namespace DevExpress.Xpf.Grid
             Grid.HeadersVisibility = DataGridHeadersVisibility.Column;
         }
 
-        private TreeListView? TreeView => View as TreeListView;
+        /// <summary>How the rows are shown.</summary>
+        public TreeListView? View
+        {
+            get => ViewCore as TreeListView;
+            set => ViewCore = value;
+        }
+
+        private TreeListView? TreeView => View;
 
         internal override ColumnBase NewAutoColumn() => new TreeListColumn();
 

@@ -1,35 +1,22 @@
-using CommonCode.AOV;
-using CommonCode.Geometry;
 using CsvHelper;
-using DevExpress.Mvvm.UI.Interactivity;
 using DipsAPI;
 using DipsAPI.CoreTypes;
 using DipsAPI.DipsModel;
 using DipsComputeFlow;
-using DipsComputeFlow.BackgroundTasks;
 using DipsComputeFlow.Data;
 using DipsData.BearingData;
-using DipsData.ColorData;
-using DipsData.FractureNetwork;
 using DipsData.PoleData;
 using DipsData.TraverseData;
 using LDViewport;
-using LDViewport.BudViews.AOVViews.DrawingObjects3D;
-using LDViewport.Camera;
-using LDViewport.Shader;
-using LDViewport.Utility;
-using LDViewport.ViewModel;
 using System;
 using System.Collections.Generic;
 using System.Formats.Tar;
 using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
-using CommonCode;
-using CommonCode.Colors;
-using DipsComputeFlow.RockMassPartitioning;
 using LORRAVIA.CommonCode;
 using static DipsProject.ViewModels.EntityViewModels.DFNSetRealizationVM;
+using Vector3 = DipsAPI.CoreTypes.Vector3;
 
 namespace DipsProject.ViewModels.EntityViewModels;
 

@@ -1,9 +1,7 @@
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using IxroLia;
 using DipsData.BinningStrategy;
-using DipsProject.DataManagers;
 using LORRAVIA.CommonCode;
 using System.Collections.ObjectModel;
 using System.Drawing;

@@ -1,6 +1,4 @@
-using CommonCode;
 using DipsAPI;
-using DipsProject.DataManagers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 

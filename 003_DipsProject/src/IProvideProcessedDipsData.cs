@@ -3,6 +3,7 @@ using System.Dynamic;
 using AppAPI;
 using DipsAPI;
 using DipsComputeFlow.Data;
+using DipsProject.ViewModels;
 
 namespace DipsProject;
 
@@ -27,15 +28,4 @@ public interface IProvideProcessedDipsData : IProvideColumnData
     Func<ExpandoObject, bool> GetEvaluator(string filterString);
 
     Action<IProvideProcessedDipsData> ProcessedDataUpdated { get; set; }
-}
-
-/// <summary>
-/// A row of processed data that stands for one pole.
-/// </summary>
-public interface IPlanarInfo
-{
-    PoleWithExtraData PlanarInfo { get; }
-
-    /// <summary>The set the pole belongs to, or null.</summary>
-    DipsData.FeatureAnalysis.Set? SetAssociation { get; }
 }

@@ -1,4 +1,3 @@
-using CommonCode;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 

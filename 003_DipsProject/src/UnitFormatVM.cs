@@ -1,4 +1,3 @@
-using CommonCode;
 
 using DipsAPI;
 using LORRAVIA.CommonCode;

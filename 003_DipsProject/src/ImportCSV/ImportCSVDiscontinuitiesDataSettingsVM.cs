@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CommonCode;
 using DipsAPI;
 using DipsProject.ViewModels;
 

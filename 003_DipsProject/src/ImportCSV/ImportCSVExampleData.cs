@@ -1,4 +1,3 @@
-using CommonCode;
 using DipsAPI;
 using DipsProject.ViewModels;
 using System;

@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CommonCode;
 using CsvHelper;
 using LORRAVIA.CommonCode;
 using DipsAPI;

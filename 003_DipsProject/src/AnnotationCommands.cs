@@ -442,7 +442,7 @@ namespace DipsProject
                 avr?.OperationManager?.SetIdleState();
             };
 
-            dialogLauncher.ShowDialog(dialogVM, modal: true, resizable: false);
+            dialogLauncher.ShowDialog(dialogVM, true, false);
         }
 
 
@@ -525,7 +525,7 @@ namespace DipsProject
 
             // Modal: ShowDialog returns only after Closing has run, so the Added handler below is
             // attached after the first dialog is already closed.
-            dialogLauncher.ShowDialog(dialogVM, modal: true, resizable: false);
+            dialogLauncher.ShowDialog(dialogVM, true, false);
 
             // Handle temp tool
             tempToolEntity.Added += (bool success) =>
@@ -565,7 +565,7 @@ namespace DipsProject
 
                 // Modeless, unlike the first dialog, so the plot stays usable while the placed
                 // tool is reviewed.
-                dialogLauncher.ShowDialog(dialogVM2, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM2, false, false);
             };
         }
 
@@ -628,7 +628,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -674,7 +674,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -725,7 +725,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -775,7 +775,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -823,7 +823,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -924,7 +924,7 @@ namespace DipsProject
                 avr?.OperationManager?.SetIdleState();
             };
 
-            dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+            dialogLauncher.ShowDialog(dialogVM, false, false);
         }
 
         /// <summary>
@@ -957,7 +957,7 @@ namespace DipsProject
                 avr?.OperationManager?.SetIdleState();
             };
 
-            dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+            dialogLauncher.ShowDialog(dialogVM, false, false);
         }
 
         /// <summary>
@@ -1124,7 +1124,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -1174,7 +1174,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -1224,7 +1224,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -1274,7 +1274,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -1324,7 +1324,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -1374,7 +1374,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 
@@ -1424,7 +1424,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, modal: false, resizable: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             };
         }
 

@@ -120,10 +120,10 @@ public partial class DfnRealizationBuildingHandle
             generatedParams.Elongation,
             generatedParams.ElongationAngle);
 
-        // For the NearBorderFracturesMoving strategy, translate the whole polygon back into the realization
+        // For the MoveInside strategy, translate the whole polygon back into the realization
         // region while preserving its shape: each axis uses the shortest valid correction when the polygon can
         // fit inside the region, otherwise the polygon is centred on the region along that axis.
-        if (dfnSet.BaecherOptions.NearBorderStrategy is NearBorderStrategy.NearBorderFracturesMoving)
+        if (dfnSet.BaecherOptions.NearBorderStrategy is NearBorderStrategy.MoveInside)
         {
             EnsureShapeIsInsideRegionByMoving(shape, _template.Region);
         }

@@ -6,7 +6,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using AppAPI;
 using LORRAVIA.CommonCode;
-using static AppAPI.Utils;
 using System.Drawing;
 using DipsAPI;
 using DipsData.PoleData;

@@ -114,7 +114,7 @@ public sealed partial class StereonetCommands : CommandList
             return false;
         }
 
-        return vectorMode.VectorMode.Value == eVectorMode.PoleVector;
+        return vectorMode.VectorMode.Value == eVectorMode.Pole;
     }
 
     /// <summary>
@@ -363,7 +363,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(CanLoadStereonet2DTemplate))]
@@ -434,7 +434,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -482,7 +482,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -530,7 +530,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -566,6 +566,6 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 }

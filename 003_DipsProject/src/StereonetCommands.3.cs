@@ -102,7 +102,7 @@ namespace DipsProject
             if (avr?.ActiveDocumentView?.ContentViewModel is not IVectorModeSettings vectorModeSettings)
                 return;
             // The state change takes effect only once Do() runs on the value SetState returns.
-            vectorModeSettings.VectorMode.SetState(eVectorMode.PoleVectors).Do();
+            vectorModeSettings.VectorMode.SetState(eVectorMode.Pole).Do();
         }
 
         [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -110,7 +110,7 @@ namespace DipsProject
         {
             if (avr?.ActiveDocumentView?.ContentViewModel is not IVectorModeSettings vectorModeSettings)
                 return;
-            vectorModeSettings.VectorMode.SetState(eVectorMode.DipVectors).Do();
+            vectorModeSettings.VectorMode.SetState(eVectorMode.Dip).Do();
         }
 
         [RelayCommand(CanExecute = nameof(IsIdleState))]

@@ -227,7 +227,7 @@ namespace DipsProject
                 avr?.OperationManager?.SetIdleState();
             };
 
-            dialogLauncher.ShowDialog(settingsVM, isResettable: true, isModal: false);
+            dialogLauncher.ShowDialog(settingsVM, waitForClose: false);
 
             // With isModal false, DialogResult is read right after ShowDialog, which is before the
             // user can have answered.
@@ -316,7 +316,7 @@ namespace DipsProject
                     avr?.OperationManager?.SetIdleState();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, isResettable: false, isModal: false);
+                dialogLauncher.ShowDialog(dialogVM, waitForClose: false);
 
                 // Unsubscribing makes later Added events on the primary window skip the setup of a
                 // second window and dialog. This runs only on success; after a failure the handler
@@ -377,7 +377,7 @@ namespace DipsProject
                 avr?.OperationManager?.SetIdleState();
             };
 
-            dialogLauncher.ShowDialog(settingsVM, isResettable: true, isModal: false);
+            dialogLauncher.ShowDialog(settingsVM, waitForClose: false);
         }
 
         /// <summary>

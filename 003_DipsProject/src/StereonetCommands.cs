@@ -200,9 +200,9 @@ public sealed partial class StereonetCommands : CommandList
 				// without the interface, or no view at all, leaves the toggle unchecked.
 				applyWeightingModel.IsChecked = m.Value?.ContentViewModel is IAppliesWeighting { ApplyWeighting: true };
 				((CheckableUICommandModel)vectorModeModels[0]).IsChecked = (m.Value?.ContentViewModel as IVectorModeSettings)?.VectorMode.Value is
-					eVectorMode.PoleVector;
+					eVectorMode.Pole;
 				((CheckableUICommandModel)vectorModeModels[1]).IsChecked = (m.Value?.ContentViewModel as IVectorModeSettings)?.VectorMode.Value is
-					eVectorMode.DipVector;
+					eVectorMode.Dip;
 				togglePoleSelectionModel.IsChecked =
 					m.Value?.ContentViewModel is DipsStereonet2DUCViewModel { IsPoleSelectionModeActive: true };
 			});
@@ -218,8 +218,8 @@ public sealed partial class StereonetCommands : CommandList
 			// weighting.
 			if (m.ContentViewModel.Equals(avr.ActiveDocumentView?.ContentViewModel))
 			{
-				((CheckableUICommandModel)vectorModeModels[0]).IsChecked = m.VectorMode is eVectorMode.PoleVector;
-				((CheckableUICommandModel)vectorModeModels[1]).IsChecked = m.VectorMode is eVectorMode.DipVector;
+				((CheckableUICommandModel)vectorModeModels[0]).IsChecked = m.VectorMode is eVectorMode.Pole;
+				((CheckableUICommandModel)vectorModeModels[1]).IsChecked = m.VectorMode is eVectorMode.Dip;
 			}
 		});
 
@@ -406,7 +406,7 @@ public sealed partial class StereonetCommands : CommandList
 		// Folds can be added only in pole vector mode; dip mode or a view without vector settings
 		// disables this.
 		if (avr?.ActiveDocumentView?.ContentViewModel is IVectorModeSettings viewModel &&
-			viewModel.VectorMode.Value is eVectorMode.PoleVector) return true;
+			viewModel.VectorMode.Value is eVectorMode.Pole) return true;
 
 		return false;
 	}

@@ -17,8 +17,8 @@ namespace DipsProject.ViewModels
         {
             this.ent = ent;
             CurvedWindow c = (CurvedWindow)ent.Window;
-            FirstCorner = new SphericalCoordinatesVM(c.FirstCorner, convention, resolveDirection: true, enforce180Rule: true);
-            SecondCorner = new SphericalCoordinatesVM(c.SecondCorner, convention, resolveDirection: true, enforce180Rule: true);
+            FirstCorner = new SphericalCoordinatesVM(c.FirstCorner, convention, true, true);
+            SecondCorner = new SphericalCoordinatesVM(c.SecondCorner, convention, true, true);
             SetStatistics = new SetStatisticsVM(settings);
             // The window is wrapped when exactly one corner has a negative plunge. In that case
             // the second corner is shown in its reversed, valid-range form.
@@ -104,8 +104,8 @@ namespace DipsProject.ViewModels
                 // setting Bearing would send the window straight back through SourceEdited.
                 FirstCorner.PropertyChanged -= OnUpdateCoordinates;
                 SecondCorner.PropertyChanged -= OnUpdateCoordinates;
-                FirstCorner.Bearing = c.FirstCorner.EnsureBearingValidRange(resolveDirection: true);
-                SecondCorner.Bearing = c.SecondCorner.EnsureBearingValidRange(resolveDirection: true);
+                FirstCorner.Bearing = c.FirstCorner.EnsureBearingValidRange(allowNegativePlunge: true);
+                SecondCorner.Bearing = c.SecondCorner.EnsureBearingValidRange(allowNegativePlunge: true);
                 ent.Window = c;
                 FirstCorner.PropertyChanged += OnUpdateCoordinates;
                 SecondCorner.PropertyChanged += OnUpdateCoordinates;

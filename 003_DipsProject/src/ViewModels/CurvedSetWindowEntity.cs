@@ -25,8 +25,8 @@ namespace DipsProject.ViewModels
             var dialogLauncher = WeakReferenceMessenger.Default.Send(new DialogLauncherRequestMessage()).Response;
 
             EditSetCommand = _commandBuilder.CreateCommand(
-                description: "Edit curved set window",
-                execute: complete =>
+                operationName: "Edit curved set window",
+                operation: complete =>
                 {
                     IsEditing = true;
 
@@ -87,8 +87,8 @@ namespace DipsProject.ViewModels
                 canExecute: () => vectorMode.Value == default(eVectorMode));
 
             DeleteCommand = _commandBuilder.CreateCommand(
-                description: "Delete set",
-                execute: () => GetDeleteAction().Do());
+                operationName: "Delete set",
+                operation: () => GetDeleteAction().Do());
         }
 
         public override void Dispose()

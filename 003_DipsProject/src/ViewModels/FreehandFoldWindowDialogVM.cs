@@ -7,7 +7,6 @@ using DipsProject.Validators;
 using DipsProject.ViewModels.EntityViewModels;
 using FluentValidation.Results;
 using MessageBox = System.Windows.MessageBox;
-using Peak = DipsAPI.Peak;
 using LORRAVIA.CommonCode;
 using System;
 using System.CodeDom.Compiler;
@@ -17,13 +16,11 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
-using Point = DipsData.Geometry.Point;
-using static LORRAVIA.CommonCode.DialogFactories;
 using DipsData.BearingData;
 
 namespace DipsProject.ViewModels
 {
-  public class FreehandFoldWindowDialogVM : DialogViewModelBase, IOkCancelDialogViewModel
+  public partial class FreehandFoldWindowDialogVM : DialogViewModelBase, IOkCancelDialogViewModel
   {
     #region Fields
     /// <summary>

@@ -126,7 +126,7 @@ public class FreehandFoldWindowEntity : ObservableValidator, IFoldWindowEntity, 
                     complete();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, showImmediately: false, hideDialogWhileChildDialogs: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             },
             () => vectorMode.Value == eVectorMode.PoleIntersection);
 

@@ -86,7 +86,7 @@ public class FreehandSetWindowEntity : ObservableValidator, ISetWindowEntity, IC
                 // A name is valid only if no other tracked set already uses it, ignoring case; the
                 // set being edited is excluded so it can keep its own name.
                 var dialogVM = new FreehandSetWindowDialogVM(tempPrimarySetWindowEntity, tempSecondarySetWindowEntity, Settings, reportingOrientationConvention
-                    , isNameValid: name =>
+                    , nameValidator: name =>
                         !sets.GetAllTrackedStates
                             .Where(x => !x.GetProtoReference().Equals(TrackableSetItem.GetProtoReference()))
                             .Any(x => string.Equals(x.Value.ID, name, System.StringComparison.OrdinalIgnoreCase))

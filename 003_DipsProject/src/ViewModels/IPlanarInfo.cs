@@ -1,4 +1,4 @@
-using DipsData.PoleData;
+using DipsComputeFlow.Data;
 
 namespace DipsProject.ViewModels;
 

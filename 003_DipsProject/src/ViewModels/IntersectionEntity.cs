@@ -67,30 +67,30 @@ namespace DipsProject.ViewModels
             // AllSetVersusSetIntersectionsProvider<Planar>, and the cast throws if it is any other
             // type.
             this.setListDVT = new DynamicValueTracker<IEnumerable<SetWithID>>(
-                dynamicValue: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
                     .Map(x => ((AllSetVersusSetIntersectionsProvider<Planar>)x).GetAllSets().OfType<SetWithID>()),
-                onChanged: (x) => base.OnPropertyChanged(nameof(this.SetPairs)),
-                shouldFireInitially: false);
+                newValueHandler: (x) => base.OnPropertyChanged(nameof(this.SetPairs)),
+                delayFirstCall: true);
 
             this.intersectionGridSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting> (
-                dynamicValue: intersectionGridSettingsDV,
-                onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-                shouldFireInitially: true);
+                toTrack: intersectionGridSettingsDV,
+                newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+                delayFirstCall: false);
 
             intersectionOtherSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting>(
-               dynamicValue: intersectionOtherSettingsDV,
-               onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-               shouldFireInitially: true);
+               toTrack: intersectionOtherSettingsDV,
+               newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+               delayFirstCall: false);
 
             this.criticalIntersectionGridSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting>(
-                dynamicValue: criticalIntersectionGridSettingsDV,
-                onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-                shouldFireInitially: true);
+                toTrack: criticalIntersectionGridSettingsDV,
+                newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+                delayFirstCall: false);
 
             this.criticalIntersectionOtherSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting>(
-               dynamicValue: criticalIntersectionOtherSettingsDV,
-               onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-               shouldFireInitially: true);
+               toTrack: criticalIntersectionOtherSettingsDV,
+               newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+               delayFirstCall: false);
 
             this.intersectionType = intersectionType;
             // The cached getter gives the handlers a value to compare against and is the source of
@@ -106,8 +106,8 @@ namespace DipsProject.ViewModels
             this.isVisibleGetter.ValueChanged += this.OnIsVisibleChanged;
 
             this.weightedDVT = new DynamicValueTracker<bool>(
-                dynamicValue: weightedDV,
-                onChanged: x =>
+                toTrack: weightedDV,
+                newValueHandler: x =>
                 {
                     // Only the two mean-plane types have a weighted and an unweighted source, so
                     // only they need a fresh Intersections notification when weighting flips;
@@ -118,50 +118,50 @@ namespace DipsProject.ViewModels
                         this.OnIntersectionsChanged();
                     else //Otherwise we show the weighting total in the UI, since it changed (and we give the user some indication of what that number is)
                         this.OnPropertyChanged(nameof(this.TotalIntersectionsForCurrentWeighting));
-                }, shouldFireInitially: true); ;
+                }, delayFirstCall: false); ;
 
             // Each source tracker raises Intersections only when its type is the active one, which
             // keeps changes in hidden sources from making the display redo its work.
             this.allPoleIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.AllPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllPoleIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-            onChanged: x => 
+            newValueHandler: x => 
             { 
                 if(this.intersectionTypeGetter.Value == eIntersectionType.AllPole) 
                     this.OnIntersectionsChanged(); 
             }, 
-            shouldFireInitially: true);
+            delayFirstCall: false);
             
             this.allSetVersusSetPoleIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
                 dynamicValue:intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-            onChanged: x => 
+            newValueHandler: x => 
             {
                 if( this.intersectionTypeGetter.Value == eIntersectionType.AllSetVersusSet) 
                     this.OnIntersectionsChanged(); 
             }, 
-            shouldFireInitially: true);
+            delayFirstCall: false);
             
             // The key is an OrderlessPair of the two set IDs, so (A,B) and (B,A) look up the same
             // entry. Both sets in a pair are cast to SetWithID, and the cast throws if either one
             // is not.
             this.setPair2SetVersusSetPoleIntersectionsDVT = new DynamicValueTracker<IDictionary<OrderlessPair<string>, IEnumerable<Intersection<Planar>>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
                    .Map(x =>
                    ((AllSetVersusSetIntersectionsProvider<Planar>)x).SetPair2IntersectionsProviders.ToDictionary(
                        p => new OrderlessPair<string>(((SetWithID)p.Key.Item1).ID, ((SetWithID)p.Key.Item2).ID),
                        p => p.Value.GetAllIntersections().Choose())),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     if(this.intersectionTypeGetter.Value == eIntersectionType.SpecificSetVersusSet) 
                         this.OnIntersectionsChanged(); 
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
             
             this.unweightedMeanSetPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     // Under WeightedMeanPole the unweighted and weighted mean-plane trackers both
                     // fire, but each raises Intersections only when it matches the current
@@ -169,46 +169,46 @@ namespace DipsProject.ViewModels
                     if (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole && !this.weightedDVT.ValueToTrack) 
                         this.OnIntersectionsChanged(); //if weighted is false and the WeightedMeanPole DVT is changing, we need to update.
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
             
             this.weightedMeanSetPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     if (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole && this.weightedDVT.ValueToTrack)//Same as above except now we check if weighted is true 
                         this.OnIntersectionsChanged();
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
             
             this.unweightedMeanSetPlaneAndUserPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneAndUserPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneAndUserPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     // Same pairing as the mean-plane trackers above: this source only counts for
                     // WeightedMeanSetPlaneAndUserPlane while weighting is off.
                     if(this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane && !this.weightedDVT.ValueToTrack)
                         this.OnIntersectionsChanged();
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
 
             this.weightedMeanSetPlaneAndUserPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneAndUserPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneAndUserPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     // The weighted counterpart of the tracker above, which counts only while
                     // weighting is on.
                     if(this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane && this.weightedDVT.ValueToTrack)
                         this.OnIntersectionsChanged();
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
 
             this.userPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.UserPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.UserPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x => 
+                newValueHandler: x => 
                 {
                     if(this.intersectionTypeGetter.Value == eIntersectionType.UserPlane) 
                         this.OnIntersectionsChanged(); 

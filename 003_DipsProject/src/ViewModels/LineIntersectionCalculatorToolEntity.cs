@@ -20,7 +20,7 @@ using TrendPlunge = DipsData.BearingData.TrendPlunge;
 namespace DipsProject.ViewModels;
 
 public partial class LineIntersectionCalculatorToolEntity
-    : ObservableValidator, IEntityInstance<LineIntersectionCalculatorToolEntityInfo>
+    : ObservableValidator, IEntityInstance<LineIntersectionCalculatorToolEntityInfo>, IGroupableVisibilityObject
 {
     /// <summary>
     /// Wraps each action in a named command that goes through the operation manager and the

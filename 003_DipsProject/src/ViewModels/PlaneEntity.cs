@@ -83,7 +83,7 @@ public partial class PlaneEntity : ObservableValidator, IPlaneEntity
                 complete();
             };
 
-            dialogLauncher.ShowDialog(vm, blockMainWindow: true, noResize: true);
+            dialogLauncher.ShowDialog(vm, waitForClose: true);
         });
 
         this.EditPlaneCommand = _commandBuilder.CreateCommand("Edit user plane",
@@ -96,9 +96,9 @@ public partial class PlaneEntity : ObservableValidator, IPlaneEntity
                 TempPlaneEntity tempPlaneEntity = userPlaneManager.AddTempUserPlane(tempUserPlaneInfo);
                 tempPlaneEntity.EntityMode = eEntityMode.Edit;
                 UserPlaneDialogVM dialogVM = new UserPlaneDialogVM(
-                    tempPlaneEntity: tempPlaneEntity,
-                    cardinalOrientationConvention: reportingOrientationConvention,
-                    nameInUse: (name) =>
+                    ent: tempPlaneEntity,
+                    convention: reportingOrientationConvention,
+                    nameValidator: (name) =>
                     {
                         // The result is true when no other plane already uses this ID. The
                         // comparison ignores case and leaves this plane out, so keeping its

@@ -220,7 +220,7 @@ namespace DipsProject.ViewModels {
                 }
 
                 // Get the poles associated with this set and go through them to update the set stats object's number of critical and total poles
-                var poles = setAssociations.GetPolesInSet(set, includeStacked: false);
+                var poles = setAssociations.GetPolesInSet(set, adjustForWrapping: false);
                 // Counts are summed as doubles because a pole's quantity can be weighted and
                 // fractional.
                 double criticalCount = 0;

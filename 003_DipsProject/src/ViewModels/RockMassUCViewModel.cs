@@ -554,8 +554,8 @@ namespace DipsProject.ViewModels
                 bool update = dialog.ShowAffirmativeCancelMessageBox(
                     title: "Warning",
                     message: msg,
-                    affirmativeMessage: "Update DFNs",
-                    cancelMessage: "Cancel",
+                    affirmativeButtonText: "Update DFNs",
+                    cancelButtonText: "Cancel",
                     windowMaxHeightInPixels: 360,
                     windowMaxWidthInPixels: 560);
 

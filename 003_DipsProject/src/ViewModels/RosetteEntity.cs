@@ -43,12 +43,12 @@ namespace DipsProject.ViewModels
             // results.
             this.rosetteSettings.ValueChanged += OnRosetteSettingsChanged;
 
-            // trackImmediately registers the callback at construction; a new poles provider
+            // The callback runs once at construction; a new poles provider
             // triggers a full recompute of the binned results.
-            polesDVT = new DynamicValueTracker<IPolesProvider>(polesProviderDV, (polesProv) => { RefreshPlotResults(); }, trackImmediately: true);
+            polesDVT = new DynamicValueTracker<IPolesProvider>(polesProviderDV, (polesProv) => { RefreshPlotResults(); });
             // Display options only affect drawing, so a change raises a notification for bindings
             // instead of recomputing the bins.
-            rosetteDisplayOptionsDVT = new DynamicValueTracker<RosettePlotDisplayOptions>(rosetteDisplayOptionsDV, (_) => { OnPropertyChanged("PlotDisplayOptions"); }, trackImmediately: true);
+            rosetteDisplayOptionsDVT = new DynamicValueTracker<RosettePlotDisplayOptions>(rosetteDisplayOptionsDV, (_) => { OnPropertyChanged("PlotDisplayOptions"); });
 
             // Initial computation so results exist before any tracked value changes.
             RefreshPlotResults();

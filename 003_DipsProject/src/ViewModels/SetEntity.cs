@@ -229,10 +229,10 @@ namespace DipsProject.ViewModels
             this.TrackableSetItem = objectReference;
             // Weighted and unweighted results are tracked separately; each tracker calls its own
             // handler when its result changes.
-            this.setStatisticsResultsUnweightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsUnweightedDV, (SetStatisticsResults x) => { OnUnweightedResultsChanged(); }, trackImmediately: true);
-            this.setStatisticsResultsWeightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsWeightedDV, (SetStatisticsResults x) => { OnWeightedResultsChanged(); }, trackImmediately: true);
+            this.setStatisticsResultsUnweightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsUnweightedDV, (SetStatisticsResults x) => { OnUnweightedResultsChanged(); });
+            this.setStatisticsResultsWeightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsWeightedDV, (SetStatisticsResults x) => { OnWeightedResultsChanged(); });
             // Toggling the weighting mode re-announces the results and the name for bindings.
-            this.weightedDVT = new DynamicValueTracker<bool>(weighted, (x) => { OnResultsChanged(); }, trackImmediately: true);
+            this.weightedDVT = new DynamicValueTracker<bool>(weighted, (x) => { OnResultsChanged(); });
             this.options = options;
             // Handlers are attached after fields are assigned, because they read options and color
             // when raised.

@@ -7,7 +7,7 @@ using LORRAVIA.CommonCode;
 
 namespace DipsProject.ViewModels
 {
-    public class SyntheticJointsDialogVM: DialogViewModelBase, IResizableDialogViewModel
+    public partial class SyntheticJointsDialogVM: DialogViewModelBase, IResizableDialogViewModel
     {
         private readonly Action<SyntheticJointsSettings> createNewFile;
         public bool isResizable => true;

@@ -8,7 +8,7 @@ using LORRAVIA.CommonCode;
 
 namespace DipsProject.ViewModels
 {
-    public class TemplateListDialogVM: DialogViewModelBase, IResizableDialogViewModel
+    public partial class TemplateListDialogVM: DialogViewModelBase, IResizableDialogViewModel
     {
         public bool isResizable => true;
         public double DialogWidth => 300;
@@ -100,7 +100,7 @@ namespace DipsProject.ViewModels
             var filter = fileExtension != null ? $"Template files (*{fileExtension})|*{fileExtension}" : "All Files (*.*)|*.*";
             // Files are imported one at a time, and the names list is re-read on each pass so that
             // several files with the same name in one selection still get unique names.
-            if (dialogLauncher.ShowOpenFileDialog(out var result, filter, allowMultiple: true)) // Allow multiple selection
+            if (dialogLauncher.ShowOpenFileDialog(out var result, filter, multiSelect: true)) // Allow multiple selection
             {
                 foreach (var filePath in result) // Iterate over selected files
                 {

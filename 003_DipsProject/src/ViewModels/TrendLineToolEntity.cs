@@ -69,7 +69,7 @@ namespace DipsProject.ViewModels
                     complete.Invoke();
                 };
 
-                dialogLauncher.ShowDialog(dialogVM, topMost: false, centerDialog: false);
+                dialogLauncher.ShowDialog(dialogVM, false, false);
             });
 
             DeleteCommand = _commandBuilder.CreateCommand("Delete trend line tool", () =>

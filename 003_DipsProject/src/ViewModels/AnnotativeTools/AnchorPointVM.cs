@@ -29,7 +29,7 @@ namespace DipsProject.ViewModels.AnnotativeTools
                 new DipsData.BearingData.TrendPlunge(
                     anchorPoint.SphericalPoint.Trend.AngleRadians,
                     anchorPoint.SphericalPoint.Plunge.AngleRadians),
-                restrictTo180: false);
+                allowNegativePlunge: false);
 
             TrendAngleVM = new AngleVM(DipsAPI.CoreTypes.AngleData.FromRadians(bearing.Trend), CompassTrendAngleValidator.Instance);
             PlungeAngleVM = new AngleVM(DipsAPI.CoreTypes.AngleData.FromRadians(bearing.Plunge), LowerHemispherePlungeAngleValidator.Instance);
@@ -83,7 +83,7 @@ namespace DipsProject.ViewModels.AnnotativeTools
                             projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EqualAngle : StereographicProjection2D.eProjectionMethod.EqualArea,
                             projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.Upper : StereographicProjection2D.eProjectionHemisphere.Lower);
 
-                        bearing = DipsData.BearingData.TrendPlunge.EnsureBearingValidRange(bearing, restrictTo180: false);
+                        bearing = DipsData.BearingData.TrendPlunge.EnsureBearingValidRange(bearing, allowNegativePlunge: false);
 
                         TrendAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Trend);
                         PlungeAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Plunge);
@@ -120,7 +120,7 @@ namespace DipsProject.ViewModels.AnnotativeTools
                 new DipsData.BearingData.TrendPlunge(
                     anchorPoint.SphericalPoint.Trend.AngleRadians,
                     anchorPoint.SphericalPoint.Plunge.AngleRadians),
-                restrictTo180: false);
+                allowNegativePlunge: false);
             TrendAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Trend);
             PlungeAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Plunge);
         }

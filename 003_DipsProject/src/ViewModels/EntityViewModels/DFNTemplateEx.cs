@@ -15,7 +15,6 @@ using System.Linq;
 using System.Windows;
 using System.Xml.Linq;
 using LORRAVIA.CommonCode;
-using static DipsProject.ViewModels.EntityViewModels.DFNSetRealizationVM;
 using Vector3 = DipsAPI.CoreTypes.Vector3;
 
 namespace DipsProject.ViewModels.EntityViewModels;

@@ -29,10 +29,10 @@ public class RockMassViewManager
         RockMassViewTraversesEntityVisibilities = new ViewEntityStateTrackedSetHelper<RockMassView, OrientationDataSet, TraverseEntityVisibility>(
             rockMassViews,
             entityManager.OrientationDataSets,
-            nameTransform: (RockMassView a, OrientationDataSet b) => $"{a.ViewName} Traverse Visibility Options",
-            getViewItem: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB) =>
+            stateNameBuilder: (RockMassView a, OrientationDataSet b) => $"{a.ViewName} Traverse Visibility Options",
+            getState: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB) =>
                 GetTraverseEntityVisibilityOrDefault(defaultFactory, protoRefA, protoRefB),
-            editExistingItems: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB, TraverseEntityVisibility vis) =>
+            setState: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB, TraverseEntityVisibility vis) =>
             {
                 // Replaces the entry in place, matched by data set reference, which keeps the
                 // order of the list.
@@ -40,7 +40,7 @@ public class RockMassViewManager
                 var index = visList.FindIndex(x => x.TraverseEntityReference.Equals(protoRefB));
                 visList[index] = vis;
             },
-            addNewItemToView: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB) =>
+            addState: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB) =>
             {
                 // A new data set starts visible in each rock mass view, with default traverse
                 // options.
@@ -52,23 +52,23 @@ public class RockMassViewManager
                 };
                 protoRefA.Value().TraverseEntityVisibilities.Add(vis);
             },
-            removeItemFromView: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB) =>
+            removeState: (ProtoReference<RockMassView> protoRefA, ProtoReference<OrientationDataSet> protoRefB) =>
             {
                 var visList = protoRefA.Value().TraverseEntityVisibilities;
                 int index = visList.FindIndex(x => x.TraverseEntityReference.Equals(protoRefB));
                 visList.RemoveAt(index);
             }, 
-            copyItem: (x) => Serializer.DeepClone(x),
+            cloneState: (x) => Serializer.DeepClone(x),
             undoRedoManager,
             null);
 
         RockMassViewDFNRealizationTemplateEntityVisibilities = new ViewEntityStateTrackedSetHelper<RockMassView, DFNRealizationTemplate, DFNRealizationTemplateEntityVisibility>(
             rockMassViews,
             entityManager.DFNSetRealizationTemplates,
-            nameTransform: (RockMassView a, DFNRealizationTemplate b) => $"{a.ViewName} DFN Visibility Options",
-            getViewItem: (ProtoReference<RockMassView> protoRefA, ProtoReference<DFNRealizationTemplate> protoRefB) =>
+            stateNameBuilder: (RockMassView a, DFNRealizationTemplate b) => $"{a.ViewName} DFN Visibility Options",
+            getState: (ProtoReference<RockMassView> protoRefA, ProtoReference<DFNRealizationTemplate> protoRefB) =>
                 RockMassDfnVisibility.GetFromViewOrDefault(protoRefA, protoRefB),
-            editExistingItems: (protoRefA, protoRefB, vis) =>
+            setState: (protoRefA, protoRefB, vis) =>
             {
                 // Keyed by template reference. Each template is expected to appear at most once
                 // per view.
@@ -76,14 +76,14 @@ public class RockMassViewManager
                 var index = visList.FindIndex(x => x.DFNRealizationTemplateReference.Equals(protoRefB));
                 visList[index] = vis;
             },
-            addNewItemToView: (protoRefA, protoRefB) =>
+            addState: (protoRefA, protoRefB) =>
             {
                 // The default entry already holds one set entry for each set the template has when
                 // it is added.
                 protoRefA.Value().DFNRealizationTemplateEntityVisibilities.Add(
                     RockMassDfnVisibility.CreateDefaultForTemplate(protoRefB));
             },
-            removeItemFromView: (protoRefA, protoRefB) =>
+            removeState: (protoRefA, protoRefB) =>
             {
                 var visList = protoRefA.Value().DFNRealizationTemplateEntityVisibilities;
                 int index = visList.FindIndex(x => x.DFNRealizationTemplateReference.Equals(protoRefB));
@@ -93,7 +93,7 @@ public class RockMassViewManager
                     visList.RemoveAt(index);
                 }
             },
-            copyItem: (x) => Serializer.DeepClone(x),
+            cloneState: (x) => Serializer.DeepClone(x),
             undoRedoManager,
             null);
     }

@@ -40,10 +40,10 @@ public class RosetteEntityViewManager
         RosetteViewUserPlaneEntityVisibilities = new ViewEntityStateTrackedSetHelper<RosetteView, PlaneEntityInfo, PlaneEntityVisibility>
         (rosetteViews,
                 entityManager.UserPlanes,
-                nameTransform: (RosetteView a, PlaneEntityInfo b) => $"{a.ViewName} User Plane Visibility Options",
-                getViewItem: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB) =>
+                stateNameBuilder: (RosetteView a, PlaneEntityInfo b) => $"{a.ViewName} User Plane Visibility Options",
+                getState: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB) =>
                     protoRefA.Value().UserPlaneEntityVisibilities.First(v => v.PlaneEntityReference.Equals(protoRefB)),
-                editExistingItems: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB, PlaneEntityVisibility vis) =>
+                setState: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB, PlaneEntityVisibility vis) =>
                 {
                     // The entry is replaced in place so its position in the list stays the same.
                     // The plane reference is the match key, so it must be unique within one view's
@@ -52,7 +52,7 @@ public class RosetteEntityViewManager
                     var index = visList.FindIndex(x => x.PlaneEntityReference.Equals(protoRefB));
                     visList[index] = vis;
                 },
-                addNewItemToView: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB) =>
+                addState: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB) =>
                 {
                     // A newly added plane starts visible in every rosette view, with options from
                     // the default factory rather than copied from another view.
@@ -66,7 +66,7 @@ public class RosetteEntityViewManager
                     // helper must call this only once per view and plane pair.
                     protoRefA.Value().UserPlaneEntityVisibilities.Add(vis);
                 },
-                removeItemFromView: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB) =>
+                removeState: (ProtoReference<RosetteView> protoRefA, ProtoReference<PlaneEntityInfo> protoRefB) =>
                 {
                     // Looks up the same key used by edit and add, so the removed entry is the one
                     // that belongs to this plane.
@@ -74,7 +74,7 @@ public class RosetteEntityViewManager
                     int index = visList.FindIndex(x => x.PlaneEntityReference.Equals(protoRefB));
                     visList.RemoveAt(index);
                 }, 
-                copyItem: (x) => Serializer.DeepClone(x),
+                cloneState: (x) => Serializer.DeepClone(x),
                 undoRedoManager,
                 null);
 
@@ -82,74 +82,74 @@ public class RosetteEntityViewManager
         // collection of each tool kind inside AnnotativeTools. DeepClone gives a snapshot that
         // later edits to the live item do not change.
         RosetteViewTextTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, TextToolEntityInfo>(
-            name: "Text Tools",
+            nameOfSet: "Text Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.TextToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.TextToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
 
         RosetteViewArrowTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, ArrowToolEntityInfo>(
-            name: "Arrow Tools",
+            nameOfSet: "Arrow Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.ArrowToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.ArrowToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
 
         RosetteViewLineTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, LineToolEntityInfo>(
-            name: "Line Tools",
+            nameOfSet: "Line Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.LineToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.LineToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
 
         RosetteViewPolylineTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, PolylineToolEntityInfo>(
-            name: "Polyline Tools",
+            nameOfSet: "Polyline Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.PolylineToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.PolylineToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
 
         RosetteViewPolygonTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, PolygonToolEntityInfo>(
-            name: "Polygon Tools",
+            nameOfSet: "Polygon Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.PolygonToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.PolygonToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
 
         RosetteViewRectangleTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, RectangleToolEntityInfo>(
-            name: "Rectangle Tools",
+            nameOfSet: "Rectangle Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.RectangleToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.RectangleToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
 
         RosetteViewEllipseTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, EllipseToolEntityInfo>(
-            name: "Ellipse Tools",
+            nameOfSet: "Ellipse Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.EllipseToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.EllipseToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
 
         RosetteViewTrendLineTools = new ViewToToolEntityStateTrackedSetHelper<RosetteView, TrendLineToolEntityInfo>(
-            name: "Trend Line Tools",
+            nameOfSet: "Trend Line Tools",
             rosetteViews,
-            getEntityCollection: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.TrendLineToolEntities,
-            copyItem: (x) => Serializer.DeepClone(x),
-            getItemName: (x) => x.Name,
+            getListOfEntityStates: (ProtoReference<RosetteView> protoRefView) => protoRefView.Value().AnnotativeTools.TrendLineToolEntities,
+            cloneState: (x) => Serializer.DeepClone(x),
+            stateNameBuilder: (x) => x.Name,
             undoRedoManager,
             null);
     }

@@ -43,15 +43,14 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
         DynamicValue<int> intersectionCount,
         DynamicValue<double> minimumBiasAngleDegrees)
     {
-        // With updateLegacyValue false, rows are set only when the handlers run; this constructor
-        // does not fill them with the current values.
-        this.vectorModeTracker = new(vectorMode, this.HandleVectorModeChanged, updateLegacyValue: false);
-        this.minimumBiasAngleTracker = new(minimumBiasAngleDegrees, this.HandleMinimumBiasAngleChanged, updateLegacyValue: false);
-        this.isWeightedTracker = new(isWeighted, this.HandleWeightedChanged, updateLegacyValue: false);
-        this.vectorCountTracker = new(vectorCount, this.HandleVectorCountChanged, updateLegacyValue: false);
-        this.hasIntersectionsTracker = new(hasIntersections, this.HandleHasIntersectionsChanged, updateLegacyValue: false);
-        this.intersectionTypeTracker = new(intersectionType, this.HandleIntersectionTypeChanged, updateLegacyValue: false);
-        this.intersectionCountTracker = new(intersectionCount, this.HandleIntersectionCountChanged, updateLegacyValue: false);
+        // Each tracker runs its handler once with the current value, so the rows start filled.
+        this.vectorModeTracker = new(vectorMode, this.HandleVectorModeChanged);
+        this.minimumBiasAngleTracker = new(minimumBiasAngleDegrees, this.HandleMinimumBiasAngleChanged);
+        this.isWeightedTracker = new(isWeighted, this.HandleWeightedChanged);
+        this.vectorCountTracker = new(vectorCount, this.HandleVectorCountChanged);
+        this.hasIntersectionsTracker = new(hasIntersections, this.HandleHasIntersectionsChanged);
+        this.intersectionTypeTracker = new(intersectionType, this.HandleIntersectionTypeChanged);
+        this.intersectionCountTracker = new(intersectionCount, this.HandleIntersectionCountChanged);
     }
 
     #region Tracker Event Handlers

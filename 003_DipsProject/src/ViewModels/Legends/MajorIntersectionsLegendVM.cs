@@ -153,7 +153,7 @@ public partial class MajorIntersectionsLegendVM : ObservableObject, IDisposable
         // For major intersections, we want the trend/plunge of the intersection line
         var trendPlunge = TrendPlunge.GetCorrectedTrendPlunge(
             new TrendPlunge(intersection.TrendBearing, intersection.PlungeBearing),
-            forceDownwards: false);
+            allowNegativePlunge: false);
 
         // No reporting convention is applied here, so these values are always the trend and plunge
         // of the intersection line.

@@ -49,13 +49,11 @@ public partial class RosettePropertiesLegendVM : ObservableObject, IDisposable
             this._planesPlottedCount
         ];
 
-        // These trackers pass updateLegacyValue: true, while the stereonet base class passes
-        // false.
-        this.rosetteSettingsTracker = new(rosetteSettings, this.HandleRosetteSettingsChanged, updateLegacyValue: true);
-        this.polesProviderTracker = new(polesProvider, this.HandlePolesProviderChanged, updateLegacyValue: true);
-        this.isWeightedTracker = new(isWeighted, this.HandleIsWeightedChanged, updateLegacyValue: true);
-        this.plotResultsTracker = new(plotResults, this.HandlePlotResultsChanged, updateLegacyValue: true);
-        this.numPlanesPerCircleIncrementTracker = new(numPlanesPerCircleIncrement, this.HandleNumPlanesPerCircleIncrementChanged, updateLegacyValue: true);
+        this.rosetteSettingsTracker = new(rosetteSettings, this.HandleRosetteSettingsChanged);
+        this.polesProviderTracker = new(polesProvider, this.HandlePolesProviderChanged);
+        this.isWeightedTracker = new(isWeighted, this.HandleIsWeightedChanged);
+        this.plotResultsTracker = new(plotResults, this.HandlePlotResultsChanged);
+        this.numPlanesPerCircleIncrementTracker = new(numPlanesPerCircleIncrement, this.HandleNumPlanesPerCircleIncrementChanged);
 
         // Initialize with current values
         this.HandleRosetteSettingsChanged(rosetteSettings.Value);

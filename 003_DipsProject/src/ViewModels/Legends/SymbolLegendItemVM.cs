@@ -7,7 +7,7 @@ namespace DipsProject.ViewModels.Legends;
 /// </summary>
 public class SymbolLegendItemVM : ObservableObject
 {
-    public SymbolLegendItemVM(SymbolDisplaySetting symbolInfo, string displayText, LegendItemCategory category, int? quantity = null, double? binValue = null, bool isHeader = false)
+    public SymbolLegendItemVM(SymbolDisplaySetting symbolInfo, string displayText, LegendItemCategory category, int? quantity = null, double? binValue = null, bool isHeader = false, int? orderIndex = null)
     {
         SymbolInfo = symbolInfo;
         DisplayText = displayText;
@@ -15,6 +15,7 @@ public class SymbolLegendItemVM : ObservableObject
         Quantity = quantity;
         BinValue = binValue;
         IsHeader = isHeader;
+        OrderIndex = orderIndex ?? 0;
     }
 
     public SymbolDisplaySetting SymbolInfo { get; }

@@ -559,5 +559,19 @@ namespace DipsProject.ViewModels
         }
 
         #endregion
+
+
+        public void Dispose()
+        {
+            isVisible.ValueChanged -= OnIsVisibleChanged;
+            poleVectorDensityContourSettings.ValueChanged -= OnPoleVectorDensityContourSettingsChanged;
+            intersectionVectorDensityContourSettings.ValueChanged -= OnIntersectionVectorDensityContourSettingsChanged;
+            quantitativeContourSettings.ValueChanged -= OnQuantitativeContourSettingsChanged;
+            contourType.ValueChanged -= OnContourTypeChanged;
+            poleVectorDensityContourOptions.ValueChanged -= OnPoleVectorDensityContourOptionsChanged;
+            intersectionVectorDensityContourOptions.ValueChanged -= OnIntersectionVectorDensityContourOptionsChanged;
+            quantitativeContourOptions.ValueChanged -= OnQuantitativeContourOptionsChanged;
+            _commandBuilder.Dispose();
+        }
     }
 }

@@ -551,5 +551,12 @@ namespace DipsProject.ViewModels
         }
 
         #endregion
+
+
+        public void Dispose()
+        {
+            // The tracked values belong to the view and may feed other entities, so the trackers are
+            // left as they are.
+        }
     }
 }

@@ -144,4 +144,20 @@ public abstract partial class GlobalPlaneEntity : ObservableValidator, IVisibili
             options.SetState(model).Do();
         }
     }
+
+    /// <summary>
+    /// The weighted plane while weighting is applied, else the unweighted one; None when the data
+    /// give no plane.
+    /// </summary>
+    public Maybe<Plane> Plane => weightedDVT.ValueToTrack ? weightedPlaneDVT.ValueToTrack : unweightedPlaneDVT.ValueToTrack;
+
+    private void OnUnweightedResultsChanged() => OnPropertyChanged(nameof(Plane));
+
+    private void OnWeightedResultsChanged() => OnPropertyChanged(nameof(Plane));
+
+    public virtual void Dispose()
+    {
+        options.ValueChanged -= OnOptionsChanged;
+        color.ValueChanged -= OnColorChanged;
+    }
 }

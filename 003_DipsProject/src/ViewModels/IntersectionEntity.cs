@@ -349,5 +349,15 @@ namespace DipsProject.ViewModels
         public bool IsPoleIntersectionType => this.IntersectionType == eIntersectionType.AllPole ||
             this.IntersectionType == eIntersectionType.AllSetVersusSet ||
             this.IntersectionType == eIntersectionType.SpecificSetVersusSet;
+
+
+        public void Dispose()
+        {
+            intersectionTypeGetter.ValueChanged -= OnIntersectionTypeChanged;
+            setVersusSet.ValueChanged -= OnSetVersusSetChanged;
+            isVisibleGetter.ValueChanged -= OnIsVisibleChanged;
+            // The set list is mapped here for this entity alone, so its tracker ends it.
+            setListDVT.Dispose();
+        }
     }
 }

@@ -408,5 +408,14 @@ namespace DipsProject.ViewModels
 		public IRelayCommand ExportCriticalPlanesCommand { get; }
 
 		public IRelayCommand ExportCriticalIntersectionsCommand { get; }
+
+
+	    public void Dispose()
+	    {
+	    	isVisible.ValueChanged -= OnIsVisibleChanged;
+	    	highlightCriticalVectors.ValueChanged -= OnHighlightCriticalVectorsChanged;
+	    	settings.ValueChanged -= OnSettingsChanged;
+	    	_commandBuilder.Dispose();
+	    }
 	}
 }

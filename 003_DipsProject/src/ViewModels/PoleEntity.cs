@@ -78,7 +78,6 @@ namespace DipsProject.ViewModels {
 
         private void OnSymbolicModeChanged() {
 
-            // Raised by string name; no property of this name appears in this class.
             OnPropertyChanged("SymbolicMode");
         }
 
@@ -243,5 +242,20 @@ namespace DipsProject.ViewModels {
             }
             return setStatsDict;
         }
+
+
+        public IPolesProvider Poles => polesDVT.ValueToTrack;
+
+        /// <summary>
+        /// The symbol of the current vector mode: pole vector or dip vector.
+        /// </summary>
+        public SymbolDisplaySetting VectorModeSettings => vectorMode.Value == eVectorMode.Dip ? dipVectorSettingsDVT.ValueToTrack : poleVectorSettingsDVT.ValueToTrack;
+
+        public SymbolDisplaySetting CriticalVectorSettings => criticalVectorSettingsDVT.ValueToTrack;
+
+        /// <summary>
+        /// The symbol chosen for each pole in symbolic mode.
+        /// </summary>
+        public Func<PoleWithExtraData, SymbolDisplaySetting> SymbolicMode => symbolicModeDVT.ValueToTrack;
     }
 }

@@ -43,12 +43,12 @@ namespace DipsProject.ViewModels
             // results.
             this.rosetteSettings.ValueChanged += OnRosetteSettingsChanged;
 
-            // The callback runs once at construction; a new poles provider
+            // The callback is only registered at construction; a new poles provider
             // triggers a full recompute of the binned results.
-            polesDVT = new DynamicValueTracker<IPolesProvider>(polesProviderDV, (polesProv) => { RefreshPlotResults(); });
+            polesDVT = new DynamicValueTracker<IPolesProvider>(polesProviderDV, (polesProv) => { RefreshPlotResults(); }, delayFirstCall: true);
             // Display options only affect drawing, so a change raises a notification for bindings
             // instead of recomputing the bins.
-            rosetteDisplayOptionsDVT = new DynamicValueTracker<RosettePlotDisplayOptions>(rosetteDisplayOptionsDV, (_) => { OnPropertyChanged("PlotDisplayOptions"); });
+            rosetteDisplayOptionsDVT = new DynamicValueTracker<RosettePlotDisplayOptions>(rosetteDisplayOptionsDV, (_) => { OnPropertyChanged("PlotDisplayOptions"); }, delayFirstCall: true);
 
             // Initial computation so results exist before any tracked value changes.
             RefreshPlotResults();
@@ -105,6 +105,37 @@ namespace DipsProject.ViewModels
             // Dividing by 4.0 keeps the fraction before Ceiling, so the result is at least 1 for
             // any input.
             return (int)Math.Ceiling(dynamicPlanesPerCircle / 4.0);
+        }
+
+
+        /// <summary>
+        /// Bins the poles' apparent strikes with the current settings and publishes the results, the
+        /// leaves (each bin's centre strike and count) and the circle increment to use.
+        /// </summary>
+        private void RefreshPlotResults()
+        {
+            RosetteSettings settings = rosetteSettings.Value;
+            PlotResults = ComputeRosettePlot.GetRosettePlotResults(polesDVT.ValueToTrack, plotSettings, settings.IsWeighted);
+
+            // The bins split the strike circle evenly, so each leaf is centred half a bin past its start.
+            double halfBin = settings.NumBins > 0 ? Math.PI / settings.NumBins : 0;
+            LeafData = PlotResults.BinnedStrikeFrequencies
+                .Select(bin => new RosetteLeafData(bin.BinStartStrike + halfBin, bin.Frequency))
+                .ToList();
+
+            AutomaticScaling = !settings.CustomScaling;
+            // The maximum is read only when there are bins, since it throws on an empty list.
+            double max = PlotResults.BinnedStrikeFrequencies.Count > 0 ? PlotResults.BinnedStrikeFrequencyMax : 0;
+            NumPlanesPerCircleIncrement = GetEffectiveIncrement(settings.NumPlanesPerCircleIncrement, AutomaticScaling, max);
+
+            OnPropertyChanged(nameof(PlotResults));
+            OnPropertyChanged(nameof(LeafData));
+            OnPropertyChanged(nameof(AutomaticScaling));
+        }
+
+        public void Dispose()
+        {
+            rosetteSettings.ValueChanged -= OnRosetteSettingsChanged;
         }
     }
 }

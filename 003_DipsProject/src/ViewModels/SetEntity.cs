@@ -5,6 +5,7 @@ using DipsData.FeatureAnalysis;
 using FluentValidation.Validators;
 using LORRAVIA.CommonCode;
 using System.Drawing;
+using CSharpFunctionalExtensions;
 
 namespace DipsProject.ViewModels
 {
@@ -229,10 +230,10 @@ namespace DipsProject.ViewModels
             this.TrackableSetItem = objectReference;
             // Weighted and unweighted results are tracked separately; each tracker calls its own
             // handler when its result changes.
-            this.setStatisticsResultsUnweightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsUnweightedDV, (SetStatisticsResults x) => { OnUnweightedResultsChanged(); });
-            this.setStatisticsResultsWeightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsWeightedDV, (SetStatisticsResults x) => { OnWeightedResultsChanged(); });
+            this.setStatisticsResultsUnweightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsUnweightedDV, (SetStatisticsResults x) => { OnUnweightedResultsChanged(); }, delayFirstCall: true);
+            this.setStatisticsResultsWeightedDVT = new DynamicValueTracker<SetStatisticsResults>(setStatisticsResultsWeightedDV, (SetStatisticsResults x) => { OnWeightedResultsChanged(); }, delayFirstCall: true);
             // Toggling the weighting mode re-announces the results and the name for bindings.
-            this.weightedDVT = new DynamicValueTracker<bool>(weighted, (x) => { OnResultsChanged(); });
+            this.weightedDVT = new DynamicValueTracker<bool>(weighted, (x) => { OnResultsChanged(); }, delayFirstCall: true);
             this.options = options;
             // Handlers are attached after fields are assigned, because they read options and color
             // when raised.
@@ -249,6 +250,33 @@ namespace DipsProject.ViewModels
         {
             OnPropertyChanged("SetResults");
             OnPropertyChanged(nameof(Name));
+        }
+
+
+        /// <summary>
+        /// The weighted results while weighting is applied, else the unweighted ones; None while the set
+        /// has no computed output yet (the placeholder result carries no set).
+        /// </summary>
+        public Maybe<SetStatisticsResults> SetResults
+        {
+            get
+            {
+                SetStatisticsResults results = weightedDVT.ValueToTrack
+                    ? setStatisticsResultsWeightedDVT.ValueToTrack
+                    : setStatisticsResultsUnweightedDVT.ValueToTrack;
+                return results.Set is null ? Maybe<SetStatisticsResults>.None : results;
+            }
+        }
+
+        private void OnUnweightedResultsChanged() => OnResultsChanged();
+
+        private void OnWeightedResultsChanged() => OnResultsChanged();
+
+        public void Dispose()
+        {
+            options.ValueChanged -= OnOptionsChanged;
+            color.ValueChanged -= OnColorChanged;
+            VisibilityObjectManager.Remove(this);
         }
     }
 }

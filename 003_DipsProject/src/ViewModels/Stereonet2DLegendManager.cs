@@ -228,4 +228,19 @@ public partial class Stereonet2DLegendManager : IDisposable
         // The kinematic legend needs the preset, layer visibility and at least one item.
         kinematicAnalysisLegendItem.IsVisible = presetShow && kinematicAnalysisEntity.IsVisible && hasItems;
     }
+
+
+    public void Dispose()
+    {
+        symbolsLegend.Items.CollectionChanged -= OnSymbolsCollectionChanged;
+        majorPlanesLegend.UserPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.MeanSetPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.GlobalPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorIntersectionsLegend.Intersections.CollectionChanged -= OnMajorIntersectionsCollectionChanged;
+        kinematicAnalysisLegend.Items.CollectionChanged -= OnKinematicAnalysisCollectionChanged;
+        presetOptionsTracker.Dispose();
+        contoursVisibilityTracker.Dispose();
+        majorIntersectionsTypeAndVisibilityTracker.Dispose();
+        kinematicAnalysisVisibilityTracker.Dispose();
+    }
 }

@@ -109,4 +109,14 @@ public partial class Stereonet3DLegendManager : IDisposable
                        majorPlanesLegend.GlobalPlanesSection.Planes.Count > 0;
         majorPlanesLegendItem.IsVisible = presetShow && hasItems;
     }
+
+
+    public void Dispose()
+    {
+        majorPlanesLegend.UserPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.MeanSetPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.GlobalPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        presetOptionsTracker.Dispose();
+        contoursVisibilityTracker.Dispose();
+    }
 }

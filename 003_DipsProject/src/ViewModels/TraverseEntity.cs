@@ -29,7 +29,7 @@ namespace DipsProject.ViewModels
 		public OrientationDataSet TraverseData { get; set; }
 	}
 
-	public partial class TraverseEntity : ObservableValidator, IVisibilityObject, IGroupableVisibilityObject
+	public partial class TraverseEntity : ObservableValidator, IVisibilityObject, IGroupableVisibilityObject, IDisposable
 	{
 		private readonly SettableState<TraverseEntityVisibility> options;
 		public readonly SettableState<OrientationDataSet> traverse;
@@ -301,5 +301,12 @@ namespace DipsProject.ViewModels
 				this.ValueChanged?.Invoke(this.valInternal);
 			}
 		}
+
+
+	    public void Dispose()
+	    {
+	    	options.ValueChanged -= OnOptionsChanged;
+	    	traverse.ValueChanged -= OnTraverseChanged;
+	    }
 	}
 }

@@ -85,7 +85,7 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
     {
         // The display name comes from the IntersectionTypeVM enum wrapper, not from the enum
         // member name.
-        _intersectionMode.PropertyValue = CommonCode.EnumViewModel<eIntersectionType, IntersectionTypeVM>.FromEnumValue(intersectTYpe).DisplayName;
+        _intersectionMode.PropertyValue = EnumViewModel<eIntersectionType, IntersectionTypeVM>.FromEnumValue(intersectTYpe).DisplayName;
     }
 
     protected void HandleIntersectionCountChanged(int intersectCount)
@@ -93,4 +93,29 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
         _intersectionCount.PropertyValue = intersectCount.ToString();
     }
     #endregion
+
+
+    /// <summary>
+    /// The weighting row is shown only while Terzaghi weighting is applied.
+    /// </summary>
+    protected void HandleWeightedChanged(bool isWeighted)
+    {
+        _weighting.IsVisible = isWeighted;
+    }
+
+    /// <summary>
+    /// Shows the total alone when every vector is visible, else "visible of total", e.g. "12 of 40".
+    /// </summary>
+    protected void HandleVectorCountChanged((int VisibleCount, int TotalCount) count)
+    {
+        _vectorCount.PropertyValue = count.VisibleCount == count.TotalCount
+            ? count.TotalCount.ToString()
+            : $"{count.VisibleCount} of {count.TotalCount}";
+    }
+
+    public virtual void Dispose()
+    {
+        // The tracked values belong to the view and may feed other legends, so the trackers are
+        // left as they are.
+    }
 }

@@ -444,4 +444,11 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     }
 
     #endregion
+
+
+    public void Dispose()
+    {
+        // The tracked values belong to the view and may feed other legends, so the trackers are
+        // left as they are.
+    }
 }

@@ -244,4 +244,13 @@ public partial class KinematicAnalysisLegendVM : ObservableObject, IDisposable
     /// </summary>
     [ObservableProperty]
     private bool showLateralLimits = true;
+
+
+    public void Dispose()
+    {
+        kinematicAnalysisEntity.PropertyChanged -= OnKinematicAnalysisEntityPropertyChanged;
+        if (criticalVectorTracker != null)
+            criticalVectorTracker.CriticalStatusChanged -= OnCriticalStatusChanged;
+        setManager.SetGroupEntity.ChildEntities.CollectionChanged -= OnSetCollectionChanged;
+    }
 }

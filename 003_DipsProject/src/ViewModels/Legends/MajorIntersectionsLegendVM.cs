@@ -163,4 +163,10 @@ public partial class MajorIntersectionsLegendVM : ObservableObject, IDisposable
         // F0 rounds to whole degrees, so 123.6 is shown as "124".
         return ($"{trend:F0}", $"{plunge:F0}");
     }
+
+
+    public void Dispose()
+    {
+        intersectionEntity.PropertyChanged -= OnIntersectionEntityPropertyChanged;
+    }
 }

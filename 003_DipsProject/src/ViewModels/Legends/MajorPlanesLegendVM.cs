@@ -403,4 +403,25 @@ public partial class MajorPlanesLegendVM : ObservableObject, IDisposable
         // Four decimals, so 25.123456 is shown as "25.1235".
         return $"{fisherK:F4}";
     }
+
+
+    public void Dispose()
+    {
+        userPlaneManager.UserPlaneGroupEntity.ChildEntities.CollectionChanged -= OnUserPlanesCollectionChanged;
+        setManager.SetGroupEntity.ChildEntities.CollectionChanged -= OnMeanSetPlanesCollectionChanged;
+        foreach (var userPlane in userPlaneManager.UserPlaneGroupEntity.ChildEntities)
+        {
+            if (userPlane is INotifyPropertyChanged npc)
+                npc.PropertyChanged -= OnUserPlanePropertyChanged;
+        }
+        foreach (var set in setManager.SetGroupEntity.ChildEntities)
+        {
+            if (set is INotifyPropertyChanged npc)
+                npc.PropertyChanged -= OnSetPropertyChanged;
+        }
+        if (globalMeanPlaneEntity != null)
+            globalMeanPlaneEntity.PropertyChanged -= OnGlobalMeanPlaneChanged;
+        if (globalBestFitPlaneEntity != null)
+            globalBestFitPlaneEntity.PropertyChanged -= OnGlobalBestFitPlaneChanged;
+    }
 }

@@ -134,4 +134,11 @@ public sealed partial class RockMassLegendManager : IDisposable
     }
 
     #endregion
+
+
+    public void Dispose()
+    {
+        dfnRootGroupEntity.ChildEntities.CollectionChanged -= OnDfnChildEntitiesChanged;
+        presetOptionsTracker.Dispose();
+    }
 }

@@ -119,4 +119,7 @@ public partial class RockMassLegendOptionsDialogVM : DialogViewModelBase, ILegen
         }
     }
     #endregion
+
+
+    public void Dispose() => presetOptionsTracker.Dispose();
 }

@@ -49,11 +49,11 @@ public partial class RosettePropertiesLegendVM : ObservableObject, IDisposable
             this._planesPlottedCount
         ];
 
-        this.rosetteSettingsTracker = new(rosetteSettings, this.HandleRosetteSettingsChanged);
-        this.polesProviderTracker = new(polesProvider, this.HandlePolesProviderChanged);
-        this.isWeightedTracker = new(isWeighted, this.HandleIsWeightedChanged);
-        this.plotResultsTracker = new(plotResults, this.HandlePlotResultsChanged);
-        this.numPlanesPerCircleIncrementTracker = new(numPlanesPerCircleIncrement, this.HandleNumPlanesPerCircleIncrementChanged);
+        this.rosetteSettingsTracker = new(rosetteSettings, this.HandleRosetteSettingsChanged, delayFirstCall: true);
+        this.polesProviderTracker = new(polesProvider, this.HandlePolesProviderChanged, delayFirstCall: true);
+        this.isWeightedTracker = new(isWeighted, this.HandleIsWeightedChanged, delayFirstCall: true);
+        this.plotResultsTracker = new(plotResults, this.HandlePlotResultsChanged, delayFirstCall: true);
+        this.numPlanesPerCircleIncrementTracker = new(numPlanesPerCircleIncrement, this.HandleNumPlanesPerCircleIncrementChanged, delayFirstCall: true);
 
         // Initialize with current values
         this.HandleRosetteSettingsChanged(rosetteSettings.Value);
@@ -78,4 +78,55 @@ public partial class RosettePropertiesLegendVM : ObservableObject, IDisposable
 
     #endregion
 
+
+
+    /// <summary>
+    /// Angles are shown in degrees with one decimal; the bin size is the full strike circle over the
+    /// number of bins, so 36 bins give 10.0.
+    /// </summary>
+    private void HandleRosetteSettingsChanged(RosetteSettings settings)
+    {
+        _viewFaceNormalTrend.PropertyValue = $"{settings.SightLineOrientation.Trend.Degrees:F1}";
+        _viewFaceNormalPlunge.PropertyValue = $"{settings.SightLineOrientation.Plunge.Degrees:F1}";
+        _minimumAngle.PropertyValue = $"{settings.MinAngle.Degrees:F1}";
+        _maximumAngle.PropertyValue = $"{settings.MaxAngle.Degrees:F1}";
+        _binAngleSize.PropertyValue = settings.NumBins > 0 ? $"{360.0 / settings.NumBins:F1}" : string.Empty;
+    }
+
+    private void HandleIsWeightedChanged(bool isWeighted)
+    {
+        _plotData.PropertyValue = isWeighted ? "Weighted" : "Unweighted";
+    }
+
+    /// <summary>
+    /// The binned total is the number of planes the rose diagram shows; weighted totals keep one
+    /// decimal.
+    /// </summary>
+    private void HandlePlotResultsChanged(RosettePlotResults results)
+    {
+        double total = results.TotalQuantity;
+        _planesPlottedCount.PropertyValue = total == Math.Floor(total) ? $"{total:F0}" : $"{total:F1}";
+    }
+
+    private void HandleNumPlanesPerCircleIncrementChanged(int increment)
+    {
+        _planesPerCircleIncrement.PropertyValue = increment.ToString();
+    }
+
+    /// <summary>
+    /// With no poles nothing is binned, whatever the last results held.
+    /// </summary>
+    private void UpdatePlanesPlottedCount(IPolesProvider polesProvider)
+    {
+        if (polesProvider is null || !polesProvider.GetAllPoles().Any())
+            _planesPlottedCount.PropertyValue = "0";
+        else
+            HandlePlotResultsChanged(plotResultsTracker.ValueToTrack);
+    }
+
+    public void Dispose()
+    {
+        // The tracked values belong to the view and may feed other legends, so the trackers are
+        // left as they are.
+    }
 }

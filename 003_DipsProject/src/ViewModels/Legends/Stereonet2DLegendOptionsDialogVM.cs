@@ -159,4 +159,7 @@ public partial class Stereonet2DLegendOptionsDialogVM : DialogViewModelBase, ILe
         }
     }
     #endregion
+
+
+    public void Dispose() => presetOptionsTracker.Dispose();
 }

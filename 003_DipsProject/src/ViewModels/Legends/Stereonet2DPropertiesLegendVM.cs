@@ -44,4 +44,5 @@ public class Stereonet2DPropertiesLegendVM : BaseStereonetPropertiesLegendVM
     {
         _projection.PropertyValue = EnumViewModel<eProjectionMethodDrawOption, ProjectionMethodDrawOptionsVM>.FromEnumValue(projection).DisplayName;
     }
+
 }

@@ -125,4 +125,7 @@ public partial class Stereonet3DLegendOptionsDialogVM : DialogViewModelBase, ILe
         }
     }
     #endregion
+
+
+    public void Dispose() => presetOptionsTracker.Dispose();
 }

@@ -153,16 +153,16 @@ namespace DipsProject.ViewModels
             // in wedge sliding, since that mode judges intersections only.
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.PlanarSlidingAnalysis:
+                case eFailureModeOption.PlanarSliding:
                     return planarSlidingKA.PlanarSliding.IsPoleInsideCritical(pole);
 
-                case eFailureModeOption.PlanarSlidingAnalysisWithoutLateralLimits:
+                case eFailureModeOption.PlanarSlidingNoLimits:
                     return planarSlidingNoLimitsKA.PlanarSliding.IsPoleInsideCritical(pole);
 
-                case eFailureModeOption.FlexuralToppingAnalysis:
+                case eFailureModeOption.FlexuralToppling:
                     return flexuralTopplingKA.FlexuralToppling.IsPoleInsideCritical(pole);
 
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.DirectToppling:
                     // Direct toppling counts a pole as critical if it lies in either the base
                     // sliding zone or the base toppling zone.
                     return directTopplingKA.BaseSliding.IsPoleInsideCritical(pole) ||
@@ -186,13 +186,13 @@ namespace DipsProject.ViewModels
 
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.WedgeSlidingAnalysis:
+                case eFailureModeOption.WedgeSliding:
                     // A wedge is critical if its intersection lies in the zone for sliding on one
                     // joint or on both joints.
                     return wedgeSlidingKA.WedgeSlidingSingleJoint.IsIntersectionInsideCritical(planarIntersection) ||
                            wedgeSlidingKA.WedgeSlidingBothJoints.IsIntersectionInsideCritical(planarIntersection);
 
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.DirectToppling:
                     return directTopplingKA.DirectToppling.IsIntersectionInsideCritical(planarIntersection) ||
                            directTopplingKA.ObliqueToppling.IsIntersectionInsideCritical(planarIntersection);
 
@@ -340,10 +340,10 @@ namespace DipsProject.ViewModels
             // Check if current failure mode needs planar computations
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.PlanarSlidingAnalysis:
-                case eFailureModeOption.PlanarSlidingAnalysisWithoutLateralLimits:
-                case eFailureModeOption.FlexuralToppingAnalysis:
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.PlanarSliding:
+                case eFailureModeOption.PlanarSlidingNoLimits:
+                case eFailureModeOption.FlexuralToppling:
+                case eFailureModeOption.DirectToppling:
                     if (NeedsComputation())
                     {
                         ScheduleUpdate();
@@ -364,8 +364,8 @@ namespace DipsProject.ViewModels
             // Check if current failure mode needs intersection computations
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.WedgeSlidingAnalysis:
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.WedgeSliding:
+                case eFailureModeOption.DirectToppling:
                     if (NeedsComputation())
                     {
                         ScheduleUpdate();
@@ -461,15 +461,15 @@ namespace DipsProject.ViewModels
 
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.PlanarSlidingAnalysis:
-                case eFailureModeOption.PlanarSlidingAnalysisWithoutLateralLimits:
-                case eFailureModeOption.FlexuralToppingAnalysis:
+                case eFailureModeOption.PlanarSliding:
+                case eFailureModeOption.PlanarSlidingNoLimits:
+                case eFailureModeOption.FlexuralToppling:
                     shouldVisuallyIndicateCriticalPoles = true;
                     break;
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.DirectToppling:
                     shouldVisuallyIndicateCriticalPoles = false;
                     break;
-                case eFailureModeOption.WedgeSlidingAnalysis:
+                case eFailureModeOption.WedgeSliding:
                     shouldVisuallyIndicateCriticalPoles = false;
                     break;
                 default:
@@ -479,15 +479,15 @@ namespace DipsProject.ViewModels
 
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.PlanarSlidingAnalysis:
-                case eFailureModeOption.PlanarSlidingAnalysisWithoutLateralLimits:
-                case eFailureModeOption.FlexuralToppingAnalysis:
+                case eFailureModeOption.PlanarSliding:
+                case eFailureModeOption.PlanarSlidingNoLimits:
+                case eFailureModeOption.FlexuralToppling:
                     shouldVisuallyIndicateCriticalIntersections = false;
                     break;
-                case eFailureModeOption.WedgeSlidingAnalysis:
+                case eFailureModeOption.WedgeSliding:
                     shouldVisuallyIndicateCriticalIntersections = true;
                     break;
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.DirectToppling:
                     shouldVisuallyIndicateCriticalIntersections = true;
                     break;
                 default:
@@ -504,15 +504,15 @@ namespace DipsProject.ViewModels
         {
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.PlanarSlidingAnalysis:
-                case eFailureModeOption.PlanarSlidingAnalysisWithoutLateralLimits:
-                case eFailureModeOption.FlexuralToppingAnalysis:
+                case eFailureModeOption.PlanarSliding:
+                case eFailureModeOption.PlanarSlidingNoLimits:
+                case eFailureModeOption.FlexuralToppling:
                     return computeCriticalVectors.PlanarKATask.IsDirty;
 
-                case eFailureModeOption.WedgeSlidingAnalysis:
+                case eFailureModeOption.WedgeSliding:
                     return computeCriticalVectors.IntersectionKATask.IsDirty;
 
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.DirectToppling:
                     return computeCriticalVectors.PlanarKATask.IsDirty ||
                            computeCriticalVectors.IntersectionKATask.IsDirty;
 
@@ -525,17 +525,17 @@ namespace DipsProject.ViewModels
         {
             switch (settingsDV.Value.FailureModeOption)
             {
-                case eFailureModeOption.PlanarSlidingAnalysis:
-                case eFailureModeOption.PlanarSlidingAnalysisWithoutLateralLimits:
-                case eFailureModeOption.FlexuralToppingAnalysis:
+                case eFailureModeOption.PlanarSliding:
+                case eFailureModeOption.PlanarSlidingNoLimits:
+                case eFailureModeOption.FlexuralToppling:
                     computeCriticalVectors.ComputePlanar();
                     break;
 
-                case eFailureModeOption.WedgeSlidingAnalysis:
+                case eFailureModeOption.WedgeSliding:
                     computeCriticalVectors.ComputeIntersection();
                     break;
 
-                case eFailureModeOption.Direct:
+                case eFailureModeOption.DirectToppling:
                     // Direct toppling uses both pole and intersection results, so both are
                     // computed.
                     computeCriticalVectors.ComputeAll();
@@ -557,6 +557,29 @@ namespace DipsProject.ViewModels
         {
             // The tracked values belong to the view and may feed other entities, so the trackers are
             // left as they are.
+        }
+
+
+        /// <summary>
+        /// Computes the current mode's results in the background; once done, listeners hear of the new
+        /// status and a request that arrived meanwhile is replayed.
+        /// </summary>
+        private void TriggerComputation()
+        {
+            isComputationInProgress = true;
+            var worker = new BackgroundWorker();
+            worker.DoWork += DoWork;
+            worker.RunWorkerCompleted += (_, _) =>
+            {
+                isComputationInProgress = false;
+                RaiseCriticalStatusChanged();
+                if (needsRecomputation)
+                {
+                    needsRecomputation = false;
+                    ScheduleUpdate();
+                }
+            };
+            worker.RunWorkerAsync();
         }
     }
 }

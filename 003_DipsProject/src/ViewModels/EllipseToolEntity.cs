@@ -11,6 +11,7 @@ using DipsProject.ViewModels.EntityViewModels;
 using ProtoBuf;
 using LORRAVIA.CommonCode;
 using LORRAVIA.IconLibrary;
+using AppAPI;
 
 namespace DipsProject.ViewModels;
 

@@ -6,6 +6,7 @@ using DipsAPI;
 using DipsProject.Validators;
 using FluentValidation.Results;
 using LORRAVIA.CommonCode;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace DipsProject.ViewModels;
 

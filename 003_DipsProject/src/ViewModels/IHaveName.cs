@@ -6,4 +6,9 @@ namespace DipsProject.ViewModels;
 public interface IHaveName
 {
     string Name { get; set; }
+
+    /// <summary>
+    /// The named object itself, such as the template.
+    /// </summary>
+    object Item { get; }
 }

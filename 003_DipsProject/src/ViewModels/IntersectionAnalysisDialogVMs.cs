@@ -14,12 +14,12 @@ public class IntersectionTypeVM : EnumViewModel<eIntersectionType, IntersectionT
     /// instances.
     /// </summary>
     protected override IntersectionTypeVM convertToSelf() => this;
-    public static readonly IntersectionTypeVM AllPoleIntersections = new(eIntersectionType.AllPoleIntersection, "Pole");
-    public static readonly IntersectionTypeVM AllSetVersusSetPoleIntersections = new(eIntersectionType.AllSetVersusSetPoleIntersection, "All set vs. set (pole)");
-    public static readonly IntersectionTypeVM SetVersusSetPoleIntersections = new(eIntersectionType.SetVersusSetPoleIntersection, "Set vs. set (pole)");
-    public static readonly IntersectionTypeVM MeanSetPlaneIntersections = new(eIntersectionType.MeanSetPlaneIntersection, "Mean set plane");
-    public static readonly IntersectionTypeVM UserPlaneIntersections = new(eIntersectionType.UserPlaneIntersection, "User plane");
-    public static readonly IntersectionTypeVM MeanSetPlaneAndUserPlaneIntersections = new(eIntersectionType.MeanSetPlaneAndUserPlaneIntersection, "Mean set plane and user plane");
+    public static readonly IntersectionTypeVM AllPoleIntersections = new(eIntersectionType.AllPoleIntersections, "Pole");
+    public static readonly IntersectionTypeVM AllSetVersusSetPoleIntersections = new(eIntersectionType.AllSetVersusSetPoleIntersections, "All set vs. set (pole)");
+    public static readonly IntersectionTypeVM SetVersusSetPoleIntersections = new(eIntersectionType.SetVersusSetPoleIntersections, "Set vs. set (pole)");
+    public static readonly IntersectionTypeVM MeanSetPlaneIntersections = new(eIntersectionType.MeanSetPlaneIntersections, "Mean set plane");
+    public static readonly IntersectionTypeVM UserPlaneIntersections = new(eIntersectionType.UserPlaneIntersections, "User plane");
+    public static readonly IntersectionTypeVM MeanSetPlaneAndUserPlaneIntersections = new(eIntersectionType.MeanSetPlaneAndUserPlaneIntersections, "Mean set plane and user plane");
 }
 
 public partial struct SetVersusSetVM : IEquatable<SetVersusSetVM>

@@ -112,8 +112,8 @@ namespace DipsProject.ViewModels
                     // Only the two mean-plane types have a weighted and an unweighted source, so
                     // only they need a fresh Intersections notification when weighting flips;
                     // every other type shows the same intersections either way.
-                    if((this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole) || 
-                    (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane))
+                    if((this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneIntersections) || 
+                    (this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections))
                     // Regardless of which weighted state is changing, we update here because it affects the current set of intersections 
                         this.OnIntersectionsChanged();
                     else //Otherwise we show the weighting total in the UI, since it changed (and we give the user some indication of what that number is)
@@ -127,17 +127,17 @@ namespace DipsProject.ViewModels
                    .Map(x => x.GetAllIntersections().Choose()),
             newValueHandler: x => 
             { 
-                if(this.intersectionTypeGetter.Value == eIntersectionType.AllPole) 
+                if(this.intersectionTypeGetter.Value == eIntersectionType.AllPoleIntersections) 
                     this.OnIntersectionsChanged(); 
             }, 
             delayFirstCall: false);
             
             this.allSetVersusSetPoleIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue:intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
             newValueHandler: x => 
             {
-                if( this.intersectionTypeGetter.Value == eIntersectionType.AllSetVersusSet) 
+                if( this.intersectionTypeGetter.Value == eIntersectionType.AllSetVersusSetPoleIntersections) 
                     this.OnIntersectionsChanged(); 
             }, 
             delayFirstCall: false);
@@ -153,7 +153,7 @@ namespace DipsProject.ViewModels
                        p => p.Value.GetAllIntersections().Choose())),
                 newValueHandler: x =>
                 {
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.SpecificSetVersusSet) 
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.SetVersusSetPoleIntersections) 
                         this.OnIntersectionsChanged(); 
                 },
                 delayFirstCall: false);
@@ -166,7 +166,7 @@ namespace DipsProject.ViewModels
                     // Under WeightedMeanPole the unweighted and weighted mean-plane trackers both
                     // fire, but each raises Intersections only when it matches the current
                     // weighting, so a change in the source not on screen causes no redraw.
-                    if (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole && !this.weightedDVT.ValueToTrack) 
+                    if (this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneIntersections && !this.weightedDVT.ValueToTrack) 
                         this.OnIntersectionsChanged(); //if weighted is false and the WeightedMeanPole DVT is changing, we need to update.
                 },
                 delayFirstCall: false);
@@ -176,7 +176,7 @@ namespace DipsProject.ViewModels
                    .Map(x => x.GetAllIntersections().Choose()),
                 newValueHandler: x =>
                 {
-                    if (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole && this.weightedDVT.ValueToTrack)//Same as above except now we check if weighted is true 
+                    if (this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneIntersections && this.weightedDVT.ValueToTrack)//Same as above except now we check if weighted is true 
                         this.OnIntersectionsChanged();
                 },
                 delayFirstCall: false);
@@ -188,7 +188,7 @@ namespace DipsProject.ViewModels
                 {
                     // Same pairing as the mean-plane trackers above: this source only counts for
                     // WeightedMeanSetPlaneAndUserPlane while weighting is off.
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane && !this.weightedDVT.ValueToTrack)
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections && !this.weightedDVT.ValueToTrack)
                         this.OnIntersectionsChanged();
                 },
                 delayFirstCall: false);
@@ -200,7 +200,7 @@ namespace DipsProject.ViewModels
                 {
                     // The weighted counterpart of the tracker above, which counts only while
                     // weighting is on.
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane && this.weightedDVT.ValueToTrack)
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections && this.weightedDVT.ValueToTrack)
                         this.OnIntersectionsChanged();
                 },
                 delayFirstCall: false);
@@ -210,7 +210,7 @@ namespace DipsProject.ViewModels
                    .Map(x => x.GetAllIntersections().Choose()),
                 newValueHandler: x => 
                 {
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.UserPlane) 
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.UserPlaneIntersections) 
                         this.OnIntersectionsChanged(); 
                 }, 
                 true);
@@ -301,7 +301,7 @@ namespace DipsProject.ViewModels
             this.OnPropertyChanged(nameof(this.SelectedSetVersusSet));
             // Changing the pair affects the drawn intersections only under SpecificSetVersusSet.
             // Under any other type only the selection display is refreshed.
-            if (this.intersectionTypeGetter.Value == eIntersectionType.SpecificSetVersusSet)
+            if (this.intersectionTypeGetter.Value == eIntersectionType.SetVersusSetPoleIntersections)
             {
                 this.OnIntersectionsChanged();
             }
@@ -323,7 +323,7 @@ namespace DipsProject.ViewModels
             }
         }
 
-        public IEnumerable<SetVersusSetVM> SetPairs => SetVersusSetVM.GetSetPairs(this.sets.GetAllTrackedStates().Select(x => x.GetProtoReference()).ToList());
+        public IEnumerable<SetVersusSetVM> SetPairs => SetVersusSetVM.GetSetPairs(this.sets.GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList());
 
         public SetVersusSetVM? SelectedSetVersusSet
         {
@@ -346,9 +346,9 @@ namespace DipsProject.ViewModels
         /// True for the pole-based types: AllPole and both set-versus-set kinds. The mean-plane and
         /// user-plane types give false.
         /// </summary>
-        public bool IsPoleIntersectionType => this.IntersectionType == eIntersectionType.AllPole ||
-            this.IntersectionType == eIntersectionType.AllSetVersusSet ||
-            this.IntersectionType == eIntersectionType.SpecificSetVersusSet;
+        public bool IsPoleIntersectionType => this.IntersectionType == eIntersectionType.AllPoleIntersections ||
+            this.IntersectionType == eIntersectionType.AllSetVersusSetPoleIntersections ||
+            this.IntersectionType == eIntersectionType.SetVersusSetPoleIntersections;
 
 
         public void Dispose()
@@ -358,6 +358,68 @@ namespace DipsProject.ViewModels
             isVisibleGetter.ValueChanged -= OnIsVisibleChanged;
             // The set list is mapped here for this entity alone, so its tracker ends it.
             setListDVT.Dispose();
+        }
+
+
+        /// <summary>
+        /// The intersections of the current type. The mean set plane types follow the weighting; the
+        /// set versus set type gives none until a pair of sets is chosen.
+        /// </summary>
+        private IEnumerable<Intersection<Planar>> GetIntersections()
+        {
+            bool weighted = this.weightedDVT.ValueToTrack;
+            switch (this.intersectionTypeGetter.Value)
+            {
+                case eIntersectionType.AllPoleIntersections:
+                    return this.allPoleIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.AllSetVersusSetPoleIntersections:
+                    return this.allSetVersusSetPoleIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.SetVersusSetPoleIntersections:
+                    SetVersusSet pair = this.setVersusSet.Value;
+                    if (pair?.SetA == null || pair.SetB == null)
+                        return Enumerable.Empty<Intersection<Planar>>();
+                    var key = new OrderlessPair<string>(pair.SetA.Value().ID, pair.SetB.Value().ID);
+                    return this.setPair2SetVersusSetPoleIntersectionsDVT.ValueToTrack.TryGetValue(key, out var found)
+                        ? found
+                        : Enumerable.Empty<Intersection<Planar>>();
+                case eIntersectionType.MeanSetPlaneIntersections:
+                    return weighted ? this.weightedMeanSetPlaneIntersectionsDVT.ValueToTrack : this.unweightedMeanSetPlaneIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.UserPlaneIntersections:
+                    return this.userPlaneIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.MeanSetPlaneAndUserPlaneIntersections:
+                    return weighted ? this.weightedMeanSetPlaneAndUserPlaneIntersectionsDVT.ValueToTrack : this.unweightedMeanSetPlaneAndUserPlaneIntersectionsDVT.ValueToTrack;
+                default:
+                    return Enumerable.Empty<Intersection<Planar>>();
+            }
+        }
+
+        /// <summary>
+        /// The computed total of intersections, weighted while weighting is applied, to the nearest whole
+        /// number.
+        /// </summary>
+        public int TotalIntersectionsForCurrentWeighting => (int)Math.Round(this.weightedDVT.ValueToTrack
+            ? this.totalIntersectionQuantityWeighted
+            : this.totalIntersectionQuantityUnweighted);
+
+        /// <summary>
+        /// Pole intersection types use the grid symbols, plane intersection types the other symbols;
+        /// critical picks the critical variant of either.
+        /// </summary>
+        public SymbolDisplaySetting GetSettingsForCriticalStatus(bool critical)
+        {
+            if (this.IsPoleIntersectionType)
+                return critical ? this.criticalIntersectionGridSettingsDVT.ValueToTrack : this.intersectionGridSettingsDVT.ValueToTrack;
+            return critical ? this.criticalIntersectionOtherSettingsDVT.ValueToTrack : this.intersectionOtherSettingsDVT.ValueToTrack;
+        }
+
+        /// <summary>
+        /// The symbol for one intersection: critical while critical vectors are highlighted and it lies in
+        /// a critical zone. With no intersection given, the plain symbol of the current type.
+        /// </summary>
+        public SymbolDisplaySetting GetSymbolDisplaySetting(TrendPlunge? intersection)
+        {
+            bool critical = intersection is not null && this.ShouldVisuallyIndicateCriticalIntersections && this.IsIntersectionInCriticalZone(intersection);
+            return this.GetSettingsForCriticalStatus(critical);
         }
     }
 }

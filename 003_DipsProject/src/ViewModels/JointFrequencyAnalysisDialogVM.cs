@@ -4,6 +4,7 @@ using DipsData;
 using DipsProject.Validators;
 using FluentValidation.Results;
 using LORRAVIA.CommonCode.Validation;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace DipsProject.ViewModels;
 

@@ -6,6 +6,7 @@ using DipsProject.Validators;
 using FluentValidation.Results;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Validation;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace DipsProject.ViewModels;
 

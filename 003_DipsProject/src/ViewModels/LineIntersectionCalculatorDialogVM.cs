@@ -5,6 +5,7 @@ using DipsData;
 using BearingData = DipsData.BearingData;
 using LORRAVIA.CommonCode;
 using System.ComponentModel;
+using IntersectionData = DipsData.IntersectionData;
 
 namespace DipsProject.ViewModels
 {

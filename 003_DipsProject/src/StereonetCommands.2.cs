@@ -148,7 +148,7 @@ public sealed partial class StereonetCommands : CommandList
     public static Stereonet2DPresetOptions ApplyVectorPreset(Stereonet2DPresetOptions preset)
     {
         preset.PoleEntityVisibility.IsVisible = true;
-        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.PoleVectors;
+        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.Vector;
         preset.PoleEntityVisibility.Options.ShowPolePlanes = false;
         preset.PoleEntityVisibility.Options.ShowPoleVectorLines = false;
         preset.ContourEntityVisibility.IsVisible = false;
@@ -165,7 +165,7 @@ public sealed partial class StereonetCommands : CommandList
     public static Stereonet3DPresetOptions ApplyVectorPreset(Stereonet3DPresetOptions preset)
     {
         preset.PoleEntityVisibility.IsVisible = true;
-        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.PoleVectors;
+        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.Vector;
         preset.PoleEntityVisibility.Options.ShowPolePlanes = false;
         preset.PoleEntityVisibility.Options.ShowPoleVectorLines = false;
         preset.ContourEntityVisibility.IsVisible = false;
@@ -307,7 +307,7 @@ public sealed partial class StereonetCommands : CommandList
     public static DipsAPI.Stereonet2DPresetOptions ApplySymbolicPreset(Stereonet2DPresetOptions preset)
     {
         preset.PoleEntityVisibility.IsVisible = true;
-        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.QualQuant;
+        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.Symbolic;
         preset.PoleEntityVisibility.Options.ShowPolePlanes = false;
         preset.ContourEntityVisibility.IsVisible = false;
         preset.IntersectionEntityVisibility.IsVisible = false;

@@ -53,7 +53,7 @@ public class CircularSetWindowDialogVM : DialogViewModelBase, IOkCancelDialogVie
         return new SetWindowEntityInfo
         {
             Color = EntityColor,
-            SetWindowType = eSetWindowType.CircularSetWindow,
+            SetWindowType = eSetWindowType.Circular,
             CircularSetWindow = new DipsAPI.CircularWindow
             {
                 ID = Name,

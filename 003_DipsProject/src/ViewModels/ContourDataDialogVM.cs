@@ -43,12 +43,12 @@ public class ContourDataDialogVM : DialogViewModelBase, IOkCancelDialogViewModel
     /// </summary>
     public bool IsPoleVectorDensity
     {
-        get => ContourType == eContourType.PoleDensityContour;
+        get => ContourType == eContourType.PoleVectorDensity;
         set
         {
             if (value)
             {
-                ContourType = eContourType.PoleDensityContour;
+                ContourType = eContourType.PoleVectorDensity;
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(IsIntersectionVectorDensity));
                 OnPropertyChanged(nameof(IsQuantitative));
@@ -57,12 +57,12 @@ public class ContourDataDialogVM : DialogViewModelBase, IOkCancelDialogViewModel
     }
     public bool IsIntersectionVectorDensity
     {
-        get => ContourType == eContourType.IntersectionDensityContour;
+        get => ContourType == eContourType.IntersectionVectorDensity;
         set
         {
             if (value)
             {
-                ContourType = eContourType.IntersectionDensityContour;
+                ContourType = eContourType.IntersectionVectorDensity;
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(IsPoleVectorDensity));
                 OnPropertyChanged(nameof(IsQuantitative));
@@ -71,12 +71,12 @@ public class ContourDataDialogVM : DialogViewModelBase, IOkCancelDialogViewModel
     }
     public bool IsQuantitative
     {
-        get => ContourType == eContourType.Quantitative;
+        get => ContourType == eContourType.QuantitativeContour;
         set
         {
             if (value)
             {
-                ContourType = eContourType.Quantitative;
+                ContourType = eContourType.QuantitativeContour;
                 OnPropertyChanged();
                 OnPropertyChanged(nameof(IsPoleVectorDensity));
                 OnPropertyChanged(nameof(IsIntersectionVectorDensity));

@@ -154,7 +154,7 @@ namespace DipsProject.ViewModels
                     case eContourType.IntersectionVectorDensity:
                         options = intersectionVectorDensityContourOptionsDV;
                         break;
-                    case eContourType.Quantitative:
+                    case eContourType.QuantitativeContour:
                         options = quantitativeContourOptionsDV;
                         break;
                 }
@@ -205,7 +205,7 @@ namespace DipsProject.ViewModels
 
             public static readonly ContourTypeVM PoleVectorDensity = new(eContourType.PoleVectorDensity, "Pole vector density");
             public static readonly ContourTypeVM IntersectionVectorDensity = new(eContourType.IntersectionVectorDensity, "Intersection vector density");
-            public static readonly ContourTypeVM Quantitative = new(eContourType.Quantitative, "Quantitative data column");
+            public static readonly ContourTypeVM Quantitative = new(eContourType.QuantitativeContour, "Quantitative data column");
 
             #endregion
 
@@ -262,7 +262,7 @@ namespace DipsProject.ViewModels
         public IEnumerable<IColumnVM> NumericColumns =>
             processedData.GetColumns().Where(ColumnHelpers.IsColumnNumeric);
 
-        public bool IsQuantitative => ContourType == eContourType.Quantitative;
+        public bool IsQuantitative => ContourType == eContourType.QuantitativeContour;
 
         public IColumnVM SelectedColumn
         {
@@ -270,7 +270,7 @@ namespace DipsProject.ViewModels
             {
                 // A column is reported only for quantitative contours that have a column chosen;
                 // otherwise null.
-                if (ContourType != eContourType.Quantitative ||
+                if (ContourType != eContourType.QuantitativeContour ||
                     !this.quantitativeContourSettings.Value.SelectedColumn.HasValue)
                     return null;
 
@@ -280,7 +280,7 @@ namespace DipsProject.ViewModels
             {
                 // Outside quantitative mode, or with a null value, the set is ignored and the
                 // settings stay unchanged.
-                if (ContourType != eContourType.Quantitative)
+                if (ContourType != eContourType.QuantitativeContour)
                     return;
 
                 if (value == null)
@@ -304,7 +304,7 @@ namespace DipsProject.ViewModels
                         return PoleVectorDensityContourOptions;
                     case eContourType.IntersectionVectorDensity:
                         return IntersectionVectorDensityContourOptions;
-                    case eContourType.Quantitative:
+                    case eContourType.QuantitativeContour:
                         return QuantitativeContourOptions;
                     default: throw new NotImplementedException();
                 }
@@ -545,7 +545,7 @@ namespace DipsProject.ViewModels
 
         private void OnQuantitativeResultsChanged()
         {
-            if (ContourType == eContourType.Quantitative)
+            if (ContourType == eContourType.QuantitativeContour)
             {
                 Recompute();
             }

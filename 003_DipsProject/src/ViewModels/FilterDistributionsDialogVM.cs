@@ -53,13 +53,13 @@ public partial class FilterDistributionsDialogVM : DialogViewModelBase, IOkCance
             CustomRange = CustomRangeVM.GetModel(),
             DistributionFilter = new StatisticalDistributionFilter
             {
-                NormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalNormal).IsChecked,
-                UniformDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalUniform).IsChecked,
-                TriangularDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalTriangular).IsChecked,
-                BetaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalBeta).IsChecked,
-                ExponentialDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalExponential).IsChecked,
-                LognormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalLognormal).IsChecked,
-                GammaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalGamma).IsChecked
+                NormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Normal).IsChecked,
+                UniformDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Uniform).IsChecked,
+                TriangularDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Triangular).IsChecked,
+                BetaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Beta).IsChecked,
+                ExponentialDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Exponential).IsChecked,
+                LognormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Lognormal).IsChecked,
+                GammaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Gamma).IsChecked
             }
         };
 

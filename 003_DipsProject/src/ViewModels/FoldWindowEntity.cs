@@ -63,7 +63,7 @@ public abstract partial class FoldWindowEntity : ObservableValidator, IFoldWindo
         // Shown only when the stored flag is on, no edit is in progress and the plot is in pole
         // mode. Setting true while editing or in another mode stores the flag but still reads
         // false.
-        get => this.options.Value.IsVisible && !this.IsEditing && this.vectorMode.Value == eVectorMode.PoleIntersection;
+        get => this.options.Value.IsVisible && !this.IsEditing && this.vectorMode.Value == eVectorMode.Pole;
         set
         {
             // The options are cloned and replaced rather than changed in place, so the change goes

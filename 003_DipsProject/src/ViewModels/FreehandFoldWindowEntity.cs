@@ -128,7 +128,7 @@ public class FreehandFoldWindowEntity : ObservableValidator, IFoldWindowEntity, 
 
                 dialogLauncher.ShowDialog(dialogVM, false, false);
             },
-            () => vectorMode.Value == eVectorMode.PoleIntersection);
+            () => vectorMode.Value == eVectorMode.Pole);
 
         this.DeleteCommand = this._commandBuilder.CreateCommand(
             "Delete fold",
@@ -201,7 +201,7 @@ public class FreehandFoldWindowEntity : ObservableValidator, IFoldWindowEntity, 
 
     public bool IsVisible
     {
-        get => this.options.Value.IsVisible && !this.IsEditing && this.vectorMode.Value == eVectorMode.PoleIntersection;
+        get => this.options.Value.IsVisible && !this.IsEditing && this.vectorMode.Value == eVectorMode.Pole;
         set
         {
             var newOptions = this.options.Value.DeepClone();

@@ -63,7 +63,7 @@ public partial class FreehandSetWindowDialogVM : DialogViewModelBase, IOkCancelD
     public SetWindowEntityInfo GetModel() {
         return new SetWindowEntityInfo {
             Color = EntityColor,
-            SetWindowType = eSetWindowType.Freehand,
+            SetWindowType = eSetWindowType.WrappedFreehand,
             WrappedFreehandSetWindow = new WrappedFreehandWindow {
                 ID = Name,
                 PrimaryWindow = new() {

@@ -17,8 +17,8 @@ public class IntervalOptionsVM : EnumViewModel<eIntervalOption, IntervalOptionsV
 	/// The enum names and display labels differ: EqualAngle is shown as "Discrete" and EqualArea as
 	/// "Moving".
 	/// </summary>
-	public static readonly IntervalOptionsVM EqualAngle = new(eIntervalOption.EqualAngle, "Discrete");
-	public static readonly IntervalOptionsVM EqualArea = new(eIntervalOption.EqualArea, "Moving");
+	public static readonly IntervalOptionsVM EqualAngle = new(eIntervalOption.Discrete, "Discrete");
+	public static readonly IntervalOptionsVM EqualArea = new(eIntervalOption.Moving, "Moving");
 }
 
 public class JointFrequencyAnalysisVM : ValidateableVMBase<JointFrequencyAnalysisSettings>
@@ -61,7 +61,7 @@ public class JointFrequencyAnalysisVM : ValidateableVMBase<JointFrequencyAnalysi
 	/// <summary>
 	/// True only for the "Moving" option (EqualArea), which is when the move increment applies.
 	/// </summary>
-	public bool IsMovingIncrementOptionSelected => SelectedIntervalOption.enumValue == eIntervalOption.EqualArea;
+	public bool IsMovingIncrementOptionSelected => SelectedIntervalOption.enumValue == eIntervalOption.Moving;
 
 	/// <summary>
 	/// Interval and move increment are written back in the unit each length editor currently shows.

@@ -99,7 +99,7 @@ public partial class JointSpacingAnalysisVM : ValidateableVMBase<JointSpacingAna
         protected SpacingOptionsVM(eSpacingOption enumValue, string displayName) : base(enumValue, displayName) { }
         protected override SpacingOptionsVM convertToSelf() => this;
 
-        public static readonly SpacingOptionsVM True = new(eSpacingOption.True, "True");
-        public static readonly SpacingOptionsVM Apparent = new(eSpacingOption.Apparent, "Apparent");
+        public static readonly SpacingOptionsVM True = new(eSpacingOption.TrueSpacing, "True");
+        public static readonly SpacingOptionsVM Apparent = new(eSpacingOption.ApparentSpacing, "Apparent");
     }
 }

@@ -202,8 +202,8 @@ namespace DipsProject.ViewModels
         /// </summary>
         public class KinematicSensitivityChartTypeVM : EnumViewModel<eKinematicSensitivityChartType, KinematicSensitivityChartTypeVM>
         {
-            public static readonly KinematicSensitivityChartTypeVM Cartesian = new KinematicSensitivityChartTypeVM(eKinematicSensitivityChartType.Cartesian, "Cartesian (X,Y)");
-            public static readonly KinematicSensitivityChartTypeVM Polar = new KinematicSensitivityChartTypeVM(eKinematicSensitivityChartType.Polar, "Polar");
+            public static readonly KinematicSensitivityChartTypeVM Cartesian = new KinematicSensitivityChartTypeVM(eKinematicSensitivityChartType.CartesianChart, "Cartesian (X,Y)");
+            public static readonly KinematicSensitivityChartTypeVM Polar = new KinematicSensitivityChartTypeVM(eKinematicSensitivityChartType.PolarChart, "Polar");
 
             protected KinematicSensitivityChartTypeVM(eKinematicSensitivityChartType enumValue, string displayName)
                 : base(enumValue, displayName)

@@ -18,23 +18,23 @@ namespace DipsProject.ViewModels
         // surveydata      trend             plunge         (empty)
         // alphabeta       alpha             beta           (empty)
 
-        public static readonly OrientationConventionVM DipDipDirectionOrientation = new(eOrientationConvention.DipDipDirectionConvention, "Dip / Dip direction", "Dip", "Dip Direction");
-        public static readonly OrientationConventionVM StrikeRightDipOrientation = new(eOrientationConvention.StrikeRightDipConvention, "Strike (right) / Dip", "Strike (right)", "Dip");
-        public static readonly OrientationConventionVM StrikeLeftDipOrientation = new(eOrientationConvention.StrikeLeftDipConvention, "Strike (left) / Dip", "Strike (left)", "Dip");
-        public static readonly OrientationConventionVM TrendPlungeOrientation = new(eOrientationConvention.TrendPlungeConvention, "Trend / Plunge", "Trend", "Plunge");
+        public static readonly OrientationConventionVM DipDipDirectionOrientation = new(eOrientationConvention.DipDipDirectionOrientation, "Dip / Dip direction", "Dip", "Dip Direction");
+        public static readonly OrientationConventionVM StrikeRightDipOrientation = new(eOrientationConvention.StrikeRightDipOrientation, "Strike (right) / Dip", "Strike (right)", "Dip");
+        public static readonly OrientationConventionVM StrikeLeftDipOrientation = new(eOrientationConvention.StrikeLeftDipOrientation, "Strike (left) / Dip", "Strike (left)", "Dip");
+        public static readonly OrientationConventionVM TrendPlungeOrientation = new(eOrientationConvention.TrendPlungeOrientation, "Trend / Plunge", "Trend", "Plunge");
         /// <summary>
         /// This is the only convention with three parameters, so only here is hasOrient3 true.
         /// </summary>
-        public static readonly OrientationConventionVM Orient123Orientation = new(eOrientationConvention.OrientationConvention, "Orient 1 / Orient 2 / Orient 3", "Orient1", "Orient2", "Orient3");
+        public static readonly OrientationConventionVM Orient123Orientation = new(eOrientationConvention.Orient123Orientation, "Orient 1 / Orient 2 / Orient 3", "Orient1", "Orient2", "Orient3");
         /// <summary>
         /// Only one parameter is given, so both hasOrient2 and hasOrient3 are false.
         /// </summary>
-        public static readonly OrientationConventionVM Orient1SurveyDataOrientation = new(eOrientationConvention.Orientation1Convention, "Orient 1 / Survey data", "Orient1");
+        public static readonly OrientationConventionVM Orient1SurveyDataOrientation = new(eOrientationConvention.Orient1SurveyDataOrientation, "Orient 1 / Survey data", "Orient1");
         /// <summary>
         /// The labels match Trend / Plunge, but this is a separate enum value with its own entry.
         /// </summary>
-        public static readonly OrientationConventionVM SurveyDataOrientation = new(eOrientationConvention.SurveyDataConvention, "Survey Data", "Trend", "Plunge");
-        public static readonly OrientationConventionVM AlphaBetaOrientation = new(eOrientationConvention.AlphaBetaConvention, "Alpha / Beta", "Alpha", "Beta");
+        public static readonly OrientationConventionVM SurveyDataOrientation = new(eOrientationConvention.SurveyDataOrientation, "Survey Data", "Trend", "Plunge");
+        public static readonly OrientationConventionVM AlphaBetaOrientation = new(eOrientationConvention.AlphaBetaOrientation, "Alpha / Beta", "Alpha", "Beta");
 
 
         /// <summary>

@@ -198,7 +198,7 @@ namespace DipsProject.ViewModels
 			set
 			{
 				// A null selection falls back to Dip_Direction.
-				this.SetProperty(newData.OrientationConvention, value?.enumValue ?? eOrientationConvention.Dip_Direction, newData,
+				this.SetProperty(newData.OrientationConvention, value?.enumValue ?? eOrientationConvention.DipDipDirectionOrientation, newData,
 					(m, v) => newData.OrientationConvention = v);
 				OnPropertyChanged(nameof(dataGridItems));
 			}
@@ -209,7 +209,7 @@ namespace DipsProject.ViewModels
 			get => EnumViewModel<eOrientationConvention, OrientationConventionVM>.FromEnumValue(newData.DiscontinuityOrientationConvention);
 			set
 			{
-				this.SetProperty(newData.DiscontinuityOrientationConvention, value?.enumValue ?? eOrientationConvention.Dip_Direction, newData,
+				this.SetProperty(newData.DiscontinuityOrientationConvention, value?.enumValue ?? eOrientationConvention.DipDipDirectionOrientation, newData,
 					(m, v) => newData.DiscontinuityOrientationConvention = v);
 					UpdateDiscontinuityColumnHeaders();
 			}

@@ -93,7 +93,7 @@ namespace DipsProject.ViewModels
 
             // The pole is converted through the trend-plunge convention; Item1 and Item2 are then
             // taken as trend and plunge degrees.
-            var val = SphericalConverter.ConvertFromTrendPlunge(new DipsData.BearingData.TrendPlunge(pole.Trend.AngleRadians, pole.Plunge.AngleRadians), eOrientationConvention.TrendPlunge);
+            var val = SphericalConverter.ConvertFromTrendPlunge(new DipsData.BearingData.TrendPlunge(pole.Trend.AngleRadians, pole.Plunge.AngleRadians), eOrientationConvention.TrendPlungeOrientation);
 
             TrendAngleVM.AngleDegrees = val.Item1;
             PlungeAngleVM.AngleDegrees = val.Item2;

@@ -108,16 +108,16 @@ namespace DipsProject.ViewModels
             ReportingOrientationConventionVM>
         {
             public static readonly ReportingOrientationConventionVM DipDipDirection =
-                new(eOrientationConvention.DipDipDirection, "Dip/Dip Direction");
+                new(eOrientationConvention.DipDipDirectionOrientation, "Dip/Dip Direction");
 
             public static readonly ReportingOrientationConventionVM StrikeRightDip =
-                new(eOrientationConvention.StrikeRightDip, "Strike (right) / Dip");
+                new(eOrientationConvention.StrikeRightDipOrientation, "Strike (right) / Dip");
 
             public static readonly ReportingOrientationConventionVM StrikeLeftDip =
-                new(eOrientationConvention.StrikeLeftDip, "Strike (left) / Dip");
+                new(eOrientationConvention.StrikeLeftDipOrientation, "Strike (left) / Dip");
 
             public static readonly ReportingOrientationConventionVM TrendPlunge =
-                new(eOrientationConvention.TrendPlunge, "Trend / Plunge");
+                new(eOrientationConvention.TrendPlungeOrientation, "Trend / Plunge");
 
             protected ReportingOrientationConventionVM(eOrientationConvention enumValue, string displayName) : base(
                 enumValue,

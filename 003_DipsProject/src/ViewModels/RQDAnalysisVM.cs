@@ -106,7 +106,7 @@ namespace DipsProject.ViewModels
 		/// Shows whether the move-increment field applies, which is true only for the standard RQD
 		/// interval option.
 		/// </summary>
-		public bool IsMovingIncrementOptionSelected => this.SelectedIntervalOption.enumValue == eIntervalOption.Standard_RQD_Interval;
+		public bool IsMovingIncrementOptionSelected => this.SelectedIntervalOption.enumValue == eIntervalOption.Moving;
 
 		#region Distances
 		public LengthValueVM IntervalVM { get; }

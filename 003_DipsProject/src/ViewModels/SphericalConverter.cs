@@ -16,18 +16,18 @@ public static class SphericalConverter
 {
     private static readonly Dictionary<eOrientationConvention, (string, string)> Labels = new()
     {
-        { eOrientationConvention.TrendPlunge, ("Trend (°):", "Plunge (°):") },
-        { eOrientationConvention.DipDirection, ("Dip (°):", "Dip direction (°):") },
-        { eOrientationConvention.StrikeLeft, ("Strike (left) (°):", "Dip (°):") },
-        { eOrientationConvention.StrikeRight, ("Strike (right) (°):", "Dip (°):") }
+        { eOrientationConvention.TrendPlungeOrientation, ("Trend (°):", "Plunge (°):") },
+        { eOrientationConvention.DipDipDirectionOrientation, ("Dip (°):", "Dip direction (°):") },
+        { eOrientationConvention.StrikeLeftDipOrientation, ("Strike (left) (°):", "Dip (°):") },
+        { eOrientationConvention.StrikeRightDipOrientation, ("Strike (right) (°):", "Dip (°):") }
     };
 
     public static (string, string) GetLabels(eOrientationConvention convention) => convention switch
     {
-        eOrientationConvention.TrendPlunge => ("Trend", "Plunge"),
-        eOrientationConvention.DipDirection => ("Dip", "Dip direction"),
-        eOrientationConvention.StrikeLeft => ("Strike (left)", "Dip"),
-        eOrientationConvention.StrikeRight => ("Strike (right)", "Dip"),
+        eOrientationConvention.TrendPlungeOrientation => ("Trend", "Plunge"),
+        eOrientationConvention.DipDipDirectionOrientation => ("Dip", "Dip direction"),
+        eOrientationConvention.StrikeLeftDipOrientation => ("Strike (left)", "Dip"),
+        eOrientationConvention.StrikeRightDipOrientation => ("Strike (right)", "Dip"),
         _ => throw new NotImplementedException("Unknown eOrientationConvention."),
     };
 
@@ -36,9 +36,9 @@ public static class SphericalConverter
     /// </summary>
     public static (string, string) GetShortLabels(eOrientationConvention convention) => convention switch
     {
-        eOrientationConvention.DipDirection => ("Dip", "Dip dir"),
-        eOrientationConvention.StrikeLeft => ("Strike (L)", "Dip"),
-        eOrientationConvention.StrikeRight => ("Strike (R)", "Dip"),
+        eOrientationConvention.DipDipDirectionOrientation => ("Dip", "Dip dir"),
+        eOrientationConvention.StrikeLeftDipOrientation => ("Strike (L)", "Dip"),
+        eOrientationConvention.StrikeRightDipOrientation => ("Strike (R)", "Dip"),
         _ => GetLabels(convention),
     };
 
@@ -48,8 +48,8 @@ public static class SphericalConverter
     /// </summary>
     public static bool IsAzimuthFirstCoordinate(eOrientationConvention convention) => convention switch
     {
-        eOrientationConvention.DipDirection => false,
-        eOrientationConvention.TrendPlunge or eOrientationConvention.StrikeLeft or eOrientationConvention.StrikeRight => true,
+        eOrientationConvention.DipDipDirectionOrientation => false,
+        eOrientationConvention.TrendPlungeOrientation or eOrientationConvention.StrikeLeftDipOrientation or eOrientationConvention.StrikeRightDipOrientation => true,
         _ => throw new NotImplementedException("Unknown eOrientationConvention."),
     };
 
@@ -65,20 +65,20 @@ public static class SphericalConverter
         double coord1, coord2;
         switch (convention)
         {
-            case eOrientationConvention.TrendPlunge:
+            case eOrientationConvention.TrendPlungeOrientation:
                 EnsureBearingValidRange(bearing.Trend, bearing.Plunge, out coord1, out coord2);
                 break;
-            case eOrientationConvention.DipDirection:
+            case eOrientationConvention.DipDipDirectionOrientation:
                 var dipDir = DipDipDirection.ConstructFromPoleBearing(bearing);
                 // Outputs are swapped so the pair is (dip, dip direction), matching the order
                 // ConvertToTrendPlunge reads and the DipDirection labels.
                 EnsureBearingValidRange(dipDir.DipDirection, dipDir.Dip, out coord2, out coord1);
                 break;
-            case eOrientationConvention.StrikeLeft:
+            case eOrientationConvention.StrikeLeftDipOrientation:
                 var strikeL = StrikeLeftDip.ConstructFromPoleBearing(bearing);
                 EnsureBearingValidRange(strikeL.StrikeL, strikeL.Dip, out coord1, out coord2);
                 break;
-            case eOrientationConvention.StrikeRight:
+            case eOrientationConvention.StrikeRightDipOrientation:
                 var strikeR = StrikeRightDip.ConstructFromPoleBearing(bearing);
                 EnsureBearingValidRange(strikeR.StrikeR, strikeR.Dip, out coord1, out coord2);
                 break;
@@ -95,15 +95,15 @@ public static class SphericalConverter
         var coord2Rad = DegreeToRadian(coord2);
         switch (convention)
         {
-            case eOrientationConvention.TrendPlunge:
+            case eOrientationConvention.TrendPlungeOrientation:
                 return new TrendPlunge(coord1Rad, coord2Rad);
-            case eOrientationConvention.DipDirection:
+            case eOrientationConvention.DipDipDirectionOrientation:
                 // Expects (dip, dip direction) in the same order that ConvertFromTrendPlunge
                 // returns for this convention.
                 return new DipDipDirection(coord1Rad, coord2Rad).GetPoleBearing();
-            case eOrientationConvention.StrikeLeft:
+            case eOrientationConvention.StrikeLeftDipOrientation:
                 return new StrikeLeftDip(coord1Rad, coord2Rad).GetPoleBearing();
-            case eOrientationConvention.StrikeRight:
+            case eOrientationConvention.StrikeRightDipOrientation:
                 return new StrikeRightDip(coord1Rad, coord2Rad).GetPoleBearing();
             default: throw new NotImplementedException($"Unknown {nameof(eOrientationConvention)}: {convention}.");
         }

@@ -93,7 +93,7 @@ public class StereonetOverlayOptionVM : EnumViewModel<eStereonetOverlayOption, S
 {
     public static readonly StereonetOverlayOptionVM Polar = new(eStereonetOverlayOption.Polar, "Polar");
     public static readonly StereonetOverlayOptionVM Equatorial = new(eStereonetOverlayOption.Equatorial, "Equatorial");
-    public static readonly StereonetOverlayOptionVM Custom = new(eStereonetOverlayOption.Custom, "Custom");
+    public static readonly StereonetOverlayOptionVM Custom = new(eStereonetOverlayOption.CustomOverlay, "Custom");
 
     protected StereonetOverlayOptionVM(eStereonetOverlayOption enumValue, string displayName)
         : base(enumValue, displayName) { }

@@ -55,11 +55,11 @@ public class SymbolEditorDialogVM : DialogViewModelBase, IResizableDialogViewMod
         {
             var itemName = allocatedItems[i];
             SymbolDisplaySetting symbolSettings;
-            if (i < legendSymbols.Count && legendSymbols[i].SymbolStyle != eSymbolStyle.Nothing)
+            if (i < legendSymbols.Count && legendSymbols[i].SymbolStyle != eSymbolStyle.NoSymbol)
             {
                 symbolSettings = legendSymbols[i];
             }
-            else if (i < symbolicSymbols.Count && symbolicSymbols[i].SymbolStyle != eSymbolStyle.Nothing)
+            else if (i < symbolicSymbols.Count && symbolicSymbols[i].SymbolStyle != eSymbolStyle.NoSymbol)
             {
                 var defaultVal = symbolicSymbols[i];
                 symbolSettings = new SymbolDisplaySetting
@@ -79,7 +79,7 @@ public class SymbolEditorDialogVM : DialogViewModelBase, IResizableDialogViewMod
                 var borderColor = System.Drawing.Color.FromArgb(255, z[0], z[1], z[2]);
                 // Nothing is used as the count of styles, so the random style never comes out as
                 // Nothing, as long as Nothing is the last enum value.
-                var symbolStyle = z[0] % (int)eSymbolStyle.Nothing;
+                var symbolStyle = z[0] % (int)eSymbolStyle.NoSymbol;
                 symbolSettings = new SymbolDisplaySetting
                 {
                     SymbolStyle = (eSymbolStyle)symbolStyle,

@@ -217,7 +217,7 @@ namespace DipsProject.ViewModels.EntityViewModels
             eSetWindowType windowType = setInfo.TrackedSetItem.Value.SetWindowEntityInfo.SetWindowType;
             switch (windowType)
             {
-                case eSetWindowType.Circle:
+                case eSetWindowType.Circular:
                     setWindowEntity = new CircularSetWindowEntity(setInfo.TrackedSetItem,
                         setInfo.SetWindowColorCV,
                         getSetWindowVisibilityState(setInfo),
@@ -229,7 +229,7 @@ namespace DipsProject.ViewModels.EntityViewModels
                         entityManager.Sets,
                         vectorMode);
                     break;
-                case eSetWindowType.Curve:
+                case eSetWindowType.Curved:
                     setWindowEntity = new CurvedSetWindowEntity(setInfo.TrackedSetItem,
                         setInfo.SetWindowColorCV,
                         getSetWindowVisibilityState(setInfo),
@@ -242,7 +242,7 @@ namespace DipsProject.ViewModels.EntityViewModels
                         vectorMode
                         );
                     break;
-                case eSetWindowType.Freehand:
+                case eSetWindowType.WrappedFreehand:
                     setWindowEntity = new FreehandSetWindowEntity(setInfo.TrackedSetItem,
                         setInfo.SetWindowColorCV,
                         getSetWindowVisibilityState(setInfo),

@@ -236,7 +236,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         // For quantitative contours the column header is the selected column's header, or empty
         // when no column is selected.
-        if (_contourType.Value == eContourType.Quantitative)
+        if (_contourType.Value == eContourType.QuantitativeContour)
         {
             var columnName = _contourEntity.SelectedColumn?.Header ?? string.Empty;
             ValueColumnHeader = columnName;
@@ -382,7 +382,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
         _contourTypeProperty.IsVisible = true;
 
         // Types other than these three leave the previous visibility unchanged.
-        if (contourType == eContourType.Pole || contourType == eContourType.Intersection)
+        if (contourType == eContourType.PoleVectorDensity || contourType == eContourType.IntersectionVectorDensity)
         {
             _contourDistributionProperty.IsVisible = true;
             _countingCircleSizeProperty.IsVisible = true;
@@ -390,7 +390,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
             _quantitativeLocalAngleProperty.IsVisible = false;
             _quantitativeDataColumnProperty.IsVisible = false;
         }
-        else if (contourType == eContourType.Quantitative)
+        else if (contourType == eContourType.QuantitativeContour)
         {
             _contourDistributionProperty.IsVisible = false;
             _countingCircleSizeProperty.IsVisible = false;
@@ -404,8 +404,8 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         return contourType switch
         {
-            eContourType.Pole => poleSettings.DensityDistribution.ToString(),
-            eContourType.Intersection => intersectionSettings.DensityDistribution.ToString(),
+            eContourType.PoleVectorDensity => poleSettings.DensityDistribution.ToString(),
+            eContourType.IntersectionVectorDensity => intersectionSettings.DensityDistribution.ToString(),
             _ => string.Empty
         };
     }
@@ -414,22 +414,22 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         return contourType switch
         {
-            eContourType.Pole => poleSettings.CountCircleSizePercent,
-            eContourType.Intersection => intersectionSettings.CountCircleSizePercent,
+            eContourType.PoleVectorDensity => poleSettings.CountCircleSizePercent,
+            eContourType.IntersectionVectorDensity => intersectionSettings.CountCircleSizePercent,
             _ => 0
         };
     }
 
     private static string GetQuantitativeMethod(eContourType contourType, QuantitativeContourSettings quantSettings)
     {
-        return contourType == eContourType.Quantitative
+        return contourType == eContourType.QuantitativeContour
             ? EnumViewModel<eInterpolation, QuantitativeContourSettingsVM.InterpolationTypeVM>.FromEnumValue(quantSettings.Interpolation).DisplayName
             : string.Empty;
     }
 
     private static double GetQuantitativeLocalAngle(eContourType contourType, QuantitativeContourSettings quantSettings)
     {
-        return contourType == eContourType.Quantitative
+        return contourType == eContourType.QuantitativeContour
             ? quantSettings.LocalAngle.Degrees
             : 0;
     }
@@ -438,7 +438,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         // The quantitative settings must have a selected column value here, or reading it will
         // fail.
-        return contourType == eContourType.Quantitative
+        return contourType == eContourType.QuantitativeContour
             ? quantSettings.SelectedColumn.Value.DataName.DataName
             : string.Empty;
     }

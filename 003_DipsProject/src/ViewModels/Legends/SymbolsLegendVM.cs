@@ -166,15 +166,15 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
         // Build pole-related legend items based on current mode
         if (poleEntity.IsVisible)
         {
-            if (poleEntity.PoleMode == ePoleMode.vector)
+            if (poleEntity.PoleMode == ePoleMode.Vector)
             {
                 BuildVectorModeLegendItems();
             }
-            else if (poleEntity.PoleMode == ePoleMode.symbolic)
+            else if (poleEntity.PoleMode == ePoleMode.Symbolic)
             {
                 BuildSymbolicLegendItems();
             }
-            else if (poleEntity.PoleMode == ePoleMode.symbolicBySet)
+            else if (poleEntity.PoleMode == ePoleMode.SymbolicBySet)
             {
                 BuildSymbolicBySetLegendItems();
             }
@@ -883,7 +883,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
         var item = new SymbolLegendItemVM(
             new SymbolDisplaySetting
             {
-                SymbolStyle = eSymbolStyle.none,
+                SymbolStyle = eSymbolStyle.NoSymbol,
                 BorderColor = System.Drawing.Color.Transparent,
                 IsFill = false,
                 FillColor = System.Drawing.Color.Transparent,

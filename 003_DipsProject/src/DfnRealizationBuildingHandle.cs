@@ -30,11 +30,11 @@ public partial class DfnRealizationBuildingHandle
             var dfnSet = _template.Sets[_currentDFNIndex];
             switch (dfnSet.BaecherOptions.FractureIntensity.IntensityMeasure)
             {
-                case IntensityMeasure.P21:
+                case IntensityMeasure.P10:
                 {
                     switch (dfnSet.BaecherOptions.FractureIntensity.StopMode)
                     {
-                        case StopMode.ReachP21IntersectionCountInAnyInterval:
+                        case StopMode.First:
                         {
                             foreach (var borehole in dfnSet.BaecherOptions.DataSource.Boreholes)
                             {
@@ -49,7 +49,7 @@ public partial class DfnRealizationBuildingHandle
 
                             break;
                         }
-                        case StopMode.ReachP21IntersectionCountInEachInterval:
+                        case StopMode.All:
                         {
                             var count = 0;
                             foreach (var borehole in dfnSet.BaecherOptions.DataSource.Boreholes)
@@ -65,7 +65,7 @@ public partial class DfnRealizationBuildingHandle
                             fraction /= count;
                             break;
                         }
-                        case StopMode.ReachP21IntersectionCountInTotal:
+                        case StopMode.Average:
                         {
                             fraction = (double)dfnSet.BaecherOptions.DataSource.Gen_TotalRealizationIntersectionCount /
                                        dfnSet.BaecherOptions.DataSource.TotalExistingIntersectionCount;
@@ -153,21 +153,21 @@ public partial class DfnRealizationBuildingHandle
         var hasMetRealization = false;
         switch (dfnSet.BaecherOptions.FractureIntensity.IntensityMeasure)
         {
-            case IntensityMeasure.P21:
+            case IntensityMeasure.P10:
             {
                 switch (dfnSet.BaecherOptions.FractureIntensity.StopMode)
                 {
-                    case StopMode.ReachP21IntersectionCountInAnyInterval:
+                    case StopMode.First:
                     {
                         hasMetRealization = CheckAnyIntervalMetRealization(dfnSet);
                         break;
                     }
-                    case StopMode.ReachP21IntersectionCountInEachInterval:
+                    case StopMode.All:
                     {
                         hasMetRealization = CheckAllIntervalsMetRealization(dfnSet);
                         break;
                     }
-                    case StopMode.ReachP21IntersectionCountInTotal:
+                    case StopMode.Average:
                     {
                         hasMetRealization = CheckAverageOfIntervalsMetRealization(dfnSet);
                         break;

@@ -147,14 +147,14 @@ namespace DipsProject
 				var(intersections, type, weighted) = t;
 				return type switch
 				{
-					eIntersectionType.AllPoles => intersections.AllPoleIntersections,
-					eIntersectionType.AllSetVersusSet => intersections.AllSetVersusSetPoleIntersections,
-					eIntersectionType.SetVersusSet => StereonetViewModelHelpers.GetSetIntersectionProvider(setVersusSet, intersections.AllSetVersusSetPoleIntersections),
-					eIntersectionType.MeanSetPlanes when weighted => intersections.WeightedMeanSetPlaneIntersections,
-					eIntersectionType.MeanSetPlanes => intersections.UnweightedMeanSetPlaneIntersections,
-					eIntersectionType.AllPlanes when weighted => intersections.WeightedMeanSetPlaneAndUserPlaneIntersections,
-					eIntersectionType.AllPlanes => intersections.UnweightedMeanSetPlaneAndUserPlaneIntersections,
-					eIntersectionType.UserPlanes => intersections.UserPlaneIntersections,
+					eIntersectionType.AllPoleIntersections => intersections.AllPoleIntersections,
+					eIntersectionType.AllSetVersusSetPoleIntersections => intersections.AllSetVersusSetPoleIntersections,
+					eIntersectionType.SetVersusSetPoleIntersections => StereonetViewModelHelpers.GetSetIntersectionProvider(setVersusSet, intersections.AllSetVersusSetPoleIntersections),
+					eIntersectionType.MeanSetPlaneIntersections when weighted => intersections.WeightedMeanSetPlaneIntersections,
+					eIntersectionType.MeanSetPlaneIntersections => intersections.UnweightedMeanSetPlaneIntersections,
+					eIntersectionType.MeanSetPlaneAndUserPlaneIntersections when weighted => intersections.WeightedMeanSetPlaneAndUserPlaneIntersections,
+					eIntersectionType.MeanSetPlaneAndUserPlaneIntersections => intersections.UnweightedMeanSetPlaneAndUserPlaneIntersections,
+					eIntersectionType.UserPlaneIntersections => intersections.UserPlaneIntersections,
 
 					_ => throw new InvalidOperationException($"Unknown intersection type: {type}"),
 				};
@@ -538,9 +538,9 @@ namespace DipsProject
 		public SettableState<eVectorMode> VectorMode { get; }
 
 		/// <summary>
-		/// Axial maps to Axial. Every other API mode maps to Vector.
+		/// Dip maps to Dip. Every other API mode maps to Pole.
 		/// </summary>
-		public DipsData.BearingData.eVectorMode DipsDataVectorMode => this.VectorMode.Value == eVectorMode.Axial ? DipsData.BearingData.eVectorMode.Axial : DipsData.BearingData.eVectorMode.Vector;
+		public DipsData.BearingData.eVectorMode DipsDataVectorMode => this.VectorMode.Value == eVectorMode.Dip ? DipsData.BearingData.eVectorMode.Dip : DipsData.BearingData.eVectorMode.Pole;
 
 		#endregion IDrawModeSettings
 

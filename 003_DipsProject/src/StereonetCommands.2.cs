@@ -201,7 +201,7 @@ public sealed partial class StereonetCommands : CommandList
     {
         preset.PoleEntityVisibility.IsVisible = false;
         preset.ContourEntityVisibility.IsVisible = true;
-        preset.ContourEntityVisibility.ContourType = eContourType.Fisher;
+        preset.ContourEntityVisibility.ContourType = eContourType.PoleVectorDensity;
         preset.IntersectionEntityVisibility.IsVisible = false;
         preset.MeanSetPlaneEntityGroupVisibility = false;
         preset.UserPlaneEntityGroupVisibility = false;
@@ -216,7 +216,7 @@ public sealed partial class StereonetCommands : CommandList
     {
         preset.PoleEntityVisibility.IsVisible = false;
         preset.ContourEntityVisibility.IsVisible = true;
-        preset.ContourEntityVisibility.ContourType = eContourType.Fisher;
+        preset.ContourEntityVisibility.ContourType = eContourType.PoleVectorDensity;
         preset.IntersectionEntityVisibility.IsVisible = false;
         preset.MeanSetPlaneEntityGroupVisibility = false;
         preset.UserPlaneEntityGroupVisibility = false;

@@ -76,7 +76,7 @@ public class CircularSetWindowEntity : SetWindowEntity, IDeletableVisibilityObje
                 complete();
             };
             dialogLauncher.ShowDialog(dialogVM);
-        }, () => vectorMode.Value == eVectorMode.Poles);
+        }, () => vectorMode.Value == eVectorMode.Pole);
         DeleteCommand = _commandBuilder.CreateCommand("Delete set", () => GetDeleteAction()?.Do());
     }
 

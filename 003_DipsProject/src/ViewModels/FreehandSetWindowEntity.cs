@@ -124,7 +124,7 @@ public class FreehandSetWindowEntity : ObservableValidator, ISetWindowEntity, IC
 
                 dialogLauncher.ShowDialog(dialogVM);
             },
-            () => vectorMode.Value == eVectorMode.Uncertainty
+            () => vectorMode.Value == eVectorMode.Pole
         );
 
         DeleteCommand = _commandBuilder.CreateCommand(
@@ -195,8 +195,8 @@ public class FreehandSetWindowEntity : ObservableValidator, ISetWindowEntity, IC
 
     public bool IsVisible
     {
-        // Hidden while editing, outside uncertainty mode, or when switched off in the options.
-        get => options.Value.IsVisible && !IsEditing && vectorMode.Value == eVectorMode.Uncertainty;
+        // Hidden while editing, outside pole vector mode, or when switched off in the options.
+        get => options.Value.IsVisible && !IsEditing && vectorMode.Value == eVectorMode.Pole;
         set
         {
             // A deep copy is changed rather than the live options object, so the old state stays

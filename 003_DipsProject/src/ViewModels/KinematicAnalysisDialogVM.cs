@@ -101,8 +101,8 @@ namespace DipsProject.ViewModels
         {
             // Lateral limits apply only to all sliding modes, planar sliding and the mode named
             // OblSliding.
-            get => SelectedFailureModeOption.enumValue == eFailureModeOption.AllSlidingModes || SelectedFailureModeOption.enumValue == eFailureModeOption.PlanarSliding
-                || SelectedFailureModeOption.enumValue == eFailureModeOption.OblSliding;
+            get => SelectedFailureModeOption.enumValue == eFailureModeOption.FlexuralToppling || SelectedFailureModeOption.enumValue == eFailureModeOption.PlanarSliding
+                || SelectedFailureModeOption.enumValue == eFailureModeOption.DirectToppling;
         }
 
         private void UpdateTempEntitySettings()

@@ -152,8 +152,8 @@ namespace DipsProject.ViewModels
                 // IsLateralLimitEnabled is true.
                 if (SetProperty(ref selectedFailureModeOption, value))
                 {
-                    if (value.enumValue == eFailureModeOption.AllSlidingModes || value.enumValue == eFailureModeOption.PlanarSliding
-                            || value.enumValue == eFailureModeOption.OblSliding)
+                    if (value.enumValue == eFailureModeOption.FlexuralToppling || value.enumValue == eFailureModeOption.PlanarSliding
+                            || value.enumValue == eFailureModeOption.DirectToppling)
                     {
                         this.KinematicSensitivityVM.LateralLimits.IsChecked = false;
                     }
@@ -167,17 +167,17 @@ namespace DipsProject.ViewModels
             }
         }
 
-        public bool IsLateralLimitEnabled => SelectedFailureModeOption.enumValue == eFailureModeOption.AllSlidingModes || SelectedFailureModeOption.enumValue == eFailureModeOption.PlanarSliding
-                || SelectedFailureModeOption.enumValue == eFailureModeOption.OblSliding;
+        public bool IsLateralLimitEnabled => SelectedFailureModeOption.enumValue == eFailureModeOption.FlexuralToppling || SelectedFailureModeOption.enumValue == eFailureModeOption.PlanarSliding
+                || SelectedFailureModeOption.enumValue == eFailureModeOption.DirectToppling;
         /// <summary>
-        /// Intersection options apply only to block sliding and the mode named OblSliding.
+        /// Intersection options apply only to wedge sliding and direct toppling.
         /// </summary>
-        public bool IsIntersectionOptionEnabled => SelectedFailureModeOption.enumValue == eFailureModeOption.BlockSliding
-                || SelectedFailureModeOption.enumValue == eFailureModeOption.OblSliding;
+        public bool IsIntersectionOptionEnabled => SelectedFailureModeOption.enumValue == eFailureModeOption.WedgeSliding
+                || SelectedFailureModeOption.enumValue == eFailureModeOption.DirectToppling;
         /// <summary>
         /// Choosing a set pair only matters when intersections are taken between two sets.
         /// </summary>
-        public bool IsSetVersusSetEnabled => SelectedIntersectionOption.enumValue == eIntersectionType.BetweenTwoSets;
+        public bool IsSetVersusSetEnabled => SelectedIntersectionOption.enumValue == eIntersectionType.SetVersusSetPoleIntersections;
 
         /// <summary>
         /// Validates the whole settings object; on failure the dialog stays open and shows the

@@ -656,9 +656,9 @@ namespace DipsProject.ViewModels
 
 		List<CustomColumnHelper> discontinutityustomColumnHelperList = new();
 
-		ColumnVM orient1Column = new ColumnVM("Orient1", eDataType.Number, ColumnVM.eColumnRulesRequirements.Required) { Unit = "°" };
-		ColumnVM orient2Column = new ColumnVM("Orient2", eDataType.Number, ColumnVM.eColumnRulesRequirements.Required) { Unit = "°" };
-		ColumnVM quantityColumn = new ColumnVM("Quantity", eDataType.NonNegativeInteger, ColumnVM.eColumnRulesRequirements.NonNegative | ColumnVM.eColumnRulesRequirements.Required) { Header = "Quantity" };
+		ColumnVM orient1Column = new ColumnVM("Orient1", eDataType.Double, ColumnVM.eColumnRulesRequirements.Required) { Unit = "°" };
+		ColumnVM orient2Column = new ColumnVM("Orient2", eDataType.Double, ColumnVM.eColumnRulesRequirements.Required) { Unit = "°" };
+		ColumnVM quantityColumn = new ColumnVM("Quantity", eDataType.Integer, ColumnVM.eColumnRulesRequirements.NonNegative | ColumnVM.eColumnRulesRequirements.Required) { Header = "Quantity" };
 		ColumnVM XColumn = new ColumnVM("X", eDataType.Length, ColumnVM.eColumnRulesRequirements.None) { Header = "X (East)" };
 		ColumnVM YColumn = new ColumnVM("Y", eDataType.Length, ColumnVM.eColumnRulesRequirements.None) { Header = "Y (North)" };
 		ColumnVM ZColumn = new ColumnVM("Z", eDataType.Length, ColumnVM.eColumnRulesRequirements.None) { Header = "Z (Elev.)" };
@@ -744,8 +744,8 @@ namespace DipsProject.ViewModels
 		public ObservableCollection<SurveyDataVM> SurveyDatas { get; }
 		public ObservableCollection<ColumnVM> SurveyColumns { get; private set; }
 
-		ColumnVM surveyTrendColumn = new ColumnVM("Trend", eDataType.Number, ColumnVM.eColumnRulesRequirements.Required) { Header = "Trend", Unit = "°", IsVisible = true };
-		ColumnVM surveyPlungeColumn = new ColumnVM("Plunge", eDataType.Number, ColumnVM.eColumnRulesRequirements.Required) { Header = "Plunge", Unit = "°", IsVisible = true };
+		ColumnVM surveyTrendColumn = new ColumnVM("Trend", eDataType.Double, ColumnVM.eColumnRulesRequirements.Required) { Header = "Trend", Unit = "°", IsVisible = true };
+		ColumnVM surveyPlungeColumn = new ColumnVM("Plunge", eDataType.Double, ColumnVM.eColumnRulesRequirements.Required) { Header = "Plunge", Unit = "°", IsVisible = true };
 		ColumnVM surveyDistanceColumn = new ColumnVM("Distance", eDataType.Length, ColumnVM.eColumnRulesRequirements.NonNegative | ColumnVM.eColumnRulesRequirements.Required) { Header = "Distance", IsVisible = true };
 
 

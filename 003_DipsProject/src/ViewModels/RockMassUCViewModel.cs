@@ -66,7 +66,7 @@ namespace DipsProject.ViewModels
         /// Any state other than UpToDate, including acknowledged ones, keeps the tab hint visible.
         /// </summary>
         public bool ShowDfnOutOfSyncTabHint =>
-            _entityManager.DFNSetRealizationTemplates.GetAllTrackedStates.Any(x => x.GetValueRaw().SyncStaus != DFNSyncStatus.UpToDate);
+            _entityManager.DFNSetRealizationTemplates.GetAllTrackedStates.Any(x => x.GetValueRaw().SyncStaus != DFNSyncStatus.Synced);
 
         public ProcessedDataVM ProcessedData { get; }
         // Note a VM could technically appear in multiple viewports DipsViewport, (entity tree).
@@ -527,7 +527,7 @@ namespace DipsProject.ViewModels
             // Only templates in the OutOfSyncModelChanged state prompt; acknowledged ones stay out
             // of sync without being asked about again.
             List<ITrackableSetItem<DFNRealizationTemplate>> outOfSync = _entityManager.DFNSetRealizationTemplates.GetAllTrackedStates
-                .Where(x => x.GetValueRaw().SyncStaus == DFNSyncStatus.OutOfSyncModelChanged)
+                .Where(x => x.GetValueRaw().SyncStaus == DFNSyncStatus.Dirty)
                 .ToList();
 
             if (outOfSync.Count == 0)
@@ -568,9 +568,9 @@ namespace DipsProject.ViewModels
                 foreach (ITrackableSetItem<DFNRealizationTemplate> trackedEntry in outOfSync)
                 {
                     var template = trackedEntry.GetValueRaw();
-                    if (template.SyncStaus == DFNSyncStatus.OutOfSyncModelChanged)
+                    if (template.SyncStaus == DFNSyncStatus.Dirty)
                     {
-                        template.SyncStaus = DFNSyncStatus.OutOfSyncAcknowledged; 
+                        template.SyncStaus = DFNSyncStatus.DirtyWarned; 
                         // The status is changed on the raw value, so listeners are notified
                         // explicitly.
                         trackedEntry.NotifyValueChanged();

@@ -60,9 +60,9 @@ public abstract partial class SetWindowEntity : ObservableValidator, ISetWindowE
 
     public bool IsVisible
     {
-        // Hidden while being edited or while a vector mode other than Idle is active, even if the
-        // stored option says visible.
-        get => (options.Value.IsVisible && !IsEditing && vectorMode.Value == eVectorMode.Idle);
+        // Hidden while being edited or while a vector mode other than pole vectors is active, even
+        // if the stored option says visible.
+        get => (options.Value.IsVisible && !IsEditing && vectorMode.Value == eVectorMode.Pole);
         set
         {
             // The stored options are cloned before changing them so the new state is a separate

@@ -213,9 +213,9 @@ public partial class Stereonet2DLegendManager : IDisposable
         var presetShow = stereonet2DView.Value.PresetOptions.ShowMajorIntersectionsLegend;
         // Only these three intersection display types have a legend; any other type hides it
         // whatever the other conditions are.
-        var isCorrectType = intersectionEntity.IntersectionType == eIntersectionType.AllIntersectionPointsWithColouring ||
-                            intersectionEntity.IntersectionType == eIntersectionType.ContourIntersectionPoints ||
-                            intersectionEntity.IntersectionType == eIntersectionType.MaxIntersectionDensity;
+        var isCorrectType = intersectionEntity.IntersectionType == eIntersectionType.MeanSetPlaneIntersections ||
+                            intersectionEntity.IntersectionType == eIntersectionType.UserPlaneIntersections ||
+                            intersectionEntity.IntersectionType == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections;
         var hasItems = majorIntersectionsLegend.Intersections.Count > 0;
         // All four conditions must hold, so any one false value hides the legend.
         majorIntersectionsLegendItem.IsVisible = presetShow && isCorrectType && hasItems && intersectionEntity.IsVisible;

@@ -65,8 +65,8 @@ namespace DipsProject.ViewModels.AnnotativeTools
                     {
                         var logical = StereographicProjection2D.BearingToLogical(
                             new DipsData.BearingData.TrendPlunge(TrendAngleVM.GetModel().AngleRadians, PlungeAngleVM.GetModel().AngleRadians),
-                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EqualAngle : StereographicProjection2D.eProjectionMethod.EqualArea,
-                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.Upper : StereographicProjection2D.eProjectionHemisphere.Lower);
+                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EQUAL_ANGLE : StereographicProjection2D.eProjectionMethod.EQUAL_AREA,
+                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.UPPER_HEMISPHERE : StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE);
 
                         LogicalVM.X = logical.X;
                         LogicalVM.Y = logical.Y;
@@ -80,8 +80,8 @@ namespace DipsProject.ViewModels.AnnotativeTools
 
                         var bearing = StereographicProjection2D.LogicalToBearing(
                             logical.Length() > 1.0 ? logical.Normalize() : logical,
-                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EqualAngle : StereographicProjection2D.eProjectionMethod.EqualArea,
-                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.Upper : StereographicProjection2D.eProjectionHemisphere.Lower);
+                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EQUAL_ANGLE : StereographicProjection2D.eProjectionMethod.EQUAL_AREA,
+                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.UPPER_HEMISPHERE : StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE);
 
                         bearing = DipsData.BearingData.TrendPlunge.EnsureBearingValidRange(bearing, allowNegativePlunge: false);
 

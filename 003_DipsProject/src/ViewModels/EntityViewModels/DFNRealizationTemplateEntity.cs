@@ -254,7 +254,7 @@ namespace DipsProject.ViewModels.EntityViewModels
         #region Root-level row properties
 
         public string Name => TrackableSetItem.Value.Name ?? "";
-        public bool IsDirty => TrackableSetItem.GetValueRaw().SyncStaus != DFNSyncStatus.Regenerated;
+        public bool IsDirty => TrackableSetItem.GetValueRaw().SyncStaus != DFNSyncStatus.Synced;
         public string DfnType => "Baecher";
         public string P32ValueDisplay
         {

@@ -157,7 +157,7 @@ public static class DFNTemplateEx
         List<PoleWithExtraData>? source = null;
         switch (filterMethod)
         {
-            case BaecherOptionsFilterMethod.Set:
+            case BaecherOptionsFilterMethod.ExistingSets:
                 source = GetPolesFromSet(setOrFilterName, project);
                 break;
             case BaecherOptionsFilterMethod.Filter:
@@ -176,7 +176,7 @@ public static class DFNTemplateEx
     public static void AdjustTemplateIfDirty(Project project, DFNRealizationTemplate template)
     {
         // Only templates that are not Clean are rebuilt; a Clean template is returned untouched.
-        if (template.SyncStaus == DFNSyncStatus.Clean)
+        if (template.SyncStaus == DFNSyncStatus.Synced)
             return;
         foreach (DFNSetRealizationTemplate set in template.Sets)
         {

@@ -114,7 +114,7 @@ public partial class KinematicAnalysisLegendVM : ObservableObject, IDisposable
         LateralLimits = $"{settings.LateralLimits.Degrees:F0}";
         // Lateral limits are hidden for the vertical-limits planar mode and for wedge sliding, and
         // shown for every other mode.
-        ShowLateralLimits = failureMode != eFailureModeOption.PlanarVerticalLimits
+        ShowLateralLimits = failureMode != eFailureModeOption.PlanarSlidingNoLimits
                          && failureMode != eFailureModeOption.WedgeSliding;
     }
 
@@ -130,7 +130,7 @@ public partial class KinematicAnalysisLegendVM : ObservableObject, IDisposable
         {
             // Toppling combines intersection results for direct and oblique toppling with pole
             // results for the base plane, and only the base plane gets per-set rows.
-            case eFailureModeOption.Toppling:
+            case eFailureModeOption.DirectToppling:
                 ComputeKinematicAnalysis.IntersectionResults interRes = criticalVectorTracker.IntersectionResults;
                 AddItem("Direct Toppling",
                     interRes.DirectToppling, interRes.TotalIntersectionQuantity);
@@ -149,7 +149,7 @@ public partial class KinematicAnalysisLegendVM : ObservableObject, IDisposable
                 AddPerSetItems(ComputePerSetCriticalStats());
                 break;
 
-            case eFailureModeOption.PlanarVerticalLimits:
+            case eFailureModeOption.PlanarSlidingNoLimits:
                 AddItem("All",
                     criticalVectorTracker.PlanarResults.PlanarSlidingNoLimits,
                     criticalVectorTracker.PlanarResults.TotalPoleQuantity);

@@ -123,9 +123,9 @@ public partial class MajorIntersectionsLegendVM : ObservableObject, IDisposable
     {
         var type = intersectionEntity.IntersectionType;
         // Any other intersection type produces an empty table.
-        return type == eIntersectionType.Major_MeanPlanes ||
-               type == eIntersectionType.Major_BestFitPlanes ||
-               type == eIntersectionType.Major_AllPlanes;
+        return type == eIntersectionType.MeanSetPlaneIntersections ||
+               type == eIntersectionType.UserPlaneIntersections ||
+               type == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections;
     }
 
     private string GetIntersectionName(Intersection<Planar> intersection)

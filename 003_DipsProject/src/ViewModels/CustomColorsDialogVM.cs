@@ -47,7 +47,7 @@ public partial class CustomColorsDialogVM : DialogViewModelBase, IResizableDialo
     }
 
     private readonly IDialogLauncher dialogLauncher =
-        WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+        WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
     public override string DefaultTitle => "Custom Colors";
 

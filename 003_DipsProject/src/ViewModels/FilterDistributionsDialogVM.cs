@@ -70,7 +70,7 @@ public partial class FilterDistributionsDialogVM : DialogViewModelBase, IOkCance
     /// <summary>
     /// Resolved once when the view model is built, by asking the messenger for the launcher.
     /// </summary>
-    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
     private void SelectAll()
     {

@@ -26,7 +26,7 @@ namespace DipsProject.ViewModels
     /// <summary>
     /// The launcher is requested through the messenger once, when the view model is built.
     /// </summary>
-    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
     private readonly DynamicValue<DipsAPI.eOrientationConvention> _convention;
     #endregion Fields
@@ -242,7 +242,7 @@ namespace DipsProject.ViewModels
           return (orientationValidationResult.IsValid, orientationValidationResult.ToString()!);
         };
 
-        var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+        var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
         vm.Closing += (o, e) =>
         {

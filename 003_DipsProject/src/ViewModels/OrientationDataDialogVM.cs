@@ -7,6 +7,7 @@ using DipsProject.DataDescriptors;
 using DipsProject.Validators;
 using Newtonsoft.Json;
 using LORRAVIA.CommonCode;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace DipsProject.ViewModels;
 

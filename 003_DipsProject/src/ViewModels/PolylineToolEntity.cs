@@ -28,7 +28,7 @@ namespace DipsProject.ViewModels
             // Any change to the tracked value, including undo and redo, is relayed to bindings
             // through OnToolEntityInfoChanged, so Dispose must detach this handler.
             TrackableSetItem.ValueChanged += OnToolEntityInfoChanged;
-            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             this.EditToolCommand = _commandBuilder.CreateCommand("Edit polyline tool", (complete) =>
             {
                 this.IsEditing = true;

@@ -34,7 +34,7 @@ namespace DipsProject.ViewModels
             this.setsExist = setsExist;
 
             // Resolved once here and used by the mode-change confirmation on OK.
-            dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             showHelpButton = true;
         }
 
@@ -178,7 +178,7 @@ namespace DipsProject.ViewModels
         {
             // This local hides the field of the same name and asks the messenger for a launcher
             // again.
-            var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             var vm = new DefaultsDlgVM(null);
             dialogLauncher.ShowDialog(vm, true, false);
             if (vm.DialogResult)

@@ -23,7 +23,7 @@ public class ProjectSummaryDialogVM : DialogViewModelBase, IResizableDialogViewM
         this.ProjectSummary = ProjectSummary.FromAPIClass(projectSummary);
         
         this.defaultsProvider = defaultsProvider;
-        dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+        dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
         DefaultsCommand = new RelayCommand(Defaults);
 
         showHelpButton = true;

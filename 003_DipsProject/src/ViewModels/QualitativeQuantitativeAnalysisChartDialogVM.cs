@@ -18,7 +18,7 @@ namespace DipsProject.ViewModels
         /// Assigned as a field initializer, so the launcher is requested before the constructor
         /// body runs. It may be null if the request goes unanswered.
         /// </summary>
-        readonly IDialogLauncher? dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+        readonly IDialogLauncher? dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
         public override string DefaultTitle => "Qualitative/Quantitative Analysis";
         public QualitativeQuantitativeAnalysisVM QualQuantVM { get; }

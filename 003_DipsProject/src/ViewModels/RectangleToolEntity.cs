@@ -28,7 +28,7 @@ namespace DipsProject.ViewModels
             // Undo and redo replace the tracked value, and this handler relays that to the bound
             // properties; Dispose must detach it.
             TrackableSetItem.ValueChanged += OnToolEntityInfoChanged;
-            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             this.EditToolCommand = _commandBuilder.CreateCommand("Edit rectangle tool", (complete) =>
             {
                 this.IsEditing = true;

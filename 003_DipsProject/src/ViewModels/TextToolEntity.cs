@@ -191,7 +191,7 @@ namespace DipsProject.ViewModels
 			}
 		}
 
-		public int FontSize
+		public double FontSize
 		{
 			get => TrackableSetItem.Value.TextFormat.FontSize;
 			set

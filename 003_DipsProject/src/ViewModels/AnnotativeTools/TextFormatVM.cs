@@ -45,7 +45,7 @@ public class TextFormatVM : ValidateableVMBase<TextFormat>
     }
 
     [UseModelValidationRules(nameof(TextFormat.FontSize))]
-    public int FontSize
+    public double FontSize
     {
         get => editCopy.FontSize;
         set => SetProperty(editCopy.FontSize, value, editCopy, (m, v) => m.FontSize = v);

@@ -127,7 +127,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
             () =>
             {
                 if (contourEntity.ContourResults.Item1.Any())
-                    return contourEntity.ContourResults.Item1.Max(x => x.density);
+                    return contourEntity.ContourResults.Item1.Max(x => x.Item2);
                 return 0;
             });
         _isQuantitative = DynamicValue.DynamicValueFromINotifyProperty<bool>(

@@ -62,7 +62,7 @@ public sealed partial class RockMassLegendManager : IDisposable
         dfnRootGroupEntity.ChildEntities.CollectionChanged += OnDfnChildEntitiesChanged;
 
         // Subscribe to presetOptions changes
-        var presetOptions = rockMassView.Select(r => r.PresetOptions);
+        var presetOptions = rockMassView.Map(r => r.PresetOptions);
         // Any change to the view's preset options recomputes both legend items, because a single
         // options object carries both flags.
         this.presetOptionsTracker = new DynamicValueTracker<RockMassPresetOptions>(

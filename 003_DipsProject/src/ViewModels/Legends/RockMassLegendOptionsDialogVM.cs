@@ -43,7 +43,7 @@ public partial class RockMassLegendOptionsDialogVM : DialogViewModelBase, ILegen
             LegendOptions.Add(CreateOptionItem(legendItem.Name));
         }
 
-        var presetOptions = rockMassView.Select(r => r.PresetOptions);
+        var presetOptions = rockMassView.Map(r => r.PresetOptions);
         // Keeps the checkboxes in line when the preset options are changed outside this dialog.
         this.presetOptionsTracker = new(presetOptions.CachedDV(), _ =>
         {

@@ -46,7 +46,7 @@ public partial class Stereonet2DLegendOptionsDialogVM : DialogViewModelBase, ILe
         }
 
         // Subscribe to presetOptions changes
-        var presetOptions = stereonet2DView.Select(r => r.PresetOptions);
+        var presetOptions = stereonet2DView.Map(r => r.PresetOptions);
         this.presetOptionsTracker = new(presetOptions.CachedDV(), _ =>
         {
             UpdateCheckboxesFromPresetOptions();

@@ -45,7 +45,7 @@ public partial class Stereonet3DLegendOptionsDialogVM : DialogViewModelBase, ILe
         }
 
         // Subscribe to presetOptions changes
-        var presetOptions = stereonet3DView.Select(r => r.PresetOptions);
+        var presetOptions = stereonet3DView.Map(r => r.PresetOptions);
         this.presetOptionsTracker = new(presetOptions.CachedDV(), _ =>
         {
             UpdateCheckboxesFromPresetOptions();

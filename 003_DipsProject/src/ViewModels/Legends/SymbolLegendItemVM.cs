@@ -7,7 +7,7 @@ namespace DipsProject.ViewModels.Legends;
 /// </summary>
 public class SymbolLegendItemVM : ObservableObject
 {
-    public SymbolLegendItemVM(SymbolDisplaySetting symbolInfo, string displayText, LegendItemCategory category, int? quantity = null, double? binValue = null, bool isHeader = false, int? orderIndex = null)
+    public SymbolLegendItemVM(SymbolDisplaySetting symbolInfo, string displayText, LegendItemCategory category, int? quantity = null, double? binValue = null, bool isHeader = false, double? orderIndex = null)
     {
         SymbolInfo = symbolInfo;
         DisplayText = displayText;
@@ -15,7 +15,8 @@ public class SymbolLegendItemVM : ObservableObject
         Quantity = quantity;
         BinValue = binValue;
         IsHeader = isHeader;
-        OrderIndex = orderIndex ?? 0;
+        // The sorting pass sets the final order; a given index only places the row before it runs.
+        OrderIndex = (int)Math.Clamp(orderIndex ?? 0, int.MinValue, int.MaxValue);
     }
 
     public SymbolDisplaySetting SymbolInfo { get; }

@@ -114,7 +114,7 @@ public sealed partial class StereonetCommands : CommandList
             return false;
         }
 
-        return vectorMode.VectorMode.Value == eVectorMode.PoleVector;
+        return vectorMode.VectorMode.Value == eVectorMode.Pole;
     }
 
     /// <summary>
@@ -148,7 +148,7 @@ public sealed partial class StereonetCommands : CommandList
     public static Stereonet2DPresetOptions ApplyVectorPreset(Stereonet2DPresetOptions preset)
     {
         preset.PoleEntityVisibility.IsVisible = true;
-        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.PoleVectors;
+        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.Vector;
         preset.PoleEntityVisibility.Options.ShowPolePlanes = false;
         preset.PoleEntityVisibility.Options.ShowPoleVectorLines = false;
         preset.ContourEntityVisibility.IsVisible = false;
@@ -165,7 +165,7 @@ public sealed partial class StereonetCommands : CommandList
     public static Stereonet3DPresetOptions ApplyVectorPreset(Stereonet3DPresetOptions preset)
     {
         preset.PoleEntityVisibility.IsVisible = true;
-        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.PoleVectors;
+        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.Vector;
         preset.PoleEntityVisibility.Options.ShowPolePlanes = false;
         preset.PoleEntityVisibility.Options.ShowPoleVectorLines = false;
         preset.ContourEntityVisibility.IsVisible = false;
@@ -201,7 +201,7 @@ public sealed partial class StereonetCommands : CommandList
     {
         preset.PoleEntityVisibility.IsVisible = false;
         preset.ContourEntityVisibility.IsVisible = true;
-        preset.ContourEntityVisibility.ContourType = eContourType.Fisher;
+        preset.ContourEntityVisibility.ContourType = eContourType.PoleVectorDensity;
         preset.IntersectionEntityVisibility.IsVisible = false;
         preset.MeanSetPlaneEntityGroupVisibility = false;
         preset.UserPlaneEntityGroupVisibility = false;
@@ -216,7 +216,7 @@ public sealed partial class StereonetCommands : CommandList
     {
         preset.PoleEntityVisibility.IsVisible = false;
         preset.ContourEntityVisibility.IsVisible = true;
-        preset.ContourEntityVisibility.ContourType = eContourType.Fisher;
+        preset.ContourEntityVisibility.ContourType = eContourType.PoleVectorDensity;
         preset.IntersectionEntityVisibility.IsVisible = false;
         preset.MeanSetPlaneEntityGroupVisibility = false;
         preset.UserPlaneEntityGroupVisibility = false;
@@ -307,7 +307,7 @@ public sealed partial class StereonetCommands : CommandList
     public static DipsAPI.Stereonet2DPresetOptions ApplySymbolicPreset(Stereonet2DPresetOptions preset)
     {
         preset.PoleEntityVisibility.IsVisible = true;
-        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.QualQuant;
+        preset.PoleEntityVisibility.Options.PoleMode = ePoleMode.Symbolic;
         preset.PoleEntityVisibility.Options.ShowPolePlanes = false;
         preset.ContourEntityVisibility.IsVisible = false;
         preset.IntersectionEntityVisibility.IsVisible = false;
@@ -363,7 +363,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(CanLoadStereonet2DTemplate))]
@@ -434,7 +434,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -482,7 +482,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -530,7 +530,7 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 
     [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -566,6 +566,6 @@ public sealed partial class StereonetCommands : CommandList
             avr?.OperationManager?.SetIdleState();
         };
 
-        dialogLauncher.ShowDialog(dialogVM, isTransient: false, showCloseButton: false);
+        dialogLauncher.ShowDialog(dialogVM, false, false);
     }
 }

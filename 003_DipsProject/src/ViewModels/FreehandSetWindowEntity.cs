@@ -86,7 +86,7 @@ public class FreehandSetWindowEntity : ObservableValidator, ISetWindowEntity, IC
                 // A name is valid only if no other tracked set already uses it, ignoring case; the
                 // set being edited is excluded so it can keep its own name.
                 var dialogVM = new FreehandSetWindowDialogVM(tempPrimarySetWindowEntity, tempSecondarySetWindowEntity, Settings, reportingOrientationConvention
-                    , isNameValid: name =>
+                    , nameValidator: name =>
                         !sets.GetAllTrackedStates
                             .Where(x => !x.GetProtoReference().Equals(TrackableSetItem.GetProtoReference()))
                             .Any(x => string.Equals(x.Value.ID, name, System.StringComparison.OrdinalIgnoreCase))
@@ -124,7 +124,7 @@ public class FreehandSetWindowEntity : ObservableValidator, ISetWindowEntity, IC
 
                 dialogLauncher.ShowDialog(dialogVM);
             },
-            () => vectorMode.Value == eVectorMode.Uncertainty
+            () => vectorMode.Value == eVectorMode.Pole
         );
 
         DeleteCommand = _commandBuilder.CreateCommand(
@@ -195,8 +195,8 @@ public class FreehandSetWindowEntity : ObservableValidator, ISetWindowEntity, IC
 
     public bool IsVisible
     {
-        // Hidden while editing, outside uncertainty mode, or when switched off in the options.
-        get => options.Value.IsVisible && !IsEditing && vectorMode.Value == eVectorMode.Uncertainty;
+        // Hidden while editing, outside pole vector mode, or when switched off in the options.
+        get => options.Value.IsVisible && !IsEditing && vectorMode.Value == eVectorMode.Pole;
         set
         {
             // A deep copy is changed rather than the live options object, so the old state stays

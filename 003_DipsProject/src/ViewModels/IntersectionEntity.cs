@@ -67,30 +67,30 @@ namespace DipsProject.ViewModels
             // AllSetVersusSetIntersectionsProvider<Planar>, and the cast throws if it is any other
             // type.
             this.setListDVT = new DynamicValueTracker<IEnumerable<SetWithID>>(
-                dynamicValue: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
                     .Map(x => ((AllSetVersusSetIntersectionsProvider<Planar>)x).GetAllSets().OfType<SetWithID>()),
-                onChanged: (x) => base.OnPropertyChanged(nameof(this.SetPairs)),
-                shouldFireInitially: false);
+                newValueHandler: (x) => base.OnPropertyChanged(nameof(this.SetPairs)),
+                delayFirstCall: true);
 
             this.intersectionGridSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting> (
-                dynamicValue: intersectionGridSettingsDV,
-                onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-                shouldFireInitially: true);
+                toTrack: intersectionGridSettingsDV,
+                newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+                delayFirstCall: false);
 
             intersectionOtherSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting>(
-               dynamicValue: intersectionOtherSettingsDV,
-               onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-               shouldFireInitially: true);
+               toTrack: intersectionOtherSettingsDV,
+               newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+               delayFirstCall: false);
 
             this.criticalIntersectionGridSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting>(
-                dynamicValue: criticalIntersectionGridSettingsDV,
-                onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-                shouldFireInitially: true);
+                toTrack: criticalIntersectionGridSettingsDV,
+                newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+                delayFirstCall: false);
 
             this.criticalIntersectionOtherSettingsDVT = new DynamicValueTracker<SymbolDisplaySetting>(
-               dynamicValue: criticalIntersectionOtherSettingsDV,
-               onChanged: x => this.OnIntersectionDisplaySettingsChanged(),
-               shouldFireInitially: true);
+               toTrack: criticalIntersectionOtherSettingsDV,
+               newValueHandler: x => this.OnIntersectionDisplaySettingsChanged(),
+               delayFirstCall: false);
 
             this.intersectionType = intersectionType;
             // The cached getter gives the handlers a value to compare against and is the source of
@@ -106,111 +106,111 @@ namespace DipsProject.ViewModels
             this.isVisibleGetter.ValueChanged += this.OnIsVisibleChanged;
 
             this.weightedDVT = new DynamicValueTracker<bool>(
-                dynamicValue: weightedDV,
-                onChanged: x =>
+                toTrack: weightedDV,
+                newValueHandler: x =>
                 {
                     // Only the two mean-plane types have a weighted and an unweighted source, so
                     // only they need a fresh Intersections notification when weighting flips;
                     // every other type shows the same intersections either way.
-                    if((this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole) || 
-                    (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane))
+                    if((this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneIntersections) || 
+                    (this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections))
                     // Regardless of which weighted state is changing, we update here because it affects the current set of intersections 
                         this.OnIntersectionsChanged();
                     else //Otherwise we show the weighting total in the UI, since it changed (and we give the user some indication of what that number is)
                         this.OnPropertyChanged(nameof(this.TotalIntersectionsForCurrentWeighting));
-                }, shouldFireInitially: true); ;
+                }, delayFirstCall: false); ;
 
             // Each source tracker raises Intersections only when its type is the active one, which
             // keeps changes in hidden sources from making the display redo its work.
             this.allPoleIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.AllPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllPoleIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-            onChanged: x => 
+            newValueHandler: x => 
             { 
-                if(this.intersectionTypeGetter.Value == eIntersectionType.AllPole) 
+                if(this.intersectionTypeGetter.Value == eIntersectionType.AllPoleIntersections) 
                     this.OnIntersectionsChanged(); 
             }, 
-            shouldFireInitially: true);
+            delayFirstCall: false);
             
             this.allSetVersusSetPoleIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue:intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-            onChanged: x => 
+            newValueHandler: x => 
             {
-                if( this.intersectionTypeGetter.Value == eIntersectionType.AllSetVersusSet) 
+                if( this.intersectionTypeGetter.Value == eIntersectionType.AllSetVersusSetPoleIntersections) 
                     this.OnIntersectionsChanged(); 
             }, 
-            shouldFireInitially: true);
+            delayFirstCall: false);
             
             // The key is an OrderlessPair of the two set IDs, so (A,B) and (B,A) look up the same
             // entry. Both sets in a pair are cast to SetWithID, and the cast throws if either one
             // is not.
             this.setPair2SetVersusSetPoleIntersectionsDVT = new DynamicValueTracker<IDictionary<OrderlessPair<string>, IEnumerable<Intersection<Planar>>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
+                toTrack: intersectionsDV.Bind(x => x.AllSetVersusSetPoleIntersections)
                    .Map(x =>
                    ((AllSetVersusSetIntersectionsProvider<Planar>)x).SetPair2IntersectionsProviders.ToDictionary(
                        p => new OrderlessPair<string>(((SetWithID)p.Key.Item1).ID, ((SetWithID)p.Key.Item2).ID),
                        p => p.Value.GetAllIntersections().Choose())),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.SpecificSetVersusSet) 
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.SetVersusSetPoleIntersections) 
                         this.OnIntersectionsChanged(); 
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
             
             this.unweightedMeanSetPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     // Under WeightedMeanPole the unweighted and weighted mean-plane trackers both
                     // fire, but each raises Intersections only when it matches the current
                     // weighting, so a change in the source not on screen causes no redraw.
-                    if (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole && !this.weightedDVT.ValueToTrack) 
+                    if (this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneIntersections && !this.weightedDVT.ValueToTrack) 
                         this.OnIntersectionsChanged(); //if weighted is false and the WeightedMeanPole DVT is changing, we need to update.
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
             
             this.weightedMeanSetPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
-                    if (this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanPole && this.weightedDVT.ValueToTrack)//Same as above except now we check if weighted is true 
+                    if (this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneIntersections && this.weightedDVT.ValueToTrack)//Same as above except now we check if weighted is true 
                         this.OnIntersectionsChanged();
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
             
             this.unweightedMeanSetPlaneAndUserPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneAndUserPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.UnweightedMeanSetPlaneAndUserPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     // Same pairing as the mean-plane trackers above: this source only counts for
                     // WeightedMeanSetPlaneAndUserPlane while weighting is off.
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane && !this.weightedDVT.ValueToTrack)
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections && !this.weightedDVT.ValueToTrack)
                         this.OnIntersectionsChanged();
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
 
             this.weightedMeanSetPlaneAndUserPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneAndUserPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.WeightedMeanSetPlaneAndUserPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x =>
+                newValueHandler: x =>
                 {
                     // The weighted counterpart of the tracker above, which counts only while
                     // weighting is on.
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.WeightedMeanSetPlaneAndUserPlane && this.weightedDVT.ValueToTrack)
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections && this.weightedDVT.ValueToTrack)
                         this.OnIntersectionsChanged();
                 },
-                shouldFireInitially: true);
+                delayFirstCall: false);
 
             this.userPlaneIntersectionsDVT = new DynamicValueTracker<IEnumerable<Intersection<Planar>>>(
-                dynamicValue: intersectionsDV.Bind(x => x.UserPlaneIntersections)
+                toTrack: intersectionsDV.Bind(x => x.UserPlaneIntersections)
                    .Map(x => x.GetAllIntersections().Choose()),
-                onChanged: x => 
+                newValueHandler: x => 
                 {
-                    if(this.intersectionTypeGetter.Value == eIntersectionType.UserPlane) 
+                    if(this.intersectionTypeGetter.Value == eIntersectionType.UserPlaneIntersections) 
                         this.OnIntersectionsChanged(); 
                 }, 
                 true);
@@ -301,7 +301,7 @@ namespace DipsProject.ViewModels
             this.OnPropertyChanged(nameof(this.SelectedSetVersusSet));
             // Changing the pair affects the drawn intersections only under SpecificSetVersusSet.
             // Under any other type only the selection display is refreshed.
-            if (this.intersectionTypeGetter.Value == eIntersectionType.SpecificSetVersusSet)
+            if (this.intersectionTypeGetter.Value == eIntersectionType.SetVersusSetPoleIntersections)
             {
                 this.OnIntersectionsChanged();
             }
@@ -323,7 +323,7 @@ namespace DipsProject.ViewModels
             }
         }
 
-        public IEnumerable<SetVersusSetVM> SetPairs => SetVersusSetVM.GetSetPairs(this.sets.GetAllTrackedStates().Select(x => x.GetProtoReference()).ToList());
+        public IEnumerable<SetVersusSetVM> SetPairs => SetVersusSetVM.GetSetPairs(this.sets.GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList());
 
         public SetVersusSetVM? SelectedSetVersusSet
         {
@@ -346,8 +346,80 @@ namespace DipsProject.ViewModels
         /// True for the pole-based types: AllPole and both set-versus-set kinds. The mean-plane and
         /// user-plane types give false.
         /// </summary>
-        public bool IsPoleIntersectionType => this.IntersectionType == eIntersectionType.AllPole ||
-            this.IntersectionType == eIntersectionType.AllSetVersusSet ||
-            this.IntersectionType == eIntersectionType.SpecificSetVersusSet;
+        public bool IsPoleIntersectionType => this.IntersectionType == eIntersectionType.AllPoleIntersections ||
+            this.IntersectionType == eIntersectionType.AllSetVersusSetPoleIntersections ||
+            this.IntersectionType == eIntersectionType.SetVersusSetPoleIntersections;
+
+
+        public void Dispose()
+        {
+            intersectionTypeGetter.ValueChanged -= OnIntersectionTypeChanged;
+            setVersusSet.ValueChanged -= OnSetVersusSetChanged;
+            isVisibleGetter.ValueChanged -= OnIsVisibleChanged;
+            // The set list is mapped here for this entity alone, so its tracker ends it.
+            setListDVT.Dispose();
+        }
+
+
+        /// <summary>
+        /// The intersections of the current type. The mean set plane types follow the weighting; the
+        /// set versus set type gives none until a pair of sets is chosen.
+        /// </summary>
+        private IEnumerable<Intersection<Planar>> GetIntersections()
+        {
+            bool weighted = this.weightedDVT.ValueToTrack;
+            switch (this.intersectionTypeGetter.Value)
+            {
+                case eIntersectionType.AllPoleIntersections:
+                    return this.allPoleIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.AllSetVersusSetPoleIntersections:
+                    return this.allSetVersusSetPoleIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.SetVersusSetPoleIntersections:
+                    SetVersusSet pair = this.setVersusSet.Value;
+                    if (pair?.SetA == null || pair.SetB == null)
+                        return Enumerable.Empty<Intersection<Planar>>();
+                    var key = new OrderlessPair<string>(pair.SetA.Value().ID, pair.SetB.Value().ID);
+                    return this.setPair2SetVersusSetPoleIntersectionsDVT.ValueToTrack.TryGetValue(key, out var found)
+                        ? found
+                        : Enumerable.Empty<Intersection<Planar>>();
+                case eIntersectionType.MeanSetPlaneIntersections:
+                    return weighted ? this.weightedMeanSetPlaneIntersectionsDVT.ValueToTrack : this.unweightedMeanSetPlaneIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.UserPlaneIntersections:
+                    return this.userPlaneIntersectionsDVT.ValueToTrack;
+                case eIntersectionType.MeanSetPlaneAndUserPlaneIntersections:
+                    return weighted ? this.weightedMeanSetPlaneAndUserPlaneIntersectionsDVT.ValueToTrack : this.unweightedMeanSetPlaneAndUserPlaneIntersectionsDVT.ValueToTrack;
+                default:
+                    return Enumerable.Empty<Intersection<Planar>>();
+            }
+        }
+
+        /// <summary>
+        /// The computed total of intersections, weighted while weighting is applied, to the nearest whole
+        /// number.
+        /// </summary>
+        public int TotalIntersectionsForCurrentWeighting => (int)Math.Round(this.weightedDVT.ValueToTrack
+            ? this.totalIntersectionQuantityWeighted
+            : this.totalIntersectionQuantityUnweighted);
+
+        /// <summary>
+        /// Pole intersection types use the grid symbols, plane intersection types the other symbols;
+        /// critical picks the critical variant of either.
+        /// </summary>
+        public SymbolDisplaySetting GetSettingsForCriticalStatus(bool critical)
+        {
+            if (this.IsPoleIntersectionType)
+                return critical ? this.criticalIntersectionGridSettingsDVT.ValueToTrack : this.intersectionGridSettingsDVT.ValueToTrack;
+            return critical ? this.criticalIntersectionOtherSettingsDVT.ValueToTrack : this.intersectionOtherSettingsDVT.ValueToTrack;
+        }
+
+        /// <summary>
+        /// The symbol for one intersection: critical while critical vectors are highlighted and it lies in
+        /// a critical zone. With no intersection given, the plain symbol of the current type.
+        /// </summary>
+        public SymbolDisplaySetting GetSymbolDisplaySetting(TrendPlunge? intersection)
+        {
+            bool critical = intersection is not null && this.ShouldVisuallyIndicateCriticalIntersections && this.IsIntersectionInCriticalZone(intersection);
+            return this.GetSettingsForCriticalStatus(critical);
+        }
     }
 }

@@ -34,7 +34,7 @@ namespace DipsProject.ViewModels
             this.setsExist = setsExist;
 
             // Resolved once here and used by the mode-change confirmation on OK.
-            dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             showHelpButton = true;
         }
 
@@ -108,16 +108,16 @@ namespace DipsProject.ViewModels
             ReportingOrientationConventionVM>
         {
             public static readonly ReportingOrientationConventionVM DipDipDirection =
-                new(eOrientationConvention.DipDipDirection, "Dip/Dip Direction");
+                new(eOrientationConvention.DipDipDirectionOrientation, "Dip/Dip Direction");
 
             public static readonly ReportingOrientationConventionVM StrikeRightDip =
-                new(eOrientationConvention.StrikeRightDip, "Strike (right) / Dip");
+                new(eOrientationConvention.StrikeRightDipOrientation, "Strike (right) / Dip");
 
             public static readonly ReportingOrientationConventionVM StrikeLeftDip =
-                new(eOrientationConvention.StrikeLeftDip, "Strike (left) / Dip");
+                new(eOrientationConvention.StrikeLeftDipOrientation, "Strike (left) / Dip");
 
             public static readonly ReportingOrientationConventionVM TrendPlunge =
-                new(eOrientationConvention.TrendPlunge, "Trend / Plunge");
+                new(eOrientationConvention.TrendPlungeOrientation, "Trend / Plunge");
 
             protected ReportingOrientationConventionVM(eOrientationConvention enumValue, string displayName) : base(
                 enumValue,
@@ -178,7 +178,7 @@ namespace DipsProject.ViewModels
         {
             // This local hides the field of the same name and asks the messenger for a launcher
             // again.
-            var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             var vm = new DefaultsDlgVM(null);
             dialogLauncher.ShowDialog(vm, true, false);
             if (vm.DialogResult)

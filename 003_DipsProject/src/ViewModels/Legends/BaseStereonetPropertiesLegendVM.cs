@@ -43,15 +43,14 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
         DynamicValue<int> intersectionCount,
         DynamicValue<double> minimumBiasAngleDegrees)
     {
-        // With updateLegacyValue false, rows are set only when the handlers run; this constructor
-        // does not fill them with the current values.
-        this.vectorModeTracker = new(vectorMode, this.HandleVectorModeChanged, updateLegacyValue: false);
-        this.minimumBiasAngleTracker = new(minimumBiasAngleDegrees, this.HandleMinimumBiasAngleChanged, updateLegacyValue: false);
-        this.isWeightedTracker = new(isWeighted, this.HandleWeightedChanged, updateLegacyValue: false);
-        this.vectorCountTracker = new(vectorCount, this.HandleVectorCountChanged, updateLegacyValue: false);
-        this.hasIntersectionsTracker = new(hasIntersections, this.HandleHasIntersectionsChanged, updateLegacyValue: false);
-        this.intersectionTypeTracker = new(intersectionType, this.HandleIntersectionTypeChanged, updateLegacyValue: false);
-        this.intersectionCountTracker = new(intersectionCount, this.HandleIntersectionCountChanged, updateLegacyValue: false);
+        // Each tracker runs its handler once with the current value, so the rows start filled.
+        this.vectorModeTracker = new(vectorMode, this.HandleVectorModeChanged);
+        this.minimumBiasAngleTracker = new(minimumBiasAngleDegrees, this.HandleMinimumBiasAngleChanged);
+        this.isWeightedTracker = new(isWeighted, this.HandleWeightedChanged);
+        this.vectorCountTracker = new(vectorCount, this.HandleVectorCountChanged);
+        this.hasIntersectionsTracker = new(hasIntersections, this.HandleHasIntersectionsChanged);
+        this.intersectionTypeTracker = new(intersectionType, this.HandleIntersectionTypeChanged);
+        this.intersectionCountTracker = new(intersectionCount, this.HandleIntersectionCountChanged);
     }
 
     #region Tracker Event Handlers
@@ -86,7 +85,7 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
     {
         // The display name comes from the IntersectionTypeVM enum wrapper, not from the enum
         // member name.
-        _intersectionMode.PropertyValue = CommonCode.EnumViewModel<eIntersectionType, IntersectionTypeVM>.FromEnumValue(intersectTYpe).DisplayName;
+        _intersectionMode.PropertyValue = EnumViewModel<eIntersectionType, IntersectionTypeVM>.FromEnumValue(intersectTYpe).DisplayName;
     }
 
     protected void HandleIntersectionCountChanged(int intersectCount)
@@ -94,4 +93,29 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
         _intersectionCount.PropertyValue = intersectCount.ToString();
     }
     #endregion
+
+
+    /// <summary>
+    /// The weighting row is shown only while Terzaghi weighting is applied.
+    /// </summary>
+    protected void HandleWeightedChanged(bool isWeighted)
+    {
+        _weighting.IsVisible = isWeighted;
+    }
+
+    /// <summary>
+    /// Shows the total alone when every vector is visible, else "visible of total", e.g. "12 of 40".
+    /// </summary>
+    protected void HandleVectorCountChanged((int VisibleCount, int TotalCount) count)
+    {
+        _vectorCount.PropertyValue = count.VisibleCount == count.TotalCount
+            ? count.TotalCount.ToString()
+            : $"{count.VisibleCount} of {count.TotalCount}";
+    }
+
+    public virtual void Dispose()
+    {
+        // The tracked values belong to the view and may feed other legends, so the trackers are
+        // left as they are.
+    }
 }

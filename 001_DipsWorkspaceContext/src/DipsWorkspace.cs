@@ -1,8 +1,5 @@
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Commands;
-using LORRAVIA.CommonCode.PaneViewModels;
 using LORRAVIA.CommonCode.Recent;
-using LORRAVIA.CommonCode.ViewModels;
 
 using DipsAPI;
 using AppAPI;
@@ -10,7 +7,6 @@ using CSharpFunctionalExtensions;
 using DipsData;
 using DipsData.BearingData;
 using DipsProject;
-using DipsProject.DocViewModels;
 using DipsProject.ImportCSV;
 using DipsProject.Recent;
 using DipsProject.ViewModels;
@@ -21,11 +17,12 @@ using System.IO;
 using System.Linq;
 using System.Windows.Input;
 
-using LORRAVIA.CommonCode.Extensions;
-using LORRAVIA.CommonCode.ViewModels.Ribbon;
 
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
+
+using CommandManager = LORRAVIA.CommonCode.CommandManager;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsWorkspaceContext;
 
@@ -210,7 +207,7 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
        }
 
        // create new process
-       WeakReferenceMessenger.Default.Send(new OpenNewProcessMessage(isNew: true));
+       WeakReferenceMessenger.Default.Send(new OpenNewProcessMessage(createNewProcess: true, filename: string.Empty));
    }
 
    private void OnOpenFileMessage(OpenFileMessage message)
@@ -219,7 +216,7 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
        // project is replaced in place.
        if (IsAnySavedOrModifiedProjectOpen())
        {
-           WeakReferenceMessenger.Default.Send(new OpenNewProcessMessage(isNew: false, fileName: message.FileName));
+           WeakReferenceMessenger.Default.Send(new OpenNewProcessMessage(createNewProcess: false, filename: message.FileName));
        }
        else
        {
@@ -270,9 +267,9 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
        // Only prompt Save Changes? for a Dips Project
        if (ActiveProject is Project project && project.IsModified)
        {
-           // showCancelButton lets cancelled report a third choice. Cancel returns false. No
+           // includeCancel lets cancelled report a third choice. Cancel returns false. No
            // returns true without saving.
-           bool yesPressed = dialogLauncher.ShowYesNoMessageBox("Unsaved Changes", $"Save changes for file \"{project.Title}\"?", out bool cancelled, showCancelButton: true);
+           bool yesPressed = dialogLauncher.ShowYesNoMessageBox("Unsaved Changes", $"Save changes for file \"{project.Title}\"?", out bool cancelled, includeCancel: true);
 
            // Cancel pressed
            if (cancelled)
@@ -659,7 +656,7 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
       // other view.
       spreadsheetvm.ActiveDocumentChanged +=
           (ActiveDocumentViewChangedMessage m, PaneViewModel pvm) =>
-              (pvm.IsVisible = m.Value?.ContentViewModel is not (DipsChartViewModel or ProcessedDataGridViewModel));
+              pvm.IsVisible = m.Value?.ContentViewModel is not (DipsChartViewModel or ProcessedDataGridViewModel);
 
       spreadsheetvm = new PaneViewModel("Properties", string.Empty, new PropertiesPaneViewModel());
       spreadsheetvm.ActiveDocumentChanged +=

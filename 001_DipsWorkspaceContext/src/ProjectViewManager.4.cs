@@ -188,7 +188,7 @@ namespace DipsWorkspaceContext
             // check is absent or reports failure, no document is created, no entity view is
             // registered, and nothing is added to docMap, so a later RemoveStereonet3DView for
             // this item does nothing. Workspaces of other types skip the check entirely.
-            if (ws is DipsWorkspace dipsWorkspace && !(dipsWorkspace.CheckOpenGLSupport?.Invoke().success ?? false))
+            if (ws is DipsWorkspace dipsWorkspace && !(dipsWorkspace.CheckOpenGLSupport?.Invoke().Supported ?? false))
                 return;
 
             // This mirrors CreateStereonet2DView, but with the smaller set of states the 3D view

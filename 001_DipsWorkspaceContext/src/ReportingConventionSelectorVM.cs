@@ -44,23 +44,23 @@ namespace DipsWorkspaceContext
 
         public bool dipDipDirection
         {
-            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.DipDipDirection);
-            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.DipDipDirection); }
+            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.DipDipDirectionOrientation);
+            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.DipDipDirectionOrientation); }
         }
         public bool strikeLeftDip
         {
-            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.StrikeLeftDip);
-            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.StrikeLeftDip); }
+            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.StrikeLeftDipOrientation);
+            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.StrikeLeftDipOrientation); }
         }
         public bool strikeRightDip
         {
-            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.StrikeRightDip);
-            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.StrikeRightDip); }
+            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.StrikeRightDipOrientation);
+            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.StrikeRightDipOrientation); }
         }
         public bool trendPlunge
         {
-            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.TrendPlunge);
-            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.TrendPlunge); }
+            get => this.GetReportingConvention(DipsAPI.eOrientationConvention.TrendPlungeOrientation);
+            set { this.SetReportingConvention(DipsAPI.eOrientationConvention.TrendPlungeOrientation); }
         }
 
         private void RaiseAllReportingConvention()

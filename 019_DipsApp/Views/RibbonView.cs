@@ -1,0 +1,94 @@
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using LORRAVIA.CommonCode.Ribbons;
+
+namespace DipsApp;
+
+/// <summary>
+/// Draws the workspace's ribbon model in plain WPF: the application menu (MenuItems) as a File
+/// menu, then one tab per ribbon tab of every category, each holding its groups and their
+/// commands. A contextual tab shows only while its IsVisible is set; an item with sub-items is a
+/// menu, a check item a toggle button; every item runs itself as the command.
+/// </summary>
+public static class RibbonView
+{
+   public static FrameworkElement Create(RibbonViewModel ribbon)
+   {
+      var panel = new DockPanel();
+
+      var menu = new Menu();
+      var file = new MenuItem { Header = "_File" };
+      foreach (var item in ribbon.MenuItems)
+         file.Items.Add(CreateMenuItem(item));
+      menu.Items.Add(file);
+      DockPanel.SetDock(menu, Dock.Top);
+      panel.Children.Add(menu);
+
+      var tabs = new TabControl();
+      foreach (var tab in ribbon.Categories.SelectMany(c => c.Tabs))
+      {
+         var groups = new WrapPanel();
+         foreach (var group in tab.Groups)
+         {
+            var items = new WrapPanel();
+            foreach (var item in group.Commands)
+               items.Children.Add(CreateItem(item));
+            groups.Children.Add(new GroupBox { Header = group.Name, Content = items, Margin = new Thickness(2) });
+         }
+         var tabItem = new TabItem { Header = tab.Name, Content = groups, DataContext = tab };
+         if (tab is RibbonContextualTabModel)
+            tabItem.SetBinding(UIElement.VisibilityProperty, new Binding(nameof(RibbonContextualTabModel.IsVisible)) { Converter = new BooleanToVisibilityConverter() });
+         tabs.Items.Add(tabItem);
+      }
+      panel.Children.Add(tabs);
+      return panel;
+   }
+
+   private static FrameworkElement CreateItem(RibbonItemModel item)
+   {
+      FrameworkElement element;
+      if (item is RibbonSeparatorItemModel)
+         return new Separator();
+      if (item.searchableChildren?.Count > 0)
+      {
+         var menu = new Menu();
+         menu.Items.Add(CreateMenuItem(item));
+         element = menu;
+      }
+      else if (item is RibbonCheckItemModel)
+      {
+         var toggle = new System.Windows.Controls.Primitives.ToggleButton { Command = item, Margin = new Thickness(2) };
+         toggle.SetBinding(ContentControl.ContentProperty, new Binding(nameof(RibbonItemModel.Caption)));
+         toggle.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding(nameof(RibbonCheckItemModel.IsChecked)) { Mode = BindingMode.OneWay });
+         element = toggle;
+      }
+      else
+      {
+         var button = new Button { Command = item, Margin = new Thickness(2), Padding = new Thickness(4, 2, 4, 2) };
+         button.SetBinding(ContentControl.ContentProperty, new Binding(nameof(RibbonItemModel.Caption)));
+         element = button;
+      }
+      element.DataContext = item;
+      element.SetBinding(UIElement.VisibilityProperty, new Binding(nameof(RibbonItemModel.IsCommandVisible)) { Converter = new BooleanToVisibilityConverter() });
+      return element;
+   }
+
+   private static MenuItem CreateMenuItem(RibbonItemModel item)
+   {
+      var menuItem = new MenuItem { DataContext = item };
+      menuItem.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding(nameof(RibbonItemModel.Caption)));
+      var children = item.searchableChildren?.OfType<RibbonItemModel>().ToList();
+      if (children?.Count > 0)
+      {
+         foreach (var child in children)
+            menuItem.Items.Add(CreateMenuItem(child));
+      }
+      else
+      {
+         menuItem.Command = item;
+      }
+      return menuItem;
+   }
+}

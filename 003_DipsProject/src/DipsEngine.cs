@@ -1,3 +1,4 @@
+using AppAPI;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsAPI.CoreTypes;
@@ -9,12 +10,15 @@ using DipsData.PoleData;
 using DipsData.TraverseData;
 using DipsProject.DataDescriptors;
 using DipsProject.ViewModels;
+using DipsProject.ViewModels.EntityViewModels;
 using EngineeringUnits;
 using EngineeringUnits.Units;
 using LORRAVIA.CommonCode;
-using Point3D = DipsAPI.CoreTypes.Point3D;
 using SurveyData = DipsData.TraverseData.SurveyData;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using DipDipDirection = DipsData.BearingData.DipDipDirection;
+using SetStatisticsSettings = DipsComputeFlow.Data.SetStatisticsSettings;
 
 namespace DipsProject
 {
@@ -33,15 +37,15 @@ namespace DipsProject
         {
             return d switch
             {
-                eDataType.eText => DataFormats.TextFormat,
-                eDataType.eAngle => DataFormats.AngleDegree,
-                eDataType.eArea => DataFormats.AreaSquareMeter,
-                eDataType.eForce => DataFormats.ForceKilonewton,
-                eDataType.eLength => DataFormats.LengthMeter,
-                eDataType.ePressure => DataFormats.PressureKilopascal,
-                eDataType.ePercent => DataFormats.Percent,
-                eDataType.eUnitless => DataFormats.UnitlessFormat,
-                eDataType.eVolume => DataFormats.VolumeCubicMeter,
+                eDataType.Text => DataFormats.TextFormat,
+                eDataType.Angle => DataFormats.AngleDegree,
+                eDataType.Area => DataFormats.AreaSquareMeter,
+                eDataType.Force => DataFormats.ForceKilonewton,
+                eDataType.Length => DataFormats.LengthMeter,
+                eDataType.Pressure => DataFormats.PressureKilopascal,
+                eDataType.Ratio => DataFormats.Percent,
+                eDataType.UnitlessNumeric => DataFormats.UnitlessFormat,
+                eDataType.Volume => DataFormats.VolumeCubicMeter,
                 _ => throw new InvalidOperationException("inavlid dataType"),
             };
         }
@@ -85,7 +89,7 @@ namespace DipsProject
             {
                 switch (x.SetWindowEntityInfo.SetWindowType)
                 {
-                    case eSetWindowType.eCircularWindow:
+                    case eSetWindowType.Circular:
                         {
                             DipsAPI.CircularWindow? circularWindow = x.SetWindowEntityInfo.CircularSetWindow;
                             // Each window type needs its matching window object, and a mismatch
@@ -94,19 +98,19 @@ namespace DipsProject
                             if (circularWindow is null) { throw new NullReferenceException(); }
                             return new SetWithID(circularWindow.ID, new DipsData.FeatureAnalysis.CircularWindow(new TrendPlunge(circularWindow.Center.Trend.AngleRadians, circularWindow.Center.Plunge.AngleRadians), circularWindow.ConeAngle.AngleRadians));
                         }
-                    case eSetWindowType.eCurvedWindow:
+                    case eSetWindowType.Curved:
                         {
                             DipsAPI.CurvedWindow? curvedWindow = x.SetWindowEntityInfo.CurvedSetWindow;
                             if (curvedWindow is null) { throw new NullReferenceException(); }
                             return new SetWithID(curvedWindow.ID, new DipsData.FeatureAnalysis.CurvedWindow(new TrendPlunge(curvedWindow.FirstCorner.Trend.AngleRadians, curvedWindow.FirstCorner.Plunge.AngleRadians), new TrendPlunge(curvedWindow.SecondCorner.Trend.AngleRadians, curvedWindow.SecondCorner.Plunge.AngleRadians)));
                         }
-                    case eSetWindowType.eWrappedFreehandWindow:
+                    case eSetWindowType.WrappedFreehand:
                         {
                             WrappedFreehandWindow? wwwWindow = x.SetWindowEntityInfo.WrappedFreehandSetWindow;
                             if (wwwWindow is null) { throw new NullReferenceException(); }
                             return new SetWithID(wwwWindow.ID, new FreehandWindowWrapped(new FreehandWindow(wwwWindow.PrimaryWindow.Polygon.Select(tp => new TrendPlunge(tp.Trend.AngleRadians, tp.Plunge.AngleRadians)).ToList(), wwwWindow.PrimaryWindow.IsWrapped), new FreehandWindow(wwwWindow.SecondaryWindow.Polygon.Select(tp => new TrendPlunge(tp.Trend.AngleRadians, tp.Plunge.AngleRadians)).ToList(), wwwWindow.SecondaryWindow.IsWrapped)));
                         }
-                    case eSetWindowType.eClusterWindow:
+                    case eSetWindowType.Cluster:
                         {
                             DipsAPI.ClusterWindow? cw = x.SetWindowEntityInfo.ClusterSetWindow;
                             if (cw is null) { throw new NullReferenceException("ClusterSetWindow is null"); };
@@ -337,10 +341,10 @@ namespace DipsProject
         {
             return convention switch
             {
-                eOrientationConvention.ePoles => new TrendPlunge(orientation1, orientation2),
-                eOrientationConvention.eDipDipDir => new DipDipDirection(orientation1, orientation2).GetPoleBearing(),
-                eOrientationConvention.eStrikeDipLeftHand => new StrikeLeftDip(orientation1, orientation2).GetPoleBearing(),
-                eOrientationConvention.eStrikeDipRightHand => new StrikeRightDip(orientation1, orientation2).GetPoleBearing(),
+                eOrientationConvention.TrendPlungeOrientation => new TrendPlunge(orientation1, orientation2),
+                eOrientationConvention.DipDipDirectionOrientation => new DipDipDirection(orientation1, orientation2).GetPoleBearing(),
+                eOrientationConvention.StrikeLeftDipOrientation => new StrikeLeftDip(orientation1, orientation2).GetPoleBearing(),
+                eOrientationConvention.StrikeRightDipOrientation => new StrikeRightDip(orientation1, orientation2).GetPoleBearing(),
                 _ => throw new NotImplementedException()
             };
         }
@@ -417,13 +421,13 @@ namespace DipsProject
         public static ITraverseClosuredOverEverythingExceptBiasAngle GetTraverseDataFromOrientationDataSet(OrientationDataSet dataSet, Func<eDataType, IDataFormatterModel> unitsForType)
         {
             var declination = new TrendBearing(dataSet.Declination.AngleRadians);
-            if (dataSet.OrientationDataType == eOrientationDataType.eSpotMapping)
+            if (dataSet.OrientationDataType == eOrientationDataType.SpotMapping)
             {
                 ISpotMappingTraverse spotMappingTraverse = new SpotMappingTraverse();
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.ePlanar)
+            else if (dataSet.OrientationDataType == eOrientationDataType.PlanarMapping)
             {
                 // The planar reference pole gets the same declination as the discontinuities, and
                 // it is read with OrientationConvention, not DiscontinuityOrientationConvention.
@@ -431,7 +435,7 @@ namespace DipsProject
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eLinear)
+            else if (dataSet.OrientationDataType == eOrientationDataType.LinearScanline)
             {
                 // The linear reference axis is always read directly as trend and plunge, whatever
                 // convention the data set declares.
@@ -439,7 +443,7 @@ namespace DipsProject
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eTeleviewer || dataSet.OrientationDataType == eOrientationDataType.eBorehole)
+            else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeTeleviewer || dataSet.OrientationDataType == eOrientationDataType.Clinorule)
             {
                 // The traverse length is the larger of the stated depth and the furthest
                 // discontinuity distance, so rows logged past the stated depth still lie on the
@@ -448,18 +452,18 @@ namespace DipsProject
                 TeleviewerTraverseData traverseDataWithOrientationConvention = new TeleviewerTraverseData(dataSet.Name, boreholeTeleviewerTraverse, declination);
                 return new internalthing<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseDataWithOrientationConvention, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eSurvey)
+            else if (dataSet.OrientationDataType == eOrientationDataType.CurvedBoreholeTeleviewer)
             {
                 // Unlike the oriented-core survey branch, this reads LocalPosition through the
                 // Maybe helper and takes .Value, so a null position throws here instead of
                 // producing a default origin.
-                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.eMinimumCurvature ? SurveyData.eDesurveyOption.eMinimumCurvature : SurveyData.eDesurveyOption.eTangential, createVector3DIfNotNull(dataSet.LocalPosition, dataSet.TraverseXYZUnit).Value,
+                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.LinearAtMidPoints ? SurveyData.eDesurveyOption.LINEAR_MIDPOINTS : SurveyData.eDesurveyOption.LINEAR_ENDPOINTS, createVector3DIfNotNull(dataSet.LocalPosition, dataSet.TraverseXYZUnit).Value,
                     dataSet.SurveyList.Select(data => new SurveyData.SurveyDataPoint(new Linear(new TrendPlunge(data.Orientation.Trend.AngleRadians, data.Orientation.Plunge.AngleRadians).ApplyDeclination(declination)), RequiredLength(data.Distance, dataSet.SurveyDistanceUnit))).ToList());
                 BoreholeTeleviewerTraverse boreholeTeleviewerTraverse = new(surveyData);
                 TeleviewerTraverseData traverseData = new TeleviewerTraverseData(dataSet.Name, boreholeTeleviewerTraverse, declination);
                 return new internalthing<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseData, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eBoreholeOrientedCore)
+            else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeOrientedCore)
             {
                 // Orient3 is the trend and Orient2 minus π/2 the plunge of the core axis, so a
                 // field value of 90° gives a plunge of 0 and 180° gives a plunge of 90°; Orient1
@@ -468,9 +472,9 @@ namespace DipsProject
                 OrientedCoreTraverseData data = new(dataSet.Name, boreholeOrientedCoreTraverse);
                 return new internalthing<OrientedCoreDiscontinuity>(dataSet, (o, d) => BuildOrientedCoreDiscontinuityInputFromDataSet(o, d, boreholeOrientedCoreTraverse), data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.eSurveyOrientedCore)
+            else if (dataSet.OrientationDataType == eOrientationDataType.CurvedBoreholeOrientedCore)
             {
-                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.eMinimumCurvature ? SurveyData.eDesurveyOption.eMinimumCurvature : SurveyData.eDesurveyOption.eTangential, GetVector3D(dataSet.LocalPosition, dataSet.TraverseXYZUnit),
+                SurveyData surveyData = new(dataSet.DeSurveyOption == eDeSurveryOption.LinearAtMidPoints ? SurveyData.eDesurveyOption.LINEAR_MIDPOINTS : SurveyData.eDesurveyOption.LINEAR_ENDPOINTS, GetVector3D(dataSet.LocalPosition, dataSet.TraverseXYZUnit),
                     dataSet.SurveyList.Select(data => new SurveyData.SurveyDataPoint(new Linear(new TrendPlunge(data.Orientation.Trend.AngleRadians, data.Orientation.Plunge.AngleRadians).ApplyDeclination(declination)), RequiredLength(data.Distance, dataSet.SurveyDistanceUnit))).ToList());
                 BoreholeOrientedCoreTraverse boreholeOrientedCoreTraverse = new(surveyData, dataSet.Orient1.AngleRadians);
                 OrientedCoreTraverseData data = new(dataSet.Name, boreholeOrientedCoreTraverse);

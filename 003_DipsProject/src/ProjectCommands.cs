@@ -19,7 +19,6 @@ using System.Collections.ObjectModel;
 using System.IO;
 using DipsProject.ImportRSLog;
 using System.Runtime.InteropServices;
-using ShapeMetriXDipsFileFormat;
 using System.Threading;
 using LORRAVIA.CommonCode;
 

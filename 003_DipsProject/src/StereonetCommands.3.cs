@@ -11,6 +11,11 @@ using DipsProject.ViewModels.EntityViewModels;
 using Newtonsoft.Json;
 using LORRAVIA.CommonCode;
 using AppAPI;
+using CircularWindow = DipsData.FeatureAnalysis.CircularWindow;
+using CurvedWindow = DipsData.FeatureAnalysis.CurvedWindow;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject
 {
@@ -97,7 +102,7 @@ namespace DipsProject
             if (avr?.ActiveDocumentView?.ContentViewModel is not IVectorModeSettings vectorModeSettings)
                 return;
             // The state change takes effect only once Do() runs on the value SetState returns.
-            vectorModeSettings.VectorMode.SetState(eVectorMode.PoleVectors).Do();
+            vectorModeSettings.VectorMode.SetState(eVectorMode.Pole).Do();
         }
 
         [RelayCommand(CanExecute = nameof(IsIdleState))]
@@ -105,7 +110,7 @@ namespace DipsProject
         {
             if (avr?.ActiveDocumentView?.ContentViewModel is not IVectorModeSettings vectorModeSettings)
                 return;
-            vectorModeSettings.VectorMode.SetState(eVectorMode.DipVectors).Do();
+            vectorModeSettings.VectorMode.SetState(eVectorMode.Dip).Do();
         }
 
         [RelayCommand(CanExecute = nameof(IsIdleState))]

@@ -7,7 +7,6 @@ using DipsProject.Validators;
 using DipsProject.ViewModels.EntityViewModels;
 using FluentValidation.Results;
 using MessageBox = System.Windows.MessageBox;
-using Peak = DipsAPI.Peak;
 using LORRAVIA.CommonCode;
 using System;
 using System.CodeDom.Compiler;
@@ -17,19 +16,17 @@ using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
-using Point = DipsData.Geometry.Point;
-using static LORRAVIA.CommonCode.DialogFactories;
 using DipsData.BearingData;
 
 namespace DipsProject.ViewModels
 {
-  public class FreehandFoldWindowDialogVM : DialogViewModelBase, IOkCancelDialogViewModel
+  public partial class FreehandFoldWindowDialogVM : DialogViewModelBase, IOkCancelDialogViewModel
   {
     #region Fields
     /// <summary>
     /// The launcher is requested through the messenger once, when the view model is built.
     /// </summary>
-    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
     private readonly DynamicValue<DipsAPI.eOrientationConvention> _convention;
     #endregion Fields
@@ -245,7 +242,7 @@ namespace DipsProject.ViewModels
           return (orientationValidationResult.IsValid, orientationValidationResult.ToString()!);
         };
 
-        var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+        var dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
         vm.Closing += (o, e) =>
         {

@@ -3,7 +3,9 @@ using System.Linq;
 using LORRAVIA.CommonCode;
 using CSharpFunctionalExtensions;
 using DipsAPI;
+using static DipsComputeFlow.Data.ComputeFolds;
 using DipsData.FeatureAnalysis;
+using Plane = DipsData.FeatureAnalysis.Plane;
 
 namespace DipsProject.ViewModels;
 

@@ -17,6 +17,7 @@ using DipsData;
 using DipsData.BearingData;
 using DipsData.IntersectionData;
 using LORRAVIA.CommonCode;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels
 {
@@ -407,5 +408,14 @@ namespace DipsProject.ViewModels
 		public IRelayCommand ExportCriticalPlanesCommand { get; }
 
 		public IRelayCommand ExportCriticalIntersectionsCommand { get; }
+
+
+	    public void Dispose()
+	    {
+	    	isVisible.ValueChanged -= OnIsVisibleChanged;
+	    	highlightCriticalVectors.ValueChanged -= OnHighlightCriticalVectorsChanged;
+	    	settings.ValueChanged -= OnSettingsChanged;
+	    	_commandBuilder.Dispose();
+	    }
 	}
 }

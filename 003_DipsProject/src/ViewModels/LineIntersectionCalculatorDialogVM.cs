@@ -2,8 +2,10 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsData;
+using BearingData = DipsData.BearingData;
 using LORRAVIA.CommonCode;
 using System.ComponentModel;
+using IntersectionData = DipsData.IntersectionData;
 
 namespace DipsProject.ViewModels
 {

@@ -10,7 +10,6 @@ using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using ProtoBuf;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Messages;
 using LORRAVIA.IconLibrary;
 using System.Collections.Generic;
 using System.Drawing;
@@ -21,7 +20,7 @@ using TrendPlunge = DipsData.BearingData.TrendPlunge;
 namespace DipsProject.ViewModels;
 
 public partial class LineIntersectionCalculatorToolEntity
-    : ObservableValidator, IEntityInstance<LineIntersectionCalculatorToolEntityInfo>
+    : ObservableValidator, IEntityInstance<LineIntersectionCalculatorToolEntityInfo>, IGroupableVisibilityObject
 {
     /// <summary>
     /// Wraps each action in a named command that goes through the operation manager and the

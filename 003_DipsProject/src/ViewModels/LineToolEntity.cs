@@ -8,7 +8,6 @@ using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using ProtoBuf;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Messages;
 using LORRAVIA.IconLibrary;
 using System.Collections.Generic;
 using System.Drawing;
@@ -16,7 +15,7 @@ using System.Drawing;
 namespace DipsProject.ViewModels;
 
 public partial class LineToolEntity 
-    : ObservableValidator, IEntityInstance<LineToolEntityInfo>
+    : ObservableValidator, IEntityInstance<LineToolEntityInfo>, IGroupableVisibilityObject
 {
     /// <summary>
     /// Routes the edit, delete and copy actions through the operation manager and the undo/redo

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using eVectorMode = DipsAPI.eVectorMode;
 
 namespace DipsProject.ViewModels {
     public partial class PoleEntity : ObservableObject, IPoleEntity {
@@ -77,7 +78,6 @@ namespace DipsProject.ViewModels {
 
         private void OnSymbolicModeChanged() {
 
-            // Raised by string name; no property of this name appears in this class.
             OnPropertyChanged("SymbolicMode");
         }
 
@@ -219,7 +219,7 @@ namespace DipsProject.ViewModels {
                 }
 
                 // Get the poles associated with this set and go through them to update the set stats object's number of critical and total poles
-                var poles = setAssociations.GetPolesInSet(set, includeStacked: false);
+                var poles = setAssociations.GetPolesInSet(set, adjustForWrapping: false);
                 // Counts are summed as doubles because a pole's quantity can be weighted and
                 // fractional.
                 double criticalCount = 0;
@@ -242,5 +242,20 @@ namespace DipsProject.ViewModels {
             }
             return setStatsDict;
         }
+
+
+        public IPolesProvider Poles => polesDVT.ValueToTrack;
+
+        /// <summary>
+        /// The symbol of the current vector mode: pole vector or dip vector.
+        /// </summary>
+        public SymbolDisplaySetting VectorModeSettings => vectorMode.Value == eVectorMode.Dip ? dipVectorSettingsDVT.ValueToTrack : poleVectorSettingsDVT.ValueToTrack;
+
+        public SymbolDisplaySetting CriticalVectorSettings => criticalVectorSettingsDVT.ValueToTrack;
+
+        /// <summary>
+        /// The symbol chosen for each pole in symbolic mode.
+        /// </summary>
+        public Func<PoleWithExtraData, SymbolDisplaySetting> SymbolicMode => symbolicModeDVT.ValueToTrack;
     }
 }

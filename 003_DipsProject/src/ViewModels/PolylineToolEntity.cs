@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsProject.Commands;
-using DipsProject.Utilities;
 using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using System.Collections.Generic;
@@ -29,7 +28,7 @@ namespace DipsProject.ViewModels
             // Any change to the tracked value, including undo and redo, is relayed to bindings
             // through OnToolEntityInfoChanged, so Dispose must detach this handler.
             TrackableSetItem.ValueChanged += OnToolEntityInfoChanged;
-            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             this.EditToolCommand = _commandBuilder.CreateCommand("Edit polyline tool", (complete) =>
             {
                 this.IsEditing = true;

@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsProject.Commands;
-using DipsProject.Utilities;
 using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using System.Collections.Generic;
@@ -29,7 +28,7 @@ namespace DipsProject.ViewModels
             // Undo and redo replace the tracked value, and this handler relays that to the bound
             // properties; Dispose must detach it.
             TrackableSetItem.ValueChanged += OnToolEntityInfoChanged;
-            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+            IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
             this.EditToolCommand = _commandBuilder.CreateCommand("Edit rectangle tool", (complete) =>
             {
                 this.IsEditing = true;

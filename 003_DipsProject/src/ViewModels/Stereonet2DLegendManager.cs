@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
-using DipsProject.ViewModels.Helpers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 
@@ -214,9 +213,9 @@ public partial class Stereonet2DLegendManager : IDisposable
         var presetShow = stereonet2DView.Value.PresetOptions.ShowMajorIntersectionsLegend;
         // Only these three intersection display types have a legend; any other type hides it
         // whatever the other conditions are.
-        var isCorrectType = intersectionEntity.IntersectionType == eIntersectionType.AllIntersectionPointsWithColouring ||
-                            intersectionEntity.IntersectionType == eIntersectionType.ContourIntersectionPoints ||
-                            intersectionEntity.IntersectionType == eIntersectionType.MaxIntersectionDensity;
+        var isCorrectType = intersectionEntity.IntersectionType == eIntersectionType.MeanSetPlaneIntersections ||
+                            intersectionEntity.IntersectionType == eIntersectionType.UserPlaneIntersections ||
+                            intersectionEntity.IntersectionType == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections;
         var hasItems = majorIntersectionsLegend.Intersections.Count > 0;
         // All four conditions must hold, so any one false value hides the legend.
         majorIntersectionsLegendItem.IsVisible = presetShow && isCorrectType && hasItems && intersectionEntity.IsVisible;
@@ -228,5 +227,20 @@ public partial class Stereonet2DLegendManager : IDisposable
         var hasItems = kinematicAnalysisLegend.Items.Count > 0;
         // The kinematic legend needs the preset, layer visibility and at least one item.
         kinematicAnalysisLegendItem.IsVisible = presetShow && kinematicAnalysisEntity.IsVisible && hasItems;
+    }
+
+
+    public void Dispose()
+    {
+        symbolsLegend.Items.CollectionChanged -= OnSymbolsCollectionChanged;
+        majorPlanesLegend.UserPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.MeanSetPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.GlobalPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorIntersectionsLegend.Intersections.CollectionChanged -= OnMajorIntersectionsCollectionChanged;
+        kinematicAnalysisLegend.Items.CollectionChanged -= OnKinematicAnalysisCollectionChanged;
+        presetOptionsTracker.Dispose();
+        contoursVisibilityTracker.Dispose();
+        majorIntersectionsTypeAndVisibilityTracker.Dispose();
+        kinematicAnalysisVisibilityTracker.Dispose();
     }
 }

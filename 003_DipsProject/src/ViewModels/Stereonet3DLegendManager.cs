@@ -1,6 +1,4 @@
 using DipsAPI;
-using DipsProject.Models.GraphicsModels;
-using DipsProject.ViewModels.Helpers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 
@@ -110,5 +108,15 @@ public partial class Stereonet3DLegendManager : IDisposable
                        majorPlanesLegend.MeanSetPlanesSection.Planes.Count + 
                        majorPlanesLegend.GlobalPlanesSection.Planes.Count > 0;
         majorPlanesLegendItem.IsVisible = presetShow && hasItems;
+    }
+
+
+    public void Dispose()
+    {
+        majorPlanesLegend.UserPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.MeanSetPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        majorPlanesLegend.GlobalPlanesSection.Planes.CollectionChanged -= OnMajorPlanesCollectionChanged;
+        presetOptionsTracker.Dispose();
+        contoursVisibilityTracker.Dispose();
     }
 }

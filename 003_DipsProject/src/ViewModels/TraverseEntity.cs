@@ -12,6 +12,7 @@ using CommunityToolkit.Mvvm.Messaging.Messages;
 using CommunityToolkit.Mvvm.Messaging;
 using ProtoBuf;
 using AppAPI;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 
 namespace DipsProject.ViewModels
@@ -28,7 +29,7 @@ namespace DipsProject.ViewModels
 		public OrientationDataSet TraverseData { get; set; }
 	}
 
-	public partial class TraverseEntity : ObservableValidator, IVisibilityObject, IGroupableVisibilityObject
+	public partial class TraverseEntity : ObservableValidator, IVisibilityObject, IGroupableVisibilityObject, IDisposable
 	{
 		private readonly SettableState<TraverseEntityVisibility> options;
 		public readonly SettableState<OrientationDataSet> traverse;
@@ -300,5 +301,12 @@ namespace DipsProject.ViewModels
 				this.ValueChanged?.Invoke(this.valInternal);
 			}
 		}
+
+
+	    public void Dispose()
+	    {
+	    	options.ValueChanged -= OnOptionsChanged;
+	    	traverse.ValueChanged -= OnTraverseChanged;
+	    }
 	}
 }

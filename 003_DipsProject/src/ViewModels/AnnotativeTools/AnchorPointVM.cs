@@ -29,7 +29,7 @@ namespace DipsProject.ViewModels.AnnotativeTools
                 new DipsData.BearingData.TrendPlunge(
                     anchorPoint.SphericalPoint.Trend.AngleRadians,
                     anchorPoint.SphericalPoint.Plunge.AngleRadians),
-                restrictTo180: false);
+                allowNegativePlunge: false);
 
             TrendAngleVM = new AngleVM(DipsAPI.CoreTypes.AngleData.FromRadians(bearing.Trend), CompassTrendAngleValidator.Instance);
             PlungeAngleVM = new AngleVM(DipsAPI.CoreTypes.AngleData.FromRadians(bearing.Plunge), LowerHemispherePlungeAngleValidator.Instance);
@@ -65,8 +65,8 @@ namespace DipsProject.ViewModels.AnnotativeTools
                     {
                         var logical = StereographicProjection2D.BearingToLogical(
                             new DipsData.BearingData.TrendPlunge(TrendAngleVM.GetModel().AngleRadians, PlungeAngleVM.GetModel().AngleRadians),
-                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EqualAngle : StereographicProjection2D.eProjectionMethod.EqualArea,
-                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.Upper : StereographicProjection2D.eProjectionHemisphere.Lower);
+                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EQUAL_ANGLE : StereographicProjection2D.eProjectionMethod.EQUAL_AREA,
+                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.UPPER_HEMISPHERE : StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE);
 
                         LogicalVM.X = logical.X;
                         LogicalVM.Y = logical.Y;
@@ -80,10 +80,10 @@ namespace DipsProject.ViewModels.AnnotativeTools
 
                         var bearing = StereographicProjection2D.LogicalToBearing(
                             logical.Length() > 1.0 ? logical.Normalize() : logical,
-                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EqualAngle : StereographicProjection2D.eProjectionMethod.EqualArea,
-                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.Upper : StereographicProjection2D.eProjectionHemisphere.Lower);
+                            projectionMode.Value.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle ? StereographicProjection2D.eProjectionMethod.EQUAL_ANGLE : StereographicProjection2D.eProjectionMethod.EQUAL_AREA,
+                            projectionMode.Value.HemisphereDrawOption == eHemisphereDrawOption.Upper ? StereographicProjection2D.eProjectionHemisphere.UPPER_HEMISPHERE : StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE);
 
-                        bearing = DipsData.BearingData.TrendPlunge.EnsureBearingValidRange(bearing, restrictTo180: false);
+                        bearing = DipsData.BearingData.TrendPlunge.EnsureBearingValidRange(bearing, allowNegativePlunge: false);
 
                         TrendAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Trend);
                         PlungeAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Plunge);
@@ -120,7 +120,7 @@ namespace DipsProject.ViewModels.AnnotativeTools
                 new DipsData.BearingData.TrendPlunge(
                     anchorPoint.SphericalPoint.Trend.AngleRadians,
                     anchorPoint.SphericalPoint.Plunge.AngleRadians),
-                restrictTo180: false);
+                allowNegativePlunge: false);
             TrendAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Trend);
             PlungeAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Plunge);
         }

@@ -2,7 +2,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using DipsAPI;
 using IxroLia;
 using DipsData.BinningStrategy;
-using DipsProject.DataManagers;
 using LORRAVIA.CommonCode;
 using System.Collections.ObjectModel;
 using System.Drawing;
@@ -128,7 +127,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
             () =>
             {
                 if (contourEntity.ContourResults.Item1.Any())
-                    return contourEntity.ContourResults.Item1.Max(x => x.density);
+                    return contourEntity.ContourResults.Item1.Max(x => x.Item2);
                 return 0;
             });
         _isQuantitative = DynamicValue.DynamicValueFromINotifyProperty<bool>(
@@ -237,7 +236,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         // For quantitative contours the column header is the selected column's header, or empty
         // when no column is selected.
-        if (_contourType.Value == eContourType.Quantitative)
+        if (_contourType.Value == eContourType.QuantitativeContour)
         {
             var columnName = _contourEntity.SelectedColumn?.Header ?? string.Empty;
             ValueColumnHeader = columnName;
@@ -383,7 +382,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
         _contourTypeProperty.IsVisible = true;
 
         // Types other than these three leave the previous visibility unchanged.
-        if (contourType == eContourType.Pole || contourType == eContourType.Intersection)
+        if (contourType == eContourType.PoleVectorDensity || contourType == eContourType.IntersectionVectorDensity)
         {
             _contourDistributionProperty.IsVisible = true;
             _countingCircleSizeProperty.IsVisible = true;
@@ -391,7 +390,7 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
             _quantitativeLocalAngleProperty.IsVisible = false;
             _quantitativeDataColumnProperty.IsVisible = false;
         }
-        else if (contourType == eContourType.Quantitative)
+        else if (contourType == eContourType.QuantitativeContour)
         {
             _contourDistributionProperty.IsVisible = false;
             _countingCircleSizeProperty.IsVisible = false;
@@ -405,8 +404,8 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         return contourType switch
         {
-            eContourType.Pole => poleSettings.DensityDistribution.ToString(),
-            eContourType.Intersection => intersectionSettings.DensityDistribution.ToString(),
+            eContourType.PoleVectorDensity => poleSettings.DensityDistribution.ToString(),
+            eContourType.IntersectionVectorDensity => intersectionSettings.DensityDistribution.ToString(),
             _ => string.Empty
         };
     }
@@ -415,22 +414,22 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         return contourType switch
         {
-            eContourType.Pole => poleSettings.CountCircleSizePercent,
-            eContourType.Intersection => intersectionSettings.CountCircleSizePercent,
+            eContourType.PoleVectorDensity => poleSettings.CountCircleSizePercent,
+            eContourType.IntersectionVectorDensity => intersectionSettings.CountCircleSizePercent,
             _ => 0
         };
     }
 
     private static string GetQuantitativeMethod(eContourType contourType, QuantitativeContourSettings quantSettings)
     {
-        return contourType == eContourType.Quantitative
+        return contourType == eContourType.QuantitativeContour
             ? EnumViewModel<eInterpolation, QuantitativeContourSettingsVM.InterpolationTypeVM>.FromEnumValue(quantSettings.Interpolation).DisplayName
             : string.Empty;
     }
 
     private static double GetQuantitativeLocalAngle(eContourType contourType, QuantitativeContourSettings quantSettings)
     {
-        return contourType == eContourType.Quantitative
+        return contourType == eContourType.QuantitativeContour
             ? quantSettings.LocalAngle.Degrees
             : 0;
     }
@@ -439,10 +438,17 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
     {
         // The quantitative settings must have a selected column value here, or reading it will
         // fail.
-        return contourType == eContourType.Quantitative
+        return contourType == eContourType.QuantitativeContour
             ? quantSettings.SelectedColumn.Value.DataName.DataName
             : string.Empty;
     }
 
     #endregion
+
+
+    public void Dispose()
+    {
+        // The tracked values belong to the view and may feed other legends, so the trackers are
+        // left as they are.
+    }
 }

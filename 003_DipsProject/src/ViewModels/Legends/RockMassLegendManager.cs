@@ -1,8 +1,5 @@
 using DipsAPI;
-using DipsProject.Models;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.ViewModels.ViewerViewModels.Stereonet2D;
-using DipsProject.ViewModels.ViewerViewModels.Stereonet3D;
 using DipsStereonet;
 using Newtonsoft.Json;
 using LORRAVIA.CommonCode;
@@ -65,7 +62,7 @@ public sealed partial class RockMassLegendManager : IDisposable
         dfnRootGroupEntity.ChildEntities.CollectionChanged += OnDfnChildEntitiesChanged;
 
         // Subscribe to presetOptions changes
-        var presetOptions = rockMassView.Select(r => r.PresetOptions);
+        var presetOptions = rockMassView.Map(r => r.PresetOptions);
         // Any change to the view's preset options recomputes both legend items, because a single
         // options object carries both flags.
         this.presetOptionsTracker = new DynamicValueTracker<RockMassPresetOptions>(
@@ -137,4 +134,11 @@ public sealed partial class RockMassLegendManager : IDisposable
     }
 
     #endregion
+
+
+    public void Dispose()
+    {
+        dfnRootGroupEntity.ChildEntities.CollectionChanged -= OnDfnChildEntitiesChanged;
+        presetOptionsTracker.Dispose();
+    }
 }

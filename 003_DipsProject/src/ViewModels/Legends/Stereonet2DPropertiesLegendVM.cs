@@ -1,5 +1,4 @@
 using DipsAPI;
-using DipsProject.DataManagers;
 using DipsProject.ViewModels.Legends;
 using LORRAVIA.CommonCode;
 
@@ -45,4 +44,5 @@ public class Stereonet2DPropertiesLegendVM : BaseStereonetPropertiesLegendVM
     {
         _projection.PropertyValue = EnumViewModel<eProjectionMethodDrawOption, ProjectionMethodDrawOptionsVM>.FromEnumValue(projection).DisplayName;
     }
+
 }

@@ -1,7 +1,6 @@
 using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.ViewModels.ViewerViewModels.Stereonet3D;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.ObjectModel;
@@ -46,7 +45,7 @@ public partial class Stereonet3DLegendOptionsDialogVM : DialogViewModelBase, ILe
         }
 
         // Subscribe to presetOptions changes
-        var presetOptions = stereonet3DView.Select(r => r.PresetOptions);
+        var presetOptions = stereonet3DView.Map(r => r.PresetOptions);
         this.presetOptionsTracker = new(presetOptions.CachedDV(), _ =>
         {
             UpdateCheckboxesFromPresetOptions();
@@ -126,4 +125,7 @@ public partial class Stereonet3DLegendOptionsDialogVM : DialogViewModelBase, ILe
         }
     }
     #endregion
+
+
+    public void Dispose() => presetOptionsTracker.Dispose();
 }

@@ -4,7 +4,6 @@ using DipsData.BearingData;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.Legends;
-using DipsReports;
 using DipsStereonet;
 using LORRAVIA.CommonCode;
 using System.Collections.Generic;

@@ -1,8 +1,6 @@
 using DipsAPI;
 using DipsComputeFlow.Data;
-using DipsComputeFlow.ModelAnalysis.StereonetWork;
 using DipsData.BearingData;
-using DipsData.JTDist;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.Generic;

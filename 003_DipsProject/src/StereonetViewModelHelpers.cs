@@ -5,7 +5,6 @@ using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsData;
 using DipsData.BearingData;
-using DipsData.Filter.Filters;
 using DipsData.IntersectionData;
 using DipsProject.ViewModels;
 using LORRAVIA.CommonCode;

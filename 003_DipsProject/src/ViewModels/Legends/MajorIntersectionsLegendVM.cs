@@ -123,9 +123,9 @@ public partial class MajorIntersectionsLegendVM : ObservableObject, IDisposable
     {
         var type = intersectionEntity.IntersectionType;
         // Any other intersection type produces an empty table.
-        return type == eIntersectionType.Major_MeanPlanes ||
-               type == eIntersectionType.Major_BestFitPlanes ||
-               type == eIntersectionType.Major_AllPlanes;
+        return type == eIntersectionType.MeanSetPlaneIntersections ||
+               type == eIntersectionType.UserPlaneIntersections ||
+               type == eIntersectionType.MeanSetPlaneAndUserPlaneIntersections;
     }
 
     private string GetIntersectionName(Intersection<Planar> intersection)
@@ -153,7 +153,7 @@ public partial class MajorIntersectionsLegendVM : ObservableObject, IDisposable
         // For major intersections, we want the trend/plunge of the intersection line
         var trendPlunge = TrendPlunge.GetCorrectedTrendPlunge(
             new TrendPlunge(intersection.TrendBearing, intersection.PlungeBearing),
-            forceDownwards: false);
+            allowNegativePlunge: false);
 
         // No reporting convention is applied here, so these values are always the trend and plunge
         // of the intersection line.
@@ -162,5 +162,11 @@ public partial class MajorIntersectionsLegendVM : ObservableObject, IDisposable
 
         // F0 rounds to whole degrees, so 123.6 is shown as "124".
         return ($"{trend:F0}", $"{plunge:F0}");
+    }
+
+
+    public void Dispose()
+    {
+        intersectionEntity.PropertyChanged -= OnIntersectionEntityPropertyChanged;
     }
 }

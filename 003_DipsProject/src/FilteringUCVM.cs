@@ -268,7 +268,7 @@ namespace DipsProject
         {
         }
 
-        [UseModelValidationRules]
+        [UseModelValidationRules("Name")]
         public string Name
         {
             // Edits go to editCopy, so the changes are checked by validation before they reach the
@@ -277,7 +277,7 @@ namespace DipsProject
             set => SetProperty(editCopy.Name, value, editCopy, (m, v) => m.Name = v);
         }
 
-        [UseModelValidationRules]
+        [UseModelValidationRules("FilterString")]
         public string FilterString
         {
             get => editCopy.FilterString;

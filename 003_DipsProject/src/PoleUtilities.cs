@@ -1,6 +1,7 @@
 using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsData.BearingData;
+using DipDipDirection = DipsData.BearingData.DipDipDirection;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.Generic;
@@ -406,7 +407,7 @@ public static class SyntheticJointsHelpers
 
 			// K comes either straight from the settings or from the standard deviation, depending
 			// on the chosen Fisher definition.
-			var fisherK = settings.FisherDistributionDefinition == eFisherDistributionDefinition.FisherConcentrationFormula
+			var fisherK = settings.FisherDistributionDefinition == eFisherDistributionDefinition.FisherK
 				? jointSet.FisherK
 				: SyntheticJoint.GetFisherKFromStandardDeviation(jointSet.StandardDeviation.AngleRadians);
 
@@ -429,9 +430,9 @@ public static class SyntheticJointsHelpers
 		{
 			return settings.ErrorType switch
 			{
-				eSyntheticJointError.NormalError => generator.ApplyNormalError(plane, settings.DipError.AngleRadians, settings.DipDirectionError.AngleRadians),
-				eSyntheticJointError.UniformError => generator.ApplyUniformError(plane, settings.DipError.AngleRadians, settings.DipDirectionError.AngleRadians),
-				eSyntheticJointError.RoundOffError => generator.ApplyRoundOffError(plane, settings.DipError.AngleRadians, settings.DipDirectionError.AngleRadians),
+				eSyntheticJointError.Normal => generator.ApplyNormalError(plane, settings.DipError.AngleRadians, settings.DipDirectionError.AngleRadians),
+				eSyntheticJointError.Uniform => generator.ApplyUniformError(plane, settings.DipError.AngleRadians, settings.DipDirectionError.AngleRadians),
+				eSyntheticJointError.RoundOff => generator.ApplyRoundOffError(plane, settings.DipError.AngleRadians, settings.DipDirectionError.AngleRadians),
 				_ => throw new NotImplementedException($"Error type {settings.ErrorType} not implemented."),
 			};
 		}
@@ -470,7 +471,7 @@ public static class SyntheticJointsHelpers
 		{
 			Name = "Synthetic Joints",
 			OrientationDataType = eOrientationDataType.Triangulated,
-			DiscontinuityOrientationConvention = eOrientationConvention.DipAzimuth,
+			DiscontinuityOrientationConvention = eOrientationConvention.DipDipDirectionOrientation,
 			Declination = DipsAPI.CoreTypes.AngleData.FromRadians(0),
 			GlobalPosition = new DipsAPI.CoreTypes.LatLong(0, 0, 0),
 			LocalPosition = new DipsAPI.CoreTypes.Vector3(0, 0, 0),

@@ -4,6 +4,7 @@ using CSharpFunctionalExtensions;
 using DipsAPI;
 
 using DipsData;
+using BearingData = DipsData.BearingData;
 
 using DipsProject.ViewModels;
 

@@ -145,20 +145,20 @@ namespace DipsProject
                 outOfRangeColor = Color.White;
             }
             // Custom colours take precedence over the interpolation method.
-            if (contourOptions.ContourColorTableMethod == eContourColorTableMethod.Custom_colors)
+            if (contourOptions.ContourColorTableMethod == eContourColorTableMethod.Custom)
             {
                 return new CustomInterpolator(contourOptions, minValue, maxValue, outOfRangeColor);
             }
 
             switch (contourOptions.ColorInterpolationMethod)
             {
-                case eColorInterpolationMethod.HSL_Obtuse_Saturated:
+                case eColorInterpolationMethod.HSLSaturated:
                     return new HSLObtuseSaturatedInterpolator(contourOptions, minValue, maxValue, outOfRangeColor);
-                case eColorInterpolationMethod.HSL_Obtuse:
+                case eColorInterpolationMethod.HSLObtuse:
                     return new HSLObtuseInterpolator(contourOptions, minValue, maxValue, outOfRangeColor);
-                case eColorInterpolationMethod.HSL_Acute:
+                case eColorInterpolationMethod.HSLAcute:
                     return new HSLAcuteInterpolator(contourOptions, minValue, maxValue, outOfRangeColor);
-                case eColorInterpolationMethod.RGB:
+                case eColorInterpolationMethod.RGBLinear:
                     return new RGBLinearContourInterpolator(contourOptions, minValue, maxValue, outOfRangeColor);
                 default:
                     // Any method not listed here throws.

@@ -63,8 +63,8 @@ namespace DipsProject
             // Both columns take the unit and decimal flag from the meter length definition, so the
             // dialog shows coordinates in metres.
             List<ColumnHeader> coordinateHeaders = new() {
-                new ColumnHeader("X", DipsAPI.UnitDefinition.LengthMeter.Unit, DipsAPI.UnitDefinition.LengthMeter.UnitFormat == DipsAPI.eUnitFormat.DECIMAL, typeof(double)),
-                new ColumnHeader("Y",  DipsAPI.UnitDefinition.LengthMeter.Unit, DipsAPI.UnitDefinition.LengthMeter.UnitFormat == DipsAPI.eUnitFormat.DECIMAL, typeof(double)),
+                new ColumnHeader("X", DipsAPI.UnitDefinition.LengthMeter.Unit, DipsAPI.UnitDefinition.LengthMeter.UnitFormat == DipsAPI.eUnitFormat.Numeric, typeof(double)),
+                new ColumnHeader("Y",  DipsAPI.UnitDefinition.LengthMeter.Unit, DipsAPI.UnitDefinition.LengthMeter.UnitFormat == DipsAPI.eUnitFormat.Numeric, typeof(double)),
             };
 
             // Each row holds one X and one Y value, in the same order as the headers above.

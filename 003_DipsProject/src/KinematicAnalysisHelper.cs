@@ -45,7 +45,7 @@ namespace DipsProject
             var planarSliding = new PlanarSlidingKinematicAnalysis(settings.SlopeDip.AngleRadians, settings.SlopeDipDirection.AngleRadians, settings.FrictionAngle.AngleRadians, settings.LateralLimits.AngleRadians);
             // Same slope and friction but a fixed 90° lateral limit, so a pole that fails only
             // outside the configured limits still shows up in the "No Limits" column.
-            var planarSliding_NoLimits = new PlanarSlidingKinematicAnalysis(settings.SlopeDip.AngleRadians, settings.SlopeDipDirection.AngleRadians, settings.FrictionAngle.AngleRadians, FPAngle.DegreesToRadians(90));
+            var planarSliding_NoLimits = new PlanarSlidingKinematicAnalysis(settings.SlopeDip.AngleRadians, settings.SlopeDipDirection.AngleRadians, settings.FrictionAngle.AngleRadians, FPAngle.CreateFromDegrees(90).GetValueAsRadians(false));
             var flexuralToppling = new FlexuralTopplingKinematicAnalysis(settings.SlopeDip.AngleRadians, settings.SlopeDipDirection.AngleRadians, settings.FrictionAngle.AngleRadians, settings.LateralLimits.AngleRadians);
             // Direct toppling on poles uses only the base-plane checks. The intersection-based
             // toppling checks are exported by the other Write overload.
@@ -150,12 +150,12 @@ namespace DipsProject
                     csv.WriteField(ip.GetQuantity(true));
                     // Each plane of the pair is converted from its pole bearing back to dip and
                     // dip direction using the DIPS convention.
-                    var orientation1 = SphericalConverter.ConvertFromTrendPlunge(ip.PlanePair.Item1.GetPoleBearing(), eOrientationConvention.DIPS);
-                    csv.WriteField(Math.Round(orientation1.dipDirectionDeg, FPAngle.NumberOfDegreeDecimalPlaces));
-                    csv.WriteField(Math.Round(orientation1.dipDeg, FPAngle.NumberOfDegreeDecimalPlaces));
-                    var orientation2 = SphericalConverter.ConvertFromTrendPlunge(ip.PlanePair.Item2.GetPoleBearing(), eOrientationConvention.DIPS);
-                    csv.WriteField(Math.Round(orientation2.dipDirectionDeg, FPAngle.NumberOfDegreeDecimalPlaces));
-                    csv.WriteField(Math.Round(orientation2.dipDeg, FPAngle.NumberOfDegreeDecimalPlaces));
+                    var orientation1 = SphericalConverter.ConvertFromTrendPlunge(ip.PlanePair.Item1.GetPoleBearing(), eOrientationConvention.DipDipDirectionOrientation);
+                    csv.WriteField(Math.Round(orientation1.Item2, FPAngle.NumberOfDegreeDecimalPlaces));
+                    csv.WriteField(Math.Round(orientation1.Item1, FPAngle.NumberOfDegreeDecimalPlaces));
+                    var orientation2 = SphericalConverter.ConvertFromTrendPlunge(ip.PlanePair.Item2.GetPoleBearing(), eOrientationConvention.DipDipDirectionOrientation);
+                    csv.WriteField(Math.Round(orientation2.Item2, FPAngle.NumberOfDegreeDecimalPlaces));
+                    csv.WriteField(Math.Round(orientation2.Item1, FPAngle.NumberOfDegreeDecimalPlaces));
                     // Direct toppling takes precedence. An intersection that meets both toppling
                     // criteria is labelled only "Direct Toppling".
                     csv.WriteField(directTopplingResult ? "Direct Toppling" : (obliqueTopplingResult ? "Oblique Toppling" : string.Empty));

@@ -214,7 +214,7 @@ public static class SymbolicPoleHelper
 			aboveMaxColor = colors[0];
 		}
 		// Out-of-range and missing values use a transparent symbol so they are not drawn.
-		var otherColor = GetNextLegendSymbol(Color.Transparent, eSymbolStyle.NoSymbolIfando);
+		var otherColor = GetNextLegendSymbol(Color.Transparent, eSymbolStyle.NoSymbol);
 
 		return (binColors, belowMinColor, aboveMaxColor, otherColor);
 	}
@@ -292,7 +292,7 @@ public static class SymbolicPoleHelper
 		// With no category list every value maps to the transparent symbol.
 		if (categories is null)
 		{
-			return s => GetNextLegendSymbol(Color.Transparent, eSymbolStyle.NoSymbolIfando);
+			return s => GetNextLegendSymbol(Color.Transparent, eSymbolStyle.NoSymbol);
 		}
 
 		int colorCounter = 0;
@@ -312,7 +312,7 @@ public static class SymbolicPoleHelper
 			}
 		}
 
-		return s => helperMap.TryGetValue(s, out var color) ? color : GetNextLegendSymbol(Color.Transparent, eSymbolStyle.NoSymbolIfando);
+		return s => helperMap.TryGetValue(s, out var color) ? color : GetNextLegendSymbol(Color.Transparent, eSymbolStyle.NoSymbol);
 	}
 
 	private static SymbolDisplaySetting GetNextLegendSymbol(Color c, eSymbolStyle symbolStyle)
@@ -371,7 +371,7 @@ public static class SymbolicPoleHelper
 				}
 				return new SymbolDisplaySetting
 				{
-					SymbolStyle = eSymbolStyle.NoSymbolIfando, // Use the default symbol style
+					SymbolStyle = eSymbolStyle.NoSymbol, // Use the default symbol style
 					BorderColor = Color.Gray, // Default border color
 					IsFill = true,
 					FillColor = Color.LightGray, // Default fill color

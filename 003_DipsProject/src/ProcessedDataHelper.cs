@@ -95,7 +95,7 @@ namespace DipsProject
             {
                 Name = "Rotated Data",
                 OrientationDataType = eOrientationDataType.Discontinuity,
-                DiscontinuityOrientationConvention = eOrientationConvention.TrendPlunge,
+                DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation,
                 Declination = AngleData.FromDegrees(0d),
                 LocalPosition = new Vector3(0d, 0d, 0d),
                 GlobalPosition = new LatLong(0d, 0d, 0d),

@@ -28,5 +28,5 @@ public class SymbolStyleVM : EnumViewModel<eSymbolStyle, SymbolStyleVM>
     public static readonly SymbolStyleVM CrossDiagonal = new SymbolStyleVM(eSymbolStyle.CrossDiagonal, "Cross Diagonal");
     public static readonly SymbolStyleVM Asterisk = new SymbolStyleVM(eSymbolStyle.Asterisk, "Asterisk");
     public static readonly SymbolStyleVM Circle = new SymbolStyleVM(eSymbolStyle.Circle, "Circle");
-    public static readonly SymbolStyleVM None = new SymbolStyleVM(eSymbolStyle.None, "None");
+    public static readonly SymbolStyleVM None = new SymbolStyleVM(eSymbolStyle.NoSymbol, "None");
 }

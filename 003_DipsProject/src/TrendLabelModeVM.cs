@@ -18,5 +18,5 @@ public class TrendLabelModeVM : EnumViewModel<eStereonetTrendLabelMode, TrendLab
     public static readonly TrendLabelModeVM NSEW = new TrendLabelModeVM(eStereonetTrendLabelMode.NSEW, "NSEW");
     public static readonly TrendLabelModeVM North = new TrendLabelModeVM(eStereonetTrendLabelMode.North, "North");
     public static readonly TrendLabelModeVM Degrees = new TrendLabelModeVM(eStereonetTrendLabelMode.Degrees, "Degrees");
-    public static readonly TrendLabelModeVM None = new TrendLabelModeVM(eStereonetTrendLabelMode.None, "None");
+    public static readonly TrendLabelModeVM None = new TrendLabelModeVM(eStereonetTrendLabelMode.NoLabel, "None");
 }

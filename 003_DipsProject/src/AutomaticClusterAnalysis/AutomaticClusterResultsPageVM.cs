@@ -283,7 +283,7 @@ namespace DipsProject.AutomaticClusterAnalysis
                     // that convention, whatever the reporting setting is.
                     var (meanDip, meanDipDirection) = SphericalConverter.ConvertFromTrendPlunge(
                         new DipsData.BearingData.TrendPlunge(pole.Trend, pole.Plunge), 
-                        eOrientationConvention.DipAndDipDirection);
+                        eOrientationConvention.DipDipDirectionOrientation);
                     
                     var stat = new ClusterStatistics
                     {
@@ -321,7 +321,7 @@ namespace DipsProject.AutomaticClusterAnalysis
                         var meanPolePlane = meanPolePlaneMaybe.Value;
                         var (meanDip, meanDipDirection) = SphericalConverter.ConvertFromTrendPlunge(
                             new DipsData.BearingData.TrendPlunge(meanPolePlane.Trend, meanPolePlane.Plunge), 
-                            eOrientationConvention.DipAndDipDirection);
+                            eOrientationConvention.DipDipDirectionOrientation);
                         
                         var stat = new ClusterStatistics
                         {

@@ -81,13 +81,13 @@ public partial class AutomaticClusterStereonetVM : ObservableObject
         }
         else
         {
-            ReportingConvention = eOrientationConvention.eOrientationConventionRightHand;
+            ReportingConvention = eOrientationConvention.StrikeRightDipOrientation;
         }
 
         ProjectionMode = new StereonetProjectionMode()
         {
-            HemisphereDrawOption = eHemisphereDrawOption.eHemisphereDrawOptionLower,
-            ProjectionMethodDrawOption =  eProjectionMethodDrawOption.eProjectionMethodDrawOptionEqual,
+            HemisphereDrawOption = eHemisphereDrawOption.Lower,
+            ProjectionMethodDrawOption =  eProjectionMethodDrawOption.EqualAngle,
         };
         DisplayOptions = displayOptions;
     }

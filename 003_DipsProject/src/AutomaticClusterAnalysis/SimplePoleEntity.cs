@@ -44,7 +44,7 @@ internal class SimplePoleEntity : ObservableObject, IPoleEntity, IVisibilityObje
                 // dot.
                 return new SymbolDisplaySetting
                 {
-                    SymbolStyle = eSymbolStyle.eSymbolStyleOrigin,
+                    SymbolStyle = eSymbolStyle.Circle,
                     BorderColor = _clusterColors[clusterID],
                     FillColor = _clusterColors[clusterID],
                     IsFill = true,
@@ -55,7 +55,7 @@ internal class SimplePoleEntity : ObservableObject, IPoleEntity, IVisibilityObje
 
         return new SymbolDisplaySetting
         {
-            SymbolStyle = eSymbolStyle.eSymbolStyleOrigin,
+            SymbolStyle = eSymbolStyle.Circle,
             BorderColor = System.Drawing.Color.Black,
             FillColor = System.Drawing.Color.Black,
             IsFill = true,

@@ -187,7 +187,7 @@ namespace DipsProject.Scripting
                             SetWindowEntityInfo = new SetWindowEntityInfo
                             {
                                 Color = input.Input1.EntityColor,
-                                SetWindowType = eSetWindowType.CircularWindow,
+                                SetWindowType = eSetWindowType.Circular,
                                 CircularSetWindow = new CircularWindow
                                 {
                                     ID = name,

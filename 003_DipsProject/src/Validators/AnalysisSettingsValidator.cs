@@ -73,7 +73,7 @@ public class IntervalValidator : AbstractValidator<Interval>
 
         // The move increment is checked only when the interval moves along the axis. With any
         // other option, any value for it is accepted.
-        When(settings => settings.IntervalOption == eIntervalOption.IncrementAlongMovingAxis, () =>
+        When(settings => settings.IntervalOption == eIntervalOption.Moving, () =>
         {
             RuleFor(settings => settings.DistanceMoveIncrement).SetValidator(LengthGreaterThanZeroValidator.Instance);
         });
@@ -182,23 +182,23 @@ public class KinematicSensitivitySettingsValidator : AbstractValidator<Kinematic
 
         // Lateral limit ranges are checked only for these three failure modes. For any other mode,
         // a bad range on LateralLimits is not reported.
-        When(settings => (settings.FailureModeOption == eFailureModeOption.Toppling) || (settings.FailureModeOption == eFailureModeOption.SlidingWithinSurface) ||
-                         (settings.FailureModeOption == eFailureModeOption.OpeningAndSliding), () => 
+        When(settings => (settings.FailureModeOption == eFailureModeOption.FlexuralToppling) || (settings.FailureModeOption == eFailureModeOption.PlanarSliding) ||
+                         (settings.FailureModeOption == eFailureModeOption.DirectToppling), () => 
         {
             RuleFor(settings => settings.LateralLimits).SetValidator(LateralLimitsAngleSensitivityRangeValidator.Instance);
         });
 
         // Applies only when at least one sensitivity is switched on, so a run always varies
-        // something. Lateral limits count only for toppling, sliding within surface, or opening
-        // and sliding. This matches the modes in the conditional rule above, so the two checks
+        // something. Lateral limits count only for planar sliding and flexural or direct
+        // toppling. This matches the modes in the conditional rule above, so the two checks
         // must change together. The rule reads each Apply flag directly, so it relies on the four
         // NotNull checks above passing first.
         RuleFor(settings => settings)
        .Must(s => s.SlopeDip.Apply
                || s.SlopeDipDirection.Apply
                || s.FrictionAngle.Apply
-               || (s.LateralLimits.Apply && ((s.FailureModeOption == eFailureModeOption.Toppling) || (s.FailureModeOption == eFailureModeOption.SlidingWithinSurface) ||
-                                             (s.FailureModeOption == eFailureModeOption.OpeningAndSliding))))
+               || (s.LateralLimits.Apply && ((s.FailureModeOption == eFailureModeOption.FlexuralToppling) || (s.FailureModeOption == eFailureModeOption.PlanarSliding) ||
+                                             (s.FailureModeOption == eFailureModeOption.DirectToppling))))
        .WithMessage("At least one kinematic property must be selected.");
 
         RuleFor(settings => settings.IntersectionOptions).NotNull();

@@ -10,7 +10,7 @@ namespace DipsProject.Validators
 
         private ChartQualitativeQuantitativeAnalysisSettingsValidator()
         {
-            When(settings => settings.AnalysisType == eAnalysisType.Symbolic, () =>
+            When(settings => settings.AnalysisType == eAnalysisType.Qualitative, () =>
             {
                 RuleFor(settings => settings.AllocatedItems)
                     .NotEmpty();
@@ -23,7 +23,7 @@ namespace DipsProject.Validators
 
             // Numerical analysis needs a range object; NotNull reports the missing range, since a
             // null child is normally skipped by SetValidator.
-            When(settings => settings.AnalysisType == eAnalysisType.Numerical, () =>
+            When(settings => settings.AnalysisType == eAnalysisType.Quantitative, () =>
             {
                 RuleFor(settings => settings.CustomRange)
                     .NotNull();

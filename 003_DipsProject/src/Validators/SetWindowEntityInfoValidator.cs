@@ -37,7 +37,7 @@ namespace DipsProject.Validators
             });
 
             // Any SetWindowType value other than these three gets no window checks at all.
-            When(ent => ent.SetWindowType == eSetWindowType.Freehand, () => 
+            When(ent => ent.SetWindowType == eSetWindowType.WrappedFreehand, () => 
             {
                 RuleFor(ent => ent.WrappedFreehandSetWindow).NotNull();
                 RuleFor(ent => ent.WrappedFreehandSetWindow).SetValidator(WrappedFreehandWindowValidator.Instance);

@@ -14,7 +14,7 @@ namespace DipsProject.Validators
 
         private SymbolicQualitativeQuantitativeAnalysisSettingsValidator()
         {
-            When(settings => settings.AnalysisType == eAnalysisType.Symbolic, () =>
+            When(settings => settings.AnalysisType == eAnalysisType.Qualitative, () =>
             {
                 RuleFor(settings => settings.AllocatedItems)
                     .NotEmpty();
@@ -25,7 +25,7 @@ namespace DipsProject.Validators
 
             // Unlike the chart variant, a null custom range is not rejected here; it just means no
             // custom range.
-            When(settings => settings.AnalysisType == eAnalysisType.Numerical, () =>
+            When(settings => settings.AnalysisType == eAnalysisType.Quantitative, () =>
             {
                 RuleFor(settings => settings.CustomRange)
                     .SetValidator(CustomRangeValidator.Instance);

@@ -429,7 +429,7 @@ public class DFNSetVm : ObservableObject
                 break;
 
             case DipsAPI.SizeDistribution.Normal:
-            case DipsAPI.SizeDistribution.LogNormal:
+            case DipsAPI.SizeDistribution.Lognormal:
             case DipsAPI.SizeDistribution.NormalInverseGaussian:
             case DipsAPI.SizeDistribution.Gamma:
                 if (!SizeMean.IsSet)
@@ -2077,7 +2077,7 @@ public class DFNSetVm : ObservableObject
             case DipsAPI.StopMode.First:
                 SelectedStopConditionIndexInternal = StopConditionFirstIndex;
                 break;
-            case DipsAPI.StopMode.Avg:
+            case DipsAPI.StopMode.Average:
                 SelectedStopConditionIndexInternal = StopConditionAverageIndex;
                 break;
             case DipsAPI.StopMode.All:

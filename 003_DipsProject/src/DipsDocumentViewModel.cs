@@ -74,7 +74,7 @@ public class DipsDocumentViewModel : DocumentViewModel, ViewModels.IProvideVisib
     public void InitializeCoordination()
     {
         // Safe to initialize WPF coordination logic here
-        if (this.ContentViewModel is ViewModels.DipsStereonet2DUCViewModel stereonet2DVm)
+        if (this.ContentViewModel is DipsStereonet2DUCViewModel stereonet2DVm)
         {
             // A coordinator is only made for the 2D stereonet, so the field stays null for every
             // other content view model.

@@ -49,6 +49,11 @@ namespace DipsProject
             MousePosition = BuildMousePositionString( reportingConvention.ValueToTrack, newTrendPlunge );
         }
 
+        private void HandleReportingConventionChanged( eOrientationConvention newConvention )
+        {
+            MousePosition = BuildMousePositionString( newConvention, mousePosition.ValueToTrack );
+        }
+
         private static string BuildMousePositionString( eOrientationConvention reportingConvention, Maybe<BearingData.TrendPlunge> mousePosition )
         {
             // A negative plunge is treated as having no orientation, so the label is blank rather

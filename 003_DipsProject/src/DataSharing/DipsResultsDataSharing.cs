@@ -64,7 +64,7 @@ namespace DipsProject.DataSharing
                     },
                     Quantity = x.Quantity,
                     Weight = x.Weight,
-                    Traverse = x.Traverse.Name,
+                    Traverse = (x.Traverse as ITraverseData)?.Name,
                     Distance = x.Distance.HasValue ? x.Distance.Value : null,
                     Set = (x.Set as SetWithID)?.ID,
                     X = x.Location.HasValue ? x.Location.Value.X : null,

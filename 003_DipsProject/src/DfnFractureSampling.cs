@@ -28,9 +28,9 @@ public static class DfnFractureSampling
         var dipDeg = options.Orientation.DipDeg;
         var dirDeg = options.Orientation.DirectionDeg;
 
-        // SelectPole uses one measured fracture plane as the mean and applies Options.Noise as the
+        // Bootstrap uses one measured fracture plane as the mean and applies Options.Noise as the
         // Fisher concentration around it. Fisher with K1 <= 0 keeps the fixed dip and direction.
-        if (options.Orientation.Distribution == OrientationDistribution.SelectPole)
+        if (options.Orientation.Distribution == OrientationDistribution.Bootstrap)
         {
             SampleDipDirFromSelectedPolePlanes(dfnSampler, options.DataSource.Boreholes, out dipDeg, out dirDeg);
             // GenerateRandomFisherPlane works in radians, so degrees are converted in and back

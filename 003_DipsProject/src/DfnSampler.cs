@@ -69,7 +69,7 @@ public class DFNSampler
         // --- Size distribution -----------------------------------------
         switch (size.Distribution)
         {
-            case SizeDistribution.NoDistributionMean:
+            case SizeDistribution.Constant:
                 _sizeDistributionOrNull = null;
                 break;
 
@@ -107,7 +107,7 @@ public class DFNSampler
                 break;
             }
 
-            case SizeDistribution.BetaGeneral:
+            case SizeDistribution.Beta:
             {
                 // Map size.Mean and size.StandardDeviation (target mean/std of the full sample) to
                 // Beta shape parameters on [min,max] via the method of moments. The support

@@ -770,7 +770,7 @@ namespace DipsProject
             // not set an operation.
             if ((avr?.ActiveDocumentView as DipsDocumentViewModel)?.processedDataVM is not {} processedDataVM) return;
             if (avr?.ActiveDocumentView?.Project is not Project proj) return;
-            QualitativeQuantitativeAnalysisChartDialogVM dialogVM = new QualitativeQuantitativeAnalysisChartDialogVM(proj.DefaultDataFactory.GetDefault<QualitativeQuantitativeAnalysisSettings>(), eQualitativeQuantitativeChartType.Qualitative,
+            QualitativeQuantitativeAnalysisChartDialogVM dialogVM = new QualitativeQuantitativeAnalysisChartDialogVM(proj.DefaultDataFactory.GetDefault<QualitativeQuantitativeAnalysisSettings>(), eQualitativeQuantitativeChartType.Bar,
                                                                                                                       processedDataVM, processedDataVM.GetAllPoles());
             dialogLauncher.ShowDialog(dialogVM, true);
             if (dialogVM.DialogResult)

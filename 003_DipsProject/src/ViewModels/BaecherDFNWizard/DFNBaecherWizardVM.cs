@@ -749,13 +749,13 @@ public class DFNBaecherWizardVM : DialogViewModelBase, IResizableDialogViewModel
                 switch (dfnVM.SelectedStopConditionIndexInternal)
                 {
                     case 0:
-                        realizationTemplate.BaecherOptions.FractureIntensity.StopMode = StopMode.MaximumFractureCount;
+                        realizationTemplate.BaecherOptions.FractureIntensity.StopMode = StopMode.First;
                         break;
                     case 1:
-                        realizationTemplate.BaecherOptions.FractureIntensity.StopMode = StopMode.IntensityConvergenceCriteria;
+                        realizationTemplate.BaecherOptions.FractureIntensity.StopMode = StopMode.Average;
                         break;
                     case 2:
-                        realizationTemplate.BaecherOptions.FractureIntensity.StopMode = StopMode.MaximumAreaStopCondition;
+                        realizationTemplate.BaecherOptions.FractureIntensity.StopMode = StopMode.All;
                         break;
                 }
 
@@ -774,9 +774,9 @@ public class DFNBaecherWizardVM : DialogViewModelBase, IResizableDialogViewModel
         // gives total area.
         realizationTemplate.BaecherOptions.FractureIntensity.Gen_TotalFractureArea = dfnVM.P32RealizationReached * region.Volume();
 
-        realizationTemplate.BaecherOptions.GeneratedLocationsRepresent = GeneratedLocationsRepresent.UnitNormalVectorInGenerationVolume;
-        realizationTemplate.BaecherOptions.LocationGenerationModel = LocationGenerationModel.RandomUniform;
-        realizationTemplate.BaecherOptions.NearBorderStrategy = NearBorderStrategy.EliminateMembersThatIncludeAtLeastOneNodeOutsideNetwork;
+        realizationTemplate.BaecherOptions.GeneratedLocationsRepresent = GeneratedLocationsRepresent.Centers;
+        realizationTemplate.BaecherOptions.LocationGenerationModel = LocationGenerationModel.Uniform;
+        realizationTemplate.BaecherOptions.NearBorderStrategy = NearBorderStrategy.ClipOutside;
 
         var maxFractureSizeForRegion = dfnVM.GetMaxFractureSizeForRegion();
 
@@ -1267,11 +1267,11 @@ public class DFNBaecherWizardVM : DialogViewModelBase, IResizableDialogViewModel
     }
 
     private static bool IsDfnSupportedTraverseType(eOrientationDataType t) =>
-        t == eOrientationDataType.BoreholeTrace
-        || t == eOrientationDataType.Scanline
-        || t == eOrientationDataType.RockTrace
-        || t == eOrientationDataType.InferredScanline
-        || t == eOrientationDataType.Lithology;
+        t == eOrientationDataType.LinearScanline
+        || t == eOrientationDataType.LinearBoreholeOrientedCore
+        || t == eOrientationDataType.LinearBoreholeTeleviewer
+        || t == eOrientationDataType.CurvedBoreholeOrientedCore
+        || t == eOrientationDataType.CurvedBoreholeTeleviewer;
 
     private static bool TryGetTraverseOrientationType(Project project, string traverseName, out eOrientationDataType type)
     {

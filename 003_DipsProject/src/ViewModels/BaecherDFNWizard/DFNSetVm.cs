@@ -296,7 +296,7 @@ public class DFNSetVm : ObservableObject
                 OrientationKInternal = fisherK.Value;
                 // Having a K value switches the distribution to Fisher so the K row becomes
                 // visible and is used.
-                SelectedOrientationDistributionIndexInternal = (int)DipsAPI.OrientationDistribution.EquivalentTwoParameterFisher;
+                SelectedOrientationDistributionIndexInternal = (int)DipsAPI.OrientationDistribution.Fisher;
             }
 
             _notifyOrientationGeometryPropertiesChanged();
@@ -349,7 +349,7 @@ public class DFNSetVm : ObservableObject
         DipsAPI.OrientationDistribution od = (DipsAPI.OrientationDistribution)SelectedOrientationDistributionIndexInternal;
         switch (od)
         {
-            case DipsAPI.OrientationDistribution.Uniform:
+            case DipsAPI.OrientationDistribution.Constant:
                 if (!OrientationDipInternal.HasValue)
                 {
                     return false;
@@ -372,7 +372,7 @@ public class DFNSetVm : ObservableObject
 
                 break;
 
-            case DipsAPI.OrientationDistribution.EquivalentTwoParameterFisher:
+            case DipsAPI.OrientationDistribution.Fisher:
                 if (!OrientationDipInternal.HasValue)
                 {
                     return false;
@@ -401,8 +401,8 @@ public class DFNSetVm : ObservableObject
 
                 break;
 
-            case DipsAPI.OrientationDistribution.Constant:
-                // The Constant distribution checks only noise. Dip and dip direction are hidden
+            case DipsAPI.OrientationDistribution.Bootstrap:
+                // The Bootstrap distribution checks only noise. Dip and dip direction are hidden
                 // for it and are not checked.
                 if (!OrientationNoiseInternal.HasValue || OrientationNoiseInternal < 0)
                 {
@@ -430,7 +430,7 @@ public class DFNSetVm : ObservableObject
 
             case DipsAPI.SizeDistribution.Normal:
             case DipsAPI.SizeDistribution.Lognormal:
-            case DipsAPI.SizeDistribution.NormalInverseGaussian:
+            case DipsAPI.SizeDistribution.Beta:
             case DipsAPI.SizeDistribution.Gamma:
                 if (!SizeMean.IsSet)
                 {
@@ -471,7 +471,7 @@ public class DFNSetVm : ObservableObject
 
                 break;
 
-            case DipsAPI.SizeDistribution.Uniform:
+            case DipsAPI.SizeDistribution.Triangular:
             case DipsAPI.SizeDistribution.Exponential:
                 if (!SizeMean.IsSet)
                 {
@@ -1929,7 +1929,7 @@ public class DFNSetVm : ObservableObject
     {
         get
         {
-            bool fisher = SelectedOrientationDistributionIndexInternal == (int)OrientationDistribution.EquivalentTwoParameterFisher;
+            bool fisher = SelectedOrientationDistributionIndexInternal == (int)OrientationDistribution.Fisher;
             return (fisher ? "Mean dip" : "Dip") + GeometryDegSuffix;
         }
     }
@@ -1938,7 +1938,7 @@ public class DFNSetVm : ObservableObject
     {
         get
         {
-            bool fisher = SelectedOrientationDistributionIndexInternal == (int)OrientationDistribution.EquivalentTwoParameterFisher;
+            bool fisher = SelectedOrientationDistributionIndexInternal == (int)OrientationDistribution.Fisher;
             return (fisher ? "Mean dip direction" : "Dip direction") + GeometryDegSuffix;
         }
     }

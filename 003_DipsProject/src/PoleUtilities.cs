@@ -470,7 +470,7 @@ public static class SyntheticJointsHelpers
 		var data = new OrientationDataSet()
 		{
 			Name = "Synthetic Joints",
-			OrientationDataType = eOrientationDataType.Triangulated,
+			OrientationDataType = eOrientationDataType.SpotMapping,
 			DiscontinuityOrientationConvention = eOrientationConvention.DipDipDirectionOrientation,
 			Declination = DipsAPI.CoreTypes.AngleData.FromRadians(0),
 			GlobalPosition = new DipsAPI.CoreTypes.LatLong(0, 0, 0),

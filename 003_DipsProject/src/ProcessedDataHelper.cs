@@ -94,7 +94,7 @@ namespace DipsProject
             return ProtoReference<OrientationDataSet>.Create(new()
             {
                 Name = "Rotated Data",
-                OrientationDataType = eOrientationDataType.Discontinuity,
+                OrientationDataType = eOrientationDataType.SpotMapping,
                 DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation,
                 Declination = AngleData.FromDegrees(0d),
                 LocalPosition = new Vector3(0d, 0d, 0d),

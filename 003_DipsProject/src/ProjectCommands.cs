@@ -1339,7 +1339,7 @@ namespace DipsProject
                 {
                     // Updating is only offered when at least one DFN template is not in sync with
                     // the model data.
-                    return proj.entityManager.DFNSetRealizationTemplates.GetAllTrackedStates.Any(x => x.GetValueRaw().SyncStaus != DFNSetRealizationTemplate.LatchedSyncStatus.InSync);
+                    return proj.entityManager.DFNSetRealizationTemplates.GetAllTrackedStates.Any(x => x.GetValueRaw().SyncStaus != DFNSyncStatus.Synced);
                 }
             }
             return false;

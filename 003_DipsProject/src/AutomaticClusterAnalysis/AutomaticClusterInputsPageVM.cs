@@ -575,7 +575,7 @@ namespace DipsProject.AutomaticClusterAnalysis
             DisplayName = column.Header;
             IsSelected = false;
             // Determine if numeric by UnitType data type
-            IsNumeric = column.UnitType.Descriptor.DataType != DataType.Id;
+            IsNumeric = column.UnitType.Descriptor.DataType is not (eDataType.String or eDataType.Text);
         }
     }
 }

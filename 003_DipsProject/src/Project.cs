@@ -82,9 +82,14 @@ namespace DipsProject
 
             rockMassViewManager = new RockMassViewManager(entityManager, DefaultDataFactory, UndoRedoManager, RockMassViews);
 
-            // A realized DFN was built from the poles of its time: once the poles change, every
-            // synced DFN is out of sync with the model data.
-            dipsEngine.unfilteredPolesProviderCV.ValueChanged += _ => MarkDfnsDirty();
+            // A realized DFN was built from the traverses and sets of its time: once they change,
+            // every synced DFN is out of sync with the model data.
+            entityManager.OrientationDataSets.Added += _ => MarkDfnsDirty();
+            entityManager.OrientationDataSets.Removed += _ => MarkDfnsDirty();
+            entityManager.OrientationDataSets.Edited += _ => MarkDfnsDirty();
+            entityManager.Sets.Added += _ => MarkDfnsDirty();
+            entityManager.Sets.Removed += _ => MarkDfnsDirty();
+            entityManager.Sets.Edited += _ => MarkDfnsDirty();
         }
 
         #region Name, location and modified state
@@ -234,24 +239,18 @@ namespace DipsProject
         }
 
         /// <summary>
-        /// A deleted set leaves the engine through the entity manager; the poles it held change, so
-        /// the DFNs built on them are marked out of sync.
+        /// Deleting a set takes no further action here: the views drop their entries for it and the
+        /// DFNs are marked out of sync through the set list's own Removed event.
         /// </summary>
         public IStateChangingActionContext HandleDeleteSet(ProtoReference<SetEntityInfo> set)
-        {
-            MarkDfnsDirty();
-            return NoOpStateChangingActionContext.Instance;
-        }
+            => NoOpStateChangingActionContext.Instance;
 
         /// <summary>
-        /// A deleted traverse takes its poles with it, so the DFNs built on them are marked out of
-        /// sync.
+        /// Deleting a traverse takes no further action here: the views drop their entries for it and
+        /// the DFNs are marked out of sync through the traverse list's own Removed event.
         /// </summary>
         public IStateChangingActionContext HandleDeleteTraverse(ProtoReference<OrientationDataSet> traverse)
-        {
-            MarkDfnsDirty();
-            return NoOpStateChangingActionContext.Instance;
-        }
+            => NoOpStateChangingActionContext.Instance;
 
         #endregion
 

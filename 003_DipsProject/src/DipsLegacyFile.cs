@@ -172,7 +172,7 @@ namespace DipsProject
         {
             return new WeightingSettings()
             {
-                WeightingOption = eWeightingOption.None,
+                WeightingOption = eWeightingOption.TerzaghiWeighting,
                 MinimumBiasAngle = AngleData.FromDegrees(fileData.ProjectSettings.MinimumBiasAngle)
             };
         }

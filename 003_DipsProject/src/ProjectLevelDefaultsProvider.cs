@@ -1095,7 +1095,7 @@ namespace DipsProject
 
         public WeightingSettings GetDefaultWeightingSettings() => new WeightingSettings
         {
-            WeightingOption = eWeightingOption.None,
+            WeightingOption = eWeightingOption.TerzaghiWeighting,
             MinimumBiasAngle = AngleData.FromRadians(Math.PI / 12)
         };
         public DisplayOptions GetDefaultDisplayOptions() => new DisplayOptions

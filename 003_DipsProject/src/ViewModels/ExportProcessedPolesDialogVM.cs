@@ -59,14 +59,14 @@ namespace DipsProject.ViewModels
                         if (longAction is not null)
                         {
 
-                            longAction.SetupLongAction("Exporting processed pole data...");
+                            longAction.SetupLongAction("Exporting processed pole data...", false, false);
                             longAction.DoLongAction((sender, args) =>
                             {
                                 // Opened with append false, so an existing file is overwritten,
                                 // encoded as UTF-8.
                                 using var writer = new StreamWriter(path, false, Encoding.UTF8);
                                 ExportSettings.Write(writer);
-                            });
+                            }, null);
                         }
                         else
                         {

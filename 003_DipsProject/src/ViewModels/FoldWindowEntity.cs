@@ -68,7 +68,7 @@ public abstract partial class FoldWindowEntity : ObservableValidator, IFoldWindo
         {
             // The options are cloned and replaced rather than changed in place, so the change goes
             // through SetState and is recorded as one undoable step.
-            var newOptions = this.options.Value.DeepClone();
+            var newOptions = ProtoBuf.Serializer.DeepClone(this.options.Value);
             newOptions.IsVisible = value;
             this.options.SetState(newOptions).Do();
         }

@@ -204,7 +204,7 @@ public class FreehandFoldWindowEntity : ObservableValidator, IFoldWindowEntity, 
         get => this.options.Value.IsVisible && !this.IsEditing && this.vectorMode.Value == eVectorMode.Pole;
         set
         {
-            var newOptions = this.options.Value.DeepClone();
+            var newOptions = ProtoBuf.Serializer.DeepClone(this.options.Value);
             newOptions.IsVisible = value;
             this.options.SetState(newOptions).Do();
         }

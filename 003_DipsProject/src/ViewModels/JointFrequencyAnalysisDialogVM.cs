@@ -102,7 +102,7 @@ public class JointFrequencyAnalysisDialogVM : LORRAVIA.CommonCode.DialogViewMode
 
 	public readonly JointFrequencyAnalysisVM JointFrequencyAnalysisVM;
 
-	private readonly LORRAVIA.CommonCode.IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<LORRAVIA.CommonCode.DialogLauncherRequestMessage>();
+	private readonly LORRAVIA.CommonCode.IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<LORRAVIA.CommonCode.DialogLauncherRequestMessage>().Response;
 	
 	public JointFrequencyAnalysisDialogVM(JointFrequencyAnalysisSettings model, IList<ProtoReference<OrientationDataSet>> traverseList, IProvideDipsUnits dipsUnits)
 	{	

@@ -61,7 +61,7 @@ public partial class JointSpacingAnalysisVM : ValidateableVMBase<JointSpacingAna
     /// <summary>
     /// Validated with the model validator's rules for NumIntervals.
     /// </summary>
-    [UseModelValidationRules]
+    [UseModelValidationRules(nameof(JointSpacingAnalysisSettings.NumIntervals))]
     public int NumIntervals
     {
         get => editCopy.NumIntervals;

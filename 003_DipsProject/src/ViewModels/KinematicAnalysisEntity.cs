@@ -135,7 +135,7 @@ namespace DipsProject.ViewModels
 										"Exporting critical planes...",
 										false, false);
 
-									longActionHandler.DoLongAction((sender, args) => WriteCriticalPlanesData(path!, columnData, polesDV.Value));
+									longActionHandler.DoLongAction((sender, args) => WriteCriticalPlanesData(path!, columnData, polesDV.Value), null);
 								}
 								else
 								{
@@ -172,7 +172,7 @@ namespace DipsProject.ViewModels
 										"Exporting critical intersections...",
 										false, false);
 
-									longActionHandler.DoLongAction((sender, args) => WriteCriticalIntersectionsData(path!, intersectionsDV.Value));
+									longActionHandler.DoLongAction((sender, args) => WriteCriticalIntersectionsData(path!, intersectionsDV.Value), null);
 								}
 								else
 								{

@@ -112,8 +112,8 @@ namespace DipsProject.ViewModels
                 var rockMassView = _rockMassView.Value;
                 rockMassView.PresetOptions = value;
                 // The preset is written by copying the view value, mutating it and setting it back
-                // as one named undoable step; the discarded result is that step.
-                _ = _rockMassView.SetState(rockMassView).Rename("Apply preset").Do();
+                // as one named undoable step.
+                _rockMassView.SetState(rockMassView).Rename("Apply preset").Do();
             }
         }
 
@@ -556,8 +556,8 @@ namespace DipsProject.ViewModels
                     message: msg,
                     affirmativeButtonText: "Update DFNs",
                     cancelButtonText: "Cancel",
-                    windowMaxHeightInPixels: 360,
-                    windowMaxWidthInPixels: 560);
+                    minDialogWidth: 360,
+                    maxDialogWidth: 560);
 
                 if (update)
                 {
@@ -705,7 +705,7 @@ namespace DipsProject.ViewModels
             // Columns
             rows.Add(new DfnLegendTableRowVM
             {
-                RowKind = DfnLegendRowKind.ColumnTitles,
+                RowKind = DfnLegendRowKind.Group,
                 LeftText = "DFNs",
                 MidText = "No. of fractures",
                 RightText = $"P32 ({invLenUnit})"
@@ -719,7 +719,7 @@ namespace DipsProject.ViewModels
                 //Summary row of number of fractures and p32
                 rows.Add(new DfnLegendTableRowVM
                 {
-                    RowKind = DfnLegendRowKind.DfnSummary,
+                    RowKind = DfnLegendRowKind.Group,
                     LeftText = dfnName,
                     MidText = FormatDfnAggregateP30(dfn),
                     RightText = FormatDfnAggregateP32ForDfn(dfn)
@@ -738,7 +738,7 @@ namespace DipsProject.ViewModels
 
                     rows.Add(new DfnLegendTableRowVM
                     {
-                        RowKind = DfnLegendRowKind.SetLine,
+                        RowKind = DfnLegendRowKind.Normal,
                         LeftText = setName,
                         MidText = FormatP30Count(set),
                         RightText = FormatP32Simulated(dfn, set),

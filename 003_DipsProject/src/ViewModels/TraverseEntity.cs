@@ -308,5 +308,13 @@ namespace DipsProject.ViewModels
 	    	options.ValueChanged -= OnOptionsChanged;
 	    	traverse.ValueChanged -= OnTraverseChanged;
 	    }
+
+
+	    /// <summary>
+	    /// The minimum bias angle of the weighting settings; it bounds the traverse's blind zone.
+	    /// </summary>
+	    public DipsAPI.CoreTypes.AngleData MinBiasAngle => this.weightingSettingsDVT.ValueToTrack.MinimumBiasAngle;
+
+	    public SymbolDisplaySetting SymbolSettings => this.symbolSettingsDVT.ValueToTrack;
 	}
 }

@@ -276,7 +276,7 @@ public static class DFNTemplateEx
         };
     }
 
-    public static bool IncludeTraverseInRockMassView(EntityManager.TraverseInfo info)
+    public static bool IncludeTraverseInRockMassView(this EntityManager.TraverseInfo info)
         => IncludeTraverseInRockMassView(info.TraverseDV.Value.OrientationDataType);
 
     private static HashSet<object> GetValidDfnTraverseSources(Project project)
@@ -341,7 +341,7 @@ public static class DFNTemplateEx
         }
 
         var list = new List<PoleWithExtraData>();
-        foreach (Pole p in engine.GetPolesForFilter())
+        foreach (Pole p in engine.GetPolesForFilter(null))
         {
             // With no set name, every pole passes; otherwise each pole's association must be the
             // selected set.
@@ -365,7 +365,7 @@ public static class DFNTemplateEx
         if (string.IsNullOrEmpty(filterName) || string.Equals(filterName, "{none}", StringComparison.Ordinal))
         {
             result = new List<PoleWithExtraData>();
-            foreach (Pole p in project.dipsEngine.GetPolesForFilter())
+            foreach (Pole p in project.dipsEngine.GetPolesForFilter(null))
             {
                 if (p is PoleWithExtraData pwe)
                     result.Add(pwe);

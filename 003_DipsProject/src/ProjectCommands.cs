@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AppAPI;
-using App = AppAPI.App;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsAPI.DipsModel;
-using DipsCompute;
 using CommonCode = LORRAVIA.CommonCode;
 using FluentValidation.Internal;
 using LORRAVIA.IconLibrary;
@@ -16,14 +14,11 @@ using DipsProject.ViewModels.EntityViewModels;
 using DipsProject.ViewModels.BaecherDFNWizard;
 using LORRAVIA.CommonCode_WPF;
 using Microsoft.Win32.SafeHandles;
-using DipsProject.ViewModels.ProjectSettingsDialog;
 using DipsProject.ImportCSV;
 using System.Collections.ObjectModel;
 using System.IO;
 using DipsProject.ImportRSLog;
-using DotNetThirdParty.RSLog;
 using System.Runtime.InteropServices;
-using ShapeMetriXDipsFileFormat;
 using System.Threading;
 using LORRAVIA.CommonCode;
 
@@ -1283,7 +1278,7 @@ namespace DipsProject
             };
             // The wizard is non-modal, so this method returns at once and the DFN is added only in
             // the Closing handler.
-            dialogLauncher.ShowDialog(dialogVM, isModal: false);
+            dialogLauncher.ShowDialog(dialogVM, waitForClose: false);
         }
 
         private void OpenEditDfnWizard(DFNRealizationTemplateEntity entity)
@@ -1333,7 +1328,7 @@ namespace DipsProject
                 entity.ApplyIsVisibleWithoutRecordingUndo(previousVisibility);
                 avr?.OperationManager?.SetIdleState();
             };
-            dialogLauncher.ShowDialog(dialogVM, isModal: false);
+            dialogLauncher.ShowDialog(dialogVM, waitForClose: false);
         }
 
         private bool CanUpdateDfns()

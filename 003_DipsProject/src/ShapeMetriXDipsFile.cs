@@ -1,3 +1,4 @@
+using AppAPI;
 using DipsAPI;
 using System.Collections.Generic;
 using DipsAPI.CoreTypes;
@@ -40,15 +41,15 @@ namespace DipsProject
             }
 
             return new ProjectData(projectSettings,
-                OrientationDataSets: new List<ProtoReference<OrientationDataSet>>() { ProtoReference<OrientationDataSet>.Create(orientationDataSet) });
+                orientationDataSets: new List<ProtoReference<OrientationDataSet>>() { ProtoReference<OrientationDataSet>.Create(orientationDataSet) });
         }
 
         public static ProjectSettings ReadProjectSettings(ShapeMetriXDipsFileReader fileData)
         {
             var projectSettings = new ProjectSettings()
             {
-                ReportingUnitConvention = fileData.units == ShapeMetriXDipsFileReader.UnitSystem.SI ? eUnitSystem.SI_MeterNewtons : eUnitSystem.US_FeetPounds,
-                ReportingOrientationConvention = eOrientationConvention.dipdirection_dip
+                ReportingUnitConvention = fileData.units == ShapeMetriXDipsFileReader.UnitSystem.METRIC ? eUnitSystem.Metric : eUnitSystem.Imperial,
+                ReportingOrientationConvention = eOrientationConvention.DipDipDirectionOrientation
             };
 
             return projectSettings;
@@ -56,15 +57,15 @@ namespace DipsProject
         public static OrientationDataSet ReadOrientationData(eUnitSystem unitSystem, ShapeMetriXDipsFileReader fileData)
         {
             // shape metrix files only support total persistence, not spacing data or rqd data - so no need to deal with special spacing parameter logic
-            DataFormatter unitFormat = unitSystem == eUnitSystem.SI_MeterNewtons ? new DataFormatter("m") : new DataFormatter("ft");
+            DataFormatter unitFormat = unitSystem == eUnitSystem.Metric ? new DataFormatter("m") : new DataFormatter("ft");
 
             // Create a new OrientationDataSet to store the data loaded from the shapemetrix file.
 
             OrientationDataSet dataSet = new()
             {
                 Name = DefaultDatasetName,
-                OrientationDataType = eOrientationDataType.DiscDetails,
-                DiscontinuityOrientationConvention = eOrientationConvention.dipdirection_dip,
+                OrientationDataType = eOrientationDataType.SpotMapping,
+                DiscontinuityOrientationConvention = eOrientationConvention.DipDipDirectionOrientation,
                 DiscontinuityExtraColumns = new(),
                 DiscontinuityList = [], // Required to initialize the list of discontinuities before adding data.
                 GlobalPosition = new LatLong(0, 0, 0),

@@ -10,7 +10,6 @@ using System.Collections.ObjectModel;
 using System.Drawing;
 using DipsProject.ViewModels;
 using DipsProject.Validators;
-using DipsProject.Legacy;
 
 namespace DipsProject.AutomaticClusterAnalysis
 {
@@ -83,7 +82,7 @@ namespace DipsProject.AutomaticClusterAnalysis
         /// Resolved once through the messenger at construction; a reply must already be registered
         /// by then.
         /// </summary>
-        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
         #endregion
 

@@ -5,10 +5,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using CommonCode;
 using CsvHelper;
 using LORRAVIA.CommonCode;
-using LORRAVIA.DipsLegacyFileReader;
 using DipsAPI;
 using ProtoBuf;
 using System.Dynamic;
@@ -460,7 +458,7 @@ public partial class ImportCSVSettingsVM : ObservableObject, IWizardPageBase
             {
                 var clonedModel = Serializer.DeepClone(templateCol);
                 var handler = new ExtraDataColumnHandler<T>(extraDataSelector, templateCol.ParameterName);
-                var newCol = new CSVColumnSetupVM(clonedModel, hasUnits: true, hasDimension: true, handler);
+                var newCol = new CSVColumnSetupVM(clonedModel, isDataTypeEnabled: true, isUnitEnabled: true, handler);
                 newCol.isCustom = true;
                 newCol.CustomColumnHandlerFactory = factory;
                 columns.Add(newCol);

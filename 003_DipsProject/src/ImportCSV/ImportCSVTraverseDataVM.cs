@@ -1,4 +1,3 @@
-using CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -6,10 +5,7 @@ using DipsAPI;
 using DipsProject.ViewModels;
 using EngineeringUnits.Units;
 using ProtoBuf;
-using Dallatix;
-using Dallatix.Data.ProtobufCsv;
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Messages;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -179,7 +175,7 @@ namespace DipsProject.ImportCSV
             }
         }
 
-        public bool IsTraverseOrientationVisible => _orientationDataType?.enumValue == eOrientationDataType.Traverse;
+        public bool IsTraverseOrientationVisible => _orientationDataType?.hasOrientation == true;
 
         [ObservableProperty]
         private bool showXYZ = true;

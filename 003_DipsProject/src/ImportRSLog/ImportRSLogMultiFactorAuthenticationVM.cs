@@ -2,14 +2,13 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 
-using LORRAVIA.API;
 using LORRAVIA.CommonCode;
 
 using System;
 
 namespace DipsProject.ImportRSLog {
     public partial class ImportRSLogMultiFactorAuthenticationVM : DialogViewModelBase {
-        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() )!;
+        private IDialogLauncher _dialogLauncher = WeakReferenceMessenger.Default.Send( new DialogLauncherRequestMessage() ).Response!;
 
         /// <summary>
         /// Keeps the sign-in details so the code can be submitted and resent without returning to

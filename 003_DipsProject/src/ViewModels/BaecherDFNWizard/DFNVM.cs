@@ -4,7 +4,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using DipsAPI.DipsModel;
-using DipsProject.DataWindow;
 using LDViewport;
 using LORRAVIA.CommonCode;
 using System.Collections.Generic;
@@ -13,9 +12,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using System.Windows;
 using static LORRAVIA.CommonCode.DynamicValue<double>;
 using DipsProject.ViewModels;
-using DipsProject.ViewModels.TransformSetDataWizard;
 using System.Data;
-using Dallatix.Analysis.DIPS.Core.Clustering;
 using System.Drawing;
 using System.Windows.Interop;
 using System.Windows.Media;
@@ -286,7 +283,7 @@ namespace DipsProject.ViewModels.BaecherDFNWizard
             // At least one set must always remain.
             if (DFNSetVMs.Count == 1)
             {
-                _ = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response.ShowErrorMessageBox("Error", "Cannot remove the last set.");
+                WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response.ShowErrorMessageBox("Error", "Cannot remove the last set.");
                 return;
             }
             DFNSetVm toRemove = SelectedDfnSetVmInternal;

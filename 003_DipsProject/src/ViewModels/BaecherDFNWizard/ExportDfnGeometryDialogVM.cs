@@ -2,9 +2,7 @@ using LORRAVIA.CommonCode;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
-using DipsAPI.DFNConverters;
 using DipsAPI.DipsModel;
-using DipsAPI.Mapping;
 using GeometryIO;
 using System;
 using System.Collections.Generic;
@@ -191,7 +189,7 @@ public partial class ExportDfnGeometryDialogVM : DialogViewModelBase, IOkCancelD
 		{
 			addedFilesSuccessfully = true;
 		}
-		else if (geometryExtension == GeometryExtension.INVALID)
+		else if (geometryExtension == GeometryExtension.Error)
 		{
 			dialogLauncher.ShowErrorMessageBox(DefaultTitle, "Invalid export format");
 			return false;

@@ -8,6 +8,8 @@ using DipsProject.ViewModels;
 using LORRAVIA.CommonCode;
 using System.Data;
 using System.Dynamic;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using Plane = DipsAPI.Plane;
 
 namespace DipsProject
 {

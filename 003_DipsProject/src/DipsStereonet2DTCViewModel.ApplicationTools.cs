@@ -91,7 +91,7 @@ namespace DipsProject
             // Read before the wizard is built so the decision does not change while the dialog is
             // open.
             var showTrackingNotice = DipsApplicationPreferences.ShouldShowAutomaticClusterAnalysisTrackingNotice();
-            var wizard = AutomaticClusterAnalysis.AutomaticClusterAnalysisWizardFactory.CreateWizard(
+            var wizard = DipsProject.AutomaticClusterAnalysis.AutomaticClusterAnalysisWizardFactory.CreateWizard(
                 selector,
                 filterOptions,
                 document.processedDataVM,

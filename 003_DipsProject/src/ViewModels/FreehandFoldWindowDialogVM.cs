@@ -12,7 +12,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Linq;
 using System.Windows;
@@ -32,7 +31,7 @@ namespace DipsProject.ViewModels
     #endregion Fields
 
     #region Properties
-    [ObservableProperty][property: ExcludeFromCodeCoverage] private bool allowCommand = true;
+    [ObservableProperty] private bool allowCommand = true;
     #endregion Properties
     /// <summary>
     /// The name validator is kept for uniqueness checks on edited settings; the convention is read

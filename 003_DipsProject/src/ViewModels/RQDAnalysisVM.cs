@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CoreTypes = DipsAPI.CoreTypes;
+using Units = EngineeringUnits.Units;
 
 namespace DipsProject.ViewModels
 {

@@ -125,7 +125,7 @@ namespace DipsProject.ViewModels
                     {
                         // All four state changes are chained into one operation with a single
                         // name, so a single undo reverts the whole dialog edit.
-                        _ = contourTypeDV.SetState(dialogVM.ContourType)
+                        contourTypeDV.SetState(dialogVM.ContourType)
                             .Append(poleVectorDensityContourSettingsDV.SetState(dialogVM.PoleVectorDensityVM.GetModel()))
                             .Append(intersectionVectorDensityContourSettingsDV.SetState(dialogVM.IntersectionVectorDensityVM.GetModel()))
                             .Append(quantitativeContourSettingsDV.SetState(dialogVM.QuantitativeVM.GetModel()))

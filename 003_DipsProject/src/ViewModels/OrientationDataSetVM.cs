@@ -113,13 +113,13 @@ namespace DipsProject.ViewModels
 			newData.DiscontinuityList ??= [];
 			newData.SurveyExtraColumns ??= new CustomColumnCollection();
 			newData.SurveyList ??= [];
-			Orient1 = new AngleVM(newData.Orient1);
+			Orient1 = new AngleVM(newData.Orient1, Validators.AngleValidator.Instance);
 			Orient1.PropertyChanged += PropertyChangedPassing;
-			Orient2 = new AngleVM(newData.Orient2);
+			Orient2 = new AngleVM(newData.Orient2, Validators.AngleValidator.Instance);
 			Orient2.PropertyChanged += PropertyChangedPassing;
-			Orient3 = new AngleVM(newData.Orient3);
+			Orient3 = new AngleVM(newData.Orient3, Validators.AngleValidator.Instance);
 			Orient3.PropertyChanged += PropertyChangedPassing;
-			Declination = new AngleVM(newData.Declination);
+			Declination = new AngleVM(newData.Declination, Validators.DeclinationValidator.Instance);
 			Declination.PropertyChanged += PropertyChangedPassing;
 			// The column models have to exist before the rows are built, because each row view
 			// model is given one.

@@ -207,7 +207,7 @@ namespace DipsProject.ViewModels
 		{
 			get
 			{
-				var traverseData = DipsEngine.GetTraverseDataFromOrientationDataSet(this.TraverseData)?.Traverse;
+				var traverseData = DipsEngine.GetTraverseDataFromOrientationDataSet(this.TraverseData, DipsEngine.unitsForType)?.Traverse;
 
 				if (traverseData != null)
 				{
@@ -246,7 +246,7 @@ namespace DipsProject.ViewModels
 					traverse.OrientationDataType == eOrientationDataType.Clinorule ||
 					traverse.OrientationDataType == eOrientationDataType.Structure)
 				{
-					var traverseData = DipsEngine.GetTraverseDataFromOrientationDataSet(traverse)?.Traverse;
+					var traverseData = DipsEngine.GetTraverseDataFromOrientationDataSet(traverse, DipsEngine.unitsForType)?.Traverse;
 					if (traverseData != null)
 					{
 						switch (traverseData.Traverse)

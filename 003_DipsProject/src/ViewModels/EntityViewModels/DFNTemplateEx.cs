@@ -55,7 +55,7 @@ public static class DFNTemplateEx
         if (ods == null)
             return new List<Vector3> { z, z };
 
-        var ti = DipsEngine.GetTraverseDataFromOrientationDataSet(ods);
+        var ti = DipsEngine.GetTraverseDataFromOrientationDataSet(ods, DipsEngine.unitsForType);
         var traverse = ti?.Traverse;
         if (traverse?.Traverse is not IBoreholeTraverse bh)
             return new List<Vector3> { z, z };

@@ -53,8 +53,8 @@ namespace DipsProject
                     Interval = AngleData.FromDegrees(1)
                 },
                 IsWeighted = false,
-                ChartType = eKinematicSensitivityChartType.Variation,
-                Critical = eCriticalType.Inside,
+                ChartType = eKinematicSensitivityChartType.CartesianChart,
+                Critical = eCriticalType.PercentCritical,
                 IntersectionOptions = new IntersectionOptions
                 {
                     IntersectionType = intersectionType,

@@ -370,7 +370,7 @@ namespace DipsProject.Scripting
             // therefore uses the same values for them, whatever the input holds, and only
             // input.Input1 varies. Unlike the other methods, this one does not touch the project
             // or the main thread.
-            return Task.FromResult(ValidatableResult<KinematicSensitivitySettings>.ValidResult(KinematicSensitivityHelper.GetKinematicSensitivitySettingsFromKinematicAnalysisSettings(input.Input1, eIntersectionType.Planar_Sliding, new SetVersusSet(), 5.0)));
+            return Task.FromResult(ValidatableResult<KinematicSensitivitySettings>.ValidResult(KinematicSensitivityHelper.GetKinematicSensitivitySettingsFromKinematicAnalysisSettings(input.Input1, eIntersectionType.AllPoleIntersections, new SetVersusSet(), 5.0)));
         }
     }
 }

@@ -24,20 +24,24 @@ public sealed partial class StereonetCommands : CommandList
 		var stereonetCVM = viewModel.ActiveEntityCoordinateSystemViewModel;
 		TempWindowEntity tempSecondarySetWindowEntity;
 
-		TempWindowEntity tempPrimarySetWindowEntity = stereonetCVM.SetManager.AddTempSetWindow();
+		var defaultOptions = proj.DefaultDataFactory.GetDefault<SetStatisticsSettings>();
+		EntityManager.TempSetWindowInfo NewTempSetWindowInfo() => new(proj.EntityColorDisplayOptions.Value.SetColor, proj.entityManager.GetNextUniqueDefaultSetName(),
+			new DipsData.FeatureAnalysis.FreehandWindow(new System.Collections.Generic.List<DipsData.BearingData.TrendPlunge>(), false), defaultOptions);
+
+		TempWindowEntity tempPrimarySetWindowEntity = stereonetCVM.SetManager.AddTempSetWindow(NewTempSetWindowInfo());
 
 		// When canvas is clicked, new secondary set window entity/view model is added,
 		// active command is canceled, and new command is started
 		handler = (success) =>
 		{
-			tempSecondarySetWindowEntity = stereonetCVM.SetManager.AddTempSetWindow();
+			tempSecondarySetWindowEntity = stereonetCVM.SetManager.AddTempSetWindow(NewTempSetWindowInfo());
 
 			// Stop orienting pole window,
 			// change primary and new sec window into idle state
 			tempPrimarySetWindowEntity.EntityMode = eEntityMode.Idle;
 			tempSecondarySetWindowEntity.EntityMode = eEntityMode.Idle;
 
-			var dialogVM = new FreehandSetWindowDialogVM(tempPrimarySetWindowEntity, tempSecondarySetWindowEntity, proj.ReportingOrientationConvention, (name) =>
+			var dialogVM = new FreehandSetWindowDialogVM(tempPrimarySetWindowEntity, tempSecondarySetWindowEntity, defaultOptions, proj.ReportingOrientationConvention, (name) =>
 			{
 				// Returns true only when no existing set has this name, compared
 				// case-insensitively, so "J1" and "j1" count as duplicates.
@@ -96,11 +100,14 @@ public sealed partial class StereonetCommands : CommandList
 
 		var stereonetCVM = viewModel.ActiveEntityCoordinateSystemViewModel;
 
-		TempWindowEntity tempPrimaryFoldWindowEntity = stereonetCVM.FoldManager.AddTempFoldWindow();
+		EntityManager.TempFoldWindowInfo NewTempFoldWindowInfo() => new(proj.EntityColorDisplayOptions!.Value.Fold, proj.entityManager.GetNextUniqueDefaultFoldName(),
+			new DipsData.FeatureAnalysis.FreehandWindow(new System.Collections.Generic.List<DipsData.BearingData.TrendPlunge>(), false));
+
+		TempWindowEntity tempPrimaryFoldWindowEntity = stereonetCVM.FoldManager.AddTempFoldWindow(NewTempFoldWindowInfo());
 
 		// Info for the secondary window is prepared now, but its entity is added only after a
 		// successful draw.
-		EntityManager.TempFoldWindowInfo tempSecondaryFoldWindowInfo = stereonetCVM.FoldManager.GenerateNewTempFoldWindowInfo();
+		EntityManager.TempFoldWindowInfo tempSecondaryFoldWindowInfo = NewTempFoldWindowInfo();
 
 		// When canvas is clicked, new secondary set window entity/view model is added,
 		// active command is canceled, and new command is started

@@ -18,17 +18,17 @@ namespace DipsProject.ViewModels.EntityViewModels
         }
 
         /// <summary>
-        /// Lazily filters every tracked state each time it is enumerated. Only these five types
-        /// count: distance, field and spacing lines, multiline distance and scanline; any other
-        /// type is excluded.
+        /// Lazily filters every tracked state each time it is enumerated. Only the five traverse
+        /// types whose discontinuities lie at a distance along the traverse count: the linear
+        /// scanline and the linear and curved boreholes; any other type is excluded.
         /// </summary>
         public IEnumerable<ITrackableSetItem<OrientationDataSet>> SetsWithDistance =>
             GetAllTrackedStates.Where(x =>
-                    x.GetValueRaw().OrientationDataType == eOrientationDataType.LineWithDistanceData
-                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.LineWithFieldData
-                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.LineWithSpacingData
-                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.MultilineWithDistanceData
-                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.ScanLine
+                    x.GetValueRaw().OrientationDataType == eOrientationDataType.LinearScanline
+                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.LinearBoreholeOrientedCore
+                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.LinearBoreholeTeleviewer
+                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.CurvedBoreholeOrientedCore
+                    || x.GetValueRaw().OrientationDataType == eOrientationDataType.CurvedBoreholeTeleviewer
                     );
 
         

@@ -14,6 +14,7 @@ using DipsData.IntersectionData;
 using DipsProject.Commands;
 using LORRAVIA.CommonCode;
 using eVectorMode = DipsAPI.eVectorMode;
+using CSharpFunctionalExtensions;
 
 namespace DipsProject.ViewModels
 {
@@ -58,15 +59,15 @@ namespace DipsProject.ViewModels
             this.isVisible = isVisible;
             this.isVisible.ValueChanged += OnIsVisibleChanged;
 
-            polesDVT = new DynamicValueTracker<IPolesProvider>(polesDV, x => OnPolesChanged());
-            intersectionsDTV = new DynamicValueTracker<IIntersectionsProvider<Planar>>(intersectionsDV, x => OnIntersectionsInputChanged());
+            polesDVT = new DynamicValueTracker<IPolesProvider>(polesDV, x => OnPolesChanged(), delayFirstCall: true);
+            intersectionsDTV = new DynamicValueTracker<IIntersectionsProvider<Planar>>(intersectionsDV, x => OnIntersectionsInputChanged(), delayFirstCall: true);
             // The vector mode affects pole density and quantitative results, but not
             // intersections.
             vectorModeDVT = new DynamicValueTracker<eVectorMode>(vectorModeDV, x =>
             {
                 OnPoleVectorDensityResultsChanged();
                 OnQuantitativeResultsChanged();
-            });
+            }, delayFirstCall: true);
             // Weighting affects all three contour types, so each handler is called; each
             // recomputes only when its own type is active.
             weightedDVT = new DynamicValueTracker<bool>(weightedDV, x =>
@@ -74,7 +75,7 @@ namespace DipsProject.ViewModels
                 OnPoleVectorDensityResultsChanged();
                 OnIntersectionsInputChanged();
                 OnQuantitativeResultsChanged();
-            });
+            }, delayFirstCall: true);
 
             this.poleVectorDensityContourSettings = poleVectorDensityContourSettingsDV;
             this.poleVectorDensityContourSettings.ValueChanged += OnPoleVectorDensityContourSettingsChanged;
@@ -572,6 +573,154 @@ namespace DipsProject.ViewModels
             intersectionVectorDensityContourOptions.ValueChanged -= OnIntersectionVectorDensityContourOptionsChanged;
             quantitativeContourOptions.ValueChanged -= OnQuantitativeContourOptionsChanged;
             _commandBuilder.Dispose();
+        }
+
+
+        /// <summary>
+        /// Computes the active contour type's bin values in the background. While intersection bins are
+        /// being computed, further intersection changes are ignored; once the results are in, the
+        /// results, levels and interpolator are announced.
+        /// </summary>
+        private void Recompute()
+        {
+            if (ContourType == eContourType.IntersectionVectorDensity)
+                this.isIntersectionBinsComputing = true;
+
+            var worker = new BackgroundWorker();
+            worker.DoWork += OnComputeContourResultsDoWork;
+            worker.RunWorkerCompleted += (_, _) =>
+            {
+                this.isIntersectionBinsComputing = false;
+                OnPropertyChanged(nameof(ContourResults));
+                OnPropertyChanged(nameof(ContourLevels));
+                OnPropertyChanged("ContourInterpolator");
+            };
+            worker.RunWorkerAsync();
+        }
+
+        /// <summary>
+        /// The bin values of the active contour type over the shared binning strategy.
+        /// </summary>
+        private (IEnumerable<(int, double)> values, ISphericalBinningStrategy<int> strategy) ComputeContourResults()
+        {
+            bool weighted = weightedDVT.ValueToTrack;
+            switch (ContourType)
+            {
+                case eContourType.PoleVectorDensity:
+                {
+                    bool dipVectors = vectorModeDVT.ValueToTrack == eVectorMode.Dip;
+                    var vectors = polesDVT.ValueToTrack.GetAllPoles()
+                        .Select(p => (dipVectors ? p.GetDipVector3D() : p.GetPoleVector3D(), p.GetQuantity(weighted)))
+                        .ToList();
+                    return (GetVectorDensities(vectors, PoleVectorDensityContourSettings), binningStrategy);
+                }
+                case eContourType.IntersectionVectorDensity:
+                {
+                    var vectors = intersectionsDTV.ValueToTrack.GetAllIntersections().Choose()
+                        .Select(i => (i.GetVector3D(), i.GetQuantity(weighted)))
+                        .ToList();
+                    return (GetVectorDensities(vectors, IntersectionVectorDensityContourSettings), binningStrategy);
+                }
+                case eContourType.QuantitativeContour:
+                    return (GetQuantitativeValues(), binningStrategy);
+                default:
+                    throw new NotImplementedException();
+            }
+        }
+
+        /// <summary>
+        /// Density at each bin centre as a fraction of the total per 1% of the hemisphere, so uniform data
+        /// give 0.01 everywhere (1% once scaled for display). Vectors are axial: a vector and its reverse
+        /// count alike. Schmidt counts the vectors inside a counting cone covering the count circle size
+        /// of the hemisphere; Fisher weighs every vector by a kernel of the same effective size.
+        /// </summary>
+        private static IEnumerable<(int, double)> GetVectorDensities(IList<(Vector3D Vector, double Quantity)> vectors, VectorDensityContourSettings settings)
+        {
+            var bins = binningStrategy.GetAllBins().ToList();
+            var results = new (int, double)[bins.Count];
+            double total = vectors.Sum(v => v.Quantity);
+            double areaFraction = settings.CountCircleSizePercent / 100.0;
+            if (total <= 0 || areaFraction <= 0)
+            {
+                for (int i = 0; i < bins.Count; i++)
+                    results[i] = (bins[i], 0.0);
+                return results;
+            }
+
+            // A cone of half-angle a about an axis and its reverse covers 1 - cos(a) of the hemisphere.
+            double cosCone = 1.0 - areaFraction;
+            double kappa = 1.0 / areaFraction;
+            bool fisher = settings.DensityDistribution == eDensityDistribution.Fisher;
+            var units = vectors.Select(v => (v.Vector.Normalize(), v.Quantity)).ToList();
+
+            System.Threading.Tasks.Parallel.For(0, bins.Count, i =>
+            {
+                Vector3D centre = binningStrategy.GetBinCenter(bins[i]).GetVector3D();
+                double sum = 0;
+                foreach (var (vector, quantity) in units)
+                {
+                    double cos = Math.Abs(centre.Dot(vector));
+                    if (fisher)
+                        sum += quantity * Math.Exp(kappa * (cos - 1.0));
+                    else if (cos >= cosCone)
+                        sum += quantity;
+                }
+                results[i] = (bins[i], sum / (total * areaFraction) * 0.01);
+            });
+            return results;
+        }
+
+        /// <summary>
+        /// The selected column's values interpolated by inverse distance at each bin centre, from the
+        /// poles within the local angle of it; bins with no pole that near, or no numeric column chosen,
+        /// are NaN.
+        /// </summary>
+        private IEnumerable<(int, double)> GetQuantitativeValues()
+        {
+            var bins = binningStrategy.GetAllBins().ToList();
+            var results = new (int, double)[bins.Count];
+            IColumnVM column = SelectedColumn;
+            var samples = new List<(Vector3D Vector, double Value)>();
+            if (column != null)
+            {
+                foreach (var pole in polesDVT.ValueToTrack.GetAllPoles().OfType<PoleWithExtraData>())
+                {
+                    double? value = column.GetDataFromPole(pole) switch
+                    {
+                        double d => d,
+                        int n => n,
+                        _ => null
+                    };
+                    if (value is double v && !double.IsNaN(v))
+                        samples.Add((pole.GetPoleVector3D().Normalize(), v));
+                }
+            }
+
+            double cosLocal = Math.Cos(QuantitativeContourSettings.LocalAngle.AngleRadians);
+            System.Threading.Tasks.Parallel.For(0, bins.Count, i =>
+            {
+                Vector3D centre = binningStrategy.GetBinCenter(bins[i]).GetVector3D();
+                double weightSum = 0, valueSum = 0;
+                foreach (var (vector, value) in samples)
+                {
+                    double cos = Math.Min(1.0, Math.Abs(centre.Dot(vector)));
+                    if (cos < cosLocal)
+                        continue;
+                    double angle = Math.Acos(cos);
+                    if (angle < 1e-9)
+                    {
+                        // A pole at the centre gives its own value.
+                        weightSum = double.PositiveInfinity;
+                        valueSum = value;
+                        break;
+                    }
+                    double w = 1.0 / (angle * angle);
+                    weightSum += w;
+                    valueSum += w * value;
+                }
+                results[i] = (bins[i], double.IsPositiveInfinity(weightSum) ? valueSum : weightSum > 0 ? valueSum / weightSum : double.NaN);
+            });
+            return results;
         }
     }
 }

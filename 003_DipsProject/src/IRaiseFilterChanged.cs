@@ -5,11 +5,11 @@ using DipsAPI;
 namespace DipsProject;
 
 /// <summary>
-/// Data whose applied filter can change; listeners hear of each change.
+/// Data whose applied filter can be read and chosen; listeners hear of each change.
 /// </summary>
 public interface IRaiseFilterChanged
 {
-    ProtoReference<DataFilter>? AppliedFilter { get; }
+    ProtoReference<DataFilter>? AppliedFilter { get; set; }
 
     event Action<ProtoReference<DataFilter>?>? AppliedFilterChanged;
 }

@@ -174,10 +174,9 @@ public sealed partial class StereonetCommands : CommandList
 	#region Rosette
 	public CommandHandle BeginRosette(RosetteOptionsDialogVM viewModel, ProjectOperationManager operationMgr)
 	{
-		var settings = operationMgr.ActiveDocument.AppSettings.RosetteSettings;
-
-		// Loads the current settings into the dialog so it opens showing what is saved now.
-		viewModel.RosetteOptionsVM.FromModel(settings.Value);
+		// The settings are the active rosette view's; the dialog was built from them, so it opens
+		// showing what is saved now.
+		var settings = ((DipsRosetteUCViewModel)avr.ActiveDocumentView!.ContentViewModel).settings;
 
 		EventHandler? handler = null;
 		handler = (o, e) =>

@@ -118,14 +118,13 @@ namespace DipsProject.ViewModels
 		public OrientationDataSet TraverseData => this.traverse.Value;
 
 		/// <summary>
-		/// Only Clinorule and Structure data sets offer the show-all-points option.
+		/// Only Clinorule data sets offer the show-all-points option.
 		/// </summary>
 		public bool CanShowAllPoints
 		{
 			get
 			{
-				return this.TraverseData.OrientationDataType == eOrientationDataType.Clinorule ||
-					   this.TraverseData.OrientationDataType == eOrientationDataType.Structure;
+				return this.TraverseData.OrientationDataType == eOrientationDataType.Clinorule;
 			}
 		}
 
@@ -154,16 +153,13 @@ namespace DipsProject.ViewModels
 
 
 		/// <summary>
-		/// Blind zones apply to Clinorule, Structure and both Corescribe formats.
+		/// Blind zones apply to Clinorule data sets.
 		/// </summary>
 		public bool CanShowBlindZone
 		{
 			get
 			{
-				return this.TraverseData.OrientationDataType == eOrientationDataType.Clinorule ||
-					   this.TraverseData.OrientationDataType == eOrientationDataType.Structure ||
-					   this.TraverseData.OrientationDataType == eOrientationDataType.Corescribe_CSV ||
-					   this.TraverseData.OrientationDataType == eOrientationDataType.Corescribe_HTML;
+				return this.TraverseData.OrientationDataType == eOrientationDataType.Clinorule;
 			}
 		}
 
@@ -240,11 +236,7 @@ namespace DipsProject.ViewModels
 			get
 			{
 				var traverse = this.TraverseData;
-				if (traverse.OrientationDataType == eOrientationDataType.DIPS_XML_Borehole ||
-					traverse.OrientationDataType == eOrientationDataType.Corescribe_CSV ||
-					traverse.OrientationDataType == eOrientationDataType.Corescribe_HTML ||
-					traverse.OrientationDataType == eOrientationDataType.Clinorule ||
-					traverse.OrientationDataType == eOrientationDataType.Structure)
+				if (traverse.OrientationDataType == eOrientationDataType.Clinorule)
 				{
 					var traverseData = DipsEngine.GetTraverseDataFromOrientationDataSet(traverse, DipsEngine.unitsForType)?.Traverse;
 					if (traverseData != null)

@@ -266,13 +266,10 @@ public static class DFNTemplateEx
     /// </summary>
     public static bool IncludeTraverseInRockMassView(eOrientationDataType t)
     {
-        // Data export, photo scanline and partial borehole types are excluded; every other type is
-        // accepted.
+        // Every orientation data type of this data model is accepted.
         return t switch
         {
-            eOrientationDataType.DATAEXPORT => false,
-            eOrientationDataType.PHOTOSCANLINE => false,
-            _ => t != eOrientationDataType.BOREHOLE_PARTIAL,
+            _ => true,
         };
     }
 

@@ -5,7 +5,6 @@ using DipsAPI;
 using DipsData;
 using DipsProject.ViewModels;
 using DipsProject.ViewModels.EntityViewModels;
-using DipsProject.ViewModels.EntityViewModels.Tools;
 using LORRAVIA.CommonCode;
 using System;
 using System.Collections.Generic;

@@ -658,6 +658,10 @@ namespace DipsAPI
     /// </summary>
     public class DipsResults
     {
+        /// <summary>
+        /// The extension of an exported results file, without the dot.
+        /// </summary>
+        public const string fileExtension = "resultsdips";
         public List<DipDipDirectionPole> Poles { get; set; } = new();
         public List<UserPlane> UserPlanes { get; set; } = new();
         public List<SetStatistics> Sets { get; set; } = new();

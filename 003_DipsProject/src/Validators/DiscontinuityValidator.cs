@@ -10,12 +10,12 @@ namespace DipsProject.Validators {
             CommonValidations.FiniteNonNanDouble(RuleFor(d => d.Orientation2.AngleRadians));
             RuleFor(d => d.Quantity).GreaterThanOrEqualTo(0);
 
-            // Distance is checked only for point records and persistence only for trace records.
-            // Records of other kinds skip both checks.
-            When(d => d.Id.Kind == (int)GeometryKind.Points, () => {
+            // Distance and persistence are checked only where the record carries them; null means
+            // none was recorded.
+            When(d => d.Distance != null, () => {
                 RuleFor(d => d.Distance).GreaterThanOrEqualTo(0.0);
             });
-            When(d => d.Id.Kind == (int)GeometryKind.Traces, () => {
+            When(d => d.Persistence != null, () => {
                 RuleFor(d => d.Persistence).GreaterThanOrEqualTo(0.0);
             });
             // Position is optional, and only a position that is present is checked for finite

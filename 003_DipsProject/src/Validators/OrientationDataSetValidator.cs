@@ -6,8 +6,8 @@ using FluentValidation;
 
 namespace DipsProject.Validators {
     /// <summary>
-    /// Validates an orientation data set before import. Survey rules apply only to borehole and
-    /// incremental types, and the orientation convention check applies only to points and borehole
+    /// Validates an orientation data set before import. Survey rules apply only to the curved
+    /// borehole types, and the orientation convention check applies only to the oriented core
     /// types.
     /// </summary>
     public class OrientationDataSetValidator : AbstractValidator<OrientationDataSet> {
@@ -18,14 +18,15 @@ namespace DipsProject.Validators {
             RuleFor(ods => ods.Declination).SetValidator(DeclinationValidator.Instance);
 
             // Orientation convention
-            When(ods => ods.OrientationDataType is eOrientationDataType.Points or eOrientationDataType.Borehole,
+            When(ods => ods.OrientationDataType is eOrientationDataType.LinearBoreholeOrientedCore or eOrientationDataType.CurvedBoreholeOrientedCore,
                 () => {
-                    // Points and borehole sets must carry no discontinuity orientation convention.
-                    // Other types are not checked here.
-                    RuleFor(ods => ods.DiscontinuityOrientationConvention).Equal(eOrientationConvention.None);
+                    // Oriented core rows are read as alpha and beta, not through a convention, so
+                    // these sets must carry the alpha / beta convention. Other types are not
+                    // checked here.
+                    RuleFor(ods => ods.DiscontinuityOrientationConvention).Equal(eOrientationConvention.AlphaBetaOrientation);
                 }).Otherwise(() => { });
 
-            When(ods => ods.OrientationDataType is eOrientationDataType.Borehole or eOrientationDataType.Incremental, () => {
+            When(ods => ods.OrientationDataType is eOrientationDataType.CurvedBoreholeOrientedCore or eOrientationDataType.CurvedBoreholeTeleviewer, () => {
                 // Each data set must have survey data
                 RuleFor(ods => ods.SurveyList).NotEmpty();
                 

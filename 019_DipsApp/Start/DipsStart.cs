@@ -1,0 +1,64 @@
+using AppAPI;
+using DipsAPI;
+using DipsProject;
+using DipsProject.Scripting;
+using DipsWorkspaceContext;
+using LORRAVIA.CommonCode;
+
+namespace DipsApp;
+
+/// <summary>
+/// What the program gives its workspace: the default views of a new project, the scripting API
+/// over the program's own service implementations, and the workspace made from them. It holds no
+/// WPF type, so the workspace can be made the same way where WPF does not run.
+/// </summary>
+public static class DipsStart
+{
+   public const string PoleDataGridViewStateId = "ViewStateID_PoleDataGrid";
+
+   /// <summary>
+   /// The workspace as App makes it, with the dialog launcher, long-action handler and OpenGL
+   /// check given. The scripting API is built when the scripting server starts, over this
+   /// workspace and the synchronization context of the thread that made it.
+   /// </summary>
+   public static DipsWorkspace CreateWorkspace(IDialogLauncher dialogLauncher, ILongActionHandler? longActionHandler = null, Func<(bool Supported, string Message)>? checkOpenGLSupport = null)
+   {
+      SynchronizationContext? mainContext = SynchronizationContext.Current;
+      DipsWorkspace? workspace = null;
+      workspace = new DipsWorkspace(dialogLauncher, CreateDefaultViews, () => BuildAPI(workspace!, mainContext), longActionHandler, checkOpenGLSupport);
+      return workspace;
+   }
+
+   /// <summary>
+   /// A new project opens on its pole data grid, which shows the processed data of the project's
+   /// own grid filter; the project's stereonets, rosettes and charts get their views from the
+   /// workspace's view manager.
+   /// </summary>
+   public static IList<IDocumentViewModel> CreateDefaultViews(IProject project)
+   {
+      if (project is not Project dipsProject)
+         return new List<IDocumentViewModel>();
+
+      var grid = new DipsDocumentViewModel(dipsProject, DipsDocumentViewModel.STEREONET_VIEW_POLE_DATA_GRID, string.Empty,
+         dipsProject.PoleDataGridProcessedDataVM, PoleDataGridViewStateId)
+      {
+         ContentViewModel = new ProcessedDataGridViewModel(),
+      };
+      return new List<IDocumentViewModel> { grid };
+   }
+
+   /// <summary>
+   /// The scripting API of APIDef's definition, answered by the program's service
+   /// implementations; they reach the workspace's project on the given main context.
+   /// </summary>
+   public static APIImplementation BuildAPI(Workspace workspace, SynchronizationContext? mainContext) =>
+      new APIImplementation(APIDef.GetDef(),
+         new ProjectService(workspace, mainContext!),
+         new ProcessedDataQueryService(workspace, mainContext!),
+         new DataFilterService(workspace, mainContext),
+         new DefaultProviderService(workspace, mainContext!),
+         new FoldService(workspace, mainContext!),
+         new SetService(workspace, mainContext!),
+         new TraverseService(workspace, mainContext!),
+         new UserPlaneService(workspace, mainContext!));
+}

@@ -1,0 +1,86 @@
+using System.IO;
+using CommunityToolkit.Mvvm.Messaging;
+using DipsApp;
+using DipsProject;
+using DipsWorkspaceContext;
+using LORRAVIA.CommonCode;
+using Xunit;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// The workspace as App makes it (DipsStart.CreateWorkspace), with a dialog launcher that records
+/// what it is asked to show and answers the file dialogs with one path.
+/// </summary>
+public class DipsStartTests
+{
+    private sealed class RecordingLauncher(string path) : IDialogLauncher
+    {
+        public List<DialogViewModelBase> Shown { get; } = new();
+        public List<string> Errors { get; } = new();
+        public IHelpPageRetriever helpPageRetriever => null!;
+
+        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) => Shown.Add(vm);
+        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) => Shown.AddRange(viewModels);
+        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
+        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
+        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
+        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
+        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = [path]; return true; }
+        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = path; return true; }
+        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
+    }
+
+    private static void AssertOpensOnItsPoleDataGrid(DipsWorkspace ws, Project project)
+    {
+        var doc = Assert.Single(ws.DocumentViews.GetViewsForProject(project));
+        Assert.IsType<ProcessedDataGridViewModel>(doc.ContentViewModel);
+        Assert.Same(doc, ws.ActiveDocumentView);
+    }
+
+    [Fact]
+    public void NewSaveAndOpenGoThroughAProjectFile()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"DipsStartTests-{Guid.NewGuid():N}.dips9");
+        var newProcesses = new List<OpenNewProcessMessage>();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(recipient, (_, m) => newProcesses.Add(m));
+        try
+        {
+            var launcher = new RecordingLauncher(file);
+            var ws = DipsStart.CreateWorkspace(launcher);
+            var project = Assert.IsType<Project>(ws.ActiveProject);
+            AssertOpensOnItsPoleDataGrid(ws, project);
+
+            ws.fileCommands!.SaveFileAsCommand.Execute(null);
+            Assert.True(new FileInfo(file).Length > 0);
+            Assert.Equal(file, project.FilePath);
+            Assert.Equal(Path.GetFileNameWithoutExtension(file), project.Title);
+            Assert.False(project.IsModified);
+
+            // With a project in use, New and Open start another copy of the program.
+            ws.fileCommands.NewFileCommand.Execute(null);
+            ws.fileCommands.OpenFileCommand.Execute(null);
+            Assert.Collection(newProcesses,
+                m => Assert.Equal(string.Empty, m.FileName),
+                m => Assert.Equal(file, m.FileName));
+            Assert.Same(project, ws.ActiveProject);
+
+            // An untouched workspace opens the file in place.
+            WeakReferenceMessenger.Default.UnregisterAll(ws);
+            var fresh = DipsStart.CreateWorkspace(launcher);
+            fresh.fileCommands!.OpenFileCommand.Execute(null);
+            var opened = Assert.IsType<Project>(fresh.ActiveProject);
+            Assert.Equal(file, opened.FilePath);
+            Assert.Equal(Path.GetFileNameWithoutExtension(file), opened.Title);
+            AssertOpensOnItsPoleDataGrid(fresh, opened);
+            Assert.Empty(launcher.Errors);
+            WeakReferenceMessenger.Default.UnregisterAll(fresh);
+        }
+        finally
+        {
+            WeakReferenceMessenger.Default.UnregisterAll(recipient);
+            File.Delete(file);
+        }
+    }
+}

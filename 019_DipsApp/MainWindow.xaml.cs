@@ -8,6 +8,7 @@ using CommunityToolkit.Mvvm.Input;
 using DipsApp.Views;
 using DevExpress.Xpf.Docking;
 using LORRAVIA.CommonCode;
+using LORRAVIA.CommonCode.Ribbons;
 using LORRAVIA.CommonCode_WPF;
 
 namespace DipsApp;
@@ -33,12 +34,15 @@ public partial class MainWindow : BaseWindow, IDockPanels
 
    public DocumentGroup? GetDocumentGroup() => Documents;
 
-   /// <summary>Shows the workspace: its ribbon, tool panes and document views.</summary>
-   public void ShowWorkspace(Workspace ws)
+   /// <summary>
+   /// Shows the workspace: its ribbon (with the program's own ribbon controls from the given
+   /// factory), tool panes and document views.
+   /// </summary>
+   public void ShowWorkspace(Workspace ws, Func<RibbonItemModel, FrameworkElement?>? ribbonControls = null)
    {
       workspace = ws;
       DataContext = ws;
-      RibbonHost.Content = RibbonView.Create(ws.ribbonViewModel);
+      RibbonHost.Content = RibbonView.Create(ws.ribbonViewModel, ribbonControls);
 
       foreach (var pane in ws.LeftPaneItems.OfType<PaneViewModel>())
       {

@@ -1,5 +1,9 @@
 using System.Diagnostics;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Data;
+using DipsApp.Views;
+using DipsWorkspaceContext;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsProject;
 using LORRAVIA.CommonCode_WPF;
@@ -27,7 +31,21 @@ public partial class App
       if (args.Length > 0)
          workspace.CreateNewProjectFromFile(args[0]);
 
-      mainWindow.ShowWorkspace(workspace);
+      // The ribbon's selectors show the workspace's selector view models, the preset selector the
+      // one that follows the active view.
+      mainWindow.ShowWorkspace(workspace, item => item switch
+      {
+         RibbonReportingConventionUserControlItem => new ContentControl { Content = workspace.reportingConventionSelectorVM, ContentTemplateSelector = ViewTemplateSelector.Instance },
+         RibbonLoadPresetUserControlItem => PresetSelector(workspace),
+         _ => null,
+      });
+   }
+
+   private static FrameworkElement PresetSelector(DipsWorkspace workspace)
+   {
+      var selector = new ContentControl { ContentTemplateSelector = ViewTemplateSelector.Instance };
+      selector.SetBinding(ContentControl.ContentProperty, new Binding(nameof(DipsWorkspace.loadPresetSelectorVM)) { Source = workspace });
+      return selector;
    }
 
    private static void StartNewProcess(string? fileName)

@@ -10,11 +10,13 @@ namespace DipsApp;
 /// Draws the workspace's ribbon model in plain WPF: the application menu (MenuItems) as a File
 /// menu, then one tab per ribbon tab of every category, each holding its groups and their
 /// commands. A contextual tab shows only while its IsVisible is set; an item with sub-items is a
-/// menu, a check item a toggle button; every item runs itself as the command.
+/// menu, a check item a toggle button; every item runs itself as the command. An item that stands
+/// for a control of the program's own (a selector shown in the ribbon) is drawn by the given
+/// factory.
 /// </summary>
 public static class RibbonView
 {
-   public static FrameworkElement Create(RibbonViewModel ribbon)
+   public static FrameworkElement Create(RibbonViewModel ribbon, Func<RibbonItemModel, FrameworkElement?>? controls = null)
    {
       var panel = new DockPanel();
 
@@ -34,7 +36,7 @@ public static class RibbonView
          {
             var items = new WrapPanel();
             foreach (var item in group.Commands)
-               items.Children.Add(CreateItem(item));
+               items.Children.Add(controls?.Invoke(item) ?? CreateItem(item));
             groups.Children.Add(new GroupBox { Header = group.Name, Content = items, Margin = new Thickness(2) });
          }
          var tabItem = new TabItem { Header = tab.Name, Content = groups, DataContext = tab };

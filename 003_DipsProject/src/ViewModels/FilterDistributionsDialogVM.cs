@@ -6,6 +6,7 @@ using DipsAPI;
 using DipsProject.Validators;
 using FluentValidation.Results;
 using LORRAVIA.CommonCode;
+using CommunityToolkit.Mvvm.Messaging;
 
 namespace DipsProject.ViewModels;
 
@@ -52,13 +53,13 @@ public partial class FilterDistributionsDialogVM : DialogViewModelBase, IOkCance
             CustomRange = CustomRangeVM.GetModel(),
             DistributionFilter = new StatisticalDistributionFilter
             {
-                NormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalNormal).IsChecked,
-                UniformDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalUniform).IsChecked,
-                TriangularDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalTriangular).IsChecked,
-                BetaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalBeta).IsChecked,
-                ExponentialDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalExponential).IsChecked,
-                LognormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalLognormal).IsChecked,
-                GammaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.StatisticalGamma).IsChecked
+                NormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Normal).IsChecked,
+                UniformDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Uniform).IsChecked,
+                TriangularDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Triangular).IsChecked,
+                BetaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Beta).IsChecked,
+                ExponentialDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Exponential).IsChecked,
+                LognormalDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Lognormal).IsChecked,
+                GammaDistribution = ChecklistItems.First(x => x.Distribution.enumValue == eStatisticalDistributions.Gamma).IsChecked
             }
         };
 
@@ -69,7 +70,7 @@ public partial class FilterDistributionsDialogVM : DialogViewModelBase, IOkCance
     /// <summary>
     /// Resolved once when the view model is built, by asking the messenger for the launcher.
     /// </summary>
-    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>();
+    private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
 
     private void SelectAll()
     {

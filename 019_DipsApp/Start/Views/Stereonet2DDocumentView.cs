@@ -21,10 +21,11 @@ namespace DipsApp.Views;
 
 /// <summary>
 /// The 2D stereonet document: StereonetUserControl draws two layers made from the view model's
-/// entities, the net (its overlay settings) and an entity layer holding the visible poles and user
-/// planes as SK entities. The projection follows the view's projection mode and the vector mode
-/// its vector mode; the layers are refilled when the poles' appearance, the entity list or the
-/// view model's settings change.
+/// entities, the net and an entity layer holding, as SK entities, the visible contours (the
+/// contour entity's binned results, filled between ten even levels), poles, intersections, user
+/// planes, global mean and best-fit planes and traverse orientations. The projection follows the
+/// view's projection mode and the vector mode its vector mode; the entities are refilled when the
+/// poles' appearance, the entity list, an entity or the view model's settings change.
 /// </summary>
 public class Stereonet2DDocumentView : UserControl
 {
@@ -41,6 +42,8 @@ public class Stereonet2DDocumentView : UserControl
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsStereonet2DUCViewModel);
    }
 
+   private readonly List<INotifyPropertyChanged> watched = new();
+
    private void Attach(DipsStereonet2DUCViewModel? newVM)
    {
       if (vm != null)
@@ -51,6 +54,7 @@ public class Stereonet2DDocumentView : UserControl
             oldList.CollectionChanged -= OnEntitiesChanged;
       }
       vm = newVM;
+      Watch();
       if (vm == null)
          return;
       vm.PropertyChanged += OnViewModelChanged;
@@ -60,9 +64,27 @@ public class Stereonet2DDocumentView : UserControl
       Refill();
    }
 
+   /// <summary>Follows the property changes of the drawn entities.</summary>
+   private void Watch()
+   {
+      foreach (var entity in watched)
+         entity.PropertyChanged -= OnViewModelChanged;
+      watched.Clear();
+      if (vm == null)
+         return;
+      watched.AddRange(vm.FlatEntityList.OfType<INotifyPropertyChanged>()
+         .Concat(new INotifyPropertyChanged[] { vm.poleEntity, vm.contourEntity, vm.intersectionEntity }).Distinct());
+      foreach (var entity in watched)
+         entity.PropertyChanged += OnViewModelChanged;
+   }
+
    private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e) => Refill();
 
-   private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e) => Refill();
+   private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e)
+   {
+      Watch();
+      Refill();
+   }
 
    private void Refill()
    {
@@ -80,6 +102,32 @@ public class Stereonet2DDocumentView : UserControl
       stereonet.VectorMode = vm.DipsDataVectorMode;
 
       entities.Clear();
+      if (vm.contourEntity.IsVisible && vm.contourEntity.ContourResults.strategy is { } strategy)
+      {
+         var values = vm.contourEntity.ContourResults.values.ToDictionary(v => v.Item1, v => v.Item2);
+         double max = values.Count > 0 ? values.Values.Max() : 0;
+         if (max > 0)
+         {
+            var levels = Enumerable.Range(1, 10).Select(i => max * i / 11).ToList();
+            entities.AddEntity(new SKBinningEntity<int>(strategy, bin => values.TryGetValue(bin, out double v) ? v : 0,
+               v => Color.FromArgb(255, (int)(255 * Math.Clamp(v / max, 0, 1)), 64, (int)(255 * (1 - Math.Clamp(v / max, 0, 1)))),
+               levels, drawLines: true, drawFill: true));
+         }
+      }
+      if (vm.intersectionEntity.IsVisible)
+      {
+         entities.AddEntity(new SKMultiPoleEntity(vm.intersectionEntity.Intersections.Cast<TrendPlunge>().ToList(), eDrawingLayer.Intersections)
+         {
+            Icon = SKPoleEntity.SKPoleIcon.TriangleUpIcon, Color = Color.DarkGreen, ColorFill = Color.DarkGreen, Size = 3,
+         });
+      }
+      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
+         entities.AddEntity(new SKPlaneEntity(global.Plane.Value, new LineFormat(Color.DarkRed, 2), eDrawingLayer.GlobalPlanes));
+      foreach (var traverse in vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible))
+      {
+         foreach (var pole in traverse.TraverseOrientationPoles)
+            entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(Color.DimGray, 1, Dash: true), eDrawingLayer.Traverses));
+      }
       if (vm.poleEntity.IsVisible)
       {
          entities.AddEntity(new SKMultiPoleEntity(vm.poleEntity.GetAllPoles().ToList(), eDrawingLayer.Poles)

@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -6,6 +7,7 @@ using DipsApp.Views;
 using DipsWorkspaceContext;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsProject;
+using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode_WPF;
 using LORRAVIA.CommonCode_WPF.View;
 using Stereonet3D;
@@ -17,6 +19,14 @@ public partial class App
    partial void StartWorkspace(MainWindow mainWindow, DialogService dialogService, string[] args)
    {
       ViewRegistration.Register(dialogService, Resources);
+
+      // What the program's parts ask the messenger for: the system information, the clipboard and
+      // the help pages.
+      var systemInformation = new SystemInformation(string.Empty, File.GetLastWriteTimeUtc(typeof(App).Assembly.Location));
+      var clipboard = new LORRAVIA.CommonCode_WPF.Clipboard();
+      WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(this, (_, m) => m.Reply(systemInformation));
+      WeakReferenceMessenger.Default.Register<ClipboardRequestMessage>(this, (_, m) => m.Reply(clipboard));
+      WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(this, (_, m) => m.Reply(dialogService.helpPageRetriever));
 
       var workspace = DipsStart.CreateWorkspace(dialogService,
          new ProgressWindowHandler(LORRAVIAProgressWindow.create_new),

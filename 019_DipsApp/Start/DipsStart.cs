@@ -1,4 +1,5 @@
 using AppAPI;
+using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsProject;
 using DipsProject.Scripting;
@@ -18,11 +19,17 @@ public static class DipsStart
 
    /// <summary>
    /// The workspace as App makes it, with the dialog launcher, long-action handler and OpenGL
-   /// check given. The scripting API is built when the scripting server starts, over this
+   /// check given; the dialog launcher also answers DialogLauncherRequestMessage. The system
+   /// information (SystemInformationRequestMessage), which the workspace asks for as it starts, is
+   /// answered by whoever makes it (App). The scripting API is built when the scripting server starts, over this
    /// workspace and the synchronization context of the thread that made it.
    /// </summary>
    public static DipsWorkspace CreateWorkspace(IDialogLauncher dialogLauncher, ILongActionHandler? longActionHandler = null, Func<(bool Supported, string Message)>? checkOpenGLSupport = null)
    {
+      // View models that are not handed the dialog launcher ask the messenger for it.
+      if (!WeakReferenceMessenger.Default.IsRegistered<DialogLauncherRequestMessage>(dialogLauncher))
+         WeakReferenceMessenger.Default.Register<DialogLauncherRequestMessage>(dialogLauncher, (r, m) => m.Reply((IDialogLauncher)r));
+
       SynchronizationContext? mainContext = SynchronizationContext.Current;
       DipsWorkspace? workspace = null;
       workspace = new DipsWorkspace(dialogLauncher, CreateDefaultViews, () => BuildAPI(workspace!, mainContext), longActionHandler, checkOpenGLSupport);

@@ -31,6 +31,15 @@ public class DipsStartTests
         public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
     }
 
+    private sealed class NoSystemInformation : ISystemInformation
+    {
+        public string GetSystemInfoText() => string.Empty;
+        public string GetAppVersion(bool as_number = true) => "9.0";
+        public string GetExtendedRegistrationInfo() => string.Empty;
+        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
+        public DateTime GetBuildDateTime() => DateTime.MinValue;
+    }
+
     private static void AssertOpensOnItsPoleDataGrid(DipsWorkspace ws, Project project)
     {
         var doc = Assert.Single(ws.DocumentViews.GetViewsForProject(project));
@@ -45,9 +54,11 @@ public class DipsStartTests
         var newProcesses = new List<OpenNewProcessMessage>();
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(recipient, (_, m) => newProcesses.Add(m));
+        // App answers the system information request that the workspace sends as it starts.
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new NoSystemInformation()));
+        var launcher = new RecordingLauncher(file);
         try
         {
-            var launcher = new RecordingLauncher(file);
             var ws = DipsStart.CreateWorkspace(launcher);
             var project = Assert.IsType<Project>(ws.ActiveProject);
             AssertOpensOnItsPoleDataGrid(ws, project);
@@ -80,6 +91,7 @@ public class DipsStartTests
         finally
         {
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
+            WeakReferenceMessenger.Default.UnregisterAll(launcher);
             File.Delete(file);
         }
     }

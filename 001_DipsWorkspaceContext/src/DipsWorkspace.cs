@@ -15,13 +15,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Input;
 
-
-using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 
-using CommandManager = LORRAVIA.CommonCode.CommandManager;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsWorkspaceContext;

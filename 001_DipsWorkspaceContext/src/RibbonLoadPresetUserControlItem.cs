@@ -1,6 +1,5 @@
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Ribbons;
-using System.Windows;
 
 namespace DipsWorkspaceContext
 {

@@ -1,11 +1,8 @@
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Recent;
 
 using DipsAPI;
 using AppAPI;
 using CSharpFunctionalExtensions;
-using DipsData;
-using DipsData.BearingData;
 using DipsProject;
 using DipsProject.ImportCSV;
 using DipsProject.Recent;

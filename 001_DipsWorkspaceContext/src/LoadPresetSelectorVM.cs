@@ -1,9 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using LORRAVIA.CommonCode.Ribbons;
 using LORRAVIA.CommonCode;
 using DipsProject;
 using DipsAPI;

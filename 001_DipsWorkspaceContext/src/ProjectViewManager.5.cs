@@ -1,10 +1,8 @@
 namespace DipsWorkspaceContext
 {
     using System;
-    using AppAPI;
     using LORRAVIA.CommonCode;
     using DipsAPI;
-    using DipsComputeFlow;
     using DipsProject;
     using DipsProject.ViewModels;
     using LORRAVIA.IconLibrary;

@@ -1,7 +1,6 @@
 using AppAPI;
 using LORRAVIA.CommonCode;
 using DipsAPI;
-using DipsData;
 
 
 namespace DipsWorkspaceContext

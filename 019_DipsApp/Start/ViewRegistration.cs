@@ -1,4 +1,3 @@
-using System.Reflection;
 using System.Windows;
 using DipsApp.Views;
 using DipsProject;

@@ -1,6 +1,4 @@
-using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Linq;
 using System.Windows.Controls;
 using DipsProject;
 using DipsProject.ViewModels;

@@ -94,8 +94,8 @@ namespace DipsProject
             return ProtoReference<OrientationDataSet>.Create(new()
             {
                 Name = "Rotated Data",
-                OrientationDataType = eOrientationDataType.Discontinuity,
-                DiscontinuityOrientationConvention = eOrientationConvention.TrendPlunge,
+                OrientationDataType = eOrientationDataType.SpotMapping,
+                DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation,
                 Declination = AngleData.FromDegrees(0d),
                 LocalPosition = new Vector3(0d, 0d, 0d),
                 GlobalPosition = new LatLong(0d, 0d, 0d),

@@ -770,7 +770,7 @@ namespace DipsProject
             // not set an operation.
             if ((avr?.ActiveDocumentView as DipsDocumentViewModel)?.processedDataVM is not {} processedDataVM) return;
             if (avr?.ActiveDocumentView?.Project is not Project proj) return;
-            QualitativeQuantitativeAnalysisChartDialogVM dialogVM = new QualitativeQuantitativeAnalysisChartDialogVM(proj.DefaultDataFactory.GetDefault<QualitativeQuantitativeAnalysisSettings>(), eQualitativeQuantitativeChartType.Qualitative,
+            QualitativeQuantitativeAnalysisChartDialogVM dialogVM = new QualitativeQuantitativeAnalysisChartDialogVM(proj.DefaultDataFactory.GetDefault<QualitativeQuantitativeAnalysisSettings>(), eQualitativeQuantitativeChartType.Bar,
                                                                                                                       processedDataVM, processedDataVM.GetAllPoles());
             dialogLauncher.ShowDialog(dialogVM, true);
             if (dialogVM.DialogResult)
@@ -1339,7 +1339,7 @@ namespace DipsProject
                 {
                     // Updating is only offered when at least one DFN template is not in sync with
                     // the model data.
-                    return proj.entityManager.DFNSetRealizationTemplates.GetAllTrackedStates.Any(x => x.GetValueRaw().SyncStaus != DFNSetRealizationTemplate.LatchedSyncStatus.InSync);
+                    return proj.entityManager.DFNSetRealizationTemplates.GetAllTrackedStates.Any(x => x.GetValueRaw().SyncStaus != DFNSyncStatus.Synced);
                 }
             }
             return false;

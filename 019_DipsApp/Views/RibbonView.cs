@@ -52,7 +52,7 @@ public static class RibbonView
       FrameworkElement element;
       if (item is RibbonSeparatorItemModel)
          return new Separator();
-      if (item.searchableChildren?.Count > 0)
+      if (Children(item).Count > 0)
       {
          var menu = new Menu();
          menu.Items.Add(CreateMenuItem(item));
@@ -76,12 +76,20 @@ public static class RibbonView
       return element;
    }
 
+   /// <summary>The sub-items of a drop-down or popup item.</summary>
+   private static IList<RibbonItemModel> Children(RibbonItemModel item) => item switch
+   {
+      RibbonDropdownItemModel dropdown => dropdown.Commands,
+      RibbonPopupFileItemModel popup => popup.Commands,
+      _ => item.searchableChildren?.OfType<RibbonItemModel>().ToList() ?? new List<RibbonItemModel>(),
+   };
+
    private static MenuItem CreateMenuItem(RibbonItemModel item)
    {
       var menuItem = new MenuItem { DataContext = item };
       menuItem.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding(nameof(RibbonItemModel.Caption)));
-      var children = item.searchableChildren?.OfType<RibbonItemModel>().ToList();
-      if (children?.Count > 0)
+      var children = Children(item);
+      if (children.Count > 0)
       {
          foreach (var child in children)
             menuItem.Items.Add(CreateMenuItem(child));

@@ -30,6 +30,11 @@ public static class DipsStart
       if (!WeakReferenceMessenger.Default.IsRegistered<DialogLauncherRequestMessage>(dialogLauncher))
          WeakReferenceMessenger.Default.Register<DialogLauncherRequestMessage>(dialogLauncher, (r, m) => m.Reply((IDialogLauncher)r));
 
+      // The licence data, which the help commands ask for as they are made, comes from the
+      // licence stand-in.
+      if (!WeakReferenceMessenger.Default.IsRegistered<LicenseDataRequestMessage>(UnlicensedData.Instance))
+         WeakReferenceMessenger.Default.Register<LicenseDataRequestMessage>(UnlicensedData.Instance, (r, m) => m.Reply((ILicenseData)r));
+
       SynchronizationContext? mainContext = SynchronizationContext.Current;
       DipsWorkspace? workspace = null;
       workspace = new DipsWorkspace(dialogLauncher, CreateDefaultViews, () => BuildAPI(workspace!, mainContext), longActionHandler, checkOpenGLSupport);

@@ -27,7 +27,7 @@ using Vector2D = DipsStereonet.Vector2D;
 
 namespace DipsProject
 {
-	public partial class DipsStereonet2DUCViewModel : ObservableObject, IProvideVisibiltyObjects, IAppliesWeighting, IStereonetSettings, IVectorModeSettings, ITrendPlungeSource, INotifyPropertyChanged, IDisposable, IReportingConventionProvider, IHavePresetOptions<Stereonet2DPresetOptions>, ISupportsImageCapture, IOffscreenCaptureAware
+	public partial class DipsStereonet2DUCViewModel : ObservableObject, IProvideVisibiltyObjects, IAppliesWeighting, IStereonetSettings, IVectorModeSettings, ITrendPlungeSource, INotifyPropertyChanged, IDisposable, IReportingConventionProvider, IHavePresetOptions<Stereonet2DPresetOptions>, ISupportsImageCapture, IOffscreenCaptureAware, IDipsStereonet2DViewModel
 	{
 		public LegendViewModel LegendVM { get; }
 

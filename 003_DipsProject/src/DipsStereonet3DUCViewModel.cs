@@ -20,7 +20,7 @@ namespace DipsProject
 	/// windows, traverses, global planes and overlay, without the 2D-only kinematic analysis,
 	/// projection and annotative tools. Each item's visibility is stored against this view.
 	/// </summary>
-	public partial class DipsStereonet3DUCViewModel : ObservableObject, IProvideVisibiltyObjects, IAppliesWeighting, IVectorModeSettings, IReportingConventionProvider, IHavePresetOptions<Stereonet3DPresetOptions>, IDisposable
+	public partial class DipsStereonet3DUCViewModel : ObservableObject, IProvideVisibiltyObjects, IAppliesWeighting, IVectorModeSettings, IReportingConventionProvider, IHavePresetOptions<Stereonet3DPresetOptions>, IDisposable, IDipsStereonet3DViewModel
 	{
 		public LegendViewModel LegendVM { get; }
 

@@ -29,9 +29,9 @@ namespace DipsProject
         /// </summary>
         public ProcessedDataColumnCollectionViewModel(DynamicValue<eOrientationConvention> reportingConventionSource, DynamicValue<AllUnitFormatters> allUnitsSource, DynamicValue<bool> hasSetComputeSource)
         {
-            reportingConventionTracker = new DynamicValueTracker<eOrientationConvention>(reportingConventionSource, HandleReportingConventionChanged, delayFirstCall: false);
-            allUnitsTracker = new DynamicValueTracker<AllUnitFormatters>(allUnitsSource, HandleAllUnitsChanged, delayFirstCall: false);
-            setComputeStatusTracker = new DynamicValueTracker<bool>(hasSetComputeSource, HandleVisSettingsChanged, delayFirstCall: false);
+            reportingConventionTracker = new DynamicValueTracker<eOrientationConvention>(reportingConventionSource, HandleReportingConventionChanged, delayFirstCall: true);
+            allUnitsTracker = new DynamicValueTracker<AllUnitFormatters>(allUnitsSource, HandleAllUnitsChanged, delayFirstCall: true);
+            setComputeStatusTracker = new DynamicValueTracker<bool>(hasSetComputeSource, HandleVisSettingsChanged, delayFirstCall: true);
 
             IDataFormatterModel<double> naturalLengthModel = DipsEngine.unitsForType(eDataType.Length) as IDataFormatterModel<double>;
             INumericUnitHavingFormatterModel lengthModel = DataFormats.LengthFormatFromFormatModel(allUnitsTracker.ValueToTrack.Length);

@@ -81,6 +81,9 @@ namespace DipsProject
             KinematicSensitivityChartViews = ViewSet("Kinematic Sensitivity Charts", projectData?.kinematicSensitivityChartViews, x => x.ViewName);
 
             rockMassViewManager = new RockMassViewManager(entityManager, DefaultDataFactory, UndoRedoManager, RockMassViews);
+            stereonet2DEntityViewManager = new Stereonet2DEntityViewManager(entityManager, DefaultDataFactory, UndoRedoManager, Stereonet2DViews);
+            stereonet3DEntityViewManager = new Stereonet3DEntityViewManager(entityManager, DefaultDataFactory, UndoRedoManager, Stereonet3DViews);
+            rosetteEntityViewManager = new RosetteEntityViewManager(entityManager, DefaultDataFactory, UndoRedoManager, RosetteViews);
 
             // A realized DFN was built from the traverses and sets of its time: once they change,
             // every synced DFN is out of sync with the model data.
@@ -171,6 +174,12 @@ namespace DipsProject
         public DataFilterManager dataFilterManager { get; }
 
         public RockMassViewManager rockMassViewManager { get; }
+
+        public Stereonet2DEntityViewManager stereonet2DEntityViewManager { get; }
+
+        public Stereonet3DEntityViewManager stereonet3DEntityViewManager { get; }
+
+        public RosetteEntityViewManager rosetteEntityViewManager { get; }
 
         public ProcessedDataVM PoleDataGridProcessedDataVM { get; }
 

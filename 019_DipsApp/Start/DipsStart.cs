@@ -34,6 +34,9 @@ public static class DipsStart
       // licence stand-in.
       if (!WeakReferenceMessenger.Default.IsRegistered<LicenseDataRequestMessage>(UnlicensedData.Instance))
          WeakReferenceMessenger.Default.Register<LicenseDataRequestMessage>(UnlicensedData.Instance, (r, m) => m.Reply((ILicenseData)r));
+      // The licensed features ask the feature gate, which the licence stand-in answers: refused.
+      if (!WeakReferenceMessenger.Default.IsRegistered<FeatureGateRequestMessage>(UnlicensedFeatureGate.Instance))
+         WeakReferenceMessenger.Default.Register<FeatureGateRequestMessage>(UnlicensedFeatureGate.Instance, (r, m) => m.Reply((IFeatureGate)r));
 
       SynchronizationContext? mainContext = SynchronizationContext.Current;
       DipsWorkspace? workspace = null;

@@ -1,6 +1,7 @@
 // A plain stand-in for the licence service's data: this build has no licence server, so it
 // answers as an unpaid trial whose maintenance has expired (no updates are offered), and its web
-// addresses point at this machine.
+// addresses point at this machine. Its feature gate, like a licence server that grants nothing,
+// refuses every licensed feature.
 using LORRAVIA.CommonCode;
 
 namespace DipsApp;
@@ -16,4 +17,13 @@ public sealed class UnlicensedData : ILicenseData
    public string programNameWebUpdate => "Dips";
    public string webUpdatesURL => "http://127.0.0.1/";
    public string webUpdatesMPlusExpiredUrl => "http://127.0.0.1/";
+}
+
+public sealed class UnlicensedFeatureGate : IFeatureGate
+{
+   public static UnlicensedFeatureGate Instance { get; } = new();
+
+   public bool IsAllowed(FeatureGateFeature feature) => false;
+
+   public string GetDenialMessage(FeatureGateFeature feature) => "This feature is not included in your licence.";
 }

@@ -35,10 +35,10 @@ namespace LORRAVIA.CommonCode.CheckForUpdates
             this.registryInfo = registryInfo;
             this.dialogLauncher = dialogLauncher;
             var key = registryInfo.RegistryProgramPath;
-            var reg = Registry.CurrentUser.OpenSubKey(key, true);
+            var reg = Registry.CurrentUser?.OpenSubKey(key, true);
             if (reg == null)
             {
-                Registry.CurrentUser.CreateSubKey(key, true);
+                Registry.CurrentUser?.CreateSubKey(key, true);
             }
         }
 
@@ -81,7 +81,7 @@ namespace LORRAVIA.CommonCode.CheckForUpdates
         public void automatic_check_for_updates()
         {
             var key = registryInfo.RegistryProgramPath;
-            var reg = Registry.CurrentUser.OpenSubKey(key, true);
+            var reg = Registry.CurrentUser?.OpenSubKey(key, true);
 
             if (reg != null)
             {
@@ -103,7 +103,7 @@ namespace LORRAVIA.CommonCode.CheckForUpdates
         public void toggle_automatic_check_for_updates()
         {
             var key = registryInfo.RegistryProgramPath;
-            var reg = Registry.CurrentUser.OpenSubKey(key, true);
+            var reg = Registry.CurrentUser?.OpenSubKey(key, true);
 
             if (reg != null)
             {
@@ -130,7 +130,7 @@ namespace LORRAVIA.CommonCode.CheckForUpdates
         public void check_for_updates(bool showErrors)
         {
             var key = registryInfo.RegistryProgramPath;
-            var reg = Registry.CurrentUser.OpenSubKey(key, true);
+            var reg = Registry.CurrentUser?.OpenSubKey(key, true);
 
             if (reg != null)
             {
@@ -316,7 +316,7 @@ namespace LORRAVIA.CommonCode.CheckForUpdates
         public void setAutomaticCheckInRegistry(bool new_state)
         {
             var key = registryInfo.RegistryProgramPath;
-            var reg = Registry.CurrentUser.OpenSubKey(key, true);
+            var reg = Registry.CurrentUser?.OpenSubKey(key, true);
 
             if (reg != null)
             {
@@ -346,7 +346,7 @@ namespace LORRAVIA.CommonCode.CheckForUpdates
             bool state = false;
 
             var key = registryInfo.RegistryProgramPath;
-            var regUserKey = Registry.CurrentUser.OpenSubKey(key, true);
+            var regUserKey = Registry.CurrentUser?.OpenSubKey(key, true);
 
             if (regUserKey != null)
             {

@@ -1,11 +1,8 @@
 using LORRAVIA.CommonCode;
-using LORRAVIA.CommonCode.Recent;
 
 using DipsAPI;
 using AppAPI;
 using CSharpFunctionalExtensions;
-using DipsData;
-using DipsData.BearingData;
 using DipsProject;
 using DipsProject.ImportCSV;
 using DipsProject.Recent;
@@ -15,13 +12,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Windows.Input;
 
-
-using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 
-using CommandManager = LORRAVIA.CommonCode.CommandManager;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsWorkspaceContext;

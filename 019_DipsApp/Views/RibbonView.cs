@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -10,11 +9,13 @@ namespace DipsApp;
 /// Draws the workspace's ribbon model in plain WPF: the application menu (MenuItems) as a File
 /// menu, then one tab per ribbon tab of every category, each holding its groups and their
 /// commands. A contextual tab shows only while its IsVisible is set; an item with sub-items is a
-/// menu, a check item a toggle button; every item runs itself as the command.
+/// menu, a check item a toggle button; every item runs itself as the command. An item that stands
+/// for a control of the program's own (a selector shown in the ribbon) is drawn by the given
+/// factory.
 /// </summary>
 public static class RibbonView
 {
-   public static FrameworkElement Create(RibbonViewModel ribbon)
+   public static FrameworkElement Create(RibbonViewModel ribbon, Func<RibbonItemModel, FrameworkElement?>? controls = null)
    {
       var panel = new DockPanel();
 
@@ -34,7 +35,7 @@ public static class RibbonView
          {
             var items = new WrapPanel();
             foreach (var item in group.Commands)
-               items.Children.Add(CreateItem(item));
+               items.Children.Add(controls?.Invoke(item) ?? CreateItem(item));
             groups.Children.Add(new GroupBox { Header = group.Name, Content = items, Margin = new Thickness(2) });
          }
          var tabItem = new TabItem { Header = tab.Name, Content = groups, DataContext = tab };
@@ -51,7 +52,7 @@ public static class RibbonView
       FrameworkElement element;
       if (item is RibbonSeparatorItemModel)
          return new Separator();
-      if (item.searchableChildren?.Count > 0)
+      if (Children(item).Count > 0)
       {
          var menu = new Menu();
          menu.Items.Add(CreateMenuItem(item));
@@ -75,12 +76,20 @@ public static class RibbonView
       return element;
    }
 
+   /// <summary>The sub-items of a drop-down or popup item.</summary>
+   private static IList<RibbonItemModel> Children(RibbonItemModel item) => item switch
+   {
+      RibbonDropdownItemModel dropdown => dropdown.Commands,
+      RibbonPopupFileItemModel popup => popup.Commands,
+      _ => item.searchableChildren?.OfType<RibbonItemModel>().ToList() ?? new List<RibbonItemModel>(),
+   };
+
    private static MenuItem CreateMenuItem(RibbonItemModel item)
    {
       var menuItem = new MenuItem { DataContext = item };
       menuItem.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding(nameof(RibbonItemModel.Caption)));
-      var children = item.searchableChildren?.OfType<RibbonItemModel>().ToList();
-      if (children?.Count > 0)
+      var children = Children(item);
+      if (children.Count > 0)
       {
          foreach (var child in children)
             menuItem.Items.Add(CreateMenuItem(child));

@@ -1,6 +1,7 @@
 using System.Linq;
 using DipsAPI;
 using DipsAPI.CoreTypes;
+using DipsProject.ImportCSV;
 using DipsProject.Validators;
 using Xunit;
 
@@ -43,5 +44,15 @@ public class DipsProjectValidatorTests
     {
         var row = new DiscontinuityData { Quantity = 1, Distance = distance, Persistence = persistence };
         Assert.Equal(valid, DiscontinuityValidator.Instance.Validate(row).IsValid);
+    }
+
+    [Fact]
+    public void Csv_import_offers_each_data_type_with_its_example_columns()
+    {
+        var headers = ImportCSVTraverseType.List().ToDictionary(t => t.Name,
+            t => string.Join(",", ((System.Collections.Generic.IDictionary<string, object>)t.GetDiscontinuityExampleData(null, 1)[0]).Keys));
+        Assert.Equal(8, headers.Count);
+        Assert.Equal("Traverse,Dip,Dip Direction,Quantity,X (East),Y (North),Z (Elev.),Persistence", headers["Spot Mapping"]);
+        Assert.Equal("Traverse,Alpha,Beta,Quantity,Distance,Persistence", headers["Curved Borehole (Oriented Core)"]);
     }
 }

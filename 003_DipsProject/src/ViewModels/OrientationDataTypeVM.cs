@@ -20,6 +20,25 @@ namespace DipsProject.ViewModels
         public static readonly OrientationDataTypeVM CurvedBoreholeTeleviewer;
         public static readonly OrientationDataTypeVM Clinorule;
 
+        static OrientationDataTypeVM()
+        {
+            // Discontinuities are read through one of the four pole conventions, except on oriented
+            // core, whose rows are alpha and beta. Traverse conventions follow the orientation each
+            // type's traverse takes (none for spot mapping and the curved televiewer borehole).
+            var poleConventions = new[] { eOrientationConvention.DipDipDirectionOrientation, eOrientationConvention.StrikeRightDipOrientation, eOrientationConvention.StrikeLeftDipOrientation, eOrientationConvention.TrendPlungeOrientation };
+            var alphaBeta = new[] { eOrientationConvention.AlphaBetaOrientation };
+            var trendPlunge = new[] { eOrientationConvention.TrendPlungeOrientation };
+            var none = new eOrientationConvention[0];
+            SpotMapping = new(eOrientationDataType.SpotMapping, "Spot Mapping", false, true, true, true, false, false, false, poleConventions, none, eOrientationConvention.DipDipDirectionOrientation, null);
+            LinearScanline = new(eOrientationDataType.LinearScanline, "Linear Scanline", true, false, true, true, true, false, true, poleConventions, trendPlunge, eOrientationConvention.DipDipDirectionOrientation, eOrientationConvention.TrendPlungeOrientation);
+            PlanarMapping = new(eOrientationDataType.PlanarMapping, "Planar Mapping", false, true, true, true, true, false, false, poleConventions, poleConventions, eOrientationConvention.DipDipDirectionOrientation, eOrientationConvention.DipDipDirectionOrientation);
+            LinearBoreholeOrientedCore = new(eOrientationDataType.LinearBoreholeOrientedCore, "Linear Borehole (Oriented Core)", true, false, true, true, true, false, true, alphaBeta, new[] { eOrientationConvention.Orient123Orientation }, eOrientationConvention.AlphaBetaOrientation, eOrientationConvention.Orient123Orientation);
+            LinearBoreholeTeleviewer = new(eOrientationDataType.LinearBoreholeTeleviewer, "Linear Borehole (Televiewer)", true, false, true, true, true, false, true, poleConventions, trendPlunge, eOrientationConvention.DipDipDirectionOrientation, eOrientationConvention.TrendPlungeOrientation);
+            CurvedBoreholeOrientedCore = new(eOrientationDataType.CurvedBoreholeOrientedCore, "Curved Borehole (Oriented Core)", true, false, true, true, true, true, false, alphaBeta, new[] { eOrientationConvention.Orient1SurveyDataOrientation }, eOrientationConvention.AlphaBetaOrientation, eOrientationConvention.Orient1SurveyDataOrientation);
+            CurvedBoreholeTeleviewer = new(eOrientationDataType.CurvedBoreholeTeleviewer, "Curved Borehole (Televiewer)", true, false, true, true, false, true, false, poleConventions, none, eOrientationConvention.DipDipDirectionOrientation, null);
+            Clinorule = new(eOrientationDataType.Clinorule, "Clinorule", true, false, true, true, true, false, false, poleConventions, trendPlunge, eOrientationConvention.DipDipDirectionOrientation, eOrientationConvention.TrendPlungeOrientation);
+        }
+
         /// <summary>
         /// The flags state which measurements this data type records. The convention lists limit
         /// the choices offered for discontinuities and for traverses.

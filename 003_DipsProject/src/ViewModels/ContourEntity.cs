@@ -384,7 +384,8 @@ namespace DipsProject.ViewModels
         }
         public (IEnumerable<(int, double)> values, ISphericalBinningStrategy<int> strategy) ContourResults => cachedContourResults;
 
-        private (IEnumerable<(int, double)> values, ISphericalBinningStrategy<int> strategy) cachedContourResults;
+        // Empty until the first background compute ends, as the legend reads it on construction.
+        private (IEnumerable<(int, double)> values, ISphericalBinningStrategy<int> strategy) cachedContourResults = ([], binningStrategy);
 
         private readonly ProcessedDataVM processedData;
 

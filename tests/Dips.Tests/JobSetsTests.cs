@@ -1,0 +1,138 @@
+using AppAPI;
+using CSharpFunctionalExtensions;
+using CommunityToolkit.Mvvm.Messaging;
+using DipsAPI;
+using DipsAPI.CoreTypes;
+using DipsApp;
+using DipsProject;
+using DipsWorkspaceContext;
+using LORRAVIA.CommonCode;
+using Xunit;
+
+namespace Dips.Tests;
+
+/// <summary>Job 6: sets of each window kind added to a project, their statistics and mean set planes on a 2D stereonet.</summary>
+[Collection("Workspace")]
+public class JobSetsTests
+{
+    internal sealed class QuietLauncher : IDialogLauncher
+    {
+        public List<string> Errors { get; } = new();
+        public IHelpPageRetriever helpPageRetriever => null!;
+        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) { }
+        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) { }
+        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
+        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
+        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
+        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
+        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = []; return false; }
+        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = ""; return false; }
+        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = ""; return false; }
+    }
+
+    private sealed class NoSystemInformation : ISystemInformation
+    {
+        public string GetSystemInfoText() => string.Empty;
+        public string GetAppVersion(bool as_number = true) => "9.0";
+        public string GetExtendedRegistrationInfo() => string.Empty;
+        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
+        public DateTime GetBuildDateTime() => DateTime.MinValue;
+    }
+
+    internal static DipsAPI.TrendPlunge TP(double trend, double plunge) => new() { Trend = AngleData.FromDegrees(trend), Plunge = AngleData.FromDegrees(plunge) };
+
+    /// <summary>A workspace as App makes it, its project holding a traverse of the given poles (trend, plunge in degrees).</summary>
+    internal static (DipsWorkspace ws, Project project) WorkspaceWithPoles(object recipient, IDialogLauncher launcher, params (double trend, double plunge)[] poles)
+    {
+        // App answers these requests (the workspace as it starts, each dialog view model as it is made), unless another test's recipient has.
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new NoSystemInformation()); });
+        WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(null!); });
+        var ws = DipsStart.CreateWorkspace(launcher);
+        var project = Assert.IsType<Project>(ws.ActiveProject);
+        var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
+        traverse.Name = "Test poles";
+        traverse.OrientationConvention = eOrientationConvention.TrendPlungeOrientation;
+        traverse.DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation;
+        traverse.DiscontinuityList = poles.Select(p => new DiscontinuityData { Orientation1 = AngleData.FromDegrees(p.trend), Orientation2 = AngleData.FromDegrees(p.plunge), Quantity = 1 }).ToList();
+        project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(traverse)).Do();
+        return (ws, project);
+    }
+
+    private static SetEntityInfo Set(string id, SetWindowEntityInfo window)
+    {
+        window.StatisticsSettings = new SetStatisticsSettings { OneStdDev = true };
+        return new SetEntityInfo { ID = id, SetWindowEntityInfo = window };
+    }
+
+    [Fact]
+    public void SetsOfEachWindowKindGiveTheStatisticsAndMeanPlaneOfThePolesInside()
+    {
+        // Five poles round each window's centre; a pole belongs to one set only.
+        (double, double)[] Group(double t, double p) => [(t, p), (t + 5, p), (t - 5, p), (t, p + 5), (t, p - 5)];
+        var centres = new[] { (120.0, 40.0), (210.0, 60.0), (30.0, 20.0), (300.0, 45.0) };
+        var recipient = new object();
+        var launcher = new QuietLauncher();
+        var (ws, project) = WorkspaceWithPoles(recipient, launcher, centres.SelectMany(c => Group(c.Item1, c.Item2)).Append((80.0, 5.0)).ToArray());
+        try
+        {
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+
+            // Each set added starts the project's background compute; the next waits for its results.
+            void Add(SetEntityInfo set)
+            {
+                project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(set)).Do();
+                var added = stereonet.SetManager.SetGroupEntity.ChildEntities.Last();
+                for (int i = 0; i < 100 && added.SetResults.Map(r => r.NumPoles).GetValueOrDefault() == 0; i++) Thread.Sleep(50);
+                Thread.Sleep(100);
+            }
+            Add(Set("Circular", new SetWindowEntityInfo
+            {
+                SetWindowType = eSetWindowType.Circular,
+                CircularSetWindow = new DipsAPI.CircularWindow { ID = "Circular", Center = TP(120, 40), ConeAngle = AngleData.FromDegrees(15) },
+            }));
+            Add(Set("Curved", new SetWindowEntityInfo
+            {
+                SetWindowType = eSetWindowType.Curved,
+                CurvedSetWindow = new DipsAPI.CurvedWindow { ID = "Curved", FirstCorner = TP(190, 50), SecondCorner = TP(230, 70) },
+            }));
+            Add(Set("Freehand", new SetWindowEntityInfo
+            {
+                SetWindowType = eSetWindowType.WrappedFreehand,
+                WrappedFreehandSetWindow = new WrappedFreehandWindow
+                {
+                    ID = "Freehand",
+                    PrimaryWindow = new DipsAPI.FreehandWindow { Polygon = [TP(15, 10), TP(45, 10), TP(45, 30), TP(15, 30)] },
+                    SecondaryWindow = new DipsAPI.FreehandWindow(),
+                },
+            }));
+            Add(Set("Cluster", new SetWindowEntityInfo
+            {
+                SetWindowType = eSetWindowType.Cluster,
+                ClusterSetWindow = new DipsAPI.ClusterWindow { ID = "Cluster", ClusterBearings = Group(300, 45).Select(p => TP(p.Item1, p.Item2)).ToList(), ClusterCenter = TP(300, 45) },
+            }));
+
+            Assert.Equal(4, stereonet.SetManager.SetWindowGroupEntity.ChildEntities.Count);
+            var setEntities = stereonet.SetManager.SetGroupEntity.ChildEntities;
+            Assert.Equal(new[] { "Circular", "Curved", "Freehand", "Cluster" }, setEntities.Select(s => s.Name));
+            foreach (var (setEntity, centre) in setEntities.Zip(centres))
+            {
+                var results = setEntity.SetResults.GetValueOrThrow($"{setEntity.Name} has no results");
+                Assert.True(results.NumPoles == 5, $"{setEntity.Name}: {results.NumPoles} poles, {results.NumEntries} entries");
+                // The set plane's pole is the mean of its five poles: their centre within a degree.
+                var mean = results.MeanSetPlane.GetValueOrThrow();
+                Assert.True(TestPoles.AngleDeg(mean, new DipsData.BearingData.TrendPlunge(centre.Item1 * TestPoles.Deg, centre.Item2 * TestPoles.Deg)) < 1, $"{setEntity.Name}: mean {mean}");
+                var stats = results.SetStatistics.GetValueOrThrow();
+                Assert.True(stats.FisherK > 50, $"{setEntity.Name}: K {stats.FisherK}");
+                Assert.Single(stats.VariabilityConfidenceAngles);
+            }
+            Assert.Empty(launcher.Errors);
+        }
+        finally
+        {
+            WeakReferenceMessenger.Default.UnregisterAll(ws);
+            WeakReferenceMessenger.Default.UnregisterAll(recipient);
+            WeakReferenceMessenger.Default.UnregisterAll(launcher);
+        }
+    }
+}

@@ -16,7 +16,11 @@ namespace IxroLia
         {
             // The 128-dimension setting decides the vector length used by every centroid
             // computation.
-            var embeddingClient = new EmbeddingClient("text-embedding-3-large", OpenAiApiKey);
+            // OPENAI_BASE_URL, when set, points the client at another embeddings endpoint.
+            var endpoint = Environment.GetEnvironmentVariable("OPENAI_BASE_URL");
+            var embeddingClient = string.IsNullOrEmpty(endpoint)
+                ? new EmbeddingClient("text-embedding-3-large", OpenAiApiKey)
+                : new EmbeddingClient("text-embedding-3-large", new System.ClientModel.ApiKeyCredential(OpenAiApiKey), new OpenAI.OpenAIClientOptions { Endpoint = new Uri(endpoint) });
             var options = new EmbeddingGenerationOptions()
             {
                 Dimensions = 128

@@ -1,0 +1,45 @@
+using CommunityToolkit.Mvvm.Messaging;
+using DipsApp;
+using DipsProject;
+using LORRAVIA.CommonCode;
+using Xunit;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// User planes as the ribbon adds them on the active 2D stereonet: the preview plane is placed,
+/// named in its dialog and joins the project.
+/// </summary>
+[Collection("Workspace")]
+public class JobPlanesTests
+{
+    [Fact]
+    public void AUserPlaneIsAddedOnAStereonet()
+    {
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
+        WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
+        var launcher = new JobWorkspace.Launcher();
+        var ws = DipsStart.CreateWorkspace(launcher);
+        try
+        {
+            var project = Assert.IsType<Project>(ws.ActiveProject);
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            ws.stereonetCommands!.AddUserPlanesCommand.Execute(null);
+            // The user places the preview plane on the stereonet, then names it in the dialog.
+            var preview = Assert.Single(stereonet.FlatEntityList.OfType<DipsProject.ViewModels.TempPlaneEntity>());
+            preview.DoneCommand.Execute(null);
+            var dialog = Assert.IsType<DipsProject.ViewModels.UserPlaneDialogVM>(Assert.Single(launcher.Shown));
+            dialog.Name = "Bedding";
+            dialog.OkayAction();
+            var plane = Assert.Single(project.entityManager.UserPlanes.GetAllTrackedStates).Value;
+            Assert.Equal("Bedding", plane.Plane.ID);
+            Assert.Empty(stereonet.FlatEntityList.OfType<DipsProject.ViewModels.TempPlaneEntity>());
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+}

@@ -7,14 +7,14 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// User planes as the ribbon adds them on the active 2D stereonet: the preview plane is placed,
+/// User planes and folds as the ribbon adds them on the active 2D stereonet: the preview is placed,
 /// named in its dialog and joins the project.
 /// </summary>
 [Collection("Workspace")]
 public class JobPlanesTests
 {
     [Fact]
-    public void AUserPlaneIsAddedOnAStereonet()
+    public void AUserPlaneAndAFoldAreAddedOnAStereonet()
     {
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
@@ -36,6 +36,14 @@ public class JobPlanesTests
             var plane = Assert.Single(project.entityManager.UserPlanes.GetAllTrackedStates).Value;
             Assert.Equal("Bedding", plane.Plane.ID);
             Assert.Empty(stereonet.FlatEntityList.OfType<DipsProject.ViewModels.TempPlaneEntity>());
+
+            // A fold: its first window is drawn, then both are set in the fold dialog.
+            ws.stereonetCommands.AddFoldAnalysisCommand.Execute(null);
+            stereonet.FlatEntityList.OfType<DipsProject.ViewModels.TempWindowEntity>().First().DoneCommand.Execute(null);
+            var foldDialog = Assert.IsType<DipsProject.ViewModels.FreehandFoldWindowDialogVM>(launcher.Shown[^1]);
+            foldDialog.Name = "Anticline";
+            foldDialog.OkayAction();
+            Assert.Equal("Anticline", Assert.Single(project.entityManager.Folds.GetAllTrackedStates).Value.ID);
         }
         finally
         {

@@ -20,6 +20,27 @@ namespace DipsProject.ViewModels
         public static readonly OrientationDataTypeVM CurvedBoreholeTeleviewer;
         public static readonly OrientationDataTypeVM Clinorule;
 
+        // The instances, in the order the selection lists show them: which measurements each type
+        // records, and the conventions offered for its discontinuities and its traverse.
+        static OrientationDataTypeVM()
+        {
+            eOrientationConvention[] planar = [eOrientationConvention.DipDipDirectionOrientation, eOrientationConvention.StrikeRightDipOrientation,
+                eOrientationConvention.StrikeLeftDipOrientation, eOrientationConvention.TrendPlungeOrientation];
+            eOrientationConvention[] line = [eOrientationConvention.TrendPlungeOrientation];
+            eOrientationConvention[] alphaBeta = [eOrientationConvention.AlphaBetaOrientation];
+            eOrientationConvention[] survey = [eOrientationConvention.SurveyDataOrientation];
+            var dipDir = eOrientationConvention.DipDipDirectionOrientation;
+            var trendPlunge = eOrientationConvention.TrendPlungeOrientation;
+            SpotMapping = new(eOrientationDataType.SpotMapping, "Spot Mapping", false, true, true, true, false, false, false, planar, [], dipDir, null);
+            LinearScanline = new(eOrientationDataType.LinearScanline, "Linear Scanline", true, false, true, true, true, false, false, planar, line, dipDir, trendPlunge);
+            PlanarMapping = new(eOrientationDataType.PlanarMapping, "Planar Mapping", false, true, true, true, true, false, false, planar, planar, dipDir, dipDir);
+            LinearBoreholeOrientedCore = new(eOrientationDataType.LinearBoreholeOrientedCore, "Linear Borehole (Oriented Core)", true, false, true, true, true, false, true, alphaBeta, line, eOrientationConvention.AlphaBetaOrientation, trendPlunge);
+            LinearBoreholeTeleviewer = new(eOrientationDataType.LinearBoreholeTeleviewer, "Linear Borehole (Televiewer)", true, false, true, true, true, false, true, planar, line, dipDir, trendPlunge);
+            CurvedBoreholeOrientedCore = new(eOrientationDataType.CurvedBoreholeOrientedCore, "Curved Borehole (Oriented Core)", true, false, true, true, false, true, true, alphaBeta, survey, eOrientationConvention.AlphaBetaOrientation, eOrientationConvention.SurveyDataOrientation);
+            CurvedBoreholeTeleviewer = new(eOrientationDataType.CurvedBoreholeTeleviewer, "Curved Borehole (Televiewer)", true, false, true, true, false, true, true, planar, survey, dipDir, eOrientationConvention.SurveyDataOrientation);
+            Clinorule = new(eOrientationDataType.Clinorule, "Clinorule", true, false, true, true, true, false, false, [eOrientationConvention.Orient123Orientation], line, eOrientationConvention.Orient123Orientation, trendPlunge);
+        }
+
         /// <summary>
         /// The flags state which measurements this data type records. The convention lists limit
         /// the choices offered for discontinuities and for traverses.

@@ -1,0 +1,108 @@
+using System.IO;
+using CommunityToolkit.Mvvm.Messaging;
+using DipsApp;
+using DipsProject;
+using DipsProject.ViewModels;
+using DipsWorkspaceContext;
+using LORRAVIA.CommonCode;
+using Xunit;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// Job 4: the orientation data dialog's grid feeds the processed poles, and the processed poles
+/// are exported to a CSV file, both through the ribbon's project commands.
+/// </summary>
+[Collection("Workspace")]
+public class JobOrientationDataTests
+{
+    internal sealed class Launcher(string path) : IDialogLauncher
+    {
+        public List<DialogViewModelBase> Shown { get; } = new();
+        public List<string> Errors { get; } = new();
+        public Action<DialogViewModelBase>? OnShow { get; set; }
+        public IHelpPageRetriever helpPageRetriever => null!;
+        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) { Shown.Add(vm); OnShow?.Invoke(vm); }
+        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) => Shown.AddRange(viewModels);
+        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
+        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
+        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
+        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
+        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = [path]; return true; }
+        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = path; return true; }
+        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
+    }
+
+    private sealed class NoSystemInformation : ISystemInformation
+    {
+        public string GetSystemInfoText() => string.Empty;
+        public string GetAppVersion(bool as_number = true) => "9.0";
+        public string GetExtendedRegistrationInfo() => string.Empty;
+        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
+        public DateTime GetBuildDateTime() => DateTime.MinValue;
+    }
+
+    /// <summary>Builds the workspace as App does and runs the test, then releases the messenger.</summary>
+    internal static void WithWorkspace(string path, Action<DipsWorkspace, Project, Launcher> test)
+    {
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new NoSystemInformation()));
+        WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(recipient, (_, _) => { });
+        var launcher = new Launcher(path);
+        // App answers the help page request each dialog sends as it is made.
+        WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(launcher.helpPageRetriever));
+        DipsWorkspace? ws = null;
+        try
+        {
+            ws = DipsStart.CreateWorkspace(launcher);
+            test(ws, Assert.IsType<Project>(ws.ActiveProject), launcher);
+        }
+        finally
+        {
+            if (ws is not null) WeakReferenceMessenger.Default.UnregisterAll(ws);
+            WeakReferenceMessenger.Default.UnregisterAll(recipient);
+            WeakReferenceMessenger.Default.UnregisterAll(launcher);
+            File.Delete(path);
+        }
+    }
+
+    /// <summary>The project computes its poles on the thread pool after each change: waits for them.</summary>
+    internal static void Computed(Func<bool> done)
+    {
+        var until = DateTime.UtcNow.AddSeconds(10);
+        while (!done() && DateTime.UtcNow < until) Thread.Sleep(20);
+        Assert.True(done());
+    }
+
+    [Fact]
+    public void ARowEnteredInTheGridBecomesAPoleAndIsExported()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobOrientationData-{Guid.NewGuid():N}.csv");
+        WithWorkspace(file, (ws, project, launcher) =>
+        {
+            var commands = ws.projectCommands!;
+            launcher.OnShow = vm =>
+            {
+                var dialog = Assert.IsType<OrientationDataDialogVM>(vm);
+                var set = dialog.SelectedDataSet!;
+                var row = set.BuildNewDiscontinuotyVM();
+                row.Orient1 = 30; row.Orient2 = 120;
+                set.DiscontinutiyDatas.Add(row);
+                dialog.OkayAction();
+            };
+            commands.OrientationDataCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            Computed(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 1);
+            // Dip 30 / dip direction 120 has its pole plunging 60 towards 300.
+            var pole = Assert.Single(project.PoleDataGridProcessedDataVM.GetAllPoles()).GetPoleBearing();
+            Assert.Equal(60, pole.Plunge * 180 / Math.PI, 6);
+            Assert.Equal(300, pole.Trend * 180 / Math.PI, 6);
+
+            launcher.OnShow = vm => vm.OkayAction();
+            commands.ExportProcessedDataCommand.Execute(null);
+            var lines = File.ReadAllLines(file);
+            Assert.Equal(2, lines.Length);
+            Assert.Empty(launcher.Errors);
+        });
+    }
+}

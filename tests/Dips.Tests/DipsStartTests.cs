@@ -12,6 +12,7 @@ namespace Dips.Tests;
 /// The workspace as App makes it (DipsStart.CreateWorkspace), with a dialog launcher that records
 /// what it is asked to show and answers the file dialogs with one path.
 /// </summary>
+[Collection("Workspace")]
 public class DipsStartTests
 {
     private sealed class RecordingLauncher(string path) : IDialogLauncher

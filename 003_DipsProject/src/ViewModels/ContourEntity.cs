@@ -384,7 +384,8 @@ namespace DipsProject.ViewModels
         }
         public (IEnumerable<(int, double)> values, ISphericalBinningStrategy<int> strategy) ContourResults => cachedContourResults;
 
-        private (IEnumerable<(int, double)> values, ISphericalBinningStrategy<int> strategy) cachedContourResults;
+        // Empty until the first background computation finishes, so readers never see null results.
+        private (IEnumerable<(int, double)> values, ISphericalBinningStrategy<int> strategy) cachedContourResults = ([], binningStrategy);
 
         private readonly ProcessedDataVM processedData;
 

@@ -17,7 +17,7 @@ public class LegacyFileTests : IDisposable
     public void Dispose() => Directory.Delete(_dir, true);
 
     /// <summary>The main text of a project with three poles, a scanline and (v7/v8) a cored hole.</summary>
-    private static string MainText(int version)
+    internal static string MainText(int version)
     {
         var v8 = version == 8;
         var lines = new List<string>
@@ -91,7 +91,7 @@ public class LegacyFileTests : IDisposable
         """;
 
     /// <summary>Writes a project: a zip for v7/v8, a .dips6 file beside its .dipsvs for v6.</summary>
-    private string Write(int version, string main, string? planes = PlanesText)
+    internal string Write(int version, string main, string? planes = PlanesText)
     {
         var path = Path.Combine(_dir, "bench.dips" + version);
         if (version == 6)

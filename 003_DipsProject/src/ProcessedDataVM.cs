@@ -136,6 +136,8 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
   public Action<IReadOnlyList<PoleWithExtraData>> GridSelectionChangedCallback { get; set; }
   public Action<IReadOnlyList<PoleWithExtraData>> RequestGridSelectionCallback { get; set; }
 
+  // Compute runs can overlap, so two runs must not rebuild the row caches at the same time.
+  [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.Synchronized)]
   private void StoreComputedData(IPolesProvider polesProvider) {
     this.lastDataComputed = polesProvider.GetAllPoles().ToList();
 

@@ -75,7 +75,7 @@ namespace DipsProject
             // Add an extra column to the DiscontinuityExtraColumns collection to store the set number (as a string).
             dataSet.DiscontinuityExtraColumns.CustomColumns.Add(new FullDataFormat()
             {
-                Descriptor = new DataDescriptor(new DataIdentifier("ShapeMetriX Set"), eDataType.String),
+                Descriptor = new DataDescriptor(new DataIdentifier("ShapeMetriX Set"), eDataType.Text),
                 Format = new DataFormatter()
             });
 

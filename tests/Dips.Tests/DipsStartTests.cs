@@ -32,15 +32,6 @@ public class DipsStartTests
         public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
     }
 
-    private sealed class NoSystemInformation : ISystemInformation
-    {
-        public string GetSystemInfoText() => string.Empty;
-        public string GetAppVersion(bool as_number = true) => "9.0";
-        public string GetExtendedRegistrationInfo() => string.Empty;
-        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
-        public DateTime GetBuildDateTime() => DateTime.MinValue;
-    }
-
     private static void AssertOpensOnItsPoleDataGrid(DipsWorkspace ws, Project project)
     {
         var doc = Assert.Single(ws.DocumentViews.GetViewsForProject(project));
@@ -56,7 +47,7 @@ public class DipsStartTests
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(recipient, (_, m) => newProcesses.Add(m));
         // App answers the system information request that the workspace sends as it starts.
-        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new NoSystemInformation()));
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         var launcher = new RecordingLauncher(file);
         try
         {

@@ -51,15 +51,6 @@ public class JobAutomaticClusterTests
         public void KeepAlive(long refresh_interval = 1000) { }
     }
 
-    private sealed class NoSystemInformation : ISystemInformation
-    {
-        public string GetSystemInfoText() => string.Empty;
-        public string GetAppVersion(bool as_number = true) => "9.0";
-        public string GetExtendedRegistrationInfo() => string.Empty;
-        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
-        public DateTime GetBuildDateTime() => DateTime.MinValue;
-    }
-
     /// <summary>Two families of planes (dip/dip direction about 30/090 and 75/250) with a numeric "Spacing" column.</summary>
     private static OrientationDataSet MakeData(Project project)
     {
@@ -89,7 +80,7 @@ public class JobAutomaticClusterTests
     public void WizardClustersOrientationAndNumericDataIntoSetsBehindTheRefusedCommand()
     {
         var recipient = new object();
-        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new NoSystemInformation()); });
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
         var launcher = new Launcher();
         var longActions = new InlineLongActions();
         try

@@ -39,22 +39,13 @@ public class JobBaecherDfnTests
         public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = folder; return true; }
     }
 
-    private sealed class NoSystemInformation : ISystemInformation
-    {
-        public string GetSystemInfoText() => string.Empty;
-        public string GetAppVersion(bool as_number = true) => "9.0";
-        public string GetExtendedRegistrationInfo() => string.Empty;
-        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
-        public DateTime GetBuildDateTime() => DateTime.MinValue;
-    }
-
     [Fact]
     public void WizardBuildsARealizationAndItsGeometryExportsToObjStlAndDxf()
     {
         string folder = Path.Combine(Path.GetTempPath(), $"JobBaecherDfn-{Guid.NewGuid():N}");
         Directory.CreateDirectory(folder);
         var recipient = new object();
-        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new NoSystemInformation()); });
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
         // App answers the dialogs' request for the help pages; there are none here.
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(null!); });
         var launcher = new Launcher(folder);

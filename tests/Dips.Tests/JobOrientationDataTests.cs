@@ -33,20 +33,11 @@ public class JobOrientationDataTests
         public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
     }
 
-    private sealed class NoSystemInformation : ISystemInformation
-    {
-        public string GetSystemInfoText() => string.Empty;
-        public string GetAppVersion(bool as_number = true) => "9.0";
-        public string GetExtendedRegistrationInfo() => string.Empty;
-        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
-        public DateTime GetBuildDateTime() => DateTime.MinValue;
-    }
-
     /// <summary>Builds the workspace as App does and runs the test, then releases the messenger.</summary>
     internal static void WithWorkspace(string path, Action<DipsWorkspace, Project, Launcher> test)
     {
         var recipient = new object();
-        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new NoSystemInformation()));
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(recipient, (_, _) => { });
         var launcher = new Launcher(path);
         // App answers the help page request each dialog sends as it is made.

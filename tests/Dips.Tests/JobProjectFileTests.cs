@@ -33,15 +33,6 @@ public class JobProjectFileTests
         public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
     }
 
-    private sealed class NoSystemInformation : ISystemInformation
-    {
-        public string GetSystemInfoText() => string.Empty;
-        public string GetAppVersion(bool as_number = true) => "9.0";
-        public string GetExtendedRegistrationInfo() => string.Empty;
-        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
-        public DateTime GetBuildDateTime() => DateTime.MinValue;
-    }
-
     private static TrendPlunge Deg(double trend, double plunge) => TrendPlunge.FromRadianTrendPlunge(trend * Math.PI / 180, plunge * Math.PI / 180);
 
     /// <summary>Opens <paramref name="file"/> in a fresh workspace through the Open command.</summary>
@@ -60,7 +51,7 @@ public class JobProjectFileTests
     {
         string file = Path.Combine(Path.GetTempPath(), $"JobProjectFile-{Guid.NewGuid():N}.dips9");
         var recipient = new object();
-        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new NoSystemInformation()));
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         // App answers the dialogs' help page request; no help pages here.
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
         var launcher = new Launcher(file);

@@ -30,22 +30,13 @@ public class JobSetsTests
         public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = ""; return false; }
     }
 
-    private sealed class NoSystemInformation : ISystemInformation
-    {
-        public string GetSystemInfoText() => string.Empty;
-        public string GetAppVersion(bool as_number = true) => "9.0";
-        public string GetExtendedRegistrationInfo() => string.Empty;
-        public string GetBuildDateString(string format = "yyyy-MM-dd") => string.Empty;
-        public DateTime GetBuildDateTime() => DateTime.MinValue;
-    }
-
     internal static DipsAPI.TrendPlunge TP(double trend, double plunge) => new() { Trend = AngleData.FromDegrees(trend), Plunge = AngleData.FromDegrees(plunge) };
 
     /// <summary>A workspace as App makes it, its project holding a traverse of the given poles (trend, plunge in degrees).</summary>
     internal static (DipsWorkspace ws, Project project) WorkspaceWithPoles(object recipient, IDialogLauncher launcher, params (double trend, double plunge)[] poles)
     {
         // App answers these requests (the workspace as it starts, each dialog view model as it is made), unless another test's recipient has.
-        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new NoSystemInformation()); });
+        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(null!); });
         var ws = DipsStart.CreateWorkspace(launcher);
         var project = Assert.IsType<Project>(ws.ActiveProject);

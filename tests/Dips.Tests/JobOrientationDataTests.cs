@@ -94,6 +94,16 @@ public class JobOrientationDataTests
             var lines = File.ReadAllLines(file);
             Assert.Equal(2, lines.Length);
             Assert.Empty(launcher.Errors);
+
+            // Editing the dip of the stored row in the grid moves its pole (dip 50: plunge 40).
+            launcher.OnShow = vm =>
+            {
+                var dialog = Assert.IsType<OrientationDataDialogVM>(vm);
+                dialog.SelectedDataSet!.DiscontinutiyDatas[0].Orient1 = 50;
+                dialog.OkayAction();
+            };
+            commands.OrientationDataCommand.Execute(null);
+            Computed(() => Math.Abs(project.PoleDataGridProcessedDataVM.GetAllPoles().Single().GetPoleBearing().Plunge * 180 / Math.PI - 40) < 1e-6);
         });
     }
 }

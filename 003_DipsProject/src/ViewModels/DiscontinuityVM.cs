@@ -1,5 +1,6 @@
 using System.CodeDom.Compiler;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Dynamic;
 using DipsAPI;
 using DipsAPI.CoreTypes;
@@ -10,10 +11,13 @@ namespace DipsProject.ViewModels;
 
 /// <summary>
 /// A dynamic object, so bindings can read and write custom columns by encoded member names
-/// alongside the fixed properties.
+/// alongside the fixed properties. Each edit is raised, so the data set knows it was edited.
 /// </summary>
-public class DiscontinuityVM : DynamicObject
+public class DiscontinuityVM : DynamicObject, INotifyPropertyChanged
 {
+    public event PropertyChangedEventHandler? PropertyChanged;
+    void Edited(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+
     public CustomRowRawData extraData;
     readonly CustomColumnModel ccm;
 
@@ -74,14 +78,14 @@ public class DiscontinuityVM : DynamicObject
         this.ccm = ccm;
     }
 
-    public double? Orient1 { get => _orient1; set => _orient1 = value; }
-    public double? Orient2 { get => _orient2; set => _orient2 = value; }
-    public double Quantity { get => _quantity; set => _quantity = value; }
-    public double? X { get => _x; set => _x = value; }
-    public double? Y { get => _y; set => _y = value; }
-    public double? Z { get => _z; set => _z = value; }
-    public double? Distance { get => _distance; set => _distance = value; }
-    public double? Persistance { get => _persistance; set => _persistance = value; }
+    public double? Orient1 { get => _orient1; set { _orient1 = value; Edited(nameof(Orient1)); } }
+    public double? Orient2 { get => _orient2; set { _orient2 = value; Edited(nameof(Orient2)); } }
+    public double Quantity { get => _quantity; set { _quantity = value; Edited(nameof(Quantity)); } }
+    public double? X { get => _x; set { _x = value; Edited(nameof(X)); } }
+    public double? Y { get => _y; set { _y = value; Edited(nameof(Y)); } }
+    public double? Z { get => _z; set { _z = value; Edited(nameof(Z)); } }
+    public double? Distance { get => _distance; set { _distance = value; Edited(nameof(Distance)); } }
+    public double? Persistance { get => _persistance; set { _persistance = value; Edited(nameof(Persistance)); } }
 
     /// <summary>
     /// A missing orientation becomes 0 degrees. Position is set only when X, Y and Z all have
@@ -110,7 +114,7 @@ public class DiscontinuityVM : DynamicObject
 
     public override bool TrySetMember(SetMemberBinder binder, object? value)
     {
-        return BindingStyleDynamicObjectCustomDataHelper.TrySetMember(binder.Name, this.ccm, this.extraData, value);
+        return TrySetMemberByName(binder.Name, value);
     }
     /// <summary>
     /// Sets a custom column value by member name.
@@ -120,6 +124,8 @@ public class DiscontinuityVM : DynamicObject
     /// <returns>True if the value was set successfully</returns>
     public bool TrySetMemberByName(string memberName, object? value)
     {
-        return BindingStyleDynamicObjectCustomDataHelper.TrySetMember(memberName, this.ccm, this.extraData, value);
+        if (!BindingStyleDynamicObjectCustomDataHelper.TrySetMember(memberName, this.ccm, this.extraData, value)) return false;
+        Edited(memberName);
+        return true;
     }
 }

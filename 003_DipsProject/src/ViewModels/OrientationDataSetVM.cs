@@ -128,6 +128,8 @@ namespace DipsProject.ViewModels
 			DiscontinutiyDatas = new List<DiscontinuityVM>(
 				newModel.DiscontinuityList.Select(x => new DiscontinuityVM(x, DiscontinuityCustomColumnModel))
 			);
+			// An edited cell counts as an edit of the data set.
+			foreach (var row in DiscontinutiyDatas) row.PropertyChanged += PropertyChangedPassing;
 			SurveyDatas = new ObservableCollection<SurveyDataVM>(newModel.SurveyList.Select(x => new SurveyDataVM(x, SurveyDataCustomColumnModel)));
 			// The dialog launcher is fetched through the messenger, so a receiver for
 			// DialogLauncherRequestMessage must be registered before this view model is built.
@@ -563,7 +565,9 @@ namespace DipsProject.ViewModels
 
 		public DiscontinuityVM BuildNewDiscontinuotyVM()
 		{
-			return new DiscontinuityVM(DiscontinuityCustomColumnModel);
+			var row = new DiscontinuityVM(DiscontinuityCustomColumnModel);
+			row.PropertyChanged += PropertyChangedPassing;
+			return row;
 		}
 
 		public SurveyDataVM BuildNewSurveyVM()

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsAPI.DipsModel;
 using DipsProject.ViewModels.EntityViewModels;
+using System.Dynamic;
 using LORRAVIA.CommonCode;
 
 namespace DipsProject
@@ -199,10 +200,17 @@ namespace DipsProject
         public StateTrackedSet<KinematicSensitivityChartView> KinematicSensitivityChartViews { get; }
 
         /// <summary>
-        /// A grid of the processed poles of this project, filtered by the given filter state.
+        /// A grid of the processed poles of this project, filtered by the given filter state: its
+        /// rows pass a filter when the filter string holds for them (DataFilterEvaluator).
         /// </summary>
         public ProcessedDataVM CreateProcessedDataVM(SettableState<ProtoReference<DataFilter>> activeFilter)
-            => new ProcessedDataVM(messenger, UnitsVM, ReportingOrientationConvention, activeFilter, dipsEngine);
+        {
+            var processedData = new ProcessedDataVM(messenger, UnitsVM, ReportingOrientationConvention, activeFilter, dipsEngine);
+            processedData.GetIsInFilterString = DataFilterEvaluator.IsInFilter;
+            processedData.GetFilteredDataFromFilterString = (filterString, rows) => rows.OfType<ExpandoObject>().Where(DataFilterEvaluator.IsInFilter(filterString)).ToList();
+            processedData.GetFilteredData = () => processedData.GetDataFiltered(processedData.AppliedFilterStringForGrid);
+            return processedData;
+        }
 
         /// <summary>Computes everything again from the project's current data.</summary>
         public void RunCompute() => dipsEngine.RunComputeAll();

@@ -8,8 +8,8 @@ namespace Dips.Tests;
 
 /// <summary>
 /// Data filters as the ribbon makes them: Filter Data opens the filter dialog, whose accepted
-/// filters join the project; the Filter pane applies one to the active view and Clear Filters
-/// takes it off again.
+/// filters join the project; the Filter pane applies one to the active view, which then shows only
+/// the poles that pass it, and Clear Filters takes it off again.
 /// </summary>
 [Collection("Workspace")]
 public class JobFiltersTests
@@ -18,33 +18,36 @@ public class JobFiltersTests
     public void AFilterIsMadeAppliedAndCleared()
     {
         var recipient = new object();
-        WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
-        // App answers the dialogs' help page request with its dialog service's retriever.
-        WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
         var launcher = new JobWorkspace.Launcher();
-        var ws = DipsStart.CreateWorkspace(launcher);
+        // Poles (trend, plunge) of dips 70, 80 and 40.
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (10, 20), (100, 10), (200, 50));
         try
         {
-            var project = Assert.IsType<Project>(ws.ActiveProject);
             ws.projectCommands!.FilterOptionsCommand.Execute(null);
             var dialog = Assert.IsType<FilteringUCVM>(Assert.Single(launcher.Shown));
             dialog.FilterName = "Steep";
-            dialog.FilterString = "[Orientation2] > 60";
+            dialog.FilterString = "[Dip] > 60";
             dialog.OkayAction();
             Assert.True(dialog.DialogResult);
             var filter = Assert.Single(project.dataFilterManager.DataFilters.GetAllTrackedStates).Value;
-            Assert.Equal(("Steep", "[Orientation2] > 60"), (filter.Name, filter.FilterString));
+            Assert.Equal(("Steep", "[Dip] > 60"), (filter.Name, filter.FilterString));
 
             // The Filter pane offers the project's filters; choosing one applies it to the view.
+            var data = ((DipsDocumentViewModel)ws.ActiveDocumentView!).processedDataVM;
+            JobOrientationDataTests.Computed(() => data.GetAllPoles()!.Count() == 3);
             var pane = Assert.IsType<ActiveFilterUCVM>(ws.LeftPaneItems.OfType<PaneViewModel>().First().ContentViewModel);
             pane.SelectedFilter = Assert.Single(pane.FilterItems);
-            var data = ((DipsDocumentViewModel)ws.ActiveDocumentView!).processedDataVM;
-            Assert.Equal("[Orientation2] > 60", data.AppliedFilter?.Value().FilterString);
+            Assert.Equal("[Dip] > 60", data.AppliedFilter?.Value().FilterString);
             Assert.True(data.IsFiltered);
+            // The filter passes the two steep poles and drops the other.
+            Assert.Equal([70.0, 80.0], data.GetAllPoles()!.Select(p => Math.Round(90 - p.GetPoleBearing().Plunge * 180 / Math.PI)).Order());
+            // The stereonet draws the poles of the filter's own compute run.
+            JobOrientationDataTests.Computed(() => project.entityManager.GetPolesForFilter(data.AppliedFilter!).Count() == 2);
 
             ws.projectCommands.ClearFiltersCommand.Execute(null);
             Assert.Null(data.AppliedFilter);
             Assert.Null(pane.SelectedFilter);
+            Assert.Equal(3, data.GetAllPoles()!.Count());
             Assert.Single(project.dataFilterManager.DataFilters.GetAllTrackedStates);
         }
         finally
@@ -52,4 +55,24 @@ public class JobFiltersTests
             JobWorkspace.Release(ws, recipient, launcher);
         }
     }
+
+    /// <summary>A grid row (dip 70, set "2", traverse "Face 1", no persistence) against the filter forms the dialogs write.</summary>
+    [Theory]
+    [InlineData("Dip > 60 And [Set] = '2'", true)]
+    [InlineData("[Dip] >= 80 Or [Traverse] Like 'Face%' And [Set] <> '2'", false)]
+    [InlineData("([Dip] < 60 Or [Set] = '2') And Not [Traverse] = 'face 1'", true)]
+    [InlineData("[Set] In ('1', '3') Or [Dip] Not Between (60, 65)", true)]
+    [InlineData("[Persistence] Is Null And [Persistence] <> 0 And Not [Persistence] < 5", true)]
+    [InlineData("", true)]
+    public void AFilterStringIsEvaluatedOnAGridRow(string filterString, bool passes)
+    {
+        var row = new System.Dynamic.ExpandoObject();
+        var cells = (IDictionary<string, object?>)row;
+        cells["Dip"] = 70.0; cells["Set"] = "2"; cells["Traverse"] = "Face 1"; cells["Persistence"] = null;
+        Assert.Equal(passes, DataFilterEvaluator.IsInFilter(filterString)(row));
+    }
+
+    [Fact]
+    public void AFilterStringThatDoesNotParseIsRefused()
+        => Assert.Throws<FormatException>(() => DataFilterEvaluator.IsInFilter("[Dip] > 60 And"));
 }

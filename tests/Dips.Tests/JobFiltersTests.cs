@@ -44,6 +44,14 @@ public class JobFiltersTests
             // The stereonet draws the poles of the filter's own compute run.
             JobOrientationDataTests.Computed(() => project.entityManager.GetPolesForFilter(data.AppliedFilter!).Count() == 2);
 
+            // Editing the filter's string changes the poles it passes, on the stereonet too.
+            ws.projectCommands.FilterOptionsCommand.Execute(null);
+            dialog = Assert.IsType<FilteringUCVM>(launcher.Shown.Last());
+            dialog.FilterString = "[Dip] > 75";
+            dialog.OkayAction();
+            Assert.Single(data.GetAllPoles()!);
+            JobOrientationDataTests.Computed(() => project.entityManager.GetPolesForFilter(data.AppliedFilter!).Count() == 1);
+
             ws.projectCommands.ClearFiltersCommand.Execute(null);
             Assert.Null(data.AppliedFilter);
             Assert.Null(pane.SelectedFilter);

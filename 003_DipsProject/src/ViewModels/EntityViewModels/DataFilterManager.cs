@@ -74,6 +74,8 @@ public class DataFilterManager
     
     private void OnFilterEdited(ITrackableSetItem<DataFilter> filter)
     {
+        // An edited filter string passes other poles: the providers are refilled and computed again.
+        OnProcessedDataUpdated(processedData);
         WeakReferenceMessenger.Default.Send(new DataFilterChangedMessage(filter.GetProtoReference()));
     }
 }

@@ -104,6 +104,17 @@ public class JobOrientationDataTests
             };
             commands.OrientationDataCommand.Execute(null);
             Computed(() => Math.Abs(project.PoleDataGridProcessedDataVM.GetAllPoles().Single().GetPoleBearing().Plunge * 180 / Math.PI - 40) < 1e-6);
+
+            // A row deleted from the grid leaves the poles.
+            launcher.OnShow = vm =>
+            {
+                var dialog = Assert.IsType<OrientationDataDialogVM>(vm);
+                dialog.SelectedDataSet!.DiscontinutiyDatas.RemoveAt(0);
+                dialog.OkayAction();
+            };
+            commands.OrientationDataCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            Computed(() => !project.PoleDataGridProcessedDataVM.GetAllPoles().Any());
         });
     }
 }

@@ -125,11 +125,13 @@ namespace DipsProject.ViewModels
 			// model is given one.
 			DiscontinuityCustomColumnModel = new CustomColumnModel(newData.DiscontinuityExtraColumns);
 			SurveyDataCustomColumnModel = new CustomColumnModel(newData.SurveyExtraColumns);
-			DiscontinutiyDatas = new List<DiscontinuityVM>(
+			var discontinuityRows = new ObservableCollection<DiscontinuityVM>(
 				newModel.DiscontinuityList.Select(x => new DiscontinuityVM(x, DiscontinuityCustomColumnModel))
 			);
-			// An edited cell counts as an edit of the data set.
-			foreach (var row in DiscontinutiyDatas) row.PropertyChanged += PropertyChangedPassing;
+			// An edited cell, or a row added or deleted, counts as an edit of the data set.
+			foreach (var row in discontinuityRows) row.PropertyChanged += PropertyChangedPassing;
+			discontinuityRows.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
+			DiscontinutiyDatas = discontinuityRows;
 			SurveyDatas = new ObservableCollection<SurveyDataVM>(newModel.SurveyList.Select(x => new SurveyDataVM(x, SurveyDataCustomColumnModel)));
 			// The dialog launcher is fetched through the messenger, so a receiver for
 			// DialogLauncherRequestMessage must be registered before this view model is built.

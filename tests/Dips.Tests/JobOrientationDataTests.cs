@@ -10,7 +10,8 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 4: the orientation data dialog's grid feeds the processed poles, and the processed poles
+/// Job 4: the orientation data dialog's grid feeds the processed poles (a row entered, a cell of a
+/// stored row edited, a stored row deleted), and the processed poles
 /// are exported to a CSV file, both through the ribbon's project commands.
 /// </summary>
 [Collection("Workspace")]

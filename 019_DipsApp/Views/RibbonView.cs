@@ -91,6 +91,14 @@ public static class RibbonView
       var children = Children(item);
       if (children.Count > 0)
       {
+         // A drop-down with a button keeps its own action: a header with sub-items only opens them,
+         // so the item's own command comes first among them.
+         if (item is RibbonDropdownWithButtonItemModel or RibbonDropdownWithButtonCheckItemModel)
+         {
+            var own = new MenuItem { Command = item };
+            own.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding(nameof(RibbonItemModel.Caption)));
+            menuItem.Items.Add(own);
+         }
          foreach (var child in children)
             menuItem.Items.Add(CreateMenuItem(child));
       }

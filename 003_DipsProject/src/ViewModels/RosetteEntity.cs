@@ -117,10 +117,10 @@ namespace DipsProject.ViewModels
             RosetteSettings settings = rosetteSettings.Value;
             PlotResults = ComputeRosettePlot.GetRosettePlotResults(polesDVT.ValueToTrack, plotSettings, settings.IsWeighted);
 
-            // The bins split the strike circle evenly, so each leaf is centred half a bin past its start.
-            double halfBin = settings.NumBins > 0 ? Math.PI / settings.NumBins : 0;
+            // The binning gives each bin's centre strike (RadialHistogramBinningStrategy.GetBinValue),
+            // whatever the tuple's name says, so it is the leaf's centre as it is.
             LeafData = PlotResults.BinnedStrikeFrequencies
-                .Select(bin => new RosetteLeafData(bin.BinStartStrike + halfBin, bin.Frequency))
+                .Select(bin => new RosetteLeafData(bin.BinStartStrike, bin.Frequency))
                 .ToList();
 
             AutomaticScaling = !settings.CustomScaling;

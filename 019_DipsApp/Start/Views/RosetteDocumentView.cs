@@ -15,8 +15,8 @@ namespace DipsApp.Views;
 /// <summary>
 /// The rosette document: StereonetUserControl draws a rosette overlay layer holding one
 /// SKRosetteLeafEntity for each leaf of the view model's rosette entity, scaled as the rosette's
-/// circle increment and automatic scaling say. The leaves are refilled when the rosette entity
-/// changes.
+/// circle increment and automatic scaling say, filled with the display options' fill colour. The
+/// leaves are refilled when the rosette entity or the display options change.
 /// </summary>
 public class RosetteDocumentView : UserControl
 {
@@ -24,6 +24,7 @@ public class RosetteDocumentView : UserControl
    private readonly ObservableCollection<IDrawLayerBase> layers = new();
    private readonly SKRosetteOverlayLayer leaves;
    private RosetteEntity? rosette;
+   private DipsRosetteUCViewModel? viewModel;
 
    public RosetteDocumentView()
    {
@@ -41,6 +42,12 @@ public class RosetteDocumentView : UserControl
    {
       if (rosette != null)
          rosette.PropertyChanged -= OnRosetteChanged;
+      // The leaves take the fill colour of the rosette's display options.
+      if (viewModel != null)
+         viewModel.PropertyChanged -= OnViewModelChanged;
+      viewModel = vm;
+      if (viewModel != null)
+         viewModel.PropertyChanged += OnViewModelChanged;
       rosette = vm?.RosetteFlatEntityList.OfType<RosetteEntity>().FirstOrDefault();
       if (rosette != null)
          rosette.PropertyChanged += OnRosetteChanged;
@@ -48,6 +55,12 @@ public class RosetteDocumentView : UserControl
    }
 
    private void OnRosetteChanged(object? sender, PropertyChangedEventArgs e) => Refill();
+
+   private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e)
+   {
+      if (e.PropertyName == nameof(DipsRosetteUCViewModel.RosetteDisplayOptions))
+         Refill();
+   }
 
    private void Refill()
    {
@@ -61,10 +74,11 @@ public class RosetteDocumentView : UserControl
       var centres = rosette.LeafData.Select(l => l.CenterAngle).OrderBy(a => a).ToList();
       double sweep = centres.Count > 1 ? centres.Zip(centres.Skip(1), (a, b) => b - a).Where(d => d > 0).DefaultIfEmpty(2 * Math.PI).Min() : 2 * Math.PI;
       double max = rosette.LeafData.Max(l => l.Count);
+      var fill = viewModel?.RosetteDisplayOptions?.FillColor.ToSKColor() ?? SKColors.SteelBlue;
       foreach (var leaf in rosette.LeafData.Where(l => l.Count > 0))
       {
          float radius = RosetteDrawingUtils.CalculateRadiusOfRosetteLeaf(leaf.Count, rosette.NumPlanesPerCircleIncrement, rosette.AutomaticScaling, max);
-         ents.AddEntity(new SKRosetteLeafEntity(radius, leaf.CenterAngle - sweep / 2, sweep, SKColors.SteelBlue));
+         ents.AddEntity(new SKRosetteLeafEntity(radius, leaf.CenterAngle - sweep / 2, sweep, fill));
       }
    }
 }

@@ -27,13 +27,13 @@ namespace DipsProject.ViewModels.AnnotativeTools
             selectedCoordinateOption = EnumViewModel<eAnchorCoordinateOption, AnchorCoordinateOptionVM>.FromEnumValue(anchorPoint.CoordinateOption);
             var bearing = DipsData.BearingData.TrendPlunge.EnsureBearingValidRange(
                 new DipsData.BearingData.TrendPlunge(
-                    anchorPoint.SphericalPoint.Trend.AngleRadians,
-                    anchorPoint.SphericalPoint.Plunge.AngleRadians),
+                    anchorPoint.SphericalPoint?.Trend.AngleRadians ?? 0,
+                    anchorPoint.SphericalPoint?.Plunge.AngleRadians ?? 0),
                 allowNegativePlunge: false);
 
             TrendAngleVM = new AngleVM(DipsAPI.CoreTypes.AngleData.FromRadians(bearing.Trend), CompassTrendAngleValidator.Instance);
             PlungeAngleVM = new AngleVM(DipsAPI.CoreTypes.AngleData.FromRadians(bearing.Plunge), LowerHemispherePlungeAngleValidator.Instance);
-            LogicalVM = new Vector2DVM(anchorPoint.LogicalPoint, Vector2DInDrawableExtentsValidator.Instance);
+            LogicalVM = new Vector2DVM(anchorPoint.LogicalPoint ?? new DipsAPI.Vector2D(), Vector2DInDrawableExtentsValidator.Instance);
         }
 
         public AnchorPoint GetModel()
@@ -113,13 +113,13 @@ namespace DipsProject.ViewModels.AnnotativeTools
         public void UpdateFromAnchorPoint(AnchorPoint anchorPoint)
         {
             SelectedCoordinateOption = EnumViewModel<eAnchorCoordinateOption, AnchorCoordinateOptionVM>.FromEnumValue(anchorPoint.CoordinateOption);
-            LogicalVM.X = anchorPoint.LogicalPoint.X;
-            LogicalVM.Y = anchorPoint.LogicalPoint.Y;
+            LogicalVM.X = anchorPoint.LogicalPoint?.X ?? 0;
+            LogicalVM.Y = anchorPoint.LogicalPoint?.Y ?? 0;
 
             var bearing = DipsData.BearingData.TrendPlunge.EnsureBearingValidRange(
                 new DipsData.BearingData.TrendPlunge(
-                    anchorPoint.SphericalPoint.Trend.AngleRadians,
-                    anchorPoint.SphericalPoint.Plunge.AngleRadians),
+                    anchorPoint.SphericalPoint?.Trend.AngleRadians ?? 0,
+                    anchorPoint.SphericalPoint?.Plunge.AngleRadians ?? 0),
                 allowNegativePlunge: false);
             TrendAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Trend);
             PlungeAngleVM.AngleDegrees = DipsData.DipsUtility.RadianToDegree(bearing.Plunge);

@@ -37,14 +37,14 @@ namespace DipsProject
         {
             return d switch
             {
-                eDataType.Text => DataFormats.TextFormat,
+                eDataType.Text or eDataType.String => DataFormats.TextFormat,
                 eDataType.Angle => DataFormats.AngleDegree,
                 eDataType.Area => DataFormats.AreaSquareMeter,
                 eDataType.Force => DataFormats.ForceKilonewton,
                 eDataType.Length => DataFormats.LengthMeter,
                 eDataType.Pressure => DataFormats.PressureKilopascal,
                 eDataType.Ratio => DataFormats.Percent,
-                eDataType.UnitlessNumeric => DataFormats.UnitlessFormat,
+                eDataType.UnitlessNumeric or eDataType.Integer or eDataType.Double => DataFormats.UnitlessFormat,
                 eDataType.Volume => DataFormats.VolumeCubicMeter,
                 _ => throw new InvalidOperationException("inavlid dataType"),
             };

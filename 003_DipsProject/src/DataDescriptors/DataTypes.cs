@@ -72,8 +72,8 @@ public static class DataTypes
         // falling back to Text.
         return dataType switch
         {
-            DipsAPI.eDataType.Text => TextDataTypeModel,
-            DipsAPI.eDataType.UnitlessNumeric => UnitlessNumericDataTypeModel,
+            DipsAPI.eDataType.Text or DipsAPI.eDataType.String => TextDataTypeModel,
+            DipsAPI.eDataType.UnitlessNumeric or DipsAPI.eDataType.Integer or DipsAPI.eDataType.Double => UnitlessNumericDataTypeModel,
             DipsAPI.eDataType.Ratio => RatioDataTypeModel,
             DipsAPI.eDataType.Length => LengthTypeModel,
             DipsAPI.eDataType.Area => AreaTypeModel,

@@ -25,6 +25,9 @@ public static class BindingStyleDynamicObjectCustomDataHelper
     private const string ForceStringCode = "f";
     private const string PressureStringCode = "p";
     private const string AngleStringCode = "an";
+    private const string StringStringCode = "s";
+    private const string IntegerStringCode = "i";
+    private const string DoubleStringCode = "d";
     /// <summary>
     /// Each data type has its own short code. DataTypeFromString must map every code back, so a new
     /// type needs an entry in both switches.
@@ -40,6 +43,9 @@ public static class BindingStyleDynamicObjectCustomDataHelper
         eDataType.Force => ForceStringCode,
         eDataType.Pressure => PressureStringCode,
         eDataType.Angle => AngleStringCode,
+        eDataType.String => StringStringCode,
+        eDataType.Integer => IntegerStringCode,
+        eDataType.Double => DoubleStringCode,
         _ => throw new InvalidOperationException(),
     };
     public static eDataType DataTypeFromString(string s) => s switch
@@ -53,6 +59,9 @@ public static class BindingStyleDynamicObjectCustomDataHelper
         ForceStringCode => eDataType.Force,
         PressureStringCode => eDataType.Pressure,
         AngleStringCode => eDataType.Angle,
+        StringStringCode => eDataType.String,
+        IntegerStringCode => eDataType.Integer,
+        DoubleStringCode => eDataType.Double,
         _ => throw new InvalidOperationException(),
     };
 

@@ -133,6 +133,28 @@ public class JobImportTests
     }
 
     /// <summary>
+    /// Choosing another traverse type numbers the traverse page's columns for that type, in the
+    /// order of its example file (the orientation columns before Latitude), not at the old type's numbers.
+    /// </summary>
+    [Fact]
+    public void ATraverseTypeWithOrientationNumbersItsColumnsInTurn()
+    {
+        JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobImport-{Guid.NewGuid():N}"), (ws, project, launcher) =>
+        {
+            List<string> columns = [];
+            launcher.OnShow = vm =>
+            {
+                var wizard = Assert.IsType<WizardUCVM>(vm);
+                var settings = Assert.IsType<ImportCSVSettingsVM>(wizard.Pages[0]);
+                settings.selectedTraverseType = settings.traverseTypes.Single(t => t.orientationDataType == OrientationDataTypeVM.LinearScanline);
+                columns = Assert.IsType<ImportCSVTraverseDataVM>(wizard.Pages[1]).columns.Select(c => $"{c.assignedColumn1Based} {c.parameterName}").ToList();
+            };
+            ws.projectCommands!.ImportCSVCommand.Execute(null);
+            Assert.Equal(["1 Traverse", "2 Trend", "3 Plunge", "4 Latitude", "5 Longitude", "6 Elevation"], columns.Take(6));
+        });
+    }
+
+    /// <summary>
     /// Imported extra columns typed String, Integer or Double (RSLog, legacy files, a column added in
     /// the grid) keep their type through the grid's member name, so their cells are found again.
     /// </summary>

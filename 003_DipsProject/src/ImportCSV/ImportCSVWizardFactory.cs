@@ -100,7 +100,9 @@ namespace DipsProject.ImportCSV
                     wizardPages.Insert(2, surveyVM);
                 }
 
-                // Reset all VMs
+                // Reset all VMs; the traverse page is reset for the new type, so its columns are
+                // numbered for that type rather than keeping the old type's column numbers.
+                traverseVM.SetOrientationType(settingsVM.selectedTraverseType.orientationDataType);
                 traverseVM.ResetToDefaults();
                 // Every page is reset, because values entered for the old traverse type may not
                 // apply to the new one.

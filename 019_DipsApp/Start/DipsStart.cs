@@ -1,3 +1,4 @@
+using System.IO;
 using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
@@ -29,6 +30,14 @@ public static class DipsStart
       // View models that are not handed the dialog launcher ask the messenger for it.
       if (!WeakReferenceMessenger.Default.IsRegistered<DialogLauncherRequestMessage>(dialogLauncher))
          WeakReferenceMessenger.Default.Register<DialogLauncherRequestMessage>(dialogLauncher, (r, m) => m.Reply((IDialogLauncher)r));
+
+      // The image that the export-image command has a view draw is written to the file it names.
+      if (!WeakReferenceMessenger.Default.IsRegistered<ExportImageToFileMessage>(dialogLauncher))
+         WeakReferenceMessenger.Default.Register<ExportImageToFileMessage>(dialogLauncher, (r, m) =>
+         {
+            if (!ImageFile.Write(m.Stream, m.FilePath))
+               ((IDialogLauncher)r).ShowErrorMessageBox("Export Error", $"The image cannot be written as {Path.GetExtension(m.FilePath)}.");
+         });
 
       // The licence data, which the help commands ask for as they are made, comes from the
       // licence stand-in.

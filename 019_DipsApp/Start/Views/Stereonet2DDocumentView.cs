@@ -1,29 +1,21 @@
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Controls;
-using DipsAPI;
 using DipsProject;
-using DipsProject.ViewModels;
-using DipsStereonet.Drawing;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
-using StereonetRender.SKRender.SKEntities;
 using StereonetWPF;
-using LineFormat = StereonetRender.SKRender.SKEntities.LineFormat;
-using Planar = DipsData.BearingData.Planar;
-using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsApp.Views;
 
 /// <summary>
 /// The 2D stereonet document: StereonetUserControl draws two layers made from the view model's
-/// entities, the net and an entity layer holding, as SK entities, the visible contours (the
-/// contour entity's binned results, filled between ten even levels), poles, intersections, user
-/// planes, global mean and best-fit planes and traverse orientations. The projection follows the
-/// view's projection mode and the vector mode its vector mode; the entities are refilled when the
-/// poles' appearance, the entity list, an entity or the view model's settings change.
+/// entities, the net and an entity layer holding the SK entities that Stereonet2DDrawing makes
+/// from the visible entities. The projection follows the view's projection mode and the vector
+/// mode its vector mode; the entities are refilled when the poles' appearance, the entity list,
+/// an entity or the view model's settings change. The view model's image is drawn off-screen at
+/// the size shown.
 /// </summary>
 public class Stereonet2DDocumentView : UserControl
 {
@@ -48,6 +40,7 @@ public class Stereonet2DDocumentView : UserControl
       {
          vm.PropertyChanged -= OnViewModelChanged;
          vm.poleEntity.AppearanceInvalidated -= Refill;
+         vm.WriteImageToStreamCallback = null;
          if (vm.FlatEntityList is INotifyCollectionChanged oldList)
             oldList.CollectionChanged -= OnEntitiesChanged;
       }
@@ -57,6 +50,8 @@ public class Stereonet2DDocumentView : UserControl
          return;
       vm.PropertyChanged += OnViewModelChanged;
       vm.poleEntity.AppearanceInvalidated += Refill;
+      var shown = vm;
+      vm.WriteImageToStreamCallback = stream => Stereonet2DDrawing.WriteImage(shown, stream, Math.Max(1, (int)ActualWidth), Math.Max(1, (int)ActualHeight));
       if (vm.FlatEntityList is INotifyCollectionChanged list)
          list.CollectionChanged += OnEntitiesChanged;
       Refill();
@@ -89,55 +84,9 @@ public class Stereonet2DDocumentView : UserControl
       if (vm == null)
          return;
 
-      StereonetProjectionMode mode = vm.ProjectionModeValue;
-      var method = mode?.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle
-         ? StereographicProjection2D.eProjectionMethod.EQUAL_ANGLE
-         : StereographicProjection2D.eProjectionMethod.EQUAL_AREA;
-      var hemisphere = mode?.HemisphereDrawOption == eHemisphereDrawOption.Upper
-         ? StereographicProjection2D.eProjectionHemisphere.UPPER_HEMISPHERE
-         : StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE;
-      stereonet.StereographicProjection = new LogicalToBearing(method, hemisphere);
+      stereonet.StereographicProjection = Stereonet2DDrawing.Projection(vm);
       stereonet.VectorMode = vm.DipsDataVectorMode;
-
-      entities.Clear();
-      if (vm.contourEntity.IsVisible && vm.contourEntity.ContourResults.strategy is { } strategy)
-      {
-         var values = vm.contourEntity.ContourResults.values.ToDictionary(v => v.Item1, v => v.Item2);
-         double max = values.Count > 0 ? values.Values.Max() : 0;
-         if (max > 0)
-         {
-            var levels = Enumerable.Range(1, 10).Select(i => max * i / 11).ToList();
-            entities.AddEntity(new SKBinningEntity<int>(strategy, bin => values.TryGetValue(bin, out double v) ? v : 0,
-               v => Color.FromArgb(255, (int)(255 * Math.Clamp(v / max, 0, 1)), 64, (int)(255 * (1 - Math.Clamp(v / max, 0, 1)))),
-               levels, drawLines: true, drawFill: true));
-         }
-      }
-      if (vm.intersectionEntity.IsVisible)
-      {
-         entities.AddEntity(new SKMultiPoleEntity(vm.intersectionEntity.Intersections.Cast<TrendPlunge>().ToList(), eDrawingLayer.Intersections)
-         {
-            Icon = SKPoleEntity.SKPoleIcon.TriangleUpIcon, Color = Color.DarkGreen, ColorFill = Color.DarkGreen, Size = 3,
-         });
-      }
-      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
-         entities.AddEntity(new SKPlaneEntity(global.Plane.Value, new LineFormat(Color.DarkRed, 2), eDrawingLayer.GlobalPlanes));
-      foreach (var traverse in vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible))
-      {
-         foreach (var pole in traverse.TraverseOrientationPoles)
-            entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(Color.DimGray, 1, Dash: true), eDrawingLayer.Traverses));
-      }
-      if (vm.poleEntity.IsVisible)
-      {
-         entities.AddEntity(new SKMultiPoleEntity(vm.poleEntity.GetAllPoles().ToList(), eDrawingLayer.Poles)
-         {
-            Icon = SKPoleEntity.SKPoleIcon.OIcon, Color = Color.Black, ColorFill = Color.Black, Size = 3,
-         });
-      }
-      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
-      {
-         var pole = new TrendPlunge(plane.UserPlane.Pole.Trend.AngleRadians, plane.UserPlane.Pole.Plunge.AngleRadians);
-         entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(plane.color.Value, 2), eDrawingLayer.UserPlanes));
-      }
+      Stereonet2DDrawing.Fill(vm, entities);
 
       if (layers.Count == 0)
       {

@@ -1,0 +1,318 @@
+using System.Drawing;
+using System.IO;
+using DipsAPI;
+using DipsData.BearingData;
+using DipsProject;
+using DipsProject.ViewModels;
+using DipsStereonet.Drawing;
+using SkiaSharp;
+using StereonetRender.BaseRender;
+using StereonetRender.SKRender;
+using StereonetRender.SKRender.SKEntities;
+using Cone = DipsData.FeatureAnalysis.Cone;
+using FillFormat = StereonetRender.SKRender.SKEntities.FillFormat;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using FreehandWindowWrapped = DipsData.FeatureAnalysis.FreehandWindowWrapped;
+using LineFormat = StereonetRender.SKRender.SKEntities.LineFormat;
+using Plane = DipsData.FeatureAnalysis.Plane;
+using Planar = DipsData.BearingData.Planar;
+using TextFormat = StereonetRender.SKRender.SKEntities.TextFormat;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using Vector2D = DipsStereonet.Vector2D;
+
+namespace DipsApp.Views;
+
+/// <summary>
+/// What the 2D stereonet document draws, without WPF: the projection of the view model's
+/// projection mode, the SK entities made from its entities (visible contours, poles,
+/// intersections, set windows and mean set planes, user, global and traverse planes, the
+/// kinematic analysis overlay, the stereonet overlay grid and the annotation tools), and the view
+/// drawn off-screen to an image, as the export-image and copy commands ask for it.
+/// </summary>
+public static class Stereonet2DDrawing
+{
+   /// <summary>How much of the image's width and height the net takes in an image.</summary>
+   private const float ImageStereonetRatio = 0.9f;
+
+   public static LogicalToBearing Projection(DipsStereonet2DUCViewModel vm)
+   {
+      StereonetProjectionMode mode = vm.ProjectionModeValue;
+      var method = mode?.ProjectionMethodDrawOption == eProjectionMethodDrawOption.EqualAngle
+         ? StereographicProjection2D.eProjectionMethod.EQUAL_ANGLE
+         : StereographicProjection2D.eProjectionMethod.EQUAL_AREA;
+      var hemisphere = mode?.HemisphereDrawOption == eHemisphereDrawOption.Upper
+         ? StereographicProjection2D.eProjectionHemisphere.UPPER_HEMISPHERE
+         : StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE;
+      return new LogicalToBearing(method, hemisphere);
+   }
+
+   /// <summary>
+   /// Refills the entity layer with the view model's visible entities. The contours are filled
+   /// between ten even levels of the contour entity's binned results.
+   /// </summary>
+   public static void Fill(DipsStereonet2DUCViewModel vm, SKStereonetEntityLayer entities)
+   {
+      entities.Clear();
+      if (vm.contourEntity.IsVisible && vm.contourEntity.ContourResults.strategy is { } strategy)
+      {
+         var values = vm.contourEntity.ContourResults.values.ToDictionary(v => v.Item1, v => v.Item2);
+         double max = values.Count > 0 ? values.Values.Max() : 0;
+         if (max > 0)
+         {
+            var levels = Enumerable.Range(1, 10).Select(i => max * i / 11).ToList();
+            entities.AddEntity(new SKBinningEntity<int>(strategy, bin => values.TryGetValue(bin, out double v) ? v : 0,
+               v => Color.FromArgb(255, (int)(255 * Math.Clamp(v / max, 0, 1)), 64, (int)(255 * (1 - Math.Clamp(v / max, 0, 1)))),
+               levels, drawLines: true, drawFill: true));
+         }
+      }
+      if (vm.intersectionEntity.IsVisible)
+      {
+         entities.AddEntity(new SKMultiPoleEntity(vm.intersectionEntity.Intersections.Cast<TrendPlunge>().ToList(), eDrawingLayer.Intersections)
+         {
+            Icon = SKPoleEntity.SKPoleIcon.TriangleUpIcon, Color = Color.DarkGreen, ColorFill = Color.DarkGreen, Size = 3,
+         });
+      }
+      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
+         entities.AddEntity(new SKPlaneEntity(global.Plane.Value, new LineFormat(Color.DarkRed, 2), eDrawingLayer.GlobalPlanes));
+      foreach (var traverse in vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible))
+      {
+         foreach (var pole in traverse.TraverseOrientationPoles)
+            entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(Color.DimGray, 1, Dash: true), eDrawingLayer.Traverses));
+      }
+      if (vm.poleEntity.IsVisible)
+      {
+         entities.AddEntity(new SKMultiPoleEntity(vm.poleEntity.GetAllPoles().ToList(), eDrawingLayer.Poles)
+         {
+            Icon = SKPoleEntity.SKPoleIcon.OIcon, Color = Color.Black, ColorFill = Color.Black, Size = 3,
+         });
+      }
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+      {
+         var pole = new TrendPlunge(plane.UserPlane.Pole.Trend.AngleRadians, plane.UserPlane.Pole.Plunge.AngleRadians);
+         entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(plane.color.Value, 2), eDrawingLayer.UserPlanes));
+      }
+
+      // Set windows: the outline of each window's pole region. A cluster window holds its poles'
+      // bearings only, no region, so it has no outline.
+      foreach (var window in vm.FlatEntityList.OfType<SetWindowEntity>().Where(w => w.IsVisible))
+      {
+         var outlines = window.Window is FreehandWindowWrapped wrapped
+            ? new[] { wrapped.PrimaryWindow, wrapped.SecondaryWindow }.Where(w => w.Polygon.Count > 0).Cast<DipsData.FeatureAnalysis.IPoleWindow>()
+            : new[] { window.Window };
+         foreach (var outline in outlines)
+         {
+            WindowDrawing.GetWindowGeneric(outline, 100, out IList<TrendPlunge> curve);
+            if (curve.Count > 0)
+               entities.AddEntity(new SKPolygonEntity(curve, new LineFormat(window.Color, 2), eDrawingLayer.SetWindows));
+         }
+      }
+      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => s.IsVisible && s.ShowPlane))
+      {
+         if (set.SetResults.HasValue && set.SetResults.Value.MeanSetPlane.HasValue)
+            entities.AddEntity(new SKPlaneEntity(set.SetResults.Value.MeanSetPlane.Value, new LineFormat(set.Color, 2), eDrawingLayer.SetPlanes));
+      }
+
+      if (vm.kinematicAnalysisEntity.IsVisible)
+         entities.AddEntity(Kinematic(vm.kinematicAnalysisEntity));
+
+      if (vm.stereonetOverlayEntity.IsVisible && vm.stereonetOverlayEntity.StereonetOverlaySettings is { } overlay)
+      {
+         TrendPlunge axis = overlay.Option switch
+         {
+            eStereonetOverlayOption.Equatorial => new TrendPlunge(0, 0),
+            eStereonetOverlayOption.CustomOverlay when overlay.CustomOrientation != null => overlay.CustomOrientation.ToData(),
+            _ => new TrendPlunge(0, Math.PI / 2),
+         };
+         var (planes, cones) = OverlayGrid(axis);
+         entities.AddEntity(new SKStereonetOverlayGridEntity(planes, cones, new LineFormat(overlay.Color, 1)));
+      }
+
+      foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible))
+         entities.AddEntities(Tool(tool));
+   }
+
+   /// <summary>
+   /// The overlay of the failure mode of the kinematic analysis settings, styled by the kinematic
+   /// display options; the critical zone is filled with the option's colours, made transparent by
+   /// its transparency percentage.
+   /// </summary>
+   private static SKKinematicAnalysisEntity Kinematic(KinematicAnalysisEntity kinematic)
+   {
+      KinematicAnalysisSettings s = kinematic.settings.Value;
+      KinematicAnalysisDisplayOptions d = kinematic.displayOptions.Value;
+      LineFormat slope = Line(d.SlopePlaneLine), construction = Line(d.ConstructionLine), zone = Line(d.CriticalZoneLine);
+      double dip = s.SlopeDip.AngleRadians, direction = s.SlopeDipDirection.AngleRadians, friction = s.FrictionAngle.AngleRadians, limits = s.LateralLimits.AngleRadians;
+      SKKinematicAnalysisEntity ent = s.FailureModeOption switch
+      {
+         eFailureModeOption.PlanarSliding => new SKPlanarSlidingOverlayEntity(dip, direction, friction, limits, slope, construction, zone),
+         eFailureModeOption.PlanarSlidingNoLimits => new SKPlanarSlidingOverlayEntity(dip, direction, friction, Math.PI, slope, construction, zone),
+         eFailureModeOption.WedgeSliding => new SKWedgeSlidingOverlayEntity(dip, direction, friction, slope, construction, zone),
+         eFailureModeOption.FlexuralToppling => new SKFlexuralTopplingOverlayEntity(dip, direction, friction, limits, slope, construction, zone),
+         _ => new SKDirectTopplingOverlayEntity(dip, direction, friction, limits, slope, construction, zone),
+      };
+      int alpha = (int)Math.Round(255 * Math.Clamp(1 - d.CriticalZoneTransparencyPercentage / 100, 0, 1));
+      ent.ShowSlopePlane = d.ShowSlopePlaneLine;
+      ent.ShowConstructionLines = d.ShowConstructionLines;
+      ent.ShowCriticalZoneOutline = d.ShowCriticalZoneOutline;
+      ent.ShowCriticalZoneHighlight = d.ShowCriticalZoneFill;
+      ent.HighlightPrimaryColor = Color.FromArgb(alpha, d.CriticalZonePrimaryColor);
+      ent.HighlightSecondaryColor = Color.FromArgb(alpha, d.CriticalZoneSecondaryColor);
+      return ent;
+   }
+
+   /// <summary>
+   /// A net about an axis: the great circles through the axis every 10 degrees and the small
+   /// circles about it every 10 degrees. The polar net's axis is vertical, the equatorial net's
+   /// horizontal north-south, a custom net's the custom orientation.
+   /// </summary>
+   private static (List<Plane> Planes, List<Cone> Cones) OverlayGrid(TrendPlunge axis)
+   {
+      var a = TrendPlunge.GetVector3DFromTrendPlunge(axis.Trend, axis.Plunge);
+      var u = Math.Abs(a.Z) > 0.999 ? new Vector3D(0, 1, 0) : a.Cross(new Vector3D(0, 0, 1)).Normalize();
+      var planes = new List<Plane>();
+      for (int k = 0; k < 18; k++)
+      {
+         var pole = Vector3D.Rotate(a, k * Math.PI / 18, u);
+         planes.Add(new Plane(TrendPlunge.GetTrendPlungeFromVector3D(pole.Z > 0 ? -pole : pole)!));
+      }
+      var cones = Enumerable.Range(1, 8).Select(k => new Cone(axis, k * Math.PI / 18)).ToList();
+      return (planes, cones);
+   }
+
+   /// <summary>The SK entities of an annotation tool, none for an entity that is not a tool.</summary>
+   private static IEnumerable<IDrawableEntity<SKRenderContext>> Tool(object entity)
+   {
+      switch (entity)
+      {
+         case TrendLineToolEntity t:
+            yield return new SKTrendLineEntity(t.Tool.Trend.AngleRadians, new LineFormat(t.Tool.Color, 2), eDrawingLayer.TrendLines);
+            break;
+         case ConeToolEntity c:
+            yield return new SKConeEntity(new Cone(c.Tool.Cone.Center.ToData(), c.Tool.Cone.ConeAngle.AngleRadians), new LineFormat(c.Tool.Color, 2), eDrawingLayer.Cones);
+            break;
+         case PitchGridToolEntity p:
+         {
+            var tool = p.TrackableSetItem.Value;
+            yield return new SKPitchGridEntity(new Planar(tool.Pole.ToData()), new LineFormat(tool.Color, 1), eDrawingLayer.PitchGrids);
+            break;
+         }
+         case MeasureAngleToolEntity m:
+            yield return Poles(m.Tool.Color, m.Tool.Pole1.ToData(), m.Tool.Pole2.ToData());
+            break;
+         case PlaneIntersectionCalculatorToolEntity pi:
+         {
+            yield return Poles(pi.Tool.Color, pi.Tool.Pole1.ToData(), pi.Tool.Pole2.ToData());
+            if (pi.Plane.HasValue)
+               yield return new SKPlaneEntity(pi.Plane.Value, new LineFormat(pi.Tool.Color, 2), eDrawingLayer.Tools);
+            break;
+         }
+         case LineIntersectionCalculatorToolEntity li:
+         {
+            yield return new SKPlaneEntity(new Planar(li.Tool.Pole1.ToData()), new LineFormat(li.Tool.Color, 2), eDrawingLayer.Tools);
+            yield return new SKPlaneEntity(new Planar(li.Tool.Pole2.ToData()), new LineFormat(li.Tool.Color, 2), eDrawingLayer.Tools);
+            if (li.Intersection.HasValue)
+               yield return Poles(li.Tool.Color, li.Intersection.Value);
+            break;
+         }
+         case TextToolEntity t:
+         {
+            var tool = t.TrackableSetItem.Value;
+            var f = tool.TextFormat;
+            var alignment = f?.TextHorizontalAlignment switch
+            {
+               eTextHorizontalAlignment.Left => eTextAlignment.Left,
+               eTextHorizontalAlignment.Right => eTextAlignment.Right,
+               _ => eTextAlignment.Center,
+            };
+            var format = f == null ? new TextFormat(alignment, Color.Black) : new TextFormat(alignment, f.TextColor, f.FontName ?? "Arial", (float)f.FontSize);
+            yield return new SKTextToolEntity(Position(tool.AnchorPoint), new TextTool(Line(tool.LineFormat), Fill(tool.FillFormat), format, tool.Text ?? string.Empty), eDrawingLayer.Tools);
+            break;
+         }
+         case ArrowToolEntity a:
+         {
+            var tool = a.TrackableSetItem.Value;
+            yield return new SKLineToolEntity(Position(tool.AnchorPoint), Position(tool.AnchorPointSecondary), new LineTool(Line(tool.LineFormat), tool.ShowArrow, tool.ShowArrowSecondary), eDrawingLayer.Tools);
+            break;
+         }
+         case LineToolEntity l:
+         {
+            var tool = l.TrackableSetItem.Value;
+            yield return new SKLineToolEntity(Position(tool.AnchorPoint), Position(tool.AnchorPointSecondary), new LineTool(Line(tool.LineFormat), false, false), eDrawingLayer.Tools);
+            break;
+         }
+         case RectangleToolEntity r:
+         {
+            var tool = r.TrackableSetItem.Value;
+            yield return new SKRectangleToolEntity(Logical(tool.FirstCorner), Logical(tool.SecondCorner), new RectangleTool(Line(tool.LineFormat), Fill(tool.FillFormat)), eDrawingLayer.Tools);
+            break;
+         }
+         case EllipseToolEntity e:
+         {
+            var tool = e.TrackableSetItem.Value;
+            yield return new SKEllipseToolEntity(Logical(tool.FirstCorner), Logical(tool.SecondCorner), new EllipseTool(Line(tool.LineFormat), Fill(tool.FillFormat)), eDrawingLayer.Tools);
+            break;
+         }
+         case PolylineToolEntity pl:
+         {
+            var tool = pl.TrackableSetItem.Value;
+            yield return new SKPolylineToolEntity(tool.Points.Select(Logical).ToArray(), new PolylineTool(Line(tool.LineFormat)), eDrawingLayer.Tools);
+            break;
+         }
+         case PolygonToolEntity pg:
+         {
+            var tool = pg.TrackableSetItem.Value;
+            yield return new SKPolygonToolEntity(tool.Points.Select(Logical).ToArray(), new PolygonTool(Line(tool.LineFormat), Fill(tool.FillFormat)), true, eDrawingLayer.Tools);
+            break;
+         }
+      }
+   }
+
+   private static SKMultiPoleEntity Poles(Color color, params TrendPlunge[] poles) =>
+      new(poles, eDrawingLayer.Tools) { Icon = SKPoleEntity.SKPoleIcon.OIcon, Color = color, ColorFill = color, Size = 4 };
+
+   private static LineFormat Line(DipsAPI.LineFormat? format) =>
+      format == null ? new LineFormat(Color.Black, 1) : new LineFormat(format.LineColor, format.LineWidth);
+
+   private static FillFormat Fill(DipsAPI.FillFormat? format) =>
+      format == null ? new FillFormat(false, Color.Transparent) : new FillFormat(format.ApplyFill, format.FillColor);
+
+   private static IStereonetPosition<SKRenderContext, SKPoint> Logical(DipsAPI.Vector2D point) =>
+      new ProjectionUnawarePosition(new Vector2D(point.X, point.Y));
+
+   /// <summary>A tool's anchor: a logical point of the view, or a trend and plunge that is projected.</summary>
+   private static IStereonetPosition<SKRenderContext, SKPoint> Position(AnchorPoint anchor) =>
+      anchor.CoordinateOption == eAnchorCoordinateOption.Spherical
+         ? new ProjectionAwarePosition(anchor.SphericalPoint.ToData())
+         : Logical(anchor.LogicalPoint);
+
+   /// <summary>
+   /// Draws the view off-screen, the net's overlay under the entities, and writes it to the
+   /// stream as a PNG image.
+   /// </summary>
+   public static bool WriteImage(DipsStereonet2DUCViewModel vm, Stream stream, int width, int height)
+   {
+      var projection = Projection(vm);
+      var overlay = new SKStereonetOverlayLayer(new StereonetRender.SKRender.StereonetOverlaySettings(), (e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
+      var entities = new SKStereonetEntityLayer((e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
+      Fill(vm, entities);
+
+      var info = new SKImageInfo(width, height, SKColorType.Bgra8888, SKAlphaType.Premul);
+      using var image = new SKBitmap(info);
+      using (var canvas = new SKCanvas(image))
+      {
+         canvas.Clear(SKColors.White);
+         foreach (IDrawLayer<SKRenderContext> layer in new IDrawLayer<SKRenderContext>[] { overlay, entities })
+         {
+            using var bitmap = new SKBitmap(info);
+            using (var drawn = new ResolvedDrawLayer<SKRenderContext>(new SKDrawContextBuilder(width, height, ImageStereonetRatio, bitmap.GetPixels(), projection.T2ToT1, vm.DipsDataVectorMode), layer))
+               drawn.Draw();
+            canvas.DrawBitmap(bitmap, 0, 0);
+         }
+      }
+      using var data = image.Encode(SKEncodedImageFormat.Png, 100);
+      if (data == null)
+         return false;
+      data.SaveTo(stream);
+      return true;
+   }
+}

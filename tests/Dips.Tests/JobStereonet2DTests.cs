@@ -1,0 +1,98 @@
+using System.IO;
+using AppAPI;
+using DipsAPI;
+using DipsAPI.CoreTypes;
+using DipsApp.Views;
+using DipsProject;
+using DipsProject.ViewModels;
+using LORRAVIA.CommonCode;
+using SkiaSharp;
+using Xunit;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// Job 5: a project's poles, their contours and intersections on a new 2D stereonet, in the
+/// projection chosen in the projection pane, exported as an image by the Export Image command.
+/// </summary>
+[Collection("Workspace")]
+public class JobStereonet2DTests
+{
+    private const int Size = 400;
+
+    /// <summary>Where a lower-hemisphere direction lands in the image: the net's radius is 0.9 of half the image.</summary>
+    private static (int X, int Y) Pixel(eProjectionMethodDrawOption method, double trend, double plunge)
+    {
+        double half = (90 - plunge) / 2 * Math.PI / 180, t = trend * Math.PI / 180;
+        double r = 0.9 * Size / 2 * (method == eProjectionMethodDrawOption.EqualAngle ? Math.Tan(half) : Math.Sqrt(2) * Math.Sin(half));
+        return ((int)Math.Round(Size / 2 + r * Math.Sin(t)), (int)Math.Round(Size / 2 - r * Math.Cos(t)));
+    }
+
+    private static bool Near(SKBitmap image, (int X, int Y) p, Func<SKColor, bool> test, int reach = 4)
+    {
+        for (int dx = -reach; dx <= reach; dx++)
+            for (int dy = -reach; dy <= reach; dy++)
+                if (test(image.GetPixel(p.X + dx, p.Y + dy))) return true;
+        return false;
+    }
+
+    [Theory]
+    [InlineData(eProjectionMethodDrawOption.EqualAngle, eProjectionMethodDrawOption.EqualArea)]
+    [InlineData(eProjectionMethodDrawOption.EqualArea, eProjectionMethodDrawOption.EqualAngle)]
+    public void PolesContoursAndIntersectionsAreExportedInTheChosenProjection(eProjectionMethodDrawOption method, eProjectionMethodDrawOption other)
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobStereonet2D-{Guid.NewGuid():N}.png");
+        JobOrientationDataTests.WithWorkspace(file, (ws, project, launcher) =>
+        {
+            // Five poles plunging 40 towards 120 and five towards 240: their planes meet along a
+            // line plunging 30.8 towards north.
+            var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
+            traverse.OrientationConvention = traverse.DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation;
+            traverse.DiscontinuityList = Enumerable.Repeat(120.0, 5).Concat(Enumerable.Repeat(240.0, 5))
+                .Select(t => new DiscontinuityData { Orientation1 = AngleData.FromDegrees(t), Orientation2 = AngleData.FromDegrees(40), Quantity = 1 }).ToList();
+            project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(traverse)).Do();
+
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            var pane = ws.LeftPaneItems.Select(p => p.ContentViewModel).OfType<ProjectionPaneViewModel>().Single();
+            pane.SelectedHemisphere = HemisphereDrawOptionVM.Lower; // a new view shows the upper hemisphere
+            pane.SelectedProjectionMethod = method == eProjectionMethodDrawOption.EqualAngle ? ProjectionMethodDrawOptionsVM.EqualAngle : ProjectionMethodDrawOptionsVM.EqualArea;
+            stereonet.intersectionEntity.IsVisible = true;
+            stereonet.intersectionEntity.SelectedIntersectionType = IntersectionTypeVM.AllPoleIntersections;
+            // The document view draws its view model's image so; the command asks for it.
+            stereonet.WriteImageToStreamCallback = stream => Stereonet2DDrawing.WriteImage(stereonet, stream, Size, Size);
+            SKBitmap Export()
+            {
+                ws.fileCommands!.ExportImageCommand.Execute(null);
+                Assert.Empty(launcher.Errors);
+                var image = SKBitmap.Decode(file);
+                Assert.Equal(Size, image.Width);
+                return image;
+            }
+            JobOrientationDataTests.Computed(() => stereonet.poleEntity.GetAllPoles().Count() == 10 && stereonet.intersectionEntity.Intersections.Any());
+
+            using (var image = Export())
+            {
+                static bool Dark(SKColor c) => c.Red < 60 && c.Green < 60 && c.Blue < 60;
+                static bool Green(SKColor c) => c.Green > 70 && c.Red < 40 && c.Blue < 40;
+                foreach (var trend in new[] { 120.0, 240.0 })
+                {
+                    Assert.True(Near(image, Pixel(method, trend, 40), Dark), $"no pole at {trend}");
+                    Assert.False(Near(image, Pixel(other, trend, 40), Dark, 2), $"a pole where the other projection puts {trend}");
+                }
+                Assert.True(Near(image, Pixel(method, 0, 30.8), Green), "no intersection");
+                Assert.False(Near(image, Pixel(other, 0, 30.8), Green, 2), "an intersection where the other projection puts it");
+            }
+
+            stereonet.contourEntity.IsVisible = true;
+            JobOrientationDataTests.Computed(() => stereonet.contourEntity.ContourResults.values.Any(v => v.Item2 > 0));
+            using (var image = Export())
+            {
+                static bool Contour(SKColor c) => c.Red > 150 && c.Blue < 120;
+                foreach (var trend in new[] { 120.0, 240.0 })
+                    Assert.True(Near(image, Pixel(method, trend, 40), Contour, 8), $"no contour about {trend}");
+                Assert.Equal(SKColors.White, image.GetPixel(Pixel(method, 300, 20).X, Pixel(method, 300, 20).Y));
+            }
+        });
+    }
+}

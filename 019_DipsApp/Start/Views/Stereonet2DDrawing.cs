@@ -134,7 +134,8 @@ public static class Stereonet2DDrawing
    /// <summary>
    /// The overlay of the failure mode of the kinematic analysis settings, styled by the kinematic
    /// display options; the critical zone is filled with the option's colours, made transparent by
-   /// its transparency percentage.
+   /// its transparency percentage. Planar sliding without limits has lateral limits of 90 degrees,
+   /// as the analysis takes it.
    /// </summary>
    private static SKKinematicAnalysisEntity Kinematic(KinematicAnalysisEntity kinematic)
    {
@@ -145,7 +146,7 @@ public static class Stereonet2DDrawing
       SKKinematicAnalysisEntity ent = s.FailureModeOption switch
       {
          eFailureModeOption.PlanarSliding => new SKPlanarSlidingOverlayEntity(dip, direction, friction, limits, slope, construction, zone),
-         eFailureModeOption.PlanarSlidingNoLimits => new SKPlanarSlidingOverlayEntity(dip, direction, friction, Math.PI, slope, construction, zone),
+         eFailureModeOption.PlanarSlidingNoLimits => new SKPlanarSlidingOverlayEntity(dip, direction, friction, Math.PI / 2, slope, construction, zone),
          eFailureModeOption.WedgeSliding => new SKWedgeSlidingOverlayEntity(dip, direction, friction, slope, construction, zone),
          eFailureModeOption.FlexuralToppling => new SKFlexuralTopplingOverlayEntity(dip, direction, friction, limits, slope, construction, zone),
          _ => new SKDirectTopplingOverlayEntity(dip, direction, friction, limits, slope, construction, zone),

@@ -9,6 +9,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using DipsProject;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode_WPF;
+using LORRAVIA.CommonCode_WPF.KeyboardShortcuts;
 using LORRAVIA.CommonCode_WPF.View;
 using Stereonet3D;
 
@@ -49,6 +50,8 @@ public partial class App
          RibbonLoadPresetUserControlItem => PresetSelector(workspace),
          _ => null,
       });
+      dialogService.RegisterView<EditKeyboardShortcutsViewModel, EditKeyboardShorctutsUC>();
+      DipsStart.BindKeyboardShortcuts(workspace, dialogService, new KeyHelper(mainWindow));
    }
 
    private static FrameworkElement PresetSelector(DipsWorkspace workspace)

@@ -3,8 +3,11 @@ using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsProject;
 using DipsProject.Scripting;
+using System.IO;
 using DipsWorkspaceContext;
 using LORRAVIA.CommonCode;
+using LORRAVIA.CommonCode.KeyboardShortcuts;
+using LORRAVIA.CommonCode_WPF.KeyboardShortcuts;
 
 namespace DipsApp;
 
@@ -42,6 +45,21 @@ public static class DipsStart
       DipsWorkspace? workspace = null;
       workspace = new DipsWorkspace(dialogLauncher, CreateDefaultViews, () => BuildAPI(workspace!, mainContext), longActionHandler, checkOpenGLSupport);
       return workspace;
+   }
+
+   /// <summary>
+   /// Binds the shortcuts of the file menu's and the ribbon's commands (their gesture texts, or
+   /// those the shortcut editor saved beside the program's templates) through the key helper, and
+   /// opens the editor on them when the Keyboard Shortcuts command asks for it.
+   /// </summary>
+   public static void BindKeyboardShortcuts(DipsWorkspace workspace, IDialogLauncher dialogLauncher, IKeyHelper keyHelper)
+   {
+      var menu = workspace.ribbonViewModel.GetAllItems();
+      var shortcuts = new List<IKeyboardShortcut>();
+      string settingsFile = Path.Combine(Persister.GetTemporaryFileDirectory(), "KeyboardShortcuts.txt");
+      var defaults = KeyboardShortcutHelper.AssignShortcuts(true, menu, keyHelper, shortcuts, settingsFile);
+      WeakReferenceMessenger.Default.Register<KeyboardShortcutsMessage>(workspace, (_, _) =>
+         dialogLauncher.ShowDialog(new EditKeyboardShortcutsViewModel(menu, shortcuts, defaults, keyHelper, settingsFile)));
    }
 
    /// <summary>

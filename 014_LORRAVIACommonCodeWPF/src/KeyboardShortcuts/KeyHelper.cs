@@ -33,10 +33,10 @@ namespace LORRAVIA.CommonCode_WPF.KeyboardShortcuts
 
         public bool IsNoneKey(IKeyModel key) => (Key)key.keyVal == Key.None;
 
-        /// <summary>The modifiers named before the key: "CTRL+SHIFT+S" gives Ctrl and Shift.</summary>
+        /// <summary>The modifiers named before the key: "CTRL+SHIFT+S" (or "Ctrl + Shift + S") gives Ctrl and Shift.</summary>
         public IModifierKey GetModifiers(string input)
         {
-            string text = input.ToUpperInvariant();
+            string text = input.ToUpperInvariant().Replace(" ", "");
             return new ModifierKey
             {
                 isCtrl = text.Contains("CTRL+"),

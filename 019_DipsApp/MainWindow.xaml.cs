@@ -72,6 +72,8 @@ public partial class MainWindow : BaseWindow, IDockPanels
    {
       var panel = DockManager.DockController.AddDocumentPanel(Documents);
       panel.DataContext = doc;
+      // The docking layout saved with a project names its panels by their views' state ids.
+      panel.Name = (doc as DipsProject.DipsDocumentViewModel)?.ViewStateId ?? string.Empty;
       panel.SetBinding(DocumentPanel.CaptionProperty, new Binding(nameof(DocumentViewModel.Title)));
       var content = new ContentControl { ContentTemplateSelector = ViewTemplateSelector.Instance };
       content.SetBinding(ContentControl.ContentProperty, new Binding(nameof(IDocumentViewModel.ContentViewModel)));

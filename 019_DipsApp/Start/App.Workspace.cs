@@ -39,9 +39,6 @@ public partial class App
       WeakReferenceMessenger.Default.Register<ExitProgramMessage>(this, (_, _) => mainWindow.Close());
       mainWindow.Closing += (_, e) => e.Cancel = !workspace.PromptToSaveBeforeClosing();
 
-      if (args.Length > 0)
-         workspace.CreateNewProjectFromFile(args[0]);
-
       // The ribbon's selectors show the workspace's selector view models, the preset selector the
       // one that follows the active view.
       mainWindow.ShowWorkspace(workspace, item => item switch
@@ -52,6 +49,18 @@ public partial class App
       });
       dialogService.RegisterView<EditKeyboardShortcutsViewModel, EditKeyboardShorctutsUC>();
       DipsStart.BindKeyboardShortcuts(workspace, dialogService, new KeyHelper(mainWindow));
+
+      // The docking layout is saved with the project and restored once its views are shown, so
+      // the file given is opened after the window shows the workspace.
+      workspace.CaptureLayoutXml = () =>
+      {
+         using var stream = new MemoryStream();
+         mainWindow.DockManager.SaveLayoutToStream(stream);
+         return stream.ToArray();
+      };
+      workspace.RestoreLayoutXml = layout => mainWindow.DockManager.RestoreLayoutFromStream(new MemoryStream(layout));
+      if (args.Length > 0)
+         workspace.CreateNewProjectFromFile(args[0]);
    }
 
    private static FrameworkElement PresetSelector(DipsWorkspace workspace)

@@ -160,4 +160,25 @@ public class JobTemplatesTests
             Directory.Delete(temp, true);
         }
     }
+
+    [Fact]
+    public void TheDockingLayoutIsSavedWithTheProjectAndRestoredWhenItOpens()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobTemplatesLayout-{Guid.NewGuid():N}.dips9");
+        byte[] layout = "<Layout><Group Selected=\"ViewStateID_PoleDataGrid\" /></Layout>"u8.ToArray();
+        var restored = new List<byte[]>();
+        JobOrientationDataTests.WithWorkspace(file, (ws, project, launcher) =>
+        {
+            ws.CaptureLayoutXml = () => layout;
+            ws.fileCommands!.SaveFileAsCommand.Execute(null);
+
+            WeakReferenceMessenger.Default.UnregisterAll(ws);
+            var fresh = DipsStart.CreateWorkspace(launcher);
+            fresh.RestoreLayoutXml = restored.Add;
+            fresh.fileCommands!.OpenFileCommand.Execute(null);
+            WeakReferenceMessenger.Default.UnregisterAll(fresh);
+            Assert.Equal(layout, Assert.Single(restored));
+            Assert.Empty(launcher.Errors);
+        });
+    }
 }

@@ -1,5 +1,11 @@
 // Stands in for DevExpress.Xpf.Docking's DockLayoutManager, DocumentGroup and DocumentPanel: a tab
-// control of document panels, and side groups laid out with a grid and a GridSplitter.
+// control of document panels, and side groups laid out with a grid and a GridSplitter. The
+// layout saved and restored is the plainest: each group's panels (by name) in tab order and the
+// selected one.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -38,6 +44,59 @@ namespace DevExpress.Xpf.Docking
                 if (group.SelectedIndex < 0 && group.Items.Count > 0)
                     group.SelectedIndex = 0;
                 group.Focus();
+            }
+        }
+
+        /// <summary>
+        /// Writes the layout as XML: each document group of the layout, in order, with its panels'
+        /// names in tab order and the name of its selected panel.
+        /// </summary>
+        public void SaveLayoutToStream(Stream stream)
+        {
+            new XElement("Layout", Groups(this).Select(g => new XElement("Group",
+                new XAttribute("Selected", (g.SelectedItem as DocumentPanel)?.Name ?? string.Empty),
+                g.Items.OfType<DocumentPanel>().Select(p => new XElement("Panel", new XAttribute("Name", p.Name)))))).Save(stream);
+        }
+
+        /// <summary>
+        /// Reads what SaveLayoutToStream wrote: the panels of each group, matched by name, take
+        /// their saved tab order (panels it does not name follow them), and the saved selected panel
+        /// is selected again.
+        /// </summary>
+        public void RestoreLayoutFromStream(Stream stream)
+        {
+            var saved = XElement.Load(stream).Elements("Group").ToList();
+            var groups = Groups(this).ToList();
+            for (int i = 0; i < groups.Count && i < saved.Count; i++)
+            {
+                var names = saved[i].Elements("Panel").Select(p => (string?)p.Attribute("Name")).ToList();
+                var selected = groups[i].SelectedItem as DocumentPanel;
+                var ordered = groups[i].Items.OfType<DocumentPanel>()
+                    .OrderBy(p => names.IndexOf(p.Name) is int k && k >= 0 ? k : int.MaxValue).ToList();
+                for (int k = 0; k < ordered.Count; k++)
+                {
+                    if (groups[i].Items.IndexOf(ordered[k]) == k)
+                        continue;
+                    groups[i].Items.Remove(ordered[k]);
+                    groups[i].Items.Insert(k, ordered[k]);
+                }
+                string? savedSelected = (string?)saved[i].Attribute("Selected");
+                selected = ordered.FirstOrDefault(p => p.Name.Length > 0 && p.Name == savedSelected) ?? selected;
+                if (selected != null)
+                    Activate(selected);
+            }
+        }
+
+        /// <summary>The document groups under the element, in the order of the logical tree.</summary>
+        private static IEnumerable<DocumentGroup> Groups(DependencyObject parent)
+        {
+            foreach (var child in LogicalTreeHelper.GetChildren(parent).OfType<DependencyObject>())
+            {
+                if (child is DocumentGroup group)
+                    yield return group;
+                else
+                    foreach (var inner in Groups(child))
+                        yield return inner;
             }
         }
     }

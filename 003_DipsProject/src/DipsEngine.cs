@@ -396,7 +396,7 @@ namespace DipsProject
         static SpotMappingDiscontinuity BuildSpotMappingInputFromDataSet(OrientationDataSet dataSet, DiscontinuityData dataRow)
         {
             return new SpotMappingDiscontinuity(GetPoleFromOrientation(dataSet.DiscontinuityOrientationConvention, dataRow.Orientation1.AngleRadians, dataRow.Orientation2.AngleRadians),
-                dataRow.Quantity, createVector3DIfNotNull(dataRow.Position, dataSet.DiscontinuityXYZUnit), OptionalLength(dataRow.Persistence, dataSet.DiscontinuityPersistenceUnit));
+                dataRow.Quantity, createVector3DIfNotNull(dataRow.Position, dataSet.DiscontinuityXYZUnit), OptionalLength(dataRow.Persistence, dataSet.DiscontinuityPersistenceUnit), OptionalLength(dataRow.Distance, dataSet.DiscontinuityDistanceUnit));
         }
         static TeleviewerDiscontinuity BuildTeleviewerDiscontinuityInputFromDataSet(OrientationDataSet dataSet, DiscontinuityData dataRow, IBoreholeTraverse traverse)
         {

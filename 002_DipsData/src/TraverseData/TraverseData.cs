@@ -87,9 +87,15 @@ namespace DipsData.TraverseData
 
         public readonly double Quantity;
 
-        public SpotMappingDiscontinuity(TrendPlunge bearing, double quantity, Maybe<Vector3D> location, Maybe<double> persistence)
+        /// <summary>
+        /// The distance along a linear scanline; None for spot and planar mapping.
+        /// </summary>
+        public readonly Maybe<double> Distance;
+
+        public SpotMappingDiscontinuity(TrendPlunge bearing, double quantity, Maybe<Vector3D> location, Maybe<double> persistence, Maybe<double> distance = default)
         {
             Bearing = bearing;
+            Distance = distance;
             Location = location;
             Persistence = persistence;
             Quantity = quantity;
@@ -220,11 +226,11 @@ namespace DipsData.TraverseData
             TrendPlunge bearing;
             double weight;
             Pole.ProcessSpotMappingTraverseData(_traverse, minBiasAngle, _declinationCorrection, poleInput.Bearing, out bearing, out weight);
-            // This Pole overload takes no distance, because spot mapping has no depth.
             return new Pole(
                 bearing,
                 poleInput.Quantity,
                 weight,
+                poleInput.Distance,
                 poleInput.Location,
                 poleInput.Persistence);
         }

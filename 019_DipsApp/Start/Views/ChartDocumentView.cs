@@ -14,6 +14,7 @@ namespace DipsApp.Views;
 /// chart scaled into one plot area: bars for bar series, a line through the points for line
 /// series, dots for point series. A point's argument and value come from the series' data
 /// members (or IHaveArgumentValue); an argument that is not a number is placed by its index.
+/// The view model's series are computed when it becomes the view's data context.
 /// The chart is redrawn when its series change or the view is resized.
 /// </summary>
 public class ChartDocumentView : UserControl
@@ -43,6 +44,9 @@ public class ChartDocumentView : UserControl
       vm = newVM;
       if (vm != null)
          vm.PropertyChanged += OnChartChanged;
+      // The chart view models compute their series when their settings or data change; the view
+      // that shows one has it computed first.
+      vm?.RecomputeData();
       Follow(vm?.chartViewModel);
    }
 

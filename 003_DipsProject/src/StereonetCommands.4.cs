@@ -220,27 +220,24 @@ namespace DipsProject
                     3d),
                 dipsProj.entityManager.Sets.GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList());
 
-            // The dialog is modeless, so idle is restored when it closes, not after ShowDialog
-            // returns.
+            // The dialog is modeless, so the chart is added and idle is restored when it closes,
+            // not after ShowDialog returns.
             settingsVM.Closing += (o, e) =>
             {
                 avr?.OperationManager?.SetIdleState();
+                if (settingsVM.DialogResult)
+                {
+                    var kinematicSensitivity = new KinematicSensitivityChartView()
+                    {
+                        ViewName = DipsDocumentViewModel.KINEMATIC_SENSITIVITY_CHART_VIEW_NAME,
+                        KinematicSensitivitySettings = settingsVM.GetModel(),
+                    };
+
+                    dipsProj.KinematicSensitivityChartViews.Append(ProtoReference<KinematicSensitivityChartView>.Create(kinematicSensitivity)).Do();
+                }
             };
 
             dialogLauncher.ShowDialog(settingsVM, waitForClose: false);
-
-            // With isModal false, DialogResult is read right after ShowDialog, which is before the
-            // user can have answered.
-            if (settingsVM.DialogResult)
-            {
-                var kinematicSensitivity = new KinematicSensitivityChartView()
-                {
-                    ViewName = DipsDocumentViewModel.KINEMATIC_SENSITIVITY_CHART_VIEW_NAME,
-                    KinematicSensitivitySettings = settingsVM.GetModel(),
-                };
-
-                dipsProj.KinematicSensitivityChartViews.Append(ProtoReference<KinematicSensitivityChartView>.Create(kinematicSensitivity)).Do();
-            }
         }
 
         [RelayCommand(CanExecute = nameof(CanAddFold))]

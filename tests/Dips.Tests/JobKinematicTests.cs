@@ -1,22 +1,54 @@
+using System.Collections.Concurrent;
 using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsAPI.CoreTypes;
 using DipsProject;
 using DipsProject.ViewModels;
+using DipsProject.ViewModels.Legends;
+using LORRAVIA.Charting;
 using Xunit;
 
 namespace Dips.Tests;
 
-/// <summary>Job 7: kinematic analysis on a 2D stereonet, counted per set as the report counts it.</summary>
+/// <summary>Job 7: kinematic analysis on a 2D stereonet (per set as the report counts it, per failure mode as the legend does) and the kinematic sensitivity chart.</summary>
 [Collection("Workspace")]
 public class JobKinematicTests
 {
+    /// <summary>
+    /// The test thread as App's UI thread: the background compute hands its results back to it (as the awaits do to
+    /// WPF's dispatcher) and they run only while the test waits, never in the middle of a step.
+    /// </summary>
+    internal sealed class UiThread : SynchronizationContext, IDisposable
+    {
+        private readonly BlockingCollection<(SendOrPostCallback Work, object? State)> queue = new();
+        private readonly SynchronizationContext? previous = Current;
+        public UiThread() => SetSynchronizationContext(this);
+        public override void Post(SendOrPostCallback d, object? state) => queue.Add((d, state));
+        public override SynchronizationContext CreateCopy() => this;
+
+        /// <summary>Runs what the background hands back until done holds (10 s at most), then for settle ms more.</summary>
+        public void Until(Func<bool> done, int settle = 100)
+        {
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!done() && DateTime.UtcNow < until) Pump();
+            for (var quiet = DateTime.UtcNow.AddMilliseconds(settle); DateTime.UtcNow < quiet;) Pump();
+        }
+
+        private void Pump()
+        {
+            if (queue.TryTake(out var item, 10)) item.Work(item.State);
+        }
+
+        public void Dispose() => SetSynchronizationContext(previous);
+    }
+
     [Fact]
     public void PlanarSlidingCountsThePlanesSteeperThanFrictionDippingOutOfTheSlope()
     {
         // The project's default slope dips 70 towards 0: planes dipping 45 towards it slide, planes dipping 10 do not.
         (double, double)[] Group(double t, double p) => [(t, p), (t + 3, p), (t - 3, p), (t, p + 3), (t, p - 3)];
+        using var ui = new UiThread();
         var recipient = new object();
         var launcher = new JobSetsTests.QuietLauncher();
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, Group(180, 45).Concat(Group(180, 80)).ToArray());
@@ -36,19 +68,14 @@ public class JobKinematicTests
                         StatisticsSettings = new DipsAPI.SetStatisticsSettings(),
                     },
                 })).Do();
-                Thread.Sleep(200); // the background compute that each set starts
+                ui.Until(() => true, 200); // the background compute that each set starts
             }
             var kinematic = stereonet.KinematicAnalysisEntity;
             kinematic.IsVisible = true;
             kinematic.FailureMode = FailureModeOptionVM.PlanarSliding;
 
-            Dictionary<string, (string Pretty, int Critical, int Total)> stats = new();
-            for (int i = 0; i < 100; i++)
-            {
-                stats = stereonet.GetPerSetCriticalStatsForReport();
-                if (stats.Values.Sum(v => v.Total) == 10) break;
-                Thread.Sleep(50);
-            }
+            ui.Until(() => stereonet.GetPerSetCriticalStatsForReport().Values.Sum(v => v.Total) == 10);
+            var stats = stereonet.GetPerSetCriticalStatsForReport();
             Assert.True(stats.Count == 2, string.Join("; ", stats.Select(kv => $"{kv.Key}={kv.Value}")));
             Assert.Equal(new[] { (5, 5), (0, 5) }, stats.Values.Select(v => (v.Critical, v.Total)));
         }
@@ -57,6 +84,73 @@ public class JobKinematicTests
             WeakReferenceMessenger.Default.UnregisterAll(ws);
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
             WeakReferenceMessenger.Default.UnregisterAll(launcher);
+        }
+    }
+
+    [Theory]
+    // Planes dipping 60 towards 330, 030, 150 and 210, one dipping 80 towards 180 and one dipping 10 towards 0 (poles below):
+    // of their 15 intersections only 0/56 slides as a wedge out of the slope (dipping 70 towards 0) and only 180/56 topples into it.
+    [InlineData("WedgeSliding", "All 1/15 7%")]
+    [InlineData("FlexuralToppling", "All 1/6 17%")]
+    [InlineData("DirectToppling", "Direct Toppling 1/15 7%; Oblique Toppling 0/15 0%; Base Plane (All) 1/6 17%")]
+    public void EachFailureModeCountsItsCriticalPolesOrIntersectionsInTheLegend(string mode, string expected)
+    {
+        using var ui = new UiThread();
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher();
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [(150, 30), (210, 30), (330, 30), (30, 30), (0, 10), (180, 80)]);
+        try
+        {
+            ui.Until(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 6);
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            stereonet.intersectionEntity.SelectedIntersectionType = IntersectionTypeVM.AllPoleIntersections;
+            stereonet.KinematicAnalysisEntity.IsVisible = true;
+            stereonet.KinematicAnalysisEntity.FailureMode = EnumViewModel<eFailureModeOption, FailureModeOptionVM>.FromEnumValue(Enum.Parse<eFailureModeOption>(mode));
+            var legend = Assert.IsType<KinematicAnalysisLegendVM>(stereonet.LegendVM.LegendVMs.Single(l => l.Name == "Kinematic Analysis").LegendContent);
+
+            string Rows() => string.Join("; ", legend.Items.ToList().Select(i => $"{i.Name} {i.Critical}/{i.Total} {i.PercentCritical:F0}%"));
+            ui.Until(() => Rows() == expected); // the analysis runs in the background
+            Assert.Equal(expected, Rows());
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
+    [Fact]
+    public void TheSensitivityChartSweepsSlopeDipAndFrictionEachAboutItsCurrentValue()
+    {
+        // Planes dipping 71.5 and 31.5 towards the slope's 0 slide while flatter than the slope and steeper than friction; the one dipping 80 towards 180 never does.
+        using var ui = new UiThread();
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher();
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [(180, 18.5), (180, 58.5), (0, 10)]);
+        try
+        {
+            ui.Until(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 3);
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+
+            // The ribbon's command shows its settings modelessly (70 +- 3 and 30 +- 3 by 1); the user ticks two sweeps and presses OK after.
+            ws.stereonetCommands!.SlopeKinematicSensitivityCommand.Execute(null);
+            var dialog = Assert.IsType<KinematicSensitivityAnalysisDialogVM>(launcher.Shown.Single());
+            dialog.KinematicSensitivityVM.SlopeDip.IsChecked = true;
+            dialog.KinematicSensitivityVM.FrictionAngle.IsChecked = true;
+            dialog.OkayAction();
+
+            var chart = Assert.IsType<DipsKinematicSensitivityChartUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            var series = chart.chartViewModel.seriesDataSource.Cast<ChartSeries>().ToDictionary(s => s.SeriesOptions.SeriesName,
+                s => string.Join(" ", s.dataSource!.Cast<ChartDoubleData>().Select(p => $"{p.Argument:F0}:{p.Value:F0}")));
+            Assert.Equal(new Dictionary<string, string>
+            {
+                ["Slope Dip"] = "67:33 68:33 69:33 70:33 71:33 72:67 73:67",
+                ["Friction Angle"] = "27:33 28:33 29:33 30:33 31:33 32:0 33:0",
+            }, series);
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
         }
     }
 }

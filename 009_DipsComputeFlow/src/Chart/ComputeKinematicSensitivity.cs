@@ -175,8 +175,9 @@ public static class ComputeKinematicSensitivity
             var from = From;
             var to = To;
             // The cast truncates toward zero, so a partial final interval is dropped rather than
-            // added.
-            var numIntervals = (int)((to - from) / Interval);
+            // added; a ratio that falls short of a whole number by rounding only (radians) counts
+            // as whole.
+            var numIntervals = (int)((to - from) / Interval + 1e-9);
 
             // A disabled sweep yields an empty array. Its chart series then stays empty, and its
             // loops in the compute methods never run.

@@ -1,10 +1,14 @@
+using System.IO;
 using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsProject;
 using DipsProject.Scripting;
+using System.IO;
 using DipsWorkspaceContext;
 using LORRAVIA.CommonCode;
+using LORRAVIA.CommonCode.KeyboardShortcuts;
+using LORRAVIA.CommonCode_WPF.KeyboardShortcuts;
 
 namespace DipsApp;
 
@@ -30,6 +34,14 @@ public static class DipsStart
       if (!WeakReferenceMessenger.Default.IsRegistered<DialogLauncherRequestMessage>(dialogLauncher))
          WeakReferenceMessenger.Default.Register<DialogLauncherRequestMessage>(dialogLauncher, (r, m) => m.Reply((IDialogLauncher)r));
 
+      // The image that the export-image command has a view draw is written to the file it names.
+      if (!WeakReferenceMessenger.Default.IsRegistered<ExportImageToFileMessage>(dialogLauncher))
+         WeakReferenceMessenger.Default.Register<ExportImageToFileMessage>(dialogLauncher, (r, m) =>
+         {
+            if (!ImageFile.Write(m.Stream, m.FilePath))
+               ((IDialogLauncher)r).ShowErrorMessageBox("Export Error", $"The image cannot be written as {Path.GetExtension(m.FilePath)}.");
+         });
+
       // The licence data, which the help commands ask for as they are made, comes from the
       // licence stand-in.
       if (!WeakReferenceMessenger.Default.IsRegistered<LicenseDataRequestMessage>(UnlicensedData.Instance))
@@ -42,6 +54,21 @@ public static class DipsStart
       DipsWorkspace? workspace = null;
       workspace = new DipsWorkspace(dialogLauncher, CreateDefaultViews, () => BuildAPI(workspace!, mainContext), longActionHandler, checkOpenGLSupport);
       return workspace;
+   }
+
+   /// <summary>
+   /// Binds the shortcuts of the file menu's and the ribbon's commands (their gesture texts, or
+   /// those the shortcut editor saved beside the program's templates) through the key helper, and
+   /// opens the editor on them when the Keyboard Shortcuts command asks for it.
+   /// </summary>
+   public static void BindKeyboardShortcuts(DipsWorkspace workspace, IDialogLauncher dialogLauncher, IKeyHelper keyHelper)
+   {
+      var menu = workspace.ribbonViewModel.GetAllItems();
+      var shortcuts = new List<IKeyboardShortcut>();
+      string settingsFile = Path.Combine(Persister.GetTemporaryFileDirectory(), "KeyboardShortcuts.txt");
+      var defaults = KeyboardShortcutHelper.AssignShortcuts(true, menu, keyHelper, shortcuts, settingsFile);
+      WeakReferenceMessenger.Default.Register<KeyboardShortcutsMessage>(workspace, (_, _) =>
+         dialogLauncher.ShowDialog(new EditKeyboardShortcutsViewModel(menu, shortcuts, defaults, keyHelper, settingsFile)));
    }
 
    /// <summary>

@@ -3,6 +3,7 @@ using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
+using System.Windows.Media.Imaging;
 using DipsApp.Views;
 using DipsWorkspaceContext;
 using CommunityToolkit.Mvvm.Messaging;
@@ -27,6 +28,11 @@ public partial class App
       var clipboard = new LORRAVIA.CommonCode_WPF.Clipboard();
       WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(this, (_, m) => m.Reply(systemInformation));
       WeakReferenceMessenger.Default.Register<ClipboardRequestMessage>(this, (_, m) => m.Reply(clipboard));
+      // The copy commands put a view's image (a PNG stream) on the clipboard as a bitmap, a chart's
+      // data as text.
+      WeakReferenceMessenger.Default.Register<ImageStreamToClipboardMessage>(this, (_, m) =>
+         clipboard.SetData(DataFormats.Bitmap, BitmapFrame.Create(m.stream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad)));
+      WeakReferenceMessenger.Default.Register<CopyChartDataToClipboardMessage>(this, (_, m) => clipboard.SetText(ChartData.Text(m.chartViewModel.chartViewModel)));
       WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(this, (_, m) => m.Reply(dialogService.helpPageRetriever));
 
       var workspace = DipsStart.CreateWorkspace(dialogService,

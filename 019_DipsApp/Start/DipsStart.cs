@@ -4,7 +4,6 @@ using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsProject;
 using DipsProject.Scripting;
-using System.IO;
 using DipsWorkspaceContext;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.KeyboardShortcuts;

@@ -1,8 +1,10 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using DipsProject;
 using LORRAVIA.Charting;
@@ -14,7 +16,8 @@ namespace DipsApp.Views;
 /// chart scaled into one plot area: bars for bar series, a line through the points for line
 /// series, dots for point series. A point's argument and value come from the series' data
 /// members (or IHaveArgumentValue); an argument that is not a number is placed by its index.
-/// The chart is redrawn when its series change or the view is resized.
+/// The chart is redrawn when its series change or the view is resized. The chart's image is the
+/// view as shown, rendered by WPF.
 /// </summary>
 public class ChartDocumentView : UserControl
 {
@@ -32,6 +35,7 @@ public class ChartDocumentView : UserControl
       panel.Children.Add(title);
       panel.Children.Add(new Border { Margin = new Thickness(40, 8, 16, 32), BorderBrush = Brushes.Gray, BorderThickness = new Thickness(1, 0, 0, 1), Child = plot });
       Content = panel;
+      Background = Brushes.White;
       plot.SizeChanged += (_, _) => Redraw();
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsChartViewModel);
    }
@@ -53,10 +57,16 @@ public class ChartDocumentView : UserControl
       if (chart != newChart)
       {
          if (chart != null)
+         {
             chart.seriesDataSource.CollectionChanged -= OnSeriesChanged;
+            chart.ChartToImageMemoryStream = null;
+         }
          chart = newChart;
          if (chart != null)
+         {
             chart.seriesDataSource.CollectionChanged += OnSeriesChanged;
+            chart.ChartToImageMemoryStream = Image;
+         }
       }
       Redraw();
    }
@@ -115,35 +125,30 @@ public class ChartDocumentView : UserControl
       }
    }
 
-   private static IEnumerable<(double X, double Y)> Points(IChartSeries series)
+   /// <summary>The view as shown, drawn to a PNG image; null while it has no size.</summary>
+   private MemoryStream? Image()
    {
-      var data = series.dataSource?.ToList();
-      if (data == null)
-         yield break;
-      var typed = series as ChartSeries;
-      for (int i = 0; i < data.Count; i++)
-      {
-         object? argument, value;
-         if (data[i] is IHaveArgumentValue av)
-         {
-            argument = av.GetArgument();
-            value = av.GetValue();
-         }
-         else
-         {
-            argument = Member(data[i], typed?.ArgumentDataMember);
-            value = Member(data[i], typed?.ValueDataMember);
-         }
-         if (!TryNumber(value, out double y))
-            continue;
-         yield return (TryNumber(argument, out double x) ? x : i, y);
-      }
+      if (ActualWidth < 1 || ActualHeight < 1)
+         return null;
+      var bitmap = new RenderTargetBitmap((int)Math.Ceiling(ActualWidth), (int)Math.Ceiling(ActualHeight), 96, 96, PixelFormats.Pbgra32);
+      bitmap.Render(this);
+      var encoder = new PngBitmapEncoder();
+      encoder.Frames.Add(BitmapFrame.Create(bitmap));
+      var stream = new MemoryStream();
+      encoder.Save(stream);
+      return stream;
    }
 
-   private static object? Member(object item, string? name) =>
-      string.IsNullOrEmpty(name) ? null
-      : item is IDictionary<string, object> row ? row.TryGetValue(name, out var v) ? v : null
-      : (object?)item.GetType().GetProperty(name)?.GetValue(item) ?? item.GetType().GetField(name)?.GetValue(item);
+   private static IEnumerable<(double X, double Y)> Points(IChartSeries series)
+   {
+      int i = 0;
+      foreach (var (argument, value) in ChartData.Items(series))
+      {
+         if (TryNumber(value, out double y))
+            yield return (TryNumber(argument, out double x) ? x : i, y);
+         i++;
+      }
+   }
 
    private static bool TryNumber(object? value, out double number)
    {

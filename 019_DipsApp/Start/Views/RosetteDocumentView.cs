@@ -2,36 +2,30 @@ using System.ComponentModel;
 using System.Windows.Controls;
 using DipsProject;
 using DipsProject.ViewModels;
-using SkiaSharp;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
-using StereonetRender.SKRender.SKEntities;
 using StereonetWPF;
-using DipsStereonet.Drawing;
 using System.Collections.ObjectModel;
 
 namespace DipsApp.Views;
 
 /// <summary>
-/// The rosette document: StereonetUserControl draws a rosette overlay layer holding one
-/// SKRosetteLeafEntity for each leaf of the view model's rosette entity, scaled as the rosette's
-/// circle increment and automatic scaling say, filled with the display options' fill colour. The
-/// leaves are refilled when the rosette entity or the display options change.
+/// The rosette document: StereonetUserControl draws the rosette overlay layer that
+/// RosetteDrawing fills with the leaves of the view model's rosette entity. The leaves are
+/// refilled when the rosette entity or the display options change. The view model's image is
+/// drawn off-screen at the size shown.
 /// </summary>
 public class RosetteDocumentView : UserControl
 {
    private readonly StereonetUserControl stereonet = new();
    private readonly ObservableCollection<IDrawLayerBase> layers = new();
-   private readonly SKRosetteOverlayLayer leaves;
+   private readonly SKRosetteOverlayLayer leaves = RosetteDrawing.NewLayer();
    private RosetteEntity? rosette;
    private DipsRosetteUCViewModel? viewModel;
 
    public RosetteDocumentView()
    {
-      leaves = new SKRosetteOverlayLayer(new RosetteStereonetOverlaySettings(), (e, c) => e.DrawEnt(c), e => e.DrawableIsDirty,
-         (e, c) => ((IHighlightableEnt<SKRenderContext>)e).DrawHighlight(c), e => ((IHighlightableEnt<SKRenderContext>)e).HighlightIsDirty,
-         (_, _) => { }, e => e.DrawableIsDirty);
-      stereonet.StereographicProjection = new LogicalToBearing(StereographicProjection2D.eProjectionMethod.EQUAL_AREA, StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE);
+      stereonet.StereographicProjection = RosetteDrawing.Projection();
       stereonet.DrawLayers = layers;
       layers.Add(leaves);
       Content = stereonet;
@@ -44,11 +38,18 @@ public class RosetteDocumentView : UserControl
          rosette.PropertyChanged -= OnRosetteChanged;
       // The leaves take the fill colour of the rosette's display options.
       if (viewModel != null)
+      {
          viewModel.PropertyChanged -= OnViewModelChanged;
+         viewModel.WriteImageToStreamCallback = null;
+      }
       viewModel = vm;
       if (viewModel != null)
+      {
          viewModel.PropertyChanged += OnViewModelChanged;
-      rosette = vm?.RosetteFlatEntityList.OfType<RosetteEntity>().FirstOrDefault();
+         var shown = viewModel;
+         viewModel.WriteImageToStreamCallback = stream => RosetteDrawing.WriteImage(shown, stream, Math.Max(1, (int)ActualWidth), Math.Max(1, (int)ActualHeight));
+      }
+      rosette = RosetteDrawing.Rosette(vm);
       if (rosette != null)
          rosette.PropertyChanged += OnRosetteChanged;
       Refill();
@@ -62,23 +63,5 @@ public class RosetteDocumentView : UserControl
          Refill();
    }
 
-   private void Refill()
-   {
-      var ents = (IEntDrawLayer<SKRenderContext, IDrawableEntity<SKRenderContext>>)leaves;
-      foreach (var ent in ents.Ents.ToList())
-         ents.RemoveEntity(ent);
-      if (rosette == null || !rosette.IsVisible || rosette.LeafData.Count == 0)
-         return;
-
-      // The leaves are bins of equal width about their centre angles.
-      var centres = rosette.LeafData.Select(l => l.CenterAngle).OrderBy(a => a).ToList();
-      double sweep = centres.Count > 1 ? centres.Zip(centres.Skip(1), (a, b) => b - a).Where(d => d > 0).DefaultIfEmpty(2 * Math.PI).Min() : 2 * Math.PI;
-      double max = rosette.LeafData.Max(l => l.Count);
-      var fill = viewModel?.RosetteDisplayOptions?.FillColor.ToSKColor() ?? SKColors.SteelBlue;
-      foreach (var leaf in rosette.LeafData.Where(l => l.Count > 0))
-      {
-         float radius = RosetteDrawingUtils.CalculateRadiusOfRosetteLeaf(leaf.Count, rosette.NumPlanesPerCircleIncrement, rosette.AutomaticScaling, max);
-         ents.AddEntity(new SKRosetteLeafEntity(radius, leaf.CenterAngle - sweep / 2, sweep, fill));
-      }
-   }
+   private void Refill() => RosetteDrawing.Fill(viewModel, leaves);
 }

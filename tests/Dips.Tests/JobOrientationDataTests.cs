@@ -11,7 +11,8 @@ namespace Dips.Tests;
 
 /// <summary>
 /// Job 4: the orientation data dialog's grid feeds the processed poles (a row entered, a cell of a
-/// stored row edited, a stored row deleted), and the processed poles
+/// stored row edited, a stored row deleted, a survey row of a curved borehole edited, a custom
+/// column added), and the processed poles
 /// are exported to a CSV file, both through the ribbon's project commands.
 /// </summary>
 [Collection("Workspace")]
@@ -116,6 +117,44 @@ public class JobOrientationDataTests
             commands.OrientationDataCommand.Execute(null);
             Assert.Empty(launcher.Errors);
             Computed(() => !project.PoleDataGridProcessedDataVM.GetAllPoles().Any());
+
+            // The set becomes a curved oriented-core borehole: a row at alpha 90 has its pole along
+            // the hole, so editing the stored survey row's plunge moves the pole with it.
+            launcher.OnShow = vm =>
+            {
+                var set = Assert.IsType<OrientationDataDialogVM>(vm).SelectedDataSet!;
+                set.orientationDataType = OrientationDataTypeVM.CurvedBoreholeOrientedCore;
+                set.discontinuityOrientationConvention = OrientationConventionVM.AlphaBetaOrientation;
+                var survey = set.BuildNewSurveyVM();
+                survey.Trend = 0; survey.Plunge = 90; survey.Distance = 0;
+                set.SurveyDatas.Add(survey);
+                var row = set.BuildNewDiscontinuotyVM();
+                row.Orient1 = 90; row.Orient2 = 0; row.Distance = 5;
+                set.DiscontinutiyDatas.Add(row);
+                vm.OkayAction();
+            };
+            commands.OrientationDataCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            Computed(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 1);
+            Assert.Equal(90, project.PoleDataGridProcessedDataVM.GetAllPoles().Single().GetPoleBearing().Plunge * 180 / Math.PI, 6);
+            launcher.OnShow = vm =>
+            {
+                Assert.IsType<OrientationDataDialogVM>(vm).SelectedDataSet!.SurveyDatas[0].Plunge = 60;
+                vm.OkayAction();
+            };
+            commands.OrientationDataCommand.Execute(null);
+            Computed(() => Math.Abs(project.PoleDataGridProcessedDataVM.GetAllPoles().Single().GetPoleBearing().Plunge * 180 / Math.PI - 60) < 1e-6);
+
+            // A custom column added to the stored set is kept when the dialog closes.
+            launcher.OnShow = vm =>
+            {
+                if (vm is RenameColumnUCVM column) { column.ColumnName = "Roughness"; column.OkayAction(); return; }
+                Assert.IsType<OrientationDataDialogVM>(vm).SelectedDataSet!.RenameDiscontinuityColumnCommand.Execute(null);
+                vm.OkayAction();
+            };
+            commands.OrientationDataCommand.Execute(null);
+            var stored = Assert.Single(project.entityManager.OrientationDataSets.GetAllTrackedStates).Value;
+            Assert.Equal("Roughness", Assert.Single(stored.DiscontinuityExtraColumns.CustomColumns).Descriptor.DataName.DataName);
         });
     }
 }

@@ -133,6 +133,9 @@ namespace DipsProject.ViewModels
 			discontinuityRows.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
 			DiscontinutiyDatas = discontinuityRows;
 			SurveyDatas = new ObservableCollection<SurveyDataVM>(newModel.SurveyList.Select(x => new SurveyDataVM(x, SurveyDataCustomColumnModel)));
+			// The same for survey rows.
+			foreach (var row in SurveyDatas) row.PropertyChanged += PropertyChangedPassing;
+			SurveyDatas.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
 			// The dialog launcher is fetched through the messenger, so a receiver for
 			// DialogLauncherRequestMessage must be registered before this view model is built.
 			dialogLauncher = WeakReferenceMessenger.Default.Send(new DialogLauncherRequestMessage()).Response;
@@ -155,8 +158,10 @@ namespace DipsProject.ViewModels
 			// itself is left out so it does not clash with its own name.
 			IsNameUniqueFunc = (s) => !getAllInSet().Where(x => x != this).Any(x => string.Equals(x.Name, s, StringComparison.OrdinalIgnoreCase));
 			// Hooked up last, so the assignments made during construction do not raise the edited
-			// event.
+			// event. A custom column added or deleted is an edit too.
 			this.PropertyChanged += PropertyChangedPassing;
+			DiscontinutiyColumns.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
+			SurveyColumns.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
 		}
 
 		/// <summary>
@@ -574,7 +579,9 @@ namespace DipsProject.ViewModels
 
 		public SurveyDataVM BuildNewSurveyVM()
 		{
-			return new SurveyDataVM(SurveyDataCustomColumnModel);
+			var row = new SurveyDataVM(SurveyDataCustomColumnModel);
+			row.PropertyChanged += PropertyChangedPassing;
+			return row;
 		}
 
 		public IList<DiscontinuityVM> DiscontinutiyDatas { get; }
@@ -829,6 +836,7 @@ namespace DipsProject.ViewModels
 					this.DiscontinuityCustomColumnModel.SetColumn(helper.indexInModel, fdf);
 					helper.FullDataFormat = fdf;
 				}
+				AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
 			}
 		}
 
@@ -863,6 +871,7 @@ namespace DipsProject.ViewModels
 					this.SurveyDataCustomColumnModel.SetColumn(helper.indexInModel,fdf);
 					helper.FullDataFormat = fdf;
 				}
+				AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
 			}
 		}
 
@@ -980,6 +989,7 @@ namespace DipsProject.ViewModels
 				// 3. Apply Changes
 				DiscontinuityCustomColumnModel.SetColumn(helperToRename.indexInModel, newFDF);
 				helperToRename.FullDataFormat = newFDF;
+				AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
 			}
 		}
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Dynamic;
 using DipsAPI;
 using DipsAPI.CoreTypes;
@@ -8,10 +9,14 @@ namespace DipsProject.ViewModels
 {
   /// <summary>
   /// Row view model for one survey record: trend, plunge and distance are fixed properties, while
-  /// custom-column values are reached as dynamic members by column name.
+  /// custom-column values are reached as dynamic members by column name. Each edit is raised, so
+  /// the data set knows it was edited.
   /// </summary>
-  public class SurveyDataVM : DynamicObject
+  public class SurveyDataVM : DynamicObject, INotifyPropertyChanged
   {
+    public event PropertyChangedEventHandler? PropertyChanged;
+    void Edited(string name) => PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+
     #region fields
 
     public CustomRowRawData extraData;
@@ -70,6 +75,7 @@ namespace DipsProject.ViewModels
       set
       {
         _trend = value;
+        Edited(nameof(Trend));
       }
     }
 
@@ -82,6 +88,7 @@ namespace DipsProject.ViewModels
       set
       {
         _plunge = value;
+        Edited(nameof(Plunge));
       }
     }
 
@@ -96,6 +103,7 @@ namespace DipsProject.ViewModels
         // Negative distances are clamped to zero; null passes through unchanged, since a
         // comparison with null is false.
         _distance = value < 0 ? 0 : value;
+        Edited(nameof(Distance));
       }
     }
 
@@ -135,7 +143,9 @@ namespace DipsProject.ViewModels
     }
     public override bool TrySetMember(SetMemberBinder binder, object value)
     {
-      return BindingStyleDynamicObjectCustomDataHelper.TrySetMember(binder.Name, ccm, extraData, value);
+      if (!BindingStyleDynamicObjectCustomDataHelper.TrySetMember(binder.Name, ccm, extraData, value)) return false;
+      Edited(binder.Name);
+      return true;
     }
     #endregion
   }

@@ -232,14 +232,16 @@ public static class ImportExportHelper
             if (string.Equals(System.IO.Path.GetExtension(filePath), ".toolsdips", System.StringComparison.OrdinalIgnoreCase))
             {
                 // Tool names are not checked for clashes. Each tool kind is inserted at its file
-                // index in its own collection, and all kinds share one undo step.
+                // index in its own collection, and all kinds share one undo step. A kind the manager
+                // does not hold (a rosette's has no cone, pitch grid, measure angle or calculator
+                // tools) is left out.
                 AnnotativeTools2D tools = Dips9ToolsFile.GetTools(filePath);
                 List<IStateChangingActionContext> contexts = new List<IStateChangingActionContext>();
-                for (int i = 0; i < tools.ConeToolEntities.Count; i++)
+                for (int i = 0; toolManager.ConeTools is not null && i < tools.ConeToolEntities.Count; i++)
                 {
                     contexts.Add(toolManager.ConeTools.Insert(ProtoReference<ConeToolEntityInfo>.Create(tools.ConeToolEntities[i]), i));
                 }
-                for (int i = 0; i < tools.PitchGridToolEntities.Count; i++)
+                for (int i = 0; toolManager.PitchGridTools is not null && i < tools.PitchGridToolEntities.Count; i++)
                 {
                     contexts.Add(toolManager.PitchGridTools.Insert(ProtoReference<PitchGridToolEntityInfo>.Create(tools.PitchGridToolEntities[i]), i));
                 }
@@ -247,15 +249,15 @@ public static class ImportExportHelper
                 {
                     contexts.Add(toolManager.TrendLineTools.Insert(ProtoReference<TrendLineToolEntityInfo>.Create(tools.TrendLineToolEntities[i]), i));
                 }
-                for (int i = 0; i < tools.MeasureAngleToolEntities.Count; i++)
+                for (int i = 0; toolManager.MeasureAngleTools is not null && i < tools.MeasureAngleToolEntities.Count; i++)
                 {
                     contexts.Add(toolManager.MeasureAngleTools.Insert(ProtoReference<MeasureAngleToolEntityInfo>.Create(tools.MeasureAngleToolEntities[i]), i));
                 }
-                for (int i = 0; i < tools.LineIntersectionCalculatorToolEntities.Count; i++)
+                for (int i = 0; toolManager.LineIntersectionCalculatorTools is not null && i < tools.LineIntersectionCalculatorToolEntities.Count; i++)
                 {
                     contexts.Add(toolManager.LineIntersectionCalculatorTools.Insert(ProtoReference<LineIntersectionCalculatorToolEntityInfo>.Create(tools.LineIntersectionCalculatorToolEntities[i]), i));
                 }
-                for (int i = 0; i < tools.PlaneIntersectionCalculatorToolEntities.Count; i++)
+                for (int i = 0; toolManager.PlaneIntersectionCalculatorTools is not null && i < tools.PlaneIntersectionCalculatorToolEntities.Count; i++)
                 {
                     contexts.Add(toolManager.PlaneIntersectionCalculatorTools.Insert(ProtoReference<PlaneIntersectionCalculatorToolEntityInfo>.Create(tools.PlaneIntersectionCalculatorToolEntities[i]), i));
                 }
@@ -287,9 +289,10 @@ public static class ImportExportHelper
                 {
                     contexts.Add(toolManager.EllipseTools.Insert(ProtoReference<EllipseToolEntityInfo>.Create(tools.EllipseToolEntities[i]), i));
                 }
-                // Aggregate needs at least one context, so a tools file with no tools of any kind
-                // throws here.
-                contexts.Aggregate((acc, next) => acc.Append(next)).Rename("Import tools").Do();
+                // Aggregate needs at least one context: a file with no tools this manager holds
+                // imports nothing.
+                if (contexts.Count > 0)
+                    contexts.Aggregate((acc, next) => acc.Append(next)).Rename("Import tools").Do();
             }
             else
             {
@@ -305,11 +308,11 @@ public static class ImportExportHelper
         // choose a file and only then be told there are no tools.
         if (dialogLauncher.ShowSaveFileDialog("Tools", toolsFilterString, out string filePath))
         {
-            // If at least one tool of any kind is present, the file is written. All thirteen kinds
-            // are checked, and the same set is written below.
+            // If at least one tool of any kind is present, the file is written. Every kind the
+            // manager holds is checked, and the same set is written below.
             if (!(
-                toolManager.ConeTools.GetAllTrackedStates.Any() ||
-                toolManager.PitchGridTools.GetAllTrackedStates.Any() ||
+                toolManager.ConeTools?.GetAllTrackedStates.Any() == true ||
+                toolManager.PitchGridTools?.GetAllTrackedStates.Any() == true ||
                 toolManager.TrendLineTools.GetAllTrackedStates.Any() ||
                 toolManager.TextTools.GetAllTrackedStates.Any() ||
                 toolManager.ArrowTools.GetAllTrackedStates.Any() ||
@@ -318,9 +321,9 @@ public static class ImportExportHelper
                 toolManager.PolylineTools.GetAllTrackedStates.Any() ||
                 toolManager.EllipseTools.GetAllTrackedStates.Any() ||
                 toolManager.RectangleTools.GetAllTrackedStates.Any() ||
-                toolManager.MeasureAngleTools.GetAllTrackedStates.Any() ||
-                toolManager.LineIntersectionCalculatorTools.GetAllTrackedStates.Any() ||
-                toolManager.PlaneIntersectionCalculatorTools.GetAllTrackedStates.Any()
+                toolManager.MeasureAngleTools?.GetAllTrackedStates.Any() == true ||
+                toolManager.LineIntersectionCalculatorTools?.GetAllTrackedStates.Any() == true ||
+                toolManager.PlaneIntersectionCalculatorTools?.GetAllTrackedStates.Any() == true
                 ))
             {
                 dialogLauncher.ShowErrorMessageBox("Export Tools", "No tools to export.");
@@ -330,8 +333,8 @@ public static class ImportExportHelper
             // exports do.
             Dips9ToolsFile.WriteFile(new AnnotativeTools2D()
             {
-                ConeToolEntities = toolManager.ConeTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
-                PitchGridToolEntities = toolManager.PitchGridTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
+                ConeToolEntities = toolManager.ConeTools?.GetAllTrackedStates.Select(x => x.Value).ToList() ?? new(),
+                PitchGridToolEntities = toolManager.PitchGridTools?.GetAllTrackedStates.Select(x => x.Value).ToList() ?? new(),
                 TrendLineToolEntities = toolManager.TrendLineTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
                 TextToolEntities = toolManager.TextTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
                 ArrowToolEntities = toolManager.ArrowTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
@@ -340,9 +343,9 @@ public static class ImportExportHelper
                 PolylineToolEntities = toolManager.PolylineTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
                 EllipseToolEntities = toolManager.EllipseTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
                 RectangleToolEntities = toolManager.RectangleTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
-                MeasureAngleToolEntities = toolManager.MeasureAngleTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
-                LineIntersectionCalculatorToolEntities = toolManager.LineIntersectionCalculatorTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
-                PlaneIntersectionCalculatorToolEntities = toolManager.PlaneIntersectionCalculatorTools.GetAllTrackedStates.Select(x => x.Value).ToList(),
+                MeasureAngleToolEntities = toolManager.MeasureAngleTools?.GetAllTrackedStates.Select(x => x.Value).ToList() ?? new(),
+                LineIntersectionCalculatorToolEntities = toolManager.LineIntersectionCalculatorTools?.GetAllTrackedStates.Select(x => x.Value).ToList() ?? new(),
+                PlaneIntersectionCalculatorToolEntities = toolManager.PlaneIntersectionCalculatorTools?.GetAllTrackedStates.Select(x => x.Value).ToList() ?? new(),
             }, filePath);
         }
     }

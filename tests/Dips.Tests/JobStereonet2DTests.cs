@@ -95,4 +95,59 @@ public class JobStereonet2DTests
             }
         });
     }
+
+    /// <summary>
+    /// A set of a freehand window shows its window, its mean pole and its variability cone, and a
+    /// fold shows its best fit plane (the girdle of its poles) in the exported image.
+    /// </summary>
+    [Fact]
+    public void SetMeanPoleConeWindowAndFoldPlaneAreExported()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobStereonet2D-{Guid.NewGuid():N}.png");
+        JobOrientationDataTests.WithWorkspace(file, (ws, project, launcher) =>
+        {
+            // Five poles about 120/40 for the set; five on the girdle of a fold about a horizontal
+            // north-south axis (poles plunging towards 090).
+            (double, double)[] poles = [(120, 40), (125, 40), (115, 40), (120, 45), (120, 35), (90, 10), (90, 25), (90, 55), (90, 70), (90, 85)];
+            var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
+            traverse.OrientationConvention = traverse.DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation;
+            traverse.DiscontinuityList = poles.Select(p => new DiscontinuityData { Orientation1 = AngleData.FromDegrees(p.Item1), Orientation2 = AngleData.FromDegrees(p.Item2), Quantity = 1 }).ToList();
+            project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(traverse)).Do();
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            ws.LeftPaneItems.Select(p => p.ContentViewModel).OfType<ProjectionPaneViewModel>().Single().SelectedHemisphere = HemisphereDrawOptionVM.Lower;
+
+            static FreehandWindow Window(params (double, double)[] corners) => new() { Polygon = corners.Select(c => JobSetsTests.TP(c.Item1, c.Item2)).ToList() };
+            project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(new SetEntityInfo
+            {
+                ID = "S", Color = System.Drawing.Color.Magenta, SetWindowEntityInfo = new SetWindowEntityInfo
+                {
+                    SetWindowType = eSetWindowType.WrappedFreehand, Color = System.Drawing.Color.Magenta, StatisticsSettings = new SetStatisticsSettings { OneStdDev = true },
+                    WrappedFreehandSetWindow = new WrappedFreehandWindow { ID = "S", PrimaryWindow = Window((100, 30), (140, 30), (140, 50), (100, 50)), SecondaryWindow = new() },
+                },
+            })).Do();
+            project.entityManager.Folds.Append(ProtoReference<FoldEntityInfo>.Create(new FoldEntityInfo
+            {
+                ID = "F", Color = System.Drawing.Color.Cyan, FoldWindowEntityInfo = new FoldWindowEntityInfo { Color = System.Drawing.Color.Cyan, WrappedFreehandFoldWindow = new WrappedFreehandWindow { ID = "F", PrimaryWindow = Window((80, 5), (100, 5), (100, 88), (80, 88)), SecondaryWindow = new() } },
+            })).Do();
+            var set = stereonet.SetManager.SetGroupEntity.ChildEntities.Single();
+            var fold = stereonet.FlatEntityList.OfType<FoldEntity>().Single();
+            set.IsVisible = set.ShowPole = set.ShowVariabilityCones = fold.IsVisible = fold.ShowPlane = true;
+            stereonet.FlatEntityList.OfType<FreehandSetWindowEntity>().Single().IsVisible = true;
+            set.VariabilityConeColor = System.Drawing.Color.Orange;
+            JobOrientationDataTests.Computed(() => set.SetResults.HasValue && set.SetResults.Value.SetStatistics.HasValue && fold.FoldResults.Results.EigenPlanes.HasValue);
+            double cone = set.SetResults.Value.SetStatistics.Value.VariabilityConfidenceAngles.Single().VariabilityAngle * 180 / Math.PI;
+
+            stereonet.WriteImageToStreamCallback = stream => Stereonet2DDrawing.WriteImage(stereonet, stream, Size, Size);
+            ws.fileCommands!.ExportImageCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            using var image = SKBitmap.Decode(file);
+            var method = eProjectionMethodDrawOption.EqualAngle; // a new view's projection
+            static bool Magenta(SKColor c) => c.Red > 200 && c.Blue > 200 && c.Green < 80;
+            Assert.True(Near(image, Pixel(method, 120, 40), Magenta, 1), "no mean pole");
+            Assert.True(Near(image, Pixel(method, 100, 50), Magenta, 2), "no freehand set window");
+            Assert.True(Near(image, Pixel(method, 120, 40 + cone), c => c.Red > 200 && c.Green is > 120 and < 210 && c.Blue < 90, 2), "no variability cone");
+            Assert.True(Near(image, Pixel(method, 270, 30), c => c.Red < 80 && c.Green > 180 && c.Blue > 180, 2), "no fold plane");
+        });
+    }
 }

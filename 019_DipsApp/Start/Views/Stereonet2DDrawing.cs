@@ -1,6 +1,7 @@
 using System.Drawing;
 using System.IO;
 using DipsAPI;
+using DipsComputeFlow.Data;
 using DipsData.BearingData;
 using DipsProject;
 using DipsProject.ViewModels;
@@ -24,9 +25,11 @@ namespace DipsApp.Views;
 
 /// <summary>
 /// What the 2D stereonet document draws, without WPF: the projection of the view model's
-/// projection mode, the SK entities made from its entities (visible contours, poles,
-/// intersections, set windows and mean set planes, user, global and traverse planes, the
-/// kinematic analysis overlay, the stereonet overlay grid and the annotation tools), and the view
+/// projection mode, the SK entities made from its entities (visible contours, poles in the symbols
+/// of the view's pole mode, intersections, set windows and mean set planes, fold windows and best
+/// fit fold planes, user, global and traverse planes with their poles, ticks, daylight envelopes
+/// and labels, the sets' confidence and variability cones, the kinematic analysis overlay, the
+/// stereonet overlay grid and the annotation tools), and the view
 /// drawn off-screen to an image, as the export-image and copy commands ask for it.
 /// </summary>
 public static class Stereonet2DDrawing
@@ -81,10 +84,20 @@ public static class Stereonet2DDrawing
       }
       if (vm.poleEntity.IsVisible)
       {
-         entities.AddEntity(new SKMultiPoleEntity(vm.poleEntity.GetAllPoles().ToList(), eDrawingLayer.Poles)
+         // One entity per symbol of the view's pole mode; critical poles take the critical
+         // vector symbol while the kinematic analysis marks them.
+         var poles = vm.poleEntity;
+         foreach (var group in poles.GetAllPoles().GroupBy(p => Key(Symbol(poles, p))))
          {
-            Icon = SKPoleEntity.SKPoleIcon.OIcon, Color = Color.Black, ColorFill = Color.Black, Size = 3,
-         });
+            var (style, border, fill, scale) = group.Key;
+            var critical = poles.CriticalVectorSettings;
+            entities.AddEntity(new SKConditionalStyleMultiPoleEntity(group.ToList(), poles.IsPoleInCriticalZone, eDrawingLayer.Poles)
+            {
+               Icon = Icon(style), Color = border, ColorFill = fill, Size = scale,
+               HighlightCriticalVectors = poles.ShouldVisuallyIndicateCriticalPoles, CriticalIcon = Icon(critical.SymbolStyle),
+               CriticalColor = critical.BorderColor, CriticalColorFill = Key(critical).Fill, CriticalSize = (float)critical.SymbolScale,
+            });
+         }
       }
       foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
       {
@@ -112,6 +125,44 @@ public static class Stereonet2DDrawing
             entities.AddEntity(new SKPlaneEntity(set.SetResults.Value.MeanSetPlane.Value, new LineFormat(set.Color, 2), eDrawingLayer.SetPlanes));
       }
 
+      // Freehand set and fold windows: the wrapper holds both halves of the window.
+      foreach (var window in vm.FlatEntityList.OfType<FreehandSetWindowEntity>().Where(w => w.IsVisible))
+         entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.SetWindows));
+      foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
+         entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.FoldWindows));
+
+      // The mean pole, ticks, daylight envelope and labels of each plane, the confidence and
+      // variability cones about a set's mean pole, and a fold's best fit plane (the last eigen
+      // plane, as the global best fit plane takes it) with its pole (the fold axis).
+      var font = vm.DisplayOptions?.LabelsFont;
+      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => s.IsVisible && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
+      {
+         var results = set.SetResults.Value;
+         var mean = results.MeanSetPlane.Value;
+         entities.AddEntities(PlaneMarks(mean, set.Color, set.Name, set.ShowPole, set.ShowMarkerTicks, set.ShowDaylightEnvelope, set.ShowPoleLabel, set.ShowPlaneLabel, eDrawingLayer.SetPlanes, font));
+         foreach (var angles in results.SetStatistics.HasValue ? results.SetStatistics.Value.VariabilityConfidenceAngles : [])
+         {
+            if (set.ShowConfidenceCones)
+               entities.AddEntity(new SKConeEntity(new Cone(mean, angles.ConfidenceAngle), new LineFormat(set.ConfidenceConeColor, 1), eDrawingLayer.SetCones));
+            if (set.ShowVariabilityCones)
+               entities.AddEntity(new SKConeEntity(new Cone(mean, angles.VariabilityAngle), new LineFormat(set.VariabilityConeColor, 1), eDrawingLayer.SetCones));
+         }
+      }
+      foreach (var fold in vm.FlatEntityList.OfType<FoldEntity>().Where(f => f.IsVisible))
+      {
+         var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
+         if (!eigenPlanes.HasValue || !eigenPlanes.Value.Last().HasValue)
+            continue;
+         var plane = eigenPlanes.Value.Last().Value;
+         if (fold.ShowPlane)
+            entities.AddEntity(new SKPlaneEntity(plane, new LineFormat(fold.Color, 2), eDrawingLayer.FoldPlanes));
+         entities.AddEntities(PlaneMarks(plane, fold.Color, fold.Name, fold.ShowPole, fold.ShowMarkerTicks, false, fold.ShowPoleLabel, fold.ShowPlaneLabel, eDrawingLayer.FoldPlanes, font));
+      }
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+         entities.AddEntities(PlaneMarks(plane.Plane, plane.Color, plane.Name, plane.ShowPole, plane.ShowMarkerTicks, plane.ShowDaylightEnvelope, plane.ShowPoleLabel, plane.ShowPlaneLabel, eDrawingLayer.UserPlanes, font));
+      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
+         entities.AddEntities(PlaneMarks(global.Plane.Value, global.Color, global.Name, global.ShowPole, global.ShowMarkerTicks, global.ShowDaylightEnvelope, global.ShowPoleLabel, global.ShowPlaneLabel, eDrawingLayer.GlobalPlanes, font));
+
       if (vm.kinematicAnalysisEntity.IsVisible)
          entities.AddEntity(Kinematic(vm.kinematicAnalysisEntity));
 
@@ -129,6 +180,70 @@ public static class Stereonet2DDrawing
 
       foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible))
          entities.AddEntities(Tool(tool));
+   }
+
+   /// <summary>
+   /// The symbol the view's pole mode gives a pole: the vector mode's symbol, the symbolic
+   /// (qualitative or quantitative) symbol of the pole's value, or the symbol of the pole's set.
+   /// </summary>
+   private static SymbolDisplaySetting Symbol(PoleEntity poles, TrendPlunge pole) => (poles.PoleMode, pole) switch
+   {
+      (ePoleMode.Symbolic, PoleWithExtraData p) when poles.SymbolicMode != null => poles.SymbolicMode(p),
+      (ePoleMode.SymbolicBySet, PoleWithExtraData p) when poles.SymbolicBySetMode != null => poles.SymbolicBySetMode(p),
+      _ => poles.VectorModeSettings,
+   };
+
+   /// <summary>A symbol's look, by value: its icon, border, fill (none unless filled) and size.</summary>
+   private static (eSymbolStyle Style, Color Border, Color Fill, float Scale) Key(SymbolDisplaySetting s) =>
+      (s.SymbolStyle, s.BorderColor, s.IsFill ? s.FillColor : Color.Transparent, (float)s.SymbolScale);
+
+   private static SKPoleEntity.SKPoleIcon Icon(eSymbolStyle style) => style switch
+   {
+      eSymbolStyle.Square => SKPoleEntity.SKPoleIcon.SquareIcon,
+      eSymbolStyle.Diamond => SKPoleEntity.SKPoleIcon.DiamondIcon,
+      eSymbolStyle.TriangleUp => SKPoleEntity.SKPoleIcon.TriangleUpIcon,
+      eSymbolStyle.TriangleDown => SKPoleEntity.SKPoleIcon.TriangleDownIcon,
+      eSymbolStyle.TriangleLeft => SKPoleEntity.SKPoleIcon.TriangleLeftIcon,
+      eSymbolStyle.TriangleRight => SKPoleEntity.SKPoleIcon.TriangleRightIcon,
+      eSymbolStyle.CrossVertical => SKPoleEntity.SKPoleIcon.CrossVerticalIcon,
+      eSymbolStyle.CrossDiagonal => SKPoleEntity.SKPoleIcon.CrossDiagonalIcon,
+      eSymbolStyle.Asterisk => SKPoleEntity.SKPoleIcon.AsteriskIcon,
+      eSymbolStyle.Circle => SKPoleEntity.SKPoleIcon.OIcon,
+      _ => SKPoleEntity.SKPoleIcon.NoneIcon,
+   };
+
+   /// <summary>The outline of a window's pole region; both halves of a wrapped freehand window.</summary>
+   private static IEnumerable<IDrawableEntity<SKRenderContext>> Outlines(DipsData.FeatureAnalysis.IPoleWindow window, Color color, eDrawingLayer layer)
+   {
+      var outlines = window is FreehandWindowWrapped wrapped
+         ? new[] { wrapped.PrimaryWindow, wrapped.SecondaryWindow }.Where(w => w.Polygon.Count > 0).Cast<DipsData.FeatureAnalysis.IPoleWindow>()
+         : new[] { window };
+      foreach (var outline in outlines)
+      {
+         WindowDrawing.GetWindowGeneric(outline, 100, out IList<TrendPlunge> curve);
+         if (curve.Count > 0)
+            yield return new SKPolygonEntity(curve, new LineFormat(color, 2), layer);
+      }
+   }
+
+   /// <summary>
+   /// What a plane shows besides its great circle, as its options ask: its pole, marker ticks,
+   /// daylight envelope, and its name at its pole and at its dip vector (on the great circle), in
+   /// the font of the view's labels.
+   /// </summary>
+   private static IEnumerable<IDrawableEntity<SKRenderContext>> PlaneMarks(Planar plane, Color color, string name, bool pole, bool ticks, bool daylight, bool poleLabel, bool planeLabel, eDrawingLayer layer, DipsAPI.TextFormat? font)
+   {
+      if (pole)
+         yield return new SKMultiPoleEntity(new[] { plane.GetPoleBearing() }, layer) { Icon = SKPoleEntity.SKPoleIcon.SquareIcon, Color = color, ColorFill = color, Size = 4 };
+      if (ticks)
+         yield return new SKPlaneMarkerTicksEntity(plane, new LineFormat(color, 2), layer);
+      if (daylight)
+         yield return new SKDaylightEnvelopeEntity(plane, new LineFormat(color, 1, Dash: true), eDrawingLayer.DaylightEnvelope);
+      var format = new TextFormat(eTextAlignment.Left, color, font?.FontName ?? "Arial", (float)(font?.FontSize ?? 10));
+      if (poleLabel)
+         yield return new SKLabelEntity(name, format, new ProjectionAwarePosition(plane.GetPoleBearing()), layer);
+      if (planeLabel)
+         yield return new SKLabelEntity(name, format, new ProjectionAwarePosition(plane.GetDipBearing()), layer);
    }
 
    /// <summary>

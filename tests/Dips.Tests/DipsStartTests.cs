@@ -15,23 +15,6 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class DipsStartTests
 {
-    private sealed class RecordingLauncher(string path) : IDialogLauncher
-    {
-        public List<DialogViewModelBase> Shown { get; } = new();
-        public List<string> Errors { get; } = new();
-        public IHelpPageRetriever helpPageRetriever => null!;
-
-        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) => Shown.Add(vm);
-        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) => Shown.AddRange(viewModels);
-        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
-        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
-        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
-        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
-        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = [path]; return true; }
-        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = path; return true; }
-        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
-    }
-
     private static void AssertOpensOnItsPoleDataGrid(DipsWorkspace ws, Project project)
     {
         var doc = Assert.Single(ws.DocumentViews.GetViewsForProject(project));
@@ -48,7 +31,7 @@ public class DipsStartTests
         WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(recipient, (_, m) => newProcesses.Add(m));
         // App answers the system information request that the workspace sends as it starts.
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
-        var launcher = new RecordingLauncher(file);
+        var launcher = new JobWorkspace.Launcher(file);
         try
         {
             var ws = DipsStart.CreateWorkspace(launcher);

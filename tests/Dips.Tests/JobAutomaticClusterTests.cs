@@ -19,22 +19,6 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class JobAutomaticClusterTests
 {
-    private sealed class Launcher : IDialogLauncher
-    {
-        public List<string> Errors { get; } = new();
-        public List<string> Questions { get; } = new();
-        public IHelpPageRetriever helpPageRetriever => null!;
-        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) { }
-        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) { }
-        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
-        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
-        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
-        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { Questions.Add(title); wasCanceled = false; return true; }
-        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = []; return false; }
-        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = ""; return false; }
-        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = ""; return false; }
-    }
-
     /// <summary>Runs the work on the calling thread, as a modal progress window would before returning.</summary>
     private sealed class InlineLongActions : ILongActionHandler
     {
@@ -81,7 +65,7 @@ public class JobAutomaticClusterTests
     {
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
-        var launcher = new Launcher();
+        var launcher = new JobWorkspace.Launcher { Answer = true };
         var longActions = new InlineLongActions();
         try
         {

@@ -23,22 +23,6 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class JobBaecherDfnTests
 {
-    private sealed class Launcher(string folder) : IDialogLauncher
-    {
-        public List<DialogViewModelBase> Shown { get; } = new();
-        public List<string> Errors { get; } = new();
-        public IHelpPageRetriever helpPageRetriever => null!;
-        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) => Shown.Add(vm);
-        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) => Shown.AddRange(viewModels);
-        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
-        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
-        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
-        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
-        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = []; return false; }
-        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = ""; return false; }
-        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = folder; return true; }
-    }
-
     [Fact]
     public void WizardBuildsARealizationAndItsGeometryExportsToObjStlAndDxf()
     {
@@ -48,7 +32,7 @@ public class JobBaecherDfnTests
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
         // App answers the dialogs' request for the help pages; there are none here.
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(null!); });
-        var launcher = new Launcher(folder);
+        var launcher = new JobWorkspace.Launcher(folder: folder);
         DipsWorkspace? ws = null;
         try
         {

@@ -50,7 +50,7 @@ public class JobChartsTests
     }
 
     /// <summary>A workspace whose project holds the traverse, its poles computed.</summary>
-    private static void WithTraverse(eOrientationDataType type, Action<DipsWorkspaceContext.DipsWorkspace, Project, JobOrientationDataTests.Launcher> test) =>
+    private static void WithTraverse(eOrientationDataType type, Action<DipsWorkspaceContext.DipsWorkspace, Project, JobWorkspace.Launcher> test) =>
         JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobCharts-{Guid.NewGuid():N}"), (ws, project, launcher) =>
         {
             project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(Traverse(project, type))).Do();
@@ -59,7 +59,7 @@ public class JobChartsTests
         });
 
     /// <summary>Runs the ribbon command and computes the chart view model it opened.</summary>
-    private static DipsChartViewModel Open(DipsWorkspaceContext.DipsWorkspace ws, JobOrientationDataTests.Launcher launcher, System.Windows.Input.ICommand command)
+    private static DipsChartViewModel Open(DipsWorkspaceContext.DipsWorkspace ws, JobWorkspace.Launcher launcher, System.Windows.Input.ICommand command)
     {
         Assert.True(command.CanExecute(null));
         command.Execute(null);

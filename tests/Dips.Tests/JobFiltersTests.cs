@@ -18,7 +18,7 @@ public class JobFiltersTests
     public void AFilterIsMadeAppliedAndCleared()
     {
         var recipient = new object();
-        var launcher = new JobWorkspace.Launcher();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         // Poles (trend, plunge) of dips 70, 80 and 40.
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (10, 20), (100, 10), (200, 50));
         try

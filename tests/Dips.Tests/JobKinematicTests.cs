@@ -50,7 +50,7 @@ public class JobKinematicTests
         (double, double)[] Group(double t, double p) => [(t, p), (t + 3, p), (t - 3, p), (t, p + 3), (t, p - 3)];
         using var ui = new UiThread();
         var recipient = new object();
-        var launcher = new JobSetsTests.QuietLauncher();
+        var launcher = new JobWorkspace.Launcher();
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, Group(180, 45).Concat(Group(180, 80)).ToArray());
         try
         {
@@ -97,7 +97,7 @@ public class JobKinematicTests
     {
         using var ui = new UiThread();
         var recipient = new object();
-        var launcher = new JobWorkspace.Launcher();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [(150, 30), (210, 30), (330, 30), (30, 30), (0, 10), (180, 80)]);
         try
         {
@@ -125,7 +125,7 @@ public class JobKinematicTests
         // Planes dipping 71.5 and 31.5 towards the slope's 0 slide while flatter than the slope and steeper than friction; the one dipping 80 towards 180 never does.
         using var ui = new UiThread();
         var recipient = new object();
-        var launcher = new JobWorkspace.Launcher();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [(180, 18.5), (180, 58.5), (0, 10)]);
         try
         {

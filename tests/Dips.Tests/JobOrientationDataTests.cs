@@ -18,30 +18,13 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class JobOrientationDataTests
 {
-    internal sealed class Launcher(string path) : IDialogLauncher
-    {
-        public List<DialogViewModelBase> Shown { get; } = new();
-        public List<string> Errors { get; } = new();
-        public Action<DialogViewModelBase>? OnShow { get; set; }
-        public IHelpPageRetriever helpPageRetriever => null!;
-        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) { Shown.Add(vm); OnShow?.Invoke(vm); }
-        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) => Shown.AddRange(viewModels);
-        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
-        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
-        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
-        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
-        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = [path]; return true; }
-        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = path; return true; }
-        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
-    }
-
     /// <summary>Builds the workspace as App does and runs the test, then releases the messenger.</summary>
-    internal static void WithWorkspace(string path, Action<DipsWorkspace, Project, Launcher> test)
+    internal static void WithWorkspace(string path, Action<DipsWorkspace, Project, JobWorkspace.Launcher> test)
     {
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(recipient, (_, _) => { });
-        var launcher = new Launcher(path);
+        var launcher = new JobWorkspace.Launcher(path);
         // App answers the help page request each dialog sends as it is made.
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(launcher.helpPageRetriever));
         DipsWorkspace? ws = null;

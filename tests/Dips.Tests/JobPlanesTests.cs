@@ -19,7 +19,7 @@ public class JobPlanesTests
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
-        var launcher = new JobWorkspace.Launcher();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         var ws = DipsStart.CreateWorkspace(launcher);
         try
         {

@@ -18,27 +18,12 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class JobProjectFileTests
 {
-    private sealed class Launcher(string path) : IDialogLauncher
-    {
-        public List<string> Errors { get; } = new();
-        public IHelpPageRetriever helpPageRetriever => null!;
-        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) { }
-        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) { }
-        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
-        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
-        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
-        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
-        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = [path]; return true; }
-        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = path; return true; }
-        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = Path.GetDirectoryName(path)!; return true; }
-    }
-
     private static TrendPlunge Deg(double trend, double plunge) => TrendPlunge.FromRadianTrendPlunge(trend * Math.PI / 180, plunge * Math.PI / 180);
 
     /// <summary>Opens <paramref name="file"/> in a fresh workspace through the Open command.</summary>
     internal static (DipsWorkspace ws, Project project, List<string> errors) Open(string file, Action<DipsWorkspace>? beforeOpen = null)
     {
-        var launcher = new Launcher(file);
+        var launcher = new JobWorkspace.Launcher(file);
         var ws = DipsStart.CreateWorkspace(launcher);
         beforeOpen?.Invoke(ws);
         ws.fileCommands!.OpenFileCommand.Execute(null);
@@ -54,7 +39,7 @@ public class JobProjectFileTests
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         // App answers the dialogs' help page request; no help pages here.
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
-        var launcher = new Launcher(file);
+        var launcher = new JobWorkspace.Launcher(file);
         try
         {
             var ws = DipsStart.CreateWorkspace(launcher);

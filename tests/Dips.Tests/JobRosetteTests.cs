@@ -12,7 +12,7 @@ public class JobRosetteTests
     public void ANewRosetteViewBinsThePolesStrikesIntoLeaves()
     {
         var recipient = new object();
-        var launcher = new JobSetsTests.QuietLauncher();
+        var launcher = new JobWorkspace.Launcher();
         // Seen from above, a pole trending T strikes T + 90 and T + 270. The last pole plunges 60, so its
         // plane dips 30, below the default least dip of 45, and is left out.
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (103, 30), (107, 30), (118, 20), (200, 60));

@@ -25,7 +25,7 @@ public class JobScriptingTests
         var previous = SynchronizationContext.Current;
         // The services reach the project on the context of the thread that made the workspace.
         SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-        var launcher = new JobWorkspace.Launcher();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         var ws = DipsStart.CreateWorkspace(launcher);
         try
         {

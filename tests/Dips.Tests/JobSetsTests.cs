@@ -15,21 +15,6 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class JobSetsTests
 {
-    internal sealed class QuietLauncher : IDialogLauncher
-    {
-        public List<string> Errors { get; } = new();
-        public IHelpPageRetriever helpPageRetriever => null!;
-        public void ShowDialog(DialogViewModelBase vm, bool waitForClose = true, bool performValidation = false) { }
-        public void ShowGroupedProperties(IEnumerable<DialogViewModelBase> viewModels, GroupedPropertyWindowVM vm, bool waitForClose = true, bool performValidation = false) { }
-        public void ShowErrorMessageBox(string title, string message) => Errors.Add($"{title}: {message}");
-        public bool ShowOkCancelErrorMessageBox(string title, string message) { Errors.Add($"{title}: {message}"); return false; }
-        public bool ShowAffirmativeCancelMessageBox(string title, string message, string affirmativeButtonText, string cancelButtonText, double minDialogWidth = 360, double maxDialogWidth = 560) => false;
-        public bool ShowYesNoMessageBox(string title, string message, out bool wasCanceled, bool includeCancel = false) { wasCanceled = includeCancel; return false; }
-        public bool ShowOpenFileDialog(out IList<string> filenames, string filterString, bool multiSelect = false, string initialDir = "") { filenames = []; return false; }
-        public bool ShowSaveFileDialog(string defaultFilename, string filterString, out string fileName, string initialDir = "") { fileName = ""; return false; }
-        public bool ShowPickFolderDialog(out string folderPath, string initialDir = "") { folderPath = ""; return false; }
-    }
-
     internal static DipsAPI.TrendPlunge TP(double trend, double plunge) => new() { Trend = AngleData.FromDegrees(trend), Plunge = AngleData.FromDegrees(plunge) };
 
     /// <summary>A workspace as App makes it, its project holding a traverse of the given poles (trend, plunge in degrees).</summary>
@@ -62,7 +47,7 @@ public class JobSetsTests
         (double, double)[] Group(double t, double p) => [(t, p), (t + 5, p), (t - 5, p), (t, p + 5), (t, p - 5)];
         var centres = new[] { (120.0, 40.0), (210.0, 60.0), (30.0, 20.0), (300.0, 45.0) };
         var recipient = new object();
-        var launcher = new QuietLauncher();
+        var launcher = new JobWorkspace.Launcher();
         var (ws, project) = WorkspaceWithPoles(recipient, launcher, centres.SelectMany(c => Group(c.Item1, c.Item2)).Append((80.0, 5.0)).ToArray());
         try
         {

@@ -62,7 +62,7 @@ public class JobTemplatesTests
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
-        var launcher = new JobOrientationDataTests.Launcher(Path.Combine(temp, "unused.dips9"));
+        var launcher = new JobWorkspace.Launcher(Path.Combine(temp, "unused.dips9"));
         DipsWorkspace? first = null, second = null;
         try
         {

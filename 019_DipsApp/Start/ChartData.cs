@@ -1,4 +1,7 @@
+using System.Globalization;
+using System.IO;
 using System.Text;
+using CsvHelper;
 using LORRAVIA.Charting;
 
 namespace DipsApp;
@@ -37,6 +40,37 @@ public static class ChartData
             text.Append(argument).Append('\t').Append(value).AppendLine();
       }
       return text.ToString();
+   }
+
+   /// <summary>
+   /// The chart's data as a spreadsheet file (CSV) in the temp folder, named for the chart's title
+   /// and the time: the same rows as Text, each series under its name, one argument and value a
+   /// row, an empty row between series. Returns the file's path.
+   /// </summary>
+   public static string WriteCsv(ChartViewModel chart)
+   {
+      string title = string.IsNullOrWhiteSpace(chart.chartOptions?.ChartTitle) ? "Chart" : chart.chartOptions.ChartTitle;
+      foreach (char c in Path.GetInvalidFileNameChars())
+         title = title.Replace(c, '_');
+      string path = Path.Combine(Path.GetTempPath(), $"{title} {DateTime.Now:yyyyMMdd-HHmmss-fff}.csv");
+      using var writer = new StreamWriter(path);
+      using var csv = new CsvWriter(writer, CultureInfo.InvariantCulture);
+      bool first = true;
+      foreach (var series in chart.seriesDataSource)
+      {
+         if (!first)
+            csv.NextRecord();
+         first = false;
+         csv.WriteField((series as ChartSeries)?.SeriesOptions?.SeriesName ?? string.Empty);
+         csv.NextRecord();
+         foreach (var (argument, value) in Items(series))
+         {
+            csv.WriteField(Convert.ToString(argument, CultureInfo.InvariantCulture));
+            csv.WriteField(Convert.ToString(value, CultureInfo.InvariantCulture));
+            csv.NextRecord();
+         }
+      }
+      return path;
    }
 
    private static object? Member(object item, string? name) =>

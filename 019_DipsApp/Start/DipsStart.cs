@@ -6,6 +6,7 @@ using DipsProject;
 using DipsProject.Scripting;
 using DipsWorkspaceContext;
 using LORRAVIA.CommonCode;
+using LORRAVIA.CommonCode.Themes;
 using LORRAVIA.CommonCode.KeyboardShortcuts;
 using LORRAVIA.CommonCode_WPF.KeyboardShortcuts;
 
@@ -40,6 +41,28 @@ public static class DipsStart
             if (!ImageFile.Write(m.Stream, m.FilePath))
                ((IDialogLauncher)r).ShowErrorMessageBox("Export Error", $"The image cannot be written as {Path.GetExtension(m.FilePath)}.");
          });
+
+      // Chart in Excel: the chart's data is written to a spreadsheet file (CSV) in the temp folder,
+      // which the system opens in the program it gives that kind of file (Excel where installed).
+      if (!WeakReferenceMessenger.Default.IsRegistered<ExportChartToExcelMessage>(dialogLauncher))
+         WeakReferenceMessenger.Default.Register<ExportChartToExcelMessage>(dialogLauncher, (r, m) =>
+            ProcessHelper.StartProcess(ChartData.WriteCsv(m.chartViewModel.chartViewModel)));
+
+      // The help command opens the help page the message names (the start page for none).
+      if (!WeakReferenceMessenger.Default.IsRegistered<LaunchHelpPageMessage>(dialogLauncher))
+         WeakReferenceMessenger.Default.Register<LaunchHelpPageMessage>(dialogLauncher, (r, m) =>
+         {
+            string page = ((IDialogLauncher)r).helpPageRetriever.get_help_page(m.Name);
+            if (File.Exists(page))
+               ProcessHelper.StartProcess(page);
+            else
+               ((IDialogLauncher)r).ShowErrorMessageBox("Help", $"The help page {page} is not installed.");
+         });
+
+      // Dark Mode: the theme the command asks for becomes the current one, which the command then
+      // reads to colour the views.
+      if (!WeakReferenceMessenger.Default.IsRegistered<ChangeThemeMessage>(dialogLauncher))
+         WeakReferenceMessenger.Default.Register<ChangeThemeMessage>(dialogLauncher, (_, m) => ThemeControl.ChangeTheme(m.Value));
 
       // The licence data, which the help commands ask for as they are made, comes from the
       // licence stand-in.

@@ -101,4 +101,18 @@ namespace DipsProject
         }
     }
 
+    // Requests of a script to hide or show the program's window
+    public class HideProgramMessage
+    {
+    }
+
+    public class ShowProgramMessage
+    {
+    }
+
+    // Request of a script to close the program without asking to save the project
+    public class ForceExitProgramMessage
+    {
+    }
+
 }

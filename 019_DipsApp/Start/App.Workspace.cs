@@ -43,7 +43,12 @@ public partial class App
       // program, given the file to open when there is one.
       WeakReferenceMessenger.Default.Register<OpenNewProcessMessage>(this, (_, m) => StartNewProcess(m.FileName));
       WeakReferenceMessenger.Default.Register<ExitProgramMessage>(this, (_, _) => mainWindow.Close());
-      mainWindow.Closing += (_, e) => e.Cancel = !workspace.PromptToSaveBeforeClosing();
+      // A script may hide and show the window, and close the program without the prompt to save.
+      bool forceExit = false;
+      WeakReferenceMessenger.Default.Register<HideProgramMessage>(this, (_, _) => mainWindow.Hide());
+      WeakReferenceMessenger.Default.Register<ShowProgramMessage>(this, (_, _) => { mainWindow.Show(); mainWindow.Activate(); });
+      WeakReferenceMessenger.Default.Register<ForceExitProgramMessage>(this, (_, _) => { forceExit = true; mainWindow.Close(); });
+      mainWindow.Closing += (_, e) => e.Cancel = !forceExit && !workspace.PromptToSaveBeforeClosing();
 
       // The ribbon's selectors show the workspace's selector view models, the preset selector the
       // one that follows the active view.

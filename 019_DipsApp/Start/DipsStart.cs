@@ -101,5 +101,6 @@ public static class DipsStart
          new FoldService(workspace, mainContext!),
          new SetService(workspace, mainContext!),
          new TraverseService(workspace, mainContext!),
-         new UserPlaneService(workspace, mainContext!));
+         new UserPlaneService(workspace, mainContext!),
+         new AppService(mainContext!));
 }

@@ -126,5 +126,6 @@ public static class DipsStart
          new TraverseService(workspace, mainContext!),
          new UserPlaneService(workspace, mainContext!),
          new AppService(mainContext!),
-         new HistogramChartService(workspace, mainContext!));
+         new HistogramChartService(workspace, mainContext!),
+         new CumulativeChartService(workspace, mainContext!));
 }

@@ -127,5 +127,6 @@ public static class DipsStart
          new UserPlaneService(workspace, mainContext!),
          new AppService(mainContext!),
          new HistogramChartService(workspace, mainContext!),
-         new CumulativeChartService(workspace, mainContext!));
+         new CumulativeChartService(workspace, mainContext!),
+         new ScatterChartService(workspace, mainContext!));
 }

@@ -128,5 +128,6 @@ public static class DipsStart
          new AppService(mainContext!),
          new HistogramChartService(workspace, mainContext!),
          new CumulativeChartService(workspace, mainContext!),
-         new ScatterChartService(workspace, mainContext!));
+         new ScatterChartService(workspace, mainContext!),
+         new QualitativeQuantitativeChartService(workspace, mainContext!));
 }

@@ -126,5 +126,9 @@ public static class DipsStart
          new TraverseService(workspace, mainContext!),
          new UserPlaneService(workspace, mainContext!),
          new AppService(mainContext!),
-         new Stereonet2DService(workspace, mainContext!));
+         new Stereonet2DService(workspace, mainContext!),
+         new HistogramChartService(workspace, mainContext!),
+         new CumulativeChartService(workspace, mainContext!),
+         new ScatterChartService(workspace, mainContext!),
+         new QualitativeQuantitativeChartService(workspace, mainContext!));
 }

@@ -15,7 +15,8 @@ namespace DipsApp.Views;
 /// from the visible entities. The projection follows the view's projection mode and the vector
 /// mode its vector mode; the entities are refilled when the poles' appearance, the entity list,
 /// an entity or the view model's settings change. The view model's image is drawn off-screen at
-/// the size shown.
+/// the size shown. A third layer draws what is selected; Stereonet2DSelection joins the control's
+/// selection manager to the view models.
 /// </summary>
 public class Stereonet2DDocumentView : UserControl
 {
@@ -23,12 +24,16 @@ public class Stereonet2DDocumentView : UserControl
    private readonly ObservableCollection<IDrawLayerBase> layers = new();
    private readonly SKStereonetOverlayLayer overlay = new(new StereonetRender.SKRender.StereonetOverlaySettings(), (e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
    private readonly SKStereonetEntityLayer entities = new((e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
+   // The selectable SK entities, drawn only as selected, over the entities.
+   private readonly SKStereonetEntityLayer selected = new((e, c) => ((ISelectableEnt<SKRenderContext>)e).DrawSelected(c), e => ((ISelectableEnt<SKRenderContext>)e).SelectionIsDirty);
+   private readonly Stereonet2DSelection selection;
    private DipsStereonet2DUCViewModel? vm;
 
    public Stereonet2DDocumentView()
    {
       Content = stereonet;
       stereonet.DrawLayers = layers;
+      selection = new(stereonet.SelectionManager2D);
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsStereonet2DUCViewModel);
    }
 
@@ -87,11 +92,13 @@ public class Stereonet2DDocumentView : UserControl
       stereonet.StereographicProjection = Stereonet2DDrawing.Projection(vm);
       stereonet.VectorMode = vm.DipsDataVectorMode;
       Stereonet2DDrawing.Fill(vm, entities);
+      selection.Join(vm, selected, () => stereonet.MousePositionLogical);
 
       if (layers.Count == 0)
       {
          layers.Add(overlay);
          layers.Add(entities);
+         layers.Add(selected);
       }
    }
 }

@@ -1,8 +1,10 @@
 using System.Drawing;
 using System.IO;
+using CSharpFunctionalExtensions;
 using DipsAPI;
 using DipsComputeFlow.Data;
 using DipsData.BearingData;
+using DipsData.PoleData;
 using DipsProject;
 using DipsProject.ViewModels;
 using DipsStereonet.Drawing;
@@ -180,6 +182,45 @@ public static class Stereonet2DDrawing
 
       foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible))
          entities.AddEntities(Tool(tool));
+   }
+
+   /// <summary>
+   /// The selectable views of what Fill draws, their SK entities put in the selection layer (which
+   /// draws them only as selected): the visible poles as one collection, hit at the logical mouse
+   /// position, and each shown user plane, global plane, set's mean plane and fold's best fit plane
+   /// by its great circle.
+   /// </summary>
+   public static List<ISelectableEntity2DView> SelectionViews(DipsStereonet2DUCViewModel vm, SKStereonetEntityLayer selected, Func<Maybe<Vector2D>> mouse)
+   {
+      selected.Clear();
+      var views = new List<ISelectableEntity2DView>();
+      if (vm.poleEntity.IsVisible)
+      {
+         var poles = new Dictionary<Pole, (SKPoleEntity, SKPlaneEntity)>();
+         foreach (var pole in vm.poleEntity.GetAllPoles().OfType<Pole>())
+            poles.TryAdd(pole, (new SKPoleEntity(pole, eDrawingLayer.Poles) { Size = (float)Symbol(vm.poleEntity, pole).SymbolScale }, null!));
+         selected.AddEntities(poles.Values.Select(p => (IDrawableEntity<SKRenderContext>)p.Item1));
+         views.Add(new PoleCollectionSelectionView(poles, mouse, Projection(vm).T2ToT1));
+      }
+      void Plane(object entity, Planar plane, Color color, eDrawingLayer layer)
+      {
+         var circle = new SKPlaneEntity(plane, new LineFormat(color, 2), layer);
+         selected.AddEntity(circle);
+         views.Add(new EntitySelectionView2D(entity, [circle]));
+      }
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+         Plane(plane, plane.Plane, plane.Color, eDrawingLayer.UserPlanes);
+      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
+         Plane(global, global.Plane.Value, global.Color, eDrawingLayer.GlobalPlanes);
+      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => s.IsVisible && s.ShowPlane && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
+         Plane(set, set.SetResults.Value.MeanSetPlane.Value, set.Color, eDrawingLayer.SetPlanes);
+      foreach (var fold in vm.FlatEntityList.OfType<FoldEntity>().Where(f => f.IsVisible && f.ShowPlane))
+      {
+         var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
+         if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)
+            Plane(fold, eigenPlanes.Value.Last().Value, fold.Color, eDrawingLayer.FoldPlanes);
+      }
+      return views;
    }
 
    /// <summary>

@@ -32,6 +32,7 @@ public class DipsStartTests
         // App answers the system information request that the workspace sends as it starts.
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         var launcher = new JobWorkspace.Launcher(file);
+        JobWorkspace.UiThread.Install();
         try
         {
             var ws = DipsStart.CreateWorkspace(launcher);
@@ -65,6 +66,7 @@ public class DipsStartTests
         }
         finally
         {
+            JobWorkspace.UiThread.End();
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
             WeakReferenceMessenger.Default.UnregisterAll(launcher);
             File.Delete(file);

@@ -67,6 +67,7 @@ public class JobAutomaticClusterTests
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
         var launcher = new JobWorkspace.Launcher { Answer = true };
         var longActions = new InlineLongActions();
+        JobWorkspace.UiThread.Install();
         try
         {
             var ws = DipsStart.CreateWorkspace(launcher, longActions);
@@ -74,7 +75,7 @@ public class JobAutomaticClusterTests
             project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(MakeData(project))).Do();
             var document = Assert.IsAssignableFrom<DipsDocumentViewModel>(ws.ActiveDocumentView);
             // The project computes its poles in the background after an edit.
-            Assert.True(SpinWait.SpinUntil(() => document.processedDataVM.GetAllPoles()?.Count() == 12, 10000));
+            JobOrientationDataTests.Computed(() => document.processedDataVM.GetAllPoles()?.Count() == 12);
 
             // The ribbon command is refused by the feature gate, which says so and adds no sets.
             ws.stereonetCommands!.AutomaticClusterAnalysisCommand.Execute(null);
@@ -122,6 +123,7 @@ public class JobAutomaticClusterTests
         }
         finally
         {
+            JobWorkspace.UiThread.End();
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
             WeakReferenceMessenger.Default.UnregisterAll(launcher);
         }

@@ -34,6 +34,7 @@ public class JobBaecherDfnTests
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(null!); });
         var launcher = new JobWorkspace.Launcher(folder: folder);
         DipsWorkspace? ws = null;
+        JobWorkspace.UiThread.Install();
         try
         {
             ws = DipsStart.CreateWorkspace(launcher);
@@ -95,6 +96,7 @@ public class JobBaecherDfnTests
         }
         finally
         {
+            JobWorkspace.UiThread.End();
             if (ws != null) WeakReferenceMessenger.Default.UnregisterAll(ws);
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
             WeakReferenceMessenger.Default.UnregisterAll(launcher);

@@ -170,6 +170,7 @@ public class JobChartsTests
 
             var spacings = Assert.IsType<DipsJointSpacingChartUCViewModel>(Open(ws, launcher, commands.Jointing_SpacingCommand));
             double scale = spacing == eSpacingOption.TrueSpacing ? Math.Cos(9 * Math.PI / 180) : 1;
+            JobOrientationDataTests.Computed(() => spacings.CachedStatisticsResults.Any()); // the set's mean plane comes back from the background compute
             var stats = Assert.Single(spacings.CachedStatisticsResults);
             Assert.Equal(new[] { 1 * scale, 1.8 * scale, 3 * scale }.Select(v => Math.Round(v, 2)), new[] { stats.min, stats.average, stats.max }.Select(v => Math.Round(v, 2)));
             Assert.Equal(5, stats.number);

@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
@@ -15,40 +14,12 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class JobKinematicTests
 {
-    /// <summary>
-    /// The test thread as App's UI thread: the background compute hands its results back to it (as the awaits do to
-    /// WPF's dispatcher) and they run only while the test waits, never in the middle of a step.
-    /// </summary>
-    internal sealed class UiThread : SynchronizationContext, IDisposable
-    {
-        private readonly BlockingCollection<(SendOrPostCallback Work, object? State)> queue = new();
-        private readonly SynchronizationContext? previous = Current;
-        public UiThread() => SetSynchronizationContext(this);
-        public override void Post(SendOrPostCallback d, object? state) => queue.Add((d, state));
-        public override SynchronizationContext CreateCopy() => this;
-
-        /// <summary>Runs what the background hands back until done holds (10 s at most), then for settle ms more.</summary>
-        public void Until(Func<bool> done, int settle = 100)
-        {
-            var until = DateTime.UtcNow.AddSeconds(10);
-            while (!done() && DateTime.UtcNow < until) Pump();
-            for (var quiet = DateTime.UtcNow.AddMilliseconds(settle); DateTime.UtcNow < quiet;) Pump();
-        }
-
-        private void Pump()
-        {
-            if (queue.TryTake(out var item, 10)) item.Work(item.State);
-        }
-
-        public void Dispose() => SetSynchronizationContext(previous);
-    }
-
     [Fact]
     public void PlanarSlidingCountsThePlanesSteeperThanFrictionDippingOutOfTheSlope()
     {
         // The project's default slope dips 70 towards 0: planes dipping 45 towards it slide, planes dipping 10 do not.
         (double, double)[] Group(double t, double p) => [(t, p), (t + 3, p), (t - 3, p), (t, p + 3), (t, p - 3)];
-        using var ui = new UiThread();
+        using var ui = new JobWorkspace.UiThread();
         var recipient = new object();
         var launcher = new JobWorkspace.Launcher();
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, Group(180, 45).Concat(Group(180, 80)).ToArray());
@@ -81,9 +52,7 @@ public class JobKinematicTests
         }
         finally
         {
-            WeakReferenceMessenger.Default.UnregisterAll(ws);
-            WeakReferenceMessenger.Default.UnregisterAll(recipient);
-            WeakReferenceMessenger.Default.UnregisterAll(launcher);
+            JobWorkspace.Release(ws, recipient, launcher);
         }
     }
 
@@ -95,7 +64,7 @@ public class JobKinematicTests
     [InlineData("DirectToppling", "Direct Toppling 1/15 7%; Oblique Toppling 0/15 0%; Base Plane (All) 1/6 17%")]
     public void EachFailureModeCountsItsCriticalPolesOrIntersectionsInTheLegend(string mode, string expected)
     {
-        using var ui = new UiThread();
+        using var ui = new JobWorkspace.UiThread();
         var recipient = new object();
         var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [(150, 30), (210, 30), (330, 30), (30, 30), (0, 10), (180, 80)]);
@@ -123,7 +92,7 @@ public class JobKinematicTests
     public void TheSensitivityChartSweepsSlopeDipAndFrictionEachAboutItsCurrentValue()
     {
         // Planes dipping 71.5 and 31.5 towards the slope's 0 slide while flatter than the slope and steeper than friction; the one dipping 80 towards 180 never does.
-        using var ui = new UiThread();
+        using var ui = new JobWorkspace.UiThread();
         var recipient = new object();
         var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [(180, 18.5), (180, 58.5), (0, 10)]);

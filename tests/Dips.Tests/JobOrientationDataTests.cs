@@ -28,6 +28,7 @@ public class JobOrientationDataTests
         // App answers the help page request each dialog sends as it is made.
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(launcher.helpPageRetriever));
         DipsWorkspace? ws = null;
+        JobWorkspace.UiThread.Install();
         try
         {
             ws = DipsStart.CreateWorkspace(launcher);
@@ -35,6 +36,7 @@ public class JobOrientationDataTests
         }
         finally
         {
+            JobWorkspace.UiThread.End();
             if (ws is not null) WeakReferenceMessenger.Default.UnregisterAll(ws);
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
             WeakReferenceMessenger.Default.UnregisterAll(launcher);
@@ -42,11 +44,10 @@ public class JobOrientationDataTests
         }
     }
 
-    /// <summary>The project computes its poles on the thread pool after each change: waits for them.</summary>
+    /// <summary>The project computes its poles on the thread pool after each change: waits for them (their results run on the test's UI thread).</summary>
     internal static void Computed(Func<bool> done)
     {
-        var until = DateTime.UtcNow.AddSeconds(10);
-        while (!done() && DateTime.UtcNow < until) Thread.Sleep(20);
+        JobWorkspace.UiThread.Wait(done);
         Assert.True(done());
     }
 

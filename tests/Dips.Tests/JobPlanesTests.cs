@@ -20,6 +20,7 @@ public class JobPlanesTests
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
         var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
+        JobWorkspace.UiThread.Install(); // removed by JobWorkspace.Release
         var ws = DipsStart.CreateWorkspace(launcher);
         try
         {

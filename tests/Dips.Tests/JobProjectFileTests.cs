@@ -24,6 +24,7 @@ public class JobProjectFileTests
     internal static (DipsWorkspace ws, Project project, List<string> errors) Open(string file, Action<DipsWorkspace>? beforeOpen = null)
     {
         var launcher = new JobWorkspace.Launcher(file);
+        JobWorkspace.UiThread.Install(); // the caller's, or removed when its test ends
         var ws = DipsStart.CreateWorkspace(launcher);
         beforeOpen?.Invoke(ws);
         ws.fileCommands!.OpenFileCommand.Execute(null);
@@ -40,6 +41,7 @@ public class JobProjectFileTests
         // App answers the dialogs' help page request; no help pages here.
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
         var launcher = new JobWorkspace.Launcher(file);
+        JobWorkspace.UiThread.Install();
         try
         {
             var ws = DipsStart.CreateWorkspace(launcher);
@@ -106,6 +108,7 @@ public class JobProjectFileTests
         }
         finally
         {
+            JobWorkspace.UiThread.End();
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
             File.Delete(file);
         }

@@ -23,6 +23,7 @@ public class JobSetsTests
         // App answers these requests (the workspace as it starts, each dialog view model as it is made), unless another test's recipient has.
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(null!); });
+        JobWorkspace.UiThread.Install(); // removed by JobWorkspace.Release
         var ws = DipsStart.CreateWorkspace(launcher);
         var project = Assert.IsType<Project>(ws.ActiveProject);
         var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
@@ -59,8 +60,7 @@ public class JobSetsTests
             {
                 project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(set)).Do();
                 var added = stereonet.SetManager.SetGroupEntity.ChildEntities.Last();
-                for (int i = 0; i < 100 && added.SetResults.Map(r => r.NumPoles).GetValueOrDefault() == 0; i++) Thread.Sleep(50);
-                Thread.Sleep(100);
+                JobWorkspace.UiThread.Wait(() => added.SetResults.Map(r => r.NumPoles).GetValueOrDefault() != 0, 100);
             }
             Add(Set("Circular", new SetWindowEntityInfo
             {
@@ -106,9 +106,7 @@ public class JobSetsTests
         }
         finally
         {
-            WeakReferenceMessenger.Default.UnregisterAll(ws);
-            WeakReferenceMessenger.Default.UnregisterAll(recipient);
-            WeakReferenceMessenger.Default.UnregisterAll(launcher);
+            JobWorkspace.Release(ws, recipient, launcher);
         }
     }
 }

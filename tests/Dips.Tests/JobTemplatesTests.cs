@@ -64,6 +64,7 @@ public class JobTemplatesTests
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
         var launcher = new JobWorkspace.Launcher(Path.Combine(temp, "unused.dips9"));
         DipsWorkspace? first = null, second = null;
+        JobWorkspace.UiThread.Install();
         try
         {
             first = WithEnvironment("TMPDIR", temp, () => DipsStart.CreateWorkspace(launcher));
@@ -112,6 +113,7 @@ public class JobTemplatesTests
         }
         finally
         {
+            JobWorkspace.UiThread.End();
             foreach (var ws in new[] { first, second })
                 if (ws is not null) WeakReferenceMessenger.Default.UnregisterAll(ws);
             WeakReferenceMessenger.Default.UnregisterAll(recipient);

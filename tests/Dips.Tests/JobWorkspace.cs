@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.IO;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsWorkspaceContext;
@@ -57,8 +58,57 @@ internal static class JobWorkspace
     /// </summary>
     internal static void Release(DipsWorkspace ws, params object[] recipients)
     {
+        UiThread.End();
         foreach (var recipient in recipients)
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
         WeakReferenceMessenger.Default.UnregisterAll(ws);
+    }
+
+    /// <summary>
+    /// The test thread as App's UI thread: the background compute hands its results back to it (as the awaits do to
+    /// WPF's dispatcher) and they run only while the test waits, never in the middle of a step.
+    /// </summary>
+    internal sealed class UiThread : SynchronizationContext, IDisposable
+    {
+        private readonly BlockingCollection<(SendOrPostCallback Work, object? State)> queue = new();
+        private readonly SynchronizationContext? previous = Current;
+        public UiThread() => SetSynchronizationContext(this);
+        public override void Post(SendOrPostCallback d, object? state) => queue.Add((d, state));
+        public override SynchronizationContext CreateCopy() => this;
+
+        /// <summary>The test thread's UI thread, made now unless the test has one (install it before the workspace is made).</summary>
+        public static UiThread Install() => Current as UiThread ?? new UiThread();
+
+        /// <summary>Waits until done holds (10 s at most), running meanwhile what the background hands back to the test's UI thread.</summary>
+        public static void Wait(Func<bool> done, int settle = 0)
+        {
+            if (Current is UiThread ui)
+                ui.Until(done, settle);
+            else
+                for (var until = DateTime.UtcNow.AddSeconds(10); !done() && DateTime.UtcNow < until;) Thread.Sleep(20);
+        }
+
+        /// <summary>At the test's end: runs what is still handed back, then removes the test's UI thread.</summary>
+        public static void End()
+        {
+            if (Current is not UiThread ui) return;
+            ui.Until(() => true);
+            ui.Dispose();
+        }
+
+        /// <summary>Runs what the background hands back until done holds (10 s at most), then for settle ms more.</summary>
+        public void Until(Func<bool> done, int settle = 100)
+        {
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!done() && DateTime.UtcNow < until) Pump();
+            for (var quiet = DateTime.UtcNow.AddMilliseconds(settle); DateTime.UtcNow < quiet;) Pump();
+        }
+
+        private void Pump()
+        {
+            if (queue.TryTake(out var item, 10)) item.Work(item.State);
+        }
+
+        public void Dispose() => SetSynchronizationContext(previous);
     }
 }

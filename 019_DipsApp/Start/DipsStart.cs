@@ -126,5 +126,6 @@ public static class DipsStart
          new TraverseService(workspace, mainContext!),
          new UserPlaneService(workspace, mainContext!),
          new AppService(mainContext!),
-         new Stereonet3DService(workspace, mainContext!));
+         new Stereonet3DService(workspace, mainContext!),
+         new RosetteService(workspace, mainContext!));
 }

@@ -12,8 +12,8 @@ namespace Dips.Tests;
 
 /// <summary>
 /// A script's gRPC client, through the workspace's scripting server, opens a 3D stereonet view and
-/// a rosette view, changes their settings and one user plane's entry in the view, lists and closes
-/// them.
+/// a rosette view, changes their settings (bad ones refused) and one user plane's entry in each,
+/// adds, hides and deletes a rosette's text tool, lists and closes the views.
 /// </summary>
 [Collection("Workspace")]
 public class JobScriptingViewsTests
@@ -59,6 +59,35 @@ public class JobScriptingViewsTests
             Assert.False(Assert.Single(tracked3D.Value.UserPlaneEntityVisibilities).IsVisible);
             await s3.CloseStereonet3DView(me3D);
             Assert.Empty(project.Stereonet3DViews.GetAllTrackedStates);
+
+            var ros = channel.CreateGrpcService<IRosetteServices>();
+            var rosette = await ros.CreateRosetteView(proj);
+            var meRosette = new ProtoMemberFunction<ProtoReference<RosetteView>> { This = rosette };
+            await ros.SetIsWeighted(new() { This = rosette, Input1 = true });
+            var settings = project.RosetteViews.GetAllTrackedStates.Single().Value.RosetteSettings;
+            settings.NumBins = 0;
+            Assert.NotEmpty((await ros.SetRosetteSettings(new() { This = rosette, Input1 = settings })).Errors);
+            await ros.SetRosetteUserPlaneEntityVisibility(new() { This = Assert.Single(await ros.GetUserPlaneEntityVisibilityList(meRosette)), Input1 = false });
+            var text = (await ros.AddRosetteTextTool(new() { This = rosette, Input1 = new TextToolEntityInfo
+            {
+                IsVisible = true, Name = "Note", Text = "Joints",
+                AnchorPoint = new AnchorPoint { CoordinateOption = eAnchorCoordinateOption.Logical, LogicalPoint = new Vector2D { X = 0.5, Y = 0.5 } },
+                FillFormat = new FillFormat(), LineFormat = new LineFormat { LineWidth = 1 }, TextFormat = new TextFormat { FontName = "Arial", FontSize = 10 },
+            } })).Result;
+            await ros.SetRosetteTextToolVisibility(new() { This = text, Input1 = false });
+
+            var trackedRosette = Assert.Single(project.RosetteViews.GetAllTrackedStates);
+            Assert.Equal(rosette, Assert.Single(await ros.GetRosetteViewList(proj)));
+            Assert.Equal(text, Assert.Single(await ros.GetRosetteTextToolList(meRosette)));
+            Assert.True(trackedRosette.Value.RosetteSettings.IsWeighted);
+            Assert.NotEqual(0, trackedRosette.Value.RosetteSettings.NumBins);
+            Assert.False(Assert.Single(trackedRosette.Value.UserPlaneEntityVisibilities).IsVisible);
+            Assert.Equal("Joints", Assert.Single(trackedRosette.Value.AnnotativeTools.TextToolEntities).Text);
+            Assert.False(trackedRosette.Value.AnnotativeTools.TextToolEntities[0].IsVisible);
+            await ros.DeleteRosetteTextTool(new() { This = text });
+            Assert.Empty(trackedRosette.Value.AnnotativeTools.TextToolEntities);
+            await ros.CloseRosetteView(meRosette);
+            Assert.Empty(project.RosetteViews.GetAllTrackedStates);
         }
         finally
         {

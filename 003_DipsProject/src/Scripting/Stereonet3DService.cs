@@ -221,10 +221,13 @@ namespace DipsProject.Scripting
             EditEntryResult(entities.Stereonet3DViewFoldEntityVisibilities, input.This, null, e => e.Options = input.Input1);
 
         /// <summary>
-        /// Checks each contour options block given, the errors of all together.
+        /// Checks each contour options block given, the errors of all together; a missing block is
+        /// an error too.
         /// </summary>
-        private static ValidationResult ValidateContourOptions(params ContourOptions[] options) =>
-            new ValidationResult(options.SelectMany(o => ContourOptionsValidator.Instance.Validate(o).Errors));
+        private static ValidationResult ValidateContourOptions(params ContourOptions?[] options) =>
+            new ValidationResult(options.SelectMany(o => o == null
+                ? [new ValidationFailure(nameof(ContourOptions), "Contour options must not be empty.")]
+                : ContourOptionsValidator.Instance.Validate(o).Errors));
 
         private ITrackableSetItem<Stereonet3DView>? FindView(ProtoReference<Stereonet3DView> viewRef) =>
             p.Stereonet3DViews.GetAllTrackedStates.FirstOrDefault(x => x.GetProtoReference().Equals(viewRef));

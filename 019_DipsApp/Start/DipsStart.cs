@@ -130,5 +130,7 @@ public static class DipsStart
          new HistogramChartService(workspace, mainContext!),
          new CumulativeChartService(workspace, mainContext!),
          new ScatterChartService(workspace, mainContext!),
-         new QualitativeQuantitativeChartService(workspace, mainContext!));
+         new QualitativeQuantitativeChartService(workspace, mainContext!),
+         new Stereonet3DService(workspace, mainContext!),
+         new RosetteService(workspace, mainContext!));
 }

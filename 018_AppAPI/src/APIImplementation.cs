@@ -1,5 +1,7 @@
 using System.Net;
 using System.Reflection;
+using Grpc.Core;
+using Grpc.Core.Interceptors;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Hosting.Server;
@@ -57,7 +59,7 @@ namespace AppAPI
             builder.Logging.ClearProviders();
             builder.WebHost.ConfigureKestrel(options =>
                 options.Listen(IPAddress.Loopback, port, listen => listen.Protocols = HttpProtocols.Http2));
-            builder.Services.AddCodeFirstGrpc();
+            builder.Services.AddCodeFirstGrpc(options => options.Interceptors.Add<NullAsEmptyMessage>());
             foreach (var (service, implementation) in services)
                 builder.Services.AddSingleton(service, implementation);
 
@@ -97,6 +99,16 @@ namespace AppAPI
                 running.DisposeAsync().AsTask().GetAwaiter().GetResult();
                 port = 0;
             }
+        }
+
+        /// <summary>
+        /// A service method answers null for "none" (e.g. a view without an active filter); gRPC
+        /// cannot send a null message, so the client gets the empty message instead.
+        /// </summary>
+        private sealed class NullAsEmptyMessage : Interceptor
+        {
+            public override async Task<TResponse> UnaryServerHandler<TRequest, TResponse>(TRequest request, ServerCallContext context, UnaryServerMethod<TRequest, TResponse> continuation) =>
+                await continuation(request, context) ?? ProtoBuf.Serializer.Deserialize<TResponse>(Stream.Null);
         }
 
         /// <summary>

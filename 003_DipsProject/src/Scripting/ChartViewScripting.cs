@@ -47,23 +47,13 @@ namespace DipsProject.Scripting
         private Project p => (Project)ws.ActiveProject!;
 
         /// <summary>
-        /// A gRPC call cannot answer a null message, so "none" goes back as the reference without
-        /// an ID, which is what an empty message reads as.
-        /// </summary>
-        private static readonly ProtoReference<DataFilter> NoFilter = ProtoBuf.Serializer.Deserialize<ProtoReference<DataFilter>>(System.IO.Stream.Null);
-
-        /// <summary>
         /// None when the view has no filter of its own (it shows the default) or when its filter
         /// has since been deleted from the project.
         /// </summary>
         public Task<ProtoReference<DataFilter>> GetActiveDataFilter(ProtoReference<TView> view)
         {
             var filter = Find(view) is { } item ? getFilter(item.Value) : null;
-            if (filter is null || !p.dataFilterManager.DataFilters.GetAllTrackedStates.Any(x => x.GetProtoReference().Equals(filter)))
-            {
-                filter = NoFilter;
-            }
-            return Task.FromResult(filter);
+            return Task.FromResult(p.dataFilterManager.DataFilters.GetAllTrackedStates.Any(x => x.GetProtoReference().Equals(filter)) ? filter : null)!;
         }
 
         public Task SetActiveDataFilter(ProtoReference<TView> view, ProtoReference<DataFilter>? filter) =>

@@ -125,5 +125,6 @@ public static class DipsStart
          new SetService(workspace, mainContext!),
          new TraverseService(workspace, mainContext!),
          new UserPlaneService(workspace, mainContext!),
-         new AppService(mainContext!));
+         new AppService(mainContext!),
+         new JointFrequencyChartService(workspace, mainContext!));
 }

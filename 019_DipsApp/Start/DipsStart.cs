@@ -126,5 +126,6 @@ public static class DipsStart
          new TraverseService(workspace, mainContext!),
          new UserPlaneService(workspace, mainContext!),
          new AppService(mainContext!),
-         new JointFrequencyChartService(workspace, mainContext!));
+         new JointFrequencyChartService(workspace, mainContext!),
+         new JointSpacingChartService(workspace, mainContext!));
 }

@@ -127,5 +127,6 @@ public static class DipsStart
          new UserPlaneService(workspace, mainContext!),
          new AppService(mainContext!),
          new JointFrequencyChartService(workspace, mainContext!),
-         new JointSpacingChartService(workspace, mainContext!));
+         new JointSpacingChartService(workspace, mainContext!),
+         new RQDAnalysisChartService(workspace, mainContext!));
 }

@@ -128,5 +128,6 @@ public static class DipsStart
          new AppService(mainContext!),
          new JointFrequencyChartService(workspace, mainContext!),
          new JointSpacingChartService(workspace, mainContext!),
-         new RQDAnalysisChartService(workspace, mainContext!));
+         new RQDAnalysisChartService(workspace, mainContext!),
+         new KinematicSensitivityChartService(workspace, mainContext!));
 }

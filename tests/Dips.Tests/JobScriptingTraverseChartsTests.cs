@@ -39,11 +39,13 @@ public class JobScriptingTraverseChartsTests
             ws.ScriptingStatus.RunCommand.Execute(null);
             using var channel = GrpcChannel.ForAddress($"http://127.0.0.1:{ws.ScriptingStatus.BoundPort}");
             var me = ProtoReference<ProjStub>.Create(new ProjStub());
+            // The workspace's view manager opens the chart's document as the view is added and closes it as it is removed.
+            string Shown() => ws.ActiveDocumentView?.ContentViewModel?.GetType().Name ?? "";
             switch (kind)
             {
                 case "JointFrequency":
                     var jf = channel.CreateGrpcService<IJointFrequencyChartServices>();
-                    await Run(project.JointFrequencyChartViews, filter, defaults.GetDefault<JointFrequencyAnalysisSettings>(), v => v.JointFrequencyAnalysisSettings, v => v.ActiveFilter,
+                    await Run(kind, Shown, project.JointFrequencyChartViews, filter, defaults.GetDefault<JointFrequencyAnalysisSettings>(), v => v.JointFrequencyAnalysisSettings, v => v.ActiveFilter,
                         s => s.Traverses = [traverse], s => s.Interval!.IntervalOption = eIntervalOption.Moving, s => s.Interval!.IntervalOption == eIntervalOption.Moving,
                         s => jf.CreateJointFrequencyChartView(new() { This = me, Input1 = s }), (r, s) => jf.UpdateJointFrequencyAnalysisSettings(new() { This = r, Input1 = s }),
                         r => jf.GetJointFrequencyAnalysisSettings(new() { This = r }),
@@ -53,7 +55,7 @@ public class JobScriptingTraverseChartsTests
                     break;
                 case "JointSpacing":
                     var js = channel.CreateGrpcService<IJointSpacingChartServices>();
-                    await Run(project.JointSpacingChartViews, filter, defaults.GetDefault<JointSpacingAnalysisSettings>(), v => v.JointSpacingAnalysisSettings, v => v.ActiveFilter,
+                    await Run(kind, Shown, project.JointSpacingChartViews, filter, defaults.GetDefault<JointSpacingAnalysisSettings>(), v => v.JointSpacingAnalysisSettings, v => v.ActiveFilter,
                         s => { s.Traverses = [traverse]; s.Set = set; }, s => s.NumIntervals = 7, s => s.NumIntervals == 7,
                         s => js.CreateJointSpacingChartView(new() { This = me, Input1 = s }), (r, s) => js.UpdateJointSpacingAnalysisSettings(new() { This = r, Input1 = s }),
                         r => js.GetJointSpacingAnalysisSettings(new() { This = r }),
@@ -62,7 +64,7 @@ public class JobScriptingTraverseChartsTests
                     break;
                 case "RQD":
                     var rqd = channel.CreateGrpcService<IRQDAnalysisChartServices>();
-                    await Run(project.RQDAnalysisChartViews, filter, defaults.GetDefault<RQDAnalysisSettings>(), v => v.RQDAnalysisSettings, v => v.ActiveFilter,
+                    await Run(kind, Shown, project.RQDAnalysisChartViews, filter, defaults.GetDefault<RQDAnalysisSettings>(), v => v.RQDAnalysisSettings, v => v.ActiveFilter,
                         s => s.Traverses = [traverse], s => s.IntactCoreCutoffLength = new LengthData(0.2, new DataFormatter("m")), s => s.IntactCoreCutoffLength.Length == 0.2,
                         s => rqd.CreateRQDAnalysisChartView(new() { This = me, Input1 = s }), (r, s) => rqd.UpdateRQDAnalysisSettings(new() { This = r, Input1 = s }),
                         r => rqd.GetRQDAnalysisSettings(new() { This = r }),
@@ -72,7 +74,7 @@ public class JobScriptingTraverseChartsTests
                 default:
                     var ks = channel.CreateGrpcService<IKinematicSensitivityChartServices>();
                     var sensitivity = KinematicSensitivityHelper.GetKinematicSensitivitySettingsFromKinematicAnalysisSettings(defaults.GetDefault<KinematicAnalysisSettings>(), eIntersectionType.AllPoleIntersections, new SetVersusSet());
-                    await Run(project.KinematicSensitivityChartViews, filter, sensitivity, v => v.KinematicSensitivitySettings, v => v.ActiveFilter,
+                    await Run(kind, Shown, project.KinematicSensitivityChartViews, filter, sensitivity, v => v.KinematicSensitivitySettings, v => v.ActiveFilter,
                         s => s.SlopeDip!.Apply = true, s => s.FrictionAngle!.Apply = true, s => s.FrictionAngle!.Apply,
                         s => ks.CreateKinematicSensitivityChartView(new() { This = me, Input1 = s }), (r, s) => ks.UpdateKinematicSensitivitySettings(new() { This = r, Input1 = s }),
                         r => ks.GetKinematicSensitivitySettings(new() { This = r }),
@@ -94,7 +96,7 @@ public class JobScriptingTraverseChartsTests
     /// The default settings (no traverse, no set, no varied angle) are refused; made valid they open
     /// the view, whose settings, weighting and filter the script then changes in the project.
     /// </summary>
-    private static async Task Run<TView, TSettings>(StateTrackedSet<TView> views, ProtoReference<DataFilter> filter, TSettings settings, Func<TView, TSettings> settingsOf, Func<TView, ProtoReference<DataFilter>?> filterOf,
+    private static async Task Run<TView, TSettings>(string kind, Func<string> shown, StateTrackedSet<TView> views, ProtoReference<DataFilter> filter, TSettings settings, Func<TView, TSettings> settingsOf, Func<TView, ProtoReference<DataFilter>?> filterOf,
         Action<TSettings> makeValid, Action<TSettings> change, Func<TSettings, bool> changed,
         Func<TSettings, Task<ValidatableResult<ProtoReference<TView>>>> create, Func<ProtoReference<TView>, TSettings, Task<ValidatableResult>> update,
         Func<ProtoReference<TView>, Task<TSettings>> get, Func<ProtoReference<TView>, ProtoReference<DataFilter>?, Task> setFilter,
@@ -108,6 +110,7 @@ public class JobScriptingTraverseChartsTests
         var made = await create(settings);
         Assert.Empty(made.Errors ?? []);
         var view = Assert.Single(views.GetAllTrackedStates);
+        Assert.Contains(kind, shown());
         Assert.Equal(view.GetProtoReference(), Assert.Single(await list()));
 
         change(settings);
@@ -128,5 +131,6 @@ public class JobScriptingTraverseChartsTests
 
         await close(made.Result);
         Assert.Empty(views.GetAllTrackedStates);
+        Assert.DoesNotContain(kind, shown());
     }
 }

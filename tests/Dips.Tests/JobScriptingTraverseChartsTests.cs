@@ -125,9 +125,10 @@ public class JobScriptingTraverseChartsTests
 
         await setFilter(made.Result, filter);
         Assert.Equal(filter, await getFilter(made.Result));
-        // Cleared, the view goes back to the default filter (a null reference, which gRPC cannot return).
+        // Cleared, the view goes back to the default filter, which reads back as none (a reference without an ID).
         await setFilter(made.Result, null);
         Assert.Null(filterOf(view.Value));
+        Assert.Empty((await getFilter(made.Result)).ID.ID);
 
         await close(made.Result);
         Assert.Empty(views.GetAllTrackedStates);

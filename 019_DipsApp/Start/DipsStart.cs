@@ -131,6 +131,8 @@ public static class DipsStart
          new CumulativeChartService(workspace, mainContext!),
          new ScatterChartService(workspace, mainContext!),
          new QualitativeQuantitativeChartService(workspace, mainContext!),
+         new Stereonet3DService(workspace, mainContext!),
+         new RosetteService(workspace, mainContext!),
          new JointFrequencyChartService(workspace, mainContext!),
          new JointSpacingChartService(workspace, mainContext!),
          new RQDAnalysisChartService(workspace, mainContext!),

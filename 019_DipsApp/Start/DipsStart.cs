@@ -132,5 +132,9 @@ public static class DipsStart
          new ScatterChartService(workspace, mainContext!),
          new QualitativeQuantitativeChartService(workspace, mainContext!),
          new Stereonet3DService(workspace, mainContext!),
-         new RosetteService(workspace, mainContext!));
+         new RosetteService(workspace, mainContext!),
+         new JointFrequencyChartService(workspace, mainContext!),
+         new JointSpacingChartService(workspace, mainContext!),
+         new RQDAnalysisChartService(workspace, mainContext!),
+         new KinematicSensitivityChartService(workspace, mainContext!));
 }

@@ -76,8 +76,11 @@ internal static class JobWorkspace
         public override void Post(SendOrPostCallback d, object? state) => queue.Add((d, state));
         public override SynchronizationContext CreateCopy() => this;
 
-        /// <summary>The test thread's UI thread, made now unless the test has one (install it before the workspace is made).</summary>
-        public static UiThread Install() => Current as UiThread ?? new UiThread();
+        /// <summary>
+        /// The test thread's UI thread, made now unless the test has one (install it before the workspace is made). A test that
+        /// set a plain context of its own (the scripting tests, which await the server's answers) keeps it.
+        /// </summary>
+        public static UiThread? Install() => Current is UiThread ui ? ui : Current?.GetType() == typeof(SynchronizationContext) ? null : new UiThread();
 
         /// <summary>Waits until done holds (10 s at most), running meanwhile what the background hands back to the test's UI thread.</summary>
         public static void Wait(Func<bool> done, int settle = 0)

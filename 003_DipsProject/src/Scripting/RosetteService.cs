@@ -23,101 +23,78 @@ namespace DipsProject.Scripting
     {
         private readonly Workspace ws;
         private SynchronizationContext _mainSyncContext;
+        private readonly ViewScripting<RosetteView> views;
 
         public RosetteService(Workspace ws, SynchronizationContext mainSyncContext)
         {
             this.ws = ws;
             _mainSyncContext = mainSyncContext;
+            views = new ViewScripting<RosetteView>(ws, mainSyncContext, p => p.RosetteViews, v => v.ActiveFilter, (v, filter) => v.ActiveFilter = filter, "Rosette view not found");
         }
 
         private Project p => (this.ws.ActiveProject as Project)!;
 
         private RosetteEntityViewManager entities => p.rosetteEntityViewManager;
 
-        public Task<List<ProtoReference<RosetteView>>> GetRosetteViewList(ProtoMemberFunction<ProtoReference<ProjStub>> input)
-        {
-            return Task.FromResult(p.RosetteViews.GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList());
-        }
+        public Task<List<ProtoReference<RosetteView>>> GetRosetteViewList(ProtoMemberFunction<ProtoReference<ProjStub>> input) =>
+            views.GetViewList();
 
-        public Task<ProtoReference<RosetteView>> CreateRosetteView(ProtoMemberFunction<ProtoReference<ProjStub>> input)
-        {
-            ProtoReference<RosetteView>? ret = null;
-            _mainSyncContext.Send(_ =>
-            {
-                ret = ProtoReference<RosetteView>.Create(p.DefaultDataFactory.GetDefault<RosetteView>());
-                p.RosetteViews.Append(ret).Do();
-            }, null);
-            return Task.FromResult(ret!);
-        }
+        public Task<ProtoReference<RosetteView>> CreateRosetteView(ProtoMemberFunction<ProtoReference<ProjStub>> input) =>
+            views.CreateView();
 
-        public Task CloseRosetteView(ProtoMemberFunction<ProtoReference<RosetteView>> input)
-        {
-            _mainSyncContext.Send(_ => FindView(input.This)?.RemoveSelf().Do(), null);
-            return Task.CompletedTask;
-        }
+        public Task CloseRosetteView(ProtoMemberFunction<ProtoReference<RosetteView>> input) =>
+            views.CloseView(input.This);
 
-        public Task<ProtoReference<DataFilter>> GetActiveDataFilter(ProtoMemberFunction<ProtoReference<RosetteView>> input)
-        {
-            return Task.FromResult(FindView(input.This)?.Value.ActiveFilter!);
-        }
+        public Task<ProtoReference<DataFilter>> GetActiveDataFilter(ProtoMemberFunction<ProtoReference<RosetteView>> input) =>
+            views.GetActiveDataFilter(input.This);
 
-        /// <summary>
-        /// Only a filter of the project is shown; an unknown reference leaves the view as it is.
-        /// </summary>
-        public Task SetActiveDataFilter(ProtoMemberFunction<ProtoReference<RosetteView>, ProtoReference<DataFilter>> input)
-        {
-            var filter = p.dataFilterManager.DataFilters.GetAllTrackedStates.FirstOrDefault(x => x.GetProtoReference().Equals(input.Input1));
-            if (filter != null)
-            {
-                Edit(input.This, v => v.ActiveFilter = filter.GetProtoReference());
-            }
-            return Task.CompletedTask;
-        }
+        public Task SetActiveDataFilter(ProtoMemberFunction<ProtoReference<RosetteView>, ProtoReference<DataFilter>> input) =>
+            views.SetActiveDataFilter(input.This, input.Input1);
 
         public Task ClearActiveDataFilter(ProtoMemberFunction<ProtoReference<RosetteView>> input) =>
-            Edit(input.This, v => v.ActiveFilter = null!);
+            views.ClearActiveDataFilter(input.This);
 
         public Task SetLegendVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.ShowLegend = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.ShowLegend = input.Input1);
 
         public Task SetIsWeighted(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.RosetteSettings.IsWeighted = input.Input1);
+            views.Edit(input.This, v => v.RosetteSettings.IsWeighted = input.Input1);
 
         public Task<ValidatableResult> SetRosetteSettings(ProtoMemberFunction<ProtoReference<RosetteView>, RosetteSettings> input) =>
-            Edit(input.This, RosetteSettingsValidator.Instance.Validate(input.Input1), v => v.RosetteSettings = input.Input1);
+            views.Edit(input.This, RosetteSettingsValidator.Instance.Validate(input.Input1), v => v.RosetteSettings = input.Input1);
 
         public Task<ValidatableResult> SetProjectionMode(ProtoMemberFunction<ProtoReference<RosetteView>, StereonetProjectionMode> input) =>
-            Edit(input.This, null, v => v.ProjectionMode = input.Input1);
+            views.Edit(input.This, null, v => v.ProjectionMode = input.Input1);
 
         public Task SetUserPlaneEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.UserPlaneEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.UserPlaneEntityGroupVisibility = input.Input1);
 
         public Task SetToolsEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.ToolsEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.ToolsEntityGroupVisibility = input.Input1);
 
         public Task SetTextToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.TextToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.TextToolEntityGroupVisibility = input.Input1);
 
         public Task SetArrowToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.ArrowToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.ArrowToolEntityGroupVisibility = input.Input1);
 
         public Task SetLineToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.LineToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.LineToolEntityGroupVisibility = input.Input1);
 
         public Task SetPolylineToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.PolylineToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.PolylineToolEntityGroupVisibility = input.Input1);
 
         public Task SetPolygonToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.PolygonToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.PolygonToolEntityGroupVisibility = input.Input1);
 
         public Task SetRectangleToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.RectangleToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.RectangleToolEntityGroupVisibility = input.Input1);
 
         public Task SetEllipseToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.EllipseToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.EllipseToolEntityGroupVisibility = input.Input1);
 
         public Task SetTrendLineToolEntityGroupVisibility(ProtoMemberFunction<ProtoReference<RosetteView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.TrendLineToolEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.TrendLineToolEntityGroupVisibility = input.Input1);
 
         public Task<List<ProtoReference<PlaneEntityVisibility>>> GetUserPlaneEntityVisibilityList(ProtoMemberFunction<ProtoReference<RosetteView>> input)
         {
@@ -260,50 +237,9 @@ namespace DipsProject.Scripting
         public Task SetRosetteTrendLineToolVisibility(ProtoMemberFunction<ProtoReference<TrendLineToolEntityInfo>, bool> input) =>
             EditTool(entities.RosetteViewTrendLineTools, input.This, t => t.IsVisible = input.Input1);
 
-        private ITrackableSetItem<RosetteView>? FindView(ProtoReference<RosetteView> viewRef) =>
-            p.RosetteViews.GetAllTrackedStates.FirstOrDefault(x => x.GetProtoReference().Equals(viewRef));
-
-        /// <summary>
-        /// Changes a copy of the view and sets it in place of the view as one undoable action; an
-        /// unknown view is left alone.
-        /// </summary>
-        private Task Edit(ProtoReference<RosetteView> viewRef, Action<RosetteView> edit)
-        {
-            _mainSyncContext.Send(_ =>
-            {
-                var view = FindView(viewRef);
-                if (view == null)
-                {
-                    return;
-                }
-                var edited = ProtoBuf.Serializer.DeepClone(view.Value);
-                edit(edited);
-                view.SetState(edited).Do();
-            }, null);
-            return Task.CompletedTask;
-        }
-
-        /// <summary>
-        /// As Edit, after the given validation (none when null): a rejected value or an unknown view
-        /// changes nothing and is reported in the result.
-        /// </summary>
-        private Task<ValidatableResult> Edit(ProtoReference<RosetteView> viewRef, ValidationResult? validation, Action<RosetteView> edit)
-        {
-            if (validation != null && !validation.IsValid)
-            {
-                return Task.FromResult(validation.ToValidatableResult());
-            }
-            if (FindView(viewRef) == null)
-            {
-                return Task.FromResult(CommonValidations.ErrorResult("This", "Rosette view not found"));
-            }
-            Edit(viewRef, edit);
-            return Task.FromResult(ValidatableResult.ValidResult());
-        }
-
         private Task<List<ProtoReference<T>>> Tools<T>(ViewToToolEntityStateTrackedSetHelper<RosetteView, T> helper, ProtoReference<RosetteView> viewRef)
         {
-            var view = FindView(viewRef);
+            var view = views.FindView(viewRef);
             return Task.FromResult(view == null
                 ? new List<ProtoReference<T>>()
                 : helper.GetStateTrackedSet(view).GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList());
@@ -328,7 +264,7 @@ namespace DipsProject.Scripting
                     ret = validationResult.ToValidatableResult<ProtoReference<T>>(null);
                     return;
                 }
-                var view = FindView(viewRef);
+                var view = views.FindView(viewRef);
                 if (view == null)
                 {
                     ret = CommonValidations.ErrorResult<ProtoReference<T>>("This", "Rosette view not found");

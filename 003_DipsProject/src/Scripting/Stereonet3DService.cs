@@ -21,154 +21,131 @@ namespace DipsProject.Scripting
     {
         private readonly Workspace ws;
         private SynchronizationContext _mainSyncContext;
+        private readonly ViewScripting<Stereonet3DView> views;
 
         public Stereonet3DService(Workspace ws, SynchronizationContext mainSyncContext)
         {
             this.ws = ws;
             _mainSyncContext = mainSyncContext;
+            views = new ViewScripting<Stereonet3DView>(ws, mainSyncContext, p => p.Stereonet3DViews, v => v.ActiveFilter, (v, filter) => v.ActiveFilter = filter, "Stereonet 3D view not found");
         }
 
         private Project p => (this.ws.ActiveProject as Project)!;
 
         private Stereonet3DEntityViewManager entities => p.stereonet3DEntityViewManager;
 
-        public Task<List<ProtoReference<Stereonet3DView>>> GetStereonet3DViewList(ProtoMemberFunction<ProtoReference<ProjStub>> input)
-        {
-            return Task.FromResult(p.Stereonet3DViews.GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList());
-        }
+        public Task<List<ProtoReference<Stereonet3DView>>> GetStereonet3DViewList(ProtoMemberFunction<ProtoReference<ProjStub>> input) =>
+            views.GetViewList();
 
-        public Task<ProtoReference<Stereonet3DView>> CreateStereonet3DView(ProtoMemberFunction<ProtoReference<ProjStub>> input)
-        {
-            ProtoReference<Stereonet3DView>? ret = null;
-            _mainSyncContext.Send(_ =>
-            {
-                ret = ProtoReference<Stereonet3DView>.Create(p.DefaultDataFactory.GetDefault<Stereonet3DView>());
-                p.Stereonet3DViews.Append(ret).Do();
-            }, null);
-            return Task.FromResult(ret!);
-        }
+        public Task<ProtoReference<Stereonet3DView>> CreateStereonet3DView(ProtoMemberFunction<ProtoReference<ProjStub>> input) =>
+            views.CreateView();
 
-        public Task CloseStereonet3DView(ProtoMemberFunction<ProtoReference<Stereonet3DView>> input)
-        {
-            _mainSyncContext.Send(_ => FindView(input.This)?.RemoveSelf().Do(), null);
-            return Task.CompletedTask;
-        }
+        public Task CloseStereonet3DView(ProtoMemberFunction<ProtoReference<Stereonet3DView>> input) =>
+            views.CloseView(input.This);
 
-        public Task<ProtoReference<DataFilter>> GetActiveDataFilter(ProtoMemberFunction<ProtoReference<Stereonet3DView>> input)
-        {
-            return Task.FromResult(FindView(input.This)?.Value.ActiveFilter!);
-        }
+        public Task<ProtoReference<DataFilter>> GetActiveDataFilter(ProtoMemberFunction<ProtoReference<Stereonet3DView>> input) =>
+            views.GetActiveDataFilter(input.This);
 
-        /// <summary>
-        /// Only a filter of the project is shown; an unknown reference leaves the view as it is.
-        /// </summary>
-        public Task SetActiveDataFilter(ProtoMemberFunction<ProtoReference<Stereonet3DView>, ProtoReference<DataFilter>> input)
-        {
-            var filter = p.dataFilterManager.DataFilters.GetAllTrackedStates.FirstOrDefault(x => x.GetProtoReference().Equals(input.Input1));
-            if (filter != null)
-            {
-                Edit(input.This, v => v.ActiveFilter = filter.GetProtoReference());
-            }
-            return Task.CompletedTask;
-        }
+        public Task SetActiveDataFilter(ProtoMemberFunction<ProtoReference<Stereonet3DView>, ProtoReference<DataFilter>> input) =>
+            views.SetActiveDataFilter(input.This, input.Input1);
 
         public Task ClearActiveDataFilter(ProtoMemberFunction<ProtoReference<Stereonet3DView>> input) =>
-            Edit(input.This, v => v.ActiveFilter = null!);
+            views.ClearActiveDataFilter(input.This);
 
         public Task SetPoleEntityVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.PoleEntityVisibility.IsVisible = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.PoleEntityVisibility.IsVisible = input.Input1);
 
         public Task SetIntersectionEntityVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.IntersectionEntityVisibility.IsVisible = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.IntersectionEntityVisibility.IsVisible = input.Input1);
 
         public Task SetContourEntityVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.ContourEntityVisibility.IsVisible = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.ContourEntityVisibility.IsVisible = input.Input1);
 
         public Task SetGlobalMeanPlaneEntityVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.GlobalMeanPlaneEntityVisibility.IsVisible = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.GlobalMeanPlaneEntityVisibility.IsVisible = input.Input1);
 
         public Task SetGlobalBestFitPlaneEntityVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.GlobalBestFitPlaneEntityVisibility.IsVisible = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.GlobalBestFitPlaneEntityVisibility.IsVisible = input.Input1);
 
         public Task SetStereonetOverlayEntityVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.StereonetOverlayEntityVisibility.IsVisible = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.StereonetOverlayEntityVisibility.IsVisible = input.Input1);
 
         public Task SetSetWindowEntityGroupVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.SetWindowEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.SetWindowEntityGroupVisibility = input.Input1);
 
         public Task SetMeanSetPlaneEntityGroupVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.MeanSetPlaneEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.MeanSetPlaneEntityGroupVisibility = input.Input1);
 
         public Task SetUserPlaneEntityGroupVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.UserPlaneEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.UserPlaneEntityGroupVisibility = input.Input1);
 
         public Task SetTraverseEntityGroupVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.TraverseEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.TraverseEntityGroupVisibility = input.Input1);
 
         public Task SetFoldWindowEntityGroupVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.FoldWindowEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.FoldWindowEntityGroupVisibility = input.Input1);
 
         public Task SetBestFitFoldPlaneEntityGroupVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.FoldEntityGroupVisibility = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.FoldEntityGroupVisibility = input.Input1);
 
         public Task<ValidatableResult> SetPoleEntityOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, PoleEntityOptions> input) =>
-            Edit(input.This, null, v => v.PresetOptions.PoleEntityVisibility.Options = input.Input1);
+            views.Edit(input.This, null, v => v.PresetOptions.PoleEntityVisibility.Options = input.Input1);
 
         public Task<ValidatableResult> SetIntersectionEntityOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, IntersectionOptions> input) =>
-            Edit(input.This, IntersectionOptionsValidator.Instance.Validate(input.Input1),
+            views.Edit(input.This, IntersectionOptionsValidator.Instance.Validate(input.Input1),
                 v => v.PresetOptions.IntersectionEntityVisibility.IntersectionOptions = input.Input1);
 
         public Task SetIntersectionType(ProtoMemberFunction<ProtoReference<Stereonet3DView>, eIntersectionType> input) =>
-            Edit(input.This, v => v.PresetOptions.IntersectionEntityVisibility.IntersectionOptions!.IntersectionType = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.IntersectionEntityVisibility.IntersectionOptions!.IntersectionType = input.Input1);
 
         public Task<ValidatableResult> SetSetVersusSet(ProtoMemberFunction<ProtoReference<Stereonet3DView>, SetVersusSet> input) =>
-            Edit(input.This, null, v => v.PresetOptions.IntersectionEntityVisibility.IntersectionOptions!.SetVersusSet = input.Input1);
+            views.Edit(input.This, null, v => v.PresetOptions.IntersectionEntityVisibility.IntersectionOptions!.SetVersusSet = input.Input1);
 
         public Task<ValidatableResult> SetContourEntityOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, ContourEntityVisibility> input) =>
-            Edit(input.This, ValidateContourOptions(input.Input1.PoleVectorDensityContourOptions,
+            views.Edit(input.This, ValidateContourOptions(input.Input1.PoleVectorDensityContourOptions,
                     input.Input1.IntersectionVectorDensityContourOptions, input.Input1.QuantitativeContourOptions),
                 v => v.PresetOptions.ContourEntityVisibility = input.Input1);
 
         public Task<ValidatableResult> SetGlobalMeanPlaneEntityOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, GlobalPlaneEntityVisibility> input) =>
-            Edit(input.This, null, v => v.PresetOptions.GlobalMeanPlaneEntityVisibility = input.Input1);
+            views.Edit(input.This, null, v => v.PresetOptions.GlobalMeanPlaneEntityVisibility = input.Input1);
 
         public Task<ValidatableResult> SetGlobalBestFitPlaneEntityOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, GlobalPlaneEntityVisibility> input) =>
-            Edit(input.This, null, v => v.PresetOptions.GlobalBestFitPlaneEntityVisibility = input.Input1);
+            views.Edit(input.This, null, v => v.PresetOptions.GlobalBestFitPlaneEntityVisibility = input.Input1);
 
         public Task<ValidatableResult> SetStereonetOverlayEntityOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, StereonetOverlayEntityVisibility> input) =>
-            Edit(input.This, null, v => v.PresetOptions.StereonetOverlayEntityVisibility = input.Input1);
+            views.Edit(input.This, null, v => v.PresetOptions.StereonetOverlayEntityVisibility = input.Input1);
 
         public Task SetLegendVisibility(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.PresetOptions.ShowLegend = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.ShowLegend = input.Input1);
 
         public Task SetIsWeighted(ProtoMemberFunction<ProtoReference<Stereonet3DView>, bool> input) =>
-            Edit(input.This, v => v.IsWeighted = input.Input1);
+            views.Edit(input.This, v => v.IsWeighted = input.Input1);
 
         public Task SetVectorMode(ProtoMemberFunction<ProtoReference<Stereonet3DView>, eVectorMode> input) =>
-            Edit(input.This, v => v.VectorMode = input.Input1);
+            views.Edit(input.This, v => v.VectorMode = input.Input1);
 
         public Task<ValidatableResult> SetPoleVectorDensityContourSettings(ProtoMemberFunction<ProtoReference<Stereonet3DView>, VectorDensityContourSettings> input) =>
-            Edit(input.This, VectorDensityContourSettingsValidator.Instance.Validate(input.Input1), v => v.PoleVectorDensityContourSettings = input.Input1);
+            views.Edit(input.This, VectorDensityContourSettingsValidator.Instance.Validate(input.Input1), v => v.PoleVectorDensityContourSettings = input.Input1);
 
         public Task<ValidatableResult> SetIntersectionVectorDensityContourSettings(ProtoMemberFunction<ProtoReference<Stereonet3DView>, VectorDensityContourSettings> input) =>
-            Edit(input.This, VectorDensityContourSettingsValidator.Instance.Validate(input.Input1), v => v.IntersectionVectorDensityContourSettings = input.Input1);
+            views.Edit(input.This, VectorDensityContourSettingsValidator.Instance.Validate(input.Input1), v => v.IntersectionVectorDensityContourSettings = input.Input1);
 
         public Task<ValidatableResult> SetQuantitativeContourSettings(ProtoMemberFunction<ProtoReference<Stereonet3DView>, QuantitativeContourSettings> input) =>
-            Edit(input.This, QuantitativeContourSettingsValidator.Instance.Validate(input.Input1), v => v.QuantitativeContourSettings = input.Input1);
+            views.Edit(input.This, QuantitativeContourSettingsValidator.Instance.Validate(input.Input1), v => v.QuantitativeContourSettings = input.Input1);
 
         public Task SetContourType(ProtoMemberFunction<ProtoReference<Stereonet3DView>, eContourType> input) =>
-            Edit(input.This, v => v.PresetOptions.ContourEntityVisibility.ContourType = input.Input1);
+            views.Edit(input.This, v => v.PresetOptions.ContourEntityVisibility.ContourType = input.Input1);
 
         public Task<ValidatableResult> SetPoleVectorContourOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, ContourOptions> input) =>
-            Edit(input.This, ValidateContourOptions(input.Input1),
+            views.Edit(input.This, ValidateContourOptions(input.Input1),
                 v => v.PresetOptions.ContourEntityVisibility.PoleVectorDensityContourOptions = input.Input1);
 
         public Task<ValidatableResult> SetIntersectionVectorContourOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, ContourOptions> input) =>
-            Edit(input.This, ValidateContourOptions(input.Input1),
+            views.Edit(input.This, ValidateContourOptions(input.Input1),
                 v => v.PresetOptions.ContourEntityVisibility.IntersectionVectorDensityContourOptions = input.Input1);
 
         public Task<ValidatableResult> SetQuantitativeContourOptions(ProtoMemberFunction<ProtoReference<Stereonet3DView>, ContourOptions> input) =>
-            Edit(input.This, ValidateContourOptions(input.Input1),
+            views.Edit(input.This, ValidateContourOptions(input.Input1),
                 v => v.PresetOptions.ContourEntityVisibility.QuantitativeContourOptions = input.Input1);
 
         public Task<List<ProtoReference<SetWindowEntityVisibility>>> GetSetWindowEntityVisibilityList(ProtoMemberFunction<ProtoReference<Stereonet3DView>> input) =>
@@ -228,47 +205,6 @@ namespace DipsProject.Scripting
             new ValidationResult(options.SelectMany(o => o == null
                 ? [new ValidationFailure(nameof(ContourOptions), "Contour options must not be empty.")]
                 : ContourOptionsValidator.Instance.Validate(o).Errors));
-
-        private ITrackableSetItem<Stereonet3DView>? FindView(ProtoReference<Stereonet3DView> viewRef) =>
-            p.Stereonet3DViews.GetAllTrackedStates.FirstOrDefault(x => x.GetProtoReference().Equals(viewRef));
-
-        /// <summary>
-        /// Changes a copy of the view and sets it in place of the view as one undoable action; an
-        /// unknown view is left alone.
-        /// </summary>
-        private Task Edit(ProtoReference<Stereonet3DView> viewRef, Action<Stereonet3DView> edit)
-        {
-            _mainSyncContext.Send(_ =>
-            {
-                var view = FindView(viewRef);
-                if (view == null)
-                {
-                    return;
-                }
-                var edited = ProtoBuf.Serializer.DeepClone(view.Value);
-                edit(edited);
-                view.SetState(edited).Do();
-            }, null);
-            return Task.CompletedTask;
-        }
-
-        /// <summary>
-        /// As Edit, after the given validation (none when null): a rejected value or an unknown view
-        /// changes nothing and is reported in the result.
-        /// </summary>
-        private Task<ValidatableResult> Edit(ProtoReference<Stereonet3DView> viewRef, ValidationResult? validation, Action<Stereonet3DView> edit)
-        {
-            if (validation != null && !validation.IsValid)
-            {
-                return Task.FromResult(validation.ToValidatableResult());
-            }
-            if (FindView(viewRef) == null)
-            {
-                return Task.FromResult(CommonValidations.ErrorResult("This", "Stereonet 3D view not found"));
-            }
-            Edit(viewRef, edit);
-            return Task.FromResult(ValidatableResult.ValidResult());
-        }
 
         private Task<List<ProtoReference<T>>> Entries<TEntity, T>(ViewEntityStateTrackedSetHelper<Stereonet3DView, TEntity, T> helper, ProtoReference<Stereonet3DView> viewRef)
         {

@@ -24,11 +24,8 @@ public class JobScriptingAppTests
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<ExitProgramMessage>(recipient, (_, m) => received.Add(m));
         WeakReferenceMessenger.Default.Register<ForceExitProgramMessage>(recipient, (_, m) => received.Add(m));
-        var previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
         var launcher = new JobWorkspace.Launcher();
-        var ws = DipsStart.CreateWorkspace(launcher);
-        try
+        await JobWorkspace.Scripted(recipient, launcher, () => DipsStart.CreateWorkspace(launcher), async ws =>
         {
             var project = Assert.IsType<Project>(ws.ActiveProject);
             ws.ScriptingStatus.RunCommand.Execute(null);
@@ -44,12 +41,6 @@ public class JobScriptingAppTests
                 await app.ForceClose();
                 Assert.Collection(received, m => Assert.IsType<ExitProgramMessage>(m), m => Assert.IsType<ForceExitProgramMessage>(m));
             }
-        }
-        finally
-        {
-            if (ws.ScriptingStatus.IsRunning) ws.ScriptingStatus.Stop();
-            SynchronizationContext.SetSynchronizationContext(previous);
-            JobWorkspace.Release(ws, recipient, launcher);
-        }
+        });
     }
 }

@@ -27,11 +27,8 @@ public class JobScriptingChartsTests
     {
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
-        var previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
         var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
-        var ws = DipsStart.CreateWorkspace(launcher);
-        try
+        await JobWorkspace.Scripted(recipient, launcher, () => DipsStart.CreateWorkspace(launcher), async ws =>
         {
             var project = Assert.IsType<Project>(ws.ActiveProject);
             ws.ScriptingStatus.RunCommand.Execute(null);
@@ -52,13 +49,7 @@ public class JobScriptingChartsTests
                     defaults.GetDefault<QualitativeQuantitativeAnalysisSettings>(), v => v.QualitativeQuantitativeAnalysisSettings, v => v.ActiveFilter,
                     s => s.NumBins = 0, s => s.IsWeighted),
             });
-        }
-        finally
-        {
-            if (ws.ScriptingStatus.IsRunning) ws.ScriptingStatus.Stop();
-            SynchronizationContext.SetSynchronizationContext(previous);
-            JobWorkspace.Release(ws, recipient, launcher);
-        }
+        });
     }
 
     /// <summary>

@@ -23,11 +23,8 @@ public class JobScriptingStereonet2DTests
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
-        var previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
         var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
-        var ws = DipsStart.CreateWorkspace(launcher);
-        try
+        await JobWorkspace.Scripted(recipient, launcher, () => DipsStart.CreateWorkspace(launcher), async ws =>
         {
             var p = Assert.IsType<Project>(ws.ActiveProject);
             p.entityManager.UserPlanes.Append(ProtoReference<PlaneEntityInfo>.Create(new PlaneEntityInfo
@@ -75,12 +72,6 @@ public class JobScriptingStereonet2DTests
                 await s.CloseStereonet2DView(new() { This = view });
                 Assert.Equal(before, p.Stereonet2DViews.GetAllTrackedStates.Count());
             }
-        }
-        finally
-        {
-            if (ws.ScriptingStatus.IsRunning) ws.ScriptingStatus.Stop();
-            SynchronizationContext.SetSynchronizationContext(previous);
-            JobWorkspace.Release(ws, recipient, launcher);
-        }
+        });
     }
 }

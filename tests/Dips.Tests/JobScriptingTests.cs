@@ -22,12 +22,8 @@ public class JobScriptingTests
     {
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
-        var previous = SynchronizationContext.Current;
-        // The services reach the project on the context of the thread that made the workspace.
-        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
         var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
-        var ws = DipsStart.CreateWorkspace(launcher);
-        try
+        await JobWorkspace.Scripted(recipient, launcher, () => DipsStart.CreateWorkspace(launcher), async ws =>
         {
             var project = Assert.IsType<Project>(ws.ActiveProject);
             var status = ws.ScriptingStatus;
@@ -55,12 +51,6 @@ public class JobScriptingTests
             status.StopCommand.Execute(null);
             Assert.False(status.IsRunning);
             Assert.True(status.RunCommand.CanExecute(null));
-        }
-        finally
-        {
-            if (ws.ScriptingStatus.IsRunning) ws.ScriptingStatus.Stop();
-            SynchronizationContext.SetSynchronizationContext(previous);
-            JobWorkspace.Release(ws, recipient, launcher);
-        }
+        });
     }
 }

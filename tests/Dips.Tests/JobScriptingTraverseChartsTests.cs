@@ -25,11 +25,9 @@ public class JobScriptingTraverseChartsTests
     {
         var recipient = new object();
         var launcher = new JobWorkspace.Launcher();
-        var previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
-        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (0, 10), (90, 20));
-        try
+        await JobWorkspace.Scripted(recipient, launcher, () => JobSetsTests.WorkspaceWithPoles(recipient, launcher, (0, 10), (90, 20)).ws, async ws =>
         {
+            var project = Assert.IsType<Project>(ws.ActiveProject);
             var traverse = project.entityManager.OrientationDataSets.GetAllTrackedStates.Single().GetProtoReference();
             var set = ProtoReference<SetEntityInfo>.Create(new SetEntityInfo { ID = "S1", SetWindowEntityInfo = new SetWindowEntityInfo { SetWindowType = eSetWindowType.Circular, StatisticsSettings = new SetStatisticsSettings { OneStdDev = true }, CircularSetWindow = new CircularWindow { ID = "S1", Center = JobSetsTests.TP(0, 10), ConeAngle = AngleData.FromDegrees(15) } } });
             project.entityManager.Sets.Append(set).Do();
@@ -83,13 +81,7 @@ public class JobScriptingTraverseChartsTests
                         r => ks.SetIsWeighted(new() { This = r, Input1 = true }), s => s.IsWeighted);
                     break;
             }
-        }
-        finally
-        {
-            if (ws.ScriptingStatus.IsRunning) ws.ScriptingStatus.Stop();
-            SynchronizationContext.SetSynchronizationContext(previous);
-            JobWorkspace.Release(ws, recipient, launcher);
-        }
+        });
     }
 
     /// <summary>

@@ -24,12 +24,9 @@ public class JobScriptingViewsTests
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => m.Reply(new JobWorkspace.NoSystemInformation()));
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => m.Reply(null!));
-        var previous = SynchronizationContext.Current;
-        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
         var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
         // The 3D view opens its document (and registers its entities) only where OpenGL is there.
-        var ws = DipsStart.CreateWorkspace(launcher, checkOpenGLSupport: () => (true, ""));
-        try
+        await JobWorkspace.Scripted(recipient, launcher, () => DipsStart.CreateWorkspace(launcher, checkOpenGLSupport: () => (true, "")), async ws =>
         {
             var project = Assert.IsType<Project>(ws.ActiveProject);
             ws.ScriptingStatus.RunCommand.Execute(null);
@@ -88,12 +85,6 @@ public class JobScriptingViewsTests
             Assert.Empty(trackedRosette.Value.AnnotativeTools.TextToolEntities);
             await ros.CloseRosetteView(meRosette);
             Assert.Empty(project.RosetteViews.GetAllTrackedStates);
-        }
-        finally
-        {
-            if (ws.ScriptingStatus.IsRunning) ws.ScriptingStatus.Stop();
-            SynchronizationContext.SetSynchronizationContext(previous);
-            JobWorkspace.Release(ws, recipient, launcher);
-        }
+        });
     }
 }

@@ -54,6 +54,28 @@ internal static class JobWorkspace
     }
 
     /// <summary>
+    /// Runs a scripting test on the workspace that create makes: on a plain context, since the
+    /// services reach the project on the context of the thread that made the workspace and the test
+    /// awaits the server; at the end the server is stopped and the workspace released.
+    /// </summary>
+    internal static async Task Scripted(object recipient, Launcher launcher, Func<DipsWorkspace> create, Func<DipsWorkspace, Task> test)
+    {
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+        var ws = create();
+        try
+        {
+            await test(ws);
+        }
+        finally
+        {
+            if (ws.ScriptingStatus.IsRunning) ws.ScriptingStatus.Stop();
+            SynchronizationContext.SetSynchronizationContext(previous);
+            Release(ws, recipient, launcher);
+        }
+    }
+
+    /// <summary>
     /// Unregisters what the workspace, the dialog launcher and the test registered with the messenger.
     /// </summary>
     internal static void Release(DipsWorkspace ws, params object[] recipients)

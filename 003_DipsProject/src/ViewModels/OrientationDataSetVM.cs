@@ -130,12 +130,12 @@ namespace DipsProject.ViewModels
 			);
 			// An edited cell, or a row added or deleted, counts as an edit of the data set.
 			foreach (var row in discontinuityRows) row.PropertyChanged += PropertyChangedPassing;
-			discontinuityRows.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
+			discontinuityRows.CollectionChanged += CollectionChangedPassing;
 			DiscontinutiyDatas = discontinuityRows;
 			SurveyDatas = new ObservableCollection<SurveyDataVM>(newModel.SurveyList.Select(x => new SurveyDataVM(x, SurveyDataCustomColumnModel)));
 			// The same for survey rows.
 			foreach (var row in SurveyDatas) row.PropertyChanged += PropertyChangedPassing;
-			SurveyDatas.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
+			SurveyDatas.CollectionChanged += CollectionChangedPassing;
 			// The dialog launcher is fetched through the messenger, so a receiver for
 			// DialogLauncherRequestMessage must be registered before this view model is built.
 			dialogLauncher = WeakReferenceMessenger.Default.Send(new DialogLauncherRequestMessage()).Response;
@@ -160,8 +160,8 @@ namespace DipsProject.ViewModels
 			// Hooked up last, so the assignments made during construction do not raise the edited
 			// event. A custom column added or deleted is an edit too.
 			this.PropertyChanged += PropertyChangedPassing;
-			DiscontinutiyColumns.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
-			SurveyColumns.CollectionChanged += (_, _) => AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
+			DiscontinutiyColumns.CollectionChanged += CollectionChangedPassing;
+			SurveyColumns.CollectionChanged += CollectionChangedPassing;
 		}
 
 		/// <summary>
@@ -171,6 +171,11 @@ namespace DipsProject.ViewModels
 		{
 			AtFirstIWasUnEditedButIHaveSinceBecomeEditedAndWouldLikeFolksToKnowAboutThatFact?.Invoke();
 		}
+
+		/// <summary>
+		/// So does a row or a custom column added or deleted.
+		/// </summary>
+		void CollectionChangedPassing(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e) => PropertyChangedPassing(sender, null!);
 
 		IDialogLauncher dialogLauncher { get; }
 		public Func<string, bool> IsNameUniqueFunc { get; }

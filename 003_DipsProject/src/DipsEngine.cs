@@ -435,7 +435,7 @@ namespace DipsProject
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.LinearScanline)
+            else if (dataSet.OrientationDataType == eOrientationDataType.Clinorule)
             {
                 // The linear reference axis is always read directly as trend and plunge, whatever
                 // convention the data set declares.
@@ -443,7 +443,7 @@ namespace DipsProject
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
                 return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
-            else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeTeleviewer || dataSet.OrientationDataType == eOrientationDataType.Clinorule)
+            else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeTeleviewer || dataSet.OrientationDataType == eOrientationDataType.LinearScanline)
             {
                 // The traverse length is the larger of the stated depth and the furthest
                 // discontinuity distance, so rows logged past the stated depth still lie on the

@@ -61,6 +61,8 @@ namespace DipsProject
             PoleDataGridViewActiveFilter = TrackedState<ProtoReference<DataFilter>?>("Pole Data Grid Filter", projectData?.poleDataGridViewActiveFilter);
 
             UnitsVM = new DipsUnitsVM(ReportingUnitConvention);
+            // The project's processed data listens on the project's messenger, not on the default one the units view model sends on.
+            ReportingUnitConvention.ValueChanged += _ => messenger.Send(new UnitsChangedMessage(UnitsVM));
             ReportingConventionVM = new ReportingConventionVM(ReportingOrientationConvention);
 
             dipsEngine = new DipsEngine(WeightingSettings);

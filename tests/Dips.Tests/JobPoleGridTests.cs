@@ -1,0 +1,51 @@
+using System.IO;
+using AppAPI;
+using CommunityToolkit.Mvvm.Messaging;
+using DipsAPI;
+using DipsApp;
+using DipsProject;
+using DipsProject.ViewModels;
+using Grpc.Net.Client;
+using LORRAVIA.CommonCode;
+using ProtoBuf.Grpc.Client;
+using Xunit;
+using static Dips.Tests.JobOrientationDataTests;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// The pole grid's processed data: its lengths in the units chosen, its filter kept in the
+/// .dips9 file, and its text cells read by a script.
+/// </summary>
+[Collection("Workspace")]
+public class JobPoleGridTests
+{
+    /// <summary>A persistence of 10 m reads 32.81 ft in Export Processed Pole Data once the units are Imperial.</summary>
+    [Fact]
+    public void LengthsFollowTheUnitsChosen()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobPoleGrid-{Guid.NewGuid():N}.csv");
+        WithWorkspace(file, (ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                var set = ((OrientationDataDialogVM)vm).SelectedDataSet!;
+                var row = set.BuildNewDiscontinuotyVM();
+                row.Orient1 = 30; row.Orient2 = 120; row.Persistance = 10;
+                set.DiscontinutiyDatas.Add(row);
+                vm.OkayAction();
+            };
+            ws.projectCommands!.OrientationDataCommand.Execute(null);
+            Computed(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 1);
+            ws.unitSelectorVM.imperialUnits = true;
+
+            launcher.OnShow = vm => vm.OkayAction();
+            ws.projectCommands.ExportProcessedDataCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            var lines = File.ReadAllLines(file).Select(l => l.Split(',')).ToList();
+            int column = Array.FindIndex(lines[0], h => h.StartsWith("Persistence"));
+            Assert.Equal(("Persistence (ft)", 32.81), (lines[0][column], Math.Round(double.Parse(lines[1][column], System.Globalization.CultureInfo.InvariantCulture), 2)));
+        });
+    }
+
+}

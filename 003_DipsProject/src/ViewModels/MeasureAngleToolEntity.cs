@@ -91,7 +91,7 @@ public partial class MeasureAngleToolEntity : ObservableValidator, IEntityInstan
 
     public static double ComputeAcuteAngle(DipsData.BearingData.TrendPlunge pole1, DipsData.BearingData.TrendPlunge pole2)
     {
-      return DipsData.BearingData.TrendPlunge.MeasureAngle(pole1, pole2, false);
+      return DipsData.BearingData.TrendPlunge.MeasureAngle(pole1, pole2, true);
     }
 
     public static double ComputeObtuseAngle(DipsData.BearingData.TrendPlunge pole1, DipsData.BearingData.TrendPlunge pole2)

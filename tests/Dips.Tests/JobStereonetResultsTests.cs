@@ -1,0 +1,53 @@
+using AppAPI;
+using DipsAPI;
+using DipsProject;
+using DipsProject.ViewModels;
+using LORRAVIA.CommonCode;
+using Xunit;
+using static Dips.Tests.JobSetsTests;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// Results on a 2D stereonet: the Angle tool's acute and obtuse angles, the statistics chosen for
+/// the sets of a cluster analysis, and the poles of a filter chosen after a fold is deleted.
+/// </summary>
+[Collection("Workspace")]
+public class JobStereonetResultsTests
+{
+    /// <summary>Runs test on a workspace whose project holds the poles, with a new 2D stereonet open.</summary>
+    private static void WithStereonet(JobWorkspace.Launcher launcher, (double, double)[] poles, Action<DipsWorkspaceContext.DipsWorkspace, Project, DipsStereonet2DUCViewModel> test)
+    {
+        var recipient = new object();
+        var (ws, project) = WorkspaceWithPoles(recipient, launcher, poles);
+        try
+        {
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            test(ws, project, Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel));
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
+    /// <summary>Poles 250/30 and 040/10 are 130.68° apart: the acute angle between them is 49.32°.</summary>
+    [Fact]
+    public void TheAngleToolsAcuteAngleIsTheSmaller()
+    {
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true };
+        launcher.OnShow = vm => vm.OkayAction();
+        WithStereonet(launcher, [], (ws, project, stereonet) =>
+        {
+            ws.annotationCommands!.AddMeasureAngleToolCommand.Execute(null);
+            var temp = (TempMeasureAngleToolEntity)stereonet.TempEntityTracker.ActiveTempEntity!;
+            temp.Model.Pole1 = TP(250, 30);
+            temp.Model.Pole2 = TP(40, 10);
+            temp.GetIsReadyToComplete = () => true;
+            temp.DoneCommand.Execute(null);
+            var tool = Assert.Single(stereonet.ToolManager.MeasureAngleToolGroupEntity.ChildEntities);
+            Assert.Equal((49.32, 130.68), (Math.Round(tool.AcuteAngle * 180 / Math.PI, 2), Math.Round(tool.ObtuseAngle * 180 / Math.PI, 2)));
+        });
+    }
+
+}

@@ -9,7 +9,6 @@ using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
 using BearingData = DipsData.BearingData;
 using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
-using SetStatisticsSettings = DipsAPI.SetStatisticsSettings;
 
 namespace DipsProject
 {
@@ -26,8 +25,6 @@ namespace DipsProject
         private void StartClusterPlacementLoop(DipsDocumentViewModel dipsDocumentViewModel, DipsStereonet2DUCViewModel cvm, Project dipsProj,
             ManualClusterAnalysisSettings options)
         {
-            SetStatisticsSettings stats = dipsProj.DefaultDataFactory.GetDefault<SetStatisticsSettings>();
-
             TempClusterCentersPlacementEntity tempClustersEntity = cvm.SetManager.AddTempClusters(options);
             tempClustersEntity.IsPlacing = true;
             tempClustersEntity.EntityMode = eEntityMode.Add;
@@ -54,7 +51,7 @@ namespace DipsProject
                         .Select(tc => new TrendPlunge() { Trend = new(tc.Trend), Plunge = new(tc.Plunge) })
                         .ToList();
 
-                    PerformFuzzyClusterAnalysis(dipsDocumentViewModel, cvm, dipsProj, options, stats);
+                    PerformFuzzyClusterAnalysis(dipsDocumentViewModel, cvm, dipsProj, options);
                 }
                 else
                 {
@@ -75,8 +72,7 @@ namespace DipsProject
             DipsDocumentViewModel dipsDocumentViewModel,
             DipsStereonet2DUCViewModel cvm,
             Project dipsProj,
-            ManualClusterAnalysisSettings options,
-            SetStatisticsSettings stats)
+            ManualClusterAnalysisSettings options)
         {
             // Guard for callers that pass no seeds; clustering needs at least one initial guess.
             if (!options.InitialGuesses.Any())
@@ -95,10 +91,6 @@ namespace DipsProject
                 avr?.OperationManager?.SetIdleState();
                 return;
             }
-
-            // The statistics settings travel inside the options, so they must be assigned before
-            // BuildManualClusterSets reads them.
-            options.SetStatisticsSettings = stats;
 
             // Names handed out during this build are not yet tracked by the entity manager.
             // Keeping them here stops two new sets from getting the same default name, for example

@@ -50,4 +50,26 @@ public class JobStereonetResultsTests
         });
     }
 
+    /// <summary>A cluster analysis with "1 std dev" ticked in its dialog gives sets with that statistic.</summary>
+    [Fact]
+    public void ClusterSetsHaveTheStatisticsChosenInTheDialog()
+    {
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true };
+        launcher.OnShow = vm =>
+        {
+            ((ManualClusterAnalysisVM)vm).SetStatistics.OneStdv = true;
+            vm.OkayAction();
+        };
+        WithStereonet(launcher, [(120, 40), (125, 40), (115, 45), (300, 20), (305, 25), (295, 20)], (ws, project, stereonet) =>
+        {
+            JobOrientationDataTests.Computed(() => stereonet.poleEntity.GetAllPoles().Count() == 6);
+            ws.stereonetCommands!.ManualClusterAnalysisCommand.Execute(null);
+            var centres = (TempClusterCentersPlacementEntity)stereonet.TempEntityTracker.ActiveTempEntity!;
+            centres.ClusterCenters.AddRange([new(120 * Math.PI / 180, 40 * Math.PI / 180), new(300 * Math.PI / 180, 20 * Math.PI / 180)]);
+            centres.FinishPlacementCommand.Execute(null);
+            var sets = project.entityManager.Sets.GetAllTrackedStates.Select(s => s.Value.SetWindowEntityInfo.StatisticsSettings.OneStdDev).ToList();
+            Assert.Equal([true, true], sets);
+        });
+    }
+
 }

@@ -152,7 +152,7 @@ public static class DynamicValue
         }
     }
 
-    private class BoundDynamicValue<T, K> : DynamicValue<K>
+    private class BoundDynamicValue<T, K> : DynamicValue<K>, IDisposable
     {
         /// <summary>
         ///     NOT A WEAK REFERENCE: We tie our existence to destination.
@@ -197,6 +197,15 @@ public static class DynamicValue
             dest.ValueChanged += Changed;
 
             ValueChanged?.Invoke(Value);
+        }
+
+        /// <summary>
+        /// Unhooks from the source and the current inner value; DynamicValueTracker calls this when it is disposed.
+        /// </summary>
+        public void Dispose()
+        {
+            source.ValueChanged -= Changed;
+            dest.ValueChanged -= Changed;
         }
     }
 

@@ -72,4 +72,28 @@ public class JobStereonetResultsTests
         });
     }
 
+    /// <summary>A fold deleted from the stereonet no longer follows its results: choosing a filter afterwards computes without it.</summary>
+    [Fact]
+    public void AFilterIsChosenAfterAFoldIsDeleted()
+    {
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true };
+        (double, double)[] girdle = [(90, 10), (90, 25), (90, 55), (90, 70), (90, 85)];
+        WithStereonet(launcher, girdle, (ws, project, stereonet) =>
+        {
+            static FreehandWindow Window(params (double, double)[] corners) => new() { Polygon = corners.Select(c => TP(c.Item1, c.Item2)).ToList() };
+            project.entityManager.Folds.Append(ProtoReference<FoldEntityInfo>.Create(new FoldEntityInfo
+            {
+                ID = "F", FoldWindowEntityInfo = new FoldWindowEntityInfo { WrappedFreehandFoldWindow = new WrappedFreehandWindow { ID = "F", PrimaryWindow = Window((80, 5), (100, 5), (100, 88), (80, 88)), SecondaryWindow = new() } },
+            })).Do();
+            var fold = stereonet.FlatEntityList.OfType<FoldEntity>().Single();
+            JobOrientationDataTests.Computed(() => fold.FoldResults.Results.EigenPlanes.HasValue);
+            stereonet.FlatEntityList.OfType<FreehandFoldWindowEntity>().Single().DeleteCommand.Execute(null);
+            Assert.Empty(project.entityManager.Folds.GetAllTrackedStates);
+
+            project.dataFilterManager.DataFilters.Append(ProtoReference<DataFilter>.Create(new DataFilter { Name = "Steep", FilterString = "[Dip] > 60" })).Do();
+            var pane = Assert.IsType<ActiveFilterUCVM>(ws.LeftPaneItems.OfType<PaneViewModel>().First().ContentViewModel);
+            pane.SelectedFilter = Assert.Single(pane.FilterItems);
+            JobOrientationDataTests.Computed(() => stereonet.poleEntity.GetAllPoles().Count() == 2);
+        });
+    }
 }

@@ -201,6 +201,8 @@ namespace DipsProject.ViewModels
         {
             options.ValueChanged -= OnOptionsChanged;
             color.ValueChanged -= OnColorChanged;
+            foldResultsUnweightedDVT.Dispose();
+            foldResultsWeightedDVT.Dispose();
             VisibilityObjectManager.Remove(this);
         }
     }

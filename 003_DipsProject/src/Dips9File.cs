@@ -51,16 +51,15 @@ namespace DipsProject
             var jointFrequencyView = file.JointFrequencyChartViews.FileBlobValue;
             var rqdAnalysisView = file.RqdAnalysisChartViews.FileBlobValue;
             var kinematicSensitivityView = file.KinematicSensitivityChartViews.FileBlobValue;
-            // The argument order must match the ProjectData constructor exactly. The sixth
-            // argument is always default and the tenth always null, so the active pole grid filter
-            // saved by WriteFile is never read back here.
+            // The argument order must match the ProjectData constructor exactly. The tenth
+            // argument (rock-mass views) is always null.
             return new ProjectData(
                     projectSettings,
                     projectSummary,
                     weightingSettings,
                     displayOptions,
                     dataFilters,
-                    default,
+                    file.PoleDataGridViewActiveFilter.FileBlobValue,
                     stereonet2DViews,
                     stereonet3DViews,
                     rosetteViews,

@@ -48,4 +48,26 @@ public class JobPoleGridTests
         });
     }
 
+    /// <summary>A filter applied to the pole grid is applied again when the saved project is opened.</summary>
+    [Fact]
+    public void TheGridsFilterIsKeptInTheProjectFile()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobPoleGrid-{Guid.NewGuid():N}.dips9");
+        WithWorkspace(file, (ws, project, launcher) =>
+        {
+            var filter = ProtoReference<DataFilter>.Create(new DataFilter { Name = "Steep", FilterString = "[Dip] > 60" });
+            project.dataFilterManager.DataFilters.Append(filter).Do();
+            project.PoleDataGridViewActiveFilter.SetState(filter).Do();
+            ws.fileCommands!.SaveFileAsCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            WeakReferenceMessenger.Default.UnregisterAll(ws); // the opened project's workspace answers the requests now
+            WeakReferenceMessenger.Default.UnregisterAll(launcher);
+
+            var (fresh, opened, errors) = JobProjectFileTests.Open(file);
+            Assert.Empty(errors);
+            Assert.Equal("[Dip] > 60", opened.PoleDataGridProcessedDataVM.AppliedFilter?.Value().FilterString);
+            WeakReferenceMessenger.Default.UnregisterAll(fresh);
+        });
+    }
+
 }

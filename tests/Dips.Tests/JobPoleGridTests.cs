@@ -70,4 +70,29 @@ public class JobPoleGridTests
         });
     }
 
+    /// <summary>A script asking for the Set column gets an empty text for a pole outside every set.</summary>
+    [Fact]
+    public async Task AScriptReadsTheSetColumnOfAPoleOutsideEverySet()
+    {
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
+        Project? project = null;
+        await JobWorkspace.Scripted(recipient, launcher, () => { var (ws, p) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (120, 40), (300, 20)); project = p; return ws; }, async ws =>
+        {
+            project!.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(new SetEntityInfo
+            {
+                ID = "A",
+                SetWindowEntityInfo = new SetWindowEntityInfo
+                {
+                    SetWindowType = eSetWindowType.Circular, StatisticsSettings = new SetStatisticsSettings(),
+                    CircularSetWindow = new DipsAPI.CircularWindow { ID = "A", Center = JobSetsTests.TP(120, 40), ConeAngle = DipsAPI.CoreTypes.AngleData.FromDegrees(10) },
+                },
+            })).Do();
+            JobWorkspace.UiThread.Wait(() => project.PoleDataGridProcessedDataVM.GetAllPoles()?.Count(p => p.Set is not null) == 1);
+            ws.ScriptingStatus.RunCommand.Execute(null);
+            using var channel = GrpcChannel.ForAddress($"http://127.0.0.1:{ws.ScriptingStatus.BoundPort}");
+            var cells = await channel.CreateGrpcService<IProcessedDataManager>().TextRequest(new() { This = ProtoReference<ProjStub>.Create(new ProjStub()), Input1 = ColumnDataDescriptors.Set });
+            Assert.Equal(["A", ""], cells);
+        });
+    }
 }

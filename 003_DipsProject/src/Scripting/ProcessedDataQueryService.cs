@@ -69,8 +69,8 @@ namespace DipsProject.Scripting
             var col = p.PoleDataGridProcessedDataVM.GetColumnFromDescriptor(input.Input1);
             var result = p.PoleDataGridProcessedDataVM.GetAllPoles().Select(x =>
             {
-                // A null cell value throws here, unlike NumericRequest, which maps it to NaN.
-                return col.GetDataFromPole(x).ToString();
+                // An empty cell (a pole outside every set) reads as an empty string.
+                return col.GetDataFromPole(x)?.ToString() ?? string.Empty;
             }).ToList();
 
             return Task.FromResult(result);

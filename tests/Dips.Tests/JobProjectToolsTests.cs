@@ -24,17 +24,7 @@ public class JobProjectToolsTests
             var commands = ws.projectCommands!;
             // A horizontal scanline trending north and a vertical joint striking north: the pole
             // is at right angles to the scanline, so its weight is the cap 1/sin(minimum bias).
-            launcher.OnShow = vm =>
-            {
-                var set = ((OrientationDataDialogVM)vm).SelectedDataSet!;
-                set.orientationDataType = OrientationDataTypeVM.LinearScanline;
-                set.Orient1.AngleDegrees = 0; set.Orient2.AngleDegrees = 0;
-                var row = set.BuildNewDiscontinuotyVM();
-                row.Orient1 = 90; row.Orient2 = 90; row.Distance = 1;
-                set.DiscontinutiyDatas.Add(row);
-                vm.OkayAction();
-            };
-            commands.OrientationDataCommand.Execute(null);
+            JobScanlineTests.TypeScanline(ws, launcher, 0, 90, 90);
             Computed(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 1);
             launcher.OnShow = vm =>
             {

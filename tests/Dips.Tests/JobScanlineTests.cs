@@ -22,22 +22,28 @@ public class JobScanlineTests
         Assert.Equal((90.0, 30.0), (Math.Round(pole.Trend * 180 / Math.PI, 6), Math.Round(pole.Plunge * 180 / Math.PI, 6)));
     }
 
+    /// <summary>Types, in the orientation data dialog, a horizontal scanline of the given trend with one joint (dip, dip direction) 1 m along it.</summary>
+    internal static void TypeScanline(DipsWorkspaceContext.DipsWorkspace ws, JobWorkspace.Launcher launcher, double trend, double dip, double dipDirection)
+    {
+        launcher.OnShow = vm =>
+        {
+            var set = ((OrientationDataDialogVM)vm).SelectedDataSet!;
+            set.orientationDataType = OrientationDataTypeVM.LinearScanline;
+            set.Orient1.AngleDegrees = trend; set.Orient2.AngleDegrees = 0;
+            var row = set.BuildNewDiscontinuotyVM();
+            row.Orient1 = dip; row.Orient2 = dipDirection; row.Distance = 1;
+            set.DiscontinutiyDatas.Add(row);
+            vm.OkayAction();
+        };
+        ws.projectCommands!.OrientationDataCommand.Execute(null);
+    }
+
     [Fact]
     public void ATypedScanlineKeepsItsJointsPoles()
     {
         WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobScanline-{Guid.NewGuid():N}.csv"), (ws, project, launcher) =>
         {
-            launcher.OnShow = vm =>
-            {
-                var set = ((OrientationDataDialogVM)vm).SelectedDataSet!;
-                set.orientationDataType = OrientationDataTypeVM.LinearScanline;
-                set.Orient1.AngleDegrees = 90; set.Orient2.AngleDegrees = 0;
-                var row = set.BuildNewDiscontinuotyVM();
-                row.Orient1 = 60; row.Orient2 = 270; row.Distance = 1;
-                set.DiscontinutiyDatas.Add(row);
-                vm.OkayAction();
-            };
-            ws.projectCommands!.OrientationDataCommand.Execute(null);
+            TypeScanline(ws, launcher, 90, 60, 270);
             Assert.Empty(launcher.Errors);
             AssertPole(project);
         });

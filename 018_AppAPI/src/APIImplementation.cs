@@ -83,7 +83,9 @@ namespace AppAPI
         public int GetPort() => port;
 
         /// <summary>
-        /// Stops the server if it runs; does nothing otherwise.
+        /// Stops the server if it runs; does nothing otherwise. The server's stop and dispose run
+        /// on the thread pool: their continuations would otherwise be posted to the caller's
+        /// context, which on the UI thread cannot run them while this call waits.
         /// </summary>
         public void StopServer()
         {
@@ -92,11 +94,11 @@ namespace AppAPI
             if (running is null) return;
             try
             {
-                running.StopAsync().GetAwaiter().GetResult();
+                Task.Run(() => running.StopAsync()).GetAwaiter().GetResult();
             }
             finally
             {
-                running.DisposeAsync().AsTask().GetAwaiter().GetResult();
+                Task.Run(() => running.DisposeAsync().AsTask()).GetAwaiter().GetResult();
                 port = 0;
             }
         }

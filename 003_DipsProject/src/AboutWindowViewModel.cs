@@ -16,9 +16,12 @@ public sealed partial class AboutWindowViewModel : DialogViewModelBase
     {
         this.appInformation = appInformation;
         this.clipboard = clipboard;
+        // The base constructor takes DefaultTitle before the application information is set: the
+        // program's name is added here.
+        Title = $"{DefaultTitle} {ProgramName}";
     }
 
-    public override string DefaultTitle => $"About {appInformation.ProgramName}";
+    public override string DefaultTitle => "About";
 
     public string ProgramName => appInformation.ProgramName;
     public string ProgramTagLine => appInformation.ProgramTagLine;

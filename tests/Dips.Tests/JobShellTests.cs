@@ -1,4 +1,7 @@
 using System.IO;
+using CommunityToolkit.Mvvm.Messaging;
+using DipsProject;
+using LORRAVIA.CommonCode;
 using Xunit;
 
 namespace Dips.Tests;
@@ -25,5 +28,13 @@ public class JobShellTests
         Assert.True(ws.ScriptingStatus.IsRunning);
         ws.ScriptingStatus.StopCommand.Execute(null);
         Assert.False(ws.ScriptingStatus.IsRunning);
+    });
+
+    [Fact]
+    public void AboutShowsTheProgramsName() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, launcher) =>
+    {
+        WeakReferenceMessenger.Default.Register<ClipboardRequestMessage>(launcher, (_, m) => m.Reply(null!));
+        ws.helpCommands!.AboutCommand.Execute(null);
+        Assert.Equal("About Dips", Assert.IsType<AboutWindowViewModel>(Assert.Single(launcher.Shown)).Title);
     });
 }

@@ -6,7 +6,11 @@ namespace IxroLia
 {
     public class VectorEmbeddings
     {
-        public static string OpenAiApiKey {get; set;} = "";
+        /// <summary>
+        /// The embedding service's key, from the environment variable OPENAI_API_KEY (read beside
+        /// OPENAI_BASE_URL).
+        /// </summary>
+        public static string OpenAiApiKey => Environment.GetEnvironmentVariable("OPENAI_API_KEY") ?? "";
 
         /// <summary>
         /// Each call creates a new client and makes one service request. Text is lower-cased first,

@@ -7,7 +7,8 @@ namespace Dips.Tests;
 
 /// <summary>
 /// The categorical path of the clustering asks an embedding service for vectors of the category
-/// texts; here the local stand-in (stubs/EmbeddingService) answers, found through OPENAI_BASE_URL.
+/// texts; here the local stand-in (stubs/EmbeddingService) answers, found through OPENAI_BASE_URL,
+/// with the key that OPENAI_API_KEY gives.
 /// </summary>
 [Collection("Workspace")]
 public class JobAutomaticClusterCategoricalTests
@@ -22,7 +23,7 @@ public class JobAutomaticClusterCategoricalTests
         await using var service = EmbeddingService.EmbeddingServiceHost.Start(port);
         var before = Environment.GetEnvironmentVariable("OPENAI_BASE_URL");
         Environment.SetEnvironmentVariable("OPENAI_BASE_URL", $"http://127.0.0.1:{port}");
-        VectorEmbeddings.OpenAiApiKey = "local";
+        Environment.SetEnvironmentVariable("OPENAI_API_KEY", "local");
         try
         {
             var infill = Enumerable.Range(0, 10).Select(i => new[] { i % 2 == 0 ? "calcite vein" : "clay gouge" }).ToList();
@@ -36,7 +37,7 @@ public class JobAutomaticClusterCategoricalTests
         finally
         {
             Environment.SetEnvironmentVariable("OPENAI_BASE_URL", before);
-            VectorEmbeddings.OpenAiApiKey = "";
+            Environment.SetEnvironmentVariable("OPENAI_API_KEY", null);
         }
     }
 }

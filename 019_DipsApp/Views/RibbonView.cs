@@ -9,7 +9,9 @@ namespace DipsApp;
 /// Draws the workspace's ribbon model in plain WPF: the application menu (MenuItems) as a File
 /// menu, then one tab per ribbon tab of every category, each holding its groups and their
 /// commands. A contextual tab shows only while its IsVisible is set; an item with sub-items is a
-/// menu, a check item a toggle button; every item runs itself as the command. An item that stands
+/// menu, a check item a toggle button; every item runs itself as the command, and is enabled only
+/// while the item says it is (its command can run), asked again whenever that command's can-run
+/// state changes. An item that stands
 /// for a control of the program's own (a selector shown in the ribbon) is drawn by the given
 /// factory.
 /// </summary>
@@ -60,14 +62,14 @@ public static class RibbonView
       }
       else if (item is RibbonCheckItemModel)
       {
-         var toggle = new System.Windows.Controls.Primitives.ToggleButton { Command = item, Margin = new Thickness(2) };
+         var toggle = Runs(new System.Windows.Controls.Primitives.ToggleButton { Command = item, Margin = new Thickness(2) }, item);
          toggle.SetBinding(ContentControl.ContentProperty, new Binding(nameof(RibbonItemModel.Caption)));
          toggle.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding(nameof(RibbonCheckItemModel.IsChecked)) { Mode = BindingMode.OneWay });
          element = toggle;
       }
       else
       {
-         var button = new Button { Command = item, Margin = new Thickness(2), Padding = new Thickness(4, 2, 4, 2) };
+         var button = Runs(new Button { Command = item, Margin = new Thickness(2), Padding = new Thickness(4, 2, 4, 2) }, item);
          button.SetBinding(ContentControl.ContentProperty, new Binding(nameof(RibbonItemModel.Caption)));
          element = button;
       }
@@ -95,7 +97,7 @@ public static class RibbonView
          // so the item's own command comes first among them.
          if (item is RibbonDropdownWithButtonItemModel or RibbonDropdownWithButtonCheckItemModel)
          {
-            var own = new MenuItem { Command = item };
+            var own = Runs(new MenuItem { Command = item }, item);
             own.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding(nameof(RibbonItemModel.Caption)));
             menuItem.Items.Add(own);
          }
@@ -104,8 +106,20 @@ public static class RibbonView
       }
       else
       {
-         menuItem.Command = item;
+         Runs(menuItem, item).Command = item;
       }
       return menuItem;
+   }
+
+   /// <summary>
+   /// The item's CanExecute always answers true; whether its command can run is its IsEnabled,
+   /// which changes as the command's CanExecuteChanged tells.
+   /// </summary>
+   private static T Runs<T>(T element, RibbonItemModel item) where T : FrameworkElement
+   {
+      element.IsEnabled = item.IsEnabled;
+      if (item.uiCommand?.relayCommand is { } command)
+         command.CanExecuteChanged += (_, _) => element.IsEnabled = item.IsEnabled;
+      return element;
    }
 }

@@ -6,6 +6,7 @@ using System.Windows.Data;
 using CommunityToolkit.Mvvm.Input;
 using DipsApp.Views;
 using DevExpress.Xpf.Docking;
+using DevExpress.Xpf.Layout.Core;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Ribbons;
 using LORRAVIA.CommonCode_WPF;
@@ -15,11 +16,14 @@ namespace DipsApp;
 /// <summary>
 /// The program's main window: the ribbon on top, the workspace's tool panes on the left, and its
 /// docking area holding the document views and the panels. Each document view is a tab whose
-/// content is the view's content view model, drawn by the view registered for its type.
+/// content is the view's content view model, drawn by the view registered for its type. Tile
+/// Vertically and Tile Horizontally give each document view a group of its own beside the first.
 /// </summary>
 public partial class MainWindow : BaseWindow, IDockPanels
 {
    private Workspace? workspace;
+   /// <summary>The document views' panels, in the documents group or tiled beside it.</summary>
+   private readonly List<DocumentPanel> panels = new();
 
    public MainWindow()
    {
@@ -54,6 +58,34 @@ public partial class MainWindow : BaseWindow, IDockPanels
          AddDocumentPanel(doc);
       ws.DocumentViews.CollectionChanged += OnDocumentViewsChanged;
       ws.PropertyChanged += OnWorkspacePropertyChanged;
+      if (ws is ITileViews tiles)
+      {
+         tiles.TileVertically = () => Tile(DockType.Right);
+         tiles.TileHorizontally = () => Tile(DockType.Bottom);
+      }
+      SelectActiveDocument();
+   }
+
+   /// <summary>
+   /// Lays the document views out in equal parts, side by side (Right) or one above another
+   /// (Bottom): the first stays in the documents group, each other goes into a group of its own
+   /// after it. Views tiled before go back into the documents group first.
+   /// </summary>
+   private void Tile(DockType side)
+   {
+      foreach (var panel in panels.Where(p => p.Parent != Documents).ToList())
+      {
+         DockManager.DockController.Close(panel);
+         DockManager.DockController.Dock(panel, Documents, DockType.Fill);
+      }
+      var tiled = Documents.Items.OfType<DocumentPanel>().Where(panels.Contains).ToList();
+      // Docked from the last: the k-th of n takes 1/(k-1) beside the documents group's 1 of what
+      // the later ones left, which is k/n, so each ends with 1/n.
+      for (int k = tiled.Count; k >= 2; k--)
+      {
+         tiled[k - 1].ItemWidth = new GridLength(1.0 / (k - 1), GridUnitType.Star);
+         DockManager.DockController.Dock(tiled[k - 1], Documents, side);
+      }
       SelectActiveDocument();
    }
 
@@ -61,9 +93,12 @@ public partial class MainWindow : BaseWindow, IDockPanels
    {
       // The collection raises resets as well as adds and removes: the tabs are matched to it.
       var docs = workspace!.DocumentViews.ToList();
-      foreach (var panel in Documents.Items.OfType<DocumentPanel>().Where(p => !docs.Contains(p.DataContext)).ToList())
+      foreach (var panel in panels.Where(p => !docs.Contains(p.DataContext)).ToList())
+      {
          DockManager.DockController.Close(panel);
-      foreach (var doc in docs.Where(d => !Documents.Items.OfType<DocumentPanel>().Any(p => p.DataContext == d)))
+         panels.Remove(panel);
+      }
+      foreach (var doc in docs.Where(d => !panels.Any(p => p.DataContext == d)))
          AddDocumentPanel(doc);
       SelectActiveDocument();
    }
@@ -71,12 +106,15 @@ public partial class MainWindow : BaseWindow, IDockPanels
    private void AddDocumentPanel(IDocumentViewModel doc)
    {
       var panel = DockManager.DockController.AddDocumentPanel(Documents);
+      panels.Add(panel);
       panel.DataContext = doc;
       // The docking layout saved with a project names its panels by their views' state ids.
       panel.Name = (doc as DipsProject.DipsDocumentViewModel)?.ViewStateId ?? string.Empty;
       panel.SetBinding(DocumentPanel.CaptionProperty, new Binding(nameof(DocumentViewModel.Title)));
       var content = new ContentControl { ContentTemplateSelector = ViewTemplateSelector.Instance };
       content.SetBinding(ContentControl.ContentProperty, new Binding(nameof(IDocumentViewModel.ContentViewModel)));
+      // A tiled view, alone in its group, becomes the active one when clicked.
+      content.PreviewMouseDown += (_, _) => workspace!.ActiveDocumentView = doc;
       panel.Content = content;
       panel.CloseCommand = new RelayCommand(() => workspace!.DocumentViews.CloseDocumentView(doc));
    }
@@ -89,8 +127,8 @@ public partial class MainWindow : BaseWindow, IDockPanels
 
    private void SelectActiveDocument()
    {
-      var panel = Documents.Items.OfType<DocumentPanel>().FirstOrDefault(p => p.DataContext == workspace?.ActiveDocumentView);
-      if (panel != null && !Equals(Documents.SelectedItem, panel))
+      var panel = panels.FirstOrDefault(p => p.DataContext == workspace?.ActiveDocumentView);
+      if (panel != null && !panel.IsSelected)
          DockManager.Activate(panel);
    }
 

@@ -538,6 +538,8 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
 
    private void RefreshRecentFilesMenu()
    {
+       // The list is saved as it changes, so that the next start's LoadFromRegistry lists it.
+       RecentFilesManager.SaveToRegistry();
        // Before the commands exist there is no menu to rebuild. After a rebuild, the search list
        // is re-indexed against the new ribbon items.
        if (commandManager != null)

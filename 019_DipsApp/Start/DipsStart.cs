@@ -71,6 +71,10 @@ public static class DipsStart
       // The licensed features ask the feature gate, which the licence stand-in answers: refused.
       if (!WeakReferenceMessenger.Default.IsRegistered<FeatureGateRequestMessage>(UnlicensedFeatureGate.Instance))
          WeakReferenceMessenger.Default.Register<FeatureGateRequestMessage>(UnlicensedFeatureGate.Instance, (r, m) => m.Reply((IFeatureGate)r));
+      // Check for Updates asks the update service that the environment variable DIPS_UPDATE_URL
+      // names (stubs/UpdateService here, on 127.0.0.1).
+      if (Environment.GetEnvironmentVariable("DIPS_UPDATE_URL") is { Length: > 0 } updates)
+         LORRAVIA.CommonCode.CheckForUpdates.WebURL.CHECK_FOR_UPDATE_URL = $"{updates.TrimEnd('/')}/checkforupdate/";
 
       SynchronizationContext? mainContext = SynchronizationContext.Current;
       DipsWorkspace? workspace = null;

@@ -9,28 +9,28 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// The program's shell as a user meets it: the scripting server's Stop on the UI thread, About,
-/// the categorical cluster analysis's key and Check for Updates.
+/// The program's shell as a user meets it: the scripting server's Stop on the UI thread, About
+/// and Check for Updates.
 /// </summary>
 [Collection("Workspace")]
 public class JobShellTests
 {
-    /// <summary>The workspace on the test's UI thread (as App makes it), run on a thread of its own so that a hang fails the test.</summary>
-    private static void OnUiThread(Action<DipsWorkspaceContext.DipsWorkspace, JobWorkspace.Launcher> test)
-    {
-        var path = Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}");
-        var run = Task.Factory.StartNew(() => JobOrientationDataTests.WithWorkspace(path, (ws, _, launcher) => test(ws, launcher)), TaskCreationOptions.LongRunning);
-        Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "The UI thread hangs.");
-    }
-
+    /// <summary>
+    /// On the workspace's UI thread (as App makes it, with a context that runs what is posted to it
+    /// only while that thread is free), run on a thread of its own so that a hang fails the test.
+    /// </summary>
     [Fact]
-    public void StopInManageScriptingServerReturnsOnTheUiThread() => OnUiThread((ws, _) =>
+    public void StopInManageScriptingServerReturnsOnTheUiThread()
     {
-        ws.ScriptingStatus.RunCommand.Execute(null);
-        Assert.True(ws.ScriptingStatus.IsRunning);
-        ws.ScriptingStatus.StopCommand.Execute(null);
-        Assert.False(ws.ScriptingStatus.IsRunning);
-    });
+        var run = Task.Factory.StartNew(() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, _) =>
+        {
+            ws.ScriptingStatus.RunCommand.Execute(null);
+            Assert.True(ws.ScriptingStatus.IsRunning);
+            ws.ScriptingStatus.StopCommand.Execute(null);
+            Assert.False(ws.ScriptingStatus.IsRunning);
+        }), TaskCreationOptions.LongRunning);
+        Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "Stop waits for the UI thread that it holds.");
+    }
 
     [Fact]
     public void AboutShowsTheProgramsName() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, launcher) =>

@@ -150,7 +150,10 @@ internal sealed partial class DXGLRenderer : IDisposable
 
         WGLInterop.DXUnlockObjectsNV.Invoke(_context.GLDeviceHandle, 1, new[] { _dxInteropRegisteredHandle });
 
-        D3dImage.AddDirtyRect(new Int32Rect(0, 0, FramebufferWidth, FramebufferHeight));
+        // The device's stand-in (Interop/DXGLContext.cs) shares no surface, so the image has no
+        // back buffer to mark.
+        if (_dxRenderTarget.Handle != IntPtr.Zero)
+            D3dImage.AddDirtyRect(new Int32Rect(0, 0, FramebufferWidth, FramebufferHeight));
         D3dImage.Unlock();
 
         drawingContext.PushTransform(TranslateTransform);

@@ -106,7 +106,7 @@ internal static class WGLInterop
     /// This and the other entry points below are null until assigned, so callers must check before
     /// invoking them.
     /// </summary>
-    public static WglDXSetResourceShareHandleNV DXSetResourceShareHandleNV { get; private set; } = null!;
+    public static WglDXSetResourceShareHandleNV DXSetResourceShareHandleNV { get; internal set; } = null!;
 
     [UnmanagedFunctionPointer(CallingConvention.Winapi)]
     public delegate IntPtr WglDXOpenDeviceNV(IntPtr dxDevice);
@@ -121,12 +121,12 @@ internal static class WGLInterop
     [UnmanagedFunctionPointer(CallingConvention.Winapi)]
     public delegate IntPtr WglDXRegisterObjectNV(IntPtr hDevice, IntPtr dxObject, uint name, uint type, uint access);
 
-    public static WglDXRegisterObjectNV DXRegisterObjectNV { get; private set; } = null!;
+    public static WglDXRegisterObjectNV DXRegisterObjectNV { get; internal set; } = null!;
 
     [UnmanagedFunctionPointer(CallingConvention.Winapi)]
     public delegate bool WglDXUnregisterObjectNV(IntPtr hDevice, IntPtr hObject);
 
-    public static WglDXUnregisterObjectNV DXUnregisterObjectNV { get; private set; } = null!;
+    public static WglDXUnregisterObjectNV DXUnregisterObjectNV { get; internal set; } = null!;
 
     /// <summary>
     /// count must equal the number of handles passed. Locked objects are usable by GL until they
@@ -135,12 +135,12 @@ internal static class WGLInterop
     [UnmanagedFunctionPointer(CallingConvention.Winapi)]
     public delegate bool WglDXLockObjectsNV(IntPtr hDevice, int count, IntPtr[] hObjects);
 
-    public static WglDXLockObjectsNV DXLockObjectsNV { get; private set; } = null!;
+    public static WglDXLockObjectsNV DXLockObjectsNV { get; internal set; } = null!;
 
     [UnmanagedFunctionPointer(CallingConvention.Winapi)]
     public delegate bool WglDXUnlockObjectsNV(IntPtr hDevice, int count, IntPtr[] hObjects);
 
-    public static WglDXUnlockObjectsNV DXUnlockObjectsNV { get; private set; } = null!;
+    public static WglDXUnlockObjectsNV DXUnlockObjectsNV { get; internal set; } = null!;
 
     #endregion
 

@@ -179,6 +179,8 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
        {
            ViewName = "Rock Mass",
            PresetOptions = new RockMassPresetOptions(),
+           // The view shows its pole planes from the start, in a colour both backgrounds show.
+           PolePlanesOptions = new PolePlanesOptions { IsVisible = true, Color = System.Drawing.Color.Gray },
        });
 
        // Append only builds the change. Do applies it to the project.

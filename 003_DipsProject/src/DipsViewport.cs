@@ -230,6 +230,17 @@ void main()
             }
         }
 
+        /// <summary>
+        /// Draws a realized DFN's fracture model lit as the previews are, uploading it on its first
+        /// draw.
+        /// </summary>
+        public void DrawDfnModel(Drawer drawer, Camera camera, TriangleSoup soup, Color color)
+        {
+            AddModel(soup);
+            drawer.SetUniformVector3(dfnLightingShader, dfnLightingCameraDirLoc, (camera.Position - camera.Target).Normalized().AsF());
+            DrawModel(drawer, soup, Vector3.Zero, color, dfnLightingShader);
+        }
+
         public void AddModel(TriangleSoup triangleSoup)
         {
             var drawer = _viewportControl.Drawer;

@@ -1,6 +1,8 @@
+using System.Drawing;
 using System.Windows.Controls;
 using DipsProject;
 using DipsProject.ViewModels;
+using LDViewport;
 
 namespace DipsApp.Views;
 
@@ -9,18 +11,29 @@ namespace DipsApp.Views;
 /// ViewportControl). The view makes the viewport when the view model has none and hands it over,
 /// so the view model draws its scene when the viewport is ready; the viewport is started once
 /// the view is loaded and paused while it is unloaded.
+/// On each render the view draws, through the viewport's Drawer and its camera, the view model's
+/// scene (the pole planes and the DFNs' fracture models) and the DFN wizard's preview models and
+/// region boxes. The camera first looks at the middle of the pole planes from above to the
+/// south-west; the right mouse button orbits, the middle button pans and the wheel zooms.
 /// </summary>
 public class RockMassDocumentView : UserControl
 {
    private DipsViewport? viewport;
+   private RockMassUCViewModel? vm;
+   private readonly Camera camera = Camera.Create();
+   private bool framed;
 
    public RockMassDocumentView()
    {
       DataContextChanged += (_, e) =>
       {
-         if (e.NewValue is not RockMassUCViewModel vm)
+         if (e.NewValue is not RockMassUCViewModel newVM)
             return;
+         vm = newVM;
+         if (viewport != null)
+            viewport.Render -= Draw;
          viewport = vm.Viewport ?? new DipsViewport();
+         viewport.Render += Draw;
          Content = viewport.Content;
          if (vm.Viewport != viewport)
             vm.Viewport = viewport;
@@ -31,5 +44,38 @@ public class RockMassDocumentView : UserControl
          viewport?.Resume();
       };
       Unloaded += (_, _) => viewport?.Pause();
+   }
+
+   private void Draw(Drawer drawer, float deltaTime)
+   {
+      if (vm == null || viewport == null)
+         return;
+      if (!framed)
+         framed = Frame(vm.GetPolePlanes());
+      Camera.MovementUpdate(drawer.InputManager, camera);
+      drawer.ClearBackground(vm.RockMassDisplayOptions.BackgroundColor);
+      drawer.Begin3D(camera);
+      vm.DrawScene(drawer, (model, color) => viewport.DrawDfnModel(drawer, camera, model, color));
+      viewport.DrawPreviewModels(drawer, camera);
+      viewport.DrawPreviewBoxes(drawer, Color.Black);
+      drawer.End3D();
+   }
+
+   /// <summary>Aims the camera at the middle of the planes, from far enough to see them all; false while there are none.</summary>
+   private bool Frame(List<RockMassUCViewModel.PolePlane> planes)
+   {
+      if (planes.Count == 0)
+         return false;
+      var min = planes[0].Location;
+      var max = min;
+      foreach (var plane in planes)
+      {
+         min = new Vector3(Math.Min(min.X, plane.Location.X), Math.Min(min.Y, plane.Location.Y), Math.Min(min.Z, plane.Location.Z));
+         max = new Vector3(Math.Max(max.X, plane.Location.X), Math.Max(max.Y, plane.Location.Y), Math.Max(max.Z, plane.Location.Z));
+      }
+      double size = Math.Max((max - min).Length(), planes.Max(p => p.Persistence));
+      camera.Target = ((min + max) * 0.5f).AsD();
+      camera.Position = camera.Target + new Vector3d(-1, -1, 1).Normalized() * (2 * size);
+      return true;
    }
 }

@@ -27,11 +27,12 @@ public class RockMassDocumentView : UserControl
    {
       DataContextChanged += (_, e) =>
       {
-         if (e.NewValue is not RockMassUCViewModel newVM)
-            return;
-         vm = newVM;
+         // The view draws the scene of its data context only, once on each render.
          if (viewport != null)
             viewport.Render -= Draw;
+         vm = e.NewValue as RockMassUCViewModel;
+         if (vm == null)
+            return;
          viewport = vm.Viewport ?? new DipsViewport();
          viewport.Render += Draw;
          Content = viewport.Content;

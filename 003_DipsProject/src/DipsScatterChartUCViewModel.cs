@@ -145,14 +145,7 @@ namespace DipsProject
             {
                 // Accepting the dialog replaces the whole settings value, so all four fields are
                 // taken from the dialog in one undoable step.
-                var newSettings = new ScatterPlotSettings
-                {
-                    SelectedColumnX = vm.SelectedColumnX.UnitType.Descriptor,
-                    SelectedColumnY = vm.SelectedColumnY.UnitType.Descriptor,
-                    ShowRegressionLine = vm.ShowRegressionLine,
-                    IsWeighted = vm.Weighted
-                };
-                settings.SetState(newSettings).Do();
+                settings.SetState(vm.GetModel()).Do();
             }
         }
 

@@ -844,13 +844,7 @@ namespace DipsProject
                         new ScatterChartView()
                         {
                             ViewName = DipsDocumentViewModel.SCATTER_CHART_VIEW_NAME, 
-                            ScatterPlotSettings = new ScatterPlotSettings()
-                            {
-                                SelectedColumnX = dialogVM.SelectedColumnX.UnitType.Descriptor,
-                                SelectedColumnY = dialogVM.SelectedColumnY.UnitType.Descriptor,
-                                ShowRegressionLine = dialogVM.ShowRegressionLine,
-                                IsWeighted = dialogVM.Weighted
-                            }
+                            ScatterPlotSettings = dialogVM.GetModel()
                         }))
                     .Do();
             }

@@ -138,7 +138,9 @@ namespace LORRAVIA.CommonCode
         public virtual bool CanOkay() => !_hasViewValidationErrors;
 
         /// <summary> Action for the OK command, raises the close event. This method can be overriden and the event raised by the derived Action </summary>
-        public virtual void OkayAction()
+        public virtual void OkayAction() => CloseWithOkay();
+
+        private void CloseWithOkay()
         {
             // Set DialogResult to true and close
             if (!HasViewValidationErrors)
@@ -149,6 +151,21 @@ namespace LORRAVIA.CommonCode
                 Close();
             }
         }
+
+        /// <summary>
+        /// OK for a dialog whose view models check what it holds: without an error it closes as
+        /// OkayAction does; with one it shows the error under the dialog's title and stays open.
+        /// </summary>
+        protected void OkayUnless(string? error)
+        {
+            if (error is null)
+                CloseWithOkay();
+            else
+                WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response?.ShowErrorMessageBox(DefaultTitle, error);
+        }
+
+        /// <summary>The messages of a validation that failed, or null when it passed.</summary>
+        protected static string? ErrorsOf(FluentValidation.Results.ValidationResult result) => result.IsValid ? null : result.ToString();
 
         /// <summary> Gets a command for the Cancel button; commands are hooked up via the CloseCommand event </summary>
         public IRelayCommand CancelCommand { get; }

@@ -71,6 +71,8 @@ public class CircularSetWindowDialogVM : DialogViewModelBase, IOkCancelDialogVie
 
     public Func<string, bool> IsNameUniqueFunc { get; }
 
+    public override void OkayAction() => OkayUnless(RenameDialogVM.NameError(Name, IsNameUniqueFunc));
+
     private TempWindowEntity ent { get; }
 
     public string Name

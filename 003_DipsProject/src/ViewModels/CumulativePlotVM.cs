@@ -65,5 +65,8 @@ namespace DipsProject.ViewModels
         }
         public override string DefaultTitle => "Cumulative Plot";
         public override object ViewModel => CumulativePlotVM;
+
+        /// <summary>OK closes only on settings that the cumulative plot's validator passes.</summary>
+        public override void OkayAction() => OkayUnless(ErrorsOf(CumulativePlotVM.RunValidateModel()));
     }
 }

@@ -60,6 +60,8 @@ namespace DipsProject.ViewModels
 
         public Func<string, bool> IsNameUniqueFunc { get; }
 
+        public override void OkayAction() => OkayUnless(RenameDialogVM.NameError(Name, IsNameUniqueFunc));
+
         private TempWindowEntity ent { get; }
         public string Name
         {

@@ -89,18 +89,10 @@ namespace DipsProject.ViewModels
 
     public override void OkayAction()
     {
-      // The whole model, name, colour and both polygons, is validated, and the dialog closes only
-      // when it passes; otherwise the errors are shown and it stays open.
+      // The name is checked, then the whole model, name, colour and both polygons, is validated,
+      // and the dialog closes only when both pass; otherwise the errors are shown and it stays open.
       ValidationResult validationResult = FoldWindowEntityInfoValidator.Instance.Validate(GetModel());
-
-      if (validationResult.IsValid)
-      {
-        base.OkayAction();
-      }
-      else
-      {
-        dialogLauncher.ShowErrorMessageBox(DefaultTitle, validationResult.ToString());
-      }
+      OkayUnless(RenameDialogVM.NameError(Name, IsNameUniqueFunc) ?? ErrorsOf(validationResult));
     }
     #endregion Overrides
 

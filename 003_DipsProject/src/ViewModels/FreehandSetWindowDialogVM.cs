@@ -86,16 +86,12 @@ public partial class FreehandSetWindowDialogVM : DialogViewModelBase, IOkCancelD
     }
 
     /// <summary>
-    /// The dialog only closes on a valid model; otherwise all validation messages are shown
-    /// together and the dialog stays open.
+    /// The dialog only closes on a name that passes its check and a valid model; otherwise the
+    /// name's error or all validation messages are shown together and the dialog stays open.
     /// </summary>
     public override void OkayAction() {
         var validationResult = SetWindowEntityInfoValidator.Instance.Validate(GetModel());
-        if (validationResult.IsValid) {
-            base.OkayAction();
-        } else {
-            dialogLauncher.ShowErrorMessageBox(DefaultTitle, validationResult.ToString());
-        }
+        OkayUnless(RenameDialogVM.NameError(Name, IsNameUniqueFunc) ?? ErrorsOf(validationResult));
     }
 
     /// <summary>

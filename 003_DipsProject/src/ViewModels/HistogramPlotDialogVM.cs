@@ -24,4 +24,7 @@ public class HistogramPlotDialogVM : DialogViewModelBase, IOkCancelDialogViewMod
     /// The view binds to the inner view model, not to this dialog.
     /// </summary>
     public override object ViewModel => HistogramPlotVM;
+
+    /// <summary>OK closes only on settings that the histogram's validator passes (1 to 500 bins).</summary>
+    public override void OkayAction() => OkayUnless(ErrorsOf(HistogramPlotVM.RunValidateModel()));
 }

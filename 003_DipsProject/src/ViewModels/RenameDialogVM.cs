@@ -1,4 +1,3 @@
-using CommunityToolkit.Mvvm.Messaging;
 using LORRAVIA.CommonCode;
 using System;
 using System.Windows;
@@ -34,8 +33,6 @@ namespace DipsProject.ViewModels
     {
         public override string DefaultTitle => "Rename";
 
-        private readonly IDialogLauncher dialogLauncher = WeakReferenceMessenger.Default.Send<DialogLauncherRequestMessage>().Response;
-
         public RenameDialogVM(string name, Func<string, bool>? isNameUniqueFunc = null)
         {
             Name = name;
@@ -51,26 +48,21 @@ namespace DipsProject.ViewModels
         /// </summary>
         public Func<string, bool>? IsNameUniqueFunc { get; }
 
-        public override void OkayAction()
+        public override void OkayAction() => OkayUnless(NameError(Name, IsNameUniqueFunc));
+
+        /// <summary>
+        /// Why a name that a dialog holds is refused, or null when it is taken: the set, plane and
+        /// fold dialogs check their names as this dialog does.
+        /// </summary>
+        public static string? NameError(string? name, Func<string, bool>? isNameUniqueFunc)
         {
             // Names made of whitespace only count as blank.
-            if (string.IsNullOrWhiteSpace(Name))
-            {
-                dialogLauncher.ShowErrorMessageBox(DefaultTitle, "Name cannot be blank.");
-                return;
-            }
-
-            if (IsNameUniqueFunc is not null)
-            {
-                // The name is passed to the check exactly as typed, without trimming.
-                if (!IsNameUniqueFunc(Name))
-                {
-                    dialogLauncher.ShowErrorMessageBox(DefaultTitle, "Name must be unique.");
-                    return;
-                }
-            }
-
-            base.OkayAction();
+            if (string.IsNullOrWhiteSpace(name))
+                return "Name cannot be blank.";
+            // The name is passed to the check exactly as typed, without trimming.
+            if (isNameUniqueFunc is not null && !isNameUniqueFunc(name))
+                return "Name must be unique.";
+            return null;
         }
     }
 }

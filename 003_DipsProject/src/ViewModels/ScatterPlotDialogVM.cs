@@ -67,5 +67,17 @@ namespace DipsProject.ViewModels
 
         [ObservableProperty]
         private IColumnVM? selectedColumnY = null;
+
+        /// <summary>The settings chosen: the two columns' descriptors (none for a column not chosen), the line and the weighting.</summary>
+        public ScatterPlotSettings GetModel() => new()
+        {
+            SelectedColumnX = SelectedColumnX?.UnitType.Descriptor,
+            SelectedColumnY = SelectedColumnY?.UnitType.Descriptor,
+            ShowRegressionLine = ShowRegressionLine,
+            IsWeighted = Weighted
+        };
+
+        /// <summary>OK closes only on settings that the scatter plot's validator passes (both columns chosen).</summary>
+        public override void OkayAction() => OkayUnless(ErrorsOf(Validators.ScatterPlotSettingsValidator.Instance.Validate(GetModel())));
     }
 }

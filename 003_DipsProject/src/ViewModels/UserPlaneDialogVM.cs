@@ -28,6 +28,8 @@ namespace DipsProject.ViewModels
         public override string DefaultTitle => "Edit User Plane";
 
         public Func<string, bool> IsNameUniqueFunc { get; }
+
+        public override void OkayAction() => OkayUnless(RenameDialogVM.NameError(Name, IsNameUniqueFunc));
         private TempPlaneEntity ent { get; }
         /// <summary>
         /// Name and colour write straight into the entity, so edits are live before OK or Cancel.

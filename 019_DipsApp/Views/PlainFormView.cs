@@ -1,9 +1,17 @@
 using System.Collections;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using System.Globalization;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
+using System.Windows.Media;
+using DevExpress.Xpf.Editors;
+using LORRAVIA.CommonCode.Validation;
+using LORRAVIA.CommonCode_WPF;
 
 namespace DipsApp.Views;
 
@@ -11,15 +19,50 @@ namespace DipsApp.Views;
 /// The plain view of a view model that has no view of its own: a form over its public properties
 /// and commands, built from its type when the data context is set. A command is a button, a flag
 /// a check box, an enum a drop-down of its values, a text or number an edit box (read-only when
-/// the property has no public setter), a list a list box of its items, and any other object an
-/// expander that shows the same form for it when opened.
+/// the property has no public setter; a spin editor held within the view model's rules when it
+/// hands them out through IGetRulesForMember, as RangeFindingSpinEdit reads them). A property
+/// that can be set to the items of a list beside it, or to the values its type offers of itself
+/// (EnumViewModel's AllOptions), is a drop-down of them, followed by the chosen item's own form
+/// when it has one. A list of items that carry their own tick is a column of check boxes; a
+/// collection of items with editable properties is a grid whose cells are those editors (or whose
+/// columns a list beside it describes), with buttons that add and delete rows where the
+/// collection can grow; any other list a list box of its items. Any other object is an expander
+/// that shows its view when opened (its registered view, else this form).
+/// A value that an editor refuses, or that the view model reports as an error, is marked on its
+/// editor, and the dialog's window is told: BaseWindow hands that to the dialog view model's
+/// HasViewValidationErrors, which keeps OK from closing until the value is mended.
 /// </summary>
 public class PlainFormView : UserControl
 {
    public PlainFormView()
    {
-      DataContextChanged += (_, _) => Content = Build(DataContext);
+      DataContextChanged += (_, _) =>
+      {
+         Content = Build(DataContext);
+         ReportErrors();
+      };
+      AddHandler(Validation.ErrorEvent, new EventHandler<ValidationErrorEventArgs>((_, _) => ReportErrors()));
    }
+
+   /// <summary>
+   /// Tells the dialog's window whether an editor in its outermost form holds a refused value,
+   /// counted afresh each time, so editors that a rebuilt form dropped count no more.
+   /// </summary>
+   private void ReportErrors()
+   {
+      PlainFormView outermost = this;
+      for (DependencyObject? parent = VisualTreeHelper.GetParent(this); parent != null; parent = VisualTreeHelper.GetParent(parent))
+      {
+         if (parent is PlainFormView form)
+            outermost = form;
+      }
+      if (Window.GetWindow(outermost) is BaseWindow window)
+         window.HasValidationError = HasError(outermost);
+   }
+
+   private static bool HasError(DependencyObject element) =>
+      Validation.GetHasError(element)
+      || Enumerable.Range(0, VisualTreeHelper.GetChildrenCount(element)).Any(i => HasError(VisualTreeHelper.GetChild(element, i)));
 
    private static FrameworkElement? Build(object? vm)
    {
@@ -31,29 +74,37 @@ public class PlainFormView : UserControl
       form.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
       var buttons = new WrapPanel();
 
-      foreach (var property in vm.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                                  .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null))
+      void AddRow(string label, FrameworkElement editor)
       {
-         if (typeof(ICommand).IsAssignableFrom(property.PropertyType))
-         {
-            var button = new Button { Content = Label(property.Name), Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2) };
-            button.SetBinding(Button.CommandProperty, new Binding(property.Name));
-            buttons.Children.Add(button);
-            continue;
-         }
-
-         FrameworkElement? editor = Editor(property);
-         if (editor is null)
-            continue;
          int row = form.RowDefinitions.Count;
          form.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-         var label = new TextBlock { Text = Label(property.Name), Margin = new Thickness(2, 2, 8, 2), VerticalAlignment = VerticalAlignment.Center };
-         Grid.SetRow(label, row);
+         var text = new TextBlock { Text = label, Margin = new Thickness(2, 2, 8, 2), VerticalAlignment = VerticalAlignment.Center };
+         Grid.SetRow(text, row);
          Grid.SetRow(editor, row);
          Grid.SetColumn(editor, 1);
          editor.Margin = new Thickness(2);
-         form.Children.Add(label);
+         form.Children.Add(text);
          form.Children.Add(editor);
+      }
+
+      var properties = Properties(vm.GetType());
+      foreach (var property in properties)
+      {
+         if (typeof(ICommand).IsAssignableFrom(property.PropertyType))
+         {
+            buttons.Children.Add(CommandButton(property));
+            continue;
+         }
+         // A list whose items another property chooses, or that describes another list's columns, is shown through that property or list.
+         if (properties.Any(p => ChoiceSource(p, properties) == property || ColumnsOf(p, properties) == property))
+            continue;
+
+         FrameworkElement? editor = ValueEditor(property, vm.GetType(), properties) ?? Editor(property, vm, properties);
+         if (editor is null)
+            continue;
+         AddRow(Label(property.Name), editor);
+         if (ChoiceSource(property, properties) != null && HasForm(property.PropertyType))
+            AddRow(string.Empty, Nested(property));
       }
 
       var panel = new DockPanel();
@@ -63,46 +114,371 @@ public class PlainFormView : UserControl
       return panel;
    }
 
-   private static FrameworkElement? Editor(PropertyInfo property)
+   private static IReadOnlyList<PropertyInfo> Properties(Type type) =>
+      type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+          .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null).ToList();
+
+   private static bool IsWritable(PropertyInfo property) => property.CanWrite && property.GetSetMethod() != null;
+
+   /// <summary>A flag, an enum, a text or a number (or one that may be missing).</summary>
+   private static bool IsValue(Type type)
+   {
+      type = Nullable.GetUnderlyingType(type) ?? type;
+      return type == typeof(string) || type.IsPrimitive || type == typeof(decimal) || type.IsEnum;
+   }
+
+   /// <summary>The type of a list's items (object when the list does not say); null for a text or anything that is no list.</summary>
+   private static Type? ItemType(Type type)
+   {
+      if (type == typeof(string) || !typeof(IEnumerable).IsAssignableFrom(type))
+         return null;
+      var enumerable = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(IEnumerable<>)
+         ? type
+         : type.GetInterfaces().FirstOrDefault(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IEnumerable<>));
+      return enumerable?.GetGenericArguments()[0] ?? typeof(object);
+   }
+
+   /// <summary>
+   /// The list beside a property whose items it takes: a property that can be set to the items
+   /// of a list of the same view model chooses among them (Columns and SelectedColumnX).
+   /// </summary>
+   private static PropertyInfo? ChoiceSource(PropertyInfo property, IReadOnlyList<PropertyInfo> siblings)
+   {
+      if (!IsWritable(property) || IsValue(property.PropertyType) || property.PropertyType == typeof(object) || ItemType(property.PropertyType) != null)
+         return null;
+      return siblings.FirstOrDefault(list => ItemType(list.PropertyType) is { } item && item != typeof(object) && !IsValue(item)
+                                             && property.PropertyType.IsAssignableFrom(item));
+   }
+
+   /// <summary>The values a type offers of itself, as EnumViewModel's AllOptions.</summary>
+   private static PropertyInfo? OwnOptions(Type type) =>
+      type.GetProperties(BindingFlags.Public | BindingFlags.Static | BindingFlags.FlattenHierarchy)
+          .FirstOrDefault(p => p.GetIndexParameters().Length == 0 && typeof(IEnumerable<>).MakeGenericType(type).IsAssignableFrom(p.PropertyType));
+
+   /// <summary>
+   /// The list that describes the columns of a list of rows named ...Data or ...Datas: the one
+   /// beside it named like it with Columns ("SurveyDatas", "SurveyColumns"), else one named
+   /// Columns, whose items name each cell by FieldName or Header.
+   /// </summary>
+   private static PropertyInfo? ColumnsOf(PropertyInfo rows, IReadOnlyList<PropertyInfo> siblings)
+   {
+      string name = rows.Name;
+      string stem = name.EndsWith("Datas") ? name[..^5] : name.EndsWith("Data") ? name[..^4] : string.Empty;
+      if (stem.Length == 0)
+         return null;
+      return new[] { stem + "Columns", "Columns" }
+         .Select(n => siblings.FirstOrDefault(p => p.Name == n))
+         .FirstOrDefault(p => p != null && ItemType(p.PropertyType) is { } item && (Key(item) != null) && !siblings.Any(s => ChoiceSource(s, siblings) == p));
+   }
+
+   private static PropertyInfo? Key(Type column) =>
+      column.GetProperties().FirstOrDefault(p => p.Name == "FieldName" && p.PropertyType == typeof(string))
+      ?? column.GetProperties().FirstOrDefault(p => p.Name == "Header" && p.PropertyType == typeof(string));
+
+   /// <summary>An object has a form of its own when it holds something to edit or a command.</summary>
+   private static bool HasForm(Type type) =>
+      Properties(type).Any(p => IsWritable(p) || typeof(ICommand).IsAssignableFrom(p.PropertyType));
+
+   /// <summary>The property shown for an item in a list or drop-down.</summary>
+   private static string? Caption(Type type) =>
+      new[] { "DisplayName", "Name", "HeaderWithUnit", "Header" }
+         .FirstOrDefault(n => type.GetProperties().Any(p => p.Name == n && p.PropertyType == typeof(string)));
+
+   /// <summary>The tick of an item that carries one: its only editable property besides its caption is a flag.</summary>
+   private static PropertyInfo? Tick(Type type)
+   {
+      var editable = Properties(type).Where(p => IsWritable(p) && p.Name != Caption(type)).ToList();
+      return editable.Count == 1 && editable[0].PropertyType == typeof(bool) ? editable[0] : null;
+   }
+
+   private static Binding Bind(string path, BindingMode mode) =>
+      new(path) { Mode = mode, ValidatesOnExceptions = true, NotifyOnValidationError = true };
+
+   private static Button CommandButton(PropertyInfo property)
+   {
+      var button = new Button { Content = Label(property.Name), Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2) };
+      button.SetBinding(Button.CommandProperty, new Binding(property.Name));
+      return button;
+   }
+
+   /// <summary>
+   /// The editor of one value of an object of the owner type, in a form or in a grid's cell: a
+   /// command, a choice among the items of a list beside it, a flag, an enum, a text or a number;
+   /// null for anything else.
+   /// </summary>
+   private static FrameworkElement? ValueEditor(PropertyInfo property, Type ownerType, IReadOnlyList<PropertyInfo> siblings)
    {
       Type type = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
-      bool writable = property.CanWrite && property.GetSetMethod() != null;
+      bool writable = IsWritable(property);
       var mode = writable ? BindingMode.TwoWay : BindingMode.OneWay;
 
+      if (typeof(ICommand).IsAssignableFrom(type))
+         return CommandButton(property);
+      if (ChoiceSource(property, siblings) is { } source)
+      {
+         var choice = new ComboBox { DisplayMemberPath = Caption(ItemType(source.PropertyType)!) ?? string.Empty };
+         choice.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(source.Name) { Mode = BindingMode.OneWay });
+         choice.SetBinding(Selector.SelectedItemProperty, Bind(property.Name, mode));
+         return choice;
+      }
       if (type == typeof(bool))
       {
          var check = new CheckBox { IsEnabled = writable, VerticalAlignment = VerticalAlignment.Center };
-         check.SetBinding(System.Windows.Controls.Primitives.ToggleButton.IsCheckedProperty, new Binding(property.Name) { Mode = mode });
+         check.SetBinding(ToggleButton.IsCheckedProperty, Bind(property.Name, mode));
          return check;
+      }
+      if (writable && type.IsClass && type != typeof(string) && OwnOptions(type) is { } options)
+      {
+         var choice = new ComboBox { ItemsSource = (IEnumerable?)options.GetValue(null), DisplayMemberPath = Caption(type) ?? string.Empty };
+         choice.SetBinding(Selector.SelectedItemProperty, Bind(property.Name, mode));
+         return choice;
       }
       if (type.IsEnum)
       {
          var combo = new ComboBox { ItemsSource = Enum.GetValues(type), IsEnabled = writable };
-         combo.SetBinding(System.Windows.Controls.Primitives.Selector.SelectedItemProperty, new Binding(property.Name) { Mode = mode });
+         combo.SetBinding(Selector.SelectedItemProperty, Bind(property.Name, mode));
          return combo;
       }
-      if (type == typeof(string) || type.IsPrimitive || type == typeof(decimal))
+      if (type == typeof(string) || type.IsPrimitive || type == typeof(decimal) || (type == typeof(object) && writable))
       {
+         if (writable && type.IsValueType && typeof(IGetRulesForMember).IsAssignableFrom(ownerType))
+         {
+            // RangeFindingSpinEdit takes its limits from the rules of the property it is bound to,
+            // and refuses a number beyond them.
+            var spin = new RangeFindingSpinEdit { AllowNullInput = property.PropertyType != type };
+            spin.SetBinding(SpinEdit.EditValueProperty, Bind(property.Name, mode));
+            return spin;
+         }
          var text = new TextBox { IsReadOnly = !writable };
-         text.SetBinding(TextBox.TextProperty, new Binding(property.Name) { Mode = mode, UpdateSourceTrigger = UpdateSourceTrigger.LostFocus });
+         text.SetBinding(TextBox.TextProperty, Bind(property.Name, mode));
          return text;
       }
-      if (typeof(IEnumerable).IsAssignableFrom(type))
+      return null;
+   }
+
+   /// <summary>The editor of a list or of an object held by the view model.</summary>
+   private static FrameworkElement? Editor(PropertyInfo property, object vm, IReadOnlyList<PropertyInfo> siblings)
+   {
+      Type type = property.PropertyType;
+      if (ItemType(type) is { } itemType)
       {
-         var list = new ListBox { MaxHeight = 160 };
+         if (ColumnsOf(property, siblings) is null && Tick(itemType) is { } tick)
+         {
+            var check = new FrameworkElementFactory(typeof(CheckBox));
+            check.SetBinding(ToggleButton.IsCheckedProperty, Bind(tick.Name, BindingMode.TwoWay));
+            check.SetBinding(ContentControl.ContentProperty, new Binding(Caption(itemType) ?? "."));
+            check.SetValue(FrameworkElement.MarginProperty, new Thickness(2));
+            var ticks = new ItemsControl { ItemTemplate = new DataTemplate { VisualTree = check } };
+            ticks.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
+            return new ScrollViewer { Content = ticks, MaxHeight = 160, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
+         }
+         bool collection = typeof(ICollection).IsAssignableFrom(type) || type.GetInterfaces().Append(type).Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>));
+         if (collection && (ColumnsOf(property, siblings) != null || HasForm(itemType)))
+            return Rows(property, itemType, vm, siblings);
+         var list = new ListBox { MaxHeight = 160, DisplayMemberPath = Caption(itemType) ?? string.Empty };
          list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
          return list;
       }
-      if (type.IsClass || type.IsInterface)
-      {
-         // The nested form is built only when opened, so a view model that refers back to its
-         // owner does not build forms without end.
-         var expander = new Expander { Header = type.Name };
-         expander.SetBinding(FrameworkElement.DataContextProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
-         expander.Expanded += (_, _) => expander.Content ??= new PlainFormView { DataContext = expander.DataContext };
-         return expander;
-      }
+      if ((type.IsClass || type.IsInterface) && !typeof(Delegate).IsAssignableFrom(type))
+         return Nested(property);
       return null;
+   }
+
+   /// <summary>
+   /// An object's view in an expander. It is built only when opened, so a view model that refers
+   /// back to its owner does not build forms without end; it follows the object the property holds.
+   /// </summary>
+   private static FrameworkElement Nested(PropertyInfo property)
+   {
+      var expander = new Expander { Header = property.PropertyType.Name };
+      expander.SetBinding(FrameworkElement.DataContextProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
+      expander.Expanded += (_, _) =>
+      {
+         if (expander.Content != null)
+            return;
+         var view = new ContentControl { ContentTemplateSelector = ViewTemplateSelector.Instance };
+         view.SetBinding(ContentControl.ContentProperty, new Binding());
+         expander.Content = view;
+      };
+      return expander;
+   }
+
+   /// <summary>
+   /// A list of rows as a grid whose cells are live editors: the editors of the rows' values, or
+   /// one text cell for each column that the list of column descriptions beside it names. Rows are
+   /// added where the list can grow and its owner or row type makes a row, and deleted there too.
+   /// </summary>
+   private static FrameworkElement Rows(PropertyInfo property, Type itemType, object vm, IReadOnlyList<PropertyInfo> siblings)
+   {
+      var grid = new DataGrid
+      {
+         AutoGenerateColumns = false, IsReadOnly = true, CanUserSortColumns = false, MaxHeight = 260,
+         HeadersVisibility = DataGridHeadersVisibility.Column,
+      };
+      grid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
+      // Focus in a cell's editor selects its row, so that Delete Row knows the row meant.
+      grid.GotKeyboardFocus += (_, e) =>
+      {
+         if (e.OriginalSource is DependencyObject source && ItemsControl.ContainerFromElement(grid, source) is DataGridRow row)
+            grid.SelectedItem = row.Item;
+      };
+
+      if (ColumnsOf(property, siblings) is { } columnsProperty && columnsProperty.GetValue(vm) is IEnumerable columns)
+         DescribedColumns(grid, columns);
+      else
+      {
+         var rowProperties = Properties(itemType);
+         foreach (var cell in rowProperties.Where(p => IsValue(p.PropertyType) || (p.PropertyType == typeof(object) && IsWritable(p))
+                                                         || typeof(ICommand).IsAssignableFrom(p.PropertyType) || ChoiceSource(p, rowProperties) != null))
+            grid.Columns.Add(new CellColumn(_ => ValueEditor(cell, itemType, rowProperties)) { Header = Label(cell.Name) });
+      }
+
+      var make = RowMaker(vm, itemType);
+      if (make is null || property.GetValue(vm) is not IList { IsReadOnly: false, IsFixedSize: false })
+         return grid;
+
+      void Changed(IList list, object? item)
+      {
+         if (list is not INotifyCollectionChanged)
+            grid.Items.Refresh();
+         grid.SelectedItem = item;
+         if (item != null)
+            grid.ScrollIntoView(item);
+      }
+      var add = new Button { Content = "Add Row", Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2) };
+      add.Click += (_, _) =>
+      {
+         if (property.GetValue(vm) is not IList list)
+            return;
+         var row = make(list);
+         if (row != null)
+            list.Add(row);
+         Changed(list, row);
+      };
+      var delete = new Button { Content = "Delete Row", Margin = new Thickness(2), Padding = new Thickness(6, 2, 6, 2) };
+      delete.Click += (_, _) =>
+      {
+         if (property.GetValue(vm) is not IList list)
+            return;
+         foreach (var row in grid.SelectedItems.Cast<object>().ToList())
+            list.Remove(row);
+         Changed(list, null);
+      };
+      var panel = new DockPanel();
+      var rowButtons = new StackPanel { Orientation = Orientation.Horizontal };
+      rowButtons.Children.Add(add);
+      rowButtons.Children.Add(delete);
+      DockPanel.SetDock(rowButtons, Dock.Bottom);
+      panel.Children.Add(rowButtons);
+      panel.Children.Add(grid);
+      return panel;
+   }
+
+   /// <summary>
+   /// How a list's owner makes a new row: a public method without parameters named Build... or
+   /// Create... that returns one, one named AddRow that appends it itself (the row then is null),
+   /// else the row type's public constructor without parameters.
+   /// </summary>
+   private static Func<IList, object?>? RowMaker(object owner, Type itemType)
+   {
+      var methods = owner.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.GetParameters().Length == 0).ToList();
+      if (itemType != typeof(object) && methods.FirstOrDefault(m => (m.Name.StartsWith("Build") || m.Name.StartsWith("Create")) && itemType.IsAssignableFrom(m.ReturnType)) is { } build)
+         return _ => build.Invoke(owner, null);
+      if (methods.FirstOrDefault(m => m.Name == "AddRow" && m.ReturnType == typeof(void)) is { } addRow)
+         return _ => { addRow.Invoke(owner, null); return null; };
+      if (!itemType.IsAbstract && !itemType.IsInterface && itemType != typeof(object) && itemType.GetConstructor(Type.EmptyTypes) is { IsPublic: true })
+         return _ => Activator.CreateInstance(itemType);
+      return null;
+   }
+
+   /// <summary>
+   /// One text cell for each column description, bound to the row's member (or, for a row that is
+   /// a dictionary, its entry) that the description names; its header shows the description's
+   /// header and offers the description's commands, and it is shown while the description's
+   /// IsVisible holds. The columns follow the descriptions as they are added, removed or renamed.
+   /// </summary>
+   private static void DescribedColumns(DataGrid grid, IEnumerable descriptions)
+   {
+      void Rebuild()
+      {
+         grid.Columns.Clear();
+         foreach (var description in descriptions.Cast<object>())
+         {
+            var type = description.GetType();
+            var key = Key(type)!;
+            if (description is INotifyPropertyChanged notifying)
+            {
+               notifying.PropertyChanged -= Renamed;
+               notifying.PropertyChanged += Renamed;
+            }
+            var header = new TextBlock();
+            string headerPath = new[] { "HeaderWithUnit", "Header" }.FirstOrDefault(n => type.GetProperty(n)?.PropertyType == typeof(string)) ?? key.Name;
+            header.SetBinding(TextBlock.TextProperty, new Binding(headerPath) { Source = description });
+            var commands = Properties(type).Where(p => typeof(ICommand).IsAssignableFrom(p.PropertyType) && p.GetValue(description) != null).ToList();
+            if (commands.Count > 0)
+            {
+               header.ContextMenu = new ContextMenu();
+               foreach (var command in commands)
+                  header.ContextMenu.Items.Add(new MenuItem { Header = Label(command.Name), Command = (ICommand)command.GetValue(description)!, CommandParameter = description });
+            }
+            string name = (string?)key.GetValue(description) ?? string.Empty;
+            var column = new CellColumn(row =>
+            {
+               var text = new TextBox();
+               var path = row is IDictionary<string, object> ? new PropertyPath("(0)", new EntryDescriptor(name)) : new PropertyPath(name);
+               text.SetBinding(TextBox.TextProperty, new Binding { Path = path, Mode = BindingMode.TwoWay, ValidatesOnExceptions = true, NotifyOnValidationError = true });
+               return text;
+            }) { Header = header };
+            if (type.GetProperty("IsVisible")?.PropertyType == typeof(bool))
+               BindingOperations.SetBinding(column, DataGridColumn.VisibilityProperty, new Binding("IsVisible") { Source = description, Converter = new BooleanToVisibilityConverter() });
+            grid.Columns.Add(column);
+         }
+      }
+      void Renamed(object? sender, PropertyChangedEventArgs e)
+      {
+         if (sender != null && e.PropertyName == Key(sender.GetType())?.Name)
+            Rebuild();
+      }
+      if (descriptions is INotifyCollectionChanged changing)
+         changing.CollectionChanged += (_, _) => Rebuild();
+      Rebuild();
+   }
+
+   /// <summary>A grid column whose cells are made from their rows; the cells are live editors, so the grid never enters its own edit mode.</summary>
+   private sealed class CellColumn(Func<object, FrameworkElement?> make) : DataGridColumn
+   {
+      protected override FrameworkElement GenerateElement(DataGridCell cell, object dataItem) => make(dataItem) ?? new TextBlock();
+
+      protected override FrameworkElement GenerateEditingElement(DataGridCell cell, object dataItem) => GenerateElement(cell, dataItem);
+   }
+
+   /// <summary>
+   /// One entry of a row that is a dictionary (a CoordinateDataGridVM row), as a binding's
+   /// property: text typed there is taken in the type of the value it replaces.
+   /// </summary>
+   private sealed class EntryDescriptor(string key) : PropertyDescriptor(key, null)
+   {
+      public override Type ComponentType => typeof(IDictionary<string, object>);
+      public override Type PropertyType => typeof(object);
+      public override bool IsReadOnly => false;
+      public override bool CanResetValue(object component) => false;
+      public override void ResetValue(object component) { }
+      public override bool ShouldSerializeValue(object component) => false;
+
+      public override object? GetValue(object? component) =>
+         component is IDictionary<string, object> row && row.TryGetValue(Name, out var value) ? value : null;
+
+      public override void SetValue(object? component, object? value)
+      {
+         if (component is not IDictionary<string, object> row)
+            return;
+         row.TryGetValue(Name, out var old);
+         // Empty text clears the cell; a text that does not read as the old value's type throws,
+         // which the binding shows as a refused value.
+         row[Name] = value is not string text ? value!
+            : text.Length == 0 ? null!
+            : old is null or string ? text : Convert.ChangeType(text, old.GetType(), CultureInfo.CurrentCulture);
+      }
    }
 
    /// <summary>"ShowLegendCommand" reads "Show Legend", "isWeighted" reads "Is Weighted".</summary>

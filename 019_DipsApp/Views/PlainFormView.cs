@@ -45,19 +45,13 @@ public class PlainFormView : UserControl
    }
 
    /// <summary>
-   /// Tells the dialog's window whether an editor in its outermost form holds a refused value,
-   /// counted afresh each time, so editors that a rebuilt form dropped count no more.
+   /// Tells the dialog's window whether an editor in it holds a refused value, counted afresh each
+   /// time, so editors that a rebuilt form dropped count no more.
    /// </summary>
    private void ReportErrors()
    {
-      PlainFormView outermost = this;
-      for (DependencyObject? parent = VisualTreeHelper.GetParent(this); parent != null; parent = VisualTreeHelper.GetParent(parent))
-      {
-         if (parent is PlainFormView form)
-            outermost = form;
-      }
-      if (Window.GetWindow(outermost) is BaseWindow window)
-         window.HasValidationError = HasError(outermost);
+      if (Window.GetWindow(this) is BaseWindow window)
+         window.HasValidationError = HasError(window);
    }
 
    private static bool HasError(DependencyObject element) =>
@@ -110,7 +104,8 @@ public class PlainFormView : UserControl
       var panel = new DockPanel();
       DockPanel.SetDock(buttons, Dock.Bottom);
       panel.Children.Add(buttons);
-      panel.Children.Add(form);
+      // A long form scrolls, its commands staying in view.
+      panel.Children.Add(new ScrollViewer { Content = form, VerticalScrollBarVisibility = ScrollBarVisibility.Auto });
       return panel;
    }
 
@@ -350,7 +345,7 @@ public class PlainFormView : UserControl
       {
          if (property.GetValue(vm) is not IList list)
             return;
-         var row = make(list);
+         var row = make();
          if (row != null)
             list.Add(row);
          Changed(list, row);
@@ -379,15 +374,15 @@ public class PlainFormView : UserControl
    /// Create... that returns one, one named AddRow that appends it itself (the row then is null),
    /// else the row type's public constructor without parameters.
    /// </summary>
-   private static Func<IList, object?>? RowMaker(object owner, Type itemType)
+   private static Func<object?>? RowMaker(object owner, Type itemType)
    {
       var methods = owner.GetType().GetMethods(BindingFlags.Public | BindingFlags.Instance).Where(m => m.GetParameters().Length == 0).ToList();
       if (itemType != typeof(object) && methods.FirstOrDefault(m => (m.Name.StartsWith("Build") || m.Name.StartsWith("Create")) && itemType.IsAssignableFrom(m.ReturnType)) is { } build)
-         return _ => build.Invoke(owner, null);
+         return () => build.Invoke(owner, null);
       if (methods.FirstOrDefault(m => m.Name == "AddRow" && m.ReturnType == typeof(void)) is { } addRow)
-         return _ => { addRow.Invoke(owner, null); return null; };
+         return () => { addRow.Invoke(owner, null); return null; };
       if (!itemType.IsAbstract && !itemType.IsInterface && itemType != typeof(object) && itemType.GetConstructor(Type.EmptyTypes) is { IsPublic: true })
-         return _ => Activator.CreateInstance(itemType);
+         return () => Activator.CreateInstance(itemType);
       return null;
    }
 

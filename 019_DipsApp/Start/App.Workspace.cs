@@ -58,7 +58,6 @@ public partial class App
          RibbonLoadPresetUserControlItem => PresetSelector(workspace),
          _ => null,
       });
-      dialogService.RegisterView<EditKeyboardShortcutsViewModel, EditKeyboardShorctutsUC>();
       DipsStart.BindKeyboardShortcuts(workspace, dialogService, new KeyHelper(mainWindow));
 
       // The docking layout is saved with the project and restored once its views are shown, so

@@ -16,7 +16,7 @@ namespace DipsProject.ImportCSV
     /// The survey page of the CSV import: for each traverse, the distances along the hole with the
     /// hole's trend and plunge there, and how the hole is desurveyed between them.
     /// </summary>
-    public partial class ImportCSVSurveyDataVM : CSVImportBase, IWizardPageBase
+    public partial class ImportCSVSurveyDataVM : CSVImportBase, IWizardPageBase, IWizardNext
     {
         private readonly ImportCSVSurveyDataSettings _defaultSettings;
 

@@ -29,26 +29,21 @@ namespace LORRAVIA.CommonCode_WPF.View
             // proceed unchanged.
             if (DataContext is WizardUCVM wiz)
             {
-                // Steps not implementing IWizardFinish leave the finish uncancelled.
-                if (wiz?.SelectedItem is IWizardFinish finishItem)
-                {
-                    finishItem.OnFinish(e);
-                }
+                e.Cancel = !wiz.Finish();
             }
         }
 
         /// <summary>
-        /// Runs when the wizard moves forward; the selected step may set e.Cancel to keep the
-        /// wizard on the current page.
+        /// Runs when the wizard moves forward: the view model asks the selected step (which may
+        /// keep the wizard on its page) and selects the next page itself, which the bound
+        /// SelectedItem shows, so the control's own move is cancelled.
         /// </summary>
         private void WizardControl_Next(object sender, CancelEventArgs e)
         {
             if (DataContext is WizardUCVM wiz)
             {
-                if (wiz?.SelectedItem is IWizardNext nextItem)
-                {
-                    nextItem.OnGoForward(e);
-                }
+                wiz.Next();
+                e.Cancel = true;
             }
         }
 

@@ -1,0 +1,123 @@
+using System.IO;
+using DipsApp.Views;
+using DipsAPI;
+using DipsProject.ImportCSV;
+using DipsProject.ImportRSLog;
+using DipsProject.ViewModels;
+using LORRAVIA.CommonCode;
+using Xunit;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// Import CSV and Import RSLog driven as WizardUC drives them: from the page the wizard shows first,
+/// through the wizard's own Next and Finish (the buttons enabled by each page), and, for RSLog, the
+/// test-hole page joined as its view joins it.
+/// </summary>
+[Collection("Workspace")]
+public class JobWizardImportTests
+{
+    /// <summary>
+    /// A curved borehole: its survey page reads and checks its rows on Next (a row naming a traverse
+    /// the traverse page did not read keeps the wizard on the page), and the survey becomes the hole's.
+    /// </summary>
+    [Fact]
+    public void ImportCsvOfACurvedBoreholeThroughTheWizardsNextAndFinish()
+    {
+        string dir = Directory.CreateTempSubdirectory("JobWizard").FullName;
+        string Write(string name, string text) { var f = Path.Combine(dir, name); File.WriteAllText(f, text); return f; }
+        JobOrientationDataTests.WithWorkspace(Path.Combine(dir, "launcher-file"), (ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                if (vm is ImportSummaryDialogVM) return;
+                var wizard = Assert.IsType<WizardUCVM>(vm);
+                void Next() { Assert.True(wizard.SelectedItem!.CanNext); Assert.True(wizard.Next(), string.Join("\n", launcher.Errors)); }
+
+                var settings = Assert.IsType<ImportCSVSettingsVM>(wizard.SelectedItem);
+                settings.selectedTraverseType = settings.traverseTypes.Single(t => t.orientationDataType == OrientationDataTypeVM.CurvedBoreholeTeleviewer);
+                Next();
+                var traverse = Assert.IsType<ImportCSVTraverseDataVM>(wizard.SelectedItem);
+                traverse.selectedDelimiter = Delimiter.Semicolon;
+                traverse.IncludeXYZ = traverse.IncludeComments = traverse.IncludeDeclination = false;
+                traverse.HandleOpenFileList([Write("t.csv", "Name;Lat;Long;Elev\nBH1;49.2;-123.1;100\n")]);
+                traverse.startRow = 2;
+                Next();
+                var survey = Assert.IsType<ImportCSVSurveyDataVM>(wizard.SelectedItem);
+                survey.selectedDelimiter = Delimiter.Semicolon;
+                string surveyFile = Write("s.csv", "Hole;Distance;Trend;Plunge\nBH1;0;90;60\nBH2;30;100;55\n");
+                survey.HandleOpenFileList([surveyFile]);
+                survey.startRow = 2;
+                Assert.False(wizard.Next());
+                Assert.Same(survey, wizard.SelectedItem);
+                Assert.StartsWith("Invalid Traverse References: The following traverses are referenced in survey data but don't exist:\nBH2", Assert.Single(launcher.Errors));
+                launcher.Errors.Clear();
+                File.WriteAllText(surveyFile, "Hole;Distance;Trend;Plunge\nBH1;0;90;60\nBH1;30;100;55\n");
+                Next();
+                var discontinuities = Assert.IsType<ImportCSVDiscontinuitiesDataVM>(wizard.SelectedItem);
+                discontinuities.selectedDelimiter = Delimiter.Semicolon;
+                discontinuities.IncludeXYZ = discontinuities.IncludePersistence = false;
+                discontinuities.HandleOpenFileList([Write("d.csv", "Hole;Dip;DipDir;Qty;Distance\nBH1;40;120;1;5\nBH1;60;200;2;12\n")]);
+                discontinuities.startRow = 2;
+                Assert.True(discontinuities.CanFinish);
+                Assert.True(wizard.Finish(), string.Join("\n", launcher.Errors));
+            };
+            ws.projectCommands!.ImportCSVCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            var bh1 = project.entityManager.OrientationDataSets.GetAllTrackedStates.Single(s => s.Value.Name == "BH1").Value;
+            Assert.Equal(eOrientationDataType.CurvedBoreholeTeleviewer, bh1.OrientationDataType);
+            Assert.Equal([0.0, 30.0], bh1.SurveyList.Select(s => s.Distance));
+            Assert.Equal([5.0, 12.0], bh1.DiscontinuityList.Select(d => d.Distance));
+        });
+        Directory.Delete(dir, true);
+    }
+
+    /// <summary>
+    /// The test-hole page imports the test holes its view shows: a checked hole without
+    /// discontinuities, hidden by the page's filter, is not imported; shown again when the filter
+    /// is cleared, it is among the holes the page acts on.
+    /// </summary>
+    [Fact]
+    public void ImportRSLogThroughTheWizardsNextAndFinishImportsTheTestHolesShown()
+    {
+        string dir = Directory.CreateTempSubdirectory("JobWizard").FullName;
+        string rslog = Path.Combine(dir, "log.json");
+        File.WriteAllText(rslog, """
+            [{"project": {"id": "p1", "title": "Pit", "unitSystem": "Metric", "totalTestholes": 2},
+              "boreholes": [{"name": "BH1", "verticalityType": "Simple Plumbness", "trendAzimuth": 90, "plunge": 60, "depth": 30,
+                             "discontinuities": [{"depth": 5, "alpha": 40, "beta": 100}, {"depth": 9, "alpha": 70, "beta": 250}]},
+                            {"name": "BH2", "verticalityType": "Simple Plumbness", "trendAzimuth": 0, "plunge": 90, "depth": 10}]}]
+            """);
+        JobOrientationDataTests.WithWorkspace(Path.Combine(dir, "launcher-file"), (ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                var wizard = Assert.IsType<WizardUCVM>(vm);
+                var method = Assert.IsType<ImportRSLogImportMethodVM>(wizard.SelectedItem);
+                method.ImportFromRSLogProjectFile = true;
+                method.Filename = rslog;
+                Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                var projects = Assert.IsType<ImportRSLogProjectSelectionVM>(wizard.SelectedItem);
+                projects.SelectedProject = projects.ProjectList.Single();
+                Assert.True(projects.CanNext);
+                Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                var holes = Assert.IsType<ImportRSLogTestHoleSelectionVM>(wizard.SelectedItem);
+                int refreshed = 0;
+                TestHolePage.Join(holes, () => refreshed++);
+
+                holes.ShowOnlyTestHolesWithDiscontinuities = false;
+                Assert.Equal(["BH1", "BH2"], holes.GetFilteredData().OfType<TestHoleChecklistItemVM>().Select(h => h.Name));
+                holes.ShowOnlyTestHolesWithDiscontinuities = true;
+                Assert.Equal(2, refreshed);
+                Assert.True(holes.TestHoleList.All(h => h.IsChecked) && holes.CanFinish);
+                Assert.True(wizard.Finish());
+            };
+            ws.projectCommands!.ImportRSLogCommand.Execute(null);
+            Assert.Equal("Import RSLog: 1 out of 1 orientation data sets were successfully imported.", Assert.Single(launcher.Errors));
+            var imported = project.entityManager.OrientationDataSets.GetAllTrackedStates.Select(s => s.Value).Where(s => s.Name.StartsWith("BH")).ToList();
+            Assert.Equal([5.0, 9.0], Assert.Single(imported, s => s.Name == "BH1").DiscontinuityList.Select(d => d.Distance));
+            Assert.DoesNotContain(imported, s => s.Name == "BH2");
+        });
+        Directory.Delete(dir, true);
+    }
+}

@@ -50,6 +50,9 @@ namespace DevExpress.Xpf.Grid
         public static readonly DependencyProperty ShowBorderProperty =
             DependencyProperty.Register(nameof(ShowBorder), typeof(bool), typeof(DataControlBase), new PropertyMetadata(true, (d, e) => ((DataControlBase)d).Grid.BorderThickness = new Thickness((bool)e.NewValue ? 1 : 0)));
 
+        public static readonly DependencyProperty SelectedItemsProperty =
+            DependencyProperty.Register(nameof(SelectedItems), typeof(IList), typeof(DataControlBase), new PropertyMetadata(null, (d, e) => ((DataControlBase)d).OnSelectedItemsChanged(e.OldValue as IList, e.NewValue as IList)));
+
         internal readonly InnerDataGrid Grid;
         private readonly List<ColumnBase> _generatedColumns = new List<ColumnBase>();
         private readonly List<ColumnBase> _autoColumns = new List<ColumnBase>();
@@ -58,6 +61,7 @@ namespace DevExpress.Xpf.Grid
         private bool _rebuildPending;
         private AutoGenerateColumnsMode _autoGenerateColumns;
         private MultiSelectMode _selectionMode = MultiSelectMode.Row;
+        private bool _syncingSelection;
 
         protected DataControlBase()
         {
@@ -65,6 +69,7 @@ namespace DevExpress.Xpf.Grid
             Content = Grid;
             Columns.CollectionChanged += OnColumnsChanged;
             Grid.SelectedCellsChanged += (_, _) => SelectionChanged?.Invoke(this, new RoutedEventArgs());
+            Grid.SelectedCellsChanged += (_, _) => WriteSelectedItems();
             ApplySelectionMode();
         }
 
@@ -75,6 +80,16 @@ namespace DevExpress.Xpf.Grid
         {
             get => (IEnumerable)GetValue(ItemsSourceProperty);
             set => SetValue(ItemsSourceProperty, value);
+        }
+
+        /// <summary>
+        /// The items of the selected rows: the rows the user selects are written to the list bound
+        /// here, and the rows of the items its owner puts in it are shown selected.
+        /// </summary>
+        public IList SelectedItems
+        {
+            get => (IList)GetValue(SelectedItemsProperty);
+            set => SetValue(SelectedItemsProperty, value);
         }
 
         public ColumnCollection Columns { get; } = new ColumnCollection();
@@ -189,12 +204,74 @@ namespace DevExpress.Xpf.Grid
             for (int i = 0; i < rows.Count; i++)
                 rows[i].RowHandle = i;
             Rows = rows;
-            Grid.ItemsSource = rows;
-
-            foreach (var (handle, column) in selected)
+            // Remaking the rows is no selection of the user's: a bound SelectedItems keeps its items.
+            _syncingSelection = true;
+            try
             {
-                if (handle >= 0 && handle < rows.Count && column != null && Grid.Columns.Contains(column))
-                    Grid.SelectedCells.Add(new DataGridCellInfo(rows[handle], column));
+                Grid.ItemsSource = rows;
+
+                foreach (var (handle, column) in selected)
+                {
+                    if (handle >= 0 && handle < rows.Count && column != null && Grid.Columns.Contains(column))
+                        Grid.SelectedCells.Add(new DataGridCellInfo(rows[handle], column));
+                }
+            }
+            finally
+            {
+                _syncingSelection = false;
+            }
+            ShowSelectedItems();
+        }
+
+        private void OnSelectedItemsChanged(IList? oldValue, IList? newValue)
+        {
+            if (oldValue is INotifyCollectionChanged oldIncc)
+                CollectionChangedEventManager.RemoveHandler(oldIncc, OnSelectedItemsListChanged);
+            if (newValue is INotifyCollectionChanged newIncc)
+                CollectionChangedEventManager.AddHandler(newIncc, OnSelectedItemsListChanged);
+            ShowSelectedItems();
+        }
+
+        private void OnSelectedItemsListChanged(object? sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (!_syncingSelection)
+                ShowSelectedItems();
+        }
+
+        /// <summary>Selects the rows of the items in SelectedItems, and only those.</summary>
+        private void ShowSelectedItems()
+        {
+            if (SelectedItems is not IList items)
+                return;
+            _syncingSelection = true;
+            try
+            {
+                Grid.UnselectAllCells();
+                foreach (var row in Rows.Where(r => items.Contains(r.Row)))
+                    foreach (var column in Grid.Columns)
+                        Grid.SelectedCells.Add(new DataGridCellInfo(row, column));
+            }
+            finally
+            {
+                _syncingSelection = false;
+            }
+        }
+
+        /// <summary>Puts the items of the rows the user selected in SelectedItems.</summary>
+        private void WriteSelectedItems()
+        {
+            if (_syncingSelection || SelectedItems is not IList items)
+                return;
+            _syncingSelection = true;
+            try
+            {
+                items.Clear();
+                foreach (object item in Grid.SelectedCells.Select(c => c.Item).OfType<RowData>().Select(r => r.Row).Distinct())
+                    items.Add(item);
+            }
+            finally
+            {
+                _syncingSelection = false;
             }
         }
 

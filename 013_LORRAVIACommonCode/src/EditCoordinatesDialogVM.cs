@@ -9,7 +9,7 @@ namespace LORRAVIA.CommonCode
     /// <summary>
     /// ViewModel for the SimpleCoordinatesDlg dialog - a resizable dialog for editing table-based coordinate data.
     /// </summary>
-    public partial class EditCoordinatesDialogVM : DialogViewModelBase, IResizableDialogViewModel
+    public partial class EditCoordinatesDialogVM : DialogViewModelBase, IResizableDialogViewModel, IOkCancelDialogViewModel
     {
         /// <summary>
         /// When this is null every OK goes through; when it is set, a false result keeps the dialog

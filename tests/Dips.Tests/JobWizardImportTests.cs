@@ -1,9 +1,11 @@
 using System.IO;
 using DipsApp.Views;
+using DipsProject;
 using DipsAPI;
 using DipsProject.ImportCSV;
 using DipsProject.ImportRSLog;
 using DipsProject.ViewModels;
+using DipsWorkspaceContext;
 using LORRAVIA.CommonCode;
 using Xunit;
 
@@ -24,9 +26,7 @@ public class JobWizardImportTests
     [Fact]
     public void ImportCsvOfACurvedBoreholeThroughTheWizardsNextAndFinish()
     {
-        string dir = Directory.CreateTempSubdirectory("JobWizard").FullName;
-        string Write(string name, string text) { var f = Path.Combine(dir, name); File.WriteAllText(f, text); return f; }
-        JobOrientationDataTests.WithWorkspace(Path.Combine(dir, "launcher-file"), (ws, project, launcher) =>
+        InFolder((Write, ws, project, launcher) =>
         {
             launcher.OnShow = vm =>
             {
@@ -69,7 +69,6 @@ public class JobWizardImportTests
             Assert.Equal([0.0, 30.0], bh1.SurveyList.Select(s => s.Distance));
             Assert.Equal([5.0, 12.0], bh1.DiscontinuityList.Select(d => d.Distance));
         });
-        Directory.Delete(dir, true);
     }
 
     /// <summary>
@@ -80,16 +79,14 @@ public class JobWizardImportTests
     [Fact]
     public void ImportRSLogThroughTheWizardsNextAndFinishImportsTheTestHolesShown()
     {
-        string dir = Directory.CreateTempSubdirectory("JobWizard").FullName;
-        string rslog = Path.Combine(dir, "log.json");
-        File.WriteAllText(rslog, """
+        InFolder((Write, ws, project, launcher) =>
+        {
+            string rslog = Write("log.json", """
             [{"project": {"id": "p1", "title": "Pit", "unitSystem": "Metric", "totalTestholes": 2},
               "boreholes": [{"name": "BH1", "verticalityType": "Simple Plumbness", "trendAzimuth": 90, "plunge": 60, "depth": 30,
                              "discontinuities": [{"depth": 5, "alpha": 40, "beta": 100}, {"depth": 9, "alpha": 70, "beta": 250}]},
                             {"name": "BH2", "verticalityType": "Simple Plumbness", "trendAzimuth": 0, "plunge": 90, "depth": 10}]}]
             """);
-        JobOrientationDataTests.WithWorkspace(Path.Combine(dir, "launcher-file"), (ws, project, launcher) =>
-        {
             launcher.OnShow = vm =>
             {
                 var wizard = Assert.IsType<WizardUCVM>(vm);
@@ -118,6 +115,17 @@ public class JobWizardImportTests
             Assert.Equal([5.0, 9.0], Assert.Single(imported, s => s.Name == "BH1").DiscontinuityList.Select(d => d.Distance));
             Assert.DoesNotContain(imported, s => s.Name == "BH2");
         });
+    }
+
+    /// <summary>
+    /// Runs test on a new workspace beside a new folder; its first argument writes a file there and
+    /// answers the file's path.
+    /// </summary>
+    private static void InFolder(Action<Func<string, string, string>, DipsWorkspace, Project, JobWorkspace.Launcher> test)
+    {
+        string dir = Directory.CreateTempSubdirectory("JobWizard").FullName;
+        string Write(string name, string text) { var f = Path.Combine(dir, name); File.WriteAllText(f, text); return f; }
+        JobOrientationDataTests.WithWorkspace(Path.Combine(dir, "launcher-file"), (ws, project, launcher) => test(Write, ws, project, launcher));
         Directory.Delete(dir, true);
     }
 }

@@ -225,11 +225,17 @@ namespace DevExpress.Xpf.Grid
 
         private void OnSelectedItemsChanged(IList? oldValue, IList? newValue)
         {
-            if (oldValue is INotifyCollectionChanged oldIncc)
-                CollectionChangedEventManager.RemoveHandler(oldIncc, OnSelectedItemsListChanged);
-            if (newValue is INotifyCollectionChanged newIncc)
-                CollectionChangedEventManager.AddHandler(newIncc, OnSelectedItemsListChanged);
+            Follow(oldValue, newValue, OnSelectedItemsListChanged);
             ShowSelectedItems();
+        }
+
+        /// <summary>Moves the handler from the changes of the collection given before to those of the one given now.</summary>
+        private static void Follow(object? oldValue, object? newValue, EventHandler<NotifyCollectionChangedEventArgs> handler)
+        {
+            if (oldValue is INotifyCollectionChanged oldIncc)
+                CollectionChangedEventManager.RemoveHandler(oldIncc, handler);
+            if (newValue is INotifyCollectionChanged newIncc)
+                CollectionChangedEventManager.AddHandler(newIncc, handler);
         }
 
         private void OnSelectedItemsListChanged(object? sender, NotifyCollectionChangedEventArgs e)
@@ -296,10 +302,7 @@ namespace DevExpress.Xpf.Grid
 
         private void OnItemsSourceChanged(IEnumerable? oldValue, IEnumerable? newValue)
         {
-            if (oldValue is INotifyCollectionChanged oldIncc)
-                CollectionChangedEventManager.RemoveHandler(oldIncc, OnItemsChanged);
-            if (newValue is INotifyCollectionChanged newIncc)
-                CollectionChangedEventManager.AddHandler(newIncc, OnItemsChanged);
+            Follow(oldValue, newValue, OnItemsChanged);
             Rebuild();
         }
 
@@ -307,10 +310,7 @@ namespace DevExpress.Xpf.Grid
 
         private void OnColumnsSourceChanged(IEnumerable? oldValue, IEnumerable? newValue)
         {
-            if (oldValue is INotifyCollectionChanged oldIncc)
-                CollectionChangedEventManager.RemoveHandler(oldIncc, OnColumnsSourceItemsChanged);
-            if (newValue is INotifyCollectionChanged newIncc)
-                CollectionChangedEventManager.AddHandler(newIncc, OnColumnsSourceItemsChanged);
+            Follow(oldValue, newValue, OnColumnsSourceItemsChanged);
             GenerateColumnsFromSource();
         }
 

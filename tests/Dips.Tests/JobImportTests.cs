@@ -114,7 +114,7 @@ public class JobImportTests
                     projects.SelectedProject = projects.ProjectList.Single();
                     projects.OnGoForward(next);
                     Assert.False(next.Cancel, string.Join("\n", launcher.Errors));
-                    holes.GetFilteredData = () => holes.TestHoleList;
+                    DipsApp.Views.TestHolePage.Join(holes, () => { });
                     holes.OnFinish(next);
                 };
                 ws.projectCommands!.ImportRSLogCommand.Execute(null);

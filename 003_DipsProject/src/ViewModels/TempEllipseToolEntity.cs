@@ -11,7 +11,7 @@ using Vector2D = DipsAPI.Vector2D;
 
 namespace DipsProject.ViewModels;
 
-public partial class TempEllipseToolEntity : ObservableValidator, IGraphicallyEditableObject
+public partial class TempEllipseToolEntity : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider
 {
     public readonly EllipseToolEntityInfo Model;
 

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 namespace DipsProject.ViewModels;
 
 public partial class TempLineToolEntity
-    : ObservableValidator, IGraphicallyEditableObject
+    : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider
 {
     /// <summary>
     /// The tool info being edited. Name and the menu are built from it. It is set once, in the

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 namespace DipsProject.ViewModels;
 
 public partial class TempMeasureAngleToolEntity
-    : ObservableValidator, IGraphicallyEditableObject
+    : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider
 {
     public readonly MeasureAngleToolEntityInfo Model;
     

@@ -8,7 +8,7 @@ using LORRAVIA.IconLibrary;
 
 namespace DipsProject.ViewModels
 {
-    public partial class TempPitchGridToolEntity : ObservableValidator, IGraphicallyEditableObject
+    public partial class TempPitchGridToolEntity : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider
     {
         public readonly PitchGridToolEntityInfo Model;
 

@@ -16,7 +16,7 @@ using LORRAVIA.IconLibrary;
 namespace DipsProject.ViewModels;
 
 
-public partial class TempPlaneEntity : ObservableValidator, IGraphicallyEditableObject
+public partial class TempPlaneEntity : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider
 {
     [ObservableProperty]
     private Plane plane;

@@ -11,7 +11,7 @@ namespace DipsProject.ViewModels {
     /// <summary>
     /// Entity for temporary view only representation of a plane intersection calculator tool, does not show up in tool manager UI/save with tool.
     /// </summary>
-    public partial class TempPlaneIntersectionCalculatorToolEntity : ObservableValidator, IGraphicallyEditableObject {
+    public partial class TempPlaneIntersectionCalculatorToolEntity : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider {
         public readonly PlaneIntersectionCalculatorToolEntityInfo Model;
 
         [ObservableProperty] private eEntityMode entityMode;

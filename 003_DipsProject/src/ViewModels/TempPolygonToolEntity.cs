@@ -8,7 +8,7 @@ using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
 using LORRAVIA.IconLibrary;
 
-public partial class TempPolygonToolEntity : ObservableValidator, IGraphicallyEditableObject
+public partial class TempPolygonToolEntity : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider
 {
     public readonly PolygonToolEntityInfo Model;
 

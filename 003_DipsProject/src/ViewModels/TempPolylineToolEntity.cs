@@ -7,7 +7,7 @@ using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
 using LORRAVIA.IconLibrary;
 
-public partial class TempPolylineToolEntity : ObservableValidator, IGraphicallyEditableObject
+public partial class TempPolylineToolEntity : ObservableValidator, IGraphicallyEditableObject, IContextMenuProvider
 {
     public readonly PolylineToolEntityInfo Model;
 

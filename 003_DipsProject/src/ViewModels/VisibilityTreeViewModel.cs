@@ -73,17 +73,16 @@ namespace DipsProject.ViewModels
 
             var selectedItemsList = SelectedTreeItems.Cast<object>().ToList();
             WeakReferenceMessenger.Default.Send(new RequestSelectionInViewMessage(selectedItemsList));
+            SendActiveProperties();
+        }
 
-            // The properties pane gets an item only for exactly one selection; none or several
-            // clear it with null.
-            if (selectedItemsList.Count == 1)
-            {
-                WeakReferenceMessenger.Default.Send(new ActivePropertiesViewModelChangedMessage(selectedItemsList.First()));
-            }
-            else
-            {
-                WeakReferenceMessenger.Default.Send(new ActivePropertiesViewModelChangedMessage(null));
-            }
+        /// <summary>
+        /// The properties pane (and the commands that edit or delete what is selected) gets an
+        /// item only for exactly one selection; none or several clear it with null.
+        /// </summary>
+        private void SendActiveProperties()
+        {
+            WeakReferenceMessenger.Default.Send(new ActivePropertiesViewModelChangedMessage(SelectedTreeItems.Count == 1 ? SelectedTreeItems[0] : null));
         }
 
         private void OnSelectionChanged(SelectionChangedMessage m)
@@ -105,6 +104,9 @@ namespace DipsProject.ViewModels
             {
                 _isProcessingSelection = false;
             }
+            // What the view selected is the selection the properties pane and the commands see,
+            // as one selected in the tree is; only the request back to the view is skipped.
+            SendActiveProperties();
         }
     }
 }

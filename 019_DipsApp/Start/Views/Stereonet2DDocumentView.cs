@@ -2,6 +2,8 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Controls;
+using System.Windows.Input;
+using CSharpFunctionalExtensions;
 using DipsProject;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
@@ -15,8 +17,11 @@ namespace DipsApp.Views;
 /// from the visible entities. The projection follows the view's projection mode and the vector
 /// mode its vector mode; the entities are refilled when the poles' appearance, the entity list,
 /// an entity or the view model's settings change. The view model's image is drawn off-screen at
-/// the size shown. A third layer draws what is selected; Stereonet2DSelection joins the control's
-/// selection manager to the view models.
+/// the size shown, the net in the view's display options. A third layer draws what is selected;
+/// Stereonet2DSelection joins the control's selection manager to the view models. The control's
+/// mouse handles (pressed, released, right button released) and the moves with the button down
+/// place and edit the active preview through Stereonet2DPreview, whose Done and Cancel the right
+/// button's context menu offers.
 /// </summary>
 public class Stereonet2DDocumentView : UserControl
 {
@@ -28,6 +33,7 @@ public class Stereonet2DDocumentView : UserControl
    private readonly SKStereonetEntityLayer selected = new((e, c) => ((ISelectableEnt<SKRenderContext>)e).DrawSelected(c), e => ((ISelectableEnt<SKRenderContext>)e).SelectionIsDirty);
    private readonly Stereonet2DSelection selection;
    private DipsStereonet2DUCViewModel? vm;
+   private Stereonet2DPreview? preview;
 
    public Stereonet2DDocumentView()
    {
@@ -35,6 +41,32 @@ public class Stereonet2DDocumentView : UserControl
       stereonet.DrawLayers = layers;
       selection = new(stereonet.SelectionManager2D);
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsStereonet2DUCViewModel);
+
+      var point = new IsInRegionEnabledMode(IsInRegionEnabledMode.SelectionMode.Point);
+      stereonet.DownHandle = new() { Mode = point };
+      stereonet.SelectionHandle = new() { Mode = point };
+      stereonet.ContextMenuHandle = new() { Mode = point };
+      stereonet.DownHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Press(at, logical)); };
+      stereonet.SelectionHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Release(at, logical)); };
+      stereonet.ContextMenuHandle.RegionChanged += region => { if (region.HasValue) ShowMenu(); };
+      // The control has taken the mouse's position when its move reaches here.
+      MouseMove += (_, e) => { if (e.LeftButton == MouseButtonState.Pressed) AtMouse((p, at, logical) => p.Drag(at, logical)); };
+   }
+
+   /// <summary>Acts on the preview at the mouse's bearing and logical point.</summary>
+   private void AtMouse(Action<Stereonet2DPreview, DipsData.BearingData.TrendPlunge, DipsStereonet.Vector2D> act)
+   {
+      if (preview != null && stereonet.MousePosition.HasValue && stereonet.MousePositionLogical.HasValue)
+         act(preview, stereonet.MousePosition.Value, stereonet.MousePositionLogical.Value);
+   }
+
+   /// <summary>The active preview's Done and Cancel, at the mouse; nothing is hovered while they show.</summary>
+   private void ShowMenu()
+   {
+      if (preview?.Menu is not { } menu || !menu.GetContextMenuItems().Any())
+         return;
+      stereonet.IsContextMenuOpen = true;
+      LORRAVIA.CommonCode_WPF.ContextMenuService.ShowContextMenuFor(menu, this, () => stereonet.IsContextMenuOpen = false);
    }
 
    private readonly List<INotifyPropertyChanged> watched = new();
@@ -51,6 +83,7 @@ public class Stereonet2DDocumentView : UserControl
       }
       vm = newVM;
       Watch();
+      preview = vm == null ? null : new Stereonet2DPreview(vm, Refill);
       if (vm == null)
          return;
       vm.PropertyChanged += OnViewModelChanged;
@@ -81,6 +114,7 @@ public class Stereonet2DDocumentView : UserControl
    private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e)
    {
       Watch();
+      preview?.Join();
       Refill();
    }
 
@@ -91,6 +125,7 @@ public class Stereonet2DDocumentView : UserControl
 
       stereonet.StereographicProjection = Stereonet2DDrawing.Projection(vm);
       stereonet.VectorMode = vm.DipsDataVectorMode;
+      overlay.Settings = Stereonet2DDrawing.Overlay(vm);
       Stereonet2DDrawing.Fill(vm, entities);
       selection.Join(vm, selected, () => stereonet.MousePositionLogical);
 

@@ -52,6 +52,23 @@ public static class Stereonet2DDrawing
    }
 
    /// <summary>
+   /// The net as the view's display options draw it: the background and the net's fill, the
+   /// perimeter and its ticks in the outer grid line, the crosshairs and centre cross in the inner
+   /// one, and the trend labels in the labels' font colour.
+   /// </summary>
+   public static StereonetRender.SKRender.StereonetOverlaySettings Overlay(DipsStereonet2DUCViewModel vm) => vm.DisplayOptions is not { } o ? new() : new()
+   {
+      backgroundColor = o.BackgroundColor, stereonetColor = o.StereonetColor,
+      outerGridColor = o.OuterGridLine?.LineColor ?? Color.Black, outerGridThickness = o.OuterGridLine?.LineWidth ?? 3,
+      innerGridColor = o.InnerGridLine?.LineColor ?? Color.Black, innerGridThickness = o.InnerGridLine?.LineWidth ?? 1,
+      showOuterCircle = o.ShowPerimeterCircle, showOuterTicks = o.ShowExteriorTicks, showCrosshairs = o.ShowCrosshairs, showCenterCross = o.ShowCenterCross,
+      numberOfTickDivisions = o.OuterTickSpacingInDegrees > 0 ? 360 / o.OuterTickSpacingInDegrees : 36,
+      NSEWLabels = o.TrendLabelMode == eStereonetTrendLabelMode.NSEW, NLabels = o.TrendLabelMode == eStereonetTrendLabelMode.North,
+      DegreeLabels = o.TrendLabelMode == eStereonetTrendLabelMode.Degrees,
+      LabelsFontName = o.LabelsFont?.FontName ?? "Arial", LabelsFontColor = o.LabelsFont?.TextColor ?? Color.Black,
+   };
+
+   /// <summary>
    /// Refills the entity layer with the view model's visible entities. The contours are filled
    /// between ten even levels of the contour entity's binned results.
    /// </summary>
@@ -132,6 +149,21 @@ public static class Stereonet2DDrawing
          entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.SetWindows));
       foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
          entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.FoldWindows));
+
+      // The previews of set and fold windows and of user planes being placed or edited: a window's
+      // outline (a freehand window's corners until it has three) and a plane's great circle and pole.
+      foreach (var window in vm.FlatEntityList.OfType<TempWindowEntity>().Where(w => w.IsVisible))
+      {
+         if (window.Window is not FreehandWindow { Polygon.Count: < 3 } open)
+            entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.SetWindows));
+         else if (open.Polygon.Count > 0)
+            entities.AddEntity(Poles(window.Color, open.Polygon.ToArray()));
+      }
+      foreach (var plane in vm.FlatEntityList.OfType<TempPlaneEntity>().Where(p => p.IsVisible))
+      {
+         entities.AddEntity(new SKPlaneEntity(plane.Plane, new LineFormat(plane.Color, 2), eDrawingLayer.UserPlanes));
+         entities.AddEntities(PlaneMarks(plane.Plane, plane.Color, plane.Name, true, false, false, false, false, eDrawingLayer.UserPlanes, null));
+      }
 
       // The mean pole, ticks, daylight envelope and labels of each plane, the confidence and
       // variability cones about a set's mean pole, and a fold's best fit plane (the last eigen
@@ -336,44 +368,64 @@ public static class Stereonet2DDrawing
       return (planes, cones);
    }
 
-   /// <summary>The SK entities of an annotation tool, none for an entity that is not a tool.</summary>
+   /// <summary>
+   /// The settings of a stored annotation tool or of the preview of one (a Temp* entity being
+   /// placed or edited); none for an entity that is not a tool.
+   /// </summary>
+   private static object? ToolInfo(object entity) => entity switch
+   {
+      TrendLineToolEntity t => t.Tool, TempTrendLineToolEntity t => t.Model,
+      ConeToolEntity c => c.Tool, TempConeToolEntity c => c.Model,
+      PitchGridToolEntity p => p.Tool, TempPitchGridToolEntity p => p.Model,
+      MeasureAngleToolEntity m => m.Tool, TempMeasureAngleToolEntity m => m.Model,
+      PlaneIntersectionCalculatorToolEntity pi => pi.Tool, TempPlaneIntersectionCalculatorToolEntity pi => pi.Model,
+      LineIntersectionCalculatorToolEntity li => li.Tool, TempLineIntersectionCalculatorToolEntity li => li.Model,
+      TextToolEntity t => t.Tool, TempTextToolEntity t => t.Model,
+      ArrowToolEntity a => a.Tool, TempArrowToolEntity a => a.Model,
+      LineToolEntity l => l.Tool, TempLineToolEntity l => l.Model,
+      RectangleToolEntity r => r.Tool, TempRectangleToolEntity r => r.Model,
+      EllipseToolEntity e => e.Tool, TempEllipseToolEntity e => e.Model,
+      PolylineToolEntity pl => pl.Tool, TempPolylineToolEntity pl => pl.Model,
+      PolygonToolEntity pg => pg.Tool, TempPolygonToolEntity pg => pg.Model,
+      _ => null,
+   };
+
+   /// <summary>The SK entities of an annotation tool or its preview, none for an entity that is not a tool.</summary>
    private static IEnumerable<IDrawableEntity<SKRenderContext>> Tool(object entity)
    {
-      switch (entity)
+      switch (ToolInfo(entity))
       {
-         case TrendLineToolEntity t:
-            yield return new SKTrendLineEntity(t.Tool.Trend.AngleRadians, new LineFormat(t.Tool.Color, 2), eDrawingLayer.TrendLines);
+         case TrendLineToolEntityInfo t:
+            yield return new SKTrendLineEntity(t.Trend.AngleRadians, new LineFormat(t.Color, 2), eDrawingLayer.TrendLines);
             break;
-         case ConeToolEntity c:
-            yield return new SKConeEntity(new Cone(c.Tool.Cone.Center.ToData(), c.Tool.Cone.ConeAngle.AngleRadians), new LineFormat(c.Tool.Color, 2), eDrawingLayer.Cones);
+         case ConeToolEntityInfo c:
+            yield return new SKConeEntity(new Cone(c.Cone.Center.ToData(), c.Cone.ConeAngle.AngleRadians), new LineFormat(c.Color, 2), eDrawingLayer.Cones);
             break;
-         case PitchGridToolEntity p:
-         {
-            var tool = p.TrackableSetItem.Value;
+         case PitchGridToolEntityInfo tool:
             yield return new SKPitchGridEntity(new Planar(tool.Pole.ToData()), new LineFormat(tool.Color, 1), eDrawingLayer.PitchGrids);
             break;
-         }
-         case MeasureAngleToolEntity m:
-            yield return Poles(m.Tool.Color, m.Tool.Pole1.ToData(), m.Tool.Pole2.ToData());
+         case MeasureAngleToolEntityInfo m:
+            yield return Poles(m.Color, m.Pole1.ToData(), m.Pole2.ToData());
             break;
-         case PlaneIntersectionCalculatorToolEntity pi:
+         case PlaneIntersectionCalculatorToolEntityInfo pi:
          {
-            yield return Poles(pi.Tool.Color, pi.Tool.Pole1.ToData(), pi.Tool.Pole2.ToData());
-            if (pi.Plane.HasValue)
-               yield return new SKPlaneEntity(pi.Plane.Value, new LineFormat(pi.Tool.Color, 2), eDrawingLayer.Tools);
-            break;
-         }
-         case LineIntersectionCalculatorToolEntity li:
-         {
-            yield return new SKPlaneEntity(new Planar(li.Tool.Pole1.ToData()), new LineFormat(li.Tool.Color, 2), eDrawingLayer.Tools);
-            yield return new SKPlaneEntity(new Planar(li.Tool.Pole2.ToData()), new LineFormat(li.Tool.Color, 2), eDrawingLayer.Tools);
-            if (li.Intersection.HasValue)
-               yield return Poles(li.Tool.Color, li.Intersection.Value);
+            yield return Poles(pi.Color, pi.Pole1.ToData(), pi.Pole2.ToData());
+            var plane = PlaneIntersectionCalculatorToolEntity.ComputePlane(pi.Pole1.ToData(), pi.Pole2.ToData());
+            if (plane.HasValue)
+               yield return new SKPlaneEntity(plane.Value, new LineFormat(pi.Color, 2), eDrawingLayer.Tools);
             break;
          }
-         case TextToolEntity t:
+         case LineIntersectionCalculatorToolEntityInfo li:
          {
-            var tool = t.TrackableSetItem.Value;
+            yield return new SKPlaneEntity(new Planar(li.Pole1.ToData()), new LineFormat(li.Color, 2), eDrawingLayer.Tools);
+            yield return new SKPlaneEntity(new Planar(li.Pole2.ToData()), new LineFormat(li.Color, 2), eDrawingLayer.Tools);
+            var intersection = LineIntersectionCalculatorToolEntity.ComputeIntersection(li.Pole1.ToData(), li.Pole2.ToData());
+            if (intersection.HasValue)
+               yield return Poles(li.Color, intersection.Value);
+            break;
+         }
+         case TextToolEntityInfo tool:
+         {
             var f = tool.TextFormat;
             var alignment = f?.TextHorizontalAlignment switch
             {
@@ -385,42 +437,24 @@ public static class Stereonet2DDrawing
             yield return new SKTextToolEntity(Position(tool.AnchorPoint), new TextTool(Line(tool.LineFormat), Fill(tool.FillFormat), format, tool.Text ?? string.Empty), eDrawingLayer.Tools);
             break;
          }
-         case ArrowToolEntity a:
-         {
-            var tool = a.TrackableSetItem.Value;
+         case ArrowToolEntityInfo tool:
             yield return new SKLineToolEntity(Position(tool.AnchorPoint), Position(tool.AnchorPointSecondary), new LineTool(Line(tool.LineFormat), tool.ShowArrow, tool.ShowArrowSecondary), eDrawingLayer.Tools);
             break;
-         }
-         case LineToolEntity l:
-         {
-            var tool = l.TrackableSetItem.Value;
+         case LineToolEntityInfo tool:
             yield return new SKLineToolEntity(Position(tool.AnchorPoint), Position(tool.AnchorPointSecondary), new LineTool(Line(tool.LineFormat), false, false), eDrawingLayer.Tools);
             break;
-         }
-         case RectangleToolEntity r:
-         {
-            var tool = r.TrackableSetItem.Value;
+         case RectangleToolEntityInfo tool:
             yield return new SKRectangleToolEntity(Logical(tool.FirstCorner), Logical(tool.SecondCorner), new RectangleTool(Line(tool.LineFormat), Fill(tool.FillFormat)), eDrawingLayer.Tools);
             break;
-         }
-         case EllipseToolEntity e:
-         {
-            var tool = e.TrackableSetItem.Value;
+         case EllipseToolEntityInfo tool:
             yield return new SKEllipseToolEntity(Logical(tool.FirstCorner), Logical(tool.SecondCorner), new EllipseTool(Line(tool.LineFormat), Fill(tool.FillFormat)), eDrawingLayer.Tools);
             break;
-         }
-         case PolylineToolEntity pl:
-         {
-            var tool = pl.TrackableSetItem.Value;
-            yield return new SKPolylineToolEntity(tool.Points.Select(Logical).ToArray(), new PolylineTool(Line(tool.LineFormat)), eDrawingLayer.Tools);
+         case PolylineToolEntityInfo tool:
+            yield return new SKPolylineToolEntity((tool.Points ?? []).Select(Logical).ToArray(), new PolylineTool(Line(tool.LineFormat)), eDrawingLayer.Tools);
             break;
-         }
-         case PolygonToolEntity pg:
-         {
-            var tool = pg.TrackableSetItem.Value;
-            yield return new SKPolygonToolEntity(tool.Points.Select(Logical).ToArray(), new PolygonTool(Line(tool.LineFormat), Fill(tool.FillFormat)), true, eDrawingLayer.Tools);
+         case PolygonToolEntityInfo tool:
+            yield return new SKPolygonToolEntity((tool.Points ?? []).Select(Logical).ToArray(), new PolygonTool(Line(tool.LineFormat), Fill(tool.FillFormat)), true, eDrawingLayer.Tools);
             break;
-         }
       }
    }
 
@@ -443,13 +477,13 @@ public static class Stereonet2DDrawing
          : Logical(anchor.LogicalPoint);
 
    /// <summary>
-   /// Draws the view off-screen, the net's overlay under the entities, and writes it to the
-   /// stream as a PNG image.
+   /// Draws the view off-screen, the net's overlay in the view's display options under the
+   /// entities, and writes it to the stream as a PNG image.
    /// </summary>
    public static bool WriteImage(DipsStereonet2DUCViewModel vm, Stream stream, int width, int height)
    {
       var projection = Projection(vm);
-      var overlay = new SKStereonetOverlayLayer(new StereonetRender.SKRender.StereonetOverlaySettings(), (e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
+      var overlay = new SKStereonetOverlayLayer(Overlay(vm), (e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
       var entities = new SKStereonetEntityLayer((e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
       Fill(vm, entities);
 
@@ -457,7 +491,7 @@ public static class Stereonet2DDrawing
       using var image = new SKBitmap(info);
       using (var canvas = new SKCanvas(image))
       {
-         canvas.Clear(SKColors.White);
+         canvas.Clear(overlay.Settings.backgroundColor.ToSKColor());
          foreach (IDrawLayer<SKRenderContext> layer in new IDrawLayer<SKRenderContext>[] { overlay, entities })
          {
             using var bitmap = new SKBitmap(info);

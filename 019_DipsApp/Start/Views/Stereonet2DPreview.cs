@@ -1,0 +1,222 @@
+using DipsAPI;
+using DipsAPI.CoreTypes;
+using DipsData.BearingData;
+using DipsData.FeatureAnalysis;
+using DipsProject;
+using DipsProject.ViewModels;
+using DipsProject.ViewModels.EntityViewModels;
+using LORRAVIA.CommonCode;
+using CircularWindow = DipsData.FeatureAnalysis.CircularWindow;
+using CurvedWindow = DipsData.FeatureAnalysis.CurvedWindow;
+using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
+using Plane = DipsData.FeatureAnalysis.Plane;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+using Vector2D = DipsStereonet.Vector2D;
+
+namespace DipsApp.Views;
+
+/// <summary>
+/// The 2D stereonet document's previews, without WPF: the mouse places and edits the active
+/// preview (the Temp* entity a command or dialog put in Add or Edit mode) as its GraphicallyEdited
+/// expects, and each preview takes the text edits of its open dialog (its SourceEdited). A press
+/// sets a one-point preview (a user plane's pole, a pitch grid's pole, a trend line's trend, a
+/// text's anchor, a cone's centre or, when its centre is fixed, its angle), the first point of a
+/// two-point one (a circular window's centre, a curved window's first corner, a line's, an
+/// arrow's, a rectangle's or an ellipse's first point, the first pole of the angle and
+/// intersection tools) and adds a corner to a freehand window, polyline or polygon; a drag moves
+/// the point last set, or the second point of a two-point preview (a circular window's cone angle).
+/// A text is placed where the button is released.
+/// </summary>
+public class Stereonet2DPreview
+{
+   private readonly DipsStereonet2DUCViewModel vm;
+   private readonly Action changed;
+   private readonly HashSet<object> joined = new(ReferenceEqualityComparer.Instance);
+   private bool pressed;
+
+   /// <summary>changed redraws the view after a preview that raises no change of its own is edited.</summary>
+   public Stereonet2DPreview(DipsStereonet2DUCViewModel vm, Action changed)
+   {
+      this.vm = vm;
+      this.changed = changed;
+      Join();
+   }
+
+   /// <summary>The preview being placed or edited, if any.</summary>
+   public IGraphicallyEditableObject? Active =>
+      vm.TempEntityTracker.ActiveTempEntity is IGraphicallyEditableObject { EntityMode: eEntityMode.Add or eEntityMode.Edit } e ? e : null;
+
+   /// <summary>What the active preview offers in its context menu (Done and Cancel).</summary>
+   public IContextMenuProvider? Menu => Active as IContextMenuProvider;
+
+   /// <summary>Has each preview in the view take its dialog's text edits; called when the view's entities change.</summary>
+   public void Join()
+   {
+      joined.IntersectWith(vm.FlatEntityList);
+      foreach (var entity in vm.FlatEntityList.OfType<IGraphicallyEditableObject>().Where(joined.Add).ToList())
+      {
+         switch (entity)
+         {
+            case TempWindowEntity w: w.SourceEdited += window => w.Window = window; break;
+            case TempPlaneEntity p: p.SourceEdited += plane => p.Plane = plane; break;
+            case TempTrendLineToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempConeToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempPitchGridToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempMeasureAngleToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempPlaneIntersectionCalculatorToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempLineIntersectionCalculatorToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempTextToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempArrowToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempLineToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempRectangleToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempEllipseToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempPolylineToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+            case TempPolygonToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
+         }
+      }
+   }
+
+   /// <summary>A tool's preview keeps its settings object: the edited settings are copied into it.</summary>
+   private void Copy<T>(T source, T model)
+   {
+      foreach (var property in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite))
+         property.SetValue(model, property.GetValue(source));
+      changed();
+   }
+
+   /// <summary>The button pressed at a bearing of the net and its logical point.</summary>
+   public void Press(TrendPlunge at, Vector2D logical)
+   {
+      if (Active is not { } active)
+         return;
+      pressed = true;
+      Place(active, at, logical, true);
+   }
+
+   /// <summary>The mouse moved with the button down.</summary>
+   public void Drag(TrendPlunge at, Vector2D logical)
+   {
+      if (pressed && Active is { } active)
+         Place(active, at, logical, false);
+   }
+
+   /// <summary>The button released: a text placed in Add mode is finished.</summary>
+   public void Release(TrendPlunge at, Vector2D logical)
+   {
+      Drag(at, logical);
+      pressed = false;
+      if (Active is TempTextToolEntity { EntityMode: eEntityMode.Add } text)
+      {
+         text.EntityMode = eEntityMode.Idle;
+         text.Added?.Invoke(true);
+      }
+   }
+
+   private void Place(IGraphicallyEditableObject active, TrendPlunge at, Vector2D logical, bool first)
+   {
+      // A pole is drawn where the view's vector mode puts it: at its dip vector in dip mode.
+      var pole = vm.DipsDataVectorMode == DipsData.BearingData.eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;
+      var apiPole = DipsAPI.TrendPlunge.FromRadianTrendPlunge(pole.Trend, pole.Plunge);
+      var point = new DipsAPI.Vector2D { X = logical.X, Y = logical.Y };
+      List<T> Corners<T>(IEnumerable<T>? corners, T corner) => [.. (first ? corners ?? [] : (corners ?? []).SkipLast(1)), corner];
+      switch (active)
+      {
+         case TempWindowEntity w:
+         {
+            IPoleWindow window = w.Window switch
+            {
+               CircularWindow c when first => new CircularWindow(at, c.ConeAngle),
+               CircularWindow c => new CircularWindow(c.Center, Angle(c.Center, at) is var a && a > 1e-6 ? a : c.ConeAngle),
+               CurvedWindow c => new CurvedWindow(first ? at : c.FirstCorner, at),
+               FreehandWindow f => new FreehandWindow(Corners(f.Polygon, at), f.IsWrapped),
+               var other => other,
+            };
+            w.Window = window;
+            w.GraphicallyEdited?.Invoke(window);
+            return;
+         }
+         case TempPlaneEntity p:
+            p.Plane = new Plane(pole);
+            p.GraphicallyEdited?.Invoke(p.Plane);
+            return;
+         case TempTrendLineToolEntity t:
+            t.Model.Trend = AngleData.FromRadians(at.Trend);
+            t.GraphicallyEdited?.Invoke(t.Model.Trend);
+            break;
+         case TempPitchGridToolEntity t:
+            t.Model.Pole = apiPole;
+            t.GraphicallyEdited?.Invoke(apiPole);
+            break;
+         case TempConeToolEntity t:
+         {
+            var center = t.Model.Cone.Center.ToData();
+            var cone = t.GraphicallyDefine == TempConeToolEntity.eConeGraphicallyDefine.Angle
+               ? new CircularWindow(center, Angle(center, at))
+               : new CircularWindow(at, t.Model.Cone.ConeAngle.AngleRadians);
+            t.Model.Cone = new DipsAPI.Cone { Center = DipsAPI.TrendPlunge.FromRadianTrendPlunge(cone.Center.Trend, cone.Center.Plunge), ConeAngle = AngleData.FromRadians(cone.ConeAngle) };
+            t.GraphicallyEdited?.Invoke(cone);
+            break;
+         }
+         case TempMeasureAngleToolEntity t:
+            (t.Model.Pole1, t.Model.Pole2) = (first ? apiPole : t.Model.Pole1, apiPole);
+            t.GetIsReadyToComplete ??= () => true;
+            t.GraphicallyEdited?.Invoke((t.Model.Pole1, t.Model.Pole2));
+            t.DoneCommand.NotifyCanExecuteChanged();
+            break;
+         case TempPlaneIntersectionCalculatorToolEntity t:
+            (t.Model.Pole1, t.Model.Pole2) = (first ? apiPole : t.Model.Pole1, apiPole);
+            t.GetIsReadyToComplete ??= () => true;
+            t.GraphicallyEdited?.Invoke((t.Model.Pole1, t.Model.Pole2));
+            t.DoneCommand.NotifyCanExecuteChanged();
+            break;
+         case TempLineIntersectionCalculatorToolEntity t:
+            (t.Model.Pole1, t.Model.Pole2) = (first ? apiPole : t.Model.Pole1, apiPole);
+            t.GetIsReadyToComplete ??= () => true;
+            t.GraphicallyEdited?.Invoke((t.Model.Pole1, t.Model.Pole2));
+            t.DoneCommand.NotifyCanExecuteChanged();
+            break;
+         case TempTextToolEntity t:
+            t.Model.AnchorPoint = Anchor(t.Model.AnchorPoint, at, point);
+            t.GraphicallyEdited?.Invoke(t.Model.AnchorPoint);
+            break;
+         case TempArrowToolEntity t:
+            (t.Model.AnchorPoint, t.Model.AnchorPointSecondary) = (first ? Anchor(t.Model.AnchorPoint, at, point) : t.Model.AnchorPoint, Anchor(t.Model.AnchorPointSecondary, at, point));
+            t.GraphicallyEdited?.Invoke((t.Model.AnchorPoint, t.Model.AnchorPointSecondary));
+            break;
+         case TempLineToolEntity t:
+            (t.Model.AnchorPoint, t.Model.AnchorPointSecondary) = (first ? Anchor(t.Model.AnchorPoint, at, point) : t.Model.AnchorPoint, Anchor(t.Model.AnchorPointSecondary, at, point));
+            t.GraphicallyEdited?.Invoke((t.Model.AnchorPoint, t.Model.AnchorPointSecondary));
+            break;
+         case TempRectangleToolEntity t:
+            (t.Model.FirstCorner, t.Model.SecondCorner) = (first ? point : t.Model.FirstCorner, point);
+            t.GraphicallyEdited?.Invoke((t.Model.FirstCorner, t.Model.SecondCorner));
+            break;
+         case TempEllipseToolEntity t:
+            (t.Model.FirstCorner, t.Model.SecondCorner) = (first ? point : t.Model.FirstCorner, point);
+            t.GraphicallyEdited?.Invoke((t.Model.FirstCorner, t.Model.SecondCorner));
+            break;
+         case TempPolylineToolEntity t:
+            t.Model.Points = Corners(t.Model.Points, point);
+            t.GraphicallyEdited?.Invoke([.. t.Model.Points]);
+            break;
+         case TempPolygonToolEntity t:
+            t.Model.Points = Corners(t.Model.Points, point);
+            t.GetVertexCount ??= () => t.Model.Points.Count;
+            t.GraphicallyEdited?.Invoke([.. t.Model.Points]);
+            t.DoneCommand.NotifyCanExecuteChanged();
+            break;
+      }
+      changed();
+   }
+
+   /// <summary>The angle between two bearings, in radians.</summary>
+   private static double Angle(TrendPlunge a, TrendPlunge b) =>
+      Vector3D.MeasureAngle(TrendPlunge.GetVector3DFromTrendPlunge(a.Trend, a.Plunge), TrendPlunge.GetVector3DFromTrendPlunge(b.Trend, b.Plunge));
+
+   /// <summary>An anchor at the mouse, in the coordinates the anchor it replaces uses.</summary>
+   private static AnchorPoint Anchor(AnchorPoint? like, TrendPlunge at, DipsAPI.Vector2D point) => new()
+   {
+      CoordinateOption = like?.CoordinateOption ?? eAnchorCoordinateOption.Logical, LogicalPoint = point,
+      SphericalPoint = DipsAPI.TrendPlunge.FromRadianTrendPlunge(at.Trend, at.Plunge),
+   };
+}

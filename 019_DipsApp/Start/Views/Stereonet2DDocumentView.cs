@@ -83,6 +83,7 @@ public class Stereonet2DDocumentView : UserControl
       }
       vm = newVM;
       Watch();
+      preview?.Detach();
       preview = vm == null ? null : new Stereonet2DPreview(vm, Refill);
       if (vm == null)
          return;
@@ -114,7 +115,6 @@ public class Stereonet2DDocumentView : UserControl
    private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e)
    {
       Watch();
-      preview?.Join();
       Refill();
    }
 

@@ -31,7 +31,8 @@ namespace DipsApp.Views;
 /// of the view's pole mode, intersections, set windows and mean set planes, fold windows and best
 /// fit fold planes, user, global and traverse planes with their poles, ticks, daylight envelopes
 /// and labels, the sets' confidence and variability cones, the kinematic analysis overlay, the
-/// stereonet overlay grid and the annotation tools), and the view
+/// stereonet overlay grid and the annotation tools, and the previews of what is being placed or
+/// edited), and the view
 /// drawn off-screen to an image, as the export-image and copy commands ask for it.
 /// </summary>
 public static class Stereonet2DDrawing
@@ -219,8 +220,8 @@ public static class Stereonet2DDrawing
    /// <summary>
    /// The selectable views of what Fill draws, their SK entities put in the selection layer (which
    /// draws them only as selected): the visible poles as one collection, hit at the logical mouse
-   /// position, and each shown user plane, global plane, set's mean plane and fold's best fit plane
-   /// by its great circle.
+   /// position, each shown user plane, global plane, set's mean plane and fold's best fit plane
+   /// by its great circle, and each shown annotation tool by its selectable shapes.
    /// </summary>
    public static List<ISelectableEntity2DView> SelectionViews(DipsStereonet2DUCViewModel vm, SKStereonetEntityLayer selected, Func<Maybe<Vector2D>> mouse)
    {
@@ -251,6 +252,12 @@ public static class Stereonet2DDrawing
          var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
          if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)
             Plane(fold, eigenPlanes.Value.Last().Value, fold.Color, eDrawingLayer.FoldPlanes);
+      }
+      foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible && e is not DipsProject.ViewModels.EntityViewModels.IGraphicallyEditableObject && ToolInfo(e) != null))
+      {
+         var drawn = Tool(tool).Where(e => e is ISelectableEnt<SKRenderContext>).ToList();
+         selected.AddEntities(drawn);
+         views.Add(new EntitySelectionView2D(tool, drawn));
       }
       return views;
    }

@@ -1,3 +1,4 @@
+using System.Collections.Specialized;
 using DipsAPI;
 using DipsAPI.CoreTypes;
 using DipsData.BearingData;
@@ -40,7 +41,18 @@ public class Stereonet2DPreview
       this.vm = vm;
       this.changed = changed;
       Join();
+      if (vm.FlatEntityList is INotifyCollectionChanged list)
+         list.CollectionChanged += OnEntitiesChanged;
    }
+
+   /// <summary>Stops following the view model's entities, when the view shows another.</summary>
+   public void Detach()
+   {
+      if (vm.FlatEntityList is INotifyCollectionChanged list)
+         list.CollectionChanged -= OnEntitiesChanged;
+   }
+
+   private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e) => Join();
 
    /// <summary>The preview being placed or edited, if any.</summary>
    public IGraphicallyEditableObject? Active =>
@@ -49,8 +61,8 @@ public class Stereonet2DPreview
    /// <summary>What the active preview offers in its context menu (Done and Cancel).</summary>
    public IContextMenuProvider? Menu => Active as IContextMenuProvider;
 
-   /// <summary>Has each preview in the view take its dialog's text edits; called when the view's entities change.</summary>
-   public void Join()
+   /// <summary>Has each preview in the view take its dialog's text edits, as the previews come.</summary>
+   private void Join()
    {
       joined.IntersectWith(vm.FlatEntityList);
       foreach (var entity in vm.FlatEntityList.OfType<IGraphicallyEditableObject>().Where(joined.Add).ToList())

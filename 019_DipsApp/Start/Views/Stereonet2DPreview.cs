@@ -131,6 +131,13 @@ public class Stereonet2DPreview
       var apiPole = DipsAPI.TrendPlunge.FromRadianTrendPlunge(pole.Trend, pole.Plunge);
       var point = new DipsAPI.Vector2D { X = logical.X, Y = logical.Y };
       List<T> Corners<T>(IEnumerable<T>? corners, T corner) => [.. (first ? corners ?? [] : (corners ?? []).SkipLast(1)), corner];
+      // A two-point preview: a press sets both points, a drag the second; the dialog is told.
+      (T, T) Two<T>(T firstPoint, T here, Action<(T, T)>? edited)
+      {
+         var two = (first ? here : firstPoint, here);
+         edited?.Invoke(two);
+         return two;
+      }
       switch (active)
       {
          case TempWindowEntity w:
@@ -170,21 +177,18 @@ public class Stereonet2DPreview
             break;
          }
          case TempMeasureAngleToolEntity t:
-            (t.Model.Pole1, t.Model.Pole2) = (first ? apiPole : t.Model.Pole1, apiPole);
             t.GetIsReadyToComplete ??= () => true;
-            t.GraphicallyEdited?.Invoke((t.Model.Pole1, t.Model.Pole2));
+            (t.Model.Pole1, t.Model.Pole2) = Two(t.Model.Pole1, apiPole, t.GraphicallyEdited);
             t.DoneCommand.NotifyCanExecuteChanged();
             break;
          case TempPlaneIntersectionCalculatorToolEntity t:
-            (t.Model.Pole1, t.Model.Pole2) = (first ? apiPole : t.Model.Pole1, apiPole);
             t.GetIsReadyToComplete ??= () => true;
-            t.GraphicallyEdited?.Invoke((t.Model.Pole1, t.Model.Pole2));
+            (t.Model.Pole1, t.Model.Pole2) = Two(t.Model.Pole1, apiPole, t.GraphicallyEdited);
             t.DoneCommand.NotifyCanExecuteChanged();
             break;
          case TempLineIntersectionCalculatorToolEntity t:
-            (t.Model.Pole1, t.Model.Pole2) = (first ? apiPole : t.Model.Pole1, apiPole);
             t.GetIsReadyToComplete ??= () => true;
-            t.GraphicallyEdited?.Invoke((t.Model.Pole1, t.Model.Pole2));
+            (t.Model.Pole1, t.Model.Pole2) = Two(t.Model.Pole1, apiPole, t.GraphicallyEdited);
             t.DoneCommand.NotifyCanExecuteChanged();
             break;
          case TempTextToolEntity t:
@@ -192,20 +196,16 @@ public class Stereonet2DPreview
             t.GraphicallyEdited?.Invoke(t.Model.AnchorPoint);
             break;
          case TempArrowToolEntity t:
-            (t.Model.AnchorPoint, t.Model.AnchorPointSecondary) = (first ? Anchor(t.Model.AnchorPoint, at, point) : t.Model.AnchorPoint, Anchor(t.Model.AnchorPointSecondary, at, point));
-            t.GraphicallyEdited?.Invoke((t.Model.AnchorPoint, t.Model.AnchorPointSecondary));
+            (t.Model.AnchorPoint, t.Model.AnchorPointSecondary) = Two(t.Model.AnchorPoint, Anchor(t.Model.AnchorPoint, at, point), t.GraphicallyEdited);
             break;
          case TempLineToolEntity t:
-            (t.Model.AnchorPoint, t.Model.AnchorPointSecondary) = (first ? Anchor(t.Model.AnchorPoint, at, point) : t.Model.AnchorPoint, Anchor(t.Model.AnchorPointSecondary, at, point));
-            t.GraphicallyEdited?.Invoke((t.Model.AnchorPoint, t.Model.AnchorPointSecondary));
+            (t.Model.AnchorPoint, t.Model.AnchorPointSecondary) = Two(t.Model.AnchorPoint, Anchor(t.Model.AnchorPoint, at, point), t.GraphicallyEdited);
             break;
          case TempRectangleToolEntity t:
-            (t.Model.FirstCorner, t.Model.SecondCorner) = (first ? point : t.Model.FirstCorner, point);
-            t.GraphicallyEdited?.Invoke((t.Model.FirstCorner, t.Model.SecondCorner));
+            (t.Model.FirstCorner, t.Model.SecondCorner) = Two(t.Model.FirstCorner, point, t.GraphicallyEdited);
             break;
          case TempEllipseToolEntity t:
-            (t.Model.FirstCorner, t.Model.SecondCorner) = (first ? point : t.Model.FirstCorner, point);
-            t.GraphicallyEdited?.Invoke((t.Model.FirstCorner, t.Model.SecondCorner));
+            (t.Model.FirstCorner, t.Model.SecondCorner) = Two(t.Model.FirstCorner, point, t.GraphicallyEdited);
             break;
          case TempPolylineToolEntity t:
             t.Model.Points = Corners(t.Model.Points, point);

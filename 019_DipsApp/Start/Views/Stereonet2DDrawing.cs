@@ -151,8 +151,9 @@ public static class Stereonet2DDrawing
       foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
          entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.FoldWindows));
 
-      // The previews of set and fold windows and of user planes being placed or edited: a window's
-      // outline (a freehand window's corners until it has three) and a plane's great circle and pole.
+      // The previews of set and fold windows, cluster centres and user planes being placed or edited:
+      // a window's outline (a freehand window's corners until it has three), the centres, and a
+      // plane's great circle and pole.
       foreach (var window in vm.FlatEntityList.OfType<TempWindowEntity>().Where(w => w.IsVisible))
       {
          if (window.Window is not FreehandWindow { Polygon.Count: < 3 } open)
@@ -160,6 +161,8 @@ public static class Stereonet2DDrawing
          else if (open.Polygon.Count > 0)
             entities.AddEntity(Poles(window.Color, open.Polygon.ToArray()));
       }
+      foreach (var clusters in vm.FlatEntityList.OfType<TempClusterCentersPlacementEntity>().Where(c => c.IsVisible && c.ClusterCenters.Count > 0))
+         entities.AddEntity(Poles(clusters.Options.EntityColor, clusters.ClusterCenters.ToArray()));
       foreach (var plane in vm.FlatEntityList.OfType<TempPlaneEntity>().Where(p => p.IsVisible))
       {
          entities.AddEntity(new SKPlaneEntity(plane.Plane, new LineFormat(plane.Color, 2), eDrawingLayer.UserPlanes));

@@ -24,7 +24,8 @@ namespace DipsApp.Views;
 /// text's anchor, a cone's centre or, when its centre is fixed, its angle), the first point of a
 /// two-point one (a circular window's centre, a curved window's first corner, a line's, an
 /// arrow's, a rectangle's or an ellipse's first point, the first pole of the angle and
-/// intersection tools) and adds a corner to a freehand window, polyline or polygon; a drag moves
+/// intersection tools) and adds a corner to a freehand window, polyline or polygon and a centre to
+/// the manual cluster analysis' centres; a drag moves
 /// the point last set, or the second point of a two-point preview (a circular window's cone angle).
 /// A text is placed where the button is released.
 /// </summary>
@@ -69,7 +70,15 @@ public class Stereonet2DPreview
       {
          switch (entity)
          {
-            case TempWindowEntity w: w.SourceEdited += window => w.Window = window; break;
+            case TempWindowEntity w:
+               w.SourceEdited += window => w.Window = window;
+               // Drawing a freehand window again starts a new polygon.
+               w.PropertyChanged += (_, e) =>
+               {
+                  if (e.PropertyName == nameof(w.EntityMode) && w.EntityMode == eEntityMode.Add && w.Window is FreehandWindow { Polygon.Count: > 0 } f)
+                     w.Window = new FreehandWindow([], f.IsWrapped);
+               };
+               break;
             case TempPlaneEntity p: p.SourceEdited += plane => p.Plane = plane; break;
             case TempTrendLineToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
             case TempConeToolEntity t: t.SourceEdited += info => Copy(info, t.Model); break;
@@ -154,6 +163,10 @@ public class Stereonet2DPreview
             w.GraphicallyEdited?.Invoke(window);
             return;
          }
+         case TempClusterCentersPlacementEntity c:
+            c.ClusterCenters = Corners(c.ClusterCenters, pole);
+            c.FinishPlacementCommand.NotifyCanExecuteChanged();
+            return;
          case TempPlaneEntity p:
             p.Plane = new Plane(pole);
             p.GraphicallyEdited?.Invoke(p.Plane);

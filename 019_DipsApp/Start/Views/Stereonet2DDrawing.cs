@@ -202,7 +202,10 @@ public static class Stereonet2DDrawing
          entities.AddEntities(PlaneMarks(global.Plane.Value, global.Color, global.Name, global.ShowPole, global.ShowMarkerTicks, global.ShowDaylightEnvelope, global.ShowPoleLabel, global.ShowPlaneLabel, eDrawingLayer.GlobalPlanes, font));
 
       if (vm.kinematicAnalysisEntity.IsVisible)
-         entities.AddEntity(Kinematic(vm.kinematicAnalysisEntity));
+         entities.AddEntity(Kinematic(vm.kinematicAnalysisEntity.settings.Value, vm.kinematicAnalysisEntity.displayOptions.Value));
+      // The settings being edited in the kinematic analysis dialog.
+      foreach (var preview in vm.FlatEntityList.OfType<TempKinematicAnalysisEntity>().Where(k => k.IsVisible))
+         entities.AddEntity(Kinematic(preview.GetSettings(), vm.kinematicAnalysisEntity.displayOptions.Value));
 
       if (vm.stereonetOverlayEntity.IsVisible && vm.stereonetOverlayEntity.StereonetOverlaySettings is { } overlay)
       {
@@ -335,10 +338,8 @@ public static class Stereonet2DDrawing
    /// its transparency percentage. Planar sliding without limits has lateral limits of 90 degrees,
    /// as the analysis takes it.
    /// </summary>
-   private static SKKinematicAnalysisEntity Kinematic(KinematicAnalysisEntity kinematic)
+   private static SKKinematicAnalysisEntity Kinematic(KinematicAnalysisSettings s, KinematicAnalysisDisplayOptions d)
    {
-      KinematicAnalysisSettings s = kinematic.settings.Value;
-      KinematicAnalysisDisplayOptions d = kinematic.displayOptions.Value;
       LineFormat slope = Line(d.SlopePlaneLine), construction = Line(d.ConstructionLine), zone = Line(d.CriticalZoneLine);
       double dip = s.SlopeDip.AngleRadians, direction = s.SlopeDipDirection.AngleRadians, friction = s.FrictionAngle.AngleRadians, limits = s.LateralLimits.AngleRadians;
       SKKinematicAnalysisEntity ent = s.FailureModeOption switch

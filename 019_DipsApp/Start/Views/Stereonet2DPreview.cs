@@ -24,10 +24,10 @@ namespace DipsApp.Views;
 /// text's anchor, a cone's centre or, when its centre is fixed, its angle), the first point of a
 /// two-point one (a circular window's centre, a curved window's first corner, a line's, an
 /// arrow's, a rectangle's or an ellipse's first point, the first pole of the angle and
-/// intersection tools) and adds a corner to a freehand window, polyline or polygon and a centre to
-/// the manual cluster analysis' centres; a drag moves
-/// the point last set, or the second point of a two-point preview (a circular window's cone angle).
-/// A text is placed where the button is released.
+/// intersection tools), and adds a corner to a freehand window, polyline or polygon or a centre to
+/// the manual cluster analysis; a drag moves the point last set, or the second point of a
+/// two-point preview (a circular window's cone angle). A text is placed where the button is
+/// released.
 /// </summary>
 public class Stereonet2DPreview
 {

@@ -31,7 +31,8 @@ namespace DipsApp.Views;
 /// of the view's pole mode, intersections, set windows and mean set planes, fold windows and best
 /// fit fold planes, user, global and traverse planes with their poles, ticks, daylight envelopes
 /// and labels, the sets' confidence and variability cones, the kinematic analysis overlay, the
-/// stereonet overlay grid and the annotation tools), and the view
+/// stereonet overlay grid and the annotation tools, and the previews of what is being placed or
+/// edited), and the view
 /// drawn off-screen to an image, as the export-image and copy commands ask for it.
 /// </summary>
 public static class Stereonet2DDrawing
@@ -50,6 +51,23 @@ public static class Stereonet2DDrawing
          : StereographicProjection2D.eProjectionHemisphere.LOWER_HEMISPHERE;
       return new LogicalToBearing(method, hemisphere);
    }
+
+   /// <summary>
+   /// The net as the view's display options draw it: the background and the net's fill, the
+   /// perimeter and its ticks in the outer grid line, the crosshairs and centre cross in the inner
+   /// one, and the trend labels in the labels' font colour.
+   /// </summary>
+   public static StereonetRender.SKRender.StereonetOverlaySettings Overlay(DipsStereonet2DUCViewModel vm) => vm.DisplayOptions is not { } o ? new() : new()
+   {
+      backgroundColor = o.BackgroundColor, stereonetColor = o.StereonetColor,
+      outerGridColor = o.OuterGridLine?.LineColor ?? Color.Black, outerGridThickness = o.OuterGridLine?.LineWidth ?? 3,
+      innerGridColor = o.InnerGridLine?.LineColor ?? Color.Black, innerGridThickness = o.InnerGridLine?.LineWidth ?? 1,
+      showOuterCircle = o.ShowPerimeterCircle, showOuterTicks = o.ShowExteriorTicks, showCrosshairs = o.ShowCrosshairs, showCenterCross = o.ShowCenterCross,
+      numberOfTickDivisions = o.OuterTickSpacingInDegrees > 0 ? 360 / o.OuterTickSpacingInDegrees : 36,
+      NSEWLabels = o.TrendLabelMode == eStereonetTrendLabelMode.NSEW, NLabels = o.TrendLabelMode == eStereonetTrendLabelMode.North,
+      DegreeLabels = o.TrendLabelMode == eStereonetTrendLabelMode.Degrees,
+      LabelsFontName = o.LabelsFont?.FontName ?? "Arial", LabelsFontColor = o.LabelsFont?.TextColor ?? Color.Black,
+   };
 
    /// <summary>
    /// Refills the entity layer with the view model's visible entities. The contours are filled
@@ -133,6 +151,24 @@ public static class Stereonet2DDrawing
       foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
          entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.FoldWindows));
 
+      // The previews of set and fold windows, cluster centres and user planes being placed or edited:
+      // a window's outline (a freehand window's corners until it has three), the centres, and a
+      // plane's great circle and pole.
+      foreach (var window in vm.FlatEntityList.OfType<TempWindowEntity>().Where(w => w.IsVisible))
+      {
+         if (window.Window is not FreehandWindow { Polygon.Count: < 3 } open)
+            entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.SetWindows));
+         else if (open.Polygon.Count > 0)
+            entities.AddEntity(Poles(window.Color, open.Polygon.ToArray()));
+      }
+      foreach (var clusters in vm.FlatEntityList.OfType<TempClusterCentersPlacementEntity>().Where(c => c.IsVisible && c.ClusterCenters.Count > 0))
+         entities.AddEntity(Poles(clusters.Options.EntityColor, clusters.ClusterCenters.ToArray()));
+      foreach (var plane in vm.FlatEntityList.OfType<TempPlaneEntity>().Where(p => p.IsVisible))
+      {
+         entities.AddEntity(new SKPlaneEntity(plane.Plane, new LineFormat(plane.Color, 2), eDrawingLayer.UserPlanes));
+         entities.AddEntities(PlaneMarks(plane.Plane, plane.Color, plane.Name, true, false, false, false, false, eDrawingLayer.UserPlanes, null));
+      }
+
       // The mean pole, ticks, daylight envelope and labels of each plane, the confidence and
       // variability cones about a set's mean pole, and a fold's best fit plane (the last eigen
       // plane, as the global best fit plane takes it) with its pole (the fold axis).
@@ -166,7 +202,10 @@ public static class Stereonet2DDrawing
          entities.AddEntities(PlaneMarks(global.Plane.Value, global.Color, global.Name, global.ShowPole, global.ShowMarkerTicks, global.ShowDaylightEnvelope, global.ShowPoleLabel, global.ShowPlaneLabel, eDrawingLayer.GlobalPlanes, font));
 
       if (vm.kinematicAnalysisEntity.IsVisible)
-         entities.AddEntity(Kinematic(vm.kinematicAnalysisEntity));
+         entities.AddEntity(Kinematic(vm.kinematicAnalysisEntity.settings.Value, vm.kinematicAnalysisEntity.displayOptions.Value));
+      // The settings being edited in the kinematic analysis dialog.
+      foreach (var preview in vm.FlatEntityList.OfType<TempKinematicAnalysisEntity>().Where(k => k.IsVisible))
+         entities.AddEntity(Kinematic(preview.GetSettings(), vm.kinematicAnalysisEntity.displayOptions.Value));
 
       if (vm.stereonetOverlayEntity.IsVisible && vm.stereonetOverlayEntity.StereonetOverlaySettings is { } overlay)
       {
@@ -187,8 +226,8 @@ public static class Stereonet2DDrawing
    /// <summary>
    /// The selectable views of what Fill draws, their SK entities put in the selection layer (which
    /// draws them only as selected): the visible poles as one collection, hit at the logical mouse
-   /// position, and each shown user plane, global plane, set's mean plane and fold's best fit plane
-   /// by its great circle.
+   /// position, each shown user plane, global plane, set's mean plane and fold's best fit plane
+   /// by its great circle, and each shown annotation tool by its selectable shapes.
    /// </summary>
    public static List<ISelectableEntity2DView> SelectionViews(DipsStereonet2DUCViewModel vm, SKStereonetEntityLayer selected, Func<Maybe<Vector2D>> mouse)
    {
@@ -219,6 +258,12 @@ public static class Stereonet2DDrawing
          var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
          if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)
             Plane(fold, eigenPlanes.Value.Last().Value, fold.Color, eDrawingLayer.FoldPlanes);
+      }
+      foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible && e is not DipsProject.ViewModels.EntityViewModels.IGraphicallyEditableObject && ToolInfo(e) != null))
+      {
+         var drawn = Tool(tool).Where(e => e is ISelectableEnt<SKRenderContext>).ToList();
+         selected.AddEntities(drawn);
+         views.Add(new EntitySelectionView2D(tool, drawn));
       }
       return views;
    }
@@ -293,10 +338,8 @@ public static class Stereonet2DDrawing
    /// its transparency percentage. Planar sliding without limits has lateral limits of 90 degrees,
    /// as the analysis takes it.
    /// </summary>
-   private static SKKinematicAnalysisEntity Kinematic(KinematicAnalysisEntity kinematic)
+   private static SKKinematicAnalysisEntity Kinematic(KinematicAnalysisSettings s, KinematicAnalysisDisplayOptions d)
    {
-      KinematicAnalysisSettings s = kinematic.settings.Value;
-      KinematicAnalysisDisplayOptions d = kinematic.displayOptions.Value;
       LineFormat slope = Line(d.SlopePlaneLine), construction = Line(d.ConstructionLine), zone = Line(d.CriticalZoneLine);
       double dip = s.SlopeDip.AngleRadians, direction = s.SlopeDipDirection.AngleRadians, friction = s.FrictionAngle.AngleRadians, limits = s.LateralLimits.AngleRadians;
       SKKinematicAnalysisEntity ent = s.FailureModeOption switch
@@ -336,44 +379,64 @@ public static class Stereonet2DDrawing
       return (planes, cones);
    }
 
-   /// <summary>The SK entities of an annotation tool, none for an entity that is not a tool.</summary>
+   /// <summary>
+   /// The settings of a stored annotation tool or of the preview of one (a Temp* entity being
+   /// placed or edited); none for an entity that is not a tool.
+   /// </summary>
+   private static object? ToolInfo(object entity) => entity switch
+   {
+      TrendLineToolEntity t => t.Tool, TempTrendLineToolEntity t => t.Model,
+      ConeToolEntity c => c.Tool, TempConeToolEntity c => c.Model,
+      PitchGridToolEntity p => p.Tool, TempPitchGridToolEntity p => p.Model,
+      MeasureAngleToolEntity m => m.Tool, TempMeasureAngleToolEntity m => m.Model,
+      PlaneIntersectionCalculatorToolEntity pi => pi.Tool, TempPlaneIntersectionCalculatorToolEntity pi => pi.Model,
+      LineIntersectionCalculatorToolEntity li => li.Tool, TempLineIntersectionCalculatorToolEntity li => li.Model,
+      TextToolEntity t => t.Tool, TempTextToolEntity t => t.Model,
+      ArrowToolEntity a => a.Tool, TempArrowToolEntity a => a.Model,
+      LineToolEntity l => l.Tool, TempLineToolEntity l => l.Model,
+      RectangleToolEntity r => r.Tool, TempRectangleToolEntity r => r.Model,
+      EllipseToolEntity e => e.Tool, TempEllipseToolEntity e => e.Model,
+      PolylineToolEntity pl => pl.Tool, TempPolylineToolEntity pl => pl.Model,
+      PolygonToolEntity pg => pg.Tool, TempPolygonToolEntity pg => pg.Model,
+      _ => null,
+   };
+
+   /// <summary>The SK entities of an annotation tool or its preview, none for an entity that is not a tool.</summary>
    private static IEnumerable<IDrawableEntity<SKRenderContext>> Tool(object entity)
    {
-      switch (entity)
+      switch (ToolInfo(entity))
       {
-         case TrendLineToolEntity t:
-            yield return new SKTrendLineEntity(t.Tool.Trend.AngleRadians, new LineFormat(t.Tool.Color, 2), eDrawingLayer.TrendLines);
+         case TrendLineToolEntityInfo t:
+            yield return new SKTrendLineEntity(t.Trend.AngleRadians, new LineFormat(t.Color, 2), eDrawingLayer.TrendLines);
             break;
-         case ConeToolEntity c:
-            yield return new SKConeEntity(new Cone(c.Tool.Cone.Center.ToData(), c.Tool.Cone.ConeAngle.AngleRadians), new LineFormat(c.Tool.Color, 2), eDrawingLayer.Cones);
+         case ConeToolEntityInfo c:
+            yield return new SKConeEntity(new Cone(c.Cone.Center.ToData(), c.Cone.ConeAngle.AngleRadians), new LineFormat(c.Color, 2), eDrawingLayer.Cones);
             break;
-         case PitchGridToolEntity p:
-         {
-            var tool = p.TrackableSetItem.Value;
+         case PitchGridToolEntityInfo tool:
             yield return new SKPitchGridEntity(new Planar(tool.Pole.ToData()), new LineFormat(tool.Color, 1), eDrawingLayer.PitchGrids);
             break;
-         }
-         case MeasureAngleToolEntity m:
-            yield return Poles(m.Tool.Color, m.Tool.Pole1.ToData(), m.Tool.Pole2.ToData());
+         case MeasureAngleToolEntityInfo m:
+            yield return Poles(m.Color, m.Pole1.ToData(), m.Pole2.ToData());
             break;
-         case PlaneIntersectionCalculatorToolEntity pi:
+         case PlaneIntersectionCalculatorToolEntityInfo pi:
          {
-            yield return Poles(pi.Tool.Color, pi.Tool.Pole1.ToData(), pi.Tool.Pole2.ToData());
-            if (pi.Plane.HasValue)
-               yield return new SKPlaneEntity(pi.Plane.Value, new LineFormat(pi.Tool.Color, 2), eDrawingLayer.Tools);
-            break;
-         }
-         case LineIntersectionCalculatorToolEntity li:
-         {
-            yield return new SKPlaneEntity(new Planar(li.Tool.Pole1.ToData()), new LineFormat(li.Tool.Color, 2), eDrawingLayer.Tools);
-            yield return new SKPlaneEntity(new Planar(li.Tool.Pole2.ToData()), new LineFormat(li.Tool.Color, 2), eDrawingLayer.Tools);
-            if (li.Intersection.HasValue)
-               yield return Poles(li.Tool.Color, li.Intersection.Value);
+            yield return Poles(pi.Color, pi.Pole1.ToData(), pi.Pole2.ToData());
+            var plane = PlaneIntersectionCalculatorToolEntity.ComputePlane(pi.Pole1.ToData(), pi.Pole2.ToData());
+            if (plane.HasValue)
+               yield return new SKPlaneEntity(plane.Value, new LineFormat(pi.Color, 2), eDrawingLayer.Tools);
             break;
          }
-         case TextToolEntity t:
+         case LineIntersectionCalculatorToolEntityInfo li:
          {
-            var tool = t.TrackableSetItem.Value;
+            yield return new SKPlaneEntity(new Planar(li.Pole1.ToData()), new LineFormat(li.Color, 2), eDrawingLayer.Tools);
+            yield return new SKPlaneEntity(new Planar(li.Pole2.ToData()), new LineFormat(li.Color, 2), eDrawingLayer.Tools);
+            var intersection = LineIntersectionCalculatorToolEntity.ComputeIntersection(li.Pole1.ToData(), li.Pole2.ToData());
+            if (intersection.HasValue)
+               yield return Poles(li.Color, intersection.Value);
+            break;
+         }
+         case TextToolEntityInfo tool:
+         {
             var f = tool.TextFormat;
             var alignment = f?.TextHorizontalAlignment switch
             {
@@ -385,42 +448,24 @@ public static class Stereonet2DDrawing
             yield return new SKTextToolEntity(Position(tool.AnchorPoint), new TextTool(Line(tool.LineFormat), Fill(tool.FillFormat), format, tool.Text ?? string.Empty), eDrawingLayer.Tools);
             break;
          }
-         case ArrowToolEntity a:
-         {
-            var tool = a.TrackableSetItem.Value;
+         case ArrowToolEntityInfo tool:
             yield return new SKLineToolEntity(Position(tool.AnchorPoint), Position(tool.AnchorPointSecondary), new LineTool(Line(tool.LineFormat), tool.ShowArrow, tool.ShowArrowSecondary), eDrawingLayer.Tools);
             break;
-         }
-         case LineToolEntity l:
-         {
-            var tool = l.TrackableSetItem.Value;
+         case LineToolEntityInfo tool:
             yield return new SKLineToolEntity(Position(tool.AnchorPoint), Position(tool.AnchorPointSecondary), new LineTool(Line(tool.LineFormat), false, false), eDrawingLayer.Tools);
             break;
-         }
-         case RectangleToolEntity r:
-         {
-            var tool = r.TrackableSetItem.Value;
+         case RectangleToolEntityInfo tool:
             yield return new SKRectangleToolEntity(Logical(tool.FirstCorner), Logical(tool.SecondCorner), new RectangleTool(Line(tool.LineFormat), Fill(tool.FillFormat)), eDrawingLayer.Tools);
             break;
-         }
-         case EllipseToolEntity e:
-         {
-            var tool = e.TrackableSetItem.Value;
+         case EllipseToolEntityInfo tool:
             yield return new SKEllipseToolEntity(Logical(tool.FirstCorner), Logical(tool.SecondCorner), new EllipseTool(Line(tool.LineFormat), Fill(tool.FillFormat)), eDrawingLayer.Tools);
             break;
-         }
-         case PolylineToolEntity pl:
-         {
-            var tool = pl.TrackableSetItem.Value;
-            yield return new SKPolylineToolEntity(tool.Points.Select(Logical).ToArray(), new PolylineTool(Line(tool.LineFormat)), eDrawingLayer.Tools);
+         case PolylineToolEntityInfo tool:
+            yield return new SKPolylineToolEntity((tool.Points ?? []).Select(Logical).ToArray(), new PolylineTool(Line(tool.LineFormat)), eDrawingLayer.Tools);
             break;
-         }
-         case PolygonToolEntity pg:
-         {
-            var tool = pg.TrackableSetItem.Value;
-            yield return new SKPolygonToolEntity(tool.Points.Select(Logical).ToArray(), new PolygonTool(Line(tool.LineFormat), Fill(tool.FillFormat)), true, eDrawingLayer.Tools);
+         case PolygonToolEntityInfo tool:
+            yield return new SKPolygonToolEntity((tool.Points ?? []).Select(Logical).ToArray(), new PolygonTool(Line(tool.LineFormat), Fill(tool.FillFormat)), true, eDrawingLayer.Tools);
             break;
-         }
       }
    }
 
@@ -443,13 +488,13 @@ public static class Stereonet2DDrawing
          : Logical(anchor.LogicalPoint);
 
    /// <summary>
-   /// Draws the view off-screen, the net's overlay under the entities, and writes it to the
-   /// stream as a PNG image.
+   /// Draws the view off-screen, the net's overlay in the view's display options under the
+   /// entities, and writes it to the stream as a PNG image.
    /// </summary>
    public static bool WriteImage(DipsStereonet2DUCViewModel vm, Stream stream, int width, int height)
    {
       var projection = Projection(vm);
-      var overlay = new SKStereonetOverlayLayer(new StereonetRender.SKRender.StereonetOverlaySettings(), (e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
+      var overlay = new SKStereonetOverlayLayer(Overlay(vm), (e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
       var entities = new SKStereonetEntityLayer((e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
       Fill(vm, entities);
 
@@ -457,7 +502,7 @@ public static class Stereonet2DDrawing
       using var image = new SKBitmap(info);
       using (var canvas = new SKCanvas(image))
       {
-         canvas.Clear(SKColors.White);
+         canvas.Clear(overlay.Settings.backgroundColor.ToSKColor());
          foreach (IDrawLayer<SKRenderContext> layer in new IDrawLayer<SKRenderContext>[] { overlay, entities })
          {
             using var bitmap = new SKBitmap(info);

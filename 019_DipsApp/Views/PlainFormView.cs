@@ -10,6 +10,7 @@ using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
 using DevExpress.Xpf.Editors;
+using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Validation;
 using LORRAVIA.CommonCode_WPF;
 
@@ -109,9 +110,15 @@ public class PlainFormView : UserControl
       return panel;
    }
 
+   /// <summary>
+   /// The properties a form shows. Those of a dialog's frame (its title, icon, header items, result
+   /// and validation state, which the window shows or keeps) are left out; its OK and Cancel stay.
+   /// </summary>
    private static IReadOnlyList<PropertyInfo> Properties(Type type) =>
       type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
-          .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null).ToList();
+          .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null)
+          .Where(p => p.GetGetMethod()!.GetBaseDefinition().DeclaringType != typeof(DialogViewModelBase) || typeof(ICommand).IsAssignableFrom(p.PropertyType))
+          .ToList();
 
    private static bool IsWritable(PropertyInfo property) => property.CanWrite && property.GetSetMethod() != null;
 

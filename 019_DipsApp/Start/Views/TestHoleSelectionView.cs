@@ -21,9 +21,9 @@ public class TestHoleSelectionView : UserControl
    private static FrameworkElement Build(ImportRSLogTestHoleSelectionVM page)
    {
       var rows = new ListCollectionView(page.TestHoleList) { Filter = item => TestHolePage.IsShown(page, item) };
-      TestHolePage.Join(page, rows.Refresh);
-
       var grid = new DataGrid { ItemsSource = rows, AutoGenerateColumns = false, CanUserAddRows = false, CanUserDeleteRows = false, Margin = new Thickness(0, 4, 0, 4) };
+      // A row whose tick was just clicked is still being edited, and the rows cannot be refreshed until it is committed.
+      TestHolePage.Join(page, () => { grid.CommitEdit(DataGridEditingUnit.Row, true); rows.Refresh(); });
       grid.Columns.Add(new DataGridCheckBoxColumn { Header = "Import", Binding = new Binding(nameof(TestHoleChecklistItemVM.IsChecked)) { UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged } });
       foreach (var (header, path) in new[] { ("Name", nameof(TestHoleChecklistItemVM.Name)), ("Verticality", nameof(TestHoleChecklistItemVM.Verticality)),
                                              ("Depth", nameof(TestHoleChecklistItemVM.Depth)), ("Discontinuities", nameof(TestHoleChecklistItemVM.DiscontinuityCount)),

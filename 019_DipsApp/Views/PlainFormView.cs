@@ -112,12 +112,14 @@ public class PlainFormView : UserControl
 
    /// <summary>
    /// The properties a form shows. Those of a dialog's frame (its title, icon, header items, result
-   /// and validation state, which the window shows or keeps) are left out; its OK and Cancel stay.
+   /// and validation state, which the window shows or keeps) are left out; its OK and Cancel stay,
+   /// unless it is an OK/Cancel dialog, whose window shows them below the form.
    /// </summary>
    private static IReadOnlyList<PropertyInfo> Properties(Type type) =>
       type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
           .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null)
-          .Where(p => p.GetGetMethod()!.GetBaseDefinition().DeclaringType != typeof(DialogViewModelBase) || typeof(ICommand).IsAssignableFrom(p.PropertyType))
+          .Where(p => p.GetGetMethod()!.GetBaseDefinition().DeclaringType != typeof(DialogViewModelBase)
+                      || (typeof(ICommand).IsAssignableFrom(p.PropertyType) && !typeof(IOkCancelDialogViewModel).IsAssignableFrom(type)))
           .ToList();
 
    private static bool IsWritable(PropertyInfo property) => property.CanWrite && property.GetSetMethod() != null;

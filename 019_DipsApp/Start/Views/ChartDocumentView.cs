@@ -382,7 +382,8 @@ public class ChartDocumentView : UserControl
       double raw = (max - min) / 5, magnitude = Math.Pow(10, Math.Floor(Math.Log10(raw)));
       double step = magnitude * (raw / magnitude < 1.5 ? 1 : raw / magnitude < 3 ? 2 : raw / magnitude < 7 ? 5 : 10);
       var ticks = new List<double>();
-      for (double t = Math.Ceiling(min / step) * step; t <= max + step * 1e-9; t += step)
+      // A step lost in the values' precision (a range the wheel zoomed in that far) would never move t.
+      for (double t = Math.Ceiling(min / step) * step; t <= max + step * 1e-9 && t + step > t; t += step)
          ticks.Add(Math.Abs(t) < step * 1e-9 ? 0 : t);
       return ticks;
    }

@@ -339,7 +339,8 @@ public class ChartDocumentView : UserControl
 
    private void OnMouseWheel(object sender, MouseWheelEventArgs e)
    {
-      if (chart == null || chart.chartOptions is CircularChartOptionsViewModel || chart.seriesDataSource.Any(s => (s as ChartSeries)?.SeriesType == SeriesType.Pie))
+      // Until an XY plot has been drawn there are no ranges to zoom from.
+      if (chart == null || shown.XMax <= shown.XMin || chart.chartOptions is CircularChartOptionsViewModel || chart.seriesDataSource.Any(s => (s as ChartSeries)?.SeriesType == SeriesType.Pie))
          return;
       // Each notch shows a fifth less (or more) of both axes, about the point under the pointer.
       var p = e.GetPosition(plot);

@@ -71,8 +71,8 @@ public class RockMassDocumentView : UserControl
       var max = min;
       foreach (var plane in planes)
       {
-         min = new Vector3(Math.Min(min.X, plane.Location.X), Math.Min(min.Y, plane.Location.Y), Math.Min(min.Z, plane.Location.Z));
-         max = new Vector3(Math.Max(max.X, plane.Location.X), Math.Max(max.Y, plane.Location.Y), Math.Max(max.Z, plane.Location.Z));
+         min = Vector3.Min(min, plane.Location);
+         max = Vector3.Max(max, plane.Location);
       }
       double size = Math.Max((max - min).Length(), planes.Max(p => p.Persistence));
       camera.Target = ((min + max) * 0.5f).AsD();

@@ -35,6 +35,7 @@ public class Stereonet2DPreview
    private readonly Action changed;
    private readonly HashSet<object> joined = new(ReferenceEqualityComparer.Instance);
    private bool pressed;
+   private bool placing;
 
    /// <summary>changed redraws the view after a preview that raises no change of its own is edited.</summary>
    public Stereonet2DPreview(DipsStereonet2DUCViewModel vm, Action changed)
@@ -97,12 +98,16 @@ public class Stereonet2DPreview
       }
    }
 
-   /// <summary>A tool's preview keeps its settings object: the edited settings are copied into it.</summary>
+   /// <summary>
+   /// A tool's preview keeps its settings object: the edited settings are copied into it. The
+   /// edits its dialog sends back while the mouse places the preview are drawn once, after it.
+   /// </summary>
    private void Copy<T>(T source, T model)
    {
       foreach (var property in typeof(T).GetProperties().Where(p => p.CanRead && p.CanWrite))
          property.SetValue(model, property.GetValue(source));
-      changed();
+      if (!placing)
+         changed();
    }
 
    /// <summary>The button pressed at a bearing of the net and its logical point.</summary>
@@ -134,6 +139,13 @@ public class Stereonet2DPreview
    }
 
    private void Place(IGraphicallyEditableObject active, TrendPlunge at, Vector2D logical, bool first)
+   {
+      placing = true;
+      try { PlaceActive(active, at, logical, first); }
+      finally { placing = false; }
+   }
+
+   private void PlaceActive(IGraphicallyEditableObject active, TrendPlunge at, Vector2D logical, bool first)
    {
       // A pole is drawn where the view's vector mode puts it: at its dip vector in dip mode.
       var pole = vm.DipsDataVectorMode == DipsData.BearingData.eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;

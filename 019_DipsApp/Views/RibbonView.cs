@@ -9,11 +9,11 @@ namespace DipsApp;
 /// Draws the workspace's ribbon model in plain WPF: the application menu (MenuItems) as a File
 /// menu, then one tab per ribbon tab of every category, each holding its groups and their
 /// commands. A contextual tab shows only while its IsVisible is set; an item with sub-items is a
-/// menu, a check item a toggle button; every item runs itself as the command, and is enabled only
-/// while the item says it is (its command can run), asked again whenever that command's can-run
-/// state changes. An item that stands
-/// for a control of the program's own (a selector shown in the ribbon) is drawn by the given
-/// factory.
+/// menu (a drop-down with a button always, its list following the item's, as the undo and redo
+/// histories change), a check item a toggle button; every item runs itself as the command, and is
+/// enabled only while the item says it is (its command can run), asked again whenever that
+/// command's can-run state changes. An item that stands for a control of the program's own (a
+/// selector shown in the ribbon) is drawn by the given factory.
 /// </summary>
 public static class RibbonView
 {
@@ -54,7 +54,7 @@ public static class RibbonView
       FrameworkElement element;
       if (item is RibbonSeparatorItemModel)
          return new Separator();
-      if (Children(item).Count > 0)
+      if (Children(item).Count > 0 || item is RibbonDropdownWithButtonItemModel)
       {
          var menu = new Menu();
          menu.Items.Add(CreateMenuItem(item));
@@ -90,8 +90,7 @@ public static class RibbonView
    {
       var menuItem = new MenuItem { DataContext = item };
       menuItem.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding(nameof(RibbonItemModel.Caption)));
-      var children = Children(item);
-      if (children.Count > 0)
+      if (Children(item).Count > 0 || item is RibbonDropdownWithButtonItemModel)
       {
          // A drop-down with a button keeps its own action: a header with sub-items only opens them,
          // so the item's own command comes first among them.
@@ -101,8 +100,18 @@ public static class RibbonView
             own.SetBinding(HeaderedItemsControl.HeaderProperty, new Binding(nameof(RibbonItemModel.Caption)));
             menuItem.Items.Add(own);
          }
-         foreach (var child in children)
-            menuItem.Items.Add(CreateMenuItem(child));
+         int first = menuItem.Items.Count;
+         void Fill()
+         {
+            while (menuItem.Items.Count > first)
+               menuItem.Items.RemoveAt(first);
+            foreach (var child in Children(item))
+               menuItem.Items.Add(CreateMenuItem(child));
+         }
+         Fill();
+         // The undo and redo items rebuild their lists as actions are taken: the menu follows them.
+         if (item is RibbonDropdownItemModel dropdown)
+            dropdown.Commands.CollectionChanged += (_, _) => Fill();
       }
       else
       {

@@ -28,6 +28,11 @@ public class CachedComputeTask<TValue> : DynamicValue<TValue>, IDisposable
     /// already stale.
     /// </summary>
     private int _dirtyGeneration = 0;
+    /// <summary>
+    /// The generation the stored value was computed at: a compute that started before it was
+    /// overtaken by a later one, and its result is stale.
+    /// </summary>
+    private int _valueGeneration = 0;
 
     public CachedComputeTask(ComputeTask<TValue> computeTask, TValue defaultValue, bool evaluateLazily = false)
     {
@@ -83,7 +88,14 @@ public class CachedComputeTask<TValue> : DynamicValue<TValue>, IDisposable
 
         // Inputs may change while this await is pending; the generation check below decides
         // whether the flag may clear.
-        Value = await _computeTask.ComputeAsync();
+        TValue value = await _computeTask.ComputeAsync();
+
+        // Computes overlap: one that started before the stored value's ends last with older
+        // inputs, and is dropped rather than put over the newer value.
+        if (generationAtStart < _valueGeneration)
+            return;
+        _valueGeneration = generationAtStart;
+        Value = value;
 
         // Only clear dirty flag if no inputs changed during this computation
         if (_dirtyGeneration == generationAtStart)

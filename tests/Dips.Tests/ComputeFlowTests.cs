@@ -222,4 +222,36 @@ public class ComputeFlowTests
         var trueSpacing = DipsData.JointingAnalysis.TrueJointSpacingAnalysis.GetJointSpacings(joints, Flow.Pole(60, 90), hole, Flow.R(15)).ToList();
         Assert.Equal(new[] { 0.0, 0.5, 0.5, 1.0 }, trueSpacing.Select(x => Math.Round(x.Spacing, 3)).OrderBy(x => x));
     }
+
+    /// <summary>
+    /// Overlapping computes (each change starts the project's compute again): one that started
+    /// before an input change and ends last does not put its older value in the cache.
+    /// </summary>
+    [Fact]
+    public async Task ACachedComputeKeepsTheNewerValueWhenAnOlderComputeEndsLast()
+    {
+        var task = new GatedCompute();
+        var cached = new CachedComputeTask<int>(task);
+        var older = cached.ComputeAsync();
+        task.Change();
+        await cached.ComputeAsync();
+        task.Gate.Set();
+        await older;
+        Assert.Equal((2, false), (cached.Value, cached.IsDirty));
+    }
+
+    /// <summary>Counts its computes; the first waits at the gate.</summary>
+    private sealed class GatedCompute : ComputeTask<int>
+    {
+        private int computes;
+        public ManualResetEventSlim Gate { get; } = new();
+        public override int ComputeSync()
+        {
+            int n = Interlocked.Increment(ref computes);
+            if (n == 1) Gate.Wait();
+            return n;
+        }
+        public void Change() => NotifyInputsChanged();
+        public override void Dispose() { }
+    }
 }

@@ -16,7 +16,8 @@ namespace DipsApp;
 /// <summary>
 /// The program's main window: the ribbon on top, the workspace's tool panes on the left, and its
 /// docking area holding the document views and the panels. Each document view is a tab whose
-/// content is the view's content view model, drawn by the view registered for its type. Tile
+/// content is the view's content view model, drawn by the view registered for its type, with the
+/// legend of a stereonet, rosette or rock-mass view beside it. Tile
 /// Vertically and Tile Horizontally give each document view a group of its own beside the first.
 /// </summary>
 public partial class MainWindow : BaseWindow, IDockPanels
@@ -115,7 +116,10 @@ public partial class MainWindow : BaseWindow, IDockPanels
       content.SetBinding(ContentControl.ContentProperty, new Binding(nameof(IDocumentViewModel.ContentViewModel)));
       // A tiled view, alone in its group, becomes the active one when clicked.
       content.PreviewMouseDown += (_, _) => workspace!.ActiveDocumentView = doc;
-      panel.Content = content;
+      // Beside it, the legend of a document that has one.
+      var legend = new ContentControl { Content = LegendView.Of(doc.ContentViewModel), ContentTemplateSelector = ViewTemplateSelector.Instance };
+      DockPanel.SetDock(legend, Dock.Right);
+      panel.Content = new DockPanel { Children = { legend, content } };
       panel.CloseCommand = new RelayCommand(() => workspace!.DocumentViews.CloseDocumentView(doc));
    }
 

@@ -25,10 +25,10 @@ namespace DipsApp.Views;
 /// that can be set to the items of a list beside it, or to the values its type offers of itself
 /// (EnumViewModel's AllOptions), is a drop-down of them, followed by the chosen item's own form
 /// when it has one. A list of items that carry their own tick is a column of check boxes; a
-/// collection of items with editable properties is a grid whose cells are those editors (or whose
-/// columns a list beside it describes), with buttons that add and delete rows where the
-/// collection can grow; any other list a list box of its items. Any other object is an expander
-/// that shows its view when opened (its registered view, else this form).
+/// collection of items with editable properties, or of values without a name, is a grid whose
+/// cells are those editors (or whose columns a list beside it describes), with buttons that add and
+/// delete rows where the collection can grow; any other list a list box of its items. Any other
+/// object is an expander that shows its view when opened (its registered view, else this form).
 /// A value that an editor refuses, or that the view model reports as an error, is marked on its
 /// editor, and the dialog's window is told: BaseWindow hands that to the dialog view model's
 /// HasViewValidationErrors, which keeps OK from closing until the value is mended.
@@ -277,7 +277,9 @@ public class PlainFormView : UserControl
             return new ScrollViewer { Content = ticks, MaxHeight = 160, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
          }
          bool collection = typeof(ICollection).IsAssignableFrom(type) || type.GetInterfaces().Append(type).Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>));
-         if (collection && (ColumnsOf(property, siblings) != null || HasForm(itemType)))
+         // Items that a list box would show by their type's name only (a legend's contour levels) show their values in a grid.
+         bool nameless = Caption(itemType) is null && itemType.GetMethod(nameof(ToString), Type.EmptyTypes)?.DeclaringType == typeof(object);
+         if (collection && (ColumnsOf(property, siblings) != null || HasForm(itemType) || (nameless && Properties(itemType).Any(p => IsValue(p.PropertyType)))))
             return Rows(property, itemType, vm, siblings);
          var list = new ListBox { MaxHeight = 160, DisplayMemberPath = Caption(itemType) ?? string.Empty };
          list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });

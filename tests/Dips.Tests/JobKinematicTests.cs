@@ -1,4 +1,5 @@
 using AppAPI;
+using CSharpFunctionalExtensions;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsAPI;
 using DipsAPI.CoreTypes;
@@ -10,7 +11,7 @@ using Xunit;
 
 namespace Dips.Tests;
 
-/// <summary>Job 7: kinematic analysis on a 2D stereonet (per set as the report counts it, per failure mode as the legend does) and the kinematic sensitivity chart.</summary>
+/// <summary>Job 7: kinematic analysis on a 2D stereonet (per set as the report and the legend count it, per failure mode as the legend does) and the kinematic sensitivity chart.</summary>
 [Collection("Workspace")]
 public class JobKinematicTests
 {
@@ -49,6 +50,63 @@ public class JobKinematicTests
             var stats = stereonet.GetPerSetCriticalStatsForReport();
             Assert.True(stats.Count == 2, string.Join("; ", stats.Select(kv => $"{kv.Key}={kv.Value}")));
             Assert.Equal(new[] { (5, 5), (0, 5) }, stats.Values.Select(v => (v.Critical, v.Total)));
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
+    [Fact]
+    public void TheLegendShowsTheAnalysisSetOnTheRibbonWithItsCountsPerSet()
+    {
+        // The slope dips 60 towards 090, friction 30, lateral limits 20. Set East (planes dipping 42-48 towards 087-093) slides
+        // whole, set Steep (dipping 72-78, steeper than the slope) not at all; of the three planes in no set only the one
+        // dipping 35 towards 105 slides (one dips 45 towards 130, beyond the limits, one 20, below friction): 6 of 13 in all.
+        (double, double)[] Group(double t, double p) => [(t, p), (t + 3, p), (t - 3, p), (t, p + 3), (t, p - 3)];
+        using var ui = new JobWorkspace.UiThread();
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true };
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [.. Group(270, 45), .. Group(270, 15), (285, 55), (310, 45), (270, 70)]);
+        try
+        {
+            ui.Until(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 13);
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            foreach (var (id, plunge) in new[] { ("East", 45.0), ("Steep", 15.0) })
+            {
+                project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(new SetEntityInfo
+                {
+                    ID = id,
+                    SetWindowEntityInfo = new SetWindowEntityInfo
+                    {
+                        SetWindowType = eSetWindowType.Circular,
+                        CircularSetWindow = new DipsAPI.CircularWindow { ID = id, Center = JobSetsTests.TP(270, plunge), ConeAngle = AngleData.FromDegrees(8) },
+                        StatisticsSettings = new DipsAPI.SetStatisticsSettings(),
+                    },
+                })).Do();
+                var added = stereonet.SetManager.SetGroupEntity.ChildEntities.Last();
+                ui.Until(() => added.SetResults.Map(r => r.NumPoles).GetValueOrDefault() == 5);
+            }
+
+            ws.stereonetCommands!.SlopeKinematicAnalysisCommand.Execute(null);
+            var dialog = Assert.IsType<KinematicAnalysisDialogVM>(launcher.Shown.Single());
+            dialog.ApplyKinematicAnalysis = true;
+            dialog.SelectedFailureModeOption = FailureModeOptionVM.PlanarSliding;
+            dialog.SlopeDipVM.AngleDegrees = 60;
+            dialog.SlopeDipDirectionVM.AngleDegrees = 90;
+            dialog.FrictionAngleVM.AngleDegrees = 30;
+            dialog.LateralLimitsVM.AngleDegrees = 20;
+            dialog.OkayAction();
+
+            var item = stereonet.LegendVM.LegendVMs.Single(l => l.Name == "Kinematic Analysis");
+            var legend = Assert.IsType<KinematicAnalysisLegendVM>(item.LegendContent);
+            string Rows() => string.Join("; ", legend.Items.ToList().Select(i => $"{i.Name} {i.Critical}/{i.Total} {i.PercentCritical:F0}%"));
+            const string expected = "All 6/13 46%; East 5/5 100%; Steep 0/5 0%";
+            ui.Until(() => Rows() == expected); // the analysis runs in the background
+            Assert.Equal(expected, Rows());
+            Assert.Equal(("Planar sliding", "60", "90", "30", "20"), (legend.KinematicAnalysisMode, legend.SlopeDip, legend.SlopeDipDirection, legend.FrictionAngle, legend.LateralLimits));
+            Assert.True(stereonet.LegendVM.IsVisible && item.IsVisible);
         }
         finally
         {

@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.IO;
+using System.IO.Compression;
 using DipsApp.Views;
 using DipsProject;
 using DipsAPI;
@@ -72,6 +74,41 @@ public class JobWizardImportTests
     }
 
     /// <summary>
+    /// An Excel workbook on the discontinuities page: its first sheet is previewed and imported as a
+    /// text file's rows are, and its discontinuities become the traverse's poles.
+    /// </summary>
+    [Fact]
+    public void ImportAnXlsxWorkbookThroughTheWizardsNextAndFinish()
+    {
+        InFolder((Write, ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                if (vm is ImportSummaryDialogVM) return;
+                var wizard = Assert.IsType<WizardUCVM>(vm);
+                Assert.True(wizard.Next());
+                var traverse = Assert.IsType<ImportCSVTraverseDataVM>(wizard.SelectedItem);
+                traverse.selectedDelimiter = Delimiter.Semicolon;
+                traverse.IncludeXYZ = traverse.IncludeComments = traverse.IncludeDeclination = false;
+                traverse.HandleOpenFileList([Write("t.csv", "Name;Lat;Long;Elev\nT1;49.2;-123.1;100\n")]);
+                traverse.startRow = 2;
+                Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                var discontinuities = Assert.IsType<ImportCSVDiscontinuitiesDataVM>(wizard.SelectedItem);
+                discontinuities.IncludeXYZ = discontinuities.IncludePersistence = false;
+                discontinuities.HandleOpenFileList([Xlsx(Write("d.xlsx", ""), "Traverse;Dip;DipDir;Qty\nT1;40;120;1\nT1;65.5;200;2")]);
+                discontinuities.startRow = 2;
+                Assert.Equal(2, discontinuities.mappedColumnDataRows.Count);
+                Assert.True(wizard.Finish(), string.Join("\n", launcher.Errors));
+            };
+            ws.projectCommands!.ImportCSVCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            var t1 = project.entityManager.OrientationDataSets.GetAllTrackedStates.Single(s => s.Value.Name == "T1").Value;
+            Assert.Equal([(40.0, 120.0, 1.0), (65.5, 200.0, 2.0)], t1.DiscontinuityList.Select(d => (Math.Round(d.Orientation1.Degrees, 6), Math.Round(d.Orientation2.Degrees, 6), d.Quantity)));
+            JobOrientationDataTests.Computed(() => project.PoleDataGridProcessedDataVM.GetAllPoles()?.Count() == 2);
+        });
+    }
+
+    /// <summary>
     /// The test-hole page imports the test holes its view shows: a checked hole without
     /// discontinuities, hidden by the page's filter, is not imported; shown again when the filter
     /// is cleared, it is among the holes the page acts on.
@@ -115,6 +152,25 @@ public class JobWizardImportTests
             Assert.Equal([5.0, 9.0], Assert.Single(imported, s => s.Name == "BH1").DiscontinuityList.Select(d => d.Distance));
             Assert.DoesNotContain(imported, s => s.Name == "BH2");
         });
+    }
+
+    /// <summary>
+    /// Writes at path a workbook of one sheet (the fewest parts of a SpreadsheetML package) whose rows
+    /// are the lines of rows, cells split at ';', numbers kept as numbers.
+    /// </summary>
+    private static string Xlsx(string path, string rows)
+    {
+        using (var zip = new ZipArchive(File.Create(path), ZipArchiveMode.Create))
+        {
+            void Part(string name, string xml) { using var w = new StreamWriter(zip.CreateEntry(name).Open()); w.Write(xml); }
+            const string main = "http://schemas.openxmlformats.org/spreadsheetml/2006/main", rels = "http://schemas.openxmlformats.org/officeDocument/2006/relationships";
+            Part("xl/workbook.xml", $"""<workbook xmlns="{main}" xmlns:r="{rels}"><sheets><sheet name="S" sheetId="1" r:id="s"/></sheets></workbook>""");
+            Part("xl/_rels/workbook.xml.rels", $"""<Relationships xmlns="http://schemas.openxmlformats.org/package/2006/relationships"><Relationship Id="s" Type="{rels}/worksheet" Target="worksheets/sheet1.xml"/></Relationships>""");
+            var cells = rows.Split('\n').Select(row => "<row>" + string.Concat(row.Split(';').Select(c =>
+               double.TryParse(c, CultureInfo.InvariantCulture, out _) ? $"<c><v>{c}</v></c>" : $"""<c t="inlineStr"><is><t>{c}</t></is></c>""")) + "</row>");
+            Part("xl/worksheets/sheet1.xml", $"""<worksheet xmlns="{main}"><sheetData>{string.Concat(cells)}</sheetData></worksheet>""");
+        }
+        return path;
     }
 
     /// <summary>

@@ -182,9 +182,20 @@ public abstract partial class CSVImportBase : ObservableObject
             }
             else
             {
-                // Excel files are read by the spreadsheet control, which reports its data back
-                // through OnSpreadsheetControlContentChanged.
+                // Excel files are read as the spreadsheet control shows them (the first sheet), and
+                // handed on as its data and through OnSpreadsheetControlContentChanged.
                 ExcelDocumentSource = selectedFile.fileName;
+                List<List<string>> spreadsheetData = null;
+                try
+                {
+                    spreadsheetData = ExcelDocumentReader.ReadFirstSheet(selectedFile.fileName);
+                }
+                catch (Exception)
+                {
+                }
+
+                GetAllSpreadsheetData = () => spreadsheetData;
+                OnSpreadsheetControlContentChanged(spreadsheetData);
             }
         }
         else

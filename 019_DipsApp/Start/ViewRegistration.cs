@@ -24,7 +24,7 @@ public static class ViewRegistration
 {
    /// <summary>
    /// The dialogs and wizard pages that have a view of their own (the framework's views, and the
-   /// Import RSLog wizard's test-hole page).
+   /// Import RSLog wizard's project and test-hole pages).
    /// </summary>
    private static readonly Dictionary<Type, Type> OwnDialogViews = new()
    {
@@ -37,6 +37,7 @@ public static class ViewRegistration
       [typeof(UpdateOptionsWindowViewModel)] = typeof(UpdateOptionsWindow),
       [typeof(TechnicalSupportWindowViewModel)] = typeof(TechnicalSupportWindow),
       [typeof(EditKeyboardShortcutsViewModel)] = typeof(EditKeyboardShorctutsUC),
+      [typeof(ImportRSLogProjectSelectionVM)] = typeof(ProjectSelectionView),
       [typeof(ImportRSLogTestHoleSelectionVM)] = typeof(TestHoleSelectionView),
    };
 

@@ -111,7 +111,8 @@ public class JobWizardImportTests
     /// <summary>
     /// The test-hole page imports the test holes its view shows: a checked hole without
     /// discontinuities, hidden by the page's filter, is not imported; shown again when the filter
-    /// is cleared, it is among the holes the page acts on.
+    /// is cleared, it is among the holes the page acts on. The project page's view hides a project
+    /// without test holes until its filter is cleared.
     /// </summary>
     [Fact]
     public void ImportRSLogThroughTheWizardsNextAndFinishImportsTheTestHolesShown()
@@ -122,7 +123,8 @@ public class JobWizardImportTests
             [{"project": {"id": "p1", "title": "Pit", "unitSystem": "Metric", "totalTestholes": 2},
               "boreholes": [{"name": "BH1", "verticalityType": "Simple Plumbness", "trendAzimuth": 90, "plunge": 60, "depth": 30,
                              "discontinuities": [{"depth": 5, "alpha": 40, "beta": 100}, {"depth": 9, "alpha": 70, "beta": 250}]},
-                            {"name": "BH2", "verticalityType": "Simple Plumbness", "trendAzimuth": 0, "plunge": 90, "depth": 10}]}]
+                            {"name": "BH2", "verticalityType": "Simple Plumbness", "trendAzimuth": 0, "plunge": 90, "depth": 10}]},
+             {"project": {"id": "p2", "title": "Quarry", "unitSystem": "Metric", "totalTestholes": 0}}]
             """);
             launcher.OnShow = vm =>
             {
@@ -132,7 +134,13 @@ public class JobWizardImportTests
                 method.Filename = rslog;
                 Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
                 var projects = Assert.IsType<ImportRSLogProjectSelectionVM>(wizard.SelectedItem);
-                projects.SelectedProject = projects.ProjectList.Single();
+                int projectsRefreshed = 0;
+                ProjectPage.Join(projects, () => projectsRefreshed++);
+                Assert.Equal(["Pit"], projects.ProjectList.Where(p => ProjectPage.IsShown(projects, p)).Select(p => p.Title));
+                projects.ShowOnlyProjectsWithTestHoles = false;
+                Assert.Equal(["Pit", "Quarry"], projects.ProjectList.Where(p => ProjectPage.IsShown(projects, p)).Select(p => p.Title));
+                Assert.Equal(1, projectsRefreshed);
+                projects.SelectedProject = projects.ProjectList[0];
                 Assert.True(projects.CanNext);
                 Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
                 var holes = Assert.IsType<ImportRSLogTestHoleSelectionVM>(wizard.SelectedItem);

@@ -110,7 +110,10 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
   }
 
   private void ReceiveDataFilterChangedMessage(DataFilterChangedMessage m) {
-    OnAppliedFilterChanged(m.Value);
+    // Every filter's edit is sent; only the applied one's changes what this data shows.
+    if (Equals(m.Value, AppliedFilter)) {
+      OnAppliedFilterChanged(m.Value);
+    }
   }
 
   private void OnAppliedFilterChanged(ProtoReference<DataFilter>? filter) {

@@ -70,6 +70,47 @@ public class JobPoleGridTests
         });
     }
 
+    /// <summary>
+    /// Editing the string of the grid's filter in the filter dialog tells the grid's view model,
+    /// whose rows then are those the new string passes, and whose highlight rule in highlight mode
+    /// is the new string; the edit of another filter leaves the grid alone.
+    /// </summary>
+    [Fact]
+    public void AnEditedFilterStringChangesTheGridsRows()
+    {
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
+        // Poles (trend, plunge) of dips 70, 80 and 40.
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (10, 20), (100, 10), (200, 50));
+        try
+        {
+            var data = project.PoleDataGridProcessedDataVM;
+            data.UseFormattingRulesInsteadOfFilter = true;
+            var steep = ProtoReference<DataFilter>.Create(new DataFilter { Name = "Steep", FilterString = "[Dip] > 60" });
+            project.dataFilterManager.DataFilters.Append(steep).Do();
+            project.dataFilterManager.DataFilters.Append(ProtoReference<DataFilter>.Create(new DataFilter { Name = "Any", FilterString = "[Dip] > 0" })).Do();
+            project.PoleDataGridViewActiveFilter.SetState(steep).Do();
+            Computed(() => data.GetDataFiltered().Count == 2);
+            var told = new List<string?>();
+            data.PropertyChanged += (_, e) => told.Add(e.PropertyName);
+
+            ws.projectCommands!.FilterOptionsCommand.Execute(null);
+            var dialog = Assert.IsType<FilteringUCVM>(Assert.Single(launcher.Shown));
+            dialog.FilterString = "[Dip] > 75";
+            dialog.SelectedDataFilter = dialog.dataFilters[1];
+            dialog.FilterString = "[Dip] > 5";
+            dialog.OkayAction();
+
+            Assert.Contains(nameof(ProcessedDataVM.AppliedFilterStringForGrid), told);
+            Assert.Single(data.GetDataFiltered());
+            Assert.Equal("[Dip] > 75", Assert.Single(data.FormattingRules).FilterString);
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
     /// <summary>A script asking for the Set column gets an empty text for a pole outside every set.</summary>
     [Fact]
     public async Task AScriptReadsTheSetColumnOfAPoleOutsideEverySet()

@@ -14,6 +14,7 @@ public class DataFilterManager
     public readonly StateTrackedSet<DataFilter> DataFilters;
     private readonly DipsEngine dipsEngine;
     private readonly IProvideProcessedDipsData processedData;
+    private readonly IMessenger messenger;
     private readonly Dictionary<ITrackableSetItem<DataFilter>, 
         WriteableDynamicValue<IPolesProvider>> filterToPolesProvider = new();
     
@@ -22,6 +23,7 @@ public class DataFilterManager
     {
         this.dipsEngine = dipsEngine;
         this.processedData = processedData;
+        this.messenger = p.messenger;
 
         // Filters are deep-cloned with protobuf-net, so a tracked value is not shared with the
         // caller. A missing project starts with no filters.
@@ -76,6 +78,7 @@ public class DataFilterManager
     {
         // An edited filter string passes other poles: the providers are refilled and computed again.
         OnProcessedDataUpdated(processedData);
-        WeakReferenceMessenger.Default.Send(new DataFilterChangedMessage(filter.GetProtoReference()));
+        // Sent on the project's messenger, where the project's processed data listens.
+        messenger.Send(new DataFilterChangedMessage(filter.GetProtoReference()));
     }
 }

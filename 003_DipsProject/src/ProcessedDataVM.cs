@@ -233,6 +233,10 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
     return _poleToRowCache.TryGetValue(pole, out ExpandoObject? row) ? row : null;
   }
 
+  public PoleWithExtraData? GetPoleFromGridRow(ExpandoObject row) {
+    return _rowToPoleCache.TryGetValue(row, out PoleWithExtraData? pole) ? pole : null;
+  }
+
   /// <summary>
   /// Columns are refreshed before the rows are built, because each row's fields are taken from the
   /// current column list.

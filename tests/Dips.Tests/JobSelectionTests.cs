@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using CommunityToolkit.Mvvm.Messaging;
 using CSharpFunctionalExtensions;
 using DipsApp.Views;
 using DipsComputeFlow.Data;
@@ -91,6 +92,50 @@ public class JobSelectionTests
         finally
         {
             Marshal.FreeHGlobal(buffer);
+            JobWorkspace.Release(ws, recipient, launcher, join);
+        }
+    }
+
+    /// <summary>
+    /// The pole grid and a 2D stereonet in pole selection mode share their selection: rows selected
+    /// in the grid are selected in the view, and poles selected in the view are the grid's selected
+    /// rows, until the mode is left.
+    /// </summary>
+    [Fact]
+    public void ThePoleGridAndThe2DStereonetShareTheirSelection()
+    {
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (120, 40), (240, 40), (300, 60));
+        var manager = new SelectionManager2D();
+        var join = new Stereonet2DSelection(manager);
+        try
+        {
+            // The grid view joins as it is loaded, before the stereonet is opened.
+            var gridDocument = ws.DocumentViews.OfType<DipsDocumentViewModel>().Single(d => d.ContentViewModel is ProcessedDataGridViewModel);
+            int shown = 0;
+            var gridSelection = new PoleGridSelection(gridDocument, ws.DocumentViews, () => shown++);
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            JobOrientationDataTests.Computed(() => stereonet.poleEntity.GetAllPoles().Count() == 3);
+            join.Join(stereonet, new SKStereonetEntityLayer((e, c) => e.DrawEnt(c), e => e.DrawableIsDirty), () => Maybe<DipsStereonet.Vector2D>.None);
+            stereonet.IsPoleSelectionModeActive = true;
+            var poles = stereonet.poleEntity.GetAllPoles().OfType<PoleWithExtraData>().ToList();
+            var rows = poles.Select(project.PoleDataGridProcessedDataVM.GetGridRowFromPole).ToList();
+
+            gridSelection.Report(new[] { rows[0], rows[2] });
+            Assert.Equal(new HashSet<object>([poles[0], poles[2]]), manager.GetSelectedBusinessEntities().ToHashSet());
+
+            // What a click in the view sends.
+            WeakReferenceMessenger.Default.Send(new SelectionChangedMessage([poles[1]]));
+            Assert.Equal(1, shown);
+            Assert.Same(rows[1], Assert.Single(gridSelection.SelectedRows));
+
+            stereonet.IsPoleSelectionModeActive = false;
+            Assert.Empty(gridSelection.SelectedRows);
+        }
+        finally
+        {
             JobWorkspace.Release(ws, recipient, launcher, join);
         }
     }

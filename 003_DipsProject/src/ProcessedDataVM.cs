@@ -110,7 +110,10 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
   }
 
   private void ReceiveDataFilterChangedMessage(DataFilterChangedMessage m) {
-    OnAppliedFilterChanged(m.Value);
+    // Every filter's edit is sent; only the applied one's changes what this data shows.
+    if (Equals(m.Value, AppliedFilter)) {
+      OnAppliedFilterChanged(m.Value);
+    }
   }
 
   private void OnAppliedFilterChanged(ProtoReference<DataFilter>? filter) {
@@ -228,6 +231,10 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
     // Lookup is by the pole instance stored at the last rebuild; a pole from an older rebuild
     // gives null.
     return _poleToRowCache.TryGetValue(pole, out ExpandoObject? row) ? row : null;
+  }
+
+  public PoleWithExtraData? GetPoleFromGridRow(ExpandoObject row) {
+    return _rowToPoleCache.TryGetValue(row, out PoleWithExtraData? pole) ? pole : null;
   }
 
   /// <summary>

@@ -102,8 +102,16 @@ public class PoleDataGridView : UserControl
    {
       filling = true;
       grid.ItemsSource = null;
-      if (data != null)
-         grid.ItemsSource = data.UseFormattingRulesInsteadOfFilter ? data.GetData() : data.GetDataFiltered();
+      try
+      {
+         if (data != null)
+            grid.ItemsSource = data.UseFormattingRulesInsteadOfFilter ? data.GetData() : data.GetDataFiltered();
+      }
+      catch (FormatException)
+      {
+         // A filter string that does not parse (the filter dialog takes any text) passes no row; a
+         // throw here would end the program.
+      }
       filling = false;
       ShowSelection();
    }

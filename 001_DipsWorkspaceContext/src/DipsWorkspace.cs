@@ -80,6 +80,8 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
 
 
        ScriptingStatus = new ScriptingStatusVM(buildAPI);
+       // A scripting server that fails to start (e.g. its port is taken) tells the user why.
+       ScriptingStatus.ErrorHappened += message => this.dialogLauncher.ShowErrorMessageBox("Manage Scripting Server", message);
 
        // The dynamic value re-reads activeDipsProject whenever ActiveProject raises a property
        // change, so commands follow project switches.

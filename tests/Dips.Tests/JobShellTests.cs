@@ -1,15 +1,20 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using CommunityToolkit.Mvvm.Messaging;
 using DipsProject;
+using DipsProject.ViewModels;
 using DipsApp;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.CheckForUpdates;
+using LORRAVIA.CommonCode.Ribbons;
 using Xunit;
 
 namespace Dips.Tests;
 
 /// <summary>
-/// The program's shell as a user meets it: the scripting server's Stop on the UI thread, About
+/// The program's shell as a user meets it: the ribbon's buttons enabled as their commands can run,
+/// the window's title, the scripting server's Start and Stop on the UI thread, About
 /// and Check for Updates.
 /// </summary>
 [Collection("Workspace")]
@@ -31,6 +36,96 @@ public class JobShellTests
         }), TaskCreationOptions.LongRunning);
         Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "Stop waits for the UI thread that it holds.");
     }
+
+    /// <summary>Every item of the ribbon, as RibbonView draws them: the File menu's and the tabs', with their sub-items.</summary>
+    private static IEnumerable<RibbonItemModel> Items(RibbonViewModel ribbon)
+    {
+        static IEnumerable<RibbonItemModel> With(RibbonItemModel item) => new[] { item }.Concat((item switch
+        {
+            RibbonDropdownItemModel dropdown => dropdown.Commands,
+            RibbonPopupFileItemModel popup => popup.Commands,
+            _ => item.searchableChildren?.OfType<RibbonItemModel>() ?? [],
+        }).SelectMany(With));
+        return ribbon.MenuItems.Concat(ribbon.Categories.SelectMany(c => c.Tabs).SelectMany(t => t.Groups).SelectMany(g => g.Commands)).SelectMany(With);
+    }
+
+    /// <summary>Whether each item's button shows enabled, followed as RibbonView follows it: asked again whenever its command's can-run state changes.</summary>
+    private static Dictionary<RibbonItemModel, bool> Shown(IEnumerable<RibbonItemModel> items)
+    {
+        var shown = new Dictionary<RibbonItemModel, bool>();
+        foreach (var item in items)
+        {
+            shown[item] = item.IsEnabled;
+            if (item.uiCommand?.relayCommand is { } command)
+                command.CanExecuteChanged += (_, _) => shown[item] = item.IsEnabled;
+        }
+        return shown;
+    }
+
+    [Fact]
+    public void EveryRibbonItemAnswersWhetherItsCommandCanRun() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, _) =>
+    {
+        var items = Items(ws.ribbonViewModel).ToList();
+        Assert.Contains(items, i => i.uiCommand?.relayCommand == ws.projectCommands!.OrientationDataCommand);
+        Assert.All(items, i => _ = i.IsEnabled);
+    });
+
+    /// <summary>
+    /// While a trend line is placed the other Add buttons are disabled (two tools are not placed at
+    /// once); cancelled, the program is idle and they are enabled again.
+    /// </summary>
+    [Fact]
+    public void WhileAToolIsPlacedTheOtherAddButtonsAreDisabled() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, _) =>
+    {
+        ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+        var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+        var shown = Shown(Items(ws.ribbonViewModel).Where(i => i.uiCommand?.Name is "AddPitchGridCommand" or "AddArrowToolCommand" or "AddCircularSetWindowCommand"));
+        Assert.Equal(3, shown.Count);
+        Assert.All(shown.Values, Assert.True);
+
+        ws.annotationCommands!.AddTrendLineCommand.Execute(null);
+        Assert.All(shown.Values, Assert.False);
+        ((TempTrendLineToolEntity)stereonet.TempEntityTracker.ActiveTempEntity!).CancelCommand.Execute(null);
+        Assert.All(shown.Values, Assert.True);
+    });
+
+    [Fact]
+    public void AnEditMarksTheTitleAndItsUndoClearsTheMark() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, _) =>
+    {
+        string? title = null;
+        ws.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(ws.DocTitle)) title = ws.DocTitle; };
+        // Imperial chosen in the status bar's units.
+        ws.unitSelectorVM.imperialUnits = true;
+        Assert.Equal("Dips - Project 1 *", title);
+        ws.projectCommands!.UndoCommand.Execute(null);
+        Assert.Equal("Dips - Project 1", title);
+    });
+
+    /// <summary>A scripting server that cannot listen at the port typed (taken meanwhile) says why.</summary>
+    [Fact]
+    public void AScriptingServerThatCannotStartTellsTheUser() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, launcher) =>
+    {
+        var free = new TcpListener(IPAddress.Loopback, 0);
+        free.Start();
+        int port = ((IPEndPoint)free.LocalEndpoint).Port;
+        free.Stop();
+        var status = ws.ScriptingStatus;
+        status.AutoAssignPort = false;
+        status.Port = port;
+        Assert.True(status.RunCommand.CanExecute(null));
+        var taken = new TcpListener(IPAddress.Loopback, port);
+        taken.Start();
+        try
+        {
+            status.RunCommand.Execute(null);
+            Assert.False(status.IsRunning);
+            Assert.StartsWith("Manage Scripting Server: ", Assert.Single(launcher.Errors));
+        }
+        finally
+        {
+            taken.Stop();
+        }
+    });
 
     [Fact]
     public void AboutShowsTheProgramsName() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, launcher) =>

@@ -148,11 +148,12 @@ namespace LORRAVIA.CommonCode.Ribbons
 
         /// <summary>
         /// An item with no command or relay command shows as disabled, yet CanExecute above still
-        /// returns true.
+        /// returns true. The command is asked with the parameter a plain button's Execute hands it
+        /// (none), as a command that takes a parameter refuses any other kind.
         /// </summary>
         public virtual bool IsEnabled { get
             {
-                return ((ICommand)uiCommand?.relayCommand)?.CanExecute(this) ?? false;
+                return ((ICommand)uiCommand?.relayCommand)?.CanExecute(null) ?? false;
             }
         }
 

@@ -2,6 +2,7 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using CommunityToolkit.Mvvm.Messaging;
+using DipsApp.Views;
 using DipsProject;
 using DipsProject.ViewModels;
 using DipsApp;
@@ -9,12 +10,13 @@ using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.CheckForUpdates;
 using LORRAVIA.CommonCode.Ribbons;
 using Xunit;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace Dips.Tests;
 
 /// <summary>
 /// The program's shell as a user meets it: the ribbon's buttons enabled as their commands can run,
-/// the window's title, the scripting server's Start and Stop on the UI thread, About
+/// the window's title and status bar, the scripting server's Start and Stop on the UI thread, About
 /// and Check for Updates.
 /// </summary>
 [Collection("Workspace")]
@@ -99,6 +101,25 @@ public class JobShellTests
         Assert.Equal("Dips - Project 1 *", title);
         ws.projectCommands!.UndoCommand.Execute(null);
         Assert.Equal("Dips - Project 1", title);
+    });
+
+    /// <summary>
+    /// The orientation under the mouse on a 2D stereonet, as its control maps the mouse's logical
+    /// point through the view's projection (Stereonet2DDrawing) and the view hands it to its view
+    /// model, is shown in the status bar in the reporting convention; beyond the net's rim, nothing.
+    /// </summary>
+    [Fact]
+    public void TheStatusBarShowsTheOrientationUnderTheMouse() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, _) =>
+    {
+        ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+        var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+        var projection = Stereonet2DDrawing.Projection(stereonet);
+        // The project reports trend and plunge.
+        var logical = projection.T2ToT1(new TrendPlunge(300 * TestPoles.Deg, 60 * TestPoles.Deg));
+        stereonet.Orientation = projection.T1ToT2(logical);
+        Assert.Equal("300/60", ws.stereonetMousePosition.MousePosition);
+        stereonet.Orientation = projection.T1ToT2(new DipsStereonet.Vector2D(1.2, 0));
+        Assert.Equal("", ws.stereonetMousePosition.MousePosition);
     });
 
     /// <summary>A scripting server that cannot listen at the port typed (taken meanwhile) says why.</summary>

@@ -21,7 +21,8 @@ namespace DipsApp.Views;
 /// Stereonet2DSelection joins the control's selection manager to the view models. The control's
 /// mouse handles (pressed, released, right button released) and the moves with the button down
 /// place and edit the active preview through Stereonet2DPreview, whose Done and Cancel the right
-/// button's context menu offers.
+/// button's context menu offers. The bearing under the mouse is the view model's orientation, which
+/// the status bar shows.
 /// </summary>
 public class Stereonet2DDocumentView : UserControl
 {
@@ -51,6 +52,9 @@ public class Stereonet2DDocumentView : UserControl
       stereonet.ContextMenuHandle.RegionChanged += region => { if (region.HasValue) ShowMenu(); };
       // The control has taken the mouse's position when its move reaches here.
       MouseMove += (_, e) => { if (e.LeftButton == MouseButtonState.Pressed) AtMouse((p, at, logical) => p.Drag(at, logical)); };
+      // The orientation under the mouse, in the view's projection, for the status bar; none off the view.
+      MouseMove += (_, _) => { if (vm != null) vm.Orientation = stereonet.MousePosition; };
+      MouseLeave += (_, _) => { if (vm != null) vm.Orientation = Maybe<DipsData.BearingData.TrendPlunge>.None; };
    }
 
    /// <summary>Acts on the preview at the mouse's bearing and logical point.</summary>

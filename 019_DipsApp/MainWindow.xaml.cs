@@ -14,8 +14,9 @@ using LORRAVIA.CommonCode_WPF;
 namespace DipsApp;
 
 /// <summary>
-/// The program's main window: the ribbon on top, the workspace's tool panes on the left, and its
-/// docking area holding the document views and the panels. Each document view is a tab whose
+/// The program's main window: the ribbon on top with the workspace's header items (the search bar)
+/// in the window's header, the workspace's tool panes on the left, its status bar at the bottom,
+/// and its docking area holding the document views and the panels. Each document view is a tab whose
 /// content is the view's content view model, drawn by the view registered for its type. Tile
 /// Vertically and Tile Horizontally give each document view a group of its own beside the first.
 /// </summary>
@@ -46,6 +47,8 @@ public partial class MainWindow : BaseWindow, IDockPanels
       workspace = ws;
       DataContext = ws;
       RibbonHost.Content = RibbonView.Create(ws.ribbonViewModel, ribbonControls);
+      // The search bar, in the window's header beside the ribbon, in the style its ResourceKey names.
+      HeaderItemsSource = ws.HeaderItems;
 
       foreach (var pane in ws.LeftPaneItems.OfType<PaneViewModel>())
       {

@@ -585,6 +585,7 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
        OnPropertyChanged(nameof(processedDataVM));
        OnPropertyChanged(nameof(loadPresetSelectorVM));
        OnPropertyChanged(nameof(ActiveFilter));
+       OnPropertyChanged(nameof(operationInfoVM));
        ribbonViewModel!.UpdateContextual(activeDipsDocumentViewModel);
        WeakReferenceMessenger.Default.Send(new ActiveDocumentViewChangedMessage(activeDipsDocumentViewModel!));
    }

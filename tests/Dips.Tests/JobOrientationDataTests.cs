@@ -11,8 +11,8 @@ namespace Dips.Tests;
 
 /// <summary>
 /// Job 4: the orientation data dialog's grid feeds the processed poles (a row entered, a cell of a
-/// stored row edited, a stored row deleted, a survey row of a curved borehole edited, a custom
-/// column added), and the processed poles
+/// stored row edited, a stored row deleted, a survey row of a curved borehole edited, with the
+/// conventions its data type allows, a custom column added), and the processed poles
 /// are exported to a CSV file, both through the ribbon's project commands.
 /// </summary>
 [Collection("Workspace")]
@@ -107,7 +107,14 @@ public class JobOrientationDataTests
             launcher.OnShow = vm =>
             {
                 var set = Assert.IsType<OrientationDataDialogVM>(vm).SelectedDataSet!;
+                var changed = new List<string?>();
+                set.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
                 set.orientationDataType = OrientationDataTypeVM.CurvedBoreholeOrientedCore;
+                // The conventions offered are the ones the new data type allows, and the form is told.
+                Assert.Equal([OrientationConventionVM.AlphaBetaOrientation], set.discontinuityOrientationConventions);
+                Assert.Equal([OrientationConventionVM.Orient1SurveyDataOrientation], set.orientationConventions);
+                Assert.Contains(nameof(set.discontinuityOrientationConventions), changed);
+                Assert.Contains(nameof(set.orientationConventions), changed);
                 set.discontinuityOrientationConvention = OrientationConventionVM.AlphaBetaOrientation;
                 var survey = set.BuildNewSurveyVM();
                 survey.Trend = 0; survey.Plunge = 90; survey.Distance = 0;

@@ -202,9 +202,17 @@ namespace DipsProject.ViewModels
 				}
 				UpdateDiscontinuityColumnHeaders();
 				OnPropertyChanged(nameof(IsOrientationConventionVisible));
+				OnPropertyChanged(nameof(orientationConventions));
+				OnPropertyChanged(nameof(discontinuityOrientationConventions));
 				OnPropertyChanged(nameof(dataGridItems));
 			}
 		}
+
+		/// <summary>The conventions the data type allows for its traverses, offered for orientationConvention.</summary>
+		public IEnumerable<OrientationConventionVM> orientationConventions => orientationDataType.ConventionsForTraverse;
+
+		/// <summary>The conventions the data type allows for its discontinuities, offered for discontinuityOrientationConvention.</summary>
+		public IEnumerable<OrientationConventionVM> discontinuityOrientationConventions => orientationDataType.ConventionsForDiscontinuity;
 
 		public OrientationConventionVM orientationConvention
 		{

@@ -9,6 +9,7 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using CommunityToolkit.Mvvm.Input;
 using DevExpress.Xpf.Editors;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Validation;
@@ -21,28 +22,58 @@ namespace DipsApp.Views;
 /// and commands, built from its type when the data context is set. A command is a button, a flag
 /// a check box, an enum a drop-down of its values, a text or number an edit box (read-only when
 /// the property has no public setter; a spin editor held within the view model's rules when it
-/// hands them out through IGetRulesForMember, as RangeFindingSpinEdit reads them). A property
-/// that can be set to the items of a list beside it, or to the values its type offers of itself
-/// (EnumViewModel's AllOptions), is a drop-down of them, followed by the chosen item's own form
-/// when it has one. A list of items that carry their own tick is a column of check boxes; a
-/// collection of items with editable properties is a grid whose cells are those editors (or whose
-/// columns a list beside it describes), with buttons that add and delete rows where the
-/// collection can grow; any other list a list box of its items. Any other object is an expander
-/// that shows its view when opened (its registered view, else this form).
+/// hands them out through IGetRulesForMember, as RangeFindingSpinEdit reads them), a colour an
+/// edit box of its name or #RRGGBB with a swatch. A property that can be set to the items of a
+/// list beside it, or to the values its type offers of itself (EnumViewModel's AllOptions), is a
+/// drop-down of them (shown by their captions), followed by the chosen item's own form when it has
+/// one. A list of items that carry their own tick is a column of check boxes; a collection of
+/// items with editable properties is a grid whose cells are those editors (or whose columns a list
+/// beside it describes), with buttons that add and delete rows where the collection can grow; a
+/// list of rows of values to read, or of dictionaries, a grid of those values; any other list a
+/// list box of its items. Any other object is an expander that shows its view when opened (its
+/// registered view, else this form).
 /// A value that an editor refuses, or that the view model reports as an error, is marked on its
 /// editor, and the dialog's window is told: BaseWindow hands that to the dialog view model's
 /// HasViewValidationErrors, which keeps OK from closing until the value is mended.
 /// </summary>
 public class PlainFormView : UserControl
 {
+   /// <summary>Whether the form was built as a page of another dialog (see InPage).</summary>
+   private bool page;
+
    public PlainFormView()
    {
-      DataContextChanged += (_, _) =>
+      DataContextChanged += (_, _) => Show();
+      // Once in its window's tree, the form knows whether it is a page of another dialog.
+      Loaded += (_, _) =>
       {
-         Content = Build(DataContext);
-         ReportErrors();
+         if (InPage() != page)
+            Show();
       };
       AddHandler(Validation.ErrorEvent, new EventHandler<ValidationErrorEventArgs>((_, _) => ReportErrors()));
+   }
+
+   private void Show()
+   {
+      page = InPage();
+      Content = Build(DataContext, page);
+      ReportErrors();
+   }
+
+   /// <summary>
+   /// Whether the form shows a dialog as a page of another dialog's view (Display Options' Entity
+   /// Colours in GroupedPropertyWindow), whose window shows the OK and Cancel that act.
+   /// </summary>
+   private bool InPage()
+   {
+      if (DataContext is not DialogViewModelBase)
+         return false;
+      for (var parent = VisualTreeHelper.GetParent(this); parent != null; parent = VisualTreeHelper.GetParent(parent))
+      {
+         if (parent is FrameworkElement { DataContext: DialogViewModelBase outer } && outer != DataContext)
+            return true;
+      }
+      return false;
    }
 
    /// <summary>
@@ -59,7 +90,7 @@ public class PlainFormView : UserControl
       Validation.GetHasError(element)
       || Enumerable.Range(0, VisualTreeHelper.GetChildrenCount(element)).Any(i => HasError(VisualTreeHelper.GetChild(element, i)));
 
-   private static FrameworkElement? Build(object? vm)
+   private static FrameworkElement? Build(object? vm, bool page)
    {
       if (vm is null)
          return null;
@@ -85,6 +116,9 @@ public class PlainFormView : UserControl
       var properties = Properties(vm.GetType());
       foreach (var property in properties)
       {
+         // A page's OK and Cancel are left to the window of the dialog it is a page of.
+         if (page && property.GetGetMethod()!.GetBaseDefinition().DeclaringType == typeof(DialogViewModelBase))
+            continue;
          if (typeof(ICommand).IsAssignableFrom(property.PropertyType))
          {
             buttons.Children.Add(CommandButton(property));
@@ -94,7 +128,10 @@ public class PlainFormView : UserControl
          if (properties.Any(p => ChoiceSource(p, properties) == property || ColumnsOf(p, properties) == property))
             continue;
 
-         FrameworkElement? editor = ValueEditor(property, vm.GetType(), properties) ?? Editor(property, vm, properties);
+         // A value that may be any object is no text: unless a list beside it offers its choices, it is shown as the object it holds.
+         FrameworkElement? editor = property.PropertyType == typeof(object) && ChoiceSource(property, properties) is null
+            ? Editor(property, vm, properties)
+            : ValueEditor(property, vm.GetType(), properties) ?? Editor(property, vm, properties);
          if (editor is null)
             continue;
          AddRow(Label(property.Name), editor);
@@ -113,22 +150,27 @@ public class PlainFormView : UserControl
    /// <summary>
    /// The properties a form shows. Those of a dialog's frame (its title, icon, header items, result
    /// and validation state, which the window shows or keeps) are left out; its OK and Cancel stay,
-   /// unless it is an OK/Cancel dialog, whose window shows them below the form.
+   /// unless it is an OK/Cancel dialog, whose window shows them below the form. Those of a wizard
+   /// page's frame (its header, description, buttons and the page it goes to, which the wizard
+   /// shows or follows) are left out too, and so is a command that needs its parameter (one that a
+   /// column header's menu hands the column), since a button would send it nothing.
    /// </summary>
    private static IReadOnlyList<PropertyInfo> Properties(Type type) =>
       type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
           .Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetGetMethod() != null)
           .Where(p => p.GetGetMethod()!.GetBaseDefinition().DeclaringType != typeof(DialogViewModelBase)
                       || (typeof(ICommand).IsAssignableFrom(p.PropertyType) && !typeof(IOkCancelDialogViewModel).IsAssignableFrom(type)))
+          .Where(p => !(typeof(IWizardPageBase).IsAssignableFrom(type) && typeof(IWizardPageBase).GetProperty(p.Name) != null))
+          .Where(p => !p.PropertyType.GetInterfaces().Append(p.PropertyType).Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(IRelayCommand<>)))
           .ToList();
 
    private static bool IsWritable(PropertyInfo property) => property.CanWrite && property.GetSetMethod() != null;
 
-   /// <summary>A flag, an enum, a text or a number (or one that may be missing).</summary>
+   /// <summary>A flag, an enum, a text, a number or a colour (or one that may be missing).</summary>
    private static bool IsValue(Type type)
    {
       type = Nullable.GetUnderlyingType(type) ?? type;
-      return type == typeof(string) || type.IsPrimitive || type == typeof(decimal) || type.IsEnum;
+      return type == typeof(string) || type.IsPrimitive || type == typeof(decimal) || type.IsEnum || type == typeof(System.Drawing.Color);
    }
 
    /// <summary>The type of a list's items (object when the list does not say); null for a text or anything that is no list.</summary>
@@ -144,14 +186,19 @@ public class PlainFormView : UserControl
 
    /// <summary>
    /// The list beside a property whose items it takes: a property that can be set to the items
-   /// of a list of the same view model chooses among them (Columns and SelectedColumnX).
+   /// of a list of the same view model chooses among them (Columns and SelectedColumnX); one that
+   /// may hold any object, among the items of a list of any objects (PreviewResultsSetComboItems).
+   /// Of several such lists, the one named after the property (orientationConventions) is taken.
    /// </summary>
    private static PropertyInfo? ChoiceSource(PropertyInfo property, IReadOnlyList<PropertyInfo> siblings)
    {
-      if (!IsWritable(property) || IsValue(property.PropertyType) || property.PropertyType == typeof(object) || ItemType(property.PropertyType) != null)
+      if (!IsWritable(property) || IsValue(property.PropertyType) || ItemType(property.PropertyType) != null)
          return null;
-      return siblings.FirstOrDefault(list => ItemType(list.PropertyType) is { } item && item != typeof(object) && !IsValue(item)
-                                             && property.PropertyType.IsAssignableFrom(item));
+      bool any = property.PropertyType == typeof(object);
+      var lists = siblings.Where(list => ItemType(list.PropertyType) is { } item && !IsValue(item)
+                                         && (any ? item == typeof(object) && typeof(IEnumerable<object>).IsAssignableFrom(list.PropertyType)
+                                                 : item != typeof(object) && property.PropertyType.IsAssignableFrom(item))).ToList();
+      return lists.FirstOrDefault(list => string.Equals(list.Name, property.Name + "s", StringComparison.OrdinalIgnoreCase)) ?? lists.FirstOrDefault();
    }
 
    /// <summary>The values a type offers of itself, as EnumViewModel's AllOptions.</summary>
@@ -183,10 +230,47 @@ public class PlainFormView : UserControl
    private static bool HasForm(Type type) =>
       Properties(type).Any(p => IsWritable(p) || typeof(ICommand).IsAssignableFrom(p.PropertyType));
 
-   /// <summary>The property shown for an item in a list or drop-down.</summary>
+   /// <summary>The property shown for an item in a list or drop-down (else a text named Name..., as DFNSetVm's NameUndoRedo).</summary>
    private static string? Caption(Type type) =>
       new[] { "DisplayName", "Name", "HeaderWithUnit", "Header" }
-         .FirstOrDefault(n => type.GetProperties().Any(p => p.Name == n && p.PropertyType == typeof(string)));
+         .FirstOrDefault(n => type.GetProperties().Any(p => p.Name == n && p.PropertyType == typeof(string)))
+      ?? type.GetProperties().FirstOrDefault(p => p.Name.StartsWith("Name") && p.PropertyType == typeof(string))?.Name;
+
+   /// <summary>
+   /// Shows the items of a list or drop-down by their caption: the item type's, or for a list of any
+   /// objects (the DFN wizard's sets and its Whole DFN entry) each item's own, else its text.
+   /// </summary>
+   private static void ShowCaptions(ItemsControl list, Type itemType)
+   {
+      if (itemType != typeof(object))
+      {
+         list.DisplayMemberPath = Caption(itemType) ?? string.Empty;
+         return;
+      }
+      var text = new FrameworkElementFactory(typeof(TextBlock));
+      text.SetBinding(TextBlock.TextProperty, new Binding { Mode = BindingMode.OneWay, Converter = new ItemCaption() });
+      list.ItemTemplate = new DataTemplate { VisualTree = text };
+   }
+
+   /// <summary>An item's caption, or its text when it has none.</summary>
+   private sealed class ItemCaption : IValueConverter
+   {
+      public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
+         value is null ? null
+         : Caption(value.GetType()) is { } name ? value.GetType().GetProperties().First(p => p.Name == name && p.PropertyType == typeof(string)).GetValue(value)
+         : value.ToString();
+
+      public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => Binding.DoNothing;
+   }
+
+   /// <summary>
+   /// An item that is a row of values to read (ImportSummaryItem's ItemType and Count, the Edit
+   /// Filters dialog's fields by Caption and FieldName): neither a caption nor a text of its own
+   /// names it, and it holds values.
+   /// </summary>
+   private static bool IsRecord(Type type) =>
+      !IsValue(type) && Caption(type) is null && type.GetMethod(nameof(ToString), Type.EmptyTypes)?.DeclaringType == typeof(object)
+      && Properties(type).Any(p => IsValue(p.PropertyType));
 
    /// <summary>The tick of an item that carries one: its only editable property besides its caption is a flag.</summary>
    private static PropertyInfo? Tick(Type type)
@@ -220,7 +304,8 @@ public class PlainFormView : UserControl
          return CommandButton(property);
       if (ChoiceSource(property, siblings) is { } source)
       {
-         var choice = new ComboBox { DisplayMemberPath = Caption(ItemType(source.PropertyType)!) ?? string.Empty };
+         var choice = new ComboBox();
+         ShowCaptions(choice, ItemType(source.PropertyType)!);
          choice.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(source.Name) { Mode = BindingMode.OneWay });
          choice.SetBinding(Selector.SelectedItemProperty, Bind(property.Name, mode));
          return choice;
@@ -237,6 +322,8 @@ public class PlainFormView : UserControl
          choice.SetBinding(Selector.SelectedItemProperty, Bind(property.Name, mode));
          return choice;
       }
+      if (type == typeof(System.Drawing.Color))
+         return ColourEditor(property, mode, writable);
       if (type.IsEnum)
       {
          var combo = new ComboBox { ItemsSource = Enum.GetValues(type), IsEnabled = writable };
@@ -276,10 +363,13 @@ public class PlainFormView : UserControl
             ticks.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
             return new ScrollViewer { Content = ticks, MaxHeight = 160, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
          }
+         if (typeof(IDictionary<string, object>).IsAssignableFrom(itemType) && ColumnsOf(property, siblings) is null)
+            return KeyedRows(property);
          bool collection = typeof(ICollection).IsAssignableFrom(type) || type.GetInterfaces().Append(type).Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>));
-         if (collection && (ColumnsOf(property, siblings) != null || HasForm(itemType)))
+         if ((collection && (ColumnsOf(property, siblings) != null || HasForm(itemType))) || IsRecord(itemType))
             return Rows(property, itemType, vm, siblings);
-         var list = new ListBox { MaxHeight = 160, DisplayMemberPath = Caption(itemType) ?? string.Empty };
+         var list = new ListBox { MaxHeight = 160 };
+         ShowCaptions(list, itemType);
          list.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
          return list;
       }
@@ -376,6 +466,79 @@ public class PlainFormView : UserControl
       panel.Children.Add(rowButtons);
       panel.Children.Add(grid);
       return panel;
+   }
+
+   /// <summary>
+   /// A list of rows that are dictionaries (the CSV wizard's preview of a file and of its mapped
+   /// values, the example layouts) as a grid to read, with a column for each key of its rows; the
+   /// columns follow the list as it is replaced.
+   /// </summary>
+   private static FrameworkElement KeyedRows(PropertyInfo property)
+   {
+      var grid = new DataGrid
+      {
+         AutoGenerateColumns = false, IsReadOnly = true, CanUserSortColumns = false, MaxHeight = 260,
+         HeadersVisibility = DataGridHeadersVisibility.Column,
+      };
+      grid.TargetUpdated += (_, _) =>
+      {
+         grid.Columns.Clear();
+         foreach (var key in (grid.ItemsSource?.OfType<IDictionary<string, object>>() ?? []).SelectMany(row => row.Keys).Distinct().ToList())
+            grid.Columns.Add(new DataGridTextColumn { Header = key, Binding = new Binding { Path = new PropertyPath("(0)", new EntryDescriptor(key)), Mode = BindingMode.OneWay } });
+      };
+      grid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay, NotifyOnTargetUpdated = true });
+      return grid;
+   }
+
+   /// <summary>
+   /// A colour as a text box (its name, or #RRGGBB) with a swatch of it beside; a text that names
+   /// no colour is refused.
+   /// </summary>
+   private static FrameworkElement ColourEditor(PropertyInfo property, BindingMode mode, bool writable)
+   {
+      var swatch = new Border { Width = 16, Margin = new Thickness(0, 0, 4, 0), BorderThickness = new Thickness(1), BorderBrush = Brushes.Gray };
+      swatch.SetBinding(Border.BackgroundProperty, new Binding(property.Name) { Mode = BindingMode.OneWay, Converter = new ColourText(swatch: true) });
+      var binding = Bind(property.Name, mode);
+      binding.Converter = new ColourText(swatch: false);
+      var text = new TextBox { IsReadOnly = !writable };
+      text.SetBinding(TextBox.TextProperty, binding);
+      var panel = new DockPanel();
+      panel.Children.Add(swatch);
+      panel.Children.Add(text);
+      return panel;
+   }
+
+   /// <summary>
+   /// A System.Drawing colour as text (its name, else #RRGGBB, or #AARRGGBB when not opaque) and
+   /// back, or as the brush of its swatch.
+   /// </summary>
+   private sealed class ColourText(bool swatch) : IValueConverter
+   {
+      public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture)
+      {
+         if (value is not System.Drawing.Color colour)
+            return swatch ? null : string.Empty;
+         if (swatch)
+            return new SolidColorBrush(colour.ToMediaColor());
+         return colour.IsNamedColor ? colour.Name
+            : colour.A == 255 ? $"#{colour.R:X2}{colour.G:X2}{colour.B:X2}"
+            : $"#{colour.A:X2}{colour.R:X2}{colour.G:X2}{colour.B:X2}";
+      }
+
+      /// <summary>Empty text clears a colour that may be missing; a text that names no colour throws, which the binding shows as a refused value.</summary>
+      public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture)
+      {
+         string text = ((string?)value ?? string.Empty).Trim();
+         if (text.Length == 0 && Nullable.GetUnderlyingType(targetType) != null)
+            return null;
+         if (text.StartsWith('#') && text.Length is 7 or 9)
+         {
+            uint argb = System.Convert.ToUInt32(text[1..], 16);
+            return System.Drawing.Color.FromArgb(unchecked((int)(text.Length == 7 ? argb | 0xFF000000 : argb)));
+         }
+         var named = System.Drawing.Color.FromName(text);
+         return named.IsKnownColor ? named : throw new FormatException($"'{text}' is no colour: give a name or #RRGGBB.");
+      }
    }
 
    /// <summary>

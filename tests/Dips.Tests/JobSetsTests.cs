@@ -24,7 +24,8 @@ public class JobSetsTests
         WeakReferenceMessenger.Default.Register<SystemInformationRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(new JobWorkspace.NoSystemInformation()); });
         WeakReferenceMessenger.Default.Register<HelpPageRetrieverRequestMessage>(recipient, (_, m) => { if (!m.HasReceivedResponse) m.Reply(null!); });
         JobWorkspace.UiThread.Install(); // removed by JobWorkspace.Release
-        var ws = DipsStart.CreateWorkspace(launcher);
+        // OpenGL is found, as App's check finds it on a machine with a graphics driver.
+        var ws = DipsStart.CreateWorkspace(launcher, checkOpenGLSupport: () => (true, ""));
         var project = Assert.IsType<Project>(ws.ActiveProject);
         var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
         traverse.Name = "Test poles";

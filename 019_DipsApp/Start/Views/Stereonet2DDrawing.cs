@@ -78,15 +78,9 @@ public static class Stereonet2DDrawing
       entities.Clear();
       if (vm.contourEntity.IsVisible && vm.contourEntity.ContourResults.strategy is { } strategy)
       {
-         var values = vm.contourEntity.ContourResults.values.ToDictionary(v => v.Item1, v => v.Item2);
-         double max = values.Count > 0 ? values.Values.Max() : 0;
-         if (max > 0)
-         {
-            var levels = Enumerable.Range(1, 10).Select(i => max * i / 11).ToList();
-            entities.AddEntity(new SKBinningEntity<int>(strategy, bin => values.TryGetValue(bin, out double v) ? v : 0,
-               v => Color.FromArgb(255, (int)(255 * Math.Clamp(v / max, 0, 1)), 64, (int)(255 * (1 - Math.Clamp(v / max, 0, 1)))),
-               levels, drawLines: true, drawFill: true));
-         }
+         var (values, levels, color) = ContourLevels(vm.contourEntity);
+         if (levels.Count > 0)
+            entities.AddEntity(new SKBinningEntity<int>(strategy, bin => values.TryGetValue(bin, out double v) ? v : 0, color, levels, drawLines: true, drawFill: true));
       }
       if (vm.intersectionEntity.IsVisible)
       {
@@ -209,13 +203,7 @@ public static class Stereonet2DDrawing
 
       if (vm.stereonetOverlayEntity.IsVisible && vm.stereonetOverlayEntity.StereonetOverlaySettings is { } overlay)
       {
-         TrendPlunge axis = overlay.Option switch
-         {
-            eStereonetOverlayOption.Equatorial => new TrendPlunge(0, 0),
-            eStereonetOverlayOption.CustomOverlay when overlay.CustomOrientation != null => overlay.CustomOrientation.ToData(),
-            _ => new TrendPlunge(0, Math.PI / 2),
-         };
-         var (planes, cones) = OverlayGrid(axis);
+         var (planes, cones) = OverlayGrid(overlay);
          entities.AddEntity(new SKStereonetOverlayGridEntity(planes, cones, new LineFormat(overlay.Color, 1)));
       }
 
@@ -365,8 +353,14 @@ public static class Stereonet2DDrawing
    /// circles about it every 10 degrees. The polar net's axis is vertical, the equatorial net's
    /// horizontal north-south, a custom net's the custom orientation.
    /// </summary>
-   private static (List<Plane> Planes, List<Cone> Cones) OverlayGrid(TrendPlunge axis)
+   public static (List<Plane> Planes, List<Cone> Cones) OverlayGrid(DipsAPI.StereonetOverlaySettings overlay)
    {
+      TrendPlunge axis = overlay.Option switch
+      {
+         eStereonetOverlayOption.Equatorial => new TrendPlunge(0, 0),
+         eStereonetOverlayOption.CustomOverlay when overlay.CustomOrientation != null => overlay.CustomOrientation.ToData(),
+         _ => new TrendPlunge(0, Math.PI / 2),
+      };
       var a = TrendPlunge.GetVector3DFromTrendPlunge(axis.Trend, axis.Plunge);
       var u = Math.Abs(a.Z) > 0.999 ? new Vector3D(0, 1, 0) : a.Cross(new Vector3D(0, 0, 1)).Normalize();
       var planes = new List<Plane>();
@@ -377,6 +371,19 @@ public static class Stereonet2DDrawing
       }
       var cones = Enumerable.Range(1, 8).Select(k => new Cone(axis, k * Math.PI / 18)).ToList();
       return (planes, cones);
+   }
+
+   /// <summary>
+   /// The contour entity's values by bin, the levels the views fill between (ten, evenly spaced
+   /// below the highest value; none while no value is above zero) and the colour of a level, from
+   /// blue at zero to red at the highest value.
+   /// </summary>
+   public static (Dictionary<int, double> Values, List<double> Levels, Func<double, Color> Color) ContourLevels(ContourEntity contour)
+   {
+      var values = contour.ContourResults.values.ToDictionary(v => v.Item1, v => v.Item2);
+      double max = values.Count > 0 ? values.Values.Max() : 0;
+      var levels = max > 0 ? Enumerable.Range(1, 10).Select(i => max * i / 11).ToList() : [];
+      return (values, levels, v => Color.FromArgb(255, (int)(255 * Math.Clamp(v / max, 0, 1)), 64, (int)(255 * (1 - Math.Clamp(v / max, 0, 1)))));
    }
 
    /// <summary>

@@ -1,21 +1,18 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
-using System.Drawing;
 using System.Windows.Controls;
 using DipsProject;
-using DipsProject.ViewModels;
 using Stereonet3D;
-using Stereonet3D.GL3DEntities;
-using Planar = DipsData.BearingData.Planar;
-using TrendPlunge = DipsData.BearingData.TrendPlunge;
 
 namespace DipsApp.Views;
 
 /// <summary>
-/// The 3D stereonet document: hosts Stereonet3D (its OpenGL control) and adds to it, as GL
-/// entities, the view model's visible poles, intersections, user planes, global mean and best-fit
-/// planes and traverse orientations. The entities are made again when the poles' appearance, the
-/// entity list or an entity changes; the control's GL resources are released when the view is
+/// The 3D stereonet document: hosts Stereonet3D (its OpenGL control), adds to it the GL entities
+/// of the view model's scene (Stereonet3DDrawing: contours, poles, intersections, planes, set and
+/// fold windows, sets and folds, overlay, axes, centre cross and directional arrows) and gives it
+/// the display options' background colour. The entities are made again when the poles'
+/// appearance, the entity list, an entity, a window or set group or the view model (its display
+/// options, vector mode) changes; the control's GL resources are released when the view is
 /// unloaded.
 /// </summary>
 public class Stereonet3DDocumentView : UserControl
@@ -63,7 +60,7 @@ public class Stereonet3DDocumentView : UserControl
       if (vm == null)
          return;
       watched.AddRange(vm.FlatEntityList.OfType<INotifyPropertyChanged>()
-         .Concat(new INotifyPropertyChanged[] { vm, vm.poleEntity, vm.intersectionEntity }).Distinct());
+         .Concat(new INotifyPropertyChanged[] { vm, vm.poleEntity, vm.intersectionEntity, vm.setWindowGroupEntity, vm.setGroupEntity, vm.foldWindowGroupEntity, vm.bestFitFoldPlaneGroupEntity }).Distinct());
       foreach (var entity in watched)
          entity.PropertyChanged += OnEntityChanged;
    }
@@ -78,6 +75,9 @@ public class Stereonet3DDocumentView : UserControl
 
    private void Refill()
    {
+      // The entities' GL objects belong to the control's context, which another GL view on this
+      // thread may have left not current.
+      stereonet.MakeCurrent();
       foreach (var entity in added)
       {
          stereonet.RemoveEntity(entity);
@@ -87,21 +87,10 @@ public class Stereonet3DDocumentView : UserControl
       if (vm == null)
          return;
 
-      if (vm.poleEntity.IsVisible)
-         Add(new GL3DPoleEntity(vm.poleEntity.GetAllPoles().ToList()) { Color = Color.Black });
-      if (vm.intersectionEntity.IsVisible)
-         Add(new GL3DPoleEntity(vm.intersectionEntity.Intersections.Cast<TrendPlunge>().ToList()) { Color = Color.DarkGreen });
-
-      var userPlanes = vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null)
-         .Select(p => new Planar(new TrendPlunge(p.UserPlane.Pole.Trend.AngleRadians, p.UserPlane.Pole.Plunge.AngleRadians))).ToList();
-      if (userPlanes.Count > 0)
-         Add(new GL3DPlaneEntity(userPlanes, Color.Blue));
-      var globalPlanes = vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue).Select(g => (Planar)g.Plane.Value).ToList();
-      if (globalPlanes.Count > 0)
-         Add(new GL3DPlaneEntity(globalPlanes, Color.DarkRed));
-      var traverses = vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible).SelectMany(t => t.TraverseOrientationPoles).Select(p => new Planar(p)).ToList();
-      if (traverses.Count > 0)
-         Add(new GL3DPlaneEntity(traverses, Color.DimGray));
+      var scene = Stereonet3DDrawing.Build(vm);
+      stereonet.SetBackgroundColor(scene.Background);
+      foreach (var entity in Stereonet3DDrawing.Entities(scene))
+         Add(entity);
    }
 
    private void Add(I3DEntity entity)

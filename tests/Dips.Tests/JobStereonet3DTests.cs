@@ -1,0 +1,87 @@
+using System.ComponentModel;
+using AppAPI;
+using DipsAPI;
+using DipsAPI.CoreTypes;
+using DipsApp.Views;
+using DipsProject;
+using Xunit;
+using Color = System.Drawing.Color;
+using TrendPlunge = DipsData.BearingData.TrendPlunge;
+
+namespace Dips.Tests;
+
+/// <summary>
+/// The 3D stereonet of a project with contours and a set: the scene its view draws holds the
+/// contour levels' textures, the set's window and mean plane, the poles as the vector mode shows
+/// them, and what the changed display options ask for.
+/// </summary>
+[Collection("Workspace")]
+public class JobStereonet3DTests
+{
+    /// <summary>A direction's texel in a contour texture (the lower-hemisphere equal-angle net).</summary>
+    private static int Texel(double trend, double plunge)
+    {
+        double r = Math.Tan((90 - plunge) / 2 * TestPoles.Deg), t = trend * TestPoles.Deg;
+        int u = (int)((r * Math.Sin(t) + 1) / 2 * Stereonet3DDrawing.ContourTextureSize);
+        int v = (int)((r * Math.Cos(t) + 1) / 2 * Stereonet3DDrawing.ContourTextureSize);
+        return v * Stereonet3DDrawing.ContourTextureSize + u;
+    }
+
+    [Fact]
+    public void ContoursASetVectorModeAndDisplayOptionsMakeTheViewsScene()
+    {
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher();
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (120, 40), (125, 40), (115, 40), (120, 45), (120, 35), (300, 70));
+        try
+        {
+            ws.viewCommands!.NewStereonet3DViewCommand.Execute(null);
+            var view = Assert.IsType<DipsStereonet3DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            view.contourEntity.IsVisible = true;
+            project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(new SetEntityInfo
+            {
+                ID = "S", Color = Color.Magenta, SetWindowEntityInfo = new SetWindowEntityInfo
+                {
+                    SetWindowType = eSetWindowType.Circular, Color = Color.Magenta, StatisticsSettings = new SetStatisticsSettings { OneStdDev = true },
+                    CircularSetWindow = new DipsAPI.CircularWindow { ID = "S", Center = JobSetsTests.TP(120, 40), ConeAngle = AngleData.FromDegrees(15) },
+                },
+            })).Do();
+            var set = view.setGroupEntity.ChildEntities.Single();
+            set.IsVisible = set.ShowPlane = view.setWindowGroupEntity.ChildEntities.Single().IsVisible = true;
+            JobOrientationDataTests.Computed(() => view.contourEntity.ContourResults.values.Any(v => v.Item2 > 0) && set.SetResults.HasValue && set.SetResults.Value.MeanSetPlane.HasValue);
+
+            // The display options as the Display Options dialog applies them; the view refills on the change.
+            var changed = new List<string?>();
+            view.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+            var options = project.Stereonet3DDisplayOptions.Value;
+            (options.ShowAxes, options.ShowCenterCross, options.ShowDirectionalArrows, options.BackgroundColor) = (true, false, false, Color.FromArgb(255, 20, 30, 40));
+            project.Stereonet3DDisplayOptions.SetState(options).Do();
+            Assert.Contains(nameof(DipsStereonet3DUCViewModel.DisplayOptions), changed);
+
+            var scene = Stereonet3DDrawing.Build(view);
+            Assert.Equal((true, false, false, Color.FromArgb(255, 20, 30, 40)), (scene.Axes, scene.CenterCross, scene.DirectionalArrows, scene.Background));
+            // Ten levels as in the 2D view: the lowest covers the cluster and not the far side, the
+            // highest (red) the cluster's peak.
+            Assert.Equal(10, scene.ContourLevels.Count);
+            Assert.True(scene.ContourLevels[0][4 * Texel(120, 40) + 3] > 200);
+            Assert.Equal(0, scene.ContourLevels[0][4 * Texel(30, 10) + 3]);
+            var top = scene.ContourLevels[9].AsSpan(4 * Texel(120, 40), 4).ToArray();
+            Assert.True(top[3] > 200 && top[0] > 200 && top[2] < 60, $"highest level at the peak: {string.Join(",", top)}");
+            Assert.Contains(scene.Outlines, o => o.Color.ToArgb() == Color.Magenta.ToArgb() && o.Points.Count > 50);
+            var mean = Assert.Single(scene.Planes, p => p.Color.ToArgb() == Color.Magenta.ToArgb()).Planes.Single();
+            Assert.True(TestPoles.AngleDeg(mean, new TrendPlunge(120 * TestPoles.Deg, 40 * TestPoles.Deg)) < 2, $"mean plane {mean}");
+            Assert.Equal(6, scene.Poles[0].Poles.Count);
+
+            // Dip vector mode shows each pole at its dip vector (120/40 at 300/50) and hides the windows.
+            view.VectorMode.SetState(eVectorMode.Dip).Do();
+            scene = Stereonet3DDrawing.Build(view);
+            Assert.Contains(scene.Poles[0].Poles, p => TestPoles.AngleDeg(p, new TrendPlunge(300 * TestPoles.Deg, 50 * TestPoles.Deg)) < 0.1);
+            Assert.Empty(scene.Outlines);
+            Assert.Empty(launcher.Errors);
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+}

@@ -246,6 +246,16 @@ public class ViewportControl : FrameworkElement, IDisposable
     }
 
     /// <summary>
+    /// Makes the viewport's GL context current, for GL work outside its render (another GL view
+    /// on the thread may have made its own current); nothing before Start.
+    /// </summary>
+    public void MakeCurrent()
+    {
+        if (_isStarted)
+            _sharedContext?.MakeCurrent();
+    }
+
+    /// <summary>
     /// Pauses continuous rendering. Rendering only occurs when InvalidateVisual is called.
     /// </summary>
     public void Pause()

@@ -3,6 +3,7 @@ using AppAPI;
 using DipsAPI;
 using DipsAPI.CoreTypes;
 using DipsAPI.DipsModel;
+using DipsApp.Views;
 using DipsProject;
 using DipsProject.ViewModels;
 using LDViewport;
@@ -79,6 +80,36 @@ public class JobRockMassTests
         finally
         {
             JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
+    /// <summary>
+    /// Export Image writes the rock-mass view at its size; the mock Drawer reads back no pixels,
+    /// which come out clear.
+    /// </summary>
+    [Fact]
+    public void ExportImageWritesTheViewAtItsSize()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobRockMass-{Guid.NewGuid():N}.png");
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher(file);
+        var (ws, _) = JobSetsTests.WorkspaceWithPoles(recipient, launcher);
+        try
+        {
+            Assert.ThrowsAny<FileNotFoundException>(() => ws.viewCommands!.NewRockMassViewCommand.Execute(null));
+            var rockMass = Assert.IsType<RockMassUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            // The document view draws its image so, through its viewport's Drawer and camera.
+            rockMass.ViewWriteToStreamOrNull = stream => RockMassDrawing.WriteImage(rockMass, null, Drawer.CreateMock(), Camera.Create(), stream, 320, 200);
+
+            ws.fileCommands!.ExportImageCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            using var image = SkiaSharp.SKBitmap.Decode(file);
+            Assert.Equal((320, 200), (image.Width, image.Height));
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+            File.Delete(file);
         }
     }
 }

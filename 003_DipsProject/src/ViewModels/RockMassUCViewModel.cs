@@ -1064,7 +1064,7 @@ namespace DipsProject.ViewModels
             return ViewWriteToStreamOrNull?.Invoke(stream) ?? false;
         }
 
-        public Func<Stream, bool> ViewWriteToStreamOrNull;
+        public Func<Stream, bool>? ViewWriteToStreamOrNull;
         public bool ApplyWeighting { get; set; }
     }
 }

@@ -1,4 +1,4 @@
-using System.Drawing;
+using System.IO;
 using System.Windows.Controls;
 using DipsProject;
 using DipsProject.ViewModels;
@@ -11,10 +11,12 @@ namespace DipsApp.Views;
 /// ViewportControl). The view makes the viewport when the view model has none and hands it over,
 /// so the view model draws its scene when the viewport is ready; the viewport is started once
 /// the view is loaded and paused while it is unloaded.
-/// On each render the view draws, through the viewport's Drawer and its camera, the view model's
-/// scene (the pole planes and the DFNs' fracture models) and the DFN wizard's preview models and
-/// region boxes. The camera first looks at the middle of the pole planes from above to the
-/// south-west; the right mouse button orbits, the middle button pans and the wheel zooms.
+/// On each render the view draws, through the viewport's Drawer and its camera, what
+/// RockMassDrawing draws: the view model's scene (the pole planes and the DFNs' fracture models),
+/// the DFN wizard's preview models and region boxes, and the axes as the display options ask. The
+/// view model's image is that drawing made off-screen at the viewport's size. The camera first
+/// looks at the middle of the pole planes from above to the south-west; the right mouse button
+/// orbits, the middle button pans and the wheel zooms.
 /// </summary>
 public class RockMassDocumentView : UserControl
 {
@@ -30,6 +32,8 @@ public class RockMassDocumentView : UserControl
          // The view draws the scene of its data context only, once on each render.
          if (viewport != null)
             viewport.Render -= Draw;
+         if (vm != null)
+            vm.ViewWriteToStreamOrNull = null;
          vm = e.NewValue as RockMassUCViewModel;
          if (vm == null)
             return;
@@ -38,6 +42,7 @@ public class RockMassDocumentView : UserControl
          Content = viewport.Content;
          if (vm.Viewport != viewport)
             vm.Viewport = viewport;
+         vm.ViewWriteToStreamOrNull = WriteImage;
       };
       Loaded += (_, _) =>
       {
@@ -54,12 +59,19 @@ public class RockMassDocumentView : UserControl
       if (!framed)
          framed = Frame(vm.GetPolePlanes());
       Camera.MovementUpdate(drawer.InputManager, camera);
-      drawer.ClearBackground(vm.RockMassDisplayOptions.BackgroundColor);
-      drawer.Begin3D(camera);
-      vm.DrawScene(drawer, (model, color) => viewport.DrawDfnModel(drawer, camera, model, color));
-      viewport.DrawPreviewModels(drawer, camera);
-      viewport.DrawPreviewBoxes(drawer, Color.Black);
-      drawer.End3D();
+      RockMassDrawing.Draw(vm, viewport, drawer, camera);
+   }
+
+   /// <summary>
+   /// The view drawn off-screen at the viewport's size, in the viewport's GL context; nothing
+   /// before the viewport has started.
+   /// </summary>
+   private bool WriteImage(Stream stream)
+   {
+      if (vm == null || viewport?.Drawer is not { } drawer || viewport.Content is not ViewportControl control)
+         return false;
+      control.MakeCurrent();
+      return RockMassDrawing.WriteImage(vm, viewport, drawer, camera, stream, Math.Max(1, viewport.Width), Math.Max(1, viewport.Height));
    }
 
    /// <summary>Aims the camera at the middle of the planes, from far enough to see them all; false while there are none.</summary>

@@ -114,7 +114,12 @@ public class Stereonet2DDocumentView : UserControl
          entity.PropertyChanged += OnViewModelChanged;
    }
 
-   private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e) => Refill();
+   // The bearing under the mouse, set as it moves, changes nothing drawn.
+   private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e)
+   {
+      if (sender != vm || e.PropertyName != nameof(DipsStereonet2DUCViewModel.Orientation))
+         Refill();
+   }
 
    private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e)
    {

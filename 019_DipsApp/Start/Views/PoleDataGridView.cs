@@ -48,7 +48,9 @@ public class PoleDataGridView : UserControl
 
    private DipsDocumentViewModel? FindDocument()
    {
-      for (DependencyObject? node = this; node != null; node = VisualTreeHelper.GetParent(node) ?? LogicalTreeHelper.GetParent(node))
+      // Logical parent first: a tab's content is drawn by its tab control, not under its tab
+      // (DocumentPanel), which is only its logical parent.
+      for (DependencyObject? node = this; node != null; node = LogicalTreeHelper.GetParent(node) ?? VisualTreeHelper.GetParent(node))
       {
          if (node is DocumentPanel { DataContext: DipsDocumentViewModel doc })
             return doc;

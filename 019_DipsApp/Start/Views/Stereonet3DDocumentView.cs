@@ -76,8 +76,9 @@ public class Stereonet3DDocumentView : UserControl
    private void Refill()
    {
       // The entities' GL objects belong to the control's context, which another GL view on this
-      // thread may have left not current.
-      stereonet.MakeCurrent();
+      // thread may have left not current (MakeCurrent trusts its note of the last context made
+      // current, which another view's render does not update).
+      stereonet.EnsureContextAfterModalOperation();
       foreach (var entity in added)
       {
          stereonet.RemoveEntity(entity);

@@ -13,7 +13,7 @@ namespace DipsApp.Views;
 /// the display options' background colour. The entities are made again when the poles'
 /// appearance, the entity list, an entity, a window or set group or the view model (its display
 /// options, vector mode) changes; the control's GL resources are released when the view is
-/// unloaded.
+/// unloaded, and the entities made again when it is loaded again.
 /// </summary>
 public class Stereonet3DDocumentView : UserControl
 {
@@ -26,6 +26,12 @@ public class Stereonet3DDocumentView : UserControl
    {
       Content = stereonet;
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsStereonet3DUCViewModel);
+      // A tab switch or tiling unloads and loads the view again with the same data context.
+      Loaded += (_, _) =>
+      {
+         if (vm == null)
+            Attach(DataContext as DipsStereonet3DUCViewModel);
+      };
       Unloaded += (_, _) =>
       {
          Attach(null);

@@ -13,7 +13,7 @@ namespace DipsApp.Views;
 /// the display options' background colour. The entities are made again when the poles'
 /// appearance, the entity list, an entity, a window or set group or the view model (its display
 /// options, vector mode) changes; the control's GL resources are released when the view is
-/// unloaded.
+/// unloaded, and the entities made again when it is loaded again.
 /// </summary>
 public class Stereonet3DDocumentView : UserControl
 {
@@ -26,6 +26,12 @@ public class Stereonet3DDocumentView : UserControl
    {
       Content = stereonet;
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsStereonet3DUCViewModel);
+      // A tab switch or tiling unloads and loads the view again with the same data context.
+      Loaded += (_, _) =>
+      {
+         if (vm == null)
+            Attach(DataContext as DipsStereonet3DUCViewModel);
+      };
       Unloaded += (_, _) =>
       {
          Attach(null);
@@ -76,8 +82,9 @@ public class Stereonet3DDocumentView : UserControl
    private void Refill()
    {
       // The entities' GL objects belong to the control's context, which another GL view on this
-      // thread may have left not current.
-      stereonet.MakeCurrent();
+      // thread may have left not current (MakeCurrent trusts its note of the last context made
+      // current, which another view's render does not update).
+      stereonet.EnsureContextAfterModalOperation();
       foreach (var entity in added)
       {
          stereonet.RemoveEntity(entity);

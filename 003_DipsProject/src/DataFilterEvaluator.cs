@@ -11,7 +11,7 @@ namespace DipsProject
     /// a row of the processed data grid. Fields are the grid's field names, bracketed or plain; a
     /// field the row lacks reads as null. Operators: Or/||, And/&amp;&amp;, Not/!, =/==, &lt;&gt;/!=,
     /// &lt;, &lt;=, &gt;, &gt;=, Like (% and _), Is [Not] Null, [Not] In (...), [Not] Between (a, b).
-    /// Numbers compare as numbers (a text cell holding a number too), text compares ordinally; null
+    /// Numbers compare as numbers (a text cell holding a number too), text (and a date) compares ordinally; null
     /// equals only null, and an ordering (&lt;, Between) with a null value is false.
     /// </summary>
     public static class DataFilterEvaluator
@@ -211,7 +211,7 @@ namespace DipsProject
             {
                 case string s:
                     return double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
-                case bool or char or null:
+                case bool or char or DateTime or null:
                     number = 0;
                     return false;
                 case IConvertible c:

@@ -64,19 +64,20 @@ public class JobFiltersTests
         }
     }
 
-    /// <summary>A grid row (dip 70, set "2", traverse "Face 1", no persistence) against the filter forms the dialogs write.</summary>
+    /// <summary>A grid row (dip 70, set "2", traverse "Face 1", no persistence, a date) against the filter forms the dialogs write.</summary>
     [Theory]
     [InlineData("Dip > 60 And [Set] = '2'", true)]
     [InlineData("[Dip] >= 80 Or [Traverse] Like 'Face%' And [Set] <> '2'", false)]
     [InlineData("([Dip] < 60 Or [Set] = '2') And Not [Traverse] = 'face 1'", true)]
     [InlineData("[Set] In ('1', '3') Or [Dip] Not Between (60, 65)", true)]
     [InlineData("[Persistence] Is Null And [Persistence] <> 0 And Not [Persistence] < 5", true)]
+    [InlineData("[Date] <> 0", true)]
     [InlineData("", true)]
     public void AFilterStringIsEvaluatedOnAGridRow(string filterString, bool passes)
     {
         var row = new System.Dynamic.ExpandoObject();
         var cells = (IDictionary<string, object?>)row;
-        cells["Dip"] = 70.0; cells["Set"] = "2"; cells["Traverse"] = "Face 1"; cells["Persistence"] = null;
+        cells["Dip"] = 70.0; cells["Set"] = "2"; cells["Traverse"] = "Face 1"; cells["Persistence"] = null; cells["Date"] = new DateTime(2020, 1, 1);
         Assert.Equal(passes, DataFilterEvaluator.IsInFilter(filterString)(row));
     }
 

@@ -1,6 +1,7 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Controls;
+using System.Windows.Threading;
 using DipsProject;
 using Stereonet3D;
 
@@ -12,8 +13,9 @@ namespace DipsApp.Views;
 /// fold windows, sets and folds, overlay, axes, centre cross and directional arrows) and gives it
 /// the display options' background colour. The entities are made again when the poles'
 /// appearance, the entity list, an entity, a window or set group or the view model (its display
-/// options, vector mode) changes; the control's GL resources are released when the view is
-/// unloaded, and the entities made again when it is loaded again.
+/// options, vector mode) changes, once after a burst of changes (a recompute); the control's GL
+/// resources are released when the view is unloaded, and the entities made again when it is
+/// loaded again.
 /// </summary>
 public class Stereonet3DDocumentView : UserControl
 {
@@ -21,6 +23,7 @@ public class Stereonet3DDocumentView : UserControl
    private readonly List<I3DEntity> added = new();
    private readonly List<INotifyPropertyChanged> watched = new();
    private DipsStereonet3DUCViewModel? vm;
+   private bool refillPending;
 
    public Stereonet3DDocumentView()
    {
@@ -43,7 +46,7 @@ public class Stereonet3DDocumentView : UserControl
    {
       if (vm != null)
       {
-         vm.poleEntity.AppearanceInvalidated -= Refill;
+         vm.poleEntity.AppearanceInvalidated -= RefillLater;
          if (vm.FlatEntityList is INotifyCollectionChanged oldList)
             oldList.CollectionChanged -= OnEntitiesChanged;
       }
@@ -51,7 +54,7 @@ public class Stereonet3DDocumentView : UserControl
       Watch();
       if (vm != null)
       {
-         vm.poleEntity.AppearanceInvalidated += Refill;
+         vm.poleEntity.AppearanceInvalidated += RefillLater;
          if (vm.FlatEntityList is INotifyCollectionChanged list)
             list.CollectionChanged += OnEntitiesChanged;
       }
@@ -71,12 +74,25 @@ public class Stereonet3DDocumentView : UserControl
          entity.PropertyChanged += OnEntityChanged;
    }
 
-   private void OnEntityChanged(object? sender, PropertyChangedEventArgs e) => Refill();
+   private void OnEntityChanged(object? sender, PropertyChangedEventArgs e) => RefillLater();
 
    private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e)
    {
       Watch();
-      Refill();
+      RefillLater();
+   }
+
+   /// <summary>A recompute changes several entities at once: the scene (its contour textures) is made once, after it.</summary>
+   private void RefillLater()
+   {
+      if (refillPending)
+         return;
+      refillPending = true;
+      Dispatcher.BeginInvoke(DispatcherPriority.Render, new Action(() =>
+      {
+         refillPending = false;
+         Refill();
+      }));
    }
 
    private void Refill()

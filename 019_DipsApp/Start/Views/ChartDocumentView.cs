@@ -306,9 +306,10 @@ public class ChartDocumentView : UserControl
       {
          var slices = pies[n].Items.Where(p => p.Value > 0).ToList();
          double total = slices.Sum(p => p.Value!.Value);
-         if (total <= 0)
-            continue;
+         // A pie with no room left inside its labels (96 px or less) is not drawn.
          double radius = Math.Min(width, plot.ActualHeight) / 2 - 48;
+         if (total <= 0 || radius <= 0)
+            continue;
          var centre = new Point(width * (n + 0.5), plot.ActualHeight / 2);
          Point At(double turn, double r) => new(centre.X + r * Math.Sin(turn * 2 * Math.PI), centre.Y - r * Math.Cos(turn * 2 * Math.PI));
          double start = 0;

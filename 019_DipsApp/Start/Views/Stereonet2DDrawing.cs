@@ -55,7 +55,8 @@ public static class Stereonet2DDrawing
    /// <summary>
    /// The net as the view's display options draw it: the background and the net's fill, the
    /// perimeter and its ticks in the outer grid line, the crosshairs and centre cross in the inner
-   /// one, and the trend labels in the labels' font colour.
+   /// one, and the trend labels in the labels' font, colour and size (the default 10 pt being the
+   /// overlay's default of 0.05 of the net's radius).
    /// </summary>
    public static StereonetRender.SKRender.StereonetOverlaySettings Overlay(DipsStereonet2DUCViewModel vm) => vm.DisplayOptions is not { } o ? new() : new()
    {
@@ -67,6 +68,7 @@ public static class Stereonet2DDrawing
       NSEWLabels = o.TrendLabelMode == eStereonetTrendLabelMode.NSEW, NLabels = o.TrendLabelMode == eStereonetTrendLabelMode.North,
       DegreeLabels = o.TrendLabelMode == eStereonetTrendLabelMode.Degrees,
       LabelsFontName = o.LabelsFont?.FontName ?? "Arial", LabelsFontColor = o.LabelsFont?.TextColor ?? Color.Black,
+      LabelsFontSize = (float)(o.LabelsFont?.FontSize ?? 10) * 0.005f,
    };
 
    /// <summary>

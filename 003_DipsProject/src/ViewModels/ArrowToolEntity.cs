@@ -15,7 +15,7 @@ using LORRAVIA.CommonCode;
 
 namespace DipsProject.ViewModels;
 
-public partial class ArrowToolEntity : ObservableValidator, IEntityInstance<ArrowToolEntityInfo>, IGroupableVisibilityObject
+public partial class ArrowToolEntity : ObservableValidator, IEntityInstance<ArrowToolEntityInfo>, IGroupableVisibilityObject, IContextMenuProvider
 {
     /// <summary>
     /// Tracked, undoable handle to the arrow tool's state; every setter below writes a new state

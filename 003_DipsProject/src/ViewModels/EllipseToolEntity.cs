@@ -15,7 +15,7 @@ using AppAPI;
 
 namespace DipsProject.ViewModels;
 
-public partial class EllipseToolEntity : ObservableValidator, IEntityInstance<EllipseToolEntityInfo>, IGroupableVisibilityObject
+public partial class EllipseToolEntity : ObservableValidator, IEntityInstance<EllipseToolEntityInfo>, IGroupableVisibilityObject, IContextMenuProvider
 {
     private readonly DipsProject.Commands.CommandBuilder _commandBuilder;
     private bool isEditing;

@@ -20,7 +20,7 @@ using TrendPlunge = DipsData.BearingData.TrendPlunge;
 namespace DipsProject.ViewModels;
 
 public partial class LineIntersectionCalculatorToolEntity
-    : ObservableValidator, IEntityInstance<LineIntersectionCalculatorToolEntityInfo>, IGroupableVisibilityObject
+    : ObservableValidator, IEntityInstance<LineIntersectionCalculatorToolEntityInfo>, IGroupableVisibilityObject, IContextMenuProvider
 {
     /// <summary>
     /// Wraps each action in a named command that goes through the operation manager and the

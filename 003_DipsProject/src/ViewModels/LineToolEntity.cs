@@ -15,7 +15,7 @@ using System.Drawing;
 namespace DipsProject.ViewModels;
 
 public partial class LineToolEntity 
-    : ObservableValidator, IEntityInstance<LineToolEntityInfo>, IGroupableVisibilityObject
+    : ObservableValidator, IEntityInstance<LineToolEntityInfo>, IGroupableVisibilityObject, IContextMenuProvider
 {
     /// <summary>
     /// Routes the edit, delete and copy actions through the operation manager and the undo/redo

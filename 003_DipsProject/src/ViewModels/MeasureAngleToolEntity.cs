@@ -12,7 +12,7 @@ using LORRAVIA.IconLibrary;
 
 namespace DipsProject.ViewModels;
 
-public partial class MeasureAngleToolEntity : ObservableValidator, IEntityInstance<MeasureAngleToolEntityInfo>, IGroupableVisibilityObject
+public partial class MeasureAngleToolEntity : ObservableValidator, IEntityInstance<MeasureAngleToolEntityInfo>, IGroupableVisibilityObject, IContextMenuProvider
 {
     /// <summary>
     /// View model for one measure angle tool in the project tree; every change to the stored tool

@@ -12,7 +12,7 @@ using LORRAVIA.IconLibrary;
 
 namespace DipsProject.ViewModels;
 
-public partial class PitchGridToolEntity : ObservableValidator, IEntityInstance<PitchGridToolEntityInfo>, IGroupableVisibilityObject
+public partial class PitchGridToolEntity : ObservableValidator, IEntityInstance<PitchGridToolEntityInfo>, IGroupableVisibilityObject, IContextMenuProvider
 {
     /// <summary>
     /// View model for one pitch grid tool in the project tree; edits, visibility, colour, copy and

@@ -15,7 +15,7 @@ using ProtoBuf;
 
 namespace DipsProject.ViewModels;
 
-public partial class PlaneEntity : ObservableValidator, IPlaneEntity
+public partial class PlaneEntity : ObservableValidator, IPlaneEntity, IContextMenuProvider
 {
     public Plane UserPlane
     {

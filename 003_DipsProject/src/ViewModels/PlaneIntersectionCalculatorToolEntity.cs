@@ -21,7 +21,7 @@ namespace DipsProject.ViewModels {
     /// <summary>
     /// Entity ViewModel for plane intersection calculator tool
     /// </summary>
-    public partial class PlaneIntersectionCalculatorToolEntity : ObservableValidator, IEntityInstance<PlaneIntersectionCalculatorToolEntityInfo>, IGroupableVisibilityObject, IDisposable {
+    public partial class PlaneIntersectionCalculatorToolEntity : ObservableValidator, IEntityInstance<PlaneIntersectionCalculatorToolEntityInfo>, IGroupableVisibilityObject, IDisposable, IContextMenuProvider {
         private readonly CommandBuilder _commandBuilder;
 
         /// <summary>

@@ -76,7 +76,7 @@ public partial class TempPolygonToolEntity : ObservableValidator, IGraphicallyEd
     }
 }
 
-public partial class PolygonToolEntity : ObservableValidator, IEntityInstance<PolygonToolEntityInfo>, IGroupableVisibilityObject
+public partial class PolygonToolEntity : ObservableValidator, IEntityInstance<PolygonToolEntityInfo>, IGroupableVisibilityObject, IContextMenuProvider
 {
     private readonly Commands.CommandBuilder _commandBuilder;
     private bool isEditing = false;

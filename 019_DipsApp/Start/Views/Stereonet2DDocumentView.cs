@@ -21,7 +21,8 @@ namespace DipsApp.Views;
 /// Stereonet2DSelection joins the control's selection manager to the view models. The control's
 /// mouse handles (pressed, released, right button released) and the moves with the button down
 /// place and edit the active preview through Stereonet2DPreview, whose Done and Cancel the right
-/// button's context menu offers.
+/// button's context menu offers; with no preview, the right button offers the menu of what is
+/// under it (a placed user plane's, window's or tool's) or, in pole selection, the pole selection's.
 /// </summary>
 public class Stereonet2DDocumentView : UserControl
 {
@@ -48,7 +49,7 @@ public class Stereonet2DDocumentView : UserControl
       stereonet.ContextMenuHandle = new() { Mode = point };
       stereonet.DownHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Press(at, logical)); };
       stereonet.SelectionHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Release(at, logical)); };
-      stereonet.ContextMenuHandle.RegionChanged += region => { if (region.HasValue) ShowMenu(); };
+      stereonet.ContextMenuHandle.RegionChanged += region => { if (region.HasValue) ShowMenu(region.Value); };
       // The control has taken the mouse's position when its move reaches here.
       MouseMove += (_, e) => { if (e.LeftButton == MouseButtonState.Pressed) AtMouse((p, at, logical) => p.Drag(at, logical)); };
    }
@@ -60,10 +61,14 @@ public class Stereonet2DDocumentView : UserControl
          act(preview, stereonet.MousePosition.Value, stereonet.MousePositionLogical.Value);
    }
 
-   /// <summary>The active preview's Done and Cancel, at the mouse; nothing is hovered while they show.</summary>
-   private void ShowMenu()
+   /// <summary>
+   /// The active preview's Done and Cancel, else the menu of what is under the region or the pole
+   /// selection's, at the mouse; nothing is hovered while it shows.
+   /// </summary>
+   private void ShowMenu(IIsEntityInsideRegion<IDrawableEntity<SKRenderContext>, PointRegion, SelectionContext> region)
    {
-      if (preview?.Menu is not { } menu || !menu.GetContextMenuItems().Any())
+      var menu = preview?.Active != null ? preview.Menu : selection.MenuAt(region) ?? vm?.PoleSelectionContextMenuProvider;
+      if (menu == null || !menu.GetContextMenuItems().Any())
          return;
       stereonet.IsContextMenuOpen = true;
       LORRAVIA.CommonCode_WPF.ContextMenuService.ShowContextMenuFor(menu, this, () => stereonet.IsContextMenuOpen = false);

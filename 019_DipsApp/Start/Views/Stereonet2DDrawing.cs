@@ -229,7 +229,8 @@ public static class Stereonet2DDrawing
    /// The selectable views of what Fill draws, their SK entities put in the selection layer (which
    /// draws them only as selected): the visible poles as one collection, hit at the logical mouse
    /// position, each shown user plane, global plane, set's mean plane and fold's best fit plane
-   /// by its great circle, and each shown annotation tool by its selectable shapes.
+   /// by its great circle, each shown set and freehand fold window by its outline, and each shown
+   /// annotation tool by its selectable shapes.
    /// </summary>
    public static List<ISelectableEntity2DView> SelectionViews(DipsStereonet2DUCViewModel vm, SKStereonetEntityLayer selected, Func<Maybe<Vector2D>> mouse)
    {
@@ -261,6 +262,19 @@ public static class Stereonet2DDrawing
          if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)
             Plane(fold, eigenPlanes.Value.Last().Value, fold.Color, eDrawingLayer.FoldPlanes);
       }
+      void Window(object entity, DipsData.FeatureAnalysis.IPoleWindow window, Color color, eDrawingLayer layer)
+      {
+         var outlines = Outlines(window, color, layer).ToList();
+         selected.AddEntities(outlines);
+         if (outlines.Count > 0)
+            views.Add(new EntitySelectionView2D(entity, outlines));
+      }
+      foreach (var window in vm.FlatEntityList.OfType<SetWindowEntity>().Where(w => w.IsVisible))
+         Window(window, window.Window, window.Color, eDrawingLayer.SetWindows);
+      foreach (var window in vm.FlatEntityList.OfType<FreehandSetWindowEntity>().Where(w => w.IsVisible))
+         Window(window, window.Window, window.Color, eDrawingLayer.SetWindows);
+      foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
+         Window(window, window.Window, window.Color, eDrawingLayer.FoldWindows);
       foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible && e is not DipsProject.ViewModels.EntityViewModels.IGraphicallyEditableObject && ToolInfo(e) != null))
       {
          var drawn = Tool(tool).Where(e => e is ISelectableEnt<SKRenderContext>).ToList();

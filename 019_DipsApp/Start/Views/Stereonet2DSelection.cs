@@ -1,6 +1,7 @@
 using CommunityToolkit.Mvvm.Messaging;
 using CSharpFunctionalExtensions;
 using DipsProject;
+using LORRAVIA.CommonCode;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
 using Vector2D = DipsStereonet.Vector2D;
@@ -12,7 +13,7 @@ namespace DipsApp.Views;
 /// view is sent as a SelectionChangedMessage (to the visibility tree and, in pole selection mode,
 /// the pole grid), and a RequestSelectionInViewMessage (from the visibility tree or the grid) is
 /// shown as selected. Each refill of the entities registers the views of what is drawn again and
-/// keeps what was selected.
+/// keeps what was selected. What is under the right button offers its own context menu.
 /// </summary>
 public class Stereonet2DSelection
 {
@@ -53,4 +54,15 @@ public class Stereonet2DSelection
       selection.AddSelectableLayer(selected);
       selection.OnRequestSelection(kept);
    }
+
+   /// <summary>
+   /// The context menu of what is under the region (the right button's point): the topmost drawn
+   /// entity that offers a menu with items, a placed user plane's, window's or tool's; none if
+   /// nothing there does.
+   /// </summary>
+   public IContextMenuProvider? MenuAt<TContext>(IIsEntityInsideRegion<IDrawableEntity<SKRenderContext>, PointRegion, TContext> region) =>
+      selection.GetEntitiesForHitTesting()
+         .Where(h => h.Entity != null && h.View.BusinessEntity is IContextMenuProvider && region.IsEntityInRegion(h.Entity))
+         .Select(h => (IContextMenuProvider)h.View.BusinessEntity)
+         .FirstOrDefault(m => m.GetContextMenuItems().Any());
 }

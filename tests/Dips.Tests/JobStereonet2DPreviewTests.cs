@@ -3,6 +3,7 @@ using CSharpFunctionalExtensions;
 using DipsApp.Views;
 using DipsProject;
 using DipsProject.ViewModels;
+using DipsProject.ViewModels.AnnotativeTools;
 using DipsWorkspaceContext;
 using LORRAVIA.CommonCode;
 using LORRAVIA.CommonCode.Themes;
@@ -18,8 +19,8 @@ namespace Dips.Tests;
 /// <summary>
 /// Placing on the 2D stereonet: what the ribbon's commands ask the user to place is placed with the
 /// mouse as the document view hands it on (Stereonet2DPreview), finished by the Done of the
-/// preview's context menu, and edited through its dialog; what is clicked in the view can be
-/// edited; the view's display options are drawn.
+/// preview's context menu, and edited through its dialog (a corner dragged in Edit mode); what is
+/// clicked in the view can be edited; the view's display options are drawn.
 /// </summary>
 [Collection("Workspace")]
 public class JobStereonet2DPreviewTests
@@ -184,6 +185,44 @@ public class JobStereonet2DPreviewTests
       finally
       {
          JobWorkspace.Release(ws, recipient, launcher, join);
+      }
+   }
+
+   /// <summary>
+   /// A polygon tool's corners are added by presses; once Done has opened its dialog (Edit mode), a
+   /// press beside a corner takes that corner and the drag moves it, and the tool saved has its three
+   /// corners with the one moved.
+   /// </summary>
+   [Fact]
+   public void APolygonToolsCornerIsDraggedInEditMode()
+   {
+      var recipient = new object();
+      var launcher = new JobWorkspace.Launcher { ThrowOnError = true };
+      var (ws, _) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, Poles);
+      try
+      {
+         var (stereonet, preview) = Open(ws);
+         ws.annotationCommands!.AddPolygonToolCommand.Execute(null);
+         foreach (var trend in new[] { 0.0, 120, 240 })
+         {
+            Mouse(stereonet, preview.Press, trend, 30);
+            Mouse(stereonet, preview.Release, trend, 30);
+         }
+         Done(preview);
+         var dialog = Assert.IsType<PolygonToolDialogVM>(Assert.Single(launcher.Shown));
+         Mouse(stereonet, preview.Press, 125, 35);
+         Mouse(stereonet, preview.Drag, 120, 50);
+         Mouse(stereonet, preview.Release, 120, 60);
+         dialog.OkayAction();
+
+         var projection = Stereonet2DDrawing.Projection(stereonet);
+         var expected = new[] { (0, 30), (120, 60), (240, 30) }.Select(c => projection.T2ToT1(new TrendPlunge(c.Item1 * TestPoles.Deg, c.Item2 * TestPoles.Deg)));
+         var points = Assert.Single(stereonet.ToolManager.PolygonTools.GetAllTrackedStates).Value.Points;
+         Assert.Equal(expected.Select(p => (Math.Round(p.X, 9), Math.Round(p.Y, 9))), points.Select(p => (Math.Round(p.X, 9), Math.Round(p.Y, 9))));
+      }
+      finally
+      {
+         JobWorkspace.Release(ws, recipient, launcher);
       }
    }
 

@@ -26,8 +26,9 @@ namespace DipsApp.Views;
 /// arrow's, a rectangle's or an ellipse's first point, the first pole of the angle and
 /// intersection tools), and adds a corner to a freehand window, polyline or polygon or a centre to
 /// the manual cluster analysis; a drag moves the point last set, or the second point of a
-/// two-point preview (a circular window's cone angle). A text is placed where the button is
-/// released.
+/// two-point preview (a circular window's cone angle). In Edit mode a press takes the nearest
+/// corner of a freehand window, polyline or polygon instead, and the drag moves it. A text is
+/// placed where the button is released.
 /// </summary>
 public class Stereonet2DPreview
 {
@@ -36,6 +37,8 @@ public class Stereonet2DPreview
    private readonly HashSet<object> joined = new(ReferenceEqualityComparer.Instance);
    private bool pressed;
    private bool placing;
+   // The corner the press set or took, which the drag moves.
+   private int corner;
 
    /// <summary>changed redraws the view after a preview that raises no change of its own is edited.</summary>
    public Stereonet2DPreview(DipsStereonet2DUCViewModel vm, Action changed)
@@ -151,7 +154,18 @@ public class Stereonet2DPreview
       var pole = vm.DipsDataVectorMode == DipsData.BearingData.eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;
       var apiPole = DipsAPI.TrendPlunge.FromRadianTrendPlunge(pole.Trend, pole.Plunge);
       var point = new DipsAPI.Vector2D { X = logical.X, Y = logical.Y };
-      List<T> Corners<T>(IEnumerable<T>? corners, T corner) => [.. (first ? corners ?? [] : (corners ?? []).SkipLast(1)), corner];
+      // A press adds a corner in Add mode and takes the nearest one in Edit mode; a drag moves it.
+      List<T> Corners<T>(IEnumerable<T>? corners, T here, Func<T, T, double> distance)
+      {
+         var list = corners?.ToList() ?? [];
+         if (first)
+            corner = active.EntityMode == eEntityMode.Edit && list.Count > 0 ? Enumerable.Range(0, list.Count).MinBy(i => distance(list[i], here)) : list.Count;
+         if (corner < list.Count)
+            list[corner] = here;
+         else
+            list.Add(here);
+         return list;
+      }
       // A two-point preview: a press sets both points, a drag the second; the dialog is told.
       (T, T) Two<T>(T firstPoint, T here, Action<(T, T)>? edited)
       {
@@ -168,7 +182,7 @@ public class Stereonet2DPreview
                CircularWindow c when first => new CircularWindow(at, c.ConeAngle),
                CircularWindow c => new CircularWindow(c.Center, Angle(c.Center, at) is var a && a > 1e-6 ? a : c.ConeAngle),
                CurvedWindow c => new CurvedWindow(first ? at : c.FirstCorner, at),
-               FreehandWindow f => new FreehandWindow(Corners(f.Polygon, at), f.IsWrapped),
+               FreehandWindow f => new FreehandWindow(Corners(f.Polygon, at, Angle), f.IsWrapped),
                var other => other,
             };
             w.Window = window;
@@ -176,7 +190,7 @@ public class Stereonet2DPreview
             return;
          }
          case TempClusterCentersPlacementEntity c:
-            c.ClusterCenters = Corners(c.ClusterCenters, pole);
+            c.ClusterCenters = Corners(c.ClusterCenters, pole, Angle);
             c.FinishPlacementCommand.NotifyCanExecuteChanged();
             return;
          case TempPlaneEntity p:
@@ -233,11 +247,11 @@ public class Stereonet2DPreview
             (t.Model.FirstCorner, t.Model.SecondCorner) = Two(t.Model.FirstCorner, point, t.GraphicallyEdited);
             break;
          case TempPolylineToolEntity t:
-            t.Model.Points = Corners(t.Model.Points, point);
+            t.Model.Points = Corners(t.Model.Points, point, Distance);
             t.GraphicallyEdited?.Invoke([.. t.Model.Points]);
             break;
          case TempPolygonToolEntity t:
-            t.Model.Points = Corners(t.Model.Points, point);
+            t.Model.Points = Corners(t.Model.Points, point, Distance);
             t.GetVertexCount ??= () => t.Model.Points.Count;
             t.GraphicallyEdited?.Invoke([.. t.Model.Points]);
             t.DoneCommand.NotifyCanExecuteChanged();
@@ -249,6 +263,9 @@ public class Stereonet2DPreview
    /// <summary>The angle between two bearings, in radians.</summary>
    private static double Angle(TrendPlunge a, TrendPlunge b) =>
       Vector3D.MeasureAngle(TrendPlunge.GetVector3DFromTrendPlunge(a.Trend, a.Plunge), TrendPlunge.GetVector3DFromTrendPlunge(b.Trend, b.Plunge));
+
+   /// <summary>The squared distance between two logical points, as far as nearness goes.</summary>
+   private static double Distance(DipsAPI.Vector2D a, DipsAPI.Vector2D b) => (a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y);
 
    /// <summary>An anchor at the mouse, in the coordinates the anchor it replaces uses.</summary>
    private static AnchorPoint Anchor(AnchorPoint? like, TrendPlunge at, DipsAPI.Vector2D point) => new()

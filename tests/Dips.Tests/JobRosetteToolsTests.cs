@@ -1,9 +1,12 @@
 using System.IO;
+using DipsApp.Views;
 using DipsAPI;
 using DipsProject;
 using DipsProject.ViewModels;
+using DipsProject.ViewModels.AnnotativeTools;
 using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
+using StereonetRender.SKRender.SKEntities;
 using Xunit;
 using static Dips.Tests.JobOrientationDataTests;
 
@@ -12,7 +15,7 @@ namespace Dips.Tests;
 /// <summary>
 /// Job 9 on a rosette: a text tool added on a rosette view is exported through the view's "Tools" group in
 /// the visibility tree and imported the same way into another rosette view; a kind a rosette cannot hold
-/// (a cone) in the file is left out.
+/// (a cone) in the file is left out; a text tool is placed on a rosette with the mouse and finished.
 /// </summary>
 [Collection("Workspace")]
 public class JobRosetteToolsTests
@@ -47,6 +50,37 @@ public class JobRosetteToolsTests
             Assert.Empty(launcher.Errors);
             Assert.Equal("fault zone", Assert.Single(second.ToolManager.TextTools.GetAllTrackedStates).Value.Text);
             Assert.Single(second.ToolManager.TextToolGroupEntity.ChildEntities);
+        });
+    }
+
+    /// <summary>
+    /// A text tool added on a rosette is placed where the mouse is released on the rosette's net (as the
+    /// rosette view hands the mouse to Stereonet2DPreview) and finished by its dialog: the rosette holds
+    /// and draws it, and another tool can be added.
+    /// </summary>
+    [Fact]
+    public void ATextToolIsPlacedOnARosetteWithTheMouseAndFinished()
+    {
+        WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobRosetteTools-{Guid.NewGuid():N}.toolsdips"), (ws, project, launcher) =>
+        {
+            launcher.OnShow = vm => vm.OkayAction();
+            ws.viewCommands!.NewRosetteViewCommand.Execute(null);
+            var rosette = Assert.IsType<DipsRosetteUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            var preview = new Stereonet2DPreview(rosette, () => { });
+            var tools = ws.annotationCommands!;
+            tools.AddTextToolCommand.Execute(null);
+            var logical = new DipsStereonet.Vector2D(0.3, -0.2);
+            var at = RosetteDrawing.Projection().T1ToT2(logical);
+            preview.Press(at, logical);
+            preview.Release(at, logical);
+
+            Assert.IsType<TextToolDialogVM>(Assert.Single(launcher.Shown));
+            var anchor = Assert.Single(rosette.ToolManager.TextTools.GetAllTrackedStates).Value.AnchorPoint.LogicalPoint;
+            Assert.Equal((0.3, -0.2), (anchor.X, anchor.Y));
+            Assert.True(tools.AddTextToolCommand.CanExecute(null));
+            var layer = RosetteDrawing.NewLayer();
+            RosetteDrawing.Fill(rosette, layer);
+            Assert.Single(layer.Ents.OfType<SKTextToolEntity>());
         });
     }
 }

@@ -1,5 +1,7 @@
+using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Controls;
+using System.Windows.Input;
 using DipsProject;
 using DipsProject.ViewModels;
 using StereonetRender.BaseRender;
@@ -11,9 +13,12 @@ namespace DipsApp.Views;
 
 /// <summary>
 /// The rosette document: StereonetUserControl draws the rosette overlay layer that
-/// RosetteDrawing fills with the leaves of the view model's rosette entity. The leaves are
-/// refilled when the rosette entity or the display options change. The view model's image is
-/// drawn off-screen at the size shown.
+/// RosetteDrawing fills with the leaves of the view model's rosette entity and its annotation
+/// tools. The layer is refilled when the rosette entity, the entity list, a tool or the display
+/// options change. The view model's image is drawn off-screen at the size shown. The control's
+/// mouse handles and the moves with the button down place the active tool preview through
+/// Stereonet2DPreview, as on the 2D stereonet, whose Done and Cancel the right button's context
+/// menu offers.
 /// </summary>
 public class RosetteDocumentView : UserControl
 {
@@ -22,6 +27,8 @@ public class RosetteDocumentView : UserControl
    private readonly SKRosetteOverlayLayer leaves = RosetteDrawing.NewLayer();
    private RosetteEntity? rosette;
    private DipsRosetteUCViewModel? viewModel;
+   private Stereonet2DPreview? preview;
+   private readonly List<INotifyPropertyChanged> watched = new();
 
    public RosetteDocumentView()
    {
@@ -30,6 +37,32 @@ public class RosetteDocumentView : UserControl
       layers.Add(leaves);
       Content = stereonet;
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsRosetteUCViewModel);
+
+      var point = new IsInRegionEnabledMode(IsInRegionEnabledMode.SelectionMode.Point);
+      stereonet.DownHandle = new() { Mode = point };
+      stereonet.SelectionHandle = new() { Mode = point };
+      stereonet.ContextMenuHandle = new() { Mode = point };
+      stereonet.DownHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Press(at, logical)); };
+      stereonet.SelectionHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Release(at, logical)); };
+      stereonet.ContextMenuHandle.RegionChanged += region => { if (region.HasValue) ShowMenu(); };
+      // The control has taken the mouse's position when its move reaches here.
+      MouseMove += (_, e) => { if (e.LeftButton == MouseButtonState.Pressed) AtMouse((p, at, logical) => p.Drag(at, logical)); };
+   }
+
+   /// <summary>Acts on the preview at the mouse's bearing and logical point.</summary>
+   private void AtMouse(Action<Stereonet2DPreview, DipsData.BearingData.TrendPlunge, DipsStereonet.Vector2D> act)
+   {
+      if (preview != null && stereonet.MousePosition.HasValue && stereonet.MousePositionLogical.HasValue)
+         act(preview, stereonet.MousePosition.Value, stereonet.MousePositionLogical.Value);
+   }
+
+   /// <summary>The active preview's Done and Cancel, at the mouse; nothing is hovered while they show.</summary>
+   private void ShowMenu()
+   {
+      if (preview?.Menu is not { } menu || !menu.GetContextMenuItems().Any())
+         return;
+      stereonet.IsContextMenuOpen = true;
+      LORRAVIA.CommonCode_WPF.ContextMenuService.ShowContextMenuFor(menu, this, () => stereonet.IsContextMenuOpen = false);
    }
 
    private void Attach(DipsRosetteUCViewModel? vm)
@@ -41,21 +74,47 @@ public class RosetteDocumentView : UserControl
       {
          viewModel.PropertyChanged -= OnViewModelChanged;
          viewModel.WriteImageToStreamCallback = null;
+         if (viewModel.RosetteFlatEntityList is INotifyCollectionChanged oldList)
+            oldList.CollectionChanged -= OnEntitiesChanged;
       }
       viewModel = vm;
+      preview?.Detach();
+      preview = vm == null ? null : new Stereonet2DPreview(vm, Refill);
       if (viewModel != null)
       {
          viewModel.PropertyChanged += OnViewModelChanged;
          var shown = viewModel;
          viewModel.WriteImageToStreamCallback = stream => RosetteDrawing.WriteImage(shown, stream, Math.Max(1, (int)ActualWidth), Math.Max(1, (int)ActualHeight));
+         if (viewModel.RosetteFlatEntityList is INotifyCollectionChanged list)
+            list.CollectionChanged += OnEntitiesChanged;
       }
       rosette = RosetteDrawing.Rosette(vm);
       if (rosette != null)
          rosette.PropertyChanged += OnRosetteChanged;
+      Watch();
       Refill();
    }
 
    private void OnRosetteChanged(object? sender, PropertyChangedEventArgs e) => Refill();
+
+   /// <summary>Follows the property changes of the entities besides the rosette (the tools).</summary>
+   private void Watch()
+   {
+      foreach (var entity in watched)
+         entity.PropertyChanged -= OnRosetteChanged;
+      watched.Clear();
+      if (viewModel == null)
+         return;
+      watched.AddRange(viewModel.RosetteFlatEntityList.OfType<INotifyPropertyChanged>().Where(e => e != rosette));
+      foreach (var entity in watched)
+         entity.PropertyChanged += OnRosetteChanged;
+   }
+
+   private void OnEntitiesChanged(object? sender, NotifyCollectionChangedEventArgs e)
+   {
+      Watch();
+      Refill();
+   }
 
    private void OnViewModelChanged(object? sender, PropertyChangedEventArgs e)
    {

@@ -13,8 +13,10 @@ namespace DipsApp.Views;
 /// <summary>
 /// What the rosette document draws, without WPF: a rosette overlay layer holding one
 /// SKRosetteLeafEntity for each leaf of the view model's rosette entity, scaled as the rosette's
-/// circle increment and automatic scaling say, filled with the display options' fill colour; and
-/// the view drawn off-screen to an image, as the export-image and copy commands ask for it.
+/// circle increment and automatic scaling say, filled with the display options' fill colour, and
+/// the shown annotation tools and the previews of those being placed, drawn as the 2D stereonet
+/// draws them; and the view drawn off-screen to an image, as the export-image and copy commands
+/// ask for it.
 /// </summary>
 public static class RosetteDrawing
 {
@@ -33,12 +35,14 @@ public static class RosetteDrawing
    /// <summary>The rosette entity the view model shows, if any.</summary>
    public static RosetteEntity? Rosette(DipsRosetteUCViewModel? vm) => vm?.RosetteFlatEntityList.OfType<RosetteEntity>().FirstOrDefault();
 
-   /// <summary>Refills the layer with the leaves of the view model's visible rosette.</summary>
+   /// <summary>Refills the layer with the leaves of the view model's visible rosette and its tools (drawn over the leaves).</summary>
    public static void Fill(DipsRosetteUCViewModel? vm, SKRosetteOverlayLayer leaves)
    {
       var ents = (IEntDrawLayer<SKRenderContext, IDrawableEntity<SKRenderContext>>)leaves;
       foreach (var ent in ents.Ents.ToList())
          ents.RemoveEntity(ent);
+      foreach (var tool in vm?.RosetteFlatEntityList.Where(e => e.IsVisible) ?? [])
+         ents.AddEntities(Stereonet2DDrawing.Tool(tool));
       var rosette = Rosette(vm);
       if (rosette == null || !rosette.IsVisible || rosette.LeafData.Count == 0)
          return;

@@ -418,7 +418,7 @@ public static class Stereonet2DDrawing
    };
 
    /// <summary>The SK entities of an annotation tool or its preview, none for an entity that is not a tool.</summary>
-   private static IEnumerable<IDrawableEntity<SKRenderContext>> Tool(object entity)
+   public static IEnumerable<IDrawableEntity<SKRenderContext>> Tool(object entity)
    {
       switch (ToolInfo(entity))
       {

@@ -11,6 +11,7 @@ using CircularWindow = DipsData.FeatureAnalysis.CircularWindow;
 using CurvedWindow = DipsData.FeatureAnalysis.CurvedWindow;
 using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
 using Plane = DipsData.FeatureAnalysis.Plane;
+using eVectorMode = DipsData.BearingData.eVectorMode;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
 using Vector2D = DipsStereonet.Vector2D;
 
@@ -28,11 +29,13 @@ namespace DipsApp.Views;
 /// the manual cluster analysis; a drag moves the point last set, or the second point of a
 /// two-point preview (a circular window's cone angle). In Edit mode a press takes the nearest
 /// corner of a freehand window, polyline or polygon instead, and the drag moves it. A text is
-/// placed where the button is released.
+/// placed where the button is released. The rosette's tools are placed the same way on its net.
 /// </summary>
 public class Stereonet2DPreview
 {
-   private readonly DipsStereonet2DUCViewModel vm;
+   private readonly ITempEntityTracker tracker;
+   private readonly IEnumerable<IVisibilityObject> entities;
+   private readonly Func<eVectorMode> vectorMode;
    private readonly Action changed;
    private readonly HashSet<object> joined = new(ReferenceEqualityComparer.Instance);
    private bool pressed;
@@ -41,19 +44,30 @@ public class Stereonet2DPreview
    private int corner;
 
    /// <summary>changed redraws the view after a preview that raises no change of its own is edited.</summary>
-   public Stereonet2DPreview(DipsStereonet2DUCViewModel vm, Action changed)
+   public Stereonet2DPreview(DipsStereonet2DUCViewModel vm, Action changed) : this(vm.TempEntityTracker, vm.FlatEntityList, () => vm.DipsDataVectorMode, changed)
    {
-      this.vm = vm;
+   }
+
+   /// <summary>The rosette's tool previews, placed on its net (which has no dip vector mode).</summary>
+   public Stereonet2DPreview(DipsRosetteUCViewModel vm, Action changed) : this(vm.TempEntityTracker, vm.RosetteFlatEntityList, () => eVectorMode.Pole, changed)
+   {
+   }
+
+   private Stereonet2DPreview(ITempEntityTracker tracker, IEnumerable<IVisibilityObject> entities, Func<eVectorMode> vectorMode, Action changed)
+   {
+      this.tracker = tracker;
+      this.entities = entities;
+      this.vectorMode = vectorMode;
       this.changed = changed;
       Join();
-      if (vm.FlatEntityList is INotifyCollectionChanged list)
+      if (entities is INotifyCollectionChanged list)
          list.CollectionChanged += OnEntitiesChanged;
    }
 
    /// <summary>Stops following the view model's entities, when the view shows another.</summary>
    public void Detach()
    {
-      if (vm.FlatEntityList is INotifyCollectionChanged list)
+      if (entities is INotifyCollectionChanged list)
          list.CollectionChanged -= OnEntitiesChanged;
    }
 
@@ -61,7 +75,7 @@ public class Stereonet2DPreview
 
    /// <summary>The preview being placed or edited, if any.</summary>
    public IGraphicallyEditableObject? Active =>
-      vm.TempEntityTracker.ActiveTempEntity is IGraphicallyEditableObject { EntityMode: eEntityMode.Add or eEntityMode.Edit } e ? e : null;
+      tracker.ActiveTempEntity is IGraphicallyEditableObject { EntityMode: eEntityMode.Add or eEntityMode.Edit } e ? e : null;
 
    /// <summary>What the active preview offers in its context menu (Done and Cancel).</summary>
    public IContextMenuProvider? Menu => Active as IContextMenuProvider;
@@ -69,8 +83,8 @@ public class Stereonet2DPreview
    /// <summary>Has each preview in the view take its dialog's text edits, as the previews come.</summary>
    private void Join()
    {
-      joined.IntersectWith(vm.FlatEntityList);
-      foreach (var entity in vm.FlatEntityList.OfType<IGraphicallyEditableObject>().Where(joined.Add).ToList())
+      joined.IntersectWith(entities);
+      foreach (var entity in entities.OfType<IGraphicallyEditableObject>().Where(joined.Add).ToList())
       {
          switch (entity)
          {
@@ -151,7 +165,7 @@ public class Stereonet2DPreview
    private void PlaceActive(IGraphicallyEditableObject active, TrendPlunge at, Vector2D logical, bool first)
    {
       // A pole is drawn where the view's vector mode puts it: at its dip vector in dip mode.
-      var pole = vm.DipsDataVectorMode == DipsData.BearingData.eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;
+      var pole = vectorMode() == eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;
       var apiPole = DipsAPI.TrendPlunge.FromRadianTrendPlunge(pole.Trend, pole.Plunge);
       var point = new DipsAPI.Vector2D { X = logical.X, Y = logical.Y };
       // A press adds a corner in Add mode and takes the nearest one in Edit mode; a drag moves it.

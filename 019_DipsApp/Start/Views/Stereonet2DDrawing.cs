@@ -55,7 +55,8 @@ public static class Stereonet2DDrawing
    /// <summary>
    /// The net as the view's display options draw it: the background and the net's fill, the
    /// perimeter and its ticks in the outer grid line, the crosshairs and centre cross in the inner
-   /// one, and the trend labels in the labels' font colour.
+   /// one, and the trend labels in the labels' font, colour and size (the default 10 pt being the
+   /// overlay's default of 0.05 of the net's radius).
    /// </summary>
    public static StereonetRender.SKRender.StereonetOverlaySettings Overlay(DipsStereonet2DUCViewModel vm) => vm.DisplayOptions is not { } o ? new() : new()
    {
@@ -67,6 +68,7 @@ public static class Stereonet2DDrawing
       NSEWLabels = o.TrendLabelMode == eStereonetTrendLabelMode.NSEW, NLabels = o.TrendLabelMode == eStereonetTrendLabelMode.North,
       DegreeLabels = o.TrendLabelMode == eStereonetTrendLabelMode.Degrees,
       LabelsFontName = o.LabelsFont?.FontName ?? "Arial", LabelsFontColor = o.LabelsFont?.TextColor ?? Color.Black,
+      LabelsFontSize = (float)(o.LabelsFont?.FontSize ?? 10) * 0.005f,
    };
 
    /// <summary>
@@ -215,7 +217,8 @@ public static class Stereonet2DDrawing
    /// The selectable views of what Fill draws, their SK entities put in the selection layer (which
    /// draws them only as selected): the visible poles as one collection, hit at the logical mouse
    /// position, each shown user plane, global plane, set's mean plane and fold's best fit plane
-   /// by its great circle, and each shown annotation tool by its selectable shapes.
+   /// by its great circle, each shown set and freehand fold window by its outline, and each shown
+   /// annotation tool by its selectable shapes.
    /// </summary>
    public static List<ISelectableEntity2DView> SelectionViews(DipsStereonet2DUCViewModel vm, SKStereonetEntityLayer selected, Func<Maybe<Vector2D>> mouse)
    {
@@ -247,6 +250,19 @@ public static class Stereonet2DDrawing
          if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)
             Plane(fold, eigenPlanes.Value.Last().Value, fold.Color, eDrawingLayer.FoldPlanes);
       }
+      void Window(object entity, DipsData.FeatureAnalysis.IPoleWindow window, Color color, eDrawingLayer layer)
+      {
+         var outlines = Outlines(window, color, layer).ToList();
+         selected.AddEntities(outlines);
+         if (outlines.Count > 0)
+            views.Add(new EntitySelectionView2D(entity, outlines));
+      }
+      foreach (var window in vm.FlatEntityList.OfType<SetWindowEntity>().Where(w => w.IsVisible))
+         Window(window, window.Window, window.Color, eDrawingLayer.SetWindows);
+      foreach (var window in vm.FlatEntityList.OfType<FreehandSetWindowEntity>().Where(w => w.IsVisible))
+         Window(window, window.Window, window.Color, eDrawingLayer.SetWindows);
+      foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
+         Window(window, window.Window, window.Color, eDrawingLayer.FoldWindows);
       foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible && e is not DipsProject.ViewModels.EntityViewModels.IGraphicallyEditableObject && ToolInfo(e) != null))
       {
          var drawn = Tool(tool).Where(e => e is ISelectableEnt<SKRenderContext>).ToList();
@@ -409,7 +425,7 @@ public static class Stereonet2DDrawing
    };
 
    /// <summary>The SK entities of an annotation tool or its preview, none for an entity that is not a tool.</summary>
-   private static IEnumerable<IDrawableEntity<SKRenderContext>> Tool(object entity)
+   public static IEnumerable<IDrawableEntity<SKRenderContext>> Tool(object entity)
    {
       switch (ToolInfo(entity))
       {

@@ -11,6 +11,7 @@ using CircularWindow = DipsData.FeatureAnalysis.CircularWindow;
 using CurvedWindow = DipsData.FeatureAnalysis.CurvedWindow;
 using FreehandWindow = DipsData.FeatureAnalysis.FreehandWindow;
 using Plane = DipsData.FeatureAnalysis.Plane;
+using eVectorMode = DipsData.BearingData.eVectorMode;
 using TrendPlunge = DipsData.BearingData.TrendPlunge;
 using Vector2D = DipsStereonet.Vector2D;
 
@@ -26,31 +27,47 @@ namespace DipsApp.Views;
 /// arrow's, a rectangle's or an ellipse's first point, the first pole of the angle and
 /// intersection tools), and adds a corner to a freehand window, polyline or polygon or a centre to
 /// the manual cluster analysis; a drag moves the point last set, or the second point of a
-/// two-point preview (a circular window's cone angle). A text is placed where the button is
-/// released.
+/// two-point preview (a circular window's cone angle). In Edit mode a press takes the nearest
+/// corner of a freehand window, polyline or polygon instead, and the drag moves it. A text is
+/// placed where the button is released. The rosette's tools are placed the same way on its net.
 /// </summary>
 public class Stereonet2DPreview
 {
-   private readonly DipsStereonet2DUCViewModel vm;
+   private readonly ITempEntityTracker tracker;
+   private readonly IEnumerable<IVisibilityObject> entities;
+   private readonly Func<eVectorMode> vectorMode;
    private readonly Action changed;
    private readonly HashSet<object> joined = new(ReferenceEqualityComparer.Instance);
    private bool pressed;
    private bool placing;
+   // The corner the press set or took, which the drag moves.
+   private int corner;
 
    /// <summary>changed redraws the view after a preview that raises no change of its own is edited.</summary>
-   public Stereonet2DPreview(DipsStereonet2DUCViewModel vm, Action changed)
+   public Stereonet2DPreview(DipsStereonet2DUCViewModel vm, Action changed) : this(vm.TempEntityTracker, vm.FlatEntityList, () => vm.DipsDataVectorMode, changed)
    {
-      this.vm = vm;
+   }
+
+   /// <summary>The rosette's tool previews, placed on its net (which has no dip vector mode).</summary>
+   public Stereonet2DPreview(DipsRosetteUCViewModel vm, Action changed) : this(vm.TempEntityTracker, vm.RosetteFlatEntityList, () => eVectorMode.Pole, changed)
+   {
+   }
+
+   private Stereonet2DPreview(ITempEntityTracker tracker, IEnumerable<IVisibilityObject> entities, Func<eVectorMode> vectorMode, Action changed)
+   {
+      this.tracker = tracker;
+      this.entities = entities;
+      this.vectorMode = vectorMode;
       this.changed = changed;
       Join();
-      if (vm.FlatEntityList is INotifyCollectionChanged list)
+      if (entities is INotifyCollectionChanged list)
          list.CollectionChanged += OnEntitiesChanged;
    }
 
    /// <summary>Stops following the view model's entities, when the view shows another.</summary>
    public void Detach()
    {
-      if (vm.FlatEntityList is INotifyCollectionChanged list)
+      if (entities is INotifyCollectionChanged list)
          list.CollectionChanged -= OnEntitiesChanged;
    }
 
@@ -58,7 +75,7 @@ public class Stereonet2DPreview
 
    /// <summary>The preview being placed or edited, if any.</summary>
    public IGraphicallyEditableObject? Active =>
-      vm.TempEntityTracker.ActiveTempEntity is IGraphicallyEditableObject { EntityMode: eEntityMode.Add or eEntityMode.Edit } e ? e : null;
+      tracker.ActiveTempEntity is IGraphicallyEditableObject { EntityMode: eEntityMode.Add or eEntityMode.Edit } e ? e : null;
 
    /// <summary>What the active preview offers in its context menu (Done and Cancel).</summary>
    public IContextMenuProvider? Menu => Active as IContextMenuProvider;
@@ -66,8 +83,8 @@ public class Stereonet2DPreview
    /// <summary>Has each preview in the view take its dialog's text edits, as the previews come.</summary>
    private void Join()
    {
-      joined.IntersectWith(vm.FlatEntityList);
-      foreach (var entity in vm.FlatEntityList.OfType<IGraphicallyEditableObject>().Where(joined.Add).ToList())
+      joined.IntersectWith(entities);
+      foreach (var entity in entities.OfType<IGraphicallyEditableObject>().Where(joined.Add).ToList())
       {
          switch (entity)
          {
@@ -148,10 +165,21 @@ public class Stereonet2DPreview
    private void PlaceActive(IGraphicallyEditableObject active, TrendPlunge at, Vector2D logical, bool first)
    {
       // A pole is drawn where the view's vector mode puts it: at its dip vector in dip mode.
-      var pole = vm.DipsDataVectorMode == DipsData.BearingData.eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;
+      var pole = vectorMode() == eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;
       var apiPole = DipsAPI.TrendPlunge.FromRadianTrendPlunge(pole.Trend, pole.Plunge);
       var point = new DipsAPI.Vector2D { X = logical.X, Y = logical.Y };
-      List<T> Corners<T>(IEnumerable<T>? corners, T corner) => [.. (first ? corners ?? [] : (corners ?? []).SkipLast(1)), corner];
+      // A press adds a corner in Add mode and takes the nearest one in Edit mode; a drag moves it.
+      List<T> Corners<T>(IEnumerable<T>? corners, T here, Func<T, T, double> distance)
+      {
+         var list = corners?.ToList() ?? [];
+         if (first)
+            corner = active.EntityMode == eEntityMode.Edit && list.Count > 0 ? Enumerable.Range(0, list.Count).MinBy(i => distance(list[i], here)) : list.Count;
+         if (corner < list.Count)
+            list[corner] = here;
+         else
+            list.Add(here);
+         return list;
+      }
       // A two-point preview: a press sets both points, a drag the second; the dialog is told.
       (T, T) Two<T>(T firstPoint, T here, Action<(T, T)>? edited)
       {
@@ -168,7 +196,7 @@ public class Stereonet2DPreview
                CircularWindow c when first => new CircularWindow(at, c.ConeAngle),
                CircularWindow c => new CircularWindow(c.Center, Angle(c.Center, at) is var a && a > 1e-6 ? a : c.ConeAngle),
                CurvedWindow c => new CurvedWindow(first ? at : c.FirstCorner, at),
-               FreehandWindow f => new FreehandWindow(Corners(f.Polygon, at), f.IsWrapped),
+               FreehandWindow f => new FreehandWindow(Corners(f.Polygon, at, Angle), f.IsWrapped),
                var other => other,
             };
             w.Window = window;
@@ -176,7 +204,7 @@ public class Stereonet2DPreview
             return;
          }
          case TempClusterCentersPlacementEntity c:
-            c.ClusterCenters = Corners(c.ClusterCenters, pole);
+            c.ClusterCenters = Corners(c.ClusterCenters, pole, Angle);
             c.FinishPlacementCommand.NotifyCanExecuteChanged();
             return;
          case TempPlaneEntity p:
@@ -233,11 +261,11 @@ public class Stereonet2DPreview
             (t.Model.FirstCorner, t.Model.SecondCorner) = Two(t.Model.FirstCorner, point, t.GraphicallyEdited);
             break;
          case TempPolylineToolEntity t:
-            t.Model.Points = Corners(t.Model.Points, point);
+            t.Model.Points = Corners(t.Model.Points, point, Distance);
             t.GraphicallyEdited?.Invoke([.. t.Model.Points]);
             break;
          case TempPolygonToolEntity t:
-            t.Model.Points = Corners(t.Model.Points, point);
+            t.Model.Points = Corners(t.Model.Points, point, Distance);
             t.GetVertexCount ??= () => t.Model.Points.Count;
             t.GraphicallyEdited?.Invoke([.. t.Model.Points]);
             t.DoneCommand.NotifyCanExecuteChanged();
@@ -249,6 +277,9 @@ public class Stereonet2DPreview
    /// <summary>The angle between two bearings, in radians.</summary>
    private static double Angle(TrendPlunge a, TrendPlunge b) =>
       Vector3D.MeasureAngle(TrendPlunge.GetVector3DFromTrendPlunge(a.Trend, a.Plunge), TrendPlunge.GetVector3DFromTrendPlunge(b.Trend, b.Plunge));
+
+   /// <summary>The squared distance between two logical points, as far as nearness goes.</summary>
+   private static double Distance(DipsAPI.Vector2D a, DipsAPI.Vector2D b) => (a.X - b.X) * (a.X - b.X) + (a.Y - b.Y) * (a.Y - b.Y);
 
    /// <summary>An anchor at the mouse, in the coordinates the anchor it replaces uses.</summary>
    private static AnchorPoint Anchor(AnchorPoint? like, TrendPlunge at, DipsAPI.Vector2D point) => new()

@@ -266,6 +266,9 @@ public class ChartDocumentView : UserControl
       var rings = Ticks(0, Math.Max(values.Max(), 1e-9)).Where(r => r > 0).ToList();
       double rMax = rings.Count > 0 ? Math.Max(rings[^1], values.Max()) : values.Max();
       double radius = Math.Min(plot.ActualWidth, plot.ActualHeight) / 2 - 24;
+      // A chart with no room left inside its labels (48 px or less) is not drawn.
+      if (radius <= 0)
+         return;
       var centre = new Point(plot.ActualWidth / 2, plot.ActualHeight / 2);
       Point At(double degrees, double r)
       {

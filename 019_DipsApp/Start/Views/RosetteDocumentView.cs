@@ -1,7 +1,6 @@
 using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Windows.Controls;
-using System.Windows.Input;
 using DipsProject;
 using DipsProject.ViewModels;
 using StereonetRender.BaseRender;
@@ -38,31 +37,7 @@ public class RosetteDocumentView : UserControl
       Content = stereonet;
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsRosetteUCViewModel);
 
-      var point = new IsInRegionEnabledMode(IsInRegionEnabledMode.SelectionMode.Point);
-      stereonet.DownHandle = new() { Mode = point };
-      stereonet.SelectionHandle = new() { Mode = point };
-      stereonet.ContextMenuHandle = new() { Mode = point };
-      stereonet.DownHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Press(at, logical)); };
-      stereonet.SelectionHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Release(at, logical)); };
-      stereonet.ContextMenuHandle.RegionChanged += region => { if (region.HasValue) ShowMenu(); };
-      // The control has taken the mouse's position when its move reaches here.
-      MouseMove += (_, e) => { if (e.LeftButton == MouseButtonState.Pressed) AtMouse((p, at, logical) => p.Drag(at, logical)); };
-   }
-
-   /// <summary>Acts on the preview at the mouse's bearing and logical point.</summary>
-   private void AtMouse(Action<Stereonet2DPreview, DipsData.BearingData.TrendPlunge, DipsStereonet.Vector2D> act)
-   {
-      if (preview != null && stereonet.MousePosition.HasValue && stereonet.MousePositionLogical.HasValue)
-         act(preview, stereonet.MousePosition.Value, stereonet.MousePositionLogical.Value);
-   }
-
-   /// <summary>The active preview's Done and Cancel, at the mouse; nothing is hovered while they show.</summary>
-   private void ShowMenu()
-   {
-      if (preview?.Menu is not { } menu || !menu.GetContextMenuItems().Any())
-         return;
-      stereonet.IsContextMenuOpen = true;
-      LORRAVIA.CommonCode_WPF.ContextMenuService.ShowContextMenuFor(menu, this, () => stereonet.IsContextMenuOpen = false);
+      Stereonet2DDocumentView.JoinMouse(this, stereonet, () => preview, _ => preview?.Menu);
    }
 
    private void Attach(DipsRosetteUCViewModel? vm)

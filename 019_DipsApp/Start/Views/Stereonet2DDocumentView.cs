@@ -5,6 +5,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using CSharpFunctionalExtensions;
 using DipsProject;
+using LORRAVIA.CommonCode;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
 using StereonetWPF;
@@ -44,38 +45,44 @@ public class Stereonet2DDocumentView : UserControl
       selection = new(stereonet.SelectionManager2D);
       DataContextChanged += (_, e) => Attach(e.NewValue as DipsStereonet2DUCViewModel);
 
+      // The active preview's Done and Cancel, else the menu of what is under the mouse or the pole selection's.
+      JoinMouse(this, stereonet, () => preview, region => preview?.Active != null ? preview.Menu : selection.MenuAt(region) ?? vm?.PoleSelectionContextMenuProvider);
+      // The orientation under the mouse, in the view's projection, for the status bar; none off the view.
+      MouseMove += (_, _) => { if (vm != null) vm.Orientation = stereonet.MousePosition; };
+      MouseLeave += (_, _) => { if (vm != null) vm.Orientation = Maybe<DipsData.BearingData.TrendPlunge>.None; };
+   }
+
+   /// <summary>
+   /// Joins a net's mouse (the 2D stereonet's or the rosette's) to the preview that preview gives:
+   /// the control's handles (pressed, released) and the moves with the button down place it at the
+   /// mouse's bearing and logical point, and the right button's release shows the menu that menuAt
+   /// gives for the point, if it has items; nothing is hovered while it shows.
+   /// </summary>
+   internal static void JoinMouse(UserControl view, StereonetUserControl stereonet, Func<Stereonet2DPreview?> preview,
+      Func<IIsEntityInsideRegion<IDrawableEntity<SKRenderContext>, PointRegion, SelectionContext>, IContextMenuProvider?> menuAt)
+   {
+      void AtMouse(Action<Stereonet2DPreview, DipsData.BearingData.TrendPlunge, DipsStereonet.Vector2D> act)
+      {
+         if (preview() is { } p && stereonet.MousePosition.HasValue && stereonet.MousePositionLogical.HasValue)
+            act(p, stereonet.MousePosition.Value, stereonet.MousePositionLogical.Value);
+      }
+
       var point = new IsInRegionEnabledMode(IsInRegionEnabledMode.SelectionMode.Point);
       stereonet.DownHandle = new() { Mode = point };
       stereonet.SelectionHandle = new() { Mode = point };
       stereonet.ContextMenuHandle = new() { Mode = point };
       stereonet.DownHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Press(at, logical)); };
       stereonet.SelectionHandle.RegionChanged += region => { if (region.HasValue) AtMouse((p, at, logical) => p.Release(at, logical)); };
-      stereonet.ContextMenuHandle.RegionChanged += region => { if (region.HasValue) ShowMenu(region.Value); };
+      stereonet.ContextMenuHandle.RegionChanged += region =>
+      {
+         if (region.HasValue && menuAt(region.Value) is { } menu && menu.GetContextMenuItems().Any())
+         {
+            stereonet.IsContextMenuOpen = true;
+            LORRAVIA.CommonCode_WPF.ContextMenuService.ShowContextMenuFor(menu, view, () => stereonet.IsContextMenuOpen = false);
+         }
+      };
       // The control has taken the mouse's position when its move reaches here.
-      MouseMove += (_, e) => { if (e.LeftButton == MouseButtonState.Pressed) AtMouse((p, at, logical) => p.Drag(at, logical)); };
-      // The orientation under the mouse, in the view's projection, for the status bar; none off the view.
-      MouseMove += (_, _) => { if (vm != null) vm.Orientation = stereonet.MousePosition; };
-      MouseLeave += (_, _) => { if (vm != null) vm.Orientation = Maybe<DipsData.BearingData.TrendPlunge>.None; };
-   }
-
-   /// <summary>Acts on the preview at the mouse's bearing and logical point.</summary>
-   private void AtMouse(Action<Stereonet2DPreview, DipsData.BearingData.TrendPlunge, DipsStereonet.Vector2D> act)
-   {
-      if (preview != null && stereonet.MousePosition.HasValue && stereonet.MousePositionLogical.HasValue)
-         act(preview, stereonet.MousePosition.Value, stereonet.MousePositionLogical.Value);
-   }
-
-   /// <summary>
-   /// The active preview's Done and Cancel, else the menu of what is under the region or the pole
-   /// selection's, at the mouse; nothing is hovered while it shows.
-   /// </summary>
-   private void ShowMenu(IIsEntityInsideRegion<IDrawableEntity<SKRenderContext>, PointRegion, SelectionContext> region)
-   {
-      var menu = preview?.Active != null ? preview.Menu : selection.MenuAt(region) ?? vm?.PoleSelectionContextMenuProvider;
-      if (menu == null || !menu.GetContextMenuItems().Any())
-         return;
-      stereonet.IsContextMenuOpen = true;
-      LORRAVIA.CommonCode_WPF.ContextMenuService.ShowContextMenuFor(menu, this, () => stereonet.IsContextMenuOpen = false);
+      view.MouseMove += (_, e) => { if (e.LeftButton == MouseButtonState.Pressed) AtMouse((p, at, logical) => p.Drag(at, logical)); };
    }
 
    private readonly List<INotifyPropertyChanged> watched = new();

@@ -233,6 +233,9 @@ public class ComputeFlowTests
         var task = new GatedCompute();
         var cached = new CachedComputeTask<int>(task);
         var older = cached.ComputeAsync();
+        // The older compute is the first to run (it starts on the pool, so a loaded machine could
+        // run the newer one first, which would then wait at the gate for good).
+        task.Started.Wait();
         task.Change();
         await cached.ComputeAsync();
         task.Gate.Set();
@@ -240,15 +243,16 @@ public class ComputeFlowTests
         Assert.Equal((2, false), (cached.Value, cached.IsDirty));
     }
 
-    /// <summary>Counts its computes; the first waits at the gate.</summary>
+    /// <summary>Counts its computes; the first tells that it started and waits at the gate.</summary>
     private sealed class GatedCompute : ComputeTask<int>
     {
         private int computes;
         public ManualResetEventSlim Gate { get; } = new();
+        public ManualResetEventSlim Started { get; } = new();
         public override int ComputeSync()
         {
             int n = Interlocked.Increment(ref computes);
-            if (n == 1) Gate.Wait();
+            if (n == 1) { Started.Set(); Gate.Wait(); }
             return n;
         }
         public void Change() => NotifyInputsChanged();

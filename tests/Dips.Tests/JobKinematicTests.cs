@@ -1,3 +1,4 @@
+using System.IO;
 using AppAPI;
 using CSharpFunctionalExtensions;
 using CommunityToolkit.Mvvm.Messaging;
@@ -22,7 +23,8 @@ public class JobKinematicTests
         (double, double)[] Group(double t, double p) => [(t, p), (t + 3, p), (t - 3, p), (t, p + 3), (t, p - 3)];
         using var ui = new JobWorkspace.UiThread();
         var recipient = new object();
-        var launcher = new JobWorkspace.Launcher();
+        var path = Path.Combine(Path.GetTempPath(), $"JobKinematic-{Guid.NewGuid():N}.csv");
+        var launcher = new JobWorkspace.Launcher(path);
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, Group(180, 45).Concat(Group(180, 80)).ToArray());
         try
         {
@@ -50,10 +52,19 @@ public class JobKinematicTests
             var stats = stereonet.GetPerSetCriticalStatsForReport();
             Assert.True(stats.Count == 2, string.Join("; ", stats.Select(kv => $"{kv.Key}={kv.Value}")));
             Assert.Equal(new[] { (5, 5), (0, 5) }, stats.Values.Select(v => (v.Critical, v.Total)));
+
+            // Selected in the visibility tree, the analysis is the Properties pane's, which offers its
+            // export of the critical planes: the five that slide, in the Planar Sliding column.
+            var panes = ws.LeftPaneItems.Select(p => p.ContentViewModel).ToList();
+            panes.OfType<VisibilityTreeViewModel>().Single().SelectedTreeItems.Add(kinematic);
+            var shown = Assert.IsType<KinematicAnalysisEntity>(panes.OfType<PropertiesPaneViewModel>().Single().PropertiesVM);
+            shown.ExportCriticalPlanesCommand.Execute(null);
+            Assert.Equal(5, File.ReadLines(path).Count(line => line.Split(',') is { Length: 15 } fields && fields[11] == "Sliding"));
         }
         finally
         {
             JobWorkspace.Release(ws, recipient, launcher);
+            File.Delete(path);
         }
     }
 

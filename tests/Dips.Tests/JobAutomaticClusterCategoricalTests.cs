@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using IxroLia;
 using Xunit;
 
@@ -16,13 +14,10 @@ public class JobAutomaticClusterCategoricalTests
     [Fact]
     public async Task CategoriesSplitPolesOfOneOrientation()
     {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        await using var service = EmbeddingService.EmbeddingServiceHost.Start(port);
+        // At a free port that the service takes itself, so that no other program can take it first.
+        await using var service = EmbeddingService.EmbeddingServiceHost.Start(0);
         var before = Environment.GetEnvironmentVariable("OPENAI_BASE_URL");
-        Environment.SetEnvironmentVariable("OPENAI_BASE_URL", $"http://127.0.0.1:{port}");
+        Environment.SetEnvironmentVariable("OPENAI_BASE_URL", service.Urls.Single());
         Environment.SetEnvironmentVariable("OPENAI_API_KEY", "local");
         try
         {

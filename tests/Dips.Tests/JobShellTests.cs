@@ -135,7 +135,14 @@ public class JobShellTests
         status.Port = port;
         Assert.True(status.RunCommand.CanExecute(null));
         var taken = new TcpListener(IPAddress.Loopback, port);
-        taken.Start();
+        try
+        {
+            taken.Start();
+        }
+        catch (SocketException)
+        {
+            // Another program took the port first: it is taken all the same.
+        }
         try
         {
             status.RunCommand.Execute(null);

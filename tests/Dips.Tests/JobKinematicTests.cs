@@ -16,6 +16,19 @@ namespace Dips.Tests;
 [Collection("Workspace")]
 public class JobKinematicTests
 {
+    /// <summary>A set of the poles within 8° of the given pole.</summary>
+    private static void AddCircularSet(Project project, string id, double trend, double plunge) =>
+        project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(new SetEntityInfo
+        {
+            ID = id,
+            SetWindowEntityInfo = new SetWindowEntityInfo
+            {
+                SetWindowType = eSetWindowType.Circular,
+                CircularSetWindow = new DipsAPI.CircularWindow { ID = id, Center = JobSetsTests.TP(trend, plunge), ConeAngle = AngleData.FromDegrees(8) },
+                StatisticsSettings = new DipsAPI.SetStatisticsSettings(),
+            },
+        })).Do();
+
     [Fact]
     public void PlanarSlidingCountsThePlanesSteeperThanFrictionDippingOutOfTheSlope()
     {
@@ -32,16 +45,7 @@ public class JobKinematicTests
             var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
             foreach (var (id, plunge) in new[] { ("Steep", 45.0), ("Flat", 80.0) })
             {
-                project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(new SetEntityInfo
-                {
-                    ID = id,
-                    SetWindowEntityInfo = new SetWindowEntityInfo
-                    {
-                        SetWindowType = eSetWindowType.Circular,
-                        CircularSetWindow = new DipsAPI.CircularWindow { ID = id, Center = JobSetsTests.TP(180, plunge), ConeAngle = AngleData.FromDegrees(8) },
-                        StatisticsSettings = new DipsAPI.SetStatisticsSettings(),
-                    },
-                })).Do();
+                AddCircularSet(project, id, 180, plunge);
                 ui.Until(() => true, 200); // the background compute that each set starts
             }
             var kinematic = stereonet.KinematicAnalysisEntity;
@@ -86,16 +90,7 @@ public class JobKinematicTests
             var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
             foreach (var (id, plunge) in new[] { ("East", 45.0), ("Steep", 15.0) })
             {
-                project.entityManager.Sets.Append(ProtoReference<SetEntityInfo>.Create(new SetEntityInfo
-                {
-                    ID = id,
-                    SetWindowEntityInfo = new SetWindowEntityInfo
-                    {
-                        SetWindowType = eSetWindowType.Circular,
-                        CircularSetWindow = new DipsAPI.CircularWindow { ID = id, Center = JobSetsTests.TP(270, plunge), ConeAngle = AngleData.FromDegrees(8) },
-                        StatisticsSettings = new DipsAPI.SetStatisticsSettings(),
-                    },
-                })).Do();
+                AddCircularSet(project, id, 270, plunge);
                 var added = stereonet.SetManager.SetGroupEntity.ChildEntities.Last();
                 ui.Until(() => added.SetResults.Map(r => r.NumPoles).GetValueOrDefault() == 5);
             }

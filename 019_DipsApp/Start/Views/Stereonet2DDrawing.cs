@@ -40,6 +40,13 @@ public static class Stereonet2DDrawing
    /// <summary>How much of the image's width and height the net takes in an image.</summary>
    private const float ImageStereonetRatio = 0.9f;
 
+   /// <summary>
+   /// A pole as the vector mode shows it: itself, or in dip vector mode its dip vector (and the pole
+   /// of a dip vector so shown, the turn being its own inverse).
+   /// </summary>
+   public static TrendPlunge Vector(TrendPlunge pole, bool dip) =>
+      dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(pole.Trend - Math.PI, Math.PI / 2 - pole.Plunge), false) : pole;
+
    public static LogicalToBearing Projection(DipsStereonet2DUCViewModel vm)
    {
       StereonetProjectionMode mode = vm.ProjectionModeValue;

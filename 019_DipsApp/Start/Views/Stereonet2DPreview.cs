@@ -165,7 +165,7 @@ public class Stereonet2DPreview
    private void PlaceActive(IGraphicallyEditableObject active, TrendPlunge at, Vector2D logical, bool first)
    {
       // A pole is drawn where the view's vector mode puts it: at its dip vector in dip mode.
-      var pole = vectorMode() == eVectorMode.Dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(at.Trend - Math.PI, Math.PI / 2 - at.Plunge), false) : at;
+      var pole = Stereonet2DDrawing.Vector(at, vectorMode() == eVectorMode.Dip);
       var apiPole = DipsAPI.TrendPlunge.FromRadianTrendPlunge(pole.Trend, pole.Plunge);
       var point = new DipsAPI.Vector2D { X = logical.X, Y = logical.Y };
       // A press adds a corner in Add mode and takes the nearest one in Edit mode; a drag moves it.

@@ -78,7 +78,7 @@ public static class Stereonet3DDrawing
       if (vm.poleEntity.IsVisible)
       {
          var poles = vm.poleEntity.GetAllPoles().ToList();
-         var vectors = poles.Select(p => Vector(p, dip)).ToList();
+         var vectors = poles.Select(p => Stereonet2DDrawing.Vector(p, dip)).ToList();
          scene.Poles.Add((vectors, Color.Black));
          if (vm.poleEntity.ShowPoleVectorLines)
             scene.PoleVectors.AddRange(vectors);
@@ -185,16 +185,12 @@ public static class Stereonet3DDrawing
       return texture;
    }
 
-   /// <summary>A pole as the vector mode shows it: itself, or in dip vector mode its dip vector, as the 2D view turns it.</summary>
-   private static TrendPlunge Vector(TrendPlunge pole, bool dip) =>
-      dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(pole.Trend - Math.PI, Math.PI / 2 - pole.Plunge), false) : pole;
-
    private static void AddPlane(Scene scene, Planar plane, Color color, bool showPlane, bool showPole, bool dip)
    {
       if (showPlane)
          scene.Planes.Add(([plane], color));
       if (showPole)
-         scene.Poles.Add(([Vector(plane.GetPoleBearing(), dip)], color));
+         scene.Poles.Add(([Stereonet2DDrawing.Vector(plane.GetPoleBearing(), dip)], color));
    }
 
    /// <summary>The window of a set or fold window entity and its colour; none for another entity.</summary>

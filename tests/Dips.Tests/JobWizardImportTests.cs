@@ -75,7 +75,8 @@ public class JobWizardImportTests
 
     /// <summary>
     /// An Excel workbook on the discontinuities page: its first sheet is previewed and imported as a
-    /// text file's rows are, and its discontinuities become the traverse's poles.
+    /// text file's rows are, without the formatted empty rows after its data, and its discontinuities
+    /// become the traverse's poles.
     /// </summary>
     [Fact]
     public void ImportAnXlsxWorkbookThroughTheWizardsNextAndFinish()
@@ -95,7 +96,7 @@ public class JobWizardImportTests
                 Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
                 var discontinuities = Assert.IsType<ImportCSVDiscontinuitiesDataVM>(wizard.SelectedItem);
                 discontinuities.IncludeXYZ = discontinuities.IncludePersistence = false;
-                discontinuities.HandleOpenFileList([Xlsx(Write("d.xlsx", ""), "Traverse;Dip;DipDir;Qty\nT1;40;120;1\nT1;65.5;200;2")]);
+                discontinuities.HandleOpenFileList([Xlsx(Write("d.xlsx", ""), "Traverse;Dip;DipDir;Qty\nT1;40;120;1\nT1;65.5;200;2\n;;;\n;;;")]);
                 discontinuities.startRow = 2;
                 Assert.Equal(2, discontinuities.mappedColumnDataRows.Count);
                 Assert.True(wizard.Finish(), string.Join("\n", launcher.Errors));
@@ -164,7 +165,8 @@ public class JobWizardImportTests
 
     /// <summary>
     /// Writes at path a workbook of one sheet (the fewest parts of a SpreadsheetML package) whose rows
-    /// are the lines of rows, cells split at ';', numbers kept as numbers.
+    /// are the lines of rows, cells split at ';', numbers kept as numbers, an empty cell formatted
+    /// but without a value.
     /// </summary>
     private static string Xlsx(string path, string rows)
     {
@@ -175,7 +177,7 @@ public class JobWizardImportTests
             Part("xl/workbook.xml", $"""<workbook xmlns="{main}" xmlns:r="{rels}"><sheets><sheet name="S" sheetId="1" r:id="s"/></sheets></workbook>""");
             Part("xl/_rels/workbook.xml.rels", $"""<Relationships xmlns="http://schemas.openxmlformats.org/package/2006/relationships"><Relationship Id="s" Type="{rels}/worksheet" Target="worksheets/sheet1.xml"/></Relationships>""");
             var cells = rows.Split('\n').Select(row => "<row>" + string.Concat(row.Split(';').Select(c =>
-               double.TryParse(c, CultureInfo.InvariantCulture, out _) ? $"<c><v>{c}</v></c>" : $"""<c t="inlineStr"><is><t>{c}</t></is></c>""")) + "</row>");
+               c.Length == 0 ? """<c s="0"/>""" : double.TryParse(c, CultureInfo.InvariantCulture, out _) ? $"<c><v>{c}</v></c>" : $"""<c t="inlineStr"><is><t>{c}</t></is></c>""")) + "</row>");
             Part("xl/worksheets/sheet1.xml", $"""<worksheet xmlns="{main}"><sheetData>{string.Concat(cells)}</sheetData></worksheet>""");
         }
         return path;

@@ -8,7 +8,7 @@ namespace DipsProject.ImportCSV
 {
     /// <summary>
     /// Reads an Excel workbook (.xls or .xlsx) as the import pages' spreadsheet control shows it:
-    /// the cells of its first sheet, row by row, as text.
+    /// the cells of its first sheet, row by row, as text, up to its last row with content.
     /// </summary>
     public static class ExcelDocumentReader
     {
@@ -29,6 +29,10 @@ namespace DipsProject.ImportCSV
                 }
                 rows.Add(row);
             }
+            // Rows cleared but left formatted at the sheet's end are read as empty rows; they are
+            // purged as a text file's trailing empty lines are.
+            var lastWithContent = rows.FindLastIndex(row => row.Exists(cell => cell.Length > 0));
+            rows.RemoveRange(lastWithContent + 1, rows.Count - lastWithContent - 1);
             return rows;
         }
     }

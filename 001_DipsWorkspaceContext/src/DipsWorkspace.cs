@@ -180,7 +180,8 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
        var rockMassViewRef = ProtoReference<RockMassView>.Create(new RockMassView
        {
            ViewName = "Rock Mass",
-           PresetOptions = new RockMassPresetOptions(),
+           // Its legend shows from the start, as the other views' default presets show theirs.
+           PresetOptions = new RockMassPresetOptions { ShowLegend = true, ShowPropertiesLegend = true, ShowDfnLegend = true },
            // The view shows its pole planes from the start, in a colour both backgrounds show.
            PolePlanesOptions = new PolePlanesOptions { IsVisible = true, Color = System.Drawing.Color.Gray },
        });

@@ -84,6 +84,39 @@ public class JobRockMassTests
     }
 
     /// <summary>
+    /// A new rock mass shows its legend, its properties and its DFN table; hidden, the legend's
+    /// Show Legend sets it visible again as an undoable step.
+    /// </summary>
+    [Fact]
+    public void NewRockMassShowsItsLegendWhichHiddenIsShownAgainAsAStep()
+    {
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher();
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher);
+        try
+        {
+            var dfn = new DFNRealizationTemplate { Name = "DFN 1", Region = new AABB(LDViewport.Vector3.Zero, LDViewport.Vector3.One * 30), Sets = [new DFNSetRealizationTemplate { Name = "Set 1", Color = Color.Red }] };
+            project.DFNSetRealizationTemplates.Append(ProtoReference<DFNRealizationTemplate>.Create(dfn)).Do();
+            Assert.ThrowsAny<FileNotFoundException>(() => ws.viewCommands!.NewRockMassViewCommand.Execute(null));
+            var legend = Assert.IsType<RockMassUCViewModel>(ws.ActiveDocumentView!.ContentViewModel).LegendVM;
+            Assert.True(legend.IsVisible);
+            Assert.Equal(["Properties", "DFNs"], legend.LegendVMs.Where(i => i.IsVisible).Select(i => i.Name));
+            var dfnTable = Assert.IsType<DipsProject.ViewModels.Legends.DfnLegendTableVM>(legend.LegendVMs[1].LegendContent);
+            Assert.Equal(["DFNs", "DFN 1", "Set 1"], dfnTable.Rows.Select(r => r.LeftText));
+
+            legend.IsVisible = false;
+            legend.IsVisible = true;
+            Assert.Equal(["Hide Legend", "Show Legend"], project.UndoRedoManager.UndoStack.TakeLast(2).Select(a => a.Name));
+            project.UndoRedoManager.UndoAction();
+            Assert.False(legend.IsVisible);
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
+    /// <summary>
     /// Export Image writes the rock-mass view at its size; the mock Drawer reads back no pixels,
     /// which come out clear.
     /// </summary>

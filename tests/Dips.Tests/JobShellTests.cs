@@ -106,7 +106,8 @@ public class JobShellTests
     /// <summary>
     /// The orientation under the mouse on a 2D stereonet, as its control maps the mouse's logical
     /// point through the view's projection (Stereonet2DDrawing) and the view hands it to its view
-    /// model, is shown in the status bar in the reporting convention; beyond the net's rim, nothing.
+    /// model turned as the vector mode shows it, is shown in the status bar in the reporting
+    /// convention; beyond the net's rim, nothing.
     /// </summary>
     [Fact]
     public void TheStatusBarShowsTheOrientationUnderTheMouse() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, _) =>
@@ -115,11 +116,15 @@ public class JobShellTests
         var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
         var projection = Stereonet2DDrawing.Projection(stereonet);
         // The project reports trend and plunge.
-        var logical = projection.T2ToT1(new TrendPlunge(300 * TestPoles.Deg, 60 * TestPoles.Deg));
-        stereonet.Orientation = projection.T1ToT2(logical);
+        void Mouse(DipsStereonet.Vector2D logical) => stereonet.Orientation = Stereonet2DDrawing.Orientation(stereonet, projection.T1ToT2(logical));
+        Mouse(projection.T2ToT1(new TrendPlunge(300 * TestPoles.Deg, 60 * TestPoles.Deg)));
         Assert.Equal("300/60", ws.stereonetMousePosition.MousePosition);
-        stereonet.Orientation = projection.T1ToT2(new DipsStereonet.Vector2D(1.2, 0));
+        Mouse(new DipsStereonet.Vector2D(1.2, 0));
         Assert.Equal("", ws.stereonetMousePosition.MousePosition);
+        // In dip vector mode the dip vector 045/30 under the mouse is the pole 225/60 that a press there places.
+        stereonet.VectorMode.SetState(DipsAPI.eVectorMode.Dip).Do();
+        Mouse(projection.T2ToT1(new TrendPlunge(45 * TestPoles.Deg, 30 * TestPoles.Deg)));
+        Assert.Equal("225/60", ws.stereonetMousePosition.MousePosition);
     });
 
     /// <summary>A scripting server that cannot listen at the port typed (taken meanwhile) says why.</summary>

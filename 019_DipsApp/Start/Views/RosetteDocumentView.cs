@@ -44,7 +44,7 @@ public class RosetteDocumentView : UserControl
    {
       if (rosette != null)
          rosette.PropertyChanged -= OnRosetteChanged;
-      // The leaves take the fill colour of the rosette's display options.
+      // The net and the leaves take the rosette's display options.
       if (viewModel != null)
       {
          viewModel.PropertyChanged -= OnViewModelChanged;

@@ -1,3 +1,4 @@
+using System.Drawing;
 using System.IO;
 using DipsData.BearingData;
 using DipsProject;
@@ -7,11 +8,13 @@ using SkiaSharp;
 using StereonetRender.BaseRender;
 using StereonetRender.SKRender;
 using StereonetRender.SKRender.SKEntities;
+using eStereonetTrendLabelMode = DipsAPI.eStereonetTrendLabelMode;
 
 namespace DipsApp.Views;
 
 /// <summary>
-/// What the rosette document draws, without WPF: a rosette overlay layer holding one
+/// What the rosette document draws, without WPF: a rosette overlay layer, its net drawn as the
+/// view model's rosette display options say, holding one
 /// SKRosetteLeafEntity for each leaf of the view model's rosette entity, scaled as the rosette's
 /// circle increment and automatic scaling say, filled with the display options' fill colour, and
 /// the shown annotation tools and the previews of those being placed, drawn as the 2D stereonet
@@ -32,12 +35,33 @@ public static class RosetteDrawing
          (e, c) => ((IHighlightableEnt<SKRenderContext>)e).DrawHighlight(c), e => ((IHighlightableEnt<SKRenderContext>)e).HighlightIsDirty,
          (_, _) => { }, e => e.DrawableIsDirty);
 
+   /// <summary>
+   /// The rosette's net as its display options draw it, as Stereonet2DDrawing.Overlay draws the 2D
+   /// net's: the background and the net's fill, the perimeter and its ticks in the outer grid line,
+   /// the inner grid line, and the trend labels in the labels' font, colour and size.
+   /// </summary>
+   public static RosetteStereonetOverlaySettings Overlay(DipsRosetteUCViewModel? vm) => vm?.RosetteDisplayOptions is not { } o ? new() : new()
+   {
+      fillColor = o.FillColor, backgroundColor = o.BackgroundColor, stereonetColor = o.StereonetColor,
+      outerGridColor = o.OuterGridLine?.LineColor ?? Color.Black, outerGridThickness = o.OuterGridLine?.LineWidth ?? 3,
+      innerGridColor = o.InnerGridLine?.LineColor ?? Color.Black, innerGridThickness = o.InnerGridLine?.LineWidth ?? 1,
+      showOuterTicks = o.ShowExteriorTicks, numberOfTickDivisions = Stereonet2DDrawing.TickDivisions(o.OuterTickSpacingInDegrees),
+      NSEWLabels = o.TrendLabelMode == eStereonetTrendLabelMode.NSEW, NLabels = o.TrendLabelMode == eStereonetTrendLabelMode.North,
+      DegreeLabels = o.TrendLabelMode == eStereonetTrendLabelMode.Degrees,
+      LabelsFontName = o.LabelsFont?.FontName ?? "Arial", LabelsFontColor = o.LabelsFont?.TextColor ?? Color.Black,
+      LabelsFontSize = Stereonet2DDrawing.LabelsFontSize(o.LabelsFont),
+   };
+
    /// <summary>The rosette entity the view model shows, if any.</summary>
    public static RosetteEntity? Rosette(DipsRosetteUCViewModel? vm) => vm?.RosetteFlatEntityList.OfType<RosetteEntity>().FirstOrDefault();
 
-   /// <summary>Refills the layer with the leaves of the view model's visible rosette and its tools (drawn over the leaves).</summary>
+   /// <summary>
+   /// Refills the layer with the leaves of the view model's visible rosette and its tools (drawn over
+   /// the leaves), on the net of its display options.
+   /// </summary>
    public static void Fill(DipsRosetteUCViewModel? vm, SKRosetteOverlayLayer leaves)
    {
+      leaves.Settings = Overlay(vm);
       var ents = (IEntDrawLayer<SKRenderContext, IDrawableEntity<SKRenderContext>>)leaves;
       foreach (var ent in ents.Ents.ToList())
          ents.RemoveEntity(ent);

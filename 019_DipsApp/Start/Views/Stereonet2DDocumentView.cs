@@ -24,7 +24,8 @@ namespace DipsApp.Views;
 /// place and edit the active preview through Stereonet2DPreview, whose Done and Cancel the right
 /// button's context menu offers; with no preview, the right button offers the menu of what is
 /// under it (a placed user plane's, window's or tool's) or, in pole selection, the pole selection's.
-/// The bearing under the mouse is the view model's orientation, which the status bar shows.
+/// The bearing under the mouse, turned as the vector mode shows it, is the view model's orientation,
+/// which the status bar shows.
 /// </summary>
 public class Stereonet2DDocumentView : UserControl
 {
@@ -47,8 +48,8 @@ public class Stereonet2DDocumentView : UserControl
 
       // The active preview's Done and Cancel, else the menu of what is under the mouse or the pole selection's.
       JoinMouse(this, stereonet, () => preview, region => preview?.Active != null ? preview.Menu : selection.MenuAt(region) ?? vm?.PoleSelectionContextMenuProvider);
-      // The orientation under the mouse, in the view's projection, for the status bar; none off the view.
-      MouseMove += (_, _) => { if (vm != null) vm.Orientation = stereonet.MousePosition; };
+      // The orientation under the mouse, in the view's projection and vector mode, for the status bar; none off the view.
+      MouseMove += (_, _) => { if (vm != null) vm.Orientation = Stereonet2DDrawing.Orientation(vm, stereonet.MousePosition); };
       MouseLeave += (_, _) => { if (vm != null) vm.Orientation = Maybe<DipsData.BearingData.TrendPlunge>.None; };
    }
 

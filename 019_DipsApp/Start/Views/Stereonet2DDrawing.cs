@@ -47,6 +47,13 @@ public static class Stereonet2DDrawing
    public static TrendPlunge Vector(TrendPlunge pole, bool dip) =>
       dip ? TrendPlunge.EnsureBearingValidRange(new TrendPlunge(pole.Trend - Math.PI, Math.PI / 2 - pole.Plunge), false) : pole;
 
+   /// <summary>
+   /// The orientation under the mouse for the status bar: the bearing there turned as the view's
+   /// vector mode turns it, the pole that a press there places.
+   /// </summary>
+   public static Maybe<TrendPlunge> Orientation(DipsStereonet2DUCViewModel vm, Maybe<TrendPlunge> at) =>
+      at.Map(p => Vector(p, vm.DipsDataVectorMode == DipsData.BearingData.eVectorMode.Dip));
+
    public static LogicalToBearing Projection(DipsStereonet2DUCViewModel vm)
    {
       StereonetProjectionMode mode = vm.ProjectionModeValue;
@@ -62,8 +69,7 @@ public static class Stereonet2DDrawing
    /// <summary>
    /// The net as the view's display options draw it: the background and the net's fill, the
    /// perimeter and its ticks in the outer grid line, the crosshairs and centre cross in the inner
-   /// one, and the trend labels in the labels' font, colour and size (the default 10 pt being the
-   /// overlay's default of 0.05 of the net's radius).
+   /// one, and the trend labels in the labels' font, colour and size.
    /// </summary>
    public static StereonetRender.SKRender.StereonetOverlaySettings Overlay(DipsStereonet2DUCViewModel vm) => vm.DisplayOptions is not { } o ? new() : new()
    {
@@ -71,12 +77,18 @@ public static class Stereonet2DDrawing
       outerGridColor = o.OuterGridLine?.LineColor ?? Color.Black, outerGridThickness = o.OuterGridLine?.LineWidth ?? 3,
       innerGridColor = o.InnerGridLine?.LineColor ?? Color.Black, innerGridThickness = o.InnerGridLine?.LineWidth ?? 1,
       showOuterCircle = o.ShowPerimeterCircle, showOuterTicks = o.ShowExteriorTicks, showCrosshairs = o.ShowCrosshairs, showCenterCross = o.ShowCenterCross,
-      numberOfTickDivisions = o.OuterTickSpacingInDegrees > 0 ? 360 / o.OuterTickSpacingInDegrees : 36,
+      numberOfTickDivisions = TickDivisions(o.OuterTickSpacingInDegrees),
       NSEWLabels = o.TrendLabelMode == eStereonetTrendLabelMode.NSEW, NLabels = o.TrendLabelMode == eStereonetTrendLabelMode.North,
       DegreeLabels = o.TrendLabelMode == eStereonetTrendLabelMode.Degrees,
       LabelsFontName = o.LabelsFont?.FontName ?? "Arial", LabelsFontColor = o.LabelsFont?.TextColor ?? Color.Black,
-      LabelsFontSize = (float)(o.LabelsFont?.FontSize ?? 10) * 0.005f,
+      LabelsFontSize = LabelsFontSize(o.LabelsFont),
    };
+
+   /// <summary>The perimeter's ticks at a spacing in whole degrees (every 10 degrees for none).</summary>
+   public static int TickDivisions(int spacingInDegrees) => spacingInDegrees > 0 ? 360 / spacingInDegrees : 36;
+
+   /// <summary>A labels' font size in the net's units, the default 10 pt being 0.05 of its radius.</summary>
+   public static float LabelsFontSize(DipsAPI.TextFormat? font) => (float)(font?.FontSize ?? 10) * 0.005f;
 
    /// <summary>
    /// Refills the entity layer with the view model's visible entities. The contours are filled

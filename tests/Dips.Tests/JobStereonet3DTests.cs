@@ -11,9 +11,10 @@ using TrendPlunge = DipsData.BearingData.TrendPlunge;
 namespace Dips.Tests;
 
 /// <summary>
-/// The 3D stereonet of a project with contours and a set: the scene its view draws holds the
-/// contour levels' textures, the set's window and mean plane, the poles as the vector mode shows
-/// them, and what the changed display options ask for.
+/// The 3D stereonet of a project with contours, a set and a user plane: the scene its view draws
+/// holds the contour levels' textures, the set's window, mean plane, confidence cone and labels, the
+/// user plane as its options ask, the poles as the vector mode shows them, and what the changed
+/// display options ask for.
 /// </summary>
 [Collection("Workspace")]
 public class JobStereonet3DTests
@@ -28,7 +29,7 @@ public class JobStereonet3DTests
     }
 
     [Fact]
-    public void ContoursASetVectorModeAndDisplayOptionsMakeTheViewsScene()
+    public void ContoursASetAUserPlaneVectorModeAndDisplayOptionsMakeTheViewsScene()
     {
         var recipient = new object();
         var launcher = new JobWorkspace.Launcher();
@@ -46,9 +47,15 @@ public class JobStereonet3DTests
                     CircularSetWindow = new DipsAPI.CircularWindow { ID = "S", Center = JobSetsTests.TP(120, 40), ConeAngle = AngleData.FromDegrees(15) },
                 },
             })).Do();
+            project.entityManager.UserPlanes.Append(ProtoReference<PlaneEntityInfo>.Create(new PlaneEntityInfo
+            {
+                Color = Color.Orange, Plane = new DipsAPI.Plane { ID = "P", Pole = JobSetsTests.TP(30, 20), Quantity = 1, Weight = 1 },
+            })).Do();
             var set = view.setGroupEntity.ChildEntities.Single();
-            set.IsVisible = set.ShowPlane = view.setWindowGroupEntity.ChildEntities.Single().IsVisible = true;
-            JobOrientationDataTests.Computed(() => view.contourEntity.ContourResults.values.Any(v => v.Item2 > 0) && set.SetResults.HasValue && set.SetResults.Value.MeanSetPlane.HasValue);
+            set.IsVisible = set.ShowPlane = set.ShowConfidenceCones = set.ShowPoleLabel = set.ShowPlaneLabel = view.setWindowGroupEntity.ChildEntities.Single().IsVisible = true;
+            var plane = view.FlatEntityList.OfType<DipsProject.ViewModels.PlaneEntity>().Single();
+            (plane.IsVisible, plane.ShowPlane, plane.ShowPole) = (true, false, true);
+            JobOrientationDataTests.Computed(() => view.contourEntity.ContourResults.values.Any(v => v.Item2 > 0) && set.SetResults.HasValue && set.SetResults.Value.MeanSetPlane.HasValue && set.SetResults.Value.SetStatistics.HasValue);
 
             // The display options as the Display Options dialog applies them; the view refills on the change.
             var changed = new List<string?>();
@@ -71,6 +78,18 @@ public class JobStereonet3DTests
             var mean = Assert.Single(scene.Planes, p => p.Color.ToArgb() == Color.Magenta.ToArgb()).Planes.Single();
             Assert.True(TestPoles.AngleDeg(mean, new TrendPlunge(120 * TestPoles.Deg, 40 * TestPoles.Deg)) < 2, $"mean plane {mean}");
             Assert.Equal(6, scene.Poles[0].Poles.Count);
+            // The confidence cone about the mean pole in its colour, and the set's name at its pole and dip vector.
+            var cone = Assert.Single(scene.Lines);
+            double angle = set.SetResults.Value.SetStatistics.Value.VariabilityConfidenceAngles.Single().ConfidenceAngle / TestPoles.Deg;
+            Assert.Equal(set.ConfidenceConeColor, cone.Color);
+            Assert.All(cone.Points, p => Assert.Equal(angle, TestPoles.AngleDeg(p, mean), 0.05));
+            var labels = scene.Labels.Where(l => l.Text == "S").ToList();
+            Assert.Equal([Color.Magenta, Color.Magenta], labels.Select(l => l.Color));
+            Assert.Equal(90, TestPoles.AngleDeg(labels[0].At, labels[1].At), 0.1);
+            // The user plane without its great circle, its pole in its colour.
+            Assert.DoesNotContain(scene.Planes, p => p.Color.ToArgb() == Color.Orange.ToArgb());
+            var pole = Assert.Single(scene.Poles, p => p.Color.ToArgb() == Color.Orange.ToArgb()).Poles.Single();
+            Assert.True(TestPoles.AngleDeg(pole, new TrendPlunge(30 * TestPoles.Deg, 20 * TestPoles.Deg)) < 0.1, $"user plane's pole {pole}");
 
             // Dip vector mode shows each pole at its dip vector (120/40 at 300/50) and hides the windows.
             view.VectorMode.SetState(eVectorMode.Dip).Do();

@@ -150,6 +150,27 @@ public static class PlaneDrawing
     }
 
     /// <summary>
+    /// Gets the plane's three marker ticks, each from its start to its end: one inward from the
+    /// primitive (plunge 0) at each strike end, and one from the dip point further down the dip
+    /// direction, each 5 degrees long, so they keep their angular size whatever the plot scale.
+    /// With a dip near 90 degrees the dip tick's end plunge goes past vertical.
+    /// </summary>
+    /// <param name="plane">Planar measurement</param>
+    public static IList<(TrendPlunge, TrendPlunge)> GetMarkerTicks(Planar plane)
+    {
+        var markerLen = 5 * Math.PI / 180.0;
+        var strikeR = plane.GetStrikeRightDipBearing().StrikeR;
+        var strikeL = plane.GetStrikeLeftDipBearing().StrikeL;
+        var dip = plane.GetDipDipDirectionBearing();
+        return new List<(TrendPlunge, TrendPlunge)>
+        {
+            (new TrendPlunge(strikeR, 0), new TrendPlunge(strikeR, markerLen)),
+            (new TrendPlunge(strikeL, 0), new TrendPlunge(strikeL, markerLen)),
+            (new TrendPlunge(dip.DipDirection, dip.Dip), new TrendPlunge(dip.DipDirection, dip.Dip + markerLen)),
+        };
+    }
+
+    /// <summary>
     /// Samples a great plane curve and gets the pole of the plane
     /// </summary>
     /// <param name="greatPlaneCurve">Sampled great plane curve</param>

@@ -283,7 +283,7 @@ public static class Stereonet2DDrawing
    /// The symbol the view's pole mode gives a pole: the vector mode's symbol, the symbolic
    /// (qualitative or quantitative) symbol of the pole's value, or the symbol of the pole's set.
    /// </summary>
-   private static SymbolDisplaySetting Symbol(PoleEntity poles, TrendPlunge pole) => (poles.PoleMode, pole) switch
+   public static SymbolDisplaySetting Symbol(PoleEntity poles, TrendPlunge pole) => (poles.PoleMode, pole) switch
    {
       (ePoleMode.Symbolic, PoleWithExtraData p) when poles.SymbolicMode != null => poles.SymbolicMode(p),
       (ePoleMode.SymbolicBySet, PoleWithExtraData p) when poles.SymbolicBySetMode != null => poles.SymbolicBySetMode(p),

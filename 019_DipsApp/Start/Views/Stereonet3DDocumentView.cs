@@ -10,9 +10,10 @@ namespace DipsApp.Views;
 /// <summary>
 /// The 3D stereonet document: hosts Stereonet3D (its OpenGL control), adds to it the GL entities
 /// of the view model's scene (Stereonet3DDrawing: contours, poles, intersections, planes, set and
-/// fold windows, sets and folds, overlay, axes, centre cross and directional arrows) and gives it
-/// the display options' background colour. The entities are made again when the poles'
-/// appearance, the entity list, an entity, a window or set group or the view model (its display
+/// fold windows, sets and folds, with their cones, ticks, envelopes and labels, overlay, axes,
+/// centre cross and directional arrows) and gives it the display options' background colour. The
+/// entities are made again when the poles' appearance, the entity list, an entity (its colour or
+/// options), a window or set group or the view model (its display
 /// options, vector mode) changes, once after a burst of changes (a recompute); the control's GL
 /// resources are released when the view is unloaded, and the entities made again when it is
 /// loaded again.

@@ -5,6 +5,7 @@ using DipsProject.ViewModels;
 using DipsStereonet.Drawing;
 using Stereonet3D;
 using Stereonet3D.GL3DEntities;
+using Cone = DipsData.FeatureAnalysis.Cone;
 using FreehandWindowWrapped = DipsData.FeatureAnalysis.FreehandWindowWrapped;
 using IPoleWindow = DipsData.FeatureAnalysis.IPoleWindow;
 using Planar = DipsData.BearingData.Planar;
@@ -16,12 +17,14 @@ namespace DipsApp.Views;
 /// <summary>
 /// What the 3D stereonet document draws, without WPF: the scene of the view model (Build) and the
 /// Stereonet3D GL entities made from it (Entities). The scene holds the visible contours (the
-/// lower hemisphere textured with the fill of each of the 2D view's levels), the poles (at their
-/// dip vectors in dip vector mode, with their vector lines and planes as the pole options ask),
-/// intersections, user, global and traverse planes, the outlines of the set and fold windows, the
-/// sets' mean planes and the folds' best fit planes with their poles, the stereonet overlay grid,
-/// and what the display options show: the background colour, the axes, the centre cross and the
-/// directional arrows.
+/// lower hemisphere textured with the fill of each of the 2D view's levels), the poles (in their
+/// symbols' colours, at their dip vectors in dip vector mode, with their vector lines and planes as
+/// the pole options ask), intersections in their symbols' colours, traverse planes, the outlines of
+/// the set and fold windows, the user and global planes, the sets' mean planes and the folds' best
+/// fit planes, each in its colour with its great circle, pole, marker ticks, daylight envelope and
+/// labels as its options ask (as the 2D view draws them), the sets' confidence and variability
+/// cones, the stereonet overlay grid, and what the display options show: the background colour, the
+/// axes, the centre cross and the directional arrows.
 /// </summary>
 public static class Stereonet3DDrawing
 {
@@ -52,6 +55,12 @@ public static class Stereonet3DDrawing
 
       /// <summary>The pieces of the windows' outlines, each in its window's colour.</summary>
       public readonly List<(IList<TrendPlunge> Points, Color Color)> Outlines = new();
+
+      /// <summary>The sets' cones and the planes' marker ticks and daylight envelopes, each in its colour.</summary>
+      public readonly List<(IList<TrendPlunge> Points, Color Color)> Lines = new();
+
+      /// <summary>The planes' names at their poles or dip vectors, each in its plane's colour.</summary>
+      public readonly List<(string Text, TrendPlunge At, Color Color)> Labels = new();
       public (List<IList<TrendPlunge>> Curves, Color Color)? Overlay;
    }
 
@@ -78,19 +87,18 @@ public static class Stereonet3DDrawing
       if (vm.poleEntity.IsVisible)
       {
          var poles = vm.poleEntity.GetAllPoles().ToList();
-         var vectors = poles.Select(p => Stereonet2DDrawing.Vector(p, dip)).ToList();
-         scene.Poles.Add((vectors, Color.Black));
+         foreach (var group in poles.GroupBy(p => Stereonet2DDrawing.Symbol(vm.poleEntity, p).BorderColor))
+            scene.Poles.Add((group.Select(p => Stereonet2DDrawing.Vector(p, dip)).ToList(), group.Key));
          if (vm.poleEntity.ShowPoleVectorLines)
-            scene.PoleVectors.AddRange(vectors);
+            scene.PoleVectors.AddRange(poles.Select(p => Stereonet2DDrawing.Vector(p, dip)));
          if (vm.poleEntity.ShowPolePlanes)
             scene.Planes.Add((poles.Select(p => new Planar(p)).ToList(), Color.Gray));
       }
       if (vm.intersectionEntity.IsVisible)
-         scene.Poles.Add((vm.intersectionEntity.Intersections.Cast<TrendPlunge>().ToList(), Color.DarkGreen));
-
-      scene.Planes.Add((vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null)
-         .Select(p => new Planar(new TrendPlunge(p.UserPlane.Pole.Trend.AngleRadians, p.UserPlane.Pole.Plunge.AngleRadians))).ToList(), Color.Blue));
-      scene.Planes.Add((vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue).Select(g => (Planar)g.Plane.Value).ToList(), Color.DarkRed));
+      {
+         foreach (var group in vm.intersectionEntity.Intersections.Cast<TrendPlunge>().GroupBy(i => vm.intersectionEntity.GetSymbolDisplaySetting(i).BorderColor))
+            scene.Poles.Add((group.ToList(), group.Key));
+      }
       scene.Planes.Add((vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible).SelectMany(t => t.TraverseOrientationPoles).Select(p => new Planar(p)).ToList(), Color.DimGray));
 
       // The windows of the visible groups; a wrapped freehand window is outlined by both halves.
@@ -105,15 +113,30 @@ public static class Stereonet3DDrawing
             scene.Outlines.AddRange(WindowDrawing3D.BuildPolylinesForWindow(outline, 100).Select(piece => ((IList<TrendPlunge>)piece, color)));
       }
 
-      // A set's mean plane and a fold's best fit plane (the last eigen plane, as the 2D view takes
-      // it), each with its pole as its options ask.
+      // The user and global planes, a set's mean plane with its confidence and variability cones
+      // about its shown pole, and a fold's best fit plane (the last eigen plane, as the 2D view
+      // takes it), each as its options ask.
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+         AddPlane(scene, plane.Plane, plane.Color, plane.Name, plane.ShowPlane, plane.ShowPole, plane.ShowMarkerTicks, plane.ShowDaylightEnvelope, plane.ShowPoleLabel, plane.ShowPlaneLabel, dip);
+      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
+         AddPlane(scene, global.Plane.Value, global.Color, global.Name, global.ShowPlane, global.ShowPole, global.ShowMarkerTicks, global.ShowDaylightEnvelope, global.ShowPoleLabel, global.ShowPlaneLabel, dip);
       foreach (var set in vm.setGroupEntity.ChildEntities.Where(s => vm.setGroupEntity.IsVisible && s.IsVisible && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
-         AddPlane(scene, set.SetResults.Value.MeanSetPlane.Value, set.Color, set.ShowPlane, set.ShowPole, dip);
+      {
+         var results = set.SetResults.Value;
+         var pole = AddPlane(scene, results.MeanSetPlane.Value, set.Color, set.Name, set.ShowPlane, set.ShowPole, set.ShowMarkerTicks, set.ShowDaylightEnvelope, set.ShowPoleLabel, set.ShowPlaneLabel, dip);
+         foreach (var angles in results.SetStatistics.HasValue ? results.SetStatistics.Value.VariabilityConfidenceAngles : [])
+         {
+            if (set.ShowConfidenceCones)
+               scene.Lines.Add((Curve(ConeDrawing.GetConeSphericalPoint(new Cone(pole, angles.ConfidenceAngle)), 1), set.ConfidenceConeColor));
+            if (set.ShowVariabilityCones)
+               scene.Lines.Add((Curve(ConeDrawing.GetConeSphericalPoint(new Cone(pole, angles.VariabilityAngle)), 1), set.VariabilityConeColor));
+         }
+      }
       foreach (var fold in vm.bestFitFoldPlaneGroupEntity.ChildEntities.Where(f => vm.bestFitFoldPlaneGroupEntity.IsVisible && f.IsVisible))
       {
          var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
          if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)
-            AddPlane(scene, eigenPlanes.Value.Last().Value, fold.Color, fold.ShowPlane, fold.ShowPole, dip);
+            AddPlane(scene, eigenPlanes.Value.Last().Value, fold.Color, fold.Name, fold.ShowPlane, fold.ShowPole, fold.ShowMarkerTicks, false, fold.ShowPoleLabel, fold.ShowPlaneLabel, dip);
       }
 
       // The 2D view's overlay net, its great and small circles drawn whole on the sphere.
@@ -128,9 +151,9 @@ public static class Stereonet3DDrawing
 
    /// <summary>
    /// The GL entities of the scene (the OpenGL context must be current): a contour entity for each
-   /// level, then the poles, pole vector lines, planes, window outlines, overlay, axes, centre
-   /// cross, and an arrow and a label for each direction, in black or white as the background is
-   /// light or dark.
+   /// level, then the poles, pole vector lines, planes, window outlines, cones, ticks and daylight
+   /// envelopes, the planes' labels just outside the sphere, overlay, axes, centre cross, and an
+   /// arrow and a label for each direction, in black or white as the background is light or dark.
    /// </summary>
    public static List<I3DEntity> Entities(Scene scene)
    {
@@ -149,6 +172,13 @@ public static class Stereonet3DDrawing
          entities.Add(new GL3DPlaneEntity(planes, color));
       if (scene.Outlines.Count > 0)
          entities.Add(new GL3DPolylinesEntity(scene.Outlines, 2f));
+      if (scene.Lines.Count > 0)
+         entities.Add(new GL3DPolylinesEntity(scene.Lines, 2f));
+      foreach (var (text, at, color) in scene.Labels)
+      {
+         var point = at.GetVector3D();
+         entities.Add(new GL3DTextLabelEntity(text, new Vector3((float)point.X, (float)point.Y, (float)point.Z) * 1.05f, textColor: color));
+      }
       if (scene.Overlay is { } overlay)
          entities.Add(new GL3DOverlayEntity(overlay.Curves, overlay.Color));
       if (scene.Axes)
@@ -185,12 +215,27 @@ public static class Stereonet3DDrawing
       return texture;
    }
 
-   private static void AddPlane(Scene scene, Planar plane, Color color, bool showPlane, bool showPole, bool dip)
+   /// <summary>
+   /// A plane in its colour as its options ask, as the 2D view draws it: its great circle, its pole
+   /// (at its dip vector in dip vector mode), marker ticks, daylight envelope, and its name at its
+   /// pole and at its dip vector; the pole as shown is returned.
+   /// </summary>
+   private static TrendPlunge AddPlane(Scene scene, Planar plane, Color color, string name, bool showPlane, bool showPole, bool ticks, bool daylight, bool poleLabel, bool planeLabel, bool dip)
    {
+      var pole = Stereonet2DDrawing.Vector(plane.GetPoleBearing(), dip);
       if (showPlane)
          scene.Planes.Add(([plane], color));
       if (showPole)
-         scene.Poles.Add(([Stereonet2DDrawing.Vector(plane.GetPoleBearing(), dip)], color));
+         scene.Poles.Add(([pole], color));
+      if (ticks)
+         scene.Lines.AddRange(PlaneDrawing.GetMarkerTicks(plane).Select(t => ((IList<TrendPlunge>)[t.Item1, t.Item2], color)));
+      if (daylight)
+         scene.Lines.Add((Curve(PlaneDrawing.GetDaylightEnvelopeSphericalPoint(plane), 1), color));
+      if (poleLabel)
+         scene.Labels.Add((name, pole, color));
+      if (planeLabel)
+         scene.Labels.Add((name, plane.GetDipBearing(), color));
+      return pole;
    }
 
    /// <summary>The window of a set or fold window entity and its colour; none for another entity.</summary>

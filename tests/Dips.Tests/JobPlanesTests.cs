@@ -1,14 +1,17 @@
 using CommunityToolkit.Mvvm.Messaging;
 using DipsApp;
+using DipsApp.Views;
 using DipsProject;
 using LORRAVIA.CommonCode;
+using StereonetRender.SKRender;
+using StereonetRender.SKRender.SKEntities;
 using Xunit;
 
 namespace Dips.Tests;
 
 /// <summary>
 /// User planes and folds as the ribbon adds them on the active 2D stereonet: the preview is placed,
-/// named in its dialog and joins the project.
+/// named in its dialog and joins the project; the view draws the user plane as its options ask.
 /// </summary>
 [Collection("Workspace")]
 public class JobPlanesTests
@@ -37,6 +40,14 @@ public class JobPlanesTests
             var plane = Assert.Single(project.entityManager.UserPlanes.GetAllTrackedStates).Value;
             Assert.Equal("Bedding", plane.Plane.ID);
             Assert.Empty(stereonet.FlatEntityList.OfType<DipsProject.ViewModels.TempPlaneEntity>());
+
+            // The view draws its great circle in its colour while its Show Plane is on, and none then.
+            var userPlane = Assert.Single(stereonet.FlatEntityList.OfType<DipsProject.ViewModels.PlaneEntity>());
+            var layer = new SKStereonetEntityLayer((e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
+            IEnumerable<SKPlaneEntity> Circles() { Stereonet2DDrawing.Fill(stereonet, layer); return layer.Ents.OfType<SKPlaneEntity>().Where(e => e.DrawingLayer == eDrawingLayer.UserPlanes); }
+            Assert.Equal(userPlane.Color, Assert.Single(Circles()).LineFormat.LineColor);
+            userPlane.ShowPlane = false;
+            Assert.Empty(Circles());
 
             // A fold: its first window is drawn, then both are set in the fold dialog.
             ws.stereonetCommands.AddFoldAnalysisCommand.Execute(null);

@@ -74,14 +74,15 @@ public class JobStereonet2DTests
             using (var image = Export())
             {
                 static bool Dark(SKColor c) => c.Red < 60 && c.Green < 60 && c.Blue < 60;
-                static bool Green(SKColor c) => c.Green > 70 && c.Red < 40 && c.Blue < 40;
+                // The intersections' default symbol: a circle with a blue border.
+                static bool Blue(SKColor c) => c.Blue > 150 && c.Red < 80 && c.Green < 80;
                 foreach (var trend in new[] { 120.0, 240.0 })
                 {
                     Assert.True(Near(image, Pixel(method, trend, 40), Dark), $"no pole at {trend}");
                     Assert.False(Near(image, Pixel(other, trend, 40), Dark, 2), $"a pole where the other projection puts {trend}");
                 }
-                Assert.True(Near(image, Pixel(method, 0, 30.8), Green), "no intersection");
-                Assert.False(Near(image, Pixel(other, 0, 30.8), Green, 2), "an intersection where the other projection puts it");
+                Assert.True(Near(image, Pixel(method, 0, 30.8), Blue), "no intersection");
+                Assert.False(Near(image, Pixel(other, 0, 30.8), Blue, 2), "an intersection where the other projection puts it");
             }
 
             stereonet.contourEntity.IsVisible = true;

@@ -28,8 +28,9 @@ namespace DipsApp.Views;
 /// <summary>
 /// What the 2D stereonet document draws, without WPF: the projection of the view model's
 /// projection mode, the SK entities made from its entities (visible contours, poles in the symbols
-/// of the view's pole mode, intersections, set windows and mean set planes, fold windows and best
-/// fit fold planes, user, global and traverse planes with their poles, ticks, daylight envelopes
+/// of the view's pole mode, intersections in theirs, set windows and mean set planes, fold windows and best
+/// fit fold planes, user, global and traverse planes (user and global ones in their colours, each
+/// great circle as its Show Plane asks) with their poles, ticks, daylight envelopes
 /// and labels, the sets' confidence and variability cones, the kinematic analysis overlay, the
 /// stereonet overlay grid and the annotation tools, and the previews of what is being placed or
 /// edited), and the view
@@ -105,13 +106,15 @@ public static class Stereonet2DDrawing
       }
       if (vm.intersectionEntity.IsVisible)
       {
-         entities.AddEntity(new SKMultiPoleEntity(vm.intersectionEntity.Intersections.Cast<TrendPlunge>().ToList(), eDrawingLayer.Intersections)
+         // One entity per symbol of the intersections' symbol settings.
+         foreach (var group in vm.intersectionEntity.Intersections.Cast<TrendPlunge>().GroupBy(i => Key(vm.intersectionEntity.GetSymbolDisplaySetting(i))))
          {
-            Icon = SKPoleEntity.SKPoleIcon.TriangleUpIcon, Color = Color.DarkGreen, ColorFill = Color.DarkGreen, Size = 3,
-         });
+            var (style, border, fill, scale) = group.Key;
+            entities.AddEntity(new SKMultiPoleEntity(group.ToList(), eDrawingLayer.Intersections) { Icon = Icon(style), Color = border, ColorFill = fill, Size = scale });
+         }
       }
-      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
-         entities.AddEntity(new SKPlaneEntity(global.Plane.Value, new LineFormat(Color.DarkRed, 2), eDrawingLayer.GlobalPlanes));
+      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.ShowPlane && g.Plane.HasValue))
+         entities.AddEntity(new SKPlaneEntity(global.Plane.Value, new LineFormat(global.Color, 2), eDrawingLayer.GlobalPlanes));
       foreach (var traverse in vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible))
       {
          foreach (var pole in traverse.TraverseOrientationPoles)
@@ -134,7 +137,7 @@ public static class Stereonet2DDrawing
             });
          }
       }
-      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.ShowPlane && p.UserPlane?.Pole != null))
       {
          var pole = new TrendPlunge(plane.UserPlane.Pole.Trend.AngleRadians, plane.UserPlane.Pole.Plunge.AngleRadians);
          entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(plane.color.Value, 2), eDrawingLayer.UserPlanes));
@@ -257,9 +260,9 @@ public static class Stereonet2DDrawing
          selected.AddEntity(circle);
          views.Add(new EntitySelectionView2D(entity, [circle]));
       }
-      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.ShowPlane && p.UserPlane?.Pole != null))
          Plane(plane, plane.Plane, plane.Color, eDrawingLayer.UserPlanes);
-      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
+      foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.ShowPlane && g.Plane.HasValue))
          Plane(global, global.Plane.Value, global.Color, eDrawingLayer.GlobalPlanes);
       foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => s.IsVisible && s.ShowPlane && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
          Plane(set, set.SetResults.Value.MeanSetPlane.Value, set.Color, eDrawingLayer.SetPlanes);

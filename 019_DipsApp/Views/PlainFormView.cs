@@ -26,12 +26,13 @@ namespace DipsApp.Views;
 /// edit box of its name or #RRGGBB with a swatch. A property that can be set to the items of a
 /// list beside it, or to the values its type offers of itself (EnumViewModel's AllOptions), is a
 /// drop-down of them (shown by their captions), followed by the chosen item's own form when it has
-/// one. A list of items that carry their own tick is a column of check boxes; a collection of
-/// items with editable properties is a grid whose cells are those editors (or whose columns a list
-/// beside it describes), with buttons that add and delete rows where the collection can grow; a
-/// list of rows of values to read, or of dictionaries, a grid of those values; any other list a
-/// list box of its items. Any other object is an expander that shows its view when opened (its
-/// registered view, else this form).
+/// one (or holds a view model that has one). A list of items that carry their own tick is a column
+/// of check boxes; a collection of items with editable properties is a grid whose cells are those
+/// editors (or whose columns a list beside it describes), with buttons that add and delete rows
+/// where the collection can grow, and whose rows show while their IsVisible holds; a list of rows
+/// of values to read, or of dictionaries, a grid of those values; any other list a list box of its
+/// items. Any other object is an expander, headed by its caption, that shows its view when opened
+/// (its registered view, else this form).
 /// A value that an editor refuses, or that the view model reports as an error, is marked on its
 /// editor, and the dialog's window is told: BaseWindow hands that to the dialog view model's
 /// HasViewValidationErrors, which keeps OK from closing until the value is mended.
@@ -226,15 +227,36 @@ public class PlainFormView : UserControl
       column.GetProperties().FirstOrDefault(p => p.Name == "FieldName" && p.PropertyType == typeof(string))
       ?? column.GetProperties().FirstOrDefault(p => p.Name == "Header" && p.PropertyType == typeof(string));
 
-   /// <summary>An object has a form of its own when it holds something to edit or a command.</summary>
-   private static bool HasForm(Type type) =>
-      Properties(type).Any(p => IsWritable(p) || typeof(ICommand).IsAssignableFrom(p.PropertyType));
+   /// <summary>
+   /// An object has a form of its own when it holds something to edit or a command, itself or in a
+   /// view model that it holds (PredefinedSymbolVM's symbolDisplaySetting).
+   /// </summary>
+   private static bool HasForm(Type type, bool nested = true) =>
+      Properties(type).Any(p => IsWritable(p) || typeof(ICommand).IsAssignableFrom(p.PropertyType)
+                                || (nested && ItemType(p.PropertyType) is null && typeof(INotifyPropertyChanged).IsAssignableFrom(p.PropertyType) && HasForm(p.PropertyType, false)));
 
-   /// <summary>The property shown for an item in a list or drop-down (else a text named Name..., as DFNSetVm's NameUndoRedo).</summary>
+   /// <summary>
+   /// The property path shown for an item in a list or drop-down: its text caption, else that of the
+   /// value it stands for, one of those the value's type offers of itself (DistributionFilterChecklistItemVM's
+   /// Distribution.DisplayName).
+   /// </summary>
    private static string? Caption(Type type) =>
-      new[] { "DisplayName", "Name", "HeaderWithUnit", "Header" }
-         .FirstOrDefault(n => type.GetProperties().Any(p => p.Name == n && p.PropertyType == typeof(string)))
-      ?? type.GetProperties().FirstOrDefault(p => p.Name.StartsWith("Name") && p.PropertyType == typeof(string))?.Name;
+      TextCaption(type)
+      ?? (type.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+             .FirstOrDefault(p => !IsWritable(p) && p.PropertyType.IsClass && p.PropertyType != typeof(string) && OwnOptions(p.PropertyType) != null) is { } value
+          && TextCaption(value.PropertyType) is { } caption ? $"{value.Name}.{caption}" : null);
+
+   /// <summary>
+   /// A text named DisplayName, Name, DisplayText, HeaderWithUnit or Header, else one named as a name
+   /// or title (DFNSetVm's NameUndoRedo, SymbolItemVM's ItemName, CSVColumnSetupVM's parameterName,
+   /// MajorPlanesSectionVM's SectionTitle), but not a field's key (FieldName).
+   /// </summary>
+   private static string? TextCaption(Type type)
+   {
+      var texts = type.GetProperties().Where(p => p.PropertyType == typeof(string)).Select(p => p.Name).ToList();
+      return new[] { "DisplayName", "Name", "DisplayText", "HeaderWithUnit", "Header" }.FirstOrDefault(texts.Contains)
+         ?? texts.FirstOrDefault(n => n.StartsWith("Name") || (n.EndsWith("Name") && n != "FieldName") || n.EndsWith("Title"));
+   }
 
    /// <summary>
    /// Shows the items of a list or drop-down by their caption: the item type's, or for a list of any
@@ -257,7 +279,7 @@ public class PlainFormView : UserControl
    {
       public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) =>
          value is null ? null
-         : Caption(value.GetType()) is { } name ? value.GetType().GetProperties().First(p => p.Name == name && p.PropertyType == typeof(string)).GetValue(value)
+         : Caption(value.GetType()) is { } path ? path.Split('.').Aggregate((object?)value, (item, name) => item?.GetType().GetProperties().First(p => p.Name == name).GetValue(item))
          : value.ToString();
 
       public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => Binding.DoNothing;
@@ -323,7 +345,7 @@ public class PlainFormView : UserControl
          return choice;
       }
       if (type == typeof(System.Drawing.Color))
-         return ColourEditor(property, mode, writable);
+         return ColourEditor(property.Name, mode, writable);
       if (type.IsEnum)
       {
          var combo = new ComboBox { ItemsSource = Enum.GetValues(type), IsEnabled = writable };
@@ -363,7 +385,9 @@ public class PlainFormView : UserControl
             ticks.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
             return new ScrollViewer { Content = ticks, MaxHeight = 160, VerticalScrollBarVisibility = ScrollBarVisibility.Auto };
          }
-         if (typeof(IDictionary<string, object>).IsAssignableFrom(itemType) && ColumnsOf(property, siblings) is null)
+         // A list that says nothing of its items (Edit Filters' FilterSource) may hold dictionaries too.
+         if (ColumnsOf(property, siblings) is null && (typeof(IDictionary<string, object>).IsAssignableFrom(itemType)
+                                                       || (itemType == typeof(object) && property.GetValue(vm) is IEnumerable rows && rows.Cast<object>().FirstOrDefault() is IDictionary<string, object>)))
             return KeyedRows(property);
          bool collection = typeof(ICollection).IsAssignableFrom(type) || type.GetInterfaces().Append(type).Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICollection<>));
          if ((collection && (ColumnsOf(property, siblings) != null || HasForm(itemType))) || IsRecord(itemType))
@@ -379,13 +403,16 @@ public class PlainFormView : UserControl
    }
 
    /// <summary>
-   /// An object's view in an expander. It is built only when opened, so a view model that refers
-   /// back to its owner does not build forms without end; it follows the object the property holds.
+   /// An object's view in an expander headed by its caption (else its type's name). It is built only
+   /// when opened, so a view model that refers back to its owner does not build forms without end; it
+   /// follows the object the property holds.
    /// </summary>
    private static FrameworkElement Nested(PropertyInfo property)
    {
       var expander = new Expander { Header = property.PropertyType.Name };
       expander.SetBinding(FrameworkElement.DataContextProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
+      if (Caption(property.PropertyType) is { } caption)
+         expander.SetBinding(HeaderedContentControl.HeaderProperty, new Binding(caption) { Mode = BindingMode.OneWay });
       expander.Expanded += (_, _) =>
       {
          if (expander.Content != null)
@@ -398,9 +425,12 @@ public class PlainFormView : UserControl
    }
 
    /// <summary>
-   /// A list of rows as a grid whose cells are live editors: the editors of the rows' values, or
-   /// one text cell for each column that the list of column descriptions beside it names. Rows are
-   /// added where the list can grow and its owner or row type makes a row, and deleted there too.
+   /// A list of rows as a grid whose cells are live editors: the editors of the rows' values (and
+   /// the values of a model a row holds, to read), or one text cell for each column that the list of
+   /// column descriptions beside it names. A row shows while its IsVisible holds (a legend's
+   /// PropertyItemVM), unless that is the tick of a visibility object (an entity shown or hidden in
+   /// its view), which stays a cell. Rows are added where the list can grow and its owner or row type
+   /// makes a row, and deleted there too.
    /// </summary>
    private static FrameworkElement Rows(PropertyInfo property, Type itemType, object vm, IReadOnlyList<PropertyInfo> siblings)
    {
@@ -417,14 +447,26 @@ public class PlainFormView : UserControl
             grid.SelectedItem = row.Item;
       };
 
+      var rowProperties = Properties(itemType);
+      var shown = typeof(IVisibilityObject).IsAssignableFrom(itemType) ? null : rowProperties.FirstOrDefault(p => p.Name == "IsVisible" && p.PropertyType == typeof(bool));
+      if (shown != null)
+         grid.RowStyle = new Style(typeof(DataGridRow)) { Setters = { new Setter(UIElement.VisibilityProperty, new Binding(shown.Name) { Converter = new BooleanToVisibilityConverter() }) } };
+
       if (ColumnsOf(property, siblings) is { } columnsProperty && columnsProperty.GetValue(vm) is IEnumerable columns)
          DescribedColumns(grid, columns);
       else
       {
-         var rowProperties = Properties(itemType);
-         foreach (var cell in rowProperties.Where(p => IsValue(p.PropertyType) || (p.PropertyType == typeof(object) && IsWritable(p))
-                                                         || typeof(ICommand).IsAssignableFrom(p.PropertyType) || ChoiceSource(p, rowProperties) != null))
-            grid.Columns.Add(new CellColumn(_ => ValueEditor(cell, itemType, rowProperties)) { Header = Label(cell.Name) });
+         foreach (var cell in rowProperties.Where(p => p != shown))
+         {
+            if (IsValue(cell.PropertyType) || (cell.PropertyType == typeof(object) && IsWritable(cell))
+                || typeof(ICommand).IsAssignableFrom(cell.PropertyType) || ChoiceSource(cell, rowProperties) != null)
+               grid.Columns.Add(new CellColumn(_ => ValueEditor(cell, itemType, rowProperties)) { Header = Label(cell.Name) });
+            else
+            {
+               foreach (var field in ModelValues(cell.PropertyType))
+                  grid.Columns.Add(new CellColumn(_ => ModelValue(cell, field)) { Header = Label(field.Name) });
+            }
+         }
       }
 
       var make = RowMaker(vm, itemType);
@@ -491,14 +533,47 @@ public class PlainFormView : UserControl
    }
 
    /// <summary>
+   /// The values that a model without properties holds in its public fields (SymbolLegendItemVM's
+   /// SymbolInfo, a SymbolDisplaySetting), which no binding's path reaches.
+   /// </summary>
+   private static IEnumerable<FieldInfo> ModelValues(Type type) =>
+      type.IsClass && type != typeof(string) && type.GetProperties(BindingFlags.Public | BindingFlags.Instance).Length == 0
+         ? type.GetFields(BindingFlags.Public | BindingFlags.Instance).Where(f => IsValue(f.FieldType))
+         : [];
+
+   /// <summary>A value that a row's model holds in a field, to read: a colour as its name with a swatch, else its text.</summary>
+   private static FrameworkElement ModelValue(PropertyInfo model, FieldInfo field)
+   {
+      FrameworkElement cell;
+      if ((Nullable.GetUnderlyingType(field.FieldType) ?? field.FieldType) == typeof(System.Drawing.Color))
+         cell = ColourEditor(".", BindingMode.OneWay, writable: false);
+      else
+      {
+         var text = new TextBox { IsReadOnly = true };
+         text.SetBinding(TextBox.TextProperty, new Binding { Mode = BindingMode.OneWay });
+         cell = text;
+      }
+      cell.SetBinding(FrameworkElement.DataContextProperty, new Binding(model.Name) { Mode = BindingMode.OneWay, Converter = new FieldValue(field) });
+      return cell;
+   }
+
+   /// <summary>The value of one field of a model.</summary>
+   private sealed class FieldValue(FieldInfo field) : IValueConverter
+   {
+      public object? Convert(object? value, Type targetType, object? parameter, CultureInfo culture) => value is null ? null : field.GetValue(value);
+
+      public object? ConvertBack(object? value, Type targetType, object? parameter, CultureInfo culture) => Binding.DoNothing;
+   }
+
+   /// <summary>
    /// A colour as a text box (its name, or #RRGGBB) with a swatch of it beside; a text that names
    /// no colour is refused.
    /// </summary>
-   private static FrameworkElement ColourEditor(PropertyInfo property, BindingMode mode, bool writable)
+   private static FrameworkElement ColourEditor(string path, BindingMode mode, bool writable)
    {
       var swatch = new Border { Width = 16, Margin = new Thickness(0, 0, 4, 0), BorderThickness = new Thickness(1), BorderBrush = Brushes.Gray };
-      swatch.SetBinding(Border.BackgroundProperty, new Binding(property.Name) { Mode = BindingMode.OneWay, Converter = new ColourText(swatch: true) });
-      var binding = Bind(property.Name, mode);
+      swatch.SetBinding(Border.BackgroundProperty, new Binding(path) { Mode = BindingMode.OneWay, Converter = new ColourText(swatch: true) });
+      var binding = Bind(path, mode);
       binding.Converter = new ColourText(swatch: false);
       var text = new TextBox { IsReadOnly = !writable };
       text.SetBinding(TextBox.TextProperty, binding);

@@ -11,7 +11,8 @@ namespace Dips.Tests;
 
 /// <summary>
 /// User planes and folds as the ribbon adds them on the active 2D stereonet: the preview is placed,
-/// named in its dialog and joins the project; the view draws the user plane as its options ask.
+/// named in its dialog and joins the project; the view draws the user plane as its options ask,
+/// and not while its group is unticked.
 /// </summary>
 [Collection("Workspace")]
 public class JobPlanesTests
@@ -46,6 +47,11 @@ public class JobPlanesTests
             var layer = new SKStereonetEntityLayer((e, c) => e.DrawEnt(c), e => e.DrawableIsDirty);
             IEnumerable<SKPlaneEntity> Circles() { Stereonet2DDrawing.Fill(stereonet, layer); return layer.Ents.OfType<SKPlaneEntity>().Where(e => e.DrawingLayer == eDrawingLayer.UserPlanes); }
             Assert.Equal(userPlane.Color, Assert.Single(Circles()).LineFormat.LineColor);
+            // Unticking the User Planes group in the Visibility pane hides it, ticking it shows it again.
+            stereonet.userPlaneGroupEntity.IsVisible = false;
+            Assert.Empty(Circles());
+            stereonet.userPlaneGroupEntity.IsVisible = true;
+            Assert.Single(Circles());
             userPlane.ShowPlane = false;
             Assert.Empty(Circles());
 

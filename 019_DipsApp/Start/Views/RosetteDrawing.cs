@@ -65,7 +65,7 @@ public static class RosetteDrawing
       var ents = (IEntDrawLayer<SKRenderContext, IDrawableEntity<SKRenderContext>>)leaves;
       foreach (var ent in ents.Ents.ToList())
          ents.RemoveEntity(ent);
-      foreach (var tool in vm?.RosetteFlatEntityList.Where(e => e.IsVisible) ?? [])
+      foreach (var tool in vm?.RosetteFlatEntityList.Where(Stereonet2DDrawing.Shown) ?? [])
          ents.AddEntities(Stereonet2DDrawing.Tool(tool));
       var rosette = Rosette(vm);
       if (rosette == null || !rosette.IsVisible || rosette.LeafData.Count == 0)

@@ -92,6 +92,13 @@ public static class Stereonet2DDrawing
    public static float LabelsFontSize(DipsAPI.TextFormat? font) => (float)(font?.FontSize ?? 10) * 0.005f;
 
    /// <summary>
+   /// Whether an entity is drawn: it is visible and, if it sits in a group, its group (and every
+   /// group above that) is visible too.
+   /// </summary>
+   public static bool Shown(LORRAVIA.CommonCode.IVisibilityObject entity) =>
+      entity.IsVisible && (entity is not IGroupableVisibilityObject groupable || groupable.IsParentVisible);
+
+   /// <summary>
    /// Refills the entity layer with the view model's visible entities. The contours are filled
    /// between ten even levels of the contour entity's binned results.
    /// </summary>
@@ -115,7 +122,7 @@ public static class Stereonet2DDrawing
       }
       foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.ShowPlane && g.Plane.HasValue))
          entities.AddEntity(new SKPlaneEntity(global.Plane.Value, new LineFormat(global.Color, 2), eDrawingLayer.GlobalPlanes));
-      foreach (var traverse in vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible))
+      foreach (var traverse in vm.FlatEntityList.OfType<TraverseEntity>().Where(Shown))
       {
          foreach (var pole in traverse.TraverseOrientationPoles)
             entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(Color.DimGray, 1, Dash: true), eDrawingLayer.Traverses));
@@ -137,7 +144,7 @@ public static class Stereonet2DDrawing
             });
          }
       }
-      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.ShowPlane && p.UserPlane?.Pole != null))
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => Shown(p) && p.ShowPlane && p.UserPlane?.Pole != null))
       {
          var pole = new TrendPlunge(plane.UserPlane.Pole.Trend.AngleRadians, plane.UserPlane.Pole.Plunge.AngleRadians);
          entities.AddEntity(new SKPlaneEntity(new Planar(pole), new LineFormat(plane.color.Value, 2), eDrawingLayer.UserPlanes));
@@ -145,7 +152,7 @@ public static class Stereonet2DDrawing
 
       // Set windows: the outline of each window's pole region. A cluster window holds its poles'
       // bearings only, no region, so it has no outline.
-      foreach (var window in vm.FlatEntityList.OfType<SetWindowEntity>().Where(w => w.IsVisible))
+      foreach (var window in vm.FlatEntityList.OfType<SetWindowEntity>().Where(Shown))
       {
          var outlines = window.Window is FreehandWindowWrapped wrapped
             ? new[] { wrapped.PrimaryWindow, wrapped.SecondaryWindow }.Where(w => w.Polygon.Count > 0).Cast<DipsData.FeatureAnalysis.IPoleWindow>()
@@ -157,16 +164,16 @@ public static class Stereonet2DDrawing
                entities.AddEntity(new SKPolygonEntity(curve, new LineFormat(window.Color, 2), eDrawingLayer.SetWindows));
          }
       }
-      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => s.IsVisible && s.ShowPlane))
+      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => Shown(s) && s.ShowPlane))
       {
          if (set.SetResults.HasValue && set.SetResults.Value.MeanSetPlane.HasValue)
             entities.AddEntity(new SKPlaneEntity(set.SetResults.Value.MeanSetPlane.Value, new LineFormat(set.Color, 2), eDrawingLayer.SetPlanes));
       }
 
       // Freehand set and fold windows: the wrapper holds both halves of the window.
-      foreach (var window in vm.FlatEntityList.OfType<FreehandSetWindowEntity>().Where(w => w.IsVisible))
+      foreach (var window in vm.FlatEntityList.OfType<FreehandSetWindowEntity>().Where(Shown))
          entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.SetWindows));
-      foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
+      foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(Shown))
          entities.AddEntities(Outlines(window.Window, window.Color, eDrawingLayer.FoldWindows));
 
       // The previews of set and fold windows, cluster centres and user planes being placed or edited:
@@ -191,7 +198,7 @@ public static class Stereonet2DDrawing
       // variability cones about a set's mean pole, and a fold's best fit plane (the last eigen
       // plane, as the global best fit plane takes it) with its pole (the fold axis).
       var font = vm.DisplayOptions?.LabelsFont;
-      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => s.IsVisible && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
+      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => Shown(s) && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
       {
          var results = set.SetResults.Value;
          var mean = results.MeanSetPlane.Value;
@@ -204,7 +211,7 @@ public static class Stereonet2DDrawing
                entities.AddEntity(new SKConeEntity(new Cone(mean, angles.VariabilityAngle), new LineFormat(set.VariabilityConeColor, 1), eDrawingLayer.SetCones));
          }
       }
-      foreach (var fold in vm.FlatEntityList.OfType<FoldEntity>().Where(f => f.IsVisible))
+      foreach (var fold in vm.FlatEntityList.OfType<FoldEntity>().Where(Shown))
       {
          var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
          if (!eigenPlanes.HasValue || !eigenPlanes.Value.Last().HasValue)
@@ -214,7 +221,7 @@ public static class Stereonet2DDrawing
             entities.AddEntity(new SKPlaneEntity(plane, new LineFormat(fold.Color, 2), eDrawingLayer.FoldPlanes));
          entities.AddEntities(PlaneMarks(plane, fold.Color, fold.Name, fold.ShowPole, fold.ShowMarkerTicks, false, fold.ShowPoleLabel, fold.ShowPlaneLabel, eDrawingLayer.FoldPlanes, font));
       }
-      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => Shown(p) && p.UserPlane?.Pole != null))
          entities.AddEntities(PlaneMarks(plane.Plane, plane.Color, plane.Name, plane.ShowPole, plane.ShowMarkerTicks, plane.ShowDaylightEnvelope, plane.ShowPoleLabel, plane.ShowPlaneLabel, eDrawingLayer.UserPlanes, font));
       foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
          entities.AddEntities(PlaneMarks(global.Plane.Value, global.Color, global.Name, global.ShowPole, global.ShowMarkerTicks, global.ShowDaylightEnvelope, global.ShowPoleLabel, global.ShowPlaneLabel, eDrawingLayer.GlobalPlanes, font));
@@ -231,7 +238,7 @@ public static class Stereonet2DDrawing
          entities.AddEntity(new SKStereonetOverlayGridEntity(planes, cones, new LineFormat(overlay.Color, 1)));
       }
 
-      foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible))
+      foreach (var tool in vm.FlatEntityList.Where(Shown))
          entities.AddEntities(Tool(tool));
    }
 
@@ -260,13 +267,13 @@ public static class Stereonet2DDrawing
          selected.AddEntity(circle);
          views.Add(new EntitySelectionView2D(entity, [circle]));
       }
-      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.ShowPlane && p.UserPlane?.Pole != null))
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => Shown(p) && p.ShowPlane && p.UserPlane?.Pole != null))
          Plane(plane, plane.Plane, plane.Color, eDrawingLayer.UserPlanes);
       foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.ShowPlane && g.Plane.HasValue))
          Plane(global, global.Plane.Value, global.Color, eDrawingLayer.GlobalPlanes);
-      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => s.IsVisible && s.ShowPlane && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
+      foreach (var set in vm.FlatEntityList.OfType<SetEntity>().Where(s => Shown(s) && s.ShowPlane && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
          Plane(set, set.SetResults.Value.MeanSetPlane.Value, set.Color, eDrawingLayer.SetPlanes);
-      foreach (var fold in vm.FlatEntityList.OfType<FoldEntity>().Where(f => f.IsVisible && f.ShowPlane))
+      foreach (var fold in vm.FlatEntityList.OfType<FoldEntity>().Where(f => Shown(f) && f.ShowPlane))
       {
          var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
          if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)
@@ -279,13 +286,13 @@ public static class Stereonet2DDrawing
          if (outlines.Count > 0)
             views.Add(new EntitySelectionView2D(entity, outlines));
       }
-      foreach (var window in vm.FlatEntityList.OfType<SetWindowEntity>().Where(w => w.IsVisible))
+      foreach (var window in vm.FlatEntityList.OfType<SetWindowEntity>().Where(Shown))
          Window(window, window.Window, window.Color, eDrawingLayer.SetWindows);
-      foreach (var window in vm.FlatEntityList.OfType<FreehandSetWindowEntity>().Where(w => w.IsVisible))
+      foreach (var window in vm.FlatEntityList.OfType<FreehandSetWindowEntity>().Where(Shown))
          Window(window, window.Window, window.Color, eDrawingLayer.SetWindows);
-      foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(w => w.IsVisible))
+      foreach (var window in vm.FlatEntityList.OfType<FreehandFoldWindowEntity>().Where(Shown))
          Window(window, window.Window, window.Color, eDrawingLayer.FoldWindows);
-      foreach (var tool in vm.FlatEntityList.Where(e => e.IsVisible && e is not DipsProject.ViewModels.EntityViewModels.IGraphicallyEditableObject && ToolInfo(e) != null))
+      foreach (var tool in vm.FlatEntityList.Where(e => Shown(e) && e is not DipsProject.ViewModels.EntityViewModels.IGraphicallyEditableObject && ToolInfo(e) != null))
       {
          var drawn = Tool(tool).Where(e => e is ISelectableEnt<SKRenderContext>).ToList();
          selected.AddEntities(drawn);

@@ -99,11 +99,11 @@ public static class Stereonet3DDrawing
          foreach (var group in vm.intersectionEntity.Intersections.Cast<TrendPlunge>().GroupBy(i => vm.intersectionEntity.GetSymbolDisplaySetting(i).BorderColor))
             scene.Poles.Add((group.ToList(), group.Key));
       }
-      scene.Planes.Add((vm.FlatEntityList.OfType<TraverseEntity>().Where(t => t.IsVisible).SelectMany(t => t.TraverseOrientationPoles).Select(p => new Planar(p)).ToList(), Color.DimGray));
+      scene.Planes.Add((vm.FlatEntityList.OfType<TraverseEntity>().Where(Stereonet2DDrawing.Shown).SelectMany(t => t.TraverseOrientationPoles).Select(p => new Planar(p)).ToList(), Color.DimGray));
 
       // The windows of the visible groups; a wrapped freehand window is outlined by both halves.
-      var windows = vm.setWindowGroupEntity.ChildEntities.Where(w => vm.setWindowGroupEntity.IsVisible && w.IsVisible).Cast<object>()
-         .Concat(vm.foldWindowGroupEntity.ChildEntities.Where(w => vm.foldWindowGroupEntity.IsVisible && w.IsVisible));
+      var windows = vm.setWindowGroupEntity.ChildEntities.Where(Stereonet2DDrawing.Shown).Cast<object>()
+         .Concat(vm.foldWindowGroupEntity.ChildEntities.Where(Stereonet2DDrawing.Shown));
       foreach (var (window, color) in windows.Select(Window))
       {
          var outlines = window is FreehandWindowWrapped wrapped
@@ -116,11 +116,11 @@ public static class Stereonet3DDrawing
       // The user and global planes, a set's mean plane with its confidence and variability cones
       // about its shown pole, and a fold's best fit plane (the last eigen plane, as the 2D view
       // takes it), each as its options ask.
-      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => p.IsVisible && p.UserPlane?.Pole != null))
+      foreach (var plane in vm.FlatEntityList.OfType<PlaneEntity>().Where(p => Stereonet2DDrawing.Shown(p) && p.UserPlane?.Pole != null))
          AddPlane(scene, plane.Plane, plane.Color, plane.Name, plane.ShowPlane, plane.ShowPole, plane.ShowMarkerTicks, plane.ShowDaylightEnvelope, plane.ShowPoleLabel, plane.ShowPlaneLabel, dip);
       foreach (var global in vm.FlatEntityList.OfType<GlobalPlaneEntity>().Where(g => g.IsVisible && g.Plane.HasValue))
          AddPlane(scene, global.Plane.Value, global.Color, global.Name, global.ShowPlane, global.ShowPole, global.ShowMarkerTicks, global.ShowDaylightEnvelope, global.ShowPoleLabel, global.ShowPlaneLabel, dip);
-      foreach (var set in vm.setGroupEntity.ChildEntities.Where(s => vm.setGroupEntity.IsVisible && s.IsVisible && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
+      foreach (var set in vm.setGroupEntity.ChildEntities.Where(s => Stereonet2DDrawing.Shown(s) && s.SetResults.HasValue && s.SetResults.Value.MeanSetPlane.HasValue))
       {
          var results = set.SetResults.Value;
          var pole = AddPlane(scene, results.MeanSetPlane.Value, set.Color, set.Name, set.ShowPlane, set.ShowPole, set.ShowMarkerTicks, set.ShowDaylightEnvelope, set.ShowPoleLabel, set.ShowPlaneLabel, dip);
@@ -132,7 +132,7 @@ public static class Stereonet3DDrawing
                scene.Lines.Add((Curve(ConeDrawing.GetConeSphericalPoint(new Cone(pole, angles.VariabilityAngle)), 1), set.VariabilityConeColor));
          }
       }
-      foreach (var fold in vm.bestFitFoldPlaneGroupEntity.ChildEntities.Where(f => vm.bestFitFoldPlaneGroupEntity.IsVisible && f.IsVisible))
+      foreach (var fold in vm.bestFitFoldPlaneGroupEntity.ChildEntities.Where(Stereonet2DDrawing.Shown))
       {
          var eigenPlanes = fold.FoldResults.Results.EigenPlanes;
          if (eigenPlanes.HasValue && eigenPlanes.Value.Last().HasValue)

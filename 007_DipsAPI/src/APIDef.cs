@@ -674,7 +674,7 @@ namespace DipsAPI
     [ProtoContract]
     public class DFNRealizationTemplateEntityVisibility
     {
-        [ProtoMember(1)] public bool IsVisible { get; set; } = true;
+        [ProtoMember(1), System.ComponentModel.DefaultValue(true)] public bool IsVisible { get; set; } = true;
         [ProtoMember(2)] public ProtoReference<DFNRealizationTemplate> DFNRealizationTemplateReference { get; set; }
         [ProtoMember(3)] public List<DFNSetRealizationTemplateEntityVisibility> DFNSetRealizationTemplateEntityVisibilities { get; set; } = new();
         /// <summary>
@@ -690,7 +690,7 @@ namespace DipsAPI
         /// <summary>
         /// Field 3 is skipped. If StopMode is not in the message, it defaults to Average.
         /// </summary>
-        [ProtoMember(2)] public StopMode StopMode = StopMode.Average;
+        [ProtoMember(2), System.ComponentModel.DefaultValue(StopMode.Average)] public StopMode StopMode = StopMode.Average;
         [ProtoMember(4)] public double P32Target;
         /// <summary>
         /// The Gen_ fields start at zero and are written back with the results after generation.
@@ -734,7 +734,7 @@ namespace DipsAPI
         /// </summary>
         [ProtoMember(2)] public double Mean = 1.0;
         [ProtoMember(3)] public double StandardDeviation;
-        [ProtoMember(4)] public double Minimum = 0.1;
+        [ProtoMember(4), System.ComponentModel.DefaultValue(0.1)] public double Minimum = 0.1;
         [ProtoMember(5)] public double Maximum = 1.0;
         static public string Distribution2String(SizeDistribution size)
         {
@@ -780,7 +780,7 @@ namespace DipsAPI
         /// <summary>
         /// The default range runs from 0 to 360 degrees, which is a full turn of rotation.
         /// </summary>
-        [ProtoMember(4)] public double MaximumDeg = 360.0;
+        [ProtoMember(4), System.ComponentModel.DefaultValue(360.0)] public double MaximumDeg = 360.0;
     }
 
     [ProtoContract]

@@ -6,7 +6,7 @@ namespace DipsAPI;
 [ProtoContract]
 public class DFNSetRealizationTemplateEntityVisibility
 {
-	[ProtoMember(1)]
+	[ProtoMember(1), System.ComponentModel.DefaultValue(true)]
 	public bool IsVisible { get; set; } = true;
 	
 	[ProtoMember(2)]

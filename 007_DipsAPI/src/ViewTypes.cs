@@ -167,8 +167,8 @@ public class RockMassView
     [ProtoBuf.ProtoMember(1)] public string ViewName { get; set; }
     [ProtoBuf.ProtoMember(2)] public RockMassPresetOptions PresetOptions { get; set; }
     [ProtoBuf.ProtoMember(3)] public ProtoReference<DataFilter> ActiveFilter { get; set; }
-    [ProtoBuf.ProtoMember(4)] public bool TraverseEntityGroupVisibility { get; set; } = true;
-    [ProtoBuf.ProtoMember(5)] public bool DFNRootGroupVisibility { get; set; } = true;
+    [ProtoBuf.ProtoMember(4), System.ComponentModel.DefaultValue(true)] public bool TraverseEntityGroupVisibility { get; set; } = true;
+    [ProtoBuf.ProtoMember(5), System.ComponentModel.DefaultValue(true)] public bool DFNRootGroupVisibility { get; set; } = true;
     [ProtoBuf.ProtoMember(6)] public PolePlanesOptions PolePlanesOptions { get; set; } = new();
     [ProtoBuf.ProtoMember(7)] public List<TraverseEntityVisibility> TraverseEntityVisibilities { get; set; } = new();
     [ProtoBuf.ProtoMember(8)] public List<DFNRealizationTemplateEntityVisibility> DFNRealizationTemplateEntityVisibilities { get; set; } = new();

@@ -85,7 +85,8 @@ public class JobRockMassTests
 
     /// <summary>
     /// A new rock mass shows its legend, its properties and its DFN table; hidden, the legend's
-    /// Show Legend sets it visible again as an undoable step.
+    /// Show Legend sets it visible again as an undoable step. Legend Options writes the preset into
+    /// a protobuf copy of the whole view, which keeps a DFN and the DFN group hidden.
     /// </summary>
     [Fact]
     public void NewRockMassShowsItsLegendWhichHiddenIsShownAgainAsAStep()
@@ -98,7 +99,8 @@ public class JobRockMassTests
             var dfn = new DFNRealizationTemplate { Name = "DFN 1", Region = new AABB(LDViewport.Vector3.Zero, LDViewport.Vector3.One * 30), Sets = [new DFNSetRealizationTemplate { Name = "Set 1", Color = Color.Red }] };
             project.DFNSetRealizationTemplates.Append(ProtoReference<DFNRealizationTemplate>.Create(dfn)).Do();
             Assert.ThrowsAny<FileNotFoundException>(() => ws.viewCommands!.NewRockMassViewCommand.Execute(null));
-            var legend = Assert.IsType<RockMassUCViewModel>(ws.ActiveDocumentView!.ContentViewModel).LegendVM;
+            var rockMass = Assert.IsType<RockMassUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            var legend = rockMass.LegendVM;
             Assert.True(legend.IsVisible);
             Assert.Equal(["Properties", "DFNs"], legend.LegendVMs.Where(i => i.IsVisible).Select(i => i.Name));
             var dfnTable = Assert.IsType<DipsProject.ViewModels.Legends.DfnLegendTableVM>(legend.LegendVMs[1].LegendContent);
@@ -109,6 +111,15 @@ public class JobRockMassTests
             Assert.Equal(["Hide Legend", "Show Legend"], project.UndoRedoManager.UndoStack.TakeLast(2).Select(a => a.Name));
             project.UndoRedoManager.UndoAction();
             Assert.False(legend.IsVisible);
+
+            var dfnEntity = rockMass.DfnRootGroupEntity.ChildEntities.Single();
+            dfnEntity.IsVisible = false;
+            rockMass.DfnRootGroupEntity.IsVisible = false;
+            var options = Assert.IsType<DipsProject.ViewModels.Legends.RockMassLegendOptionsDialogVM>(legend.LegendOptionsDialog);
+            options.LegendOptions.Single(o => o.Name == "DFNs").IsChecked = false;
+            Assert.False(rockMass.PresetOptions.ShowDfnLegend);
+            Assert.False(dfnEntity.IsVisible);
+            Assert.False(rockMass.DfnRootGroupEntity.IsVisible);
         }
         finally
         {

@@ -17,6 +17,6 @@ public class DFNRealizationTemplate
     [ProtoBuf.ProtoMember(2)] public string Name { get; set; }
     [ProtoBuf.ProtoMember(3)] public LDViewport.AABB Region { get; set; }
     [ProtoBuf.ProtoMember(1)] public List<DFNSetRealizationTemplate> Sets { get; set; } = new ();
-    [ProtoBuf.ProtoMember(4)] public int Seed { get; set; } = DefaultRandomSeed;
+    [ProtoBuf.ProtoMember(4), System.ComponentModel.DefaultValue(DefaultRandomSeed)] public int Seed { get; set; } = DefaultRandomSeed;
     [ProtoBuf.ProtoMember(5)] public DFNSyncStatus SyncStaus { get; set; }
 }

@@ -152,10 +152,10 @@ namespace DipsProject
         }
         public static double P32(DFNRealizationTemplate dfn)
         {
-            // Averages each set's area-per-volume over the set count. Example: two sets with areas
-            // 50 and 30 in a region of volume 100 give (0.5 + 0.3) / 2 = 0.4. With no sets the sum
-            // is 0 and the division by zero count gives NaN.
-            return dfn.Sets.Select(s => s.BaecherOptions.FractureIntensity.Gen_TotalFractureArea / dfn.Region.Volume()).Sum() / dfn.Sets.Count;
+            // The DFN's own P32: its sets' fracture areas added over the region's volume. Example: two
+            // sets with areas 50 and 30 in a region of volume 100 give (50 + 30) / 100 = 0.8. With no
+            // sets it gives 0.
+            return dfn.Sets.Sum(s => s.BaecherOptions.FractureIntensity.Gen_TotalFractureArea) / dfn.Region.Volume();
         }
     }
 }

@@ -85,7 +85,8 @@ public class JobRockMassTests
 
     /// <summary>
     /// A new rock mass shows its legend, its properties and its DFN table; hidden, the legend's
-    /// Show Legend sets it visible again as an undoable step. Legend Options writes the preset into
+    /// Show Legend sets it visible again as an undoable step. Its DFN row gives the DFN's fracture
+    /// count and P32, its sets' summed. Legend Options writes the preset into
     /// a protobuf copy of the whole view, which keeps a DFN and the DFN group hidden.
     /// </summary>
     [Fact]
@@ -96,7 +97,12 @@ public class JobRockMassTests
         var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher);
         try
         {
-            var dfn = new DFNRealizationTemplate { Name = "DFN 1", Region = new AABB(LDViewport.Vector3.Zero, LDViewport.Vector3.One * 30), Sets = [new DFNSetRealizationTemplate { Name = "Set 1", Color = Color.Red }] };
+            // Two sets realized to P32s of 0.05 and 0.03 /m in the 27000 m³ region, with 20 and 15 fractures.
+            var dfn = new DFNRealizationTemplate { Name = "DFN 1", Region = new AABB(LDViewport.Vector3.Zero, LDViewport.Vector3.One * 30), Sets =
+            [
+                new DFNSetRealizationTemplate { Name = "Set 1", Color = Color.Red, BaecherOptions = { FractureIntensity = { Gen_TotalFractureArea = 1350, Gen_RealizedFractureCount = 20 } } },
+                new DFNSetRealizationTemplate { Name = "Set 2", BaecherOptions = { FractureIntensity = { Gen_TotalFractureArea = 810, Gen_RealizedFractureCount = 15 } } },
+            ] };
             project.DFNSetRealizationTemplates.Append(ProtoReference<DFNRealizationTemplate>.Create(dfn)).Do();
             Assert.ThrowsAny<FileNotFoundException>(() => ws.viewCommands!.NewRockMassViewCommand.Execute(null));
             var rockMass = Assert.IsType<RockMassUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
@@ -104,7 +110,9 @@ public class JobRockMassTests
             Assert.True(legend.IsVisible);
             Assert.Equal(["Properties", "DFNs"], legend.LegendVMs.Where(i => i.IsVisible).Select(i => i.Name));
             var dfnTable = Assert.IsType<DipsProject.ViewModels.Legends.DfnLegendTableVM>(legend.LegendVMs[1].LegendContent);
-            Assert.Equal(["DFNs", "DFN 1", "Set 1"], dfnTable.Rows.Select(r => r.LeftText));
+            Assert.Equal(["DFNs", "DFN 1", "Set 1", "Set 2"], dfnTable.Rows.Select(r => r.LeftText));
+            // The DFN's row: its sets' fractures and their areas over the region's volume, not the sets' mean P32.
+            Assert.Equal(("35", 0.08.ToString("F2")), (dfnTable.Rows[1].MidText, dfnTable.Rows[1].RightText));
 
             legend.IsVisible = false;
             legend.IsVisible = true;

@@ -252,9 +252,8 @@ namespace DipsProject
 						var (polesProvider, weighted) = tuple;
 						// Each pole's quantity depends on the weighting flag, so the weighted
 						// total can be fractional. It is rounded half away from zero: for example,
-						// 12.5 becomes 13 and 12.4 becomes 12. The second item is the raw number
-						// of poles, which ignores weighting, so both the weighted and unweighted
-						// counts reach the legend.
+						// 12.5 becomes 13 and 12.4 becomes 12. The second item is the number of
+						// poles (entries) the total comes from, which ignores quantity and weighting.
 						var totalPoles = (int)Math.Round(polesProvider.GetAllPoles().Sum(x => x.GetQuantity(weighted)), MidpointRounding.AwayFromZero);
 						return (totalPoles, polesProvider.GetAllPoles().Count());
 					}), isWeighted, DynamicValue.DynamicValueFromINotifyProperty(intersectionEntity, nameof(IntersectionEntity.IsVisible),

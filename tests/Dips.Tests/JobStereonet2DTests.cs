@@ -151,4 +151,31 @@ public class JobStereonet2DTests
             Assert.True(Near(image, Pixel(method, 270, 30), c => c.Red < 80 && c.Green > 180 && c.Blue > 180, 2), "no fold plane");
         });
     }
+
+    /// <summary>
+    /// The properties legend's Vector Count is the poles' quantity total, weighted while weighting
+    /// is applied, with the number of rows it comes from.
+    /// </summary>
+    [Fact]
+    public void VectorCountShowsTheQuantityTotalWithItsEntries()
+    {
+        JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobStereonet2D-{Guid.NewGuid():N}.png"), (ws, project, launcher) =>
+        {
+            // Five rows of quantity 1, 1, 1, 1, 2 on a horizontal scanline trending north; each pole
+            // plunges 60 towards 180, 60 from the scanline, so its Terzaghi weight is 2.
+            var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
+            traverse.OrientationDataType = eOrientationDataType.LinearScanline;
+            traverse.Orient1 = traverse.Orient2 = AngleData.FromDegrees(0);
+            traverse.DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation;
+            traverse.DiscontinuityList = new[] { 1, 1, 1, 1, 2 }.Select(q => new DiscontinuityData { Orientation1 = AngleData.FromDegrees(180), Orientation2 = AngleData.FromDegrees(60), Quantity = q, Distance = 1 }).ToList();
+            project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(traverse)).Do();
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            var legend = Assert.IsType<DipsProject.ViewModels.Legends.Stereonet2DPropertiesLegendVM>(stereonet.LegendVM.LegendVMs.Single(l => l.Name == "Properties").LegendContent);
+            var row = legend.PropertyVMs.Single(r => r.PropertyName == "Vector Count");
+            JobOrientationDataTests.Computed(() => row.PropertyValue == "6 (5 entries)");
+            stereonet.ApplyWeighting = true;
+            JobOrientationDataTests.Computed(() => row.PropertyValue == "12 (5 entries)");
+        });
+    }
 }

@@ -12,7 +12,7 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
 {
     #region Tracker Fields
     protected readonly DynamicValueTracker<eVectorMode> vectorModeTracker;
-    protected readonly DynamicValueTracker<(int VisibleCount, int TotalCount)> vectorCountTracker;
+    protected readonly DynamicValueTracker<(int Count, int Entries)> vectorCountTracker;
     protected readonly DynamicValueTracker<bool> isWeightedTracker;
     protected readonly DynamicValueTracker<bool> hasIntersectionsTracker;
     protected readonly DynamicValueTracker<eIntersectionType> intersectionTypeTracker;
@@ -36,7 +36,7 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
 
     protected BaseStereonetPropertiesLegendVM(
         DynamicValue<eVectorMode> vectorMode,
-        DynamicValue<(int VisibleCount, int TotalCount)> vectorCount,
+        DynamicValue<(int Count, int Entries)> vectorCount,
         DynamicValue<bool> isWeighted,
         DynamicValue<bool> hasIntersections,
         DynamicValue<eIntersectionType> intersectionType,
@@ -104,13 +104,14 @@ public abstract partial class BaseStereonetPropertiesLegendVM : ObservableObject
     }
 
     /// <summary>
-    /// Shows the total alone when every vector is visible, else "visible of total", e.g. "12 of 40".
+    /// Count is the poles' quantity total (weighted while weighting is applied), Entries the number
+    /// of poles it comes from: the count alone when the two are equal, else e.g. "6 (5 entries)".
     /// </summary>
-    protected void HandleVectorCountChanged((int VisibleCount, int TotalCount) count)
+    protected void HandleVectorCountChanged((int Count, int Entries) count)
     {
-        _vectorCount.PropertyValue = count.VisibleCount == count.TotalCount
-            ? count.TotalCount.ToString()
-            : $"{count.VisibleCount} of {count.TotalCount}";
+        _vectorCount.PropertyValue = count.Count == count.Entries
+            ? count.Count.ToString()
+            : $"{count.Count} ({count.Entries} entries)";
     }
 
     public virtual void Dispose()

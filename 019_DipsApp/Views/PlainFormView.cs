@@ -403,13 +403,13 @@ public class PlainFormView : UserControl
    }
 
    /// <summary>
-   /// An object's view in an expander headed by its caption (else its type's name). It is built only
+   /// An object's view in an expander headed by its caption (else its row's label). It is built only
    /// when opened, so a view model that refers back to its owner does not build forms without end; it
    /// follows the object the property holds.
    /// </summary>
    private static FrameworkElement Nested(PropertyInfo property)
    {
-      var expander = new Expander { Header = property.PropertyType.Name };
+      var expander = new Expander { Header = Label(property.Name) };
       expander.SetBinding(FrameworkElement.DataContextProperty, new Binding(property.Name) { Mode = BindingMode.OneWay });
       if (Caption(property.PropertyType) is { } caption)
          expander.SetBinding(HeaderedContentControl.HeaderProperty, new Binding(caption) { Mode = BindingMode.OneWay });
@@ -512,8 +512,9 @@ public class PlainFormView : UserControl
 
    /// <summary>
    /// A list of rows that are dictionaries (the CSV wizard's preview of a file and of its mapped
-   /// values, the example layouts) as a grid to read, with a column for each key of its rows; the
-   /// columns follow the list as it is replaced.
+   /// values, the example layouts) as a grid to read, with a column for each key of its rows that
+   /// holds values (or nothing), not objects (the PoleDataVM that Edit Filters' rows keep for the
+   /// filter); the columns follow the list as it is replaced.
    /// </summary>
    private static FrameworkElement KeyedRows(PropertyInfo property)
    {
@@ -525,7 +526,8 @@ public class PlainFormView : UserControl
       grid.TargetUpdated += (_, _) =>
       {
          grid.Columns.Clear();
-         foreach (var key in (grid.ItemsSource?.OfType<IDictionary<string, object>>() ?? []).SelectMany(row => row.Keys).Distinct().ToList())
+         foreach (var key in (grid.ItemsSource?.OfType<IDictionary<string, object>>() ?? [])
+                     .SelectMany(row => row.Where(entry => entry.Value is null || IsValue(entry.Value.GetType())).Select(entry => entry.Key)).Distinct().ToList())
             grid.Columns.Add(new DataGridTextColumn { Header = key, Binding = new Binding { Path = new PropertyPath("(0)", new EntryDescriptor(key)), Mode = BindingMode.OneWay } });
       };
       grid.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name) { Mode = BindingMode.OneWay, NotifyOnTargetUpdated = true });

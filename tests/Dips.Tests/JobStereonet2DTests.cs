@@ -151,4 +151,46 @@ public class JobStereonet2DTests
             Assert.True(Near(image, Pixel(method, 270, 30), c => c.Red < 80 && c.Green > 180 && c.Blue > 180, 2), "no fold plane");
         });
     }
+
+    /// <summary>
+    /// The contours are drawn as the contour options and the legend's key say: the densest bin in
+    /// the key's top range colour, the key's levels after a change of Intervals, no fill in Lines mode.
+    /// </summary>
+    [Fact]
+    public void ContoursAreDrawnInTheLegendsLevelsAndColours()
+    {
+        string file = Path.Combine(Path.GetTempPath(), $"JobStereonet2D-{Guid.NewGuid():N}.png");
+        JobOrientationDataTests.WithWorkspace(file, (ws, project, launcher) =>
+        {
+            var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
+            traverse.OrientationConvention = traverse.DiscontinuityOrientationConvention = eOrientationConvention.TrendPlungeOrientation;
+            traverse.DiscontinuityList = new[] { 118.0, 120, 122, 238, 240, 242 }.SelectMany(t => new[] { 38.0, 42 }.Select(p => new DiscontinuityData { Orientation1 = AngleData.FromDegrees(t), Orientation2 = AngleData.FromDegrees(p), Quantity = 1 })).ToList();
+            project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(traverse)).Do();
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            ws.LeftPaneItems.Select(p => p.ContentViewModel).OfType<ProjectionPaneViewModel>().Single().SelectedHemisphere = HemisphereDrawOptionVM.Lower;
+            var contours = stereonet.contourEntity;
+            (contours.IsVisible, stereonet.poleEntity.IsVisible) = (true, false);
+            var key = Assert.IsType<DipsProject.ViewModels.Legends.ContourLegendVM>(stereonet.LegendVM.LegendVMs.Single(l => l.Name == "Contours").LegendContent).DensityConcentrations;
+            JobOrientationDataTests.Computed(() => key.Count > 0);
+            var peak = contours.ContourResults.strategy.GetBinCenter(contours.ContourResults.values.MaxBy(v => v.Item2).Item1);
+            var (x, y) = Pixel(eProjectionMethodDrawOption.EqualAngle, peak.Trend * 180 / Math.PI, peak.Plunge * 180 / Math.PI);
+            stereonet.WriteImageToStreamCallback = stream => Stereonet2DDrawing.WriteImage(stereonet, stream, Size, Size);
+            SKColor Drawn()
+            {
+                ws.fileCommands!.ExportImageCommand.Execute(null);
+                using var image = SKBitmap.Decode(file);
+                return image.GetPixel(x, y);
+            }
+            Assert.Equal(key[^1].Color.ToArgb(), (int)(uint)Drawn());
+
+            var options = contours.PoleVectorDensityContourOptions;
+            (options.Intervals, options.ContourMode) = (5, eContourMode.Lines);
+            contours.PoleVectorDensityContourOptions = options;
+            Assert.Equal(key.Select(k => k.MinValue), Stereonet2DDrawing.ContourLevels(contours).Levels);
+            Assert.Equal(5, key.Count);
+            Assert.Equal(SKColors.White, Drawn());
+            Assert.Empty(launcher.Errors);
+        });
+    }
 }

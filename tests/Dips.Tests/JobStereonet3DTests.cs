@@ -67,11 +67,11 @@ public class JobStereonet3DTests
 
             var scene = Stereonet3DDrawing.Build(view);
             Assert.Equal((true, false, false, Color.FromArgb(255, 20, 30, 40)), (scene.Axes, scene.CenterCross, scene.DirectionalArrows, scene.Background));
-            // Ten levels as in the 2D view: the lowest covers the cluster and not the far side, the
-            // highest (red) the cluster's peak.
+            // The contour options' ten levels as in the 2D view: the lowest (white) covers the whole
+            // net, the highest (red) the cluster's peak.
             Assert.Equal(10, scene.ContourLevels.Count);
             Assert.True(scene.ContourLevels[0][4 * Texel(120, 40) + 3] > 200);
-            Assert.Equal(0, scene.ContourLevels[0][4 * Texel(30, 10) + 3]);
+            Assert.Equal([255, 255, 255, 255], scene.ContourLevels[0].AsSpan(4 * Texel(30, 10), 4).ToArray());
             var top = scene.ContourLevels[9].AsSpan(4 * Texel(120, 40), 4).ToArray();
             Assert.True(top[3] > 200 && top[0] > 200 && top[2] < 60, $"highest level at the peak: {string.Join(",", top)}");
             Assert.Contains(scene.Outlines, o => o.Color.ToArgb() == Color.Magenta.ToArgb() && o.Points.Count > 50);

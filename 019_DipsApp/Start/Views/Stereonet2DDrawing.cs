@@ -99,17 +99,17 @@ public static class Stereonet2DDrawing
       entity.IsVisible && (entity is not IGroupableVisibilityObject groupable || groupable.IsParentVisible);
 
    /// <summary>
-   /// Refills the entity layer with the view model's visible entities. The contours are filled
-   /// between ten even levels of the contour entity's binned results.
+   /// Refills the entity layer with the view model's visible entities. The contours are drawn at
+   /// the levels of the contour entity's options, filled, outlined or both as its mode asks.
    /// </summary>
    public static void Fill(DipsStereonet2DUCViewModel vm, SKStereonetEntityLayer entities)
    {
       entities.Clear();
       if (vm.contourEntity.IsVisible && vm.contourEntity.ContourResults.strategy is { } strategy)
       {
-         var (values, levels, color) = ContourLevels(vm.contourEntity);
+         var (values, levels, color, fill, lines) = ContourLevels(vm.contourEntity);
          if (levels.Count > 0)
-            entities.AddEntity(new SKBinningEntity<int>(strategy, bin => values.TryGetValue(bin, out double v) ? v : 0, color, levels, drawLines: true, drawFill: true));
+            entities.AddEntity(new SKBinningEntity<int>(strategy, bin => values.TryGetValue(bin, out double v) ? v : 0, color, levels, drawLines: lines, drawFill: fill));
       }
       if (vm.intersectionEntity.IsVisible)
       {
@@ -419,16 +419,21 @@ public static class Stereonet2DDrawing
    }
 
    /// <summary>
-   /// The contour entity's values by bin, the levels the views fill between (ten, evenly spaced
-   /// below the highest value; none while no value is above zero) and the colour of a level, from
-   /// blue at zero to red at the highest value.
+   /// The contour entity's values by bin in display values (densities times BIN_SCALING_VALUE,
+   /// quantitative values as they are; a NaN bin stays NaN, outside every level), the levels of its
+   /// active options (none while no value is above zero, as the legend shows no key then), the
+   /// colour of a level as the legend's key gives the range from it (the options' interpolator
+   /// between the levels' colour bounds; clear outside them where the options fill nothing), and
+   /// whether the mode fills the levels and outlines them.
    /// </summary>
-   public static (Dictionary<int, double> Values, List<double> Levels, Func<double, Color> Color) ContourLevels(ContourEntity contour)
+   public static (Dictionary<int, double> Values, List<double> Levels, Func<double, Color> Color, bool Fill, bool Lines) ContourLevels(ContourEntity contour)
    {
-      var values = contour.ContourResults.values.ToDictionary(v => v.Item1, v => v.Item2);
-      double max = values.Count > 0 ? values.Values.Max() : 0;
-      var levels = max > 0 ? Enumerable.Range(1, 10).Select(i => max * i / 11).ToList() : [];
-      return (values, levels, v => Color.FromArgb(255, (int)(255 * Math.Clamp(v / max, 0, 1)), 64, (int)(255 * (1 - Math.Clamp(v / max, 0, 1)))));
+      double scale = contour.IsQuantitative ? 1 : ContourEntity.BIN_SCALING_VALUE;
+      var values = contour.ContourResults.values.ToDictionary(v => v.Item1, v => v.Item2 * scale);
+      var (levels, options) = (contour.ContourLevels, contour.ActiveContourOptions);
+      var color = ContourInterpolatorFactory.BuildInterpolator(options, levels.minColorInterpolationValue, levels.maxColorInterpolationValue, Color.Transparent);
+      return (values, levels.levelValues is { } l && values.Values.Any(v => v > 0) ? l : [], color.GetColor,
+         options.ContourMode != eContourMode.Lines, options.ContourMode != eContourMode.Filled);
    }
 
    /// <summary>

@@ -16,8 +16,9 @@ namespace DipsApp.Views;
 
 /// <summary>
 /// What the 3D stereonet document draws, without WPF: the scene of the view model (Build) and the
-/// Stereonet3D GL entities made from it (Entities). The scene holds the visible contours (the
-/// lower hemisphere textured with the fill of each of the 2D view's levels), the poles (in their
+/// Stereonet3D GL entities made from it (Entities). The scene holds the visible contours (as the
+/// 2D view draws them: the lower hemisphere textured with the fill of each level in its colour,
+/// and the levels' outlines, as the contour mode asks), the poles (in their
 /// symbols' colours, at their dip vectors in dip vector mode, with their vector lines and planes as
 /// the pole options ask), intersections in their symbols' colours, traverse planes, the outlines of
 /// the set and fold windows, the user and global planes, the sets' mean planes and the folds' best
@@ -45,7 +46,7 @@ public static class Stereonet3DDrawing
       public bool Axes, CenterCross, DirectionalArrows;
 
       /// <summary>
-      /// Each contour level's RGBA texture over the lower-hemisphere equal-angle net as
+      /// Each filled contour level's RGBA texture over the lower-hemisphere equal-angle net as
       /// ContourMesh3D lays it out, lowest level first.
       /// </summary>
       public readonly List<byte[]> ContourLevels = new();
@@ -56,7 +57,7 @@ public static class Stereonet3DDrawing
       /// <summary>The pieces of the windows' outlines, each in its window's colour.</summary>
       public readonly List<(IList<TrendPlunge> Points, Color Color)> Outlines = new();
 
-      /// <summary>The sets' cones and the planes' marker ticks and daylight envelopes, each in its colour.</summary>
+      /// <summary>The contour levels' outlines, the sets' cones and the planes' marker ticks and daylight envelopes, each in its colour.</summary>
       public readonly List<(IList<TrendPlunge> Points, Color Color)> Lines = new();
 
       /// <summary>The planes' names at their poles or dip vectors, each in its plane's colour.</summary>
@@ -77,10 +78,17 @@ public static class Stereonet3DDrawing
 
       if (vm.contourEntity.IsVisible && vm.contourEntity.ContourResults.strategy is { } strategy)
       {
-         var (values, levels, color) = Stereonet2DDrawing.ContourLevels(vm.contourEntity);
+         var (values, levels, color, fill, lines) = Stereonet2DDrawing.ContourLevels(vm.contourEntity);
          var bins = strategy.GetAllBins().ToDictionary(bin => bin, bin => values.TryGetValue(bin, out double v) ? v : 0);
          foreach (var level in levels)
-            scene.ContourLevels.Add(ContourTexture(level, strategy.GenerateContourPolygons(level, bins), color(level)));
+         {
+            var polygons = strategy.GenerateContourPolygons(level, bins);
+            if (fill && color(level).A > 0)
+               scene.ContourLevels.Add(ContourTexture(level, polygons, color(level)));
+            // Over the fill the outlines are black, as the 2D view draws them.
+            if (lines && (fill || color(level).A > 0))
+               scene.Lines.AddRange(polygons.Select(p => (p, fill ? Color.Black : color(level))));
+         }
       }
 
       bool dip = vm.VectorMode.Value == eVectorMode.Dip;
@@ -151,9 +159,10 @@ public static class Stereonet3DDrawing
 
    /// <summary>
    /// The GL entities of the scene (the OpenGL context must be current): a contour entity for each
-   /// level, then the poles, pole vector lines, planes, window outlines, cones, ticks and daylight
-   /// envelopes, the planes' labels just outside the sphere, overlay, axes, centre cross, and an
-   /// arrow and a label for each direction, in black or white as the background is light or dark.
+   /// filled level, then the poles, pole vector lines, planes, window outlines, contour outlines,
+   /// cones, ticks and daylight envelopes, the planes' labels just outside the sphere, overlay,
+   /// axes, centre cross, and an arrow and a label for each direction, in black or white as the
+   /// background is light or dark.
    /// </summary>
    public static List<I3DEntity> Entities(Scene scene)
    {

@@ -82,12 +82,12 @@ public static class Stereonet3DDrawing
          var bins = strategy.GetAllBins().ToDictionary(bin => bin, bin => values.TryGetValue(bin, out double v) ? v : 0);
          foreach (var level in levels)
          {
-            var polygons = strategy.GenerateContourPolygons(level, bins);
-            if (fill && color(level).A > 0)
-               scene.ContourLevels.Add(ContourTexture(level, polygons, color(level)));
+            var (polygons, levelColor) = (strategy.GenerateContourPolygons(level, bins), color(level));
+            if (fill && levelColor.A > 0)
+               scene.ContourLevels.Add(ContourTexture(level, polygons, levelColor));
             // Over the fill the outlines are black, as the 2D view draws them.
-            if (lines && (fill || color(level).A > 0))
-               scene.Lines.AddRange(polygons.Select(p => (p, fill ? Color.Black : color(level))));
+            if (lines && (fill || levelColor.A > 0))
+               scene.Lines.AddRange(polygons.Select(p => (p, fill ? Color.Black : levelColor)));
          }
       }
 

@@ -181,7 +181,8 @@ public class JobStereonet2DTests
 
     /// <summary>
     /// The contours are drawn as the contour options and the legend's key say: the densest bin in
-    /// the key's top range colour, the key's levels after a change of Intervals, no fill in Lines mode.
+    /// the key's top range colour, the key's levels after a change of Intervals, no fill in Lines mode,
+    /// no fill above a custom maximum unless Fill values > maximum is on.
     /// </summary>
     [Fact]
     public void ContoursAreDrawnInTheLegendsLevelsAndColours()
@@ -217,6 +218,16 @@ public class JobStereonet2DTests
             Assert.Equal(key.Select(k => k.MinValue), Stereonet2DDrawing.ContourLevels(contours).Levels);
             Assert.Equal(5, key.Count);
             Assert.Equal(SKColors.White, Drawn());
+
+            // A custom range below the peak leaves the net's background above its maximum, unless Fill values > maximum is on.
+            double peakValue = contours.ContourResults.values.Max(v => v.Item2) * ContourEntity.BIN_SCALING_VALUE;
+            options.CustomRange = new CustomRange { ApplyCustomRange = true, Min = peakValue / 4, Max = peakValue / 2 };
+            (options.ContourMode, options.FillAboveMaximum) = (eContourMode.Filled, false);
+            contours.PoleVectorDensityContourOptions = options;
+            Assert.Equal(SKColors.White, Drawn());
+            options.FillAboveMaximum = true;
+            contours.PoleVectorDensityContourOptions = options;
+            Assert.Equal(key[^1].Color.ToArgb(), (int)(uint)Drawn());
             Assert.Empty(launcher.Errors);
         });
     }

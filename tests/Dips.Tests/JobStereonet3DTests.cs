@@ -74,6 +74,12 @@ public class JobStereonet3DTests
             Assert.Equal([255, 255, 255, 255], scene.ContourLevels[0].AsSpan(4 * Texel(30, 10), 4).ToArray());
             var top = scene.ContourLevels[9].AsSpan(4 * Texel(120, 40), 4).ToArray();
             Assert.True(top[3] > 200 && top[0] > 200 && top[2] < 60, $"highest level at the peak: {string.Join(",", top)}");
+            // With a custom range below the peak and Fill values > maximum off, no level's texture covers the peak.
+            var contourOptions = view.contourEntity.PoleVectorDensityContourOptions;
+            double peakValue = view.contourEntity.ContourResults.values.Max(v => v.Item2) * DipsProject.ViewModels.ContourEntity.BIN_SCALING_VALUE;
+            (contourOptions.CustomRange, contourOptions.FillAboveMaximum) = (new CustomRange { ApplyCustomRange = true, Min = peakValue / 4, Max = peakValue / 2 }, false);
+            view.contourEntity.PoleVectorDensityContourOptions = contourOptions;
+            Assert.All(Stereonet3DDrawing.Build(view).ContourLevels, level => Assert.True(level[4 * Texel(120, 40) + 3] < 50));
             Assert.Contains(scene.Outlines, o => o.Color.ToArgb() == Color.Magenta.ToArgb() && o.Points.Count > 50);
             var mean = Assert.Single(scene.Planes, p => p.Color.ToArgb() == Color.Magenta.ToArgb()).Planes.Single();
             Assert.True(TestPoles.AngleDeg(mean, new TrendPlunge(120 * TestPoles.Deg, 40 * TestPoles.Deg)) < 2, $"mean plane {mean}");

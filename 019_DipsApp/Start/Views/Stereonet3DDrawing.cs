@@ -80,11 +80,14 @@ public static class Stereonet3DDrawing
       {
          var (values, levels, color, fill, lines) = Stereonet2DDrawing.ContourLevels(vm.contourEntity);
          var bins = strategy.GetAllBins().ToDictionary(bin => bin, bin => values.TryGetValue(bin, out double v) ? v : 0);
-         foreach (var level in levels)
+         var drawn = levels.Select(level => (Level: level, Polygons: strategy.GenerateContourPolygons(level, bins), Color: color(level))).ToList();
+         for (int i = 0; i < drawn.Count; i++)
          {
-            var (polygons, levelColor) = (strategy.GenerateContourPolygons(level, bins), color(level));
+            var (level, polygons, levelColor) = drawn[i];
+            // A clear level above is cut out of the level's texture, as the 2D view cuts it out of the fill.
+            var clear = drawn.Skip(i + 1).FirstOrDefault(l => l.Color.A == 0).Polygons ?? [];
             if (fill && levelColor.A > 0)
-               scene.ContourLevels.Add(ContourTexture(level, polygons, levelColor));
+               scene.ContourLevels.Add(ContourTexture(level, [.. polygons, .. clear], levelColor));
             // Over the fill the outlines are black, as the 2D view draws them.
             if (lines && (fill || levelColor.A > 0))
                scene.Lines.AddRange(polygons.Select(p => (p, fill ? Color.Black : levelColor)));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using DipsData.BearingData;
 using DipsData.BinningStrategy;
 using DipsStereonet;
@@ -67,18 +68,22 @@ public class SKBinningEntity<TBin> : SKEntityBase
         // Bin values are gathered once per draw and shared by every contour level.
         var data = WriteData();
 
+        var levels = contourLevels.Select(level => (Color: ColorFunc(level), Polygons: binningStrat.GenerateContourPolygons(level, data))).ToList();
+
         // Levels are drawn in list order, so each later filled level paints over the earlier ones.
-        foreach (var contourLevel in contourLevels)
+        for (var i = 0; i < levels.Count; i++)
         {
-            var color = ColorFunc(contourLevel);
-            var contourPolygons = binningStrat.GenerateContourPolygons(contourLevel, data);
+            var (color, contourPolygons) = levels[i];
 
             // A level with no polygons draws neither fill nor lines.
             if (contourPolygons.Count == 0) continue;
 
             if (drawFill)
             {
-                RenderFilledContours(contourPolygons, color, context);
+                // A clear level above (out of range, not filled) paints nothing over this level's
+                // fill, so its rings are cut out of it as holes.
+                var clear = levels.Skip(i + 1).FirstOrDefault(l => l.Color.A == 0).Polygons ?? [];
+                RenderFilledContours([.. contourPolygons, .. clear], color, context);
             }
 
             if (drawLines)

@@ -255,11 +255,11 @@ public class DipsWorkspace : Workspace, IActiveOpViewRetriever, ITileViews
    public bool PromptToSaveBeforeClosing()
    {
        // A one-shot flag. It is cleared on first use, so only the next close skips the prompt, and
-       // that close returns false.
+       // that close returns true.
        if (ForceCloseWithoutPrompting)
        {
            ForceCloseWithoutPrompting = false;
-           return false;
+           return true;
        }
 
        // Only prompt Save Changes? for a Dips Project

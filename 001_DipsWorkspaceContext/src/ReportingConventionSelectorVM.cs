@@ -38,7 +38,7 @@ namespace DipsWorkspaceContext
         /// </summary>
         private void SetReportingConvention(DipsAPI.eOrientationConvention type)
         {
-            prc.reportingConvention = type;
+            if (prc != null) prc.reportingConvention = type;
             this.RaiseAllReportingConvention();
         }
 

@@ -259,7 +259,7 @@ namespace DipsData.BinningStrategy
         {
             // Calculate cell dimensions
             var trendL = _startBinTrend + i * _trendBinSize;
-            // trendR is wrapped once below so it stays inside [0, 2π) at the seam;
+            // trendL and trendR are wrapped once below so they stay inside [0, 2π) at the seam;
             // LinearInterpolation then takes the short way across it.
             var trendR = _startBinTrend + (i + 1) * _trendBinSize;
             // The named plunge values are swapped against the corner names: plungeTop is the lower
@@ -271,6 +271,10 @@ namespace DipsData.BinningStrategy
             if (trendR >= Constants.TWO_PI)
             {
                 trendR -= Constants.TWO_PI;
+            }
+            if (trendL >= Constants.TWO_PI)
+            {
+                trendL -= Constants.TWO_PI;
             }
 
             // Compute points for linear interpolations

@@ -202,9 +202,9 @@ namespace DipsData.FeatureAnalysis
                 TrendPlunge current = windowPolygon[i];
                 TrendPlunge next = windowPolygon[(i + 1) % windowPolygon.Count];
                 
-                // Compares references, not values, so equal but separate instances both stay. Each
+                // Compares values, so equal but separate instances count as coincident. Each
                 // point is compared with its successor, and the last with the first.
-                if (!ReferenceEquals(current, next))
+                if (!current.Equals(next))
                 {
                     sanitisedPoints.Add(current);
                 }

@@ -551,8 +551,8 @@ namespace DipsData.FeatureAnalysis
                     var interm_2 = 0.0;
                     for (int dim_index = 0; dim_index < dim; dim_index++)
                     {
-                        interm_1 = interm_1 + X[d_index, dim_index] * T[k, dim_index, maxm[k, 1]];
-                        interm_2 = interm_2 + X[d_index, dim_index] * T[k, dim_index, maxm[k, 2]];
+                        interm_1 = interm_1 + X[d_index, dim_index] * T[k, dim_index, maxm[k, 0]];
+                        interm_2 = interm_2 + X[d_index, dim_index] * T[k, dim_index, maxm[k, 1]];
                     }
 
                     // A pole counts toward this cluster's density only if it lies inside the

@@ -25,9 +25,9 @@ namespace DipsData.IntersectionData
                 ref aggregateHelper vec = ref vecArr[bin];
 
                 var vec3d = intersection.GetVector3D();
-                // The vector components are added unscaled, while the quantity total goes into the
+                // The vector components are scaled by quantity, and the quantity total goes into the
                 // divisor below.
-                vec.Add(vec3d.X, vec3d.Y, vec3d.Z, intersection.Quantity, intersection.GetQuantity(true));
+                vec.Add(vec3d.X * intersection.Quantity, vec3d.Y * intersection.Quantity, vec3d.Z * intersection.Quantity, intersection.Quantity, intersection.GetQuantity(true));
             }
             var computedResult = new List<VectorBearing>(4096);
             // Each mean is the component sum over qSum. The third value is the weighted quantity

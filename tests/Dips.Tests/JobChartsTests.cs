@@ -177,4 +177,17 @@ public class JobChartsTests
             Assert.Equal(5, Points(spacings).Sum(p => p.Y));
         });
     }
+
+    /// <summary>
+    /// The best-fit curve over a frequency histogram covers the area of its bars, each value
+    /// counted by its quantity: three values of quantity 2 give bars of 2 and 4.
+    /// </summary>
+    [Fact]
+    public void TheFittedCurveOfAFrequencyHistogramCoversItsBars()
+    {
+        (double, double)[] values = [(1, 2), (2, 2), (3, 2)];
+        var histogram = new DipsData.StatisticalAnalysis.HistogramPlot(values, 2);
+        var curve = histogram.GetProbabilityDensityFunctionYFromX(DipsData.StatisticalAnalysis.UniformDistribution.Fit(values)!, false);
+        Assert.Equal(histogram.GetHistogramArea(histogram.GetHistogramXYData(false)), curve(2) * 2, 9);
+    }
 }

@@ -110,9 +110,9 @@ public class HistogramPlot
         var dpTruncArea = distribution.CumulativeDensityFunction(StatisticsUtility.Max(_data)) -
                           distribution.CumulativeDensityFunction(StatisticsUtility.Min(_data));
 
-        // Uses the number of values, not the weight sum, so weighted data may not match the count
-        // histogram's scale.
-        return x => distribution.ProbabilityDensityFunction(x) * _data.Length * _binSize / dpTruncArea;
+        // Uses the weight sum, so weighted data matches the count histogram's scale.
+        var totalWeight = _data.Sum(x => x.Item2);
+        return x => distribution.ProbabilityDensityFunction(x) * totalWeight * _binSize / dpTruncArea;
     }
 
     /// <summary>

@@ -123,8 +123,8 @@ namespace DipsData.StatisticalAnalysis
                             
                         }
                         // Stratified samples come out in ascending order, so they are shuffled.
-                        // The fixed seed 0 makes the permutation the same on every call.
-                        return Shuffle(samples, new Random(0)).ToList();
+                        // The caller's generator drives the permutation.
+                        return Shuffle(samples, random).ToList();
                     }
                 default:
                     throw new NotImplementedException("Unknown sampling method.");

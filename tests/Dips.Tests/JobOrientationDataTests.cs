@@ -148,4 +148,33 @@ public class JobOrientationDataTests
             Assert.Equal("Roughness", Assert.Single(stored.DiscontinuityExtraColumns.CustomColumns).Descriptor.DataName.DataName);
         });
     }
+
+    /// <summary>
+    /// A curved borehole surveyed by one reading 10 m down a vertical hole: a joint 5 m along it
+    /// lies 5 m below the collar.
+    /// </summary>
+    [Fact]
+    public void AJointOfACurvedBoreholeWithOneSurveyRowLiesAlongTheHole()
+    {
+        WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobOrientationData-{Guid.NewGuid():N}.csv"), (ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                var set = Assert.IsType<OrientationDataDialogVM>(vm).SelectedDataSet!;
+                set.orientationDataType = OrientationDataTypeVM.CurvedBoreholeOrientedCore;
+                set.discontinuityOrientationConvention = OrientationConventionVM.AlphaBetaOrientation;
+                var survey = set.BuildNewSurveyVM();
+                survey.Trend = 0; survey.Plunge = 90; survey.Distance = 10;
+                set.SurveyDatas.Add(survey);
+                var row = set.BuildNewDiscontinuotyVM();
+                row.Orient1 = 90; row.Orient2 = 0; row.Distance = 5;
+                set.DiscontinutiyDatas.Add(row);
+                vm.OkayAction();
+            };
+            ws.projectCommands!.OrientationDataCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            Computed(() => project.PoleDataGridProcessedDataVM.GetAllPoles()?.Count() == 1);
+            Assert.Equal(-5, project.PoleDataGridProcessedDataVM.GetAllPoles()!.Single().Location.Value.Z, 3);
+        });
+    }
 }

@@ -36,11 +36,11 @@ public class SurveyData
         if (SurveyFile.Any() && SurveyFile.Count < 2)
         {
             // A single reading gives a straight segment from the collar of that reading's
-            // distance; both points sit at the collar location, only the distance differs.
+            // distance; the end point lies that distance along the reading's bearing.
             return new List<DeSurveyDataPoint>
             {
                 new(CollarLocation, SurveyFile.First().Bearing, 0),
-                new(CollarLocation, SurveyFile.First().Bearing, SurveyFile.First().Distance),
+                new(CollarLocation + SurveyFile.First().Distance * SurveyFile.First().Bearing.GetVector3D(), SurveyFile.First().Bearing, SurveyFile.First().Distance),
             };
         }
 

@@ -41,8 +41,8 @@ public class ActiveFilterUCVM : ObservableObject
 	private void OnActiveFilterChanged(ProtoReference<DataFilter?>? filter)
 	{
 		RaiseFilterPropertyChanges();
-		// Throws if nothing has subscribed to ActiveFilterChanged.
-		ActiveFilterChanged!.Invoke(filter?.Value());
+		// Does nothing if nothing has subscribed to ActiveFilterChanged.
+		ActiveFilterChanged?.Invoke(filter?.Value());
 	}
 
 	/// <summary>
@@ -58,8 +58,6 @@ public class ActiveFilterUCVM : ObservableObject
 	private void OnFilterRemoved(ITrackableSetItem<DataFilter?> dataFilter, int index)
 	{
 		this.FilterItems.RemoveAt(index);
-		// Every removal adds a new ValueChanged handler that is never taken off.
-		dataFilter.ValueChanged += (DataFilter? v) => this.OnFilterEdited(dataFilter, index);
 		OnPropertyChanged(nameof(AnyFilterItems));
 	}
 
@@ -112,7 +110,9 @@ public class ActiveFilterUCVM : ObservableObject
 		}
 		else
 		{
-			// A non-Dips document clears the reference but leaves the old handler attached.
+			// A non-Dips document detaches the old handler and clears the reference.
+			if (this.raiseFilter != null)
+				this.raiseFilter.AppliedFilterChanged -= OnActiveFilterChanged;
 			this.raiseFilter = null;
 		}
 	}

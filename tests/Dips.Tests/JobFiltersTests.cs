@@ -1,4 +1,6 @@
+using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
+using DipsAPI;
 using DipsApp;
 using DipsProject;
 using LORRAVIA.CommonCode;
@@ -57,6 +59,36 @@ public class JobFiltersTests
             Assert.Null(pane.SelectedFilter);
             Assert.Equal(3, data.GetAllPoles()!.Count());
             Assert.Single(project.dataFilterManager.DataFilters.GetAllTrackedStates);
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
+    /// <summary>
+    /// A filter whose removal was undone, edited after the filter before it has gone, is shown
+    /// edited in the Filter pane, in its own place.
+    /// </summary>
+    [Fact]
+    public void AFilterBackFromAnUndoneRemovalIsEditedInThePane()
+    {
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (10, 20));
+        try
+        {
+            var filters = project.dataFilterManager.DataFilters;
+            filters.Append(ProtoReference<DataFilter>.Create(new DataFilter { Name = "Steep", FilterString = "[Dip] > 60" })).Do();
+            filters.Append(ProtoReference<DataFilter>.Create(new DataFilter { Name = "Flat", FilterString = "[Dip] < 30" })).Do();
+            var pane = Assert.IsType<ActiveFilterUCVM>(ws.LeftPaneItems.OfType<PaneViewModel>().First().ContentViewModel);
+            var flat = filters.GetAllTrackedStates.Last();
+            flat.RemoveSelf().Do();
+            ws.projectCommands!.UndoCommand.Execute(null);
+            filters.GetAllTrackedStates.First().RemoveSelf().Do();
+
+            flat.SetState(new DataFilter { Name = "Flat", FilterString = "[Dip] < 20" }).Do();
+            Assert.Equal("[Dip] < 20", Assert.Single(pane.FilterItems).FilterString);
         }
         finally
         {

@@ -481,6 +481,10 @@ namespace DipsProject.AutomaticClusterAnalysis
             }
 
             var clusterLabels = selectedCluster.ClusterLabels;
+            if (clusterLabels.Length != poles.Count)
+            {
+                return Enumerable.Empty<SetEntityInfo>();
+            }
             var settings = _inputsPageVM.InputsViewModel.GetModel();
             
             return CreateClusterSets(poles, clusterLabels, settings);

@@ -139,7 +139,7 @@ public partial class AutomaticClusterStereonetVM : ObservableObject
         {
             // Always found, because every label was added to clusterColors above.
             var color = clusterColors[clusterLabels[i]];
-            _coloredPoles.Add(new ColoredPole(poleList[i], color, -1));
+            _coloredPoles.Add(new ColoredPole(poleList[i], color, clusterLabels[i]));
         }
 
         _confidenceCones = confidenceCones.ToList();

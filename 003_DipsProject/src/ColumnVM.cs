@@ -211,8 +211,7 @@ public class ColumnVM<T> : BaseColumnVM, IColumnVM<T>
     #region Methods
 
     /// <summary>
-    /// Only the typed getter is replaced; the untyped getter in the base class keeps the getter
-    /// given at construction.
+    /// Replaces the typed getter; reads through the untyped IColumnVM interface use it as well.
     /// </summary>
     public void UpdateGetter(Func<PoleWithExtraData, T> getterFunc)
     {
@@ -223,6 +222,8 @@ public class ColumnVM<T> : BaseColumnVM, IColumnVM<T>
     #region Interface Implementations
 
     public T GetDataFromPole(PoleWithExtraData pwed) => getterFunc.Invoke(pwed);
+
+    object IColumnVM.GetDataFromPole(PoleWithExtraData pwed) => GetDataFromPole(pwed)!;
 
     #endregion
 }

@@ -96,11 +96,16 @@ public class CommandBuilder : IDisposable
             // The operation will MODIFY a project. That happens when it is executed, and not when it is undone and redone (important).
             operationManager?.SetOperation(new Operation(operationName));
 
-            operation();
-
-            // Not in a finally block: if the operation throws, the operation state is left set and
-            // the commands stay disabled.
-            operationManager?.SetIdleState(); // Clear the operation if one exists, so that the window isn't locked. Otherwise, the user would have to restart the application
+            try
+            {
+                operation();
+            }
+            finally
+            {
+                // In a finally block: if the operation throws, the operation state is still cleared and
+                // the commands are enabled again.
+                operationManager?.SetIdleState(); // Clear the operation if one exists, so that the window isn't locked. Otherwise, the user would have to restart the application
+            }
         }, () => IsIdleState() && (canExecute?.Invoke()??true));
         relayCommandList.Add(relayCommand);
         return relayCommand;

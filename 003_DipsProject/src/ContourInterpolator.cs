@@ -398,7 +398,7 @@ namespace DipsProject
             {
                 //doesn't matter as s is 0
                 h = 1;
-                l = 1;
+                s = 0;
                 return;
             }
 

@@ -1,5 +1,7 @@
+using System.Drawing;
 using DipsData.BearingData;
 using DipsData.PoleData;
+using DipsProject;
 using DipsStereonet.Contour;
 using Xunit;
 
@@ -49,5 +51,15 @@ public class ContourTests
         Assert.Equal(expected, contour.ComputeQueryPoint(Centre), 3);
         // Poles are axes: the opposite direction has the same density.
         Assert.Equal(expected, contour.ComputeQueryPoint(Centre.ReverseDirection()), 3);
+    }
+
+    /// <summary>An HSL colour table from mid grey to red keeps the lightness both ends share.</summary>
+    [Fact]
+    public void HslColours_FromGreyKeepItsLightness()
+    {
+        var options = new DipsAPI.ContourOptions { MinColor = Color.FromArgb(128, 128, 128), MaxColor = Color.Red, Intervals = 5, ColorInterpolationMethod = DipsAPI.eColorInterpolationMethod.HSLAcute };
+        var interpolator = ContourInterpolatorFactory.BuildInterpolator(options, 0, 10);
+
+        Assert.All(new[] { 3.0, 5, 7 }, v => Assert.Equal(0.5, interpolator.GetColor(v).GetBrightness(), 1));
     }
 }

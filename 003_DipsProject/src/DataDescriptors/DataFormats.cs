@@ -272,6 +272,7 @@ public static class DataFormats
             yield return PressureKilopascal;
             yield return PressureMegapascal;
             yield return PressureTonneForcePerSquareMeter;
+            yield return PressureTonfPerSquareFoot;
             yield return PressureKilopoundForcePerSquareFoot;
             yield return PressureKilopoundForcePerSquareInch;
             yield return PressurePoundForcePerSquareFoot;

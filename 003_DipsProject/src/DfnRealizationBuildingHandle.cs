@@ -78,9 +78,8 @@ public partial class DfnRealizationBuildingHandle
 
                 case IntensityMeasure.P32:
                 {
-                    // This ratio uses raw area without dividing by region volume, unlike the stop
-                    // check in Step.
-                    fraction = dfnSet.BaecherOptions.FractureIntensity.Gen_TotalFractureArea /
+                    // This ratio divides area by region volume, matching the stop check in Step.
+                    fraction = dfnSet.BaecherOptions.FractureIntensity.Gen_TotalFractureArea / _template.Region.Volume() /
                         dfnSet.BaecherOptions.FractureIntensity.P32Target;
                     break;
                 }

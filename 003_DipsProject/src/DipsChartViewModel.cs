@@ -79,18 +79,22 @@ namespace DipsProject
         /// </summary>
         private bool _isUpdatePending = false;
         private bool _isDisposed = false;
+        private readonly System.Threading.SynchronizationContext? _uiContext = System.Threading.SynchronizationContext.Current;
         /// <summary>
-        /// Coalesces bursts of data updates into one RecomputeData call posted to the current
-        /// synchronization context. If there is no context, the Post is skipped and
-        /// _isUpdatePending stays true, so later updates are ignored as well.
+        /// Coalesces bursts of data updates into one RecomputeData call posted to the
+        /// synchronization context captured at construction, or else the current one. If there is
+        /// no context, the Post is skipped and _isUpdatePending is left false.
         /// </summary>
         private void OnProcessedDataUpdated(IProvideProcessedDipsData _)
         {
             // A previous update is still pending.
             if (_isUpdatePending || _isDisposed)
                 return;
+            var context = _uiContext ?? System.Threading.SynchronizationContext.Current;
+            if (context == null)
+                return;
             _isUpdatePending = true;
-            System.Threading.SynchronizationContext.Current?.Post(_ =>
+            context.Post(_ =>
             {
                 if (_isDisposed)
                     return;

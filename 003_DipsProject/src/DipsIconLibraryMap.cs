@@ -89,6 +89,7 @@ public static class DipsIconLibraryMap
         yield return UserPlaneDelete;
         yield return UserPlaneDeleteAll;
         yield return UserPlaneEdit;
+        yield return ValuePicker;
         yield return VectorModeDip;
         yield return VectorModePole;
         yield return WeightingApply;

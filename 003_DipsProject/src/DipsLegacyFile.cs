@@ -775,7 +775,7 @@ namespace DipsProject
                     foreach (var extraColIndex in extraColumnIndices)
                     {
                         // The raw cell text is kept as-is, even for columns typed as numeric.
-                        disc.ExtraData.RawData.Add(extraIndex++, row[extraColIndex]);
+                        disc.ExtraData.RawData.Add(extraIndex++, extraColIndex < row.Count ? row[extraColIndex] : string.Empty);
                     }
 
                     return disc;
@@ -2094,13 +2094,13 @@ namespace DipsProject
             symbolicSettings.QualitativeQuantitativeAnalysisSettings.SelectedColumn = columnDescriptor.HasValue ? columnDescriptor.Value : ColumnDataDescriptors.Trend;
 
             // Query the view object for user-entered legend symbols
-            symbolicSettings.LegendSymbols = viewSettings.SymbolicPlot.SymbolList.Select(x => new SymbolDisplaySetting()
+            symbolicSettings.LegendSymbols = viewSettings.SymbolicPlot.SymbolList?.Select(x => new SymbolDisplaySetting()
             {
                 BorderColor = x.LineColor,
                 FillColor = x.FillColor,
                 SymbolScale = 5,
                 SymbolStyle = ToAPI(x.Style)
-            }).ToList();
+            }).ToList() ?? [];
 
             var poleVectorDensityContourSettings = new VectorDensityContourSettings()
             {

@@ -250,6 +250,11 @@ namespace DipsProject
                         inputList = inputList
                             .Where(x => !x.value.HasValue || (x.value.HasValue && x.value.Value > 0))
                             .ToList();
+                        if (inputList.Count == 0)
+                        {
+                            AddFooterNoteIfNoData();
+                            return;
+                        }
                     }
                     // Entries with no value are mapped to double.MaxValue here and double.MinValue
                     // below so they never win the min or max; if every entry lacks a value, min

@@ -125,6 +125,26 @@ public class JobChartsTests
         });
     }
 
+    /// <summary>A logarithmic quantitative chart of a column with no positive value (every joint of the horizontal traverse lies at elevation 0) shows no plot data.</summary>
+    [Fact]
+    public void ALogarithmicChartOfAColumnWithNoPositiveValueHasNoPlotData()
+    {
+        WithTraverse(eOrientationDataType.LinearBoreholeTeleviewer, (ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                var q = Assert.IsType<QualitativeQuantitativeAnalysisChartDialogVM>(vm);
+                q.QualQuantVM.SelectedColumn = Column(q.QualQuantVM.Columns, "Z (Elev.)");
+                q.QualQuantVM.IsQuantitativeSelected = true;
+                q.QualQuantVM.IsLogarithmicSelected = true;
+                vm.OkayAction();
+            };
+            var chart = Open(ws, launcher, ws.projectCommands!.ChartQualitativeQuantitativeCommand);
+            Assert.Empty(chart.chartViewModel.seriesDataSource);
+            Assert.EndsWith("No plot data", chart.chartOptions.ChartFooter);
+        });
+    }
+
     /// <summary>
     /// Frequency and RQD in 5 m intervals from the first joint (1 m), RQD with a 1.5 m cutoff; the
     /// spacing of a set holding every joint: true spacing along the borehole (the apparent spacing

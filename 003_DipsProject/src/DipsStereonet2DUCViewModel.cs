@@ -378,6 +378,7 @@ namespace DipsProject
 			contourLegend.Dispose();
 			majorPlanesLegend.Dispose();
 			majorIntersectionsLegend.Dispose();
+			kinematicAnalysisLegend.Dispose();
 			legendManager.Dispose();
 			kinematicAnalysisEntity.Dispose();
 			criticalVectorTracker.Dispose();

@@ -80,9 +80,31 @@ namespace DipsProject
             
             var restoredModel = restoreDefault.Invoke();
 
-            // Only the scale percentage is restored. It is assigned through the property so that
-            // the UI is notified.
+            // The scale percentage is assigned through the property so that the UI is notified.
             AllSymbolScalePercentage=restoredModel.AllSymbolScalePercentage;
+
+            // Each per-symbol setting is copied through the matching entry of the list, in the
+            // list's order, so bindings are notified and the list keeps its objects.
+            var restoredSymbols = new[]
+            {
+                restoredModel.PoleVectors,
+                restoredModel.DipVectors,
+                restoredModel.CriticalVectors,
+                restoredModel.IntersectionGrid,
+                restoredModel.CriticalIntersectionGrid,
+                restoredModel.IntersectionOther,
+                restoredModel.CriticalIntersectionOther,
+                restoredModel.Traverses
+            };
+            for (int i = 0; i < symbols.Count; i++)
+            {
+                var symbol = symbols[i].symbolDisplaySetting;
+                symbol.symbolStyle = EnumViewModel<eSymbolStyle, SymbolStyleVM>.FromEnumValue(restoredSymbols[i].SymbolStyle);
+                symbol.borderColor = restoredSymbols[i].BorderColor;
+                symbol.isFill = restoredSymbols[i].IsFill;
+                symbol.fillColor = restoredSymbols[i].FillColor;
+                symbol.symbolScale = restoredSymbols[i].SymbolScale;
+            }
 
         }
         /// <summary>

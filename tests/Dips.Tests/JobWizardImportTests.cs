@@ -110,6 +110,43 @@ public class JobWizardImportTests
     }
 
     /// <summary>
+    /// A file removed from the traverse page is read no more: the file added after it is the one
+    /// previewed and imported.
+    /// </summary>
+    [Fact]
+    public void ImportCsvReadsTheFileAddedAfterARemovedOne()
+    {
+        InFolder((Write, ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                if (vm is ImportSummaryDialogVM) return;
+                var wizard = Assert.IsType<WizardUCVM>(vm);
+                Assert.True(wizard.Next());
+                var traverse = Assert.IsType<ImportCSVTraverseDataVM>(wizard.SelectedItem);
+                traverse.selectedDelimiter = Delimiter.Semicolon;
+                traverse.IncludeXYZ = traverse.IncludeComments = traverse.IncludeDeclination = false;
+                traverse.HandleOpenFileList([Write("wrong.csv", "Name;Lat;Long;Elev\nT8;49.2;-123.1;100\n")]);
+                traverse.removeFileCommand.Execute(null);
+                traverse.HandleOpenFileList([Write("t.csv", "Name;Lat;Long;Elev\nT9;49.2;-123.1;100\n")]);
+                traverse.startRow = 2;
+                Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                var discontinuities = Assert.IsType<ImportCSVDiscontinuitiesDataVM>(wizard.SelectedItem);
+                discontinuities.selectedDelimiter = Delimiter.Semicolon;
+                discontinuities.IncludeXYZ = discontinuities.IncludePersistence = false;
+                discontinuities.HandleOpenFileList([Write("d.csv", "Traverse;Dip;DipDir;Qty\nT9;40;120;1\n")]);
+                discontinuities.startRow = 2;
+                Assert.True(wizard.Finish(), string.Join("\n", launcher.Errors));
+            };
+            ws.projectCommands!.ImportCSVCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            var names = project.entityManager.OrientationDataSets.GetAllTrackedStates.Select(s => s.Value.Name).ToList();
+            Assert.Contains("T9", names);
+            Assert.DoesNotContain("T8", names);
+        });
+    }
+
+    /// <summary>
     /// The test-hole page imports the test holes its view shows: a checked hole without
     /// discontinuities, hidden by the page's filter, is not imported; shown again when the filter
     /// is cleared, it is among the holes the page acts on. The project page's view hides a project

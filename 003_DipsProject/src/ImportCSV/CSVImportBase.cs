@@ -556,9 +556,9 @@ public abstract partial class CSVImportBase : ObservableObject
     {
         if (fileList.Any() && selectedFile != null)
         {
-            // Removing a file clears every cached read, but selectedFile still refers to the
-            // removed file.
+            // Removing a file clears the selection and every cached read.
             fileList.Remove(selectedFile);
+            selectedFile = null;
 
             SourceFileString = null;
             allData = null;

@@ -107,10 +107,13 @@ public static class ImportCSVDataProcessor
 
         foreach (string traverseString in _surveys.Keys)
         {
-            // First throws InvalidOperationException when a survey row names a set that no
-            // traverse row produced; with duplicate names only the first matching set receives the
-            // readings.
-            OrientationDataSet traverseDataSet = traverseDataSets.First(x => x.Name == traverseString);
+            // Survey rows naming a set that no traverse row produced are skipped; with duplicate
+            // names only the first matching set receives the readings.
+            OrientationDataSet traverseDataSet = traverseDataSets.FirstOrDefault(x => x.Name == traverseString);
+            if (traverseDataSet == null)
+            {
+                continue;
+            }
             traverseDataSet.SurveyList.AddRange(_surveys[traverseString]);
 
             // Custom columns come from all columns, imported or not, and replace any extra columns
@@ -168,9 +171,13 @@ public static class ImportCSVDataProcessor
 
             foreach (string traverseString in discontinuities.Keys)
             {
-                // As with surveys, a name with no matching traverse set throws, and only the first
+                // As with surveys, a name with no matching traverse set is skipped, and only the first
                 // set of a duplicated name is filled.
-                OrientationDataSet traverseDataSet = traverseDataSets.First(x => x.Name == traverseString);
+                OrientationDataSet traverseDataSet = traverseDataSets.FirstOrDefault(x => x.Name == traverseString);
+                if (traverseDataSet == null)
+                {
+                    continue;
+                }
                 traverseDataSet.DiscontinuityList.AddRange(discontinuities[traverseString]);
 
                 ApplyCustomColumns(

@@ -46,8 +46,10 @@ public class ImportCSVDiscontinuitiesDataSettingsVM : ObservableObject, IImportC
         model.IncludeQuantity = newSettings.IncludeQuantity;
         model.IncludePersistence = newSettings.IncludePersistence;
 
-        // DefaultExtractUnits, DefaultHeaderExtractionStartRow and the Include flags are copied
-        // but raise no change notification, so bound views of those values are not refreshed.
+        // The Include flags are copied but raise no change notification, so bound views of those
+        // values are not refreshed.
+        OnPropertyChanged(nameof(DefaultExtractUnits));
+        OnPropertyChanged(nameof(DefaultHeaderExtractionStartRow));
         OnPropertyChanged(nameof(selectedOrientationConvention));
         OnPropertyChanged(nameof(delimiter));
         OnPropertyChanged(nameof(columns));

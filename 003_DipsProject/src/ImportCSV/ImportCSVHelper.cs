@@ -74,7 +74,11 @@ namespace DipsProject.ImportCSV
             {
                 // StringSplitOptions.None keeps empty cells so column positions stay aligned
                 // across rows.
-                string[] columns = SanitizeInput(@lineContent).Split([delimiter], StringSplitOptions.None);
+                // The delimiter is shielded while sanitizing so trimming cannot drop empty edge cells.
+                string sanitizedLine = string.IsNullOrEmpty(delimiter)
+                    ? SanitizeInput(@lineContent)
+                    : SanitizeInput(@lineContent.Replace(delimiter, "\0")).Replace("\0", delimiter);
+                string[] columns = sanitizedLine.Split([delimiter], StringSplitOptions.None);
                 bool hasContent = columns.Any(column => !string.IsNullOrEmpty(column));
                 readData.Add(new List<string>(columns));
                 if (hasContent)

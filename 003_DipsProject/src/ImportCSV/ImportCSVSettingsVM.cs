@@ -202,6 +202,7 @@ public partial class ImportCSVSettingsVM : ObservableObject, IWizardPageBase
                 OnPropertyChanged(nameof(IsImportNew));
                 OnPropertyChanged(nameof(IsImportFromTemplate));
                 SelectedTemplate = noneTemplate;
+                SetPendingTemplate(null);
                 return;
             }
 

@@ -480,6 +480,7 @@ public partial class ImportCSVSettingsVM : ObservableObject, IWizardPageBase
 
         // Apply traverse columns to VM columns
         ApplyTemplateColumns(traverseVM.columns, template.TraverseSettings.Columns);
+        ApplyCustomColumns(traverseVM.columns, template.TraverseSettings.CustomColumns, (OrientationDataSet d) => null!);
 
         // Apply orientation convention
         traverseVM.selectedTraverseFormat = EnumViewModel<eOrientationConvention, OrientationConventionVM>.FromEnumValue(template.TraverseSettings.SelectedTraverseFormat);

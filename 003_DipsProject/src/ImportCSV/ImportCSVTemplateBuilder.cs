@@ -44,10 +44,14 @@ namespace DipsProject.ImportCSV
 
         private static void PopulateTraverseSettings(ImportCSVTemplate template, ImportCSVTraverseDataVM traverseVM)
         {
-            // Custom traverse columns are not copied, so the traverse section's custom list always
-            // stays empty in a built template.
+            // Columns are split by their custom flag into the traverse section's standard and
+            // custom lists.
             template.TraverseSettings.Columns.AddRange(traverseVM.columns
                 .Where(c => !c.isCustom)
+                .Select(c => c.GetModel()));
+
+            template.TraverseSettings.CustomColumns.AddRange(traverseVM.columns
+                .Where(c => c.isCustom)
                 .Select(c => c.GetModel()));
 
             // Missing selections fall back to Trend/Plunge and an empty delimiter, so a saved

@@ -36,6 +36,8 @@ namespace DipsProject.ImportCSV
             OnPropertyChanged(nameof(columns));
             OnPropertyChanged(nameof(customColumns));
             OnPropertyChanged(nameof(firstRowWithData));
+            OnPropertyChanged(nameof(DefaultExtractUnits));
+            OnPropertyChanged(nameof(DefaultHeaderExtractionStartRow));
         }
 
         /// <summary>

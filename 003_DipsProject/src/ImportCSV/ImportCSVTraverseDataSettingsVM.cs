@@ -44,6 +44,8 @@ namespace DipsProject.ImportCSV
             OnPropertyChanged(nameof(columns));
             OnPropertyChanged(nameof(customColumns));
             OnPropertyChanged(nameof(firstRowWithData));
+            OnPropertyChanged(nameof(DefaultExtractUnits));
+            OnPropertyChanged(nameof(DefaultHeaderExtractionStartRow));
         }
 
         public OrientationConventionVM selectedTraverseFormat

@@ -201,6 +201,52 @@ public class JobWizardImportTests
     }
 
     /// <summary>
+    /// A test hole surveyed by a verticality log, without a trend and plunge of its own, is imported
+    /// as a curved borehole whose survey is its log, read alike in a culture writing decimal commas.
+    /// </summary>
+    [Fact]
+    public void ImportRSLogOfAHoleWithAVerticalityLogTakesTheLogAsItsSurvey()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            InFolder((Write, ws, project, launcher) =>
+            {
+                string rslog = Write("log.json", """
+                [{"project": {"id": "p1", "title": "Pit", "unitSystem": "Metric", "totalTestholes": 1},
+                  "boreholes": [{"name": "BH3", "verticalityType": "Verticality Survey", "depth": 30,
+                                 "boreholeSurveys": [{"type": "Verticality Log", "data": {"dataObject": [
+                                     {"distance": "0", "trend": "90", "plunge": "60"}, {"distance": "12.5", "trend": "95.5", "plunge": "58"}]}}],
+                                 "discontinuities": [{"depth": 5, "alpha": 40, "beta": 100}]}]}]
+                """);
+                launcher.OnShow = vm =>
+                {
+                    var wizard = Assert.IsType<WizardUCVM>(vm);
+                    var method = Assert.IsType<ImportRSLogImportMethodVM>(wizard.SelectedItem);
+                    method.ImportFromRSLogProjectFile = true;
+                    method.Filename = rslog;
+                    Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                    var projects = Assert.IsType<ImportRSLogProjectSelectionVM>(wizard.SelectedItem);
+                    projects.SelectedProject = projects.ProjectList[0];
+                    Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                    TestHolePage.Join(Assert.IsType<ImportRSLogTestHoleSelectionVM>(wizard.SelectedItem), () => { });
+                    Assert.True(wizard.Finish());
+                };
+                ws.projectCommands!.ImportRSLogCommand.Execute(null);
+                Assert.Equal("Import RSLog: 1 out of 1 orientation data sets were successfully imported.", Assert.Single(launcher.Errors));
+                var bh3 = project.entityManager.OrientationDataSets.GetAllTrackedStates.Single(s => s.Value.Name == "BH3").Value;
+                Assert.Equal(eOrientationDataType.CurvedBoreholeTeleviewer, bh3.OrientationDataType);
+                Assert.Equal([0.0, 12.5], bh3.SurveyList.Select(s => s.Distance));
+            });
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
+    }
+
+    /// <summary>
     /// Writes at path a workbook of one sheet (the fewest parts of a SpreadsheetML package) whose rows
     /// are the lines of rows, cells split at ';', numbers kept as numbers, an empty cell formatted
     /// but without a value.

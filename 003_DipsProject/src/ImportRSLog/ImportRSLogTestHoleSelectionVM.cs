@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -235,8 +236,8 @@ namespace DipsProject.ImportRSLog
 
         /// <summary>
         /// Builds one data set per checked, visible hole. Returns false with the partial list when
-        /// GetFilteredData is unset or any hole lacks trend/plunge or usable survey data, so one
-        /// bad hole aborts the whole import.
+        /// GetFilteredData is unset, a linear hole lacks its trend/plunge or another hole usable
+        /// survey data, so one bad hole aborts the whole import.
         /// </summary>
         public bool CreateOrientationDataSets(out List<OrientationDataSet> orientationDataSets)
         {
@@ -271,8 +272,8 @@ namespace DipsProject.ImportRSLog
 
                 // setup stereonet display setting defaults
                 dataSet.Orient1 = AngleData.FromRadians(0);
-                // Checked for every hole, including variable ones that never use these values.
-                if (testHole.Trend == null || testHole.Plunge == null) return false;
+                // Checked only for linear holes, the only ones that use these values.
+                if (testHole.IsLinear && (testHole.Trend == null || testHole.Plunge == null)) return false;
                 // Linear holes carry a single trend/plunge and total depth; others are desurveyed
                 // tangentially from the first verticality-log survey.
                 if (testHole.IsLinear)
@@ -294,13 +295,13 @@ namespace DipsProject.ImportRSLog
                     if (verticalitySurvey == null || verticalitySurvey.Data?.DataObjects == null) return false;
                     foreach (var verticalityDataObject in verticalitySurvey.Data.DataObjects)
                     {
-                        // Missing fields abort; double.Parse throws on non-numeric text or a
-                        // culture-mismatched decimal separator.
+                        // Missing fields abort; values are parsed with the invariant culture and
+                        // double.Parse throws on non-numeric text.
                         if (verticalityDataObject.Distance == null || verticalityDataObject.Trend == null || verticalityDataObject.Plunge == null) return false;
                         var survey = new DipsAPI.SurveyData
                         {
-                            Distance = double.Parse(verticalityDataObject.Distance),
-                            Orientation = DipsAPI.TrendPlunge.FromDegreeTrendPlunge(double.Parse(verticalityDataObject.Trend), double.Parse(verticalityDataObject.Plunge))
+                            Distance = double.Parse(verticalityDataObject.Distance, CultureInfo.InvariantCulture),
+                            Orientation = DipsAPI.TrendPlunge.FromDegreeTrendPlunge(double.Parse(verticalityDataObject.Trend, CultureInfo.InvariantCulture), double.Parse(verticalityDataObject.Plunge, CultureInfo.InvariantCulture))
                         };
                         dataSet.SurveyList.Add(survey);
                     }

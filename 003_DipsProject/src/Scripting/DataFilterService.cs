@@ -27,14 +27,18 @@ namespace DipsProject.Scripting
         private Project? p => ws.ActiveProject as Project;
 
         /// <summary>
-        /// The proj argument is not consulted; filters always come from the active project. Unlike
-        /// the mutating calls, this read runs on the caller's thread.
+        /// The proj argument is not consulted; filters always come from the active project. Like
+        /// the mutating calls, this read runs on the main context.
         /// </summary>
         public Task<List<ProtoReference<DataFilter>>> GetDataFilterList(ProtoMemberFunction<ProtoReference<ProjStub>> proj)
         {
-            var list = new List<ProtoReference<DataFilter>>(
-                p!.dataFilterManager.DataFilters.GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList()
-            );
+            List<ProtoReference<DataFilter>> list = null!;
+            _mainSyncContext!.Send(_ =>
+            {
+                list = new List<ProtoReference<DataFilter>>(
+                    p!.dataFilterManager.DataFilters.GetAllTrackedStates.Select(x => x.GetProtoReference()).ToList()
+                );
+            }, null);
             return Task.FromResult(list);
         }
 

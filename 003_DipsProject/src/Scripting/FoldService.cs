@@ -10,8 +10,8 @@ namespace DipsProject.Scripting
 
     /// <summary>
     /// Scripting service for fold windows of the active project. Writes are marshalled to the UI
-    /// thread through the captured synchronization context; listing reads the tracked set on the
-    /// calling thread.
+    /// thread through the captured synchronization context, and listing reads the tracked set there
+    /// too.
     /// </summary>
     public class FoldService : IFoldServices
     {
@@ -34,10 +34,15 @@ namespace DipsProject.Scripting
         {
             // Returns a reference for every tracked fold in set order; an empty project gives an
             // empty list.
-            return Task.FromResult(p.entityManager.Folds.GetAllTrackedStates.Select(x =>
+            List<ProtoReference<FoldEntityInfo>>? ret = null;
+            _mainSyncContext.Send(_ =>
             {
-                return x.GetProtoReference();
-            }).ToList());
+                ret = p.entityManager.Folds.GetAllTrackedStates.Select(x =>
+                {
+                    return x.GetProtoReference();
+                }).ToList();
+            }, null);
+            return Task.FromResult(ret!);
         }
 
         public Task<ValidatableResult<ProtoReference<FoldEntityInfo>>> AddFoldWindow(ProtoMemberFunction<ProtoReference<ProjStub>, FoldWindowEntityInfo> input)

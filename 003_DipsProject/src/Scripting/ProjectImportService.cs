@@ -41,16 +41,20 @@ namespace DipsProject.Scripting
 
 
         /// <summary>
-        /// This reads the tracked sets on the caller's thread, unlike the mutating methods, which
-        /// marshal to the main thread.
+        /// Like the mutating methods, this reads the tracked sets on the main thread.
         /// </summary>
         public Task<List<ProtoReference<SetEntityInfo>>> GetSetList(ProtoMemberFunction<ProtoReference<ProjStub>> proj)
         {
-            return Task.FromResult(new List<ProtoReference<SetEntityInfo>>(
-                p.entityManager.Sets.GetAllTrackedStates.Select(x =>
-                {
-                    return x.GetProtoReference();
-                }).ToList()));
+            List<ProtoReference<SetEntityInfo>> ret = null;
+            _mainSyncContext.Send(_ =>
+            {
+                ret = new List<ProtoReference<SetEntityInfo>>(
+                    p.entityManager.Sets.GetAllTrackedStates.Select(x =>
+                    {
+                        return x.GetProtoReference();
+                    }).ToList());
+            }, null);
+            return Task.FromResult(ret);
         }
 
         /// <summary>
@@ -357,11 +361,16 @@ namespace DipsProject.Scripting
 
         public Task<List<ProtoReference<OrientationDataSet>>> GetTraverseList(ProtoMemberFunction<ProtoReference<ProjStub>> proj)
         {
-            return Task.FromResult(new List<ProtoReference<OrientationDataSet>>(
-                p.entityManager.OrientationDataSets.GetAllTrackedStates.Select(x =>
-                {
-                    return x.GetProtoReference();
-                }).ToList()));
+            List<ProtoReference<OrientationDataSet>> ret = null;
+            _mainSyncContext.Send(_ =>
+            {
+                ret = new List<ProtoReference<OrientationDataSet>>(
+                    p.entityManager.OrientationDataSets.GetAllTrackedStates.Select(x =>
+                    {
+                        return x.GetProtoReference();
+                    }).ToList());
+            }, null);
+            return Task.FromResult(ret);
         }
 
         /// <summary>

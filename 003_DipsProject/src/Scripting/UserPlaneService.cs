@@ -44,8 +44,13 @@ public class UserPlaneService : IUserPlaneServices
     {
         // The list is a snapshot copied at call time; later adds or deletes do not change a list
         // already returned.
-        return Task.FromResult(new List<ProtoReference<PlaneEntityInfo>>(p.entityManager.UserPlanes.GetAllTrackedStates.Select(x =>
-        x.GetProtoReference()).ToList()));
+        List<ProtoReference<PlaneEntityInfo>>? ret = null;
+        _mainSyncContext.Send(_ =>
+        {
+            ret = new List<ProtoReference<PlaneEntityInfo>>(p.entityManager.UserPlanes.GetAllTrackedStates.Select(x =>
+            x.GetProtoReference()).ToList());
+        }, null);
+        return Task.FromResult(ret!);
     }
 
     public Task<ValidatableResult<ProtoReference<PlaneEntityInfo>>> AddUserPlane(ProtoMemberFunction<ProtoReference<ProjStub>, PlaneEntityInfo> input)

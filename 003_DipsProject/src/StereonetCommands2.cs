@@ -700,7 +700,7 @@ namespace DipsProject
 				{
 					if (!success)
 					{
-						tempSecondarySetWindowEntity!.Delete();
+						tempSecondarySetWindowEntity?.Delete();
 						avr?.OperationManager?.SetIdleState();
 						return;
 					}

@@ -191,15 +191,16 @@ public class KinematicSensitivitySettingsValidator : AbstractValidator<Kinematic
         // Applies only when at least one sensitivity is switched on, so a run always varies
         // something. Lateral limits count only for planar sliding and flexural or direct
         // toppling. This matches the modes in the conditional rule above, so the two checks
-        // must change together. The rule reads each Apply flag directly, so it relies on the four
-        // NotNull checks above passing first.
+        // must change together. The rule reads each Apply flag directly, so it runs only when all
+        // four settings are non-null; the NotNull checks above report any that are missing.
         RuleFor(settings => settings)
        .Must(s => s.SlopeDip.Apply
                || s.SlopeDipDirection.Apply
                || s.FrictionAngle.Apply
                || (s.LateralLimits.Apply && ((s.FailureModeOption == eFailureModeOption.FlexuralToppling) || (s.FailureModeOption == eFailureModeOption.PlanarSliding) ||
                                              (s.FailureModeOption == eFailureModeOption.DirectToppling))))
-       .WithMessage("At least one kinematic property must be selected.");
+       .WithMessage("At least one kinematic property must be selected.")
+       .When(s => s.SlopeDip != null && s.SlopeDipDirection != null && s.FrictionAngle != null && s.LateralLimits != null);
 
         RuleFor(settings => settings.IntersectionOptions).NotNull();
         RuleFor(settings => settings.IntersectionOptions).SetValidator(IntersectionOptionsValidator.Instance);

@@ -16,8 +16,10 @@ public class ConeToolEntityValidator : AbstractValidator<ConeToolEntityInfo>
         // to apply.
         RuleFor(cte => cte.Cone).NotNull();
 
-        RuleFor(cte => cte.Cone.ConeAngle).NotNull().SetValidator(ConeAngleValidator.Instance);
+        RuleFor(cte => cte.Cone.ConeAngle).NotNull().SetValidator(ConeAngleValidator.Instance)
+            .When(cte => cte.Cone != null);
 
-        RuleFor(cte => cte.Cone.Center).NotNull().SetValidator(TrendPlungeInLowerSphereValidator.Instance);
+        RuleFor(cte => cte.Cone.Center).NotNull().SetValidator(TrendPlungeInLowerSphereValidator.Instance)
+            .When(cte => cte.Cone != null);
     }
 }

@@ -22,9 +22,9 @@ namespace DipsProject.Validators {
                 var ods     = orientationDataSets[index];
                 var results = OrientationDataSetValidator.Instance.Validate(ods);
                 if (results.IsValid) {
-                    // The insert uses the set's index in the input list, so a valid set keeps its
-                    // original position even when earlier sets are rejected.
-                    orientationDataSetStateChangeCommands.Add(entityManager.OrientationDataSets.Insert(ProtoReference<OrientationDataSet>.Create(ods), index));
+                    // The insert uses the count of valid sets so far, so imported sets stay together
+                    // in their original order even when earlier sets are rejected.
+                    orientationDataSetStateChangeCommands.Add(entityManager.OrientationDataSets.Insert(ProtoReference<OrientationDataSet>.Create(ods), orientationDataSetStateChangeCommands.Count));
                 } else {
                     validationErrorList.Add((ods.Name, results));
                 }

@@ -43,14 +43,16 @@ namespace DipsProject.ViewModels.AnnotativeTools
             this.ent.GraphicallyEdited += OnGraphicallyEdited;
 
             AnchorPointVM.PropertyChanged += OnSourceUpdated;
-            // Angle changes fire on the nested angle view models, not on the anchor, so each one
-            // is subscribed separately.
+            // Angle and logical point changes fire on the nested view models, not on the anchor, so
+            // each one is subscribed separately.
             AnchorPointVM.TrendAngleVM.PropertyChanged += OnSourceUpdated;
             AnchorPointVM.PlungeAngleVM.PropertyChanged += OnSourceUpdated;
+            AnchorPointVM.LogicalVM.PropertyChanged += OnSourceUpdated;
 
             AnchorPointSecondaryVM.PropertyChanged += OnSourceUpdated;
             AnchorPointSecondaryVM.TrendAngleVM.PropertyChanged += OnSourceUpdated;
             AnchorPointSecondaryVM.PlungeAngleVM.PropertyChanged += OnSourceUpdated;
+            AnchorPointSecondaryVM.LogicalVM.PropertyChanged += OnSourceUpdated;
 
             LineFormatVM.PropertyChanged += OnSourceUpdated;
             showHelpButton = true;
@@ -104,7 +106,7 @@ namespace DipsProject.ViewModels.AnnotativeTools
 
         /// <summary>
         /// Only the head's own PropertyChanged is detached while updating. Tail changes and nested
-        /// angle changes still raise SourceEdited during a graphical edit.
+        /// angle and logical point changes still raise SourceEdited during a graphical edit.
         /// </summary>
         private void OnGraphicallyEdited((AnchorPoint point1, AnchorPoint point2) anchorPoint)
         {
@@ -120,7 +122,7 @@ namespace DipsProject.ViewModels.AnnotativeTools
         }
 
         /// <summary>
-        /// The nested angle view model subscriptions are not removed here.
+        /// The nested angle and logical point view model subscriptions are not removed here.
         /// </summary>
         public void Dispose()
         {

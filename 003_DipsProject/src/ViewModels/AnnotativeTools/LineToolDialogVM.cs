@@ -25,13 +25,15 @@ public class LineToolDialogVM : DialogViewModelBase, IOkCancelDialogViewModel, I
         // ent is set.
         this.ent.GraphicallyEdited += OnGraphicallyEdited;
         AnchorPointVM.PropertyChanged += OnSourceUpdated;
-        // Trend and plunge raise their own change events, so they are subscribed apart from the
-        // anchor point.
+        // Trend, plunge and the logical point raise their own change events, so they are
+        // subscribed apart from the anchor point.
         AnchorPointVM.TrendAngleVM.PropertyChanged += OnSourceUpdated;
         AnchorPointVM.PlungeAngleVM.PropertyChanged += OnSourceUpdated;
+        AnchorPointVM.LogicalVM.PropertyChanged += OnSourceUpdated;
         AnchorPointSecondaryVM.PropertyChanged += OnSourceUpdated;
         AnchorPointSecondaryVM.TrendAngleVM.PropertyChanged += OnSourceUpdated;
         AnchorPointSecondaryVM.PlungeAngleVM.PropertyChanged += OnSourceUpdated;
+        AnchorPointSecondaryVM.LogicalVM.PropertyChanged += OnSourceUpdated;
         LineFormatVM.PropertyChanged += OnSourceUpdated;
 
         showHelpButton = true;
@@ -58,8 +60,8 @@ public class LineToolDialogVM : DialogViewModelBase, IOkCancelDialogViewModel, I
 
     /// <summary>
     /// Detaching the first point's handler keeps a graphical drag from echoing straight back to the
-    /// plot; only that one handler is detached, so the second point and the angle view models can
-    /// still raise updates.
+    /// plot; only that one handler is detached, so the second point and the angle and logical point
+    /// view models can still raise updates.
     /// </summary>
     private void OnGraphicallyEdited((AnchorPoint anchorPoint, AnchorPoint secondAnchorPoint) anchorPoint)
     {
@@ -76,8 +78,8 @@ public class LineToolDialogVM : DialogViewModelBase, IOkCancelDialogViewModel, I
     }
 
     /// <summary>
-    /// Unsubscribes so the entity no longer holds this dialog through its event; the angle view
-    /// model handlers are not removed here.
+    /// Unsubscribes so the entity no longer holds this dialog through its event; the angle and
+    /// logical point view model handlers are not removed here.
     /// </summary>
     public void Dispose()
     {

@@ -30,12 +30,13 @@ namespace DipsProject.ViewModels.AnnotativeTools
 
             this.ent = ent;
 
-            // Trend and plunge VMs are hooked separately because their changes do not surface
-            // through the anchor point's own PropertyChanged.
+            // Trend, plunge and logical point VMs are hooked separately because their changes do
+            // not surface through the anchor point's own PropertyChanged.
             this.ent.GraphicallyEdited += OnGraphicallyEdited;
             AnchorPointVM.PropertyChanged += OnSourceUpdated;
             AnchorPointVM.TrendAngleVM.PropertyChanged += OnSourceUpdated;
             AnchorPointVM.PlungeAngleVM.PropertyChanged += OnSourceUpdated;
+            AnchorPointVM.LogicalVM.PropertyChanged += OnSourceUpdated;
             TextFormatVM.PropertyChanged += OnSourceUpdated;
             LineFormatVM.PropertyChanged += OnSourceUpdated;
             FillFormatVM.PropertyChanged += OnSourceUpdated;
@@ -78,8 +79,8 @@ namespace DipsProject.ViewModels.AnnotativeTools
         private void OnGraphicallyEdited(AnchorPoint anchorPoint)
         {
             AnchorPointVM.PropertyChanged -= OnSourceUpdated;
-            // Trend and plunge handlers stay attached here, so updating those angles can still
-            // raise SourceEdited.
+            // Trend, plunge and logical point handlers stay attached here, so updating those values
+            // can still raise SourceEdited.
             AnchorPointVM.UpdateFromAnchorPoint(anchorPoint);
             AnchorPointVM.PropertyChanged += OnSourceUpdated;
         }
@@ -90,8 +91,8 @@ namespace DipsProject.ViewModels.AnnotativeTools
         }
 
         /// <summary>
-        /// Trend and plunge angle handlers are not detached here, so those VMs still reference this
-        /// dialog after disposal.
+        /// Trend, plunge and logical point handlers are not detached here, so those VMs still
+        /// reference this dialog after disposal.
         /// </summary>
         public void Dispose()
         {

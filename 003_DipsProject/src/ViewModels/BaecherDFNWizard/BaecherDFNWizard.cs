@@ -361,6 +361,7 @@ public class DFNScanlineIntervalVM : ObservableObject
 
     internal void NotifyP10Changed()
     {
+        OnPropertyChanged( nameof(IntersectionCountUndoRedo) );
         OnPropertyChanged( nameof(P10Value) );
         var m = P10Value;
         // Infinity or NaN from a zero-length interval is shown as 0 so the inverse-length editor

@@ -103,4 +103,30 @@ public class JobBaecherDfnTests
             Directory.Delete(folder, true);
         }
     }
+
+    /// <summary>
+    /// A set's size distribution that draws with a spread (Normal, Gamma) takes the standard
+    /// deviation typed in the wizard into the template it realizes.
+    /// </summary>
+    [Theory]
+    [InlineData(DipsAPI.SizeDistribution.Normal)]
+    [InlineData(DipsAPI.SizeDistribution.Gamma)]
+    public void TheSizeStandardDeviationReachesTheRealizedTemplate(DipsAPI.SizeDistribution distribution)
+    {
+        JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobBaecherDfn-{Guid.NewGuid():N}"), (ws, project, launcher) =>
+        {
+            Assert.ThrowsAny<FileNotFoundException>(() => WeakReferenceMessenger.Default.Send(new CreateRockMassViewMessage(project)));
+            var rockMass = Assert.IsType<RockMassUCViewModel>(ws.DocumentViews.GetViewsForProject(project)
+                .Single(d => d.ContentViewModel is RockMassUCViewModel).ContentViewModel);
+            var wizard = new DFNBaecherWizardVM(project, null, rockMass);
+            var set = wizard.Dfnvm.DFNSetVMs[0];
+            set.SelectedSizeDistributionIndexInternal = (int)distribution;
+            set.SizeMean.Meters = 2;
+            set.SizeStandardDeviation.Meters = 0.5;
+            var template = (DFNRealizationTemplate)typeof(DFNBaecherWizardVM)
+                .GetMethod("_createDFNSetRealizationTemplateFromVM", BindingFlags.NonPublic | BindingFlags.Instance)!
+                .Invoke(wizard, [wizard.Dfnvm])!;
+            Assert.Equal(0.5, template.Sets[0].BaecherOptions.Size.StandardDeviation);
+        });
+    }
 }

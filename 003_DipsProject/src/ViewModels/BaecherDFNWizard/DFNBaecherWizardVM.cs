@@ -797,9 +797,9 @@ public class DFNBaecherWizardVM : DialogViewModelBase, IResizableDialogViewModel
         // Fracture size
         var sizeDistribution = (SizeDistribution)dfnVM.SelectedSizeDistributionIndexInternal;
         realizationTemplate.BaecherOptions.Size.Distribution = sizeDistribution;
-        // The standard deviation is copied only for distributions other than Normal and Lognormal;
-        // for those two it is written as zero.
-        realizationTemplate.BaecherOptions.Size.StandardDeviation = sizeDistribution == SizeDistribution.Normal || sizeDistribution == SizeDistribution.Lognormal ? 0 : dfnVM.SizeStandardDeviation.Meters ?? 0;
+        // The standard deviation is written as zero for the Triangular and Exponential
+        // distributions, which do not use it; the others copy it.
+        realizationTemplate.BaecherOptions.Size.StandardDeviation = sizeDistribution == SizeDistribution.Triangular || sizeDistribution == SizeDistribution.Exponential ? 0 : dfnVM.SizeStandardDeviation.Meters ?? 0;
 
         // The mean is limited to the range from 0 to the largest size the region allows, and
         // minimum and maximum are clamped to the same range.

@@ -213,6 +213,7 @@ public partial class ExportDfnGeometryDialogVM : DialogViewModelBase, IOkCancelD
 		for (int i = 0; i < dfnVms.Count; ++i)
 		{
 			var dfn = dfnVms[i];
+			var dfnFileName = dfnVms.Count(d => d.Name == dfn.Name) > 1 ? $"{dfn.Name}_{i + 1}" : dfn.Name;
 			// A single realization exports the DFN's current generated model as-is, with no
 			// re-realization and no numeric suffix.
 			if (NumberOfRealizations <= 1)
@@ -235,9 +236,9 @@ public partial class ExportDfnGeometryDialogVM : DialogViewModelBase, IOkCancelD
 						return false;
 					}
 				}
-				// Files are named base_name plus extension; two DFNs sharing a name overwrite each
-				// other.
-				var fileName = Path.Combine(pickedFilePath, $"{ExportBaseName}_{dfn.Name}") + extension;
+				// Files are named base_name plus extension; DFNs sharing a name get a 1-based
+				// position suffix.
+				var fileName = Path.Combine(pickedFilePath, $"{ExportBaseName}_{dfnFileName}") + extension;
 
 				File.WriteAllBytes(fileName, geomBytes);
 			}
@@ -277,7 +278,7 @@ public partial class ExportDfnGeometryDialogVM : DialogViewModelBase, IOkCancelD
 				{
 					// Realization files get a 1-based suffix, e.g. base_name_1 through
 					// base_name_N.
-					var fileName = Path.Combine(pickedFilePath, $"{ExportBaseName}_{clonedSeedDfn.Name}_{j + 1}") + extension;
+					var fileName = Path.Combine(pickedFilePath, $"{ExportBaseName}_{dfnFileName}_{j + 1}") + extension;
 					byte[] geomBytes;
 					if (addedFilesSuccessfully)
 					{
@@ -319,8 +320,8 @@ public partial class ExportDfnGeometryDialogVM : DialogViewModelBase, IOkCancelD
 					// shifts the columns of its row.
 					sb.Write(", ");
 				}
-				// Values are written with the writer's culture formatting.
-				sb.Write(data[i]);
+				// Values are written with invariant culture formatting.
+				sb.Write(Convert.ToString(data[i], CultureInfo.InvariantCulture));
 			}
 			sb.Write(Environment.NewLine);
 		}
@@ -362,7 +363,7 @@ public partial class ExportDfnGeometryDialogVM : DialogViewModelBase, IOkCancelD
 					x.DipDeg,
 					x.DirectionDeg,
 					DfnSiLength.ToProject(x.Scale, unitsVm),
-					DfnSiLength.ToProject(fractureArea, unitsVm),
+					DfnSiLength.ToProject(DfnSiLength.ToProject(fractureArea, unitsVm), unitsVm),
 					x.Sides,
 					x.Elongation,
 					x.ElongationAngle,

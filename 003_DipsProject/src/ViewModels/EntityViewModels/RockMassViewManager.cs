@@ -56,7 +56,10 @@ public class RockMassViewManager
             {
                 var visList = protoRefA.Value().TraverseEntityVisibilities;
                 int index = visList.FindIndex(x => x.TraverseEntityReference.Equals(protoRefB));
-                visList.RemoveAt(index);
+                if (index >= 0)
+                {
+                    visList.RemoveAt(index);
+                }
             }, 
             cloneState: (x) => Serializer.DeepClone(x),
             undoRedoManager,

@@ -96,7 +96,7 @@ public class ViewToToolEntityStateTrackedSetHelper<TViewStateToTrack, TEntitySta
         {
             dictOfTrackedSets[view.GetProtoReference()] = new StateTrackedSetForUnderlyingList(new StateTrackedSet<TEntityStateToTrack>(
                     nameOfSet,
-                    new List<ProtoReference<TEntityStateToTrack>>(),
+                    getListOfEntityStates(view.GetProtoReference()).Select(ent => ProtoReference<TEntityStateToTrack>.Create(ent)).ToList(),
                     cloneState,
                     stateNameBuilder,
                     undoRedoManager,

@@ -146,6 +146,34 @@ public class JobChartsTests
     }
 
     /// <summary>
+    /// A histogram's distribution filter, once applied, is still applied after its Filter
+    /// Distributions dialog is opened again and closed with OK.
+    /// </summary>
+    [Fact]
+    public void FilterDistributionsKeepsTheFilterApplied()
+    {
+        WithTraverse(eOrientationDataType.LinearBoreholeTeleviewer, (ws, project, launcher) =>
+        {
+            bool apply = false;
+            launcher.OnShow = vm =>
+            {
+                if (vm is HistogramPlotDialogVM h)
+                    h.HistogramPlotVM.SelectedColumn = Column(h.HistogramPlotVM.Columns, "Aperture");
+                if (vm is FilterDistributionsDialogVM f && apply)
+                    f.ApplyFilter = true;
+                vm.OkayAction();
+            };
+            var histogram = Assert.IsType<DipsHistogramChartUCViewModel>(Open(ws, launcher, ws.projectCommands!.Statistics_HistogramCommand));
+            apply = true;
+            histogram.ShowFilterDistributionsDialog();
+            Assert.True(histogram.Settings.CustomOptions.ApplyDistributionFilter);
+            apply = false;
+            histogram.ShowFilterDistributionsDialog();
+            Assert.True(histogram.Settings.CustomOptions.ApplyDistributionFilter);
+        });
+    }
+
+    /// <summary>
     /// Frequency and RQD in 5 m intervals from the first joint (1 m), RQD with a 1.5 m cutoff; the
     /// spacing of a set holding every joint: true spacing along the borehole (the apparent spacing
     /// times the cosine of the angle between the hole and the mean pole, which plunges about 9°

@@ -37,6 +37,7 @@ public partial class FilterDistributionsDialogVM : DialogViewModelBase, IOkCance
         SelectAllCommand = new RelayCommand(SelectAll);
         UnselectAllCommand = new RelayCommand(UnselectAll);
 
+        ApplyFilter = model.ApplyDistributionFilter;
         showHelpButton = true;
     }
 

@@ -174,8 +174,8 @@ namespace DipsProject.ViewModels
       {
         // Grid columns are in the display convention's order, so each pair is converted back to
         // trend/plunge before validation.
-        double slipTrend = (double)gridVM.GetData(i,0);
-        double slipPlunge = (double)gridVM.GetData(i,1);
+        if (gridVM.GetData(i,0) is not double slipTrend || gridVM.GetData(i,1) is not double slipPlunge)
+          continue;
 
         TrendPlunge swapped = SphericalConverter.ConvertToTrendPlunge(slipTrend, slipPlunge, _convention.Value);
 
@@ -221,13 +221,14 @@ namespace DipsProject.ViewModels
           };
         }).ToList<IList>(), EditCoordinatesValidator);
 
-        // A single angle range is applied to every cell: compass trend limits when azimuth comes
-        // first, otherwise lower-hemisphere plunge limits.
+        // Each column gets its own angle range: compass trend limits for the azimuth column,
+        // otherwise lower-hemisphere plunge limits.
         vm.GridVM.CellValidator = (ColumnHeader col, int row) =>
         {
           double value = (double)vm.GridVM.GetData(row, col);
+          bool isAzimuthColumn = isAzimuthFirst == (colKeyMapping[col] == "Orient1");
 
-          var orientationValidationResult = isAzimuthFirst ? CompassTrendAngleValidator.Instance.Validate(AngleData.FromDegrees(value)) 
+          var orientationValidationResult = isAzimuthColumn ? CompassTrendAngleValidator.Instance.Validate(AngleData.FromDegrees(value)) 
             : LowerHemispherePlungeAngleValidator.Instance.Validate(AngleData.FromDegrees(value));
 
           return (orientationValidationResult.IsValid, orientationValidationResult.ToString()!);

@@ -152,9 +152,10 @@ public partial class FreehandSetWindowDialogVM : DialogViewModelBase, IOkCancelD
     private bool EditCoordinatesValidator(CoordinateDataGridVM gridVM) { 
         List<TrendPlunge> tps = [];
         for (var r = 0; r < gridVM.RowCount; r++) {
-            // Assumes every cell holds a double; an empty cell makes this cast throw.
-            double orient1 = (double)gridVM.GetData(r, 0)!;
-            double orient2 = (double)gridVM.GetData(r, 1)!;
+            // Rows with an empty cell are skipped, as the closing handler drops them.
+            if (gridVM.GetData(r, 0) is not double orient1 || gridVM.GetData(r, 1) is not double orient2) {
+                continue;
+            }
             var tpRad = SphericalConverter.ConvertToTrendPlunge(orient1, orient2, _convention.Value);
             var tp = TrendPlunge.FromRadianTrendPlunge(tpRad.Trend, tpRad.Plunge);
             tps.Add(tp);
@@ -188,11 +189,11 @@ public partial class FreehandSetWindowDialogVM : DialogViewModelBase, IOkCancelD
                     }).ToList(),
                     EditCoordinatesValidator);
 
-            // The cell check ignores the column index and applies one rule to every cell: the
-            // compass trend rule when azimuth comes first, else the lower-hemisphere plunge rule.
+            // The cell check picks its rule by column: the compass trend rule for the azimuth
+            // column and the lower-hemisphere plunge rule for the other column.
             vm.GridVM.CellValidator = (col, row) => {
                 double val = (double)vm.GridVM.GetData(row, col)!;
-                var res = isAzimuthFirst ? CompassTrendAngleValidator.Instance.Validate(AngleData.FromDegrees(val)) : LowerHemispherePlungeAngleValidator.Instance.Validate(AngleData.FromDegrees(val));
+                var res = (dict[col] == "Orient1") == isAzimuthFirst ? CompassTrendAngleValidator.Instance.Validate(AngleData.FromDegrees(val)) : LowerHemispherePlungeAngleValidator.Instance.Validate(AngleData.FromDegrees(val));
                 return (res.IsValid, res.ToString());
             };
             vm.Closing += (o, e) => {

@@ -80,7 +80,7 @@ public partial class HistogramPlotVM : ValidateableVMBase<HistogramPlotSettings>
         if (editCopy.CustomOptions.DistributionFilter is not null) {
             double minVal = 0.0;
             double maxVal = 0.0;
-            if (SelectedColumn is not null) {
+            if (editCopy.SelectedColumn is not null) {
                 var poles = processedData.GetUnfilteredProcessedPoles().Select(x => x.PlanarInfo);
                 // Starts as a single 0 so that a column which is neither double nor double? gives
                 // a range of 0 to 0.

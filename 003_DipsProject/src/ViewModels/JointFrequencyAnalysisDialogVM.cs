@@ -27,6 +27,7 @@ public class JointFrequencyAnalysisVM : ValidateableVMBase<JointFrequencyAnalysi
 		: base(model, JointFrequencyAnalysisSettingsValidator.Instance)
 	{
 		TraverseChecklistVM = new TraverseChecklistVM(traverseList);
+		Weighted = model.IsWeighted;
 		// The stored unit's DataFormat string is compared with the meter name. Any other string,
 		// including an unknown unit, is read as feet.
 		IntervalVM = new LengthValueVM($"Interval", new EngineeringUnits.Length(model.Interval.DistanceInterval.Length, model.Interval.DistanceInterval.LengthUnit.DataFormat.Equals(EngineeringUnits.Units.LengthUnit.Meter.Unit.ToString()) ? EngineeringUnits.Units.LengthUnit.Meter : EngineeringUnits.Units.LengthUnit.Foot), dipsUnits.length, LengthGreaterThanZeroValidator.Instance);

@@ -355,7 +355,10 @@ public partial class ContourLegendVM : ObservableObject, IDisposable
             }
 
             // After the removal, a single range would become both the "<" and the ">" entry; if
-            // that removal emptied the list, First would throw.
+            // that removal emptied the list, there is nothing left to adjust.
+            if (legendRanges.Count == 0)
+                return legendRanges;
+
             var firstEntry = legendRanges.First();
             legendRanges[0] = new ContourLevelItemVM(
                 $"< {firstEntry.MaxValue:F2}",

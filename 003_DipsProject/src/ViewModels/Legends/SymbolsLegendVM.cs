@@ -514,15 +514,15 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
         var binHelper = new QuantitativeBinningHelper(minValue, maxValue, settings.NumBins, settings.Logarithmic);
 
         // First pass: count poles in each category (bin, BelowMin, AboveMax, Other)
-        int belowMinCount = 0;
-        int aboveMaxCount = 0;
-        // Unlike the other passes, each pole's quantity is truncated to int before it is added
-        // here. For example, three poles weighted 0.6 each add 0 rather than 1.
-        int otherCount = 0;
+        double belowMinCount = 0;
+        double aboveMaxCount = 0;
+        // Quantities are summed as fractions and truncated to int only when shown. For example,
+        // three poles weighted 0.6 each add 1.8, shown as 1.
+        double otherCount = 0;
         bool hasOtherCategory = false;
         var weighted = weightedDV.Value;
         
-        var binCounts = new Dictionary<int, int>();
+        var binCounts = new Dictionary<int, double>();
         foreach (var pole in poles)
         {
             double? poleValue = null;
@@ -538,7 +538,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
             if (poleValue.HasValue)
             {
                 var binResult = binHelper.CategorizeValue(poleValue.Value);
-                var poleQuantity = (int)pole.GetQuantity(weighted);
+                var poleQuantity = pole.GetQuantity(weighted);
 
                 switch (binResult.Category)
                 {
@@ -563,7 +563,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
             else
             {
                 // Null value goes to "Other"
-                var poleQty = (int)pole.GetQuantity(weighted);
+                var poleQty = pole.GetQuantity(weighted);
                 otherCount += poleQty;
                 hasOtherCategory = true;
             }
@@ -598,7 +598,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
                 specialBelowMin,
                 $"< {FormatRangeValue(displayMinValue)}",
                 LegendItemCategory.PolesSymbolic,
-                binValue: belowMinCount,
+                binValue: (int)belowMinCount,
                 orderIndex: double.MinValue);
 
             Items.Add(item);
@@ -635,7 +635,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
                     symbolSettings,
                     rangeString,
                     LegendItemCategory.PolesSymbolic,
-                    binValue: binCount,
+                    binValue: (int)binCount,
                     orderIndex: minBinValue);
 
                 Items.Add(item);
@@ -650,7 +650,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
                 specialAboveMax,
                 $"> {FormatRangeValue(displayMaxValue)}",
                 LegendItemCategory.PolesSymbolic,
-                binValue: aboveMaxCount,
+                binValue: (int)aboveMaxCount,
                 orderIndex: double.MaxValue);
 
             Items.Add(item);
@@ -663,7 +663,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
                 specialOther,
                 "Other",
                 LegendItemCategory.PolesSymbolic,
-                binValue: otherCount,
+                binValue: (int)otherCount,
                 orderIndex: double.MaxValue);
 
             Items.Add(item);
@@ -900,7 +900,7 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
 
     /// <summary>
     /// Applies sorting rules: items are ordered by category, and symbolic pole items
-    /// within their category are ordered by bin value.
+    /// within their category are ordered by their assigned order index.
     /// </summary>
     private void ApplySortingRules()
     {
@@ -912,8 +912,8 @@ public partial class SymbolsLegendVM : ObservableObject, IDisposable
             // Handle symbolic bins and special symbols
             if (group.Key == LegendItemCategory.PolesSymbolic)
             {
-                // Order by bin value
-                foreach (var item in group.OrderBy(x => x.BinValue.GetValueOrDefault()))
+                // Order by assigned order index
+                foreach (var item in group.OrderBy(x => x.OrderIndex))
                 {
                     item.OrderIndex = orderIndex++;
                 }

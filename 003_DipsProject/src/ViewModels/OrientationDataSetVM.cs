@@ -193,9 +193,9 @@ namespace DipsProject.ViewModels
 			{
 				this.SetProperty(newData.OrientationDataType, value.enumValue, newData,
 					(m, v) => newData.OrientationDataType = v);
-				// When the new type has survey data and the survey tab was open, the view switches
+				// When the new type has no survey data and the survey tab was open, the view switches
 				// to the traverse tab.
-				if (value.hasSurveyData && SurveyDataTabSelected)
+				if (!value.hasSurveyData && SurveyDataTabSelected)
 				{
 					SurveyDataTabSelected = false; 
 					TraverseTabSelected = true;
@@ -960,7 +960,7 @@ namespace DipsProject.ViewModels
 			FullDataFormat oldFDF = helperToRename.FullDataFormat;
 			string currentName = oldFDF.Descriptor.DataName.DataName;
 
-			var allFormats = getAllInSet?.Invoke().SelectMany(x => x.discontinutityustomColumnHelperList.Select(a => a.FullDataFormat));
+			var allFormats = getAllInSet?.Invoke().SelectMany(x => x.discontinutityustomColumnHelperList.Where(a => a != helperToRename).Select(a => a.FullDataFormat));
 
 			// This is a lazy query over the helper list, so it is evaluated after the dialog
 			// closes. It leaves out the column being renamed, which lets its own name be kept
@@ -986,12 +986,10 @@ namespace DipsProject.ViewModels
 
 				// 2. Global Type Safety Check (Is this name taken by a column in ANOTHER orientation data set, but with a different data type?)
 				// We must exclude the exact column we are modifying so the user can leave exact matches alone.
-				var currentColumnDescriptor = oldFDF.Descriptor;
-				// The column's current descriptor is skipped so that keeping the name and type
+				// The column being renamed is left out of allFormats so that keeping the name and type
 				// unchanged does not clash with itself. Any other column in any data set that has
 				// this name but a different type stops the rename.
 				if (allFormats != null && allFormats.Any(x =>
-					!x.Descriptor.Equals(currentColumnDescriptor) &&
 					x.Descriptor.DataName == newFDF.Descriptor.DataName &&
 					x.Descriptor.DataType != newFDF.Descriptor.DataType))
 				{

@@ -84,12 +84,13 @@ namespace DipsProject.ViewModels
 
         /// <summary>
         /// Unhooking OnSourceUpdated stops a graphical edit from being sent straight back to the
-        /// entity as a source edit. The handler removed here is the one on this dialog's own
-        /// PropertyChanged, while the angle models keep theirs.
+        /// entity as a source edit. The handlers removed here are the ones on the trend and
+        /// plunge angle models' PropertyChanged.
         /// </summary>
         private void OnGraphicallyEdited(TrendPlunge pole)
         {
-            this.PropertyChanged -= OnSourceUpdated;
+            TrendAngleVM.PropertyChanged -= OnSourceUpdated;
+            PlungeAngleVM.PropertyChanged -= OnSourceUpdated;
 
             // The pole is converted through the trend-plunge convention; Item1 and Item2 are then
             // taken as trend and plunge degrees.
@@ -98,7 +99,8 @@ namespace DipsProject.ViewModels
             TrendAngleVM.AngleDegrees = val.Item1;
             PlungeAngleVM.AngleDegrees = val.Item2;
 
-            this.PropertyChanged += OnSourceUpdated;
+            TrendAngleVM.PropertyChanged += OnSourceUpdated;
+            PlungeAngleVM.PropertyChanged += OnSourceUpdated;
         }
 
         private void OnSourceUpdated(object? sender, PropertyChangedEventArgs e)

@@ -123,16 +123,22 @@ public class PlaneLineIntersectionCalculatorDialogVM : DialogViewModelBase, IOkC
 
     private void OnGraphicallyEdited((TrendPlunge Pole1, TrendPlunge Pole2) poles)
     {
-        // Detaching here stops the handler on this dialog's own PropertyChanged from firing while
-        // the poles are rewritten; the angle-model subscriptions stay in place.
-        PropertyChanged -= OnSourceUpdated;
+        // Detaching the angle models' handlers while the poles are rewritten stops the graphical
+        // edit from being sent back to the entity as a source edit.
+        Trend1AngleVM.PropertyChanged -= OnSourceUpdated;
+        Plunge1AngleVM.PropertyChanged -= OnSourceUpdated;
+        Trend2AngleVM.PropertyChanged -= OnSourceUpdated;
+        Plunge2AngleVM.PropertyChanged -= OnSourceUpdated;
 
         Trend1AngleVM.AngleDegrees = poles.Pole1.Trend.Degrees;
         Plunge1AngleVM.AngleDegrees = poles.Pole1.Plunge.Degrees;
         Trend2AngleVM.AngleDegrees = poles.Pole2.Trend.Degrees;
         Plunge2AngleVM.AngleDegrees = poles.Pole2.Plunge.Degrees;
         ComputePlane();
-        PropertyChanged += OnSourceUpdated;
+        Trend1AngleVM.PropertyChanged += OnSourceUpdated;
+        Plunge1AngleVM.PropertyChanged += OnSourceUpdated;
+        Trend2AngleVM.PropertyChanged += OnSourceUpdated;
+        Plunge2AngleVM.PropertyChanged += OnSourceUpdated;
         OnPropertyChanged(nameof(IsPlaneInvalid));
         OnPropertyChanged(nameof(IsPlaneValid));
         OnPropertyChanged(nameof(IsPlaneInvalid));

@@ -262,12 +262,12 @@ namespace DipsProject.ViewModels
             {
                 if (!this.editCopy.Logarithmic != value)
                 {
-                    this.editCopy.Logarithmic = !value;
-                    OnPropertyChanged(nameof(IsNormalSelected));
-                    if (!this.editCopy.Logarithmic)
+                    if (value)
                     {
                         IsLogarithmicSelected = false;
                     }
+                    this.editCopy.Logarithmic = !value;
+                    OnPropertyChanged(nameof(IsNormalSelected));
                     UpdateMinMaxAutoRange();
                 }
             }

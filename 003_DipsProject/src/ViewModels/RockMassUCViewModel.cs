@@ -407,6 +407,11 @@ namespace DipsProject.ViewModels
             _rockMassDisplayOptionsDv.ValueChanged -= OnRockMassDisplayOptionsDvChanged;
 
             _generalSymbolDisplayOptions.ValueChanged -= OnGeneralSymbolDisplayOptionsChanged;
+            ProcessedData.ProcessedDataUpdated -= OnProcessedDataUpdated;
+            if (ProcessedData.GridSelectionChangedCallback?.Target == this)
+            {
+                ProcessedData.GridSelectionChangedCallback = null;
+            }
             _project.DfnIsDirty -= OnProjectDfnIsDirty;
             SetDfnDirtySubscribed(false);
             // Unregisters every messenger handler for this view, including the units and

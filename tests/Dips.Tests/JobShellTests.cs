@@ -39,6 +39,17 @@ public class JobShellTests
         Assert.True(run.Wait(TimeSpan.FromSeconds(30)), "Stop waits for the UI thread that it holds.");
     }
 
+    /// <summary>Before the scripting server runs, its Stop is disabled and stopping it does nothing.</summary>
+    [Fact]
+    public void StopBeforeTheScriptingServerRunsDoesNothing() => JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobShell-{Guid.NewGuid():N}"), (ws, _, _) =>
+    {
+        var status = ws.ScriptingStatus;
+        Assert.False(status.StopCommand.CanExecute(null));
+        status.StopCommand.Execute(null);
+        Assert.False(status.IsRunning);
+        Assert.True(status.RunCommand.CanExecute(null));
+    });
+
     /// <summary>Every item of the ribbon, as RibbonView draws them: the File menu's and the tabs', with their sub-items.</summary>
     private static IEnumerable<RibbonItemModel> Items(RibbonViewModel ribbon)
     {

@@ -121,7 +121,7 @@ namespace DipsProject.ViewModels
         /// </summary>
         public ICommand RunCommand => _runCommand ?? (_runCommand = new RelayCommand(Run, CanRun));
 
-        public ICommand StopCommand => _StopCommand ?? (_StopCommand = new RelayCommand(Stop));
+        public ICommand StopCommand => _StopCommand ?? (_StopCommand = new RelayCommand(Stop, CanStop));
 
         public void Run()
         {
@@ -172,14 +172,15 @@ namespace DipsProject.ViewModels
             {
                 _isRunning = value;
                 _runCommand?.NotifyCanExecuteChanged();
+                _StopCommand?.NotifyCanExecuteChanged();
                 OnPropertyChanged(nameof(IsRunning));
             }
         }
 
         public void Stop()
         {
-            // Stop assumes Run has created a server; it is not guarded by CanStop.
-            server.StopServer();
+            // Stop tolerates a missing server; the command is guarded by CanStop.
+            server?.StopServer();
             IsRunning = false;
             StatusString = NotRunningStatus;
         }

@@ -41,6 +41,7 @@ public partial class Stereonet2DLegendManager : IDisposable
     private readonly DynamicValueTracker<Stereonet2DPresetOptions> presetOptionsTracker;
     private readonly DynamicValueTracker<bool> contoursVisibilityTracker;
     private readonly DynamicValueTracker<(eIntersectionType IntersectionType, bool IsVisible)> majorIntersectionsTypeAndVisibilityTracker;
+    private readonly DynamicValueTracker<bool> majorIntersectionsVisibilityTracker;
     private readonly DynamicValueTracker<bool> kinematicAnalysisVisibilityTracker;
     private readonly ITrackableSetItem<DipsAPI.Stereonet2DView> stereonet2DView;
 
@@ -107,8 +108,8 @@ public partial class Stereonet2DLegendManager : IDisposable
             contoursVisibilityDV,
             _ => UpdateContoursLegendVisibility());
 
-        // Only IntersectionType is named as the watched property, so a change to IsVisible alone
-        // may not fire this tracker; the tuple still reads both values.
+        // Only IntersectionType is named as the watched property here, so a second tracker below
+        // watches IsVisible; the tuple still reads both values.
         var majorIntersectionsTypeAndVisibilityDV =
             DynamicValue.DynamicValueFromINotifyProperty((intersectionEntity),
                 nameof(intersectionEntity.IntersectionType),
@@ -117,6 +118,13 @@ public partial class Stereonet2DLegendManager : IDisposable
             new DynamicValueTracker<(eIntersectionType IntersectionType, bool IsVisible)>(
                 majorIntersectionsTypeAndVisibilityDV,
                 _ => UpdateMajorIntersectionsLegendVisibility());
+
+        var majorIntersectionsVisibilityDV =
+            DynamicValue.DynamicValueFromINotifyProperty(intersectionEntity, nameof(intersectionEntity.IsVisible),
+                () => intersectionEntity.IsVisible);
+        majorIntersectionsVisibilityTracker = new DynamicValueTracker<bool>(
+            majorIntersectionsVisibilityDV,
+            _ => UpdateMajorIntersectionsLegendVisibility());
 
         var kinematicAnalysisVisibilityDV =
             DynamicValue.DynamicValueFromINotifyProperty(kinematicAnalysisEntity, nameof(kinematicAnalysisEntity.IsVisible),
@@ -241,6 +249,7 @@ public partial class Stereonet2DLegendManager : IDisposable
         presetOptionsTracker.Dispose();
         contoursVisibilityTracker.Dispose();
         majorIntersectionsTypeAndVisibilityTracker.Dispose();
+        majorIntersectionsVisibilityTracker.Dispose();
         kinematicAnalysisVisibilityTracker.Dispose();
     }
 }

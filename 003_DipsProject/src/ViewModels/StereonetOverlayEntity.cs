@@ -62,9 +62,11 @@ namespace DipsProject.ViewModels
         }
         private void OnSettingsChanged(StereonetOverlaySettings settings)
         {
-            // Only StereonetOverlaySettings is raised, so bindings to Color or OverlayOption are
-            // not notified by this handler.
+            // StereonetOverlaySettings, Color and OverlayOption are raised so all bindings to the
+            // settings are notified by this handler.
             OnPropertyChanged(nameof(StereonetOverlaySettings));
+            OnPropertyChanged(nameof(Color));
+            OnPropertyChanged(nameof(OverlayOption));
         }
 
         public bool IsVisible

@@ -78,7 +78,7 @@ namespace DipsProject.ViewModels
                 // In qualitative mode the checked items map in order to the first legend slots,
                 // one per item. Take stops at the list length if there are fewer symbols.
                 updateableSymbols = legendSymbols.Take(names.Count).ToList();
-                positions = Enumerable.Range(0, names.Count).ToList();
+                positions = Enumerable.Range(0, updateableSymbols.Count).ToList();
             }
             else
             {

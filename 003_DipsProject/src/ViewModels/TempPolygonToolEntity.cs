@@ -161,10 +161,10 @@ public partial class PolygonToolEntity : ObservableValidator, IEntityInstance<Po
         get => isEditing;
         set
         {
-            // SetProperty already raises the change; the extra call announces it a second time.
+            // SetProperty already raises the change; IsVisible depends on it, so announce that too.
             if (SetProperty(ref isEditing, value))
             {
-                OnPropertyChanged(nameof(IsEditing));
+                OnPropertyChanged(nameof(IsVisible));
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Drawing;
+using CSharpFunctionalExtensions;
 using DipsData.BearingData;
 using DipsData.PoleData;
 using DipsProject;
@@ -61,5 +62,17 @@ public class ContourTests
         var interpolator = ContourInterpolatorFactory.BuildInterpolator(options, 0, 10);
 
         Assert.All(new[] { 3.0, 5, 7 }, v => Assert.Equal(0.5, interpolator.GetColor(v).GetBrightness(), 1));
+    }
+
+    [Fact]
+    public void Quantitative_value_on_a_measured_direction_is_its_measured_value()
+    {
+        var contour = new QuantitativeContour(new (TrendPlunge, Maybe<double>, double)[]
+        {
+            (new TrendPlunge(45 * TestPoles.Deg, 30 * TestPoles.Deg), 5.0, 1),
+            (new TrendPlunge(60 * TestPoles.Deg, 30 * TestPoles.Deg), 3.0, 1),
+        });
+
+        Assert.Equal(5.0, contour.ComputeQueryPoint(new TrendPlunge(45 * TestPoles.Deg, 30 * TestPoles.Deg)));
     }
 }

@@ -33,15 +33,16 @@ public class QuantitativeContour : IContour
 
             var norm = line.GetVector3D();
             var cosTheta =
-                Math.Abs(queryPoint.GetVector3D().Dot(norm));
+                Math.Min(1.0, Math.Abs(queryPoint.GetVector3D().Dot(norm)));
 
             // If the angle is outside the local cone, then the
             // observation is too far "away" and is ignored.
             if (cosTheta <= _minCosAngle) continue;
 
             // A measurement exactly on the query direction gives theta = 0 and an infinite weight;
-            // the result then becomes NaN or infinity rather than the nearby value.
+            // its measured value is then returned directly.
             var theta = Math.Acos(cosTheta);
+            if (theta == 0) return dataValue.Value;
 
             // Complete weight function
             var w = (1 / theta) * angularArea;

@@ -122,8 +122,8 @@ namespace StereonetWPF
             // released before new ones are allocated.
             DisposeAllLayers();
 
-            // A null DrawLayers would throw here; the property has no default value.
-            foreach (var drawLayerBase in DrawLayers)
+            // A null DrawLayers is treated as no layers; the property has no default value.
+            foreach (var drawLayerBase in DrawLayers ?? Array.Empty<IDrawLayerBase>())
             {
                 int layerWidth;
                 int layerHeight;
@@ -217,8 +217,8 @@ namespace StereonetWPF
         }
 
         /// <summary>
-        /// Only moves the collection-changed subscription from the old collection to the new one.
-        /// Replacing the property itself does not trigger a rebuild here.
+        /// Moves the collection-changed subscription from the old collection to the new one.
+        /// Replacing the property itself also triggers a rebuild here.
         /// </summary>
         private static void DrawLayersChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -238,6 +238,8 @@ namespace StereonetWPF
             {
                 newLayers.CollectionChanged += that.NotifyDrawLayersCollectionChangedEventHandler;
             }
+
+            that.ResolveDrawLayers();
         }
 
 

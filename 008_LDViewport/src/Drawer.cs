@@ -462,7 +462,7 @@ namespace LDViewport
             }
             if (source.Height < 0) {
                 flipY = true;
-                source.Y -= source.Height; 
+                source.Y += source.Height; 
                 source.Height *= -1.0f;
             }
             // Handle negative dest dims
@@ -1892,7 +1892,7 @@ namespace LDViewport
             }
         }
 
-        // Simple "unload" that deletes the VAO in rlgl
+        // Simple "unload" that deletes the VAO in rlgl and its GPU buffers
         public void UnloadMesh(Mesh mesh)
         {
             if (mesh.VaoId != 0)
@@ -1900,6 +1900,16 @@ namespace LDViewport
                 RLGL2.rlUnloadVertexArray(mesh.VaoId);
                 // Zeroing VaoId lets UploadMesh upload this mesh again.
                 mesh.VaoId = 0;
+                GLOrNull?.DeleteBuffer(mesh.VboVertices);
+                GLOrNull?.DeleteBuffer(mesh.VboTexcoords);
+                GLOrNull?.DeleteBuffer(mesh.VboNormals);
+                GLOrNull?.DeleteBuffer(mesh.VboColors);
+                GLOrNull?.DeleteBuffer(mesh.VboIndices);
+                mesh.VboVertices = 0;
+                mesh.VboTexcoords = 0;
+                mesh.VboNormals = 0;
+                mesh.VboColors = 0;
+                mesh.VboIndices = 0;
             }
             // Data arrays (CPU) remain, but not freed here.
         }

@@ -307,12 +307,12 @@ namespace LDViewport
                 // First outer vertex
                 vertices.Add((float)Math.Cos(angle1) * radius);
                 vertices.Add(0f);
-                vertices.Add((float)Math.Sin(angle1) * radius);
+                vertices.Add(-(float)Math.Sin(angle1) * radius);
 
                 // Second outer vertex
                 vertices.Add((float)Math.Cos(angle2) * radius);
                 vertices.Add(0f);
-                vertices.Add((float)Math.Sin(angle2) * radius);
+                vertices.Add(-(float)Math.Sin(angle2) * radius);
 
                 // One normal per vertex (pointing up)
                 for (int n = 0; n < 3; n++)
@@ -349,12 +349,12 @@ namespace LDViewport
                 Vertices = new float[]
                 {
                 -half, 0, -half,
-                 half, 0, -half,
                  half, 0,  half,
+                 half, 0, -half,
 
                 -half, 0, -half,
-                 half, 0,  half,
-                -half, 0,  half
+                -half, 0,  half,
+                 half, 0,  half
                 },
 
                 // All normals pointing up
@@ -373,12 +373,12 @@ namespace LDViewport
                 Texcoords = new float[]
                 {
                 0, 0,
-                1, 0,
                 1, 1,
+                1, 0,
 
                 0, 0,
-                1, 1,
-                0, 1
+                0, 1,
+                1, 1
                 },
 
                 VertexCount = 6

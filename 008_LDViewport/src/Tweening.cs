@@ -84,9 +84,9 @@ public class TweenManager
         foreach (var part in tween.Parts)
         {
             float targetTime = currentTarget + part.DurationSec;
-            // Both bounds are strict: a time exactly on a boundary, or a zero-length part, falls
+            // The upper bound is strict: a time exactly on a part's end, or a zero-length part, falls
             // through and that part gets only the call with 1.
-            if (tween.CurrentSec > currentTarget && tween.CurrentSec < targetTime)
+            if (tween.CurrentSec >= currentTarget && tween.CurrentSec < targetTime)
             {
                 // With parts of 2s and 3s at 3.5s, the first gets 1, then the second gets
                 // (3.5-2)/3 = 0.5.

@@ -36,6 +36,7 @@ public class ViewportControl : FrameworkElement, IDisposable
     private Drawer? _drawer;
     private bool _isStarted;
     private bool _isDisposed;
+    private bool _holdsContextRef;
     private TimeSpan? _lastRenderTime;
     private int _lastWidth;
     private int _lastHeight;
@@ -204,7 +205,11 @@ public class ViewportControl : FrameworkElement, IDisposable
                 // Create the context inside the lock so concurrent starts still produce only one
                 // shared context.
                 _sharedContext ??= new DXGLContext();
-                _contextRefCount++;
+                if (!_holdsContextRef)
+                {
+                    _contextRefCount++;
+                    _holdsContextRef = true;
+                }
             }
 
             // The context must be current before the renderer is built and any GL state is set, or
@@ -486,6 +491,8 @@ public class ViewportControl : FrameworkElement, IDisposable
         {
             // When the last viewport is disposed, the shared context goes with it. A later Start
             // creates a fresh context.
+            if (!_holdsContextRef) return;
+            _holdsContextRef = false;
             _contextRefCount--;
             if (_contextRefCount == 0)
             {

@@ -64,8 +64,8 @@ public class ComputeFolds : IDisposable
     public void RemoveAt(int index)
     {
         this.FoldList.RemoveAt(index);
-        this.UnweightedFoldAnalysisOutputs.RemoveAt(index);
-        this.WeightedFoldAnalysisOutputs.RemoveAt(index);
+        this.UnweightedFoldAnalysisOutputs.RemoveAt(index).Dispose();
+        this.WeightedFoldAnalysisOutputs.RemoveAt(index).Dispose();
     }
 
     public async Task ComputeAllFoldsAsync()

@@ -73,9 +73,11 @@ public class ComputeSets : IDisposable {
     public void RemoveAt(int index) {
         var set = SetList.RemoveAt(index);
         SetStatisticsSettingsList.RemoveAt(index);
-        UnweightedSetStatisticsOutputs.RemoveAt(index);
-        WeightedSetStatisticsOutputs.RemoveAt(index);
+        var unweightedTask = UnweightedSetStatisticsOutputs.RemoveAt(index);
+        var weightedTask = WeightedSetStatisticsOutputs.RemoveAt(index);
         set2Results.Remove(set);
+        unweightedTask.Dispose();
+        weightedTask.Dispose();
     }
 
     /// <summary>

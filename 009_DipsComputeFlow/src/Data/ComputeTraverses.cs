@@ -34,6 +34,7 @@ public class ComputeTraverses : IDisposable {
     
     public void RemoveTraverse(int index) {
         var traverse = indexToCV[index];
+        PolesProvider[traverse].Dispose();
         PolesProvider.Remove(traverse);
         indexToCV.RemoveAt(index);
     }

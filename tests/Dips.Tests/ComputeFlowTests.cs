@@ -243,6 +243,41 @@ public class ComputeFlowTests
         Assert.Equal((2, false), (cached.Value, cached.IsDirty));
     }
 
+    /// <summary>
+    /// A traverse edited while the traverses compute: the next compute brings in its new poles.
+    /// </summary>
+    [Fact]
+    public async Task ATraverseEditedDuringTheComputeIsComputedAgainByTheNextOne()
+    {
+        var traverses = new ComputeTraverses(Flow.Const(Flow.R(15)));
+        var first = new GatedTraverse(new PlanesTraverse(new SpotMappingTraverse(), (40, 180, 1)));
+        var traverse = new WriteableDynamicValue<ITraverseClosuredOverEverythingExceptBiasAngle>(first);
+        traverses.AddTraverse(traverse, 0);
+        var compute = traverses.ComputeAllTraversesAsync();
+        first.Started.Wait();
+        traverse.Value = new PlanesTraverse(new SpotMappingTraverse(), (40, 180, 1), (80, 90, 1));
+        first.Gate.Set();
+        await compute;
+
+        await traverses.ComputeAllTraversesAsync();
+        Assert.Equal(2, traverses.PolesProvider.Value.GetAllPoles().Count());
+    }
+
+    /// <summary>Tells that its poles are being read and holds them back until the gate opens.</summary>
+    private sealed class GatedTraverse(ITraverseClosuredOverEverythingExceptBiasAngle traverse) : ITraverseClosuredOverEverythingExceptBiasAngle
+    {
+        public ManualResetEventSlim Gate { get; } = new();
+        public ManualResetEventSlim Started { get; } = new();
+        public ITraverseData Traverse => traverse.Traverse;
+        public IEnumerable<object> GetColumns() => traverse.GetColumns();
+        public IEnumerable<PoleWithExtraData> GetPoles(double minBiasAngle)
+        {
+            Started.Set();
+            Gate.Wait();
+            return traverse.GetPoles(minBiasAngle);
+        }
+    }
+
     /// <summary>Counts its computes; the first tells that it started and waits at the gate.</summary>
     private sealed class GatedCompute : ComputeTask<int>
     {

@@ -171,11 +171,19 @@ public class ComputeTraverses : IDisposable {
                 return;
             }
 
-            await Task.WhenAll(Values.Select(x => x.ComputeAsync()));
-
-            // Cleared only after all element tasks finish, so a failed compute leaves the
-            // aggregate dirty.
+            // Cleared before the element tasks are awaited, so a change during the await marks
+            // the aggregate dirty again; a failed compute leaves the aggregate dirty.
             IsDirty = false;
+            try
+            {
+                await Task.WhenAll(Values.Select(x => x.ComputeAsync()));
+            }
+            catch
+            {
+                IsDirty = true;
+                throw;
+            }
+
             ValueChanged?.Invoke(Value);
         }
 

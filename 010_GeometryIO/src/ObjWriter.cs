@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 
 namespace GeometryIO;
@@ -31,7 +32,7 @@ public class ObjWriter
     public int Vertex(double x, double y, double z)
     {
         int index = _currentVertexIndex;
-        _writer.WriteLine($"v {x} {y} {z}");
+        _writer.WriteLine($"v {x.ToString(CultureInfo.InvariantCulture)} {y.ToString(CultureInfo.InvariantCulture)} {z.ToString(CultureInfo.InvariantCulture)}");
         _currentVertexIndex++;
         return index;
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using GeometryIO;
@@ -50,6 +51,25 @@ public class GeometryIOTests
             // OBJ keeps shared vertices shared.
             Assert.Equal(meshes[0].Vertex3Components.Concat(meshes[1].Vertex3Components), vertices);
             Assert.Equal([0, 1, 2, 0, 2, 3, 4, 5, 6], triangles);
+        }
+    }
+
+    [Fact]
+    public void Obj_written_where_the_decimal_mark_is_a_comma_reads_back_the_same()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            var meshes = TwoMeshes();
+            Assert.True(GIO.MeshWrite(GeometryExtension.Obj, meshes, out byte[] bytes));
+
+            Assert.True(GIO.MeshExtract(GeometryExtension.Obj, bytes, out _, out var vertices));
+            Assert.Equal(meshes[0].Vertex3Components.Concat(meshes[1].Vertex3Components), vertices);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
         }
     }
 

@@ -53,6 +53,8 @@ namespace LORRAVIA
             this.rootNode = newRootNode;
             this.currentNode = rootNode;
             this.treeFilter = 0;
+            this.EnsureTreeFinalized();
+            this.nextNodeID = nodeFinder.Keys.Max() + 1;
         }
 
         #region add nodes
@@ -328,13 +330,13 @@ namespace LORRAVIA
         }
 
         /// <summary>
-        /// Walks the whole tree from the root and restores the cursor afterwards. The starting 1
-        /// counts the first node reached, and the loop adds one per further step until the cursor
-        /// returns to the root. Filtered nodes are not counted.
+        /// Walks the whole tree from the root and restores the cursor afterwards. The count starts
+        /// at 0, and the loop adds one per node reached until the cursor returns to the root.
+        /// Filtered nodes are not counted.
         /// </summary>
         public int GetContentNodeCount()
         {
-            int count = 1;
+            int count = 0;
             LORRAVIATreeNode origNode = this.currentNode;
             if (SetRootNodeAsCurrent() == null)
             {

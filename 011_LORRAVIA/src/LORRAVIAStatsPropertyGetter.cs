@@ -163,7 +163,7 @@ namespace LORRAVIA
 
             //Update the stats map with the new converted values
             StatsDictionary statsMap = backingClass.GetStatsMap();
-            if (statsMap.TryGetValue(statsDistribution.prop_name, out StatsDistribution tmpstat))
+            if (statsMap != null && statsMap.TryGetValue(statsDistribution.prop_name, out StatsDistribution tmpstat))
             {
                 tmpstat.stdv = newStdv;
                 tmpstat.set_relative_max(newMax);

@@ -278,12 +278,12 @@ namespace LORRAVIA
             CommonParseRangeString(rangeString, out string minValueString, out string maxValueString);
 
 
-            // An empty string passes this check and would reach Convert.ToInt32.
-            if (minValueString != null && !IsStringNegativeInf(minValueString))
+            // A missing bound (empty) or one naming a property (null) keeps the default.
+            if (!String.IsNullOrEmpty(minValueString) && !IsStringNegativeInf(minValueString))
             {
                 this._minValue = Convert.ToInt32(minValueString);
             }
-            if (maxValueString != null && !IsStringInf(maxValueString))
+            if (!String.IsNullOrEmpty(maxValueString) && !IsStringInf(maxValueString))
             {
                 this._maxValue = Convert.ToInt32(maxValueString);
             }
@@ -345,11 +345,11 @@ namespace LORRAVIA
             CommonParseRangeString(rangeString, out string minValueString, out string maxValueString);
 
 
-            if(minValueString != null && !IsStringNegativeInf(minValueString))
+            if(!String.IsNullOrEmpty(minValueString) && !IsStringNegativeInf(minValueString))
             {
                 this._minValue = Convert.ToDouble(minValueString);
             }
-            if(maxValueString != null && !IsStringInf(maxValueString))
+            if(!String.IsNullOrEmpty(maxValueString) && !IsStringInf(maxValueString))
             {
                 this._maxValue = Convert.ToDouble(maxValueString);
             }
@@ -424,6 +424,14 @@ namespace LORRAVIA
             return true;
         }
 
+        private static double BoundValue(Object backingClass, string boundString, double fallback)
+        {
+            PropertyInfo bound = backingClass.GetType().GetProperty(boundString);
+            if (bound == null)
+                return fallback;
+            try { return Convert.ToDouble(bound.GetValue(backingClass)); } catch (InvalidCastException) { return fallback; }
+        }
+
         public static bool CheckIsValid(PropertyInfo pi, Object backingClass, out string errorMsg)
         {
             errorMsg = String.Empty;
@@ -457,16 +465,17 @@ namespace LORRAVIA
                         if (!String.IsNullOrEmpty(dsa.rangeString))
                         {
                             var doubleValidator = new LORRAVIADoubleValidation(dsa.rangeString, backingClass);
+                            LORRAVIAValidation<double>.CommonParseRangeString(dsa.rangeString, out _, out _, out string minBoundString, out string maxBoundString);
                             
                             // Max is checked before min, so a value violating both reports the max
                             // error.
-                            if (!doubleValidator.CommonMaxValueValidate(coeff, doubleValidator.getMaxValue(), out string maxErrorMessage))
+                            if (!doubleValidator.CommonMaxValueValidate(coeff, BoundValue(backingClass, maxBoundString, doubleValidator.getMaxValue()), out string maxErrorMessage))
                             {
                                 errorMsg = String.Format("{0}: {1}", dsa.displayString, maxErrorMessage);
                                 return false;
                             }
 
-                            if (!doubleValidator.CommonMinValueValidate(coeff, doubleValidator.getMinValue(), out string minErrorMessage))
+                            if (!doubleValidator.CommonMinValueValidate(coeff, BoundValue(backingClass, minBoundString, doubleValidator.getMinValue()), out string minErrorMessage))
                             {
                                 errorMsg = String.Format("{0}: {1}", dsa.displayString, minErrorMessage);
                                 return false;
@@ -479,15 +488,17 @@ namespace LORRAVIA
             {
                 if (value is int val)
                 {
-                    // Unlike the double path, the int path is not guarded for an empty range
-                    // string, and its messages carry no display label.
-                    var intValidator = new LORRAVIAIntValidation(dsa.rangeString, backingClass);
-                    if (!intValidator.CommonMaxValueValidate(val, intValidator.getMaxValue(), out errorMsg))
+                    // Unlike the double path, the int path also runs for a missing or empty range
+                    // string, which gives the full int span, and its messages carry no display label.
+                    string rangeString = dsa.rangeString ?? "";
+                    var intValidator = new LORRAVIAIntValidation(rangeString, backingClass);
+                    LORRAVIAValidation<int>.CommonParseRangeString(rangeString, out _, out _, out string minBoundString, out string maxBoundString);
+                    if (!intValidator.CommonMaxValueValidate(val, Convert.ToInt32(BoundValue(backingClass, maxBoundString, intValidator.getMaxValue())), out errorMsg))
                     {
                         return false;
                     }
 
-                    if (!intValidator.CommonMinValueValidate(val, intValidator.getMinValue(), out errorMsg))
+                    if (!intValidator.CommonMinValueValidate(val, Convert.ToInt32(BoundValue(backingClass, minBoundString, intValidator.getMinValue())), out errorMsg))
                     {
                         return false;
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using muParserNET;
 
 namespace LORRAVIA
@@ -33,11 +34,11 @@ namespace LORRAVIA
             /* remove all white spaces after function calls, as the muParser version in use config does not allow this */
             var thisExpr = removeWhiteSpaceInFunctionCall(expression);
 
-            // Every "pi" substring is rewritten, including inside longer names: "spin" becomes
-            // "s_pi n" minus the space, i.e. "s_pin".
+            // Only a standalone "pi" is rewritten; "pi" inside longer names such as "spin" is
+            // left as it is.
             if (thisExpr.Contains("pi"))
             {
-                thisExpr = thisExpr.Replace("pi", "_pi");
+                thisExpr = Regex.Replace(thisExpr, @"(?<!\w)pi(?!\w)", "_pi");
             }
             // Mechanism to discover variables from the expression in a relatively generic way: Seems like muParser cannot tell us, 
             // so repeatedly continue parsing until we catch the exception, find the variable in the exception and add it to the MathParser expression as an unknown (NaN) variable we tell the user to be aware of

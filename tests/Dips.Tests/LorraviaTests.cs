@@ -31,7 +31,7 @@ public class LorraviaTests
 
     [Theory]
     [InlineData("x_1 + 2", "Unexpected token \"x_1\"")]
-    [InlineData("spin * 2", "Unexpected token \"s_pin\"")]
+    [InlineData("spin * x_1", "Unexpected token \"x_1\"")]
     [InlineData("2 $ 3", "Unexpected token \"$\"")]
     [InlineData("(a + 1", "Missing parenthesis")]
     public void MathExpression_reports_what_it_cannot_take_as_a_variable(string expression, string message)

@@ -72,8 +72,8 @@ namespace LORRAVIA.StageFactors
             {
                 if (i > 0)
                 {
-                    // Values after the first set stage must be non-null here.
-                    if (stageValue.Value.Equals(prevValue)) similar.Add(stageValue.Key); // better chance of match for nontrivial types ?
+                    // Values after the first set stage may be null, so compare through the default comparer.
+                    if (EqualityComparer<T>.Default.Equals(stageValue.Value, prevValue)) similar.Add(stageValue.Key); // better chance of match for nontrivial types ?
                 }
                 prevValue = stageValue.Value;
                 i++;

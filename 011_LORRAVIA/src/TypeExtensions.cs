@@ -93,7 +93,7 @@ namespace LORRAVIA
                 // GetTypes throws ReflectionTypeLoadException when an assembly's types cannot all
                 // be loaded. That exception surfaces during enumeration, not at this call.
                 return AppDomain.CurrentDomain.GetAssemblies().SelectMany(domainAssembly => domainAssembly.GetTypes())
-                    .Where(a => type.IsAssignableFrom(a) && ( including_self || a.IsSubclassOf(type))).Select(a => a);
+                    .Where(a => type.IsAssignableFrom(a) && ( including_self || a.IsSubclassOfOrImplementsInterface(type))).Select(a => a);
             }
             // A null type gives an empty sequence.
             return Enumerable.Empty<Type>();

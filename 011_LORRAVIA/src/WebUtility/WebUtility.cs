@@ -25,9 +25,10 @@ namespace LORRAVIA.WebUtility
 				//Getting the Web Response.
 				HttpWebResponse response = request.GetResponse() as HttpWebResponse;
 				//Returns TRUE if the Status code == 200
+				bool isOk = (response.StatusCode == HttpStatusCode.OK);
 				response.Close();
-				// StatusCode stays readable after Close.
-				return (response.StatusCode == HttpStatusCode.OK);
+				// StatusCode is read before Close.
+				return isOk;
 			}
 			catch
 			{

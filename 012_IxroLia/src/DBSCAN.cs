@@ -119,7 +119,7 @@ public static class DBSCAN
                     // neighbourCount grows inside this loop and Count is re-read every pass, so
                     // newly added points are expanded too. This is how the cluster spreads through
                     // density-connected points.
-                    for (j = 1; j < neighbourCount.Count; j++)
+                    for (j = 1; labels[i] == clusterLabel && j < neighbourCount.Count; j++)
                     {
                         int indPoint = neighbourCount[j]; // current neighbour
 

@@ -70,6 +70,18 @@ public class ClusteringTests
         AssertFindsTheClusters(result.Labels);
     }
 
+    [Fact]
+    public void DBSCAN_LeavesAPointReachedOnlyByABorderPointAsNoise()
+    {
+        // Neighbours lie within 1 on 0..10. The core run at 1.8 to 2.2 reaches the border point
+        // at 0.9; the point at 0 is a neighbour of that border point only.
+        double[][] values = [[0], [0.9], [1.8], [2.0], [2.1], [2.2]];
+
+        var result = DBSCAN.Cluster(0.1, 3, numericData: values, minNumericData: Min, maxNumericData: Max);
+
+        Assert.Equal([-1, 0, 0, 0, 0, 0], result.Labels);
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]

@@ -115,8 +115,8 @@ public static class Distances
 
             try
             {
-                // When categories are given without embeddings, this prints a message and the
-                // categories add no similarity, while still counting in total_cols.
+                // When categories are given without embeddings, this prints a message and throws;
+                // there is no partial result.
                 if (extraCatData1 is not null & vectorEmbeddings is null)
                 {
                     throw new ArgumentException();
@@ -133,6 +133,7 @@ public static class Distances
             catch (ArgumentException)
             {
                 Console.WriteLine("Missing dictionary of vector embeddings for categorical data.");
+                throw;
             }
 
             double average_total = (orient_total + num_total + vector_total)/total_cols; //接 = sum(w(i) * d(i)) w(i) = 1

@@ -458,7 +458,7 @@ public class EvaluationMetrics
                     }
                 }
 
-                if (catCluster is not null)
+                if (catCluster is not null && vectorEmbeddings is not null)
                 {
                     List<double[]> dimensionVector = new List<double[]>();
 
@@ -481,7 +481,7 @@ public class EvaluationMetrics
                 double data_dist = 0;
 
                 // In case of no embeddings
-                if (catCluster is null)
+                if (catCluster is null || vectorEmbeddings is null)
                 {
                     data_dist = Distances.GowerDistCentroids(orientCentroids?[cluster], orientCluster?[i],
                     numericCentroids?[cluster], numericCluster?[i], minNumericData, maxNumericData, null, null);

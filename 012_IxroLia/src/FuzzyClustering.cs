@@ -562,14 +562,13 @@ public class FuzzyClustering
             {
                 double numberQuantities = quantity[i];
 
-                sumMembers += Math.Pow(membershipDegree[i][cluster], _m) * numberQuantities;
+                sumMembers += Math.Pow(membershipDegree[i][clusterLabelsDistinct[cluster]], _m) * numberQuantities;
 
                 for (int j = 0; j < dimension; j++)
                 {
-                    // (x - c)^m uses Math.Pow. For a negative difference with a non-integer m,
-                    // this returns NaN.
-                    sumMemberships += Math.Pow(membershipDegree[i][cluster], _m) * Math.Pow((numericData[i][j]) - 
-                        (numericCentroids[cluster][j]), _m) * numberQuantities;
+                    // (x - c)^2 uses Math.Pow. The squared difference is never negative.
+                    sumMemberships += Math.Pow(membershipDegree[i][clusterLabelsDistinct[cluster]], _m) * Math.Pow((numericData[i][j]) - 
+                        (numericCentroids[clusterLabelsDistinct[cluster]][j]), 2) * numberQuantities;
                 }
             }
 
@@ -609,21 +608,21 @@ public class FuzzyClustering
             {
                 double numberQuantities = quantity[i];
 
-                sumMembers += Math.Pow(membershipDegree[i][cluster], _m) * numberQuantities;
+                sumMembers += Math.Pow(membershipDegree[i][clusterLabelsDistinct[cluster]], _m) * numberQuantities;
 
                 for (int j = 0; j < variables; j++)
                 {
                     // This compares array references, not contents. Only the same array instance
                     // counts as a zero distance; equal values held in a different array go through
                     // SineSquaredDist.
-                    if (vectorEmbeddings[catData[i][j]] == embeddingCentroids[cluster][j])
+                    if (vectorEmbeddings[catData[i][j]] == embeddingCentroids[clusterLabelsDistinct[cluster]][j])
                     {
                         sumMemberships += 0;
                     }
                     else
                     {
-                        sumMemberships += Math.Pow(membershipDegree[i][cluster], _m) * 
-                            Distances.SineSquaredDist(vectorEmbeddings[catData[i][j]], embeddingCentroids[cluster][j]) * 
+                        sumMemberships += Math.Pow(membershipDegree[i][clusterLabelsDistinct[cluster]], _m) * 
+                            Distances.SineSquaredDist(vectorEmbeddings[catData[i][j]], embeddingCentroids[clusterLabelsDistinct[cluster]][j]) * 
                             numberQuantities;
                     }
                 }
@@ -852,47 +851,47 @@ public class FuzzyClustering
 
                 if (_orientData != null & _numericData == null & _catData == null)
                 {
-                    calculateHV += FuzzyHypervolumeOrientation(clustLabels, results_membershipMatrix, 
+                    calculateHV += FuzzyHypervolumeOrientation(clusterLabels, results_membershipMatrix, 
                         results_evalMatrix, _m, _quantity);
                 }
                 else if (_numericData != null & _catData == null & _orientData == null)
                 {
-                    calculateHV += FuzzyHypervolumeNumeric(clustLabels, results_membershipMatrix,
+                    calculateHV += FuzzyHypervolumeNumeric(clusterLabels, results_membershipMatrix,
                         _m, _numericData, results_numericCentroids, _quantity);
                 }
                 else if (_numericData != null & _orientData != null & vectorEmbeddings == null)
                 {
-                    calculateHV += FuzzyHypervolumeNumeric(clustLabels, results_membershipMatrix, _m,
+                    calculateHV += FuzzyHypervolumeNumeric(clusterLabels, results_membershipMatrix, _m,
                         _numericData, results_numericCentroids, _quantity) * 
-                        FuzzyHypervolumeOrientation(clustLabels, results_membershipMatrix, 
+                        FuzzyHypervolumeOrientation(clusterLabels, results_membershipMatrix, 
                         results_evalMatrix, _m, _quantity);
                 }
                 else if (vectorEmbeddings != null & _numericData == null & _orientData == null)
                 {
-                    calculateHV += FuzzyHypervolumeEmbeddings(clustLabels, results_membershipMatrix, _m,
+                    calculateHV += FuzzyHypervolumeEmbeddings(clusterLabels, results_membershipMatrix, _m,
                         _catData, results_embeddingCentroids, vectorEmbeddings, _quantity);
                 }
                 else if (vectorEmbeddings != null & _orientData != null & _numericData == null)
                 {
-                    calculateHV += FuzzyHypervolumeEmbeddings(clustLabels, results_membershipMatrix, _m,
+                    calculateHV += FuzzyHypervolumeEmbeddings(clusterLabels, results_membershipMatrix, _m,
                         _catData, results_embeddingCentroids, vectorEmbeddings, _quantity) *
-                        FuzzyHypervolumeOrientation(clustLabels, results_membershipMatrix,
+                        FuzzyHypervolumeOrientation(clusterLabels, results_membershipMatrix,
                         results_evalMatrix, _m, _quantity);
                 }
                 else if (_numericData != null & vectorEmbeddings != null & _orientData == null)
                 {
-                    calculateHV += FuzzyHypervolumeNumeric(clustLabels, results_membershipMatrix, _m,
+                    calculateHV += FuzzyHypervolumeNumeric(clusterLabels, results_membershipMatrix, _m,
                         _numericData, results_numericCentroids, _quantity) *
-                        FuzzyHypervolumeEmbeddings(clustLabels, results_membershipMatrix, _m,
+                        FuzzyHypervolumeEmbeddings(clusterLabels, results_membershipMatrix, _m,
                         _catData, results_embeddingCentroids, vectorEmbeddings, _quantity); ;
                 }
                 else if (_orientData != null & _numericData != null & vectorEmbeddings != null)
                 {
-                    calculateHV += FuzzyHypervolumeOrientation(clustLabels, results_membershipMatrix,
+                    calculateHV += FuzzyHypervolumeOrientation(clusterLabels, results_membershipMatrix,
                         results_evalMatrix, _m, _quantity) *
-                        FuzzyHypervolumeNumeric(clustLabels, results_membershipMatrix, _m,
+                        FuzzyHypervolumeNumeric(clusterLabels, results_membershipMatrix, _m,
                         _numericData, results_numericCentroids, _quantity) *
-                        FuzzyHypervolumeEmbeddings(clustLabels, results_membershipMatrix, _m,
+                        FuzzyHypervolumeEmbeddings(clusterLabels, results_membershipMatrix, _m,
                         _catData, results_embeddingCentroids, vectorEmbeddings, _quantity);
                 }
 

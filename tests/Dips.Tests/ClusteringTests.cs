@@ -98,6 +98,16 @@ public class ClusteringTests
     }
 
     [Fact]
+    public void FuzzyClustering_GivesAFiniteHypervolumeForAFractionalFuzziness()
+    {
+        var quantity = Enumerable.Repeat(1.0, Orient.Length).ToList();
+
+        var result = FuzzyClustering.Run(3, 1.5, 3, 1e-5, 100, 7, quantity, 0.5, null, Orient, Numeric, Min, Max);
+
+        Assert.True(double.IsFinite(result.FuzzyHypervolume), result.FuzzyHypervolume.ToString());
+    }
+
+    [Fact]
     public void Silhouette_ScoresAGoodSplitAboveABadOne()
     {
         int[] good = Enumerable.Range(0, 3 * Size).Select(i => i / Size).ToArray();

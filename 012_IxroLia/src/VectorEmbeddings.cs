@@ -61,7 +61,8 @@ namespace IxroLia
             var vectorEmbeddings = new Dictionary<string, double[]>();
             for (int i = 0; i < allUniqueValues.Count; i++)
             {
-                vectorEmbeddings.Add(allUniqueValues[i], GetEmbedding(allUniqueValues[i]));
+                if (!vectorEmbeddings.ContainsKey(allUniqueValues[i]))
+                    vectorEmbeddings.Add(allUniqueValues[i], GetEmbedding(allUniqueValues[i]));
             }
             return vectorEmbeddings;
         }

@@ -35,4 +35,27 @@ public class JobAutomaticClusterCategoricalTests
             Environment.SetEnvironmentVariable("OPENAI_API_KEY", null);
         }
     }
+
+    [Fact]
+    public async Task ATextInTwoCategoryColumnsGetsOneEmbedding()
+    {
+        await using var service = EmbeddingService.EmbeddingServiceHost.Start(0);
+        var before = Environment.GetEnvironmentVariable("OPENAI_BASE_URL");
+        Environment.SetEnvironmentVariable("OPENAI_BASE_URL", service.Urls.Single());
+        Environment.SetEnvironmentVariable("OPENAI_API_KEY", "local");
+        try
+        {
+            // Infill and wall coating both use "clay gouge".
+            var rows = new List<string[]> { new[] { "clay gouge", "none" }, new[] { "calcite vein", "clay gouge" } };
+
+            var embeddings = VectorEmbeddings.GetEmbeddingDictionary(rows);
+
+            Assert.Equal(3, embeddings.Count);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("OPENAI_BASE_URL", before);
+            Environment.SetEnvironmentVariable("OPENAI_API_KEY", null);
+        }
+    }
 }

@@ -27,6 +27,8 @@ namespace LORRAVIA.CommonCode
         }
         public new void Stop()
         {
+            if (!this.IsRunning)
+                return;
             base.Stop();
             // Time is filed under the name given when the event was started, then the name is
             // cleared.
@@ -87,7 +89,9 @@ namespace LORRAVIA.CommonCode
                 this._event_time.Add(key, value_set);
             }
 
-            value_set.Add(value);
+            var summed = value_set.Sum() + value;
+            value_set.Clear();
+            value_set.Add(summed);
         }
     }
 }

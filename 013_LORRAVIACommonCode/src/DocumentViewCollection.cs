@@ -72,14 +72,17 @@ namespace LORRAVIA.CommonCode
 
         public void AddProjectView(IProject project, IDocumentViewModel documentViewModel)
         {
-            if (!projectViewsLookup.ContainsKey(project))
+            if (project != null && !projectViewsLookup.ContainsKey(project))
             {
                 projectViewsLookup.Add(project, new List<IDocumentViewModel>());
             }
 
             // The same view added twice appears twice in both lists, and CloseDocumentView removes
             // only one occurrence.
-            projectViewsLookup[project].Add(documentViewModel);
+            if (project != null)
+            {
+                projectViewsLookup[project].Add(documentViewModel);
+            }
 
             DocumentViews.Add(documentViewModel);
 

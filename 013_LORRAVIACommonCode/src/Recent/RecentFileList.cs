@@ -355,7 +355,7 @@ namespace LORRAVIA.CommonCode.Recent
 
                 if (secondPart < parts.Length - 1)
                 {
-                    remainingToBeat -= parts[++secondPart].Length - 1;
+                    remainingToBeat -= parts[secondPart++].Length - 1;
                 }
 
                 // If no more items to collapse then get out of the loop

@@ -97,7 +97,7 @@ namespace LORRAVIA.CommonCode.Themes
 
         public static void AddIcon(string key, string default_val, string dark_val = "")
         {
-            AddDarkLightObjectToLookup(ThemedControlType.Icon, key, default_val, dark_val);
+            AddDarkLightObjectToLookup(ThemedControlType.Icon, key, default_val, string.IsNullOrEmpty(dark_val) ? default_val : dark_val);
         }
 
         public static void AddIcon(Theme theme, string key, string val)

@@ -126,8 +126,7 @@ namespace LORRAVIA.CommonCode
                 switch (item.state)
                 {
                     case ItemState.eItemState.edited:
-                        // Looks up by view model, so a view model swapped in through the indexer,
-                        // with no map entry, throws here.
+                        // Looks up by view model; only view models built from the set are edited.
                         var editedAction = viewModelToSetItemMap[item.VM].SetState(vmToModel.Invoke(item.VM));
                         ret = ret == null ? editedAction : ret.Append(editedAction);
                     break;
@@ -152,11 +151,13 @@ namespace LORRAVIA.CommonCode
         public TViewModel this[int index]
         {
             get => vmsByIndex[index].VM;
-            // Replaces the view model but keeps its state and original index, and raises no
-            // CollectionChanged.
+            // Replaces the view model with a new added item, so the old one is removed and the new
+            // one inserted at this position.
             set
             {
-                vmsByIndex[index].VM = value;
+                var oldVM = vmsByIndex[index].VM;
+                vmsByIndex[index] = new ItemState(value, ItemState.eItemState.added);
+                CollectionChanged?.Invoke(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Replace, value, oldVM, index));
             }
         }
 

@@ -31,10 +31,11 @@ namespace LORRAVIA.CommonCode_WPF
                 {
                     closeWasInvoked = true;
                     // When the dialog was confirmed but validation fails, the result is reset and
-                    // the window stays open; closeWasInvoked stays true.
+                    // the window stays open; closeWasInvoked is cleared.
                     if(vm.DialogResult && !ValidateParameters())
                     {
                         vm.InvalidateDialogResult();
+                        closeWasInvoked = false;
                         return;
                     }
                     Close();
@@ -151,6 +152,7 @@ namespace LORRAVIA.CommonCode_WPF
                     if (vm.DialogResult && !ValidateParameters())
                     {
                         vm.InvalidateDialogResult();
+                        closeWasInvoked = false;
                         return;
                     }
                     Close();

@@ -159,7 +159,20 @@ namespace LORRAVIA.CommonCode_WPF.View
             {
                 int rowHandle = e.RowHandle;
                 ColumnHeader header = (ColumnHeader)e.Column.DataContext;
-                ((IDictionary<string, object>)vm.GridData[rowHandle])[header.Header] = Convert.ChangeType(e.Value, header.DataType);
+                object converted;
+                try
+                {
+                    converted = Convert.ChangeType(e.Value, header.DataType);
+                }
+                catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+                {
+                    e.IsValid = false;
+                    e.ErrorType = ErrorType.Critical;
+                    e.ErrorContent = ex.Message;
+                    return;
+                }
+
+                ((IDictionary<string, object>)vm.GridData[rowHandle])[header.Header] = converted;
                 (bool valid, string error) = vm.CellValidator(header, rowHandle);
                 if (valid)
                 {

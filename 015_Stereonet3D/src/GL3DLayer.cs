@@ -106,8 +106,13 @@ namespace Stereonet3D
         // 全エンティティと関連データを消去
         public void Clear()
         {
-            // Clear neither disposes entities nor unsubscribes their InvalidateRequested handlers,
-            // and shaderMinPassOrder keeps its entries.
+            // Clear disposes entities and unsubscribes their InvalidateRequested handlers,
+            // but shaderMinPassOrder keeps its entries.
+            foreach (var entity in entities)
+            {
+                entity.InvalidateRequested -= OnEntityInvalidateRequested;
+                entity.Dispose();
+            }
             entities.Clear();
             shaderToEntities.Clear();
             orderedShaders.Clear();

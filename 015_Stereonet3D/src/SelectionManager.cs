@@ -169,7 +169,8 @@ namespace Stereonet3D
                 _businessEntityToViewMap.Remove(view.BusinessEntity);
             }
             
-            // A view that is unregistered while selected stays in _selectedViews.
+            // A view that is unregistered while selected is also removed from _selectedViews.
+            _selectedViews.Remove(view);
             _registeredViews.Remove(view);
         }
 

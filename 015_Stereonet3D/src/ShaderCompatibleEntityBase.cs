@@ -92,7 +92,7 @@ public abstract class ShaderCompatibleEntityBase : IShaderCompatible, IDisposabl
                 // Use explicit check for uint type
                 if (attrDesc.DataType == VertexAttribPointerType.UnsignedInt)
                 {
-                    GL.VertexAttribIPointer(location, attrDesc.ComponentCount, attrDesc.DataType,
+                    GL.VertexAttribIPointer(location, attrDesc.ComponentCount, (VertexAttribIntegerType)attrDesc.DataType,
                         bufferInfo.stride, // Use stride of the buffer containing this attribute
                         (nint)attrDesc.OffsetInStruct);
                 }

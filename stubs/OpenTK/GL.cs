@@ -82,7 +82,7 @@ public static class GL
     public static void BindVertexArray(int array) { }
     public static void EnableVertexAttribArray(int index) { }
     public static void VertexAttribPointer(int index, int size, VertexAttribPointerType type, bool normalized, int stride, int offset) { }
-    public static void VertexAttribIPointer(int index, int size, VertexAttribPointerType type, int stride, IntPtr offset) { }
+    public static void VertexAttribIPointer(int index, int size, VertexAttribIntegerType type, int stride, IntPtr offset) { }
     public static void VertexAttrib3(int index, float x, float y, float z) { }
 
     // ---- drawing ----
@@ -176,6 +176,8 @@ public enum All { False = 0, True = 1 }
 public enum PrimitiveType { Points = 0x0000, LineStrip = 0x0003, Triangles = 0x0004 }
 
 public enum VertexAttribPointerType { UnsignedInt = 0x1405, Float = 0x1406 }
+
+public enum VertexAttribIntegerType { UnsignedInt = 0x1405 }
 
 public enum BufferTarget { ArrayBuffer = 0x8892, UniformBuffer = 0x8A11 }
 

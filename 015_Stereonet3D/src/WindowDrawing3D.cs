@@ -345,11 +345,11 @@ namespace Stereonet3D
                 var AB_ = arcB[arcB.Count - 1];
 
                 // -------- 2) Pair bridges by trend proximity --------
-                double d_A_vs_Ap = Math.Abs(A.Trend - Aprime.Trend);
-                double d_A_vs_AB_ = Math.Abs(A.Trend - AB_.Trend);
+                double d_A_vs_Ap = Math.Abs(Math.IEEERemainder(A.Trend - Aprime.Trend, 2 * Math.PI));
+                double d_A_vs_AB_ = Math.Abs(Math.IEEERemainder(A.Trend - AB_.Trend, 2 * Math.PI));
 
-                // Trends are compared without wrapping at 360, so endpoints near north may pair
-                // across the longer way.
+                // Trends (in radians) are compared with wrapping at a full turn, so endpoints near
+                // north pair across the shorter way.
                 if (d_A_vs_Ap <= d_A_vs_AB_)
                 {
                     // Pair A->A′ and B->B′

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using CSharpFunctionalExtensions;
 using DipsApp.Views;
 using DipsComputeFlow.Data;
+using DipsData.PoleData;
 using DipsProject;
 using DipsProject.ViewModels;
 using StereonetRender.BaseRender;
@@ -94,6 +95,25 @@ public class JobSelectionTests
             Marshal.FreeHGlobal(buffer);
             JobWorkspace.Release(ws, recipient, launcher, join);
         }
+    }
+
+    /// <summary>
+    /// A pole hovered in the view loses its highlight once its view is reported as no longer
+    /// hovered.
+    /// </summary>
+    [Fact]
+    public void AHoveredPoleIsNoLongerHighlightedWhenItsViewIsLeft()
+    {
+        var pole = new Pole(new DipsData.BearingData.TrendPlunge(1, 0.5), 1, 1, Maybe<DipsData.BearingData.Vector3D>.None, Maybe<double>.None);
+        var drawn = new SKPoleEntity(pole, eDrawingLayer.Poles);
+        var view = new PoleCollectionSelectionView(new() { [pole] = (drawn, new SKPlaneEntity(pole, new LineFormat(System.Drawing.Color.Red), eDrawingLayer.SetPlanes)) },
+            () => Maybe<DipsStereonet.Vector2D>.None, null);
+        using var manager = new SelectionManager2D();
+
+        manager.HandleEntityHover(view, drawn, true);
+        Assert.True(drawn.IsHighlight);
+        manager.HandleEntityHover(view, null, false);
+        Assert.False(drawn.IsHighlight);
     }
 
     /// <summary>

@@ -441,7 +441,7 @@ namespace StereonetRender.BaseRender
         public void HandleEntityHover(IHoverableEntity2DView view, IDrawableEntity<SKRenderContext> hoveredEntity, bool isHovered)
         {
             // Clear previous hover if different
-            if (_currentHoveredView != null && _currentHoveredView != view)
+            if (_currentHoveredView != null && (_currentHoveredView != view || !isHovered || hoveredEntity == null))
             {
                 _currentHoveredView.OnEntityHovered(false, null);
             }

@@ -148,6 +148,8 @@ namespace StereonetRender.SKRender
             // This is the label count, not a step: e.g. 36 divisions gives 36 labels every 10
             // degrees, and 120 gives 12 labels every 30 degrees.
             int tickIncrement = DegreeLabelTickIncrementFromTickIncrement(numberOfTickDivisions);
+            // Zero divisions draws no labels.
+            if (tickIncrement == 0) return;
 
             SKPaint paint = SKPaintHelper.GetTextPaint(context, new TextFormat(eTextAlignment.Center, color, fontName, fontSize * context.canvas.TotalMatrix.ScaleX));
 
@@ -162,7 +164,7 @@ namespace StereonetRender.SKRender
 
             int degree = 0;
             // Integer division: a label count that does not divide 360 leaves the degree values
-            // off from the label positions, and a count of zero throws.
+            // off from the label positions.
             int degreeInc = 360 / tickIncrement;
             for (int i = 0; i < tickIncrement; i++)
             {

@@ -70,6 +70,18 @@ public class ClusteringTests
         AssertFindsTheClusters(result.Labels);
     }
 
+    [Fact]
+    public void DBSCAN_LeavesAPointReachedOnlyByABorderPointAsNoise()
+    {
+        // Neighbours lie within 1 on 0..10. The core run at 1.8 to 2.2 reaches the border point
+        // at 0.9; the point at 0 is a neighbour of that border point only.
+        double[][] values = [[0], [0.9], [1.8], [2.0], [2.1], [2.2]];
+
+        var result = DBSCAN.Cluster(0.1, 3, numericData: values, minNumericData: Min, maxNumericData: Max);
+
+        Assert.Equal([-1, 0, 0, 0, 0, 0], result.Labels);
+    }
+
     [Theory]
     [InlineData(false)]
     [InlineData(true)]
@@ -83,6 +95,16 @@ public class ClusteringTests
         AssertFindsTheClusters(result.AllLabels);
         Assert.Equal(result.AllLabels, result.LabelsOutliers);
         Assert.InRange(result.SilhouetteScore, 0.8, 1);
+    }
+
+    [Fact]
+    public void FuzzyClustering_GivesAFiniteHypervolumeForAFractionalFuzziness()
+    {
+        var quantity = Enumerable.Repeat(1.0, Orient.Length).ToList();
+
+        var result = FuzzyClustering.Run(3, 1.5, 3, 1e-5, 100, 7, quantity, 0.5, null, Orient, Numeric, Min, Max);
+
+        Assert.True(double.IsFinite(result.FuzzyHypervolume), result.FuzzyHypervolume.ToString());
     }
 
     [Fact]

@@ -125,6 +125,54 @@ public class JobChartsTests
         });
     }
 
+    /// <summary>A logarithmic quantitative chart of a column with no positive value (every joint of the horizontal traverse lies at elevation 0) shows no plot data.</summary>
+    [Fact]
+    public void ALogarithmicChartOfAColumnWithNoPositiveValueHasNoPlotData()
+    {
+        WithTraverse(eOrientationDataType.LinearBoreholeTeleviewer, (ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                var q = Assert.IsType<QualitativeQuantitativeAnalysisChartDialogVM>(vm);
+                q.QualQuantVM.SelectedColumn = Column(q.QualQuantVM.Columns, "Z (Elev.)");
+                q.QualQuantVM.IsQuantitativeSelected = true;
+                q.QualQuantVM.IsLogarithmicSelected = true;
+                vm.OkayAction();
+            };
+            var chart = Open(ws, launcher, ws.projectCommands!.ChartQualitativeQuantitativeCommand);
+            Assert.Empty(chart.chartViewModel.seriesDataSource);
+            Assert.EndsWith("No plot data", chart.chartOptions.ChartFooter);
+        });
+    }
+
+    /// <summary>
+    /// A histogram's distribution filter, once applied, is still applied after its Filter
+    /// Distributions dialog is opened again and closed with OK.
+    /// </summary>
+    [Fact]
+    public void FilterDistributionsKeepsTheFilterApplied()
+    {
+        WithTraverse(eOrientationDataType.LinearBoreholeTeleviewer, (ws, project, launcher) =>
+        {
+            bool apply = false;
+            launcher.OnShow = vm =>
+            {
+                if (vm is HistogramPlotDialogVM h)
+                    h.HistogramPlotVM.SelectedColumn = Column(h.HistogramPlotVM.Columns, "Aperture");
+                if (vm is FilterDistributionsDialogVM f && apply)
+                    f.ApplyFilter = true;
+                vm.OkayAction();
+            };
+            var histogram = Assert.IsType<DipsHistogramChartUCViewModel>(Open(ws, launcher, ws.projectCommands!.Statistics_HistogramCommand));
+            apply = true;
+            histogram.ShowFilterDistributionsDialog();
+            Assert.True(histogram.Settings.CustomOptions.ApplyDistributionFilter);
+            apply = false;
+            histogram.ShowFilterDistributionsDialog();
+            Assert.True(histogram.Settings.CustomOptions.ApplyDistributionFilter);
+        });
+    }
+
     /// <summary>
     /// Frequency and RQD in 5 m intervals from the first joint (1 m), RQD with a 1.5 m cutoff; the
     /// spacing of a set holding every joint: true spacing along the borehole (the apparent spacing
@@ -176,5 +224,18 @@ public class JobChartsTests
             Assert.Equal(5, stats.number);
             Assert.Equal(5, Points(spacings).Sum(p => p.Y));
         });
+    }
+
+    /// <summary>
+    /// The best-fit curve over a frequency histogram covers the area of its bars, each value
+    /// counted by its quantity: three values of quantity 2 give bars of 2 and 4.
+    /// </summary>
+    [Fact]
+    public void TheFittedCurveOfAFrequencyHistogramCoversItsBars()
+    {
+        (double, double)[] values = [(1, 2), (2, 2), (3, 2)];
+        var histogram = new DipsData.StatisticalAnalysis.HistogramPlot(values, 2);
+        var curve = histogram.GetProbabilityDensityFunctionYFromX(DipsData.StatisticalAnalysis.UniformDistribution.Fit(values)!, false);
+        Assert.Equal(histogram.GetHistogramArea(histogram.GetHistogramXYData(false)), curve(2) * 2, 9);
     }
 }

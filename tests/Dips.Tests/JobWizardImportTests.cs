@@ -110,6 +110,43 @@ public class JobWizardImportTests
     }
 
     /// <summary>
+    /// A file removed from the traverse page is read no more: the file added after it is the one
+    /// previewed and imported.
+    /// </summary>
+    [Fact]
+    public void ImportCsvReadsTheFileAddedAfterARemovedOne()
+    {
+        InFolder((Write, ws, project, launcher) =>
+        {
+            launcher.OnShow = vm =>
+            {
+                if (vm is ImportSummaryDialogVM) return;
+                var wizard = Assert.IsType<WizardUCVM>(vm);
+                Assert.True(wizard.Next());
+                var traverse = Assert.IsType<ImportCSVTraverseDataVM>(wizard.SelectedItem);
+                traverse.selectedDelimiter = Delimiter.Semicolon;
+                traverse.IncludeXYZ = traverse.IncludeComments = traverse.IncludeDeclination = false;
+                traverse.HandleOpenFileList([Write("wrong.csv", "Name;Lat;Long;Elev\nT8;49.2;-123.1;100\n")]);
+                traverse.removeFileCommand.Execute(null);
+                traverse.HandleOpenFileList([Write("t.csv", "Name;Lat;Long;Elev\nT9;49.2;-123.1;100\n")]);
+                traverse.startRow = 2;
+                Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                var discontinuities = Assert.IsType<ImportCSVDiscontinuitiesDataVM>(wizard.SelectedItem);
+                discontinuities.selectedDelimiter = Delimiter.Semicolon;
+                discontinuities.IncludeXYZ = discontinuities.IncludePersistence = false;
+                discontinuities.HandleOpenFileList([Write("d.csv", "Traverse;Dip;DipDir;Qty\nT9;40;120;1\n")]);
+                discontinuities.startRow = 2;
+                Assert.True(wizard.Finish(), string.Join("\n", launcher.Errors));
+            };
+            ws.projectCommands!.ImportCSVCommand.Execute(null);
+            Assert.Empty(launcher.Errors);
+            var names = project.entityManager.OrientationDataSets.GetAllTrackedStates.Select(s => s.Value.Name).ToList();
+            Assert.Contains("T9", names);
+            Assert.DoesNotContain("T8", names);
+        });
+    }
+
+    /// <summary>
     /// The test-hole page imports the test holes its view shows: a checked hole without
     /// discontinuities, hidden by the page's filter, is not imported; shown again when the filter
     /// is cleared, it is among the holes the page acts on. The project page's view hides a project
@@ -161,6 +198,52 @@ public class JobWizardImportTests
             Assert.Equal([5.0, 9.0], Assert.Single(imported, s => s.Name == "BH1").DiscontinuityList.Select(d => d.Distance));
             Assert.DoesNotContain(imported, s => s.Name == "BH2");
         });
+    }
+
+    /// <summary>
+    /// A test hole surveyed by a verticality log, without a trend and plunge of its own, is imported
+    /// as a curved borehole whose survey is its log, read alike in a culture writing decimal commas.
+    /// </summary>
+    [Fact]
+    public void ImportRSLogOfAHoleWithAVerticalityLogTakesTheLogAsItsSurvey()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            InFolder((Write, ws, project, launcher) =>
+            {
+                string rslog = Write("log.json", """
+                [{"project": {"id": "p1", "title": "Pit", "unitSystem": "Metric", "totalTestholes": 1},
+                  "boreholes": [{"name": "BH3", "verticalityType": "Verticality Survey", "depth": 30,
+                                 "boreholeSurveys": [{"type": "Verticality Log", "data": {"dataObject": [
+                                     {"distance": "0", "trend": "90", "plunge": "60"}, {"distance": "12.5", "trend": "95.5", "plunge": "58"}]}}],
+                                 "discontinuities": [{"depth": 5, "alpha": 40, "beta": 100}]}]}]
+                """);
+                launcher.OnShow = vm =>
+                {
+                    var wizard = Assert.IsType<WizardUCVM>(vm);
+                    var method = Assert.IsType<ImportRSLogImportMethodVM>(wizard.SelectedItem);
+                    method.ImportFromRSLogProjectFile = true;
+                    method.Filename = rslog;
+                    Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                    var projects = Assert.IsType<ImportRSLogProjectSelectionVM>(wizard.SelectedItem);
+                    projects.SelectedProject = projects.ProjectList[0];
+                    Assert.True(wizard.Next(), string.Join("\n", launcher.Errors));
+                    TestHolePage.Join(Assert.IsType<ImportRSLogTestHoleSelectionVM>(wizard.SelectedItem), () => { });
+                    Assert.True(wizard.Finish());
+                };
+                ws.projectCommands!.ImportRSLogCommand.Execute(null);
+                Assert.Equal("Import RSLog: 1 out of 1 orientation data sets were successfully imported.", Assert.Single(launcher.Errors));
+                var bh3 = project.entityManager.OrientationDataSets.GetAllTrackedStates.Single(s => s.Value.Name == "BH3").Value;
+                Assert.Equal(eOrientationDataType.CurvedBoreholeTeleviewer, bh3.OrientationDataType);
+                Assert.Equal([0.0, 12.5], bh3.SurveyList.Select(s => s.Distance));
+            });
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     /// <summary>

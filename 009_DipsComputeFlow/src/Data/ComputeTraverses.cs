@@ -34,6 +34,7 @@ public class ComputeTraverses : IDisposable {
     
     public void RemoveTraverse(int index) {
         var traverse = indexToCV[index];
+        PolesProvider[traverse].Dispose();
         PolesProvider.Remove(traverse);
         indexToCV.RemoveAt(index);
     }
@@ -170,11 +171,19 @@ public class ComputeTraverses : IDisposable {
                 return;
             }
 
-            await Task.WhenAll(Values.Select(x => x.ComputeAsync()));
-
-            // Cleared only after all element tasks finish, so a failed compute leaves the
-            // aggregate dirty.
+            // Cleared before the element tasks are awaited, so a change during the await marks
+            // the aggregate dirty again; a failed compute leaves the aggregate dirty.
             IsDirty = false;
+            try
+            {
+                await Task.WhenAll(Values.Select(x => x.ComputeAsync()));
+            }
+            catch
+            {
+                IsDirty = true;
+                throw;
+            }
+
             ValueChanged?.Invoke(Value);
         }
 

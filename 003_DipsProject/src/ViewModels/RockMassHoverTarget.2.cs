@@ -4,6 +4,7 @@ using DipsProject.ViewModels.EntityViewModels;
 namespace DipsProject.ViewModels
 {
     /// <summary>
+    /// Base type for the things a hover can point at.
     /// Closed set of hover kinds; records give value equality, so an unchanged hover compares
     /// equal.
     /// </summary>

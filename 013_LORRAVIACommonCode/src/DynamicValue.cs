@@ -16,6 +16,9 @@ using CSharpFunctionalExtensions;
 /// </summary>
 public interface DynamicValue<out T>
 {
+    /// <summary>
+    /// The current value; subscribers receive the new value through ValueChanged.
+    /// </summary>
     public T Value { get; }
 
     /// <summary>

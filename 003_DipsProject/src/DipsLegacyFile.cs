@@ -838,7 +838,7 @@ namespace DipsProject
             userPlanes = new List<ProtoReference<PlaneEntityInfo>>(fileData.UserPlanes.UserPlanesList.Count);
             options = new List<PlaneEntityVisibility>(fileData.UserPlanes.UserPlanesList.Count);
 
-            foreach (UserCyneNix userCyneNix in fileData.UserPlanes.UserPlanesList)
+            foreach (UserPlaneData userCyneNix in fileData.UserPlanes.UserPlanesList)
             {
                 // Store user cynenix
                 var currentUserPlane = userCyneNix;

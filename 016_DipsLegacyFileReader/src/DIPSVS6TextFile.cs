@@ -530,14 +530,14 @@ public class DIPSVS6TextFile : DipsTextFileStreamReader
         }
         // The plane count only presizes the list. As with sets, zero planes is allowed and a
         // negative count fails the load.
-        m_user_planes.UserPlanesList = new List<UserCyneNix>(num_planes);
+        m_user_planes.UserPlanesList = new List<UserPlaneData>(num_planes);
         for (int i = 0; i < num_planes; i++)
         {
             if (!SeekToItem($"user plane {i + 1} start:"))
             {
                 throw new System.IO.IOException(exception_text);
             }
-            UserCyneNix user_plane = new UserCyneNix();
+            UserPlaneData user_plane = new UserPlaneData();
             if (!Item("drawing color", out user_plane.Color))
             {
                 throw new System.IO.IOException(exception_text);
@@ -608,14 +608,14 @@ public class DIPSVS6TextFile : DipsTextFileStreamReader
             {
                 throw new System.IO.IOException(exception_text);
             }
-            user_plane.Lineations = new List<UserCyneNix.Lineation>(num_lineations);
+            user_plane.Lineations = new List<UserPlaneData.Lineation>(num_lineations);
             for (int j = 0; j < num_lineations; j++)
             {
                 if (!SeekToItem($"lineations {j + 1} start:"))
                 {
                     throw new System.IO.IOException(exception_text);
                 }
-                UserCyneNix.Lineation lineation = new UserCyneNix.Lineation();
+                UserPlaneData.Lineation lineation = new UserPlaneData.Lineation();
                 if (!Item("lineation", out lineation.LineationAngle))
                 {
                     throw new System.IO.IOException(exception_text);

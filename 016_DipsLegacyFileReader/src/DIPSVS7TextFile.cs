@@ -628,7 +628,7 @@ namespace DipsLegacyFileReader
 
             // Same count rule as the sets. Zero is allowed and a negative value throws from the
             // List constructor.
-            m_user_planes.UserPlanesList = new List<UserCyneNix>(num_user_planes);
+            m_user_planes.UserPlanesList = new List<UserPlaneData>(num_user_planes);
 
             for (int i = 0; i < num_user_planes; i++)
             {
@@ -637,7 +637,7 @@ namespace DipsLegacyFileReader
                     throw new IOException(not_found_text);
                 }
 
-                UserCyneNix user_plane = new UserCyneNix();
+                UserPlaneData user_plane = new UserPlaneData();
                 if (!Item("drawing color", out user_plane.Color))
                 {
                     throw new IOException(not_found_text);
@@ -725,7 +725,7 @@ namespace DipsLegacyFileReader
                     throw new IOException(not_found_text);
                 }
 
-                user_plane.Lineations = new List<UserCyneNix.Lineation>(num_lineations);
+                user_plane.Lineations = new List<UserPlaneData.Lineation>(num_lineations);
 
                 for (int j = 0; j < num_lineations; j++)
                 {
@@ -734,7 +734,7 @@ namespace DipsLegacyFileReader
                         throw new IOException(not_found_text);
                     }
 
-                    UserCyneNix.Lineation lineation = new UserCyneNix.Lineation();
+                    UserPlaneData.Lineation lineation = new UserPlaneData.Lineation();
                     if (!Item("lineation", out lineation.LineationAngle))
                     {
                         throw new IOException(not_found_text);

@@ -257,11 +257,11 @@ namespace DipsLegacyFileReader
             if (!SeekToItem("user planes start:")) throw new IOException(msg);
             int num_planes;
             if (!Item("num planes", out num_planes)) throw new IOException(msg);
-            m_user_planes.UserPlanesList = new List<UserCyneNix>(num_planes);
+            m_user_planes.UserPlanesList = new List<UserPlaneData>(num_planes);
             for (int i = 0; i < num_planes; i++)
             {
                 if (!SeekToItem(string.Format("user plane {0} start:", i + 1))) throw new IOException(msg);
-                UserCyneNix plane = new UserCyneNix();
+                UserPlaneData plane = new UserPlaneData();
                 if (!Item("drawing color", out plane.Color)) throw new IOException(msg);
                 if (!Item("line width", out plane.LineWidth)) throw new IOException(msg);
                 if (!Item("trend", out plane.Trend)) throw new IOException(msg);
@@ -280,13 +280,13 @@ namespace DipsLegacyFileReader
                 if (!Item("show lineations", out plane.ShowLineations)) throw new IOException(msg);
                 int num_lineations;
                 if (!Item("num lineations", out num_lineations)) throw new IOException(msg);
-                plane.Lineations = new List<UserCyneNix.Lineation>(num_lineations);
+                plane.Lineations = new List<UserPlaneData.Lineation>(num_lineations);
                 for (int j = 0; j < num_lineations; j++)
                 {
                     // Lineation markers are numbered from 1 inside each plane and restart for
                     // every plane.
                     if (!SeekToItem(string.Format("lineations {0} start:", j + 1))) throw new IOException(msg);
-                    UserCyneNix.Lineation lineation = new UserCyneNix.Lineation();
+                    UserPlaneData.Lineation lineation = new UserPlaneData.Lineation();
                     if (!Item("lineation", out lineation.LineationAngle)) throw new IOException(msg);
                     if (!Item("lineation direction", out lineation.IsLineationDirectionUp)) throw new IOException(msg);
                     plane.Lineations.Add(lineation);

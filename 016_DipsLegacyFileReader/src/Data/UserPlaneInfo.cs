@@ -7,7 +7,7 @@ namespace DipsLegacyFileReader.Data
     /// Constructor only fills the list and name fields; Color starts as Color.Empty and flags
     /// false.
     /// </summary>
-    public struct UserCyneNix
+    public struct UserPlaneData
     {
         public struct Lineation
         {
@@ -33,13 +33,13 @@ namespace DipsLegacyFileReader.Data
         public bool ShowMarkerTicks;
         public bool ShowLineations;
         /// <summary>
-        /// Null in default(UserCyneNix), so use the constructor before adding lineations.
+        /// Null in default(UserPlaneData), so use the constructor before adding lineations.
         /// </summary>
         public List<Lineation> Lineations = new List<Lineation>();
         public double Trend;
         public double Plunge;
 
-        public UserCyneNix()
+        public UserPlaneData()
         {
 
         }
@@ -50,7 +50,7 @@ namespace DipsLegacyFileReader.Data
         /// <summary>
         /// List of value types: editing an element needs read, change, then write back by index.
         /// </summary>
-        public List<UserCyneNix> UserPlanesList = new List<UserCyneNix>();
+        public List<UserPlaneData> UserPlanesList = new List<UserPlaneData>();
 
         public UserPlaneInfo()
         {

@@ -838,10 +838,10 @@ namespace DipsProject
             userPlanes = new List<ProtoReference<PlaneEntityInfo>>(fileData.UserPlanes.UserPlanesList.Count);
             options = new List<PlaneEntityVisibility>(fileData.UserPlanes.UserPlanesList.Count);
 
-            foreach (UserPlaneData userCyneNix in fileData.UserPlanes.UserPlanesList)
+            foreach (UserPlaneData userPlane in fileData.UserPlanes.UserPlanesList)
             {
                 // Store user cynenix
-                var currentUserPlane = userCyneNix;
+                var currentUserPlane = userPlane;
 
                 var entityRef = ProtoReference<PlaneEntityInfo>.Create(new PlaneEntityInfo()
                 {

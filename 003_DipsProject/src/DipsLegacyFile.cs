@@ -841,18 +841,16 @@ namespace DipsProject
             foreach (UserPlaneData userPlane in fileData.UserPlanes.UserPlanesList)
             {
                 // Store user cynenix
-                var currentUserPlane = userPlane;
-
                 var entityRef = ProtoReference<PlaneEntityInfo>.Create(new PlaneEntityInfo()
                 {
-                    Color = currentUserPlane.Color,
+                    Color = userPlane.Color,
                     Plane = new Plane()
                     {
-                        ID = string.IsNullOrWhiteSpace(currentUserPlane.Label) ? currentUserPlane.PlaneID.ToString() : $"{currentUserPlane.PlaneID}:{currentUserPlane.Label}",
+                        ID = string.IsNullOrWhiteSpace(userPlane.Label) ? userPlane.PlaneID.ToString() : $"{userPlane.PlaneID}:{userPlane.Label}",
                         Pole = new TrendPlunge()
                         {
-                            Trend = AngleData.FromDegrees(currentUserPlane.Trend),
-                            Plunge = AngleData.FromDegrees(currentUserPlane.Plunge)
+                            Trend = AngleData.FromDegrees(userPlane.Trend),
+                            Plunge = AngleData.FromDegrees(userPlane.Plunge)
                         },
                         Quantity = 1,
                         Weight = 1
@@ -866,15 +864,15 @@ namespace DipsProject
                     {
                         PlaneOptions = new PlaneOptions()
                         {
-                            ShowPlane = currentUserPlane.ShowPlane,
-                            ShowMarkerTicks = currentUserPlane.ShowMarkerTicks,
-                            ShowPole = currentUserPlane.ShowPole,
-                            ShowDaylightEnvelope = currentUserPlane.ShowDaylightEnvelope,
-                            ShowPoleLabel = currentUserPlane.ShowPoleLabel,
-                            ShowPlaneLabel = currentUserPlane.ShowPlaneLabel
+                            ShowPlane = userPlane.ShowPlane,
+                            ShowMarkerTicks = userPlane.ShowMarkerTicks,
+                            ShowPole = userPlane.ShowPole,
+                            ShowDaylightEnvelope = userPlane.ShowDaylightEnvelope,
+                            ShowPoleLabel = userPlane.ShowPoleLabel,
+                            ShowPlaneLabel = userPlane.ShowPlaneLabel
                         },
-                        ShowLineations = currentUserPlane.ShowLineations,
-                        Lineations = currentUserPlane.Lineations.Select(x => new DipsAPI.Lineation() { Angle = AngleData.FromDegrees(x.LineationAngle), Direction = x.IsLineationDirectionUp ? eLineationDirection.Up : eLineationDirection.Down }).ToList()
+                        ShowLineations = userPlane.ShowLineations,
+                        Lineations = userPlane.Lineations.Select(x => new DipsAPI.Lineation() { Angle = AngleData.FromDegrees(x.LineationAngle), Direction = x.IsLineationDirectionUp ? eLineationDirection.Up : eLineationDirection.Down }).ToList()
                     },
                     PlaneEntityReference = entityRef
                 });

@@ -76,7 +76,7 @@ namespace DipsProject.ViewModels
 
         public TypeGroupEntity<TraverseEntity> TraversesGroupEntity => _traverseManager.TraverseGroupEntity;
 
-        public event Action<IProvideProcessedDipsData> PoleCyneNixChanged;
+        public event Action<IProvideProcessedDipsData> PolePlanesChanged;
         public event Action<IReadOnlyList<PoleWithExtraData>> SelectionChanged;
         public event Action<IReadOnlyList<TraverseEntity>> TraverseEntitiesChanged;
 
@@ -915,7 +915,7 @@ namespace DipsProject.ViewModels
             RefreshRockMassPoleCount();
 
             //We know now ProcessedData traverses don't match Traverse entities, so update whole thing.
-            PoleCyneNixChanged?.Invoke(ProcessedData);
+            PolePlanesChanged?.Invoke(ProcessedData);
         }
 
         /// <summary>
@@ -926,7 +926,7 @@ namespace DipsProject.ViewModels
         {
             SyncRockMassTraversesToEligibility();
             RefreshRockMassPoleCount();
-            PoleCyneNixChanged?.Invoke(obj);
+            PolePlanesChanged?.Invoke(obj);
         }
 
         public int PoleCount { get; private set; }

@@ -840,7 +840,7 @@ namespace DipsProject
 
             foreach (UserPlaneData userPlane in fileData.UserPlanes.UserPlanesList)
             {
-                // Store user cynenix
+                // Store user plane
                 var entityRef = ProtoReference<PlaneEntityInfo>.Create(new PlaneEntityInfo()
                 {
                     Color = userPlane.Color,

@@ -906,7 +906,7 @@ namespace DipsProject.ViewModels
         }
 
         /// <summary>
-        /// Pole count and pole-cynenix both depend on which traverses are shown, so each
+        /// Pole count and pole-planes both depend on which traverses are shown, so each
         /// membership change refreshes both.
         /// </summary>
         private void OnTraverseEntitiesChanged()

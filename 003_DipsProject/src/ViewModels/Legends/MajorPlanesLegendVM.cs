@@ -14,7 +14,7 @@ namespace DipsProject.ViewModels.Legends;
 
 /// <summary>
 /// ViewModel for the Major Planes legend panel.
-/// Displays a table of cynenix with trend/plunge, and optional Fisher K for mean planes.
+/// Displays a table of planes with trend/plunge, and optional Fisher K for mean planes.
 /// </summary>
 public partial class MajorPlanesLegendVM : ObservableObject, IDisposable
 {

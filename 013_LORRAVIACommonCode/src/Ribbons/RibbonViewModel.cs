@@ -98,15 +98,15 @@ namespace LORRAVIA.CommonCode.Ribbons
             {
                 foreach (RibbonTabModel tab in category.Tabs)
                 {
-                    if (tab is IContextuallyVisible visibria)
+                    if (tab is IContextuallyVisible contextuallyVisibleTab)
                     {
-                        visibria.UpdateVisibility(dvm);
+                        contextuallyVisibleTab.UpdateVisibility(dvm);
                     }
                     foreach(RibbonTabGroupModel group in tab.Groups)
                     {
-                        if (group is IContextuallyVisible groupVisibria)
+                        if (group is IContextuallyVisible contextuallyVisibleGroup)
                         {
-                            groupVisibria.UpdateVisibility(dvm);
+                            contextuallyVisibleGroup.UpdateVisibility(dvm);
                         }
                     }
                 }

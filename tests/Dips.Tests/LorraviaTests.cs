@@ -97,7 +97,7 @@ public class LorraviaTests
         Assert.Equal("default", values[Stage.BEFORE_FIRST]);
         Assert.Equal("e", values[Stage.AFTER_LAST]);
 
-        values.Arxive();
+        values.Archive();
         Assert.Equal([project[1], project[4]], values.OrderedStageValues().Select(kv => kv.Key));
         Assert.Equal("b", values[project[3]]);
     }

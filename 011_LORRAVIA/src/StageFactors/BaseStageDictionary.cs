@@ -60,7 +60,7 @@ namespace LORRAVIA.StageFactors
         /// and this[B] still returns 5. Stages are collected first because removing them while
         /// enumerating the query would modify it.
         /// </summary>
-        public void Arxive()
+        public void Archive()
         {
             // Eagerly load/calculate query before modifying the contents
             var similar = new List<Stage>();

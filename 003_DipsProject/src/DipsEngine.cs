@@ -240,14 +240,14 @@ namespace DipsProject
             // and it throws during enumeration if one cannot.
             return GetComputeRun(filter).GetPolesProviderDV().Value.GetAllPoles().Cast<Pole>();
         }
-        private class internalthing<TRow> : ITraverseClosuredOverEverythingExceptBiasAngle
+        private class DataSetTraverse<TRow> : ITraverseClosuredOverEverythingExceptBiasAngle
         {
             Func<eDataType, IDataFormatterModel> unitsForType;
             private OrientationDataSet dataSet;
             private Func<OrientationDataSet, DiscontinuityData, TRow> inputToTraverseData;
             private ITraverseData<TRow> traverse;
 
-            public internalthing(OrientationDataSet dataSet, Func<OrientationDataSet, DiscontinuityData, TRow> inputToTraverseData, ITraverseData<TRow> traverse, Func<eDataType, IDataFormatterModel> unitsForType)
+            public DataSetTraverse(OrientationDataSet dataSet, Func<OrientationDataSet, DiscontinuityData, TRow> inputToTraverseData, ITraverseData<TRow> traverse, Func<eDataType, IDataFormatterModel> unitsForType)
             {
 
                 this.unitsForType = unitsForType;
@@ -425,7 +425,7 @@ namespace DipsProject
             {
                 ISpotMappingTraverse spotMappingTraverse = new SpotMappingTraverse();
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
-                return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
+                return new DataSetTraverse<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
             else if (dataSet.OrientationDataType == eOrientationDataType.PlanarMapping)
             {
@@ -433,7 +433,7 @@ namespace DipsProject
                 // it is read with OrientationConvention, not DiscontinuityOrientationConvention.
                 ISpotMappingTraverse spotMappingTraverse = new PlanarTraverse(new Planar(GetPoleFromOrientation(dataSet.OrientationConvention, dataSet.Orient1.AngleRadians, dataSet.Orient2.AngleRadians).ApplyDeclination(declination)));
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
-                return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
+                return new DataSetTraverse<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
             else if (dataSet.OrientationDataType == eOrientationDataType.Clinorule)
             {
@@ -441,7 +441,7 @@ namespace DipsProject
                 // convention the data set declares.
                 ISpotMappingTraverse spotMappingTraverse = new ClinoruleTraverse(new Linear(new TrendPlunge(dataSet.Orient1.AngleRadians, dataSet.Orient2.AngleRadians).ApplyDeclination(declination)));
                 SpotMappingTraverseData data = new SpotMappingTraverseData(dataSet.Name, spotMappingTraverse, declination);
-                return new internalthing<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
+                return new DataSetTraverse<SpotMappingDiscontinuity>(dataSet, BuildSpotMappingInputFromDataSet, data, unitsForType);
             }
             else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeTeleviewer || dataSet.OrientationDataType == eOrientationDataType.LinearScanline)
             {
@@ -450,7 +450,7 @@ namespace DipsProject
                 // traverse.
                 BoreholeTeleviewerTraverse boreholeTeleviewerTraverse = new(new Linear(new TrendPlunge(dataSet.Orient1.AngleRadians, dataSet.Orient2.AngleRadians).ApplyDeclination(declination)), GetVector3D(dataSet.LocalPosition, dataSet.TraverseXYZUnit), LinearTraverseExtentMeters(dataSet));
                 TeleviewerTraverseData traverseDataWithOrientationConvention = new TeleviewerTraverseData(dataSet.Name, boreholeTeleviewerTraverse, declination);
-                return new internalthing<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseDataWithOrientationConvention, unitsForType);
+                return new DataSetTraverse<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseDataWithOrientationConvention, unitsForType);
             }
             else if (dataSet.OrientationDataType == eOrientationDataType.CurvedBoreholeTeleviewer)
             {
@@ -461,7 +461,7 @@ namespace DipsProject
                     dataSet.SurveyList.Select(data => new SurveyData.SurveyDataPoint(new Linear(new TrendPlunge(data.Orientation.Trend.AngleRadians, data.Orientation.Plunge.AngleRadians).ApplyDeclination(declination)), RequiredLength(data.Distance, dataSet.SurveyDistanceUnit))).ToList());
                 BoreholeTeleviewerTraverse boreholeTeleviewerTraverse = new(surveyData);
                 TeleviewerTraverseData traverseData = new TeleviewerTraverseData(dataSet.Name, boreholeTeleviewerTraverse, declination);
-                return new internalthing<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseData, unitsForType);
+                return new DataSetTraverse<TeleviewerDiscontinuity>(dataSet, (o, d) => BuildTeleviewerDiscontinuityInputFromDataSet(o, d, boreholeTeleviewerTraverse), traverseData, unitsForType);
             }
             else if (dataSet.OrientationDataType == eOrientationDataType.LinearBoreholeOrientedCore)
             {
@@ -470,7 +470,7 @@ namespace DipsProject
                 // is handed on separately as the extra core angle.
                 BoreholeOrientedCoreTraverse boreholeOrientedCoreTraverse = new(new Linear(new TrendPlunge(dataSet.Orient3.AngleRadians, (dataSet.Orient2.AngleRadians - Math.PI / 2.0)).ApplyDeclination(declination)), GetVector3D(dataSet.LocalPosition, dataSet.TraverseXYZUnit), LinearTraverseExtentMeters(dataSet), dataSet.Orient1.AngleRadians);
                 OrientedCoreTraverseData data = new(dataSet.Name, boreholeOrientedCoreTraverse);
-                return new internalthing<OrientedCoreDiscontinuity>(dataSet, (o, d) => BuildOrientedCoreDiscontinuityInputFromDataSet(o, d, boreholeOrientedCoreTraverse), data, unitsForType);
+                return new DataSetTraverse<OrientedCoreDiscontinuity>(dataSet, (o, d) => BuildOrientedCoreDiscontinuityInputFromDataSet(o, d, boreholeOrientedCoreTraverse), data, unitsForType);
             }
             else if (dataSet.OrientationDataType == eOrientationDataType.CurvedBoreholeOrientedCore)
             {
@@ -478,7 +478,7 @@ namespace DipsProject
                     dataSet.SurveyList.Select(data => new SurveyData.SurveyDataPoint(new Linear(new TrendPlunge(data.Orientation.Trend.AngleRadians, data.Orientation.Plunge.AngleRadians).ApplyDeclination(declination)), RequiredLength(data.Distance, dataSet.SurveyDistanceUnit))).ToList());
                 BoreholeOrientedCoreTraverse boreholeOrientedCoreTraverse = new(surveyData, dataSet.Orient1.AngleRadians);
                 OrientedCoreTraverseData data = new(dataSet.Name, boreholeOrientedCoreTraverse);
-                return new internalthing<OrientedCoreDiscontinuity>(dataSet, (o, d) => BuildOrientedCoreDiscontinuityInputFromDataSet(o, d, boreholeOrientedCoreTraverse), data, unitsForType);
+                return new DataSetTraverse<OrientedCoreDiscontinuity>(dataSet, (o, d) => BuildOrientedCoreDiscontinuityInputFromDataSet(o, d, boreholeOrientedCoreTraverse), data, unitsForType);
             }
             throw new NotImplementedException("Unknown traverse type.");
         }

@@ -212,8 +212,8 @@ namespace DipsProject
 
                     // Use the precomputed scatter data from the results
                     IList<(double x, double y)> scatterData = results.GetScatterXYData();
-                    var yrsnYN = new List<Object>(scatterData.Select(x => new ChartDoubleData(x.x, x.y)));
-                    series.SetData("Argument", "Value", yrsnYN);
+                    var scatterPoints = new List<Object>(scatterData.Select(x => new ChartDoubleData(x.x, x.y)));
+                    series.SetData("Argument", "Value", scatterPoints);
 
                     // These extremes set the axis ranges and are also the ends of the regression
                     // segment, so the line spans exactly the plotted points.
@@ -241,7 +241,7 @@ namespace DipsProject
                     double correlation = 0;
 
                     // New regression-based approach
-                    if (ShowRegressionLine && yrsnYN.Count > 1)
+                    if (ShowRegressionLine && scatterPoints.Count > 1)
                     {
                         var lineseries = new ChartSeries(SeriesType.Line, regressionOptionsVM)
                         {

@@ -680,7 +680,7 @@ namespace DipsProject.ViewModels
 			}
 		}
 
-		List<CustomColumnHelper> discontinutityustomColumnHelperList = new();
+		List<CustomColumnHelper> discontinuityCustomColumnHelperList = new();
 
 		ColumnVM orient1Column = new ColumnVM("Orient1", eDataType.Double, ColumnVM.eColumnRulesRequirements.Required) { Unit = "°" };
 		ColumnVM orient2Column = new ColumnVM("Orient2", eDataType.Double, ColumnVM.eColumnRulesRequirements.Required) { Unit = "°" };
@@ -697,7 +697,7 @@ namespace DipsProject.ViewModels
 		/// </summary>
 		void AddNewDiscontinutyCustomColumn(FullDataFormat fdf)
 		{
-			var allFormats = getAllInSet?.Invoke().SelectMany(x => x.discontinutityustomColumnHelperList.Select(a => a.FullDataFormat));
+			var allFormats = getAllInSet?.Invoke().SelectMany(x => x.discontinuityCustomColumnHelperList.Select(a => a.FullDataFormat));
 			// Custom column names are checked across every orientation data set returned by
 			// getAllInSet, not just this one. The same name may repeat in another set only when it
 			// has the same data type.
@@ -708,7 +708,7 @@ namespace DipsProject.ViewModels
 			}
             // Inside this traverse, an identical descriptor (name and type) is refused outright.
             // The cross-set check above only catches a mismatched type.
-            if (discontinutityustomColumnHelperList.Any(x => x.FullDataFormat.Descriptor.Equals(fdf.Descriptor)))
+            if (discontinuityCustomColumnHelperList.Any(x => x.FullDataFormat.Descriptor.Equals(fdf.Descriptor)))
             {
                 dialogLauncher.ShowErrorMessageBox("New Colunm Uniqueness", "This column already exists in this traverse");
                 return;
@@ -718,7 +718,7 @@ namespace DipsProject.ViewModels
             int i = DiscontinuityCustomColumnModel.AddColumn(fdf);
 			var cVm = new ColumnVM(BindingStyleDynamicObjectCustomDataHelper.GetMemberNameForDescriptor(fdf.Descriptor), fdf.Descriptor.DataType, ColumnVM.eColumnRulesRequirements.None, DeleteDiscontinuityCustomColumnCommand, RenameDiscontinuityCustomColumnCommand) { Header = fdf.Descriptor.DataName.DataName, IsVisible = true, IsCustomColumn = true };
 			var helper = new CustomColumnHelper(cVm, fdf,i);
-			discontinutityustomColumnHelperList.Add(helper);
+			discontinuityCustomColumnHelperList.Add(helper);
 			DiscontinutiyColumns.Add(cVm);
 		}
 
@@ -730,7 +730,7 @@ namespace DipsProject.ViewModels
 		{
 			var cVm = new ColumnVM(BindingStyleDynamicObjectCustomDataHelper.GetMemberNameForDescriptor(fdf.Descriptor), fdf.Descriptor.DataType, ColumnVM.eColumnRulesRequirements.None, DeleteDiscontinuityCustomColumnCommand, RenameDiscontinuityCustomColumnCommand) { Header = fdf.Descriptor.DataName.DataName, IsVisible = true, IsCustomColumn = true };
 			var helper = new CustomColumnHelper(cVm, fdf, colIndex);
-			discontinutityustomColumnHelperList.Add(helper);
+			discontinuityCustomColumnHelperList.Add(helper);
 			DiscontinutiyColumns.Add(cVm);
 		}
 		void InitDiscontinuityColumns()
@@ -820,7 +820,7 @@ namespace DipsProject.ViewModels
 			string dataType = "traverse";
             List<DataFormatEditVM> units = new() { new DataFormatEditVM("Distance Units", DiscontinuityDistanceUnit), new DataFormatEditVM("Persistance Units", DiscontinuityPersistenceUnit), new DataFormatEditVM("XYZ Units", DiscontinuityXYZUnit) };
 
-            foreach (CustomColumnHelper helper in discontinutityustomColumnHelperList)
+            foreach (CustomColumnHelper helper in discontinuityCustomColumnHelperList)
 			{
 				//For the columns, send all data types as an option. We will filter out the ones that don't apply when the user goes to edit the data formatter
 				units.Add(new DataFormatEditVM(helper.FullDataFormat, DataTypes.AllDataTypeModels));
@@ -838,7 +838,7 @@ namespace DipsProject.ViewModels
 				DiscontinuityDistanceUnit = units[t++].SelectedDataFormat as IDataFormatterModel<double>;
                 DiscontinuityPersistenceUnit = units[t++].SelectedDataFormat as IDataFormatterModel<double>;
 				DiscontinuityXYZUnit = units[t++].SelectedDataFormat as IDataFormatterModel<double>;
-				foreach (CustomColumnHelper helper in discontinutityustomColumnHelperList)
+				foreach (CustomColumnHelper helper in discontinuityCustomColumnHelperList)
 				{
 					IDataFormatterModel format = units[t++].SelectedDataFormat;
 					var id = helper.FullDataFormat.Descriptor.DataName;
@@ -954,18 +954,18 @@ namespace DipsProject.ViewModels
 		{
 			if (columnToRename is not ColumnVM column || !column.IsCustomColumn) return;
 
-			var helperToRename = discontinutityustomColumnHelperList.FirstOrDefault(h => h.ColVM == columnToRename);
+			var helperToRename = discontinuityCustomColumnHelperList.FirstOrDefault(h => h.ColVM == columnToRename);
 			if (helperToRename == null) return;
 
 			FullDataFormat oldFDF = helperToRename.FullDataFormat;
 			string currentName = oldFDF.Descriptor.DataName.DataName;
 
-			var allFormats = getAllInSet?.Invoke().SelectMany(x => x.discontinutityustomColumnHelperList.Where(a => a != helperToRename).Select(a => a.FullDataFormat));
+			var allFormats = getAllInSet?.Invoke().SelectMany(x => x.discontinuityCustomColumnHelperList.Where(a => a != helperToRename).Select(a => a.FullDataFormat));
 
 			// This is a lazy query over the helper list, so it is evaluated after the dialog
 			// closes. It leaves out the column being renamed, which lets its own name be kept
 			// without failing the check.
-			var existingNamesInThisTable = discontinutityustomColumnHelperList
+			var existingNamesInThisTable = discontinuityCustomColumnHelperList
 				.Where(h => h != helperToRename)
 				.Select(h => h.FullDataFormat.Descriptor.DataName.DataName);
 
@@ -1011,7 +1011,7 @@ namespace DipsProject.ViewModels
 		{
 			if (columnToDelete is not ColumnVM column || !column.IsCustomColumn) return;
 
-			var helperToDelete = discontinutityustomColumnHelperList.FirstOrDefault(h => h.ColVM == columnToDelete);
+			var helperToDelete = discontinuityCustomColumnHelperList.FirstOrDefault(h => h.ColVM == columnToDelete);
 			if (helperToDelete == null) return;
 
 			// Remove data from rows in the Model layer
@@ -1019,10 +1019,10 @@ namespace DipsProject.ViewModels
 
 			// Remove from UI collections
 			DiscontinutiyColumns.Remove(column);
-			discontinutityustomColumnHelperList.Remove(helperToDelete);
+			discontinuityCustomColumnHelperList.Remove(helperToDelete);
 
 			// Shift down all subsequent indexes in the model mapping so they remain aligned
-			foreach (var h in discontinutityustomColumnHelperList)
+			foreach (var h in discontinuityCustomColumnHelperList)
 			{
 				if (h.indexInModel > helperToDelete.indexInModel)
 				{

@@ -133,10 +133,10 @@ namespace DipsProject
         private void EditStereonet3DOptions() { }
         private bool CanEditStereonet3DOptions() { return true; }
         #endregion EditStereonet3DOptions...
-        #region EditRosetteOptionsöD
+        #region EditRosetteOptions
         private void EditRosetteOptions() { }
         private bool CanEditRosetteOptions() { return true; }
-        #endregion EditRosetteOptionsöD
+        #endregion EditRosetteOptions
         #region EditStatistics
         #endregion EditStatistics
         #region AddToTemplates...

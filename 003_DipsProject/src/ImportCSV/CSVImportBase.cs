@@ -484,7 +484,7 @@ public abstract partial class CSVImportBase : ObservableObject
 
     public bool isExcelViewVisible
     {
-        //Checks wendifer the extension is csv or xlsx to determine whether the RTF control should be visible.
+        //Checks whether the extension is csv or xlsx to determine whether the RTF control should be visible.
         get
         {
             if (selectedFile?.fileName != null)

@@ -17,7 +17,7 @@ namespace DipsData.FeatureAnalysis
         /// <typeparam name="T">The type of the pole.</typeparam>
         /// <param name="pole">The pole.</param>
         /// <param name="eps">The epsilon threshold, defaults to no epsilon (0.0)</param>
-        /// <returns>True if the pole is insible the admissible region, false otherwise.</returns>
+        /// <returns>True if the pole is inside the admissible region, false otherwise.</returns>
         public bool IsPoleInside<T>(T pole, double eps = 0.0) where T : Planar
         {
             // Inside when the dip vector makes at least 90° with the stored pole, up to eps.

@@ -23,7 +23,7 @@ namespace DipsData.FeatureAnalysis
         /// <typeparam name="T">The type of the pole.</typeparam>
         /// <param name="pole">The pole.</param>
         /// <param name="eps">The epsilon threshold, defaults to no epsilon (0.0)</param>
-        /// <returns>True if the pole is insible the admissible region, false otherwise.</returns>
+        /// <returns>True if the pole is inside the admissible region, false otherwise.</returns>
         public bool IsPoleInside<T>(T pole, double eps = 0.0) where T : Planar
         {
             // Only the trend of the pole is tested; plunge is ignored. eps is not used.
@@ -36,7 +36,7 @@ namespace DipsData.FeatureAnalysis
         /// <typeparam name="T">The type of the pole.</typeparam>
         /// <param name="intersection">The intersection object.</param>
         /// <param name="eps">The epsilon threshold, defaults to no epsilon (0.0)</param>
-        /// <returns>True if the pole is insible the admissible region, false otherwise.</returns>
+        /// <returns>True if the pole is inside the admissible region, false otherwise.</returns>
         public bool IsIntersectionInside<T>(Intersection<T> intersection, double eps = 0.0) where T : Planar
         {
             // Only the trend of the intersection is tested, against the same two bounds.

@@ -36,7 +36,7 @@ namespace DipsData.FeatureAnalysis
         /// <typeparam name="T">The type of the pole.</typeparam>
         /// <param name="pole">The pole.</param>
         /// <param name="eps">The epsilon threshold, defaults to no epsilon (0.0)</param>
-        /// <returns>True if the pole is insible the admissible region, false otherwise.</returns>
+        /// <returns>True if the pole is inside the admissible region, false otherwise.</returns>
         public bool IsPoleInside<T>(T pole, double eps = 0.0) where T : Planar
         {
             // A pole is inside when it is within 90° of this plane's pole, with eps widening the
@@ -50,7 +50,7 @@ namespace DipsData.FeatureAnalysis
         /// <typeparam name="T">The type of the pole.</typeparam>
         /// <param name="intersection">The intersection object.</param>
         /// <param name="eps">The epsilon threshold, defaults to no epsilon (0.0)</param>
-        /// <returns>True if the pole is insible the admissible region, false otherwise.</returns>
+        /// <returns>True if the pole is inside the admissible region, false otherwise.</returns>
         public bool IsIntersectionInside<T>(Intersection<T> intersection, double eps = 0.0) where T : Planar
         {
             // The intersection direction is tested against the plane's pole the same way.

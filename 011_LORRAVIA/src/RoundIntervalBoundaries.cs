@@ -48,7 +48,7 @@ namespace LORRAVIA
             eps = lnv = ivs / ln10;
             //
             //  Round lnv and ivs off to the nearest 2, 2.5, or 5.
-            //  this produces a "nicer" looking gripax.
+            //  this produces a "nicer" looking axis.
             //  
             eps = (int)(2 * eps + 1) * .5;
             double ivsTop = (int)(2 * lnv + 2) * .5;

@@ -10,7 +10,7 @@ using System.Linq;
 namespace DipsProject.ViewModels.Legends;
 
 /// <summary>
-/// Manages legend item visibility toggling for a rock mass view naof single viewer. Intuitively, there should be one object per viewer instance.
+/// Manages legend item visibility toggling for a rock mass view of a single viewer. Intuitively, there should be one object per viewer instance.
 /// </summary>
 public sealed partial class RockMassLegendManager : IDisposable
 {

@@ -54,7 +54,7 @@ namespace DipsData.StatisticalAnalysis
         /// <returns></returns>
         public static double SampleLatinHypercube(IStatisticalDistribution distribution, Random random, int numSamples, int i)
         {
-            // Latin hypercut sampling will do m samples in each region of size 1/n where n is number of samples ensuring uniform representation
+            // Latin hypercube sampling will do m samples in each region of size 1/n where n is number of samples ensuring uniform representation
             // Monte carlo sampling may result in non-symmetrical distributions of samples
 
             double stride = (1.0 / numSamples); // n = number of samples, this lets us sample uniformly

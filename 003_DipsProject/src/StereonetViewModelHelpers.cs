@@ -16,7 +16,7 @@ namespace DipsProject
     /// </summary>
     public static class StereonetViewModelHelpers
     {
-        // Thresholds for progress dialog vs progress bar based on TDP #11795
+        // Thresholds for progress dialog vs progress bar
         public static bool ShouldUseIntersectionsProgressBar(IPolesProvider polesProvider) => polesProvider?.GetAllPoles()?.Skip(MinimumPolesForIntersectionProgressDialog)?.Any() ?? true;
 
         /// <summary>

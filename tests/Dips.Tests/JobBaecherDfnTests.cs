@@ -16,7 +16,7 @@ using GIO = GeometryIO.GeometryIO;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job (13): a Baecher DFN built by the wizard and its geometry exported. Both are licensed
+/// A Baecher DFN built by the wizard and its geometry exported. Both are licensed
 /// features that the program's feature gate refuses, so the commands are checked to be refused
 /// and the wizard and export dialog view models are run as the commands would run them.
 /// </summary>

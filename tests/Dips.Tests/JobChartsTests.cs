@@ -11,7 +11,7 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 8: the charts, each opened through its ribbon command on a traverse with a numeric
+/// The charts, each opened through its ribbon command on a traverse with a numeric
 /// (Aperture) and a text (Infill) column; the chart view has its view model compute the series
 /// when it shows it, which the tests do in its place.
 /// </summary>

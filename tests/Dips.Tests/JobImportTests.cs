@@ -10,7 +10,7 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 3: a CSV file imported through the import wizard's pages as the ribbon's Import CSV command
+/// A CSV file imported through the import wizard's pages as the ribbon's Import CSV command
 /// opens them, first as a new file whose settings are saved as a column template (a row the
 /// wizard's validation refuses is refused), then through that template; an RSLog file imported
 /// through the Import RSLog wizard.

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Dips.Tests;
 
-/// <summary>Job 7: kinematic analysis on a 2D stereonet (per set as the report and the legend count it, per failure mode as the legend does) and the kinematic sensitivity chart.</summary>
+/// <summary>Kinematic analysis on a 2D stereonet (per set as the report and the legend count it, per failure mode as the legend does) and the kinematic sensitivity chart.</summary>
 [Collection("Workspace")]
 public class JobKinematicTests
 {

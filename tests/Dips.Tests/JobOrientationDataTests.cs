@@ -10,7 +10,7 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 4: the orientation data dialog's grid feeds the processed poles (a row entered, a cell of a
+/// The orientation data dialog's grid feeds the processed poles (a row entered, a cell of a
 /// stored row edited, a stored row deleted, a survey row of a curved borehole edited, with the
 /// conventions its data type allows, a custom column added), and the processed poles
 /// are exported to a CSV file, both through the ribbon's project commands.

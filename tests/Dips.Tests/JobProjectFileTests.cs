@@ -12,7 +12,7 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Issue 15, job 1: a new project saved as .dips9 and opened again through FileCommands keeps its
+/// A new project saved as .dips9 and opened again through FileCommands keeps its
 /// orientation data, traverses, sets, planes, folds, filters, tools and views.
 /// </summary>
 [Collection("Workspace")]

@@ -10,7 +10,7 @@ using static Dips.Tests.JobOrientationDataTests;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 11: weighting options, synthetic joints and the project summary, through the ribbon's
+/// Weighting options, synthetic joints and the project summary, through the ribbon's
 /// project commands on the workspace as App makes it.
 /// </summary>
 [Collection("Workspace")]

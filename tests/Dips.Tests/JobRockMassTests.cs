@@ -14,7 +14,7 @@ using Vector3 = DipsAPI.CoreTypes.Vector3;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job: the ribbon's New Rock Mass opens the rock-mass view (the viewport's Direct3D/GL interop
+/// The ribbon's New Rock Mass opens the rock-mass view (the viewport's Direct3D/GL interop
 /// stand-in reports the interop made), and the view's scene, drawn through a mock Drawer, holds a
 /// plane for each located pole and the fracture models of each DFN.
 /// </summary>

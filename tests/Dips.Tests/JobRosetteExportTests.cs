@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Dips.Tests;
 
-/// <summary>Job 8's export: a rosette view exported as an image by the Export Image command.</summary>
+/// <summary>A rosette view exported as an image by the Export Image command.</summary>
 [Collection("Workspace")]
 public class JobRosetteExportTests
 {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 8, the rosette: a new rosette view of a project bins its poles' strikes into leaves, on a net
+/// A new rosette view of a project bins its poles' strikes into leaves, on a net
 /// drawn as its display options say.
 /// </summary>
 [Collection("Workspace")]

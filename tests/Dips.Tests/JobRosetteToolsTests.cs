@@ -13,7 +13,7 @@ using static Dips.Tests.JobOrientationDataTests;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 9 on a rosette: a text tool added on a rosette view is exported through the view's "Tools" group in
+/// A text tool added on a rosette view is exported through the view's "Tools" group in
 /// the visibility tree and imported the same way into another rosette view; a kind a rosette cannot hold
 /// (a cone) in the file is left out; a text tool is placed on a rosette with the mouse and finished.
 /// </summary>

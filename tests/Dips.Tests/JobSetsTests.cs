@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Dips.Tests;
 
-/// <summary>Job 6: sets of each window kind added to a project, their statistics and mean set planes on a 2D stereonet.</summary>
+/// <summary>Sets of each window kind added to a project, their statistics and mean set planes on a 2D stereonet.</summary>
 [Collection("Workspace")]
 public class JobSetsTests
 {

@@ -12,7 +12,7 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 5: a project's poles, their contours and intersections on a new 2D stereonet, in the
+/// A project's poles, their contours and intersections on a new 2D stereonet, in the
 /// projection chosen in the projection pane, exported as an image by the Export Image command.
 /// </summary>
 [Collection("Workspace")]

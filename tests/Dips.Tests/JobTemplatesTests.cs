@@ -13,7 +13,7 @@ using Xunit;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 15: a 2D stereonet view template and the project defaults come back in the next workspace;
+/// A 2D stereonet view template and the project defaults come back in the next workspace;
 /// units and reporting convention; preferences; keyboard shortcuts. The program keeps templates,
 /// defaults and shortcuts under the system's temporary folder (TMPDIR) and preferences under the
 /// user's configuration folder (XDG_CONFIG_HOME): both point at a folder of the test's own.

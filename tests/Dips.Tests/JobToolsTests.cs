@@ -12,7 +12,7 @@ using static Dips.Tests.JobOrientationDataTests;
 namespace Dips.Tests;
 
 /// <summary>
-/// Job 9: each annotation tool is added on a 2D stereonet through the ribbon's annotation command
+/// Each annotation tool is added on a 2D stereonet through the ribbon's annotation command
 /// (its temp entity placed and finished as the view does, its dialog accepted), edited, copied and
 /// deleted through the ribbon with the tool selected in the visibility tree, and undone and redone.
 /// </summary>

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Dips.Tests;
 
-public class DipsProjectPart4Tests
+public class DataSharingTests
 {
     public class SharedPackage
     {

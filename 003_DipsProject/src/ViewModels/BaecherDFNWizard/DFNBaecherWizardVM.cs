@@ -309,7 +309,7 @@ public class DFNBaecherWizardVM : DialogViewModelBase, IResizableDialogViewModel
         });
         ResetRandomSeedCommand = new RelayCommand(() =>
         {
-            Dfnvm.SeedInternal = 10116;
+            Dfnvm.SeedInternal = DFNRealizationTemplate.DefaultRandomSeed;
             // This fixed value is the default seed that ResetRandomSeedCommand restores before
             // regenerating the preview.
             RunDfn();

@@ -325,7 +325,7 @@ namespace DipsProject.ViewModels.BaecherDFNWizard
             }
         }
 
-        public int SeedInternal = 10116;
+        public int SeedInternal = DFNRealizationTemplate.DefaultRandomSeed;
 
         /// <summary>
         /// Counts up from the given number until the name is free; with "DFN Set 2" taken and

@@ -570,7 +570,7 @@ namespace DipsProject.ViewModels.EntityViewModels
         private void RandomizationMain() => _randomizeDFN(_seedRandom.Next());
 
         [RelayCommand(CanExecute = nameof(CanRandomizeDfn))]
-        private void RandomizationResetSeedMenu() => _randomizeDFN(10116);
+        private void RandomizationResetSeedMenu() => _randomizeDFN(DFNRealizationTemplate.DefaultRandomSeed);
 
         [RelayCommand(CanExecute = nameof(CanRandomizeDfn))]
         private void RandomizationEditSeedMenu()

@@ -200,7 +200,7 @@ public partial class AutomaticClusterStereonetVM : ObservableObject
             return Color.FromArgb(140, 140, 140);
         }
 
-        if (clusterID == -2)
+        if (clusterID == AutomaticClusterAnalysisMissingData.ExcludedMissingDataLabel)
         {
             return Color.Black;
         }
@@ -224,7 +224,7 @@ public partial class AutomaticClusterStereonetVM : ObservableObject
             return Color.FromArgb(140, 140, 140);
         }
 
-        if (clusterID == -2)
+        if (clusterID == AutomaticClusterAnalysisMissingData.ExcludedMissingDataLabel)
         {
             return Color.Black;
         }
@@ -294,7 +294,7 @@ public partial class AutomaticClusterStereonetVM : ObservableObject
             ClusterID = clusterID;
             ClusterLabel = clusterID switch
             {
-                -2 => "Excluded data",
+                AutomaticClusterAnalysisMissingData.ExcludedMissingDataLabel => "Excluded data",
                 -1 => "Outliers",
                 _ => $"Cluster {clusterID + 1}"
             };

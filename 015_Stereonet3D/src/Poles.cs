@@ -295,7 +295,7 @@ namespace Stereonet3D
                                             ShaderProfileKind.Selecting,
                                             positionOffset: 0,
                                             otherDataOffset: 12,
-                                            pointSize: 6.0f);
+                                            pointSize: ShaderRenderingProfileHelper.POINT_SIZE);
             RegisterProfile(selectionProfile);
         }
 

@@ -147,7 +147,7 @@ namespace Stereonet3D
         /// </summary>
         /// <param name="polylinePoints">An enumerable of TrendPlunge points defining the polyline.</param>
         /// <param name="lineWidth">The desired width of the line segments in pixels.</param>
-        public Polyline(IEnumerable<TrendPlunge> polylinePoints, float lineWidth=6.0f)
+        public Polyline(IEnumerable<TrendPlunge> polylinePoints, float lineWidth=ShaderRenderingProfileHelper.LINE_WIDTH)
         {
             _lineWidth = lineWidth;
             var packedPoints = polylinePoints
@@ -188,13 +188,13 @@ namespace Stereonet3D
         {
             // The display profile uses attribute binding 0 and the selecting profile uses 12;
             // shaders must match both.
-            var profile = ShaderRenderingProfileHelper.CreatePolylineDisplayProfile<PolylineFactory.PolylinePointPacked, PolylineFactory.PolylineAttributesPacked>(ShaderProfileKind.Display,0, 0, 12, 6.0f);
+            var profile = ShaderRenderingProfileHelper.CreatePolylineDisplayProfile<PolylineFactory.PolylinePointPacked, PolylineFactory.PolylineAttributesPacked>(ShaderProfileKind.Display,0, 0, 12, ShaderRenderingProfileHelper.LINE_WIDTH);
             RegisterProfile(profile);
         }
 
         protected override void RegisterSelectionProfile() 
         {
-            var selectingProfile = ShaderRenderingProfileHelper.CreatePolylineSelectingProfile<PolylineFactory.PolylinePointPacked, PolylineFactory.PolylineAttributesPacked>(ShaderProfileKind.Selecting, 0, 12, 6.0f);
+            var selectingProfile = ShaderRenderingProfileHelper.CreatePolylineSelectingProfile<PolylineFactory.PolylinePointPacked, PolylineFactory.PolylineAttributesPacked>(ShaderProfileKind.Selecting, 0, 12, ShaderRenderingProfileHelper.LINE_WIDTH);
             RegisterProfile(selectingProfile);
         }
 
@@ -305,7 +305,7 @@ namespace Stereonet3D
                                 : profile.PrimitiveType;
 
             if (VertexCount == 1)
-                GL.PointSize(6.0f);
+                GL.PointSize(ShaderRenderingProfileHelper.POINT_SIZE);
 
             GL.BindVertexArray(GetOrCreateVao(shader, profile));
 

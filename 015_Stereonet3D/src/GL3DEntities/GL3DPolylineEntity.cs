@@ -19,7 +19,7 @@ public class GL3DPolylineEntity : GL3DSelectableEntityBase
 
     public GL3DPolylineEntity(
         System.Collections.Generic.IEnumerable<TrendPlunge> trendPlungePoints,
-        float lineWidth = 6.0f)
+        float lineWidth = ShaderRenderingProfileHelper.LINE_WIDTH)
     {
         polyline = new(trendPlungePoints, lineWidth);
 

@@ -1,3 +1,4 @@
+using DipsData;
 using DipsAPI.DipsModel;
 using LDViewport;
 
@@ -13,10 +14,10 @@ public partial class DfnRealizationBuildingHandle
 
             // Vertices start at angle 0 on the unit circle in the XY plane, then are scaled so
             // that the area is π before any elongation.
-            var angleStep = (double)2 * Math.PI / sides;
+            var angleStep = Constants.TWO_PI / sides;
             // SCALING: For a regular n-gon in a plane, area = n/2 * sin(2π/n) * s²,
             // so to match target area A we need s = sqrt(A / (n/2 * sin(2π/n))); here A = π.
-            var scale = (float)(1 * Math.Sqrt(2 * Math.PI / (sides * Math.Sin(angleStep))));
+            var scale = (float)(1 * Math.Sqrt(Constants.TWO_PI / (sides * Math.Sin(angleStep))));
 
             for (int i = 0; i < sides; i++)
             {

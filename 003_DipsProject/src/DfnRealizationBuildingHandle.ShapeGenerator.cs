@@ -17,7 +17,7 @@ public partial class DfnRealizationBuildingHandle
             var angleStep = Constants.TWO_PI / sides;
             // SCALING: For a regular n-gon in a plane, area = n/2 * sin(2π/n) * s²,
             // so to match target area A we need s = sqrt(A / (n/2 * sin(2π/n))); here A = π.
-            var scale = (float)(1 * Math.Sqrt(Constants.TWO_PI / (sides * Math.Sin(angleStep))));
+            var scale = (float)Math.Sqrt(Constants.TWO_PI / (sides * Math.Sin(angleStep)));
 
             for (int i = 0; i < sides; i++)
             {

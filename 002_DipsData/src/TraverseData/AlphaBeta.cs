@@ -34,7 +34,7 @@ namespace DipsData.TraverseData
             // Shifts the hole plunge by 90 degrees so that the rotation below tilts the core axis
             // frame into the world frame.
             double D = downholeDirection.Plunge + (Math.PI / 2.0);
-            double M = downholeDirection.Trend + 0;
+            double M = downholeDirection.Trend;
 
             //compute a,b,c spherical coords from user defined top of core normal (pole) and whether B is ccw from teh line or cw to the line (if cw = true)        
             double T = Beta + L + Math.PI;

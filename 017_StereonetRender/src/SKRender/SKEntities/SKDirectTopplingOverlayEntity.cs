@@ -110,7 +110,7 @@ public class SKDirectTopplingOverlayEntity : SKKinematicAnalysisEntity
         var coneFunc = ConeDrawing.GetConeSphericalPoint(cone);
         // Angles look like radians here, as the limits are offset by Math.PI.
         var points = Enumerable.Range(0, this.numSteps)
-            .Select(i => 0 + 1.0 * ((1.0 * i) / (this.numSteps - 1)))
+            .Select(i => (1.0 * i) / (this.numSteps - 1))
             .Select(x => coneFunc(x))
             .Select(x => context.projectionFunction.Invoke(x).ToSKPoint())
             .ToArray();
@@ -123,7 +123,7 @@ public class SKDirectTopplingOverlayEntity : SKKinematicAnalysisEntity
         var cone = new VerticalCenterCone(this.slopeDip);
         var coneFunc = ConeDrawing.GetConeSphericalPoint(cone);
         var points = Enumerable.Range(0, this.numSteps)
-            .Select(i => 0 + 1.0 * ((1.0 * i) / (this.numSteps - 1)))
+            .Select(i => (1.0 * i) / (this.numSteps - 1))
             .Select(x => coneFunc(x))
             .Select(x => context.projectionFunction.Invoke(x).ToSKPoint())
             .ToArray();

@@ -85,7 +85,7 @@ namespace StereonetRender.SKRender.SKEntities
             // numSteps 5 gives 0, 0.25, 0.5, 0.75 and 1.
             var points = Enumerable
                 .Range(0, numSteps)
-                .Select(i => (0.0 + 1.0 * i / (numSteps - 1))) // x = 0.0, 0.25, 0.5, 0.75, 1.0
+                .Select(i => 1.0 * i / (numSteps - 1)) // x = 0.0, 0.25, 0.5, 0.75, 1.0
                 .Select(x => curveFunc((double)x)) // TrendPlunge = f(x)
                 .ToList();
 

@@ -171,7 +171,7 @@ namespace StereonetRender.SKRender.SKEntities
 
             // Draw the cone as a polygon through the sampled points
             var projectedPoints = Enumerable.Range(0, numSteps)
-                .Select(i => 0 + 1 * ((double)i / ((double)(numSteps - 1))))
+                .Select(i => (double)i / ((double)(numSteps - 1)))
                 .Select(x => coneFunc(x))
                 .Select(x => context.projectionFunction.Invoke(x))
                 .Select(x => x.ToSKPoint())
@@ -195,7 +195,7 @@ namespace StereonetRender.SKRender.SKEntities
 
             // Draw the daylight envelope as a polygon through the sampled points
             var projectedPoints = Enumerable.Range(0, numSteps)
-                .Select(i => 0 + 1 * ((double)i / ((double)(numSteps - 1))))
+                .Select(i => (double)i / ((double)(numSteps - 1)))
                 .Select(x => envelopeFunc(x))
                 .Select(x => context.projectionFunction.Invoke(x))
                 .Select(x => x.ToSKPoint())
@@ -663,7 +663,7 @@ namespace StereonetRender.SKRender.SKEntities
                          vertexStart)).ToSKPoint());
                 // Ensure the loop is closed.
                 // NOTE: The friction cone is specifically oriented in that slopedipdirection - pi/2 and the point always starts at the intersection of the lateralLimit.
-                path.LineTo(context.projectionFunction.Invoke(TrendPlunge.GetRotatedTrendPlunge(center, 1 * dipAngleDist, vertexStart)).ToSKPoint());
+                path.LineTo(context.projectionFunction.Invoke(TrendPlunge.GetRotatedTrendPlunge(center, dipAngleDist, vertexStart)).ToSKPoint());
 
                 // The curve from old dips for the daylight envelope now needs path to draw into
                 var testPoleVertexArc = DipsStereonet.Drawing.PlaneDrawing.GetGreatCircleCurveSection(plane, testPoleVertex.Value.Plunge);

@@ -135,7 +135,7 @@ namespace DipsData
             {
                 throw new DivideByZeroException("Division by zero.");
             }
-            return ((double)a.ActualValue) / ((double)b.ActualValue);
+            return (double)a.ActualValue / b.ActualValue;
         }
 
 

@@ -970,9 +970,9 @@ namespace LDViewport
                 if (c == ' ' || c == '\t')
                 {
                     // Use the glyph's advanceX if the font has one for this character
-                    if (font.Glyphs.ContainsKey((int)c))
+                    if (font.Glyphs.ContainsKey(c))
                     {
-                        xpos += font.Glyphs[(int)c].AdvanceX * scale;
+                        xpos += font.Glyphs[c].AdvanceX * scale;
                     }
                     else
                     {
@@ -983,7 +983,7 @@ namespace LDViewport
                 }
                 
                 // For each character, check if it's in the font's recs
-                int glyphIndex = (int)c;
+                int glyphIndex = c;
                 // Characters without a glyph rectangle are skipped and do not advance the pen.
                 // Every key found in Recs must also be in Glyphs, because that lookup is
                 // unguarded. The string is read one char at a time, so characters outside the
@@ -1987,7 +1987,7 @@ namespace LDViewport
                 );
                 // Without texcoords, attribute 1 is disabled and every vertex reads the constant
                 // (0, 0). Normals and colors below follow the same rule with (0, 1, 0) and white.
-                RLGL2.rlDisableVertexAttribute((uint)1);
+                RLGL2.rlDisableVertexAttribute(1);
             }
 
             // 5) If we have normals, upload them:
@@ -2010,7 +2010,7 @@ namespace LDViewport
                 // set a default normal (0,1,0)
                 float* defaultNorm = stackalloc float[3] { 0f, 1f, 0f };
                 RLGL2.rlSetVertexAttributeDefault(2, defaultNorm, 3, 3);
-                RLGL2.rlDisableVertexAttribute((uint)2);
+                RLGL2.rlDisableVertexAttribute(2);
             }
 
             // 6) If we have vertex colors (unsigned byte RGBA):
@@ -2037,7 +2037,7 @@ namespace LDViewport
                 // set a default white color as floats
                 float* defaultColF = stackalloc float[4] { 1f, 1f, 1f, 1f };
                 RLGL2.rlSetVertexAttributeDefault(3, defaultColF, 4, 4);
-                RLGL2.rlDisableVertexAttribute((uint)3);
+                RLGL2.rlDisableVertexAttribute(3);
             }
 
             // 7) If we have indices, upload them:

@@ -96,19 +96,19 @@ namespace LORRAVIA.CommonCode_WPF
             {
                 if (item is IInclusiveBetweenValidator ibv)
                 {
-                    decimal from = (decimal)Convert.ToDecimal(ibv.From);
+                    decimal from = Convert.ToDecimal(ibv.From);
                     min = from > min ? from : min;
-                    decimal to = (decimal)Convert.ToDecimal(ibv.To);
+                    decimal to = Convert.ToDecimal(ibv.To);
                     max = to < max ? to : max;
                 }
                 else if (item is IGreaterThanOrEqualValidator gtv)
                 {
-                    decimal g = (decimal)Convert.ToDecimal(gtv.ValueToCompare);
+                    decimal g = Convert.ToDecimal(gtv.ValueToCompare);
                     min = g > min ? g : min;
                 }
                 else if (item is ILessThanOrEqualValidator ltv)
                 {
-                    decimal l = (decimal)Convert.ToDecimal(ltv.ValueToCompare);
+                    decimal l = Convert.ToDecimal(ltv.ValueToCompare);
                     max = l < max ? l : max;
                 }
             }

@@ -345,7 +345,7 @@ public class DFNScanlineIntervalVM : ObservableObject
     /// Count per metre of interval. Example: 12 intersections over 2.0 to 6.0 m gives 3 per metre.
     /// Equal depths divide by zero and give infinity or NaN.
     /// </summary>
-    public double P10Value => (double)IntersectionCountInternal / Math.Abs( DepthEndInternal - DepthStartInternal );
+    public double P10Value => IntersectionCountInternal / Math.Abs( DepthEndInternal - DepthStartInternal );
 
     /// <summary>
     /// P10 display as an inverse length. Carries validator configuration; the actual value

@@ -171,7 +171,7 @@ namespace StereonetRender.SKRender.SKEntities
 
             // Draw the cone as a polygon through the sampled points
             var projectedPoints = Enumerable.Range(0, numSteps)
-                .Select(i => (double)i / ((double)(numSteps - 1)))
+                .Select(i => (double)i / (numSteps - 1))
                 .Select(x => coneFunc(x))
                 .Select(x => context.projectionFunction.Invoke(x))
                 .Select(x => x.ToSKPoint())
@@ -195,7 +195,7 @@ namespace StereonetRender.SKRender.SKEntities
 
             // Draw the daylight envelope as a polygon through the sampled points
             var projectedPoints = Enumerable.Range(0, numSteps)
-                .Select(i => (double)i / ((double)(numSteps - 1)))
+                .Select(i => (double)i / (numSteps - 1))
                 .Select(x => envelopeFunc(x))
                 .Select(x => context.projectionFunction.Invoke(x))
                 .Select(x => x.ToSKPoint())
@@ -269,7 +269,7 @@ namespace StereonetRender.SKRender.SKEntities
             // sample lands exactly on endTrend.
             for (int i = 1; i <= steps; i++)
             {
-                var t = (double)i / (double)steps;
+                var t = (double)i / steps;
                 var trend = new TrendPlunge(new TrendBearing(new TrendBearing(startTrend + t * diff).EquivalentAngle), PlungeBearing.ANGLE_0);
                 var projected = context.projectionFunction.Invoke(trend);
                 path.LineTo(projected.ToSKPoint());
@@ -580,7 +580,7 @@ namespace StereonetRender.SKRender.SKEntities
                     var steps = (int)(System.Math.Abs(diff) / (stepSize * 2 * System.Math.PI));
                     for (int i = 1; i <= steps; i++)
                     {
-                        var t = (double)i / (double)steps;
+                        var t = (double)i / steps;
                         var trend = new TrendPlunge(new TrendBearing(new TrendBearing(startTrend + t * diff).EquivalentAngle), PlungeBearing.ANGLE_0);
                         path.LineTo(context.projectionFunction.Invoke(trend).ToSKPoint());
                     }
@@ -607,7 +607,7 @@ namespace StereonetRender.SKRender.SKEntities
                     var steps = (int)(Math.Abs(reverseDiff) / (stepSize * 2 * Math.PI));
                     for (int i = 1; i <= steps; i++)
                     {
-                        var t = (double)i / (double)steps;
+                        var t = (double)i / steps;
                         var trend = new TrendPlunge(new TrendBearing(new TrendBearing(endTrend + t * reverseDiff).EquivalentAngle), new PlungeBearing(coneAngle));
                         path.LineTo(context.projectionFunction.Invoke(trend).ToSKPoint());
                     }
@@ -670,7 +670,7 @@ namespace StereonetRender.SKRender.SKEntities
                 // The great circle is walked from 1 to 0 to return toward the cone start; the
                 // explicit point at 0 catches the endpoint, which the loop can skip because of
                 // floating-point steps.
-                for (var v = (double)1; v > 0; v -= stepSize)
+                for (var v = 1.0; v > 0; v -= stepSize)
                 {
                     var greatCirclePoint = context.projectionFunction.Invoke(testPoleVertexArc(v));
                     path.LineTo(greatCirclePoint.ToSKPoint());
@@ -710,7 +710,7 @@ namespace StereonetRender.SKRender.SKEntities
                     var steps = (int)(System.Math.Abs(diff) / (stepSize * 2 * System.Math.PI));
                     for (int i = 1; i <= steps; i++)
                     {
-                        var t = (double)i / (double)steps;
+                        var t = (double)i / steps;
                         var trend = new TrendPlunge(new TrendBearing(new TrendBearing(p1 + t * diff).EquivalentAngle), new PlungeBearing(p3));
                         path.LineTo(context.projectionFunction.Invoke(trend).ToSKPoint());
                     }
@@ -722,7 +722,7 @@ namespace StereonetRender.SKRender.SKEntities
                 {
                     var planefunc = DipsStereonet.Drawing.PlaneDrawing.GetGreatCircleCurveSection(plane, int1.Plunge);
                     path.MoveTo(context.projectionFunction.Invoke(planefunc(0)).ToSKPoint());
-                    for (var v = (double)0; v < 1; v += stepSize)
+                    for (var v = 0.0; v < 1; v += stepSize)
                     {
                         var greatCirclePoint = context.projectionFunction.Invoke(planefunc(v));
                         path.LineTo(greatCirclePoint.ToSKPoint());

@@ -20,10 +20,10 @@ namespace DipsProject
         public override void CreateCommands(
             Dictionary<string, IUICommandModel> lookup)
         {
-            CommandManager.AddCommandToLookup(nameof (SetIdleCommand), (IUICommandModel) new UICommandModel(nameof (SetIdleCommand), "Set Idle", "Set idle state", "Clears the current operation", string.Empty, (IRelayCommand) this.SetIdleCommand), lookup);
-            CommandManager.AddCommandToLookup(nameof (ProgressWindowCommand), (IUICommandModel) new UICommandModel(nameof (ProgressWindowCommand), "Progress Window", "Launch progress window", "Launch progress window", string.Empty, (IRelayCommand) this.ProgressWindowCommand), lookup);
-            CommandManager.AddCommandToLookup(nameof (ProgressWindowCommand), (IUICommandModel) new UICommandModel(nameof (ProgressWindowCommand), "Progress Window", "Launch progress window", "Launch progress window", string.Empty, (IRelayCommand) this.ProgressWindowCommand), lookup);
-            CommandManager.AddCommandToLookup(nameof (EditCoordinatesWindowCommand), (IUICommandModel) new UICommandModel(nameof (EditCoordinatesWindowCommand), "Edit Coordinates Window", "Launch edit coordinates window", "Launch edit coordinates window", string.Empty, (IRelayCommand) this.EditCoordinatesWindowCommand), lookup);
+            CommandManager.AddCommandToLookup(nameof (SetIdleCommand), new UICommandModel(nameof (SetIdleCommand), "Set Idle", "Set idle state", "Clears the current operation", string.Empty, (IRelayCommand) this.SetIdleCommand), lookup);
+            CommandManager.AddCommandToLookup(nameof (ProgressWindowCommand), new UICommandModel(nameof (ProgressWindowCommand), "Progress Window", "Launch progress window", "Launch progress window", string.Empty, (IRelayCommand) this.ProgressWindowCommand), lookup);
+            CommandManager.AddCommandToLookup(nameof (ProgressWindowCommand), new UICommandModel(nameof (ProgressWindowCommand), "Progress Window", "Launch progress window", "Launch progress window", string.Empty, (IRelayCommand) this.ProgressWindowCommand), lookup);
+            CommandManager.AddCommandToLookup(nameof (EditCoordinatesWindowCommand), new UICommandModel(nameof (EditCoordinatesWindowCommand), "Edit Coordinates Window", "Launch edit coordinates window", "Launch edit coordinates window", string.Empty, (IRelayCommand) this.EditCoordinatesWindowCommand), lookup);
         }
 
         public DeveloperCommands(

@@ -36,50 +36,48 @@ namespace DipsProject
             IDataFormatterModel<double> naturalLengthModel = DipsEngine.unitsForType(eDataType.Length) as IDataFormatterModel<double>;
             INumericUnitHavingFormatterModel lengthModel = DataFormats.LengthFormatFromFormatModel(allUnitsTracker.ValueToTrack.Length);
 
-            // Angles are read in degrees within [0, 360). The casts assume that the trend/plunge
-            // columns only see TrendPlunge data and that the dip and strike columns only see
-            // Planar data.
+            // Angles are read in degrees within [0, 360).
             TrendColumn = new ColumnVM<double>("Trend", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.Trend,
 
-            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((DipsData.BearingData.TrendPlunge)pwed).FPTrend.GetValueAsDegrees(actual: false));
+            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => pwed.FPTrend.GetValueAsDegrees(actual: false));
 
             PlungeColumn = new ColumnVM<double>("Plunge", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.Plunge,
 
-            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((DipsData.BearingData.TrendPlunge)pwed).FPPlunge.GetValueAsDegrees(actual: false));
+            }, isVis: isTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => pwed.FPPlunge.GetValueAsDegrees(actual: false));
 
             DipColumn = new ColumnVM<double>("Dip", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.Dip,
 
-            }, isVis: isNotTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetDipDipDirectionBearing().FPDip.GetValueAsDegrees(actual: false));
+            }, isVis: isNotTrendPlunge(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => pwed.GetDipDipDirectionBearing().FPDip.GetValueAsDegrees(actual: false));
 
             DipDirectionColumn = new ColumnVM<double>("DipDirection", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.DipDirection,
 
-            }, isVis: isDipDipDirection(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetDipDipDirectionBearing().FPDipDirection.GetValueAsDegrees(actual: false));
+            }, isVis: isDipDipDirection(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => pwed.GetDipDipDirectionBearing().FPDipDirection.GetValueAsDegrees(actual: false));
 
             StrikeLeftColumn = new ColumnVM<double>("StrikeLeft", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.StrikeLeft,
 
-            }, isVis: isStrikeLeft(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetStrikeLeftDipBearing().FPStrikeL.GetValueAsDegrees(actual: false));
+            }, isVis: isStrikeLeft(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => pwed.GetStrikeLeftDipBearing().FPStrikeL.GetValueAsDegrees(actual: false));
 
             StrikeRightColumn = new ColumnVM<double>("StrikeRight", new FullDataFormat()
             {
                 Format = DataFormats.AngleDegree.Formatter,
                 Descriptor = ColumnDataDescriptors.StrikeRight,
 
-            }, isVis: isStrikeRight(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => ((Planar)pwed).GetStrikeRightDipBearing().FPStrikeR.GetValueAsDegrees(actual: false));
+            }, isVis: isStrikeRight(reportingConventionTracker.ValueToTrack), (PoleWithExtraData pwed) => pwed.GetStrikeRightDipBearing().FPStrikeR.GetValueAsDegrees(actual: false));
 
             // Quantity is read through a Planar cast and shown without unit formatting.
             QuantityColumn = new ColumnVM<double>("Quantity", new FullDataFormat()
@@ -87,7 +85,7 @@ namespace DipsProject
                 Format = new DataFormatter(), // empty formatter because quantity will not be formatted - it is an integer value.
                 Descriptor = ColumnDataDescriptors.Quantity,
 
-            }, isVis: true, (PoleWithExtraData pwed) => ((Planar)pwed).Quantity);
+            }, isVis: true, (PoleWithExtraData pwed) => pwed.Quantity);
 
             TraverseColumn = new ColumnVM<object>("Traverse", new FullDataFormat()
             {
@@ -107,26 +105,26 @@ namespace DipsProject
             // The length-based columns go through builders, so they can be rebuilt when the user's
             // length unit changes. The value is read in the engine's natural length unit and
             // converted for display.
-            DistanceBuilder = new ColumnBuilderNullableValueType<double>("Distance", ColumnDataDescriptors.Distance, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Distance.Map(v => (double?)v).GetValueOrDefault());
+            DistanceBuilder = new ColumnBuilderNullableValueType<double>("Distance", ColumnDataDescriptors.Distance, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => pwed.Distance.Map(v => (double?)v).GetValueOrDefault());
             DistanceColumn = DistanceBuilder.Build();
 
             WeightingColumn = new ColumnVM<double?>("Weighting", new FullDataFormat() {
                 Format = new DataFormatter(), // empty formatter because weighting will not be formatted.
                 Descriptor = ColumnDataDescriptors.Weight,
 
-            }, isVis: true, (PoleWithExtraData pwed) => ((Planar)pwed).Weight);
+            }, isVis: true, (PoleWithExtraData pwed) => pwed.Weight);
 
             // A pole with no location gives null rather than 0.
-            XBuilder = new ColumnBuilderNullableValueType<double>("X", ColumnDataDescriptors.X, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.X).Map(v => (double?)v).GetValueOrDefault());
+            XBuilder = new ColumnBuilderNullableValueType<double>("X", ColumnDataDescriptors.X, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => pwed.Location.Map((Vector3D x) => x.X).Map(v => (double?)v).GetValueOrDefault());
             XColumn = XBuilder.Build();
 
-            YBuilder = new ColumnBuilderNullableValueType<double>("Y", ColumnDataDescriptors.Y, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.Y).Map(v => (double?)v).GetValueOrDefault());
+            YBuilder = new ColumnBuilderNullableValueType<double>("Y", ColumnDataDescriptors.Y, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => pwed.Location.Map((Vector3D x) => x.Y).Map(v => (double?)v).GetValueOrDefault());
             YColumn = YBuilder.Build();
 
-            ZBuilder = new ColumnBuilderNullableValueType<double>("Z", ColumnDataDescriptors.Z, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Location.Map((Vector3D x) => x.Z).Map(v => (double?)v).GetValueOrDefault());
+            ZBuilder = new ColumnBuilderNullableValueType<double>("Z", ColumnDataDescriptors.Z, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => pwed.Location.Map((Vector3D x) => x.Z).Map(v => (double?)v).GetValueOrDefault());
             ZColumn = ZBuilder.Build();
 
-            PersistanceBuilder = new ColumnBuilderNullableValueType<double>("Persistence", ColumnDataDescriptors.Persistence, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => ((Pole)pwed).Persistence.Map(v => (double?)v).GetValueOrDefault());
+            PersistanceBuilder = new ColumnBuilderNullableValueType<double>("Persistence", ColumnDataDescriptors.Persistence, naturalLengthModel, lengthModel, (PoleWithExtraData pwed) => pwed.Persistence.Map(v => (double?)v).GetValueOrDefault());
             PersistenceColumn = PersistanceBuilder.Build();
 
             SetColumn = new ColumnVM<object>("Set", new FullDataFormat()

@@ -40,9 +40,9 @@ namespace DipsProject
 
             return new()
             {
-                Orientation1 = AngleData.FromRadians(((TrendPlunge)pole).Trend),
-                Orientation2 = AngleData.FromRadians(((TrendPlunge)pole).Plunge),
-                Quantity = ((Planar)pole).Quantity,
+                Orientation1 = AngleData.FromRadians(pole.Trend),
+                Orientation2 = AngleData.FromRadians(pole.Plunge),
+                Quantity = pole.Quantity,
                 ExtraData = new() { RawData = rawData }
             };
         }
@@ -56,7 +56,7 @@ namespace DipsProject
         {
             // Create a TrendPlunge by rotating the pole bearing about the rotation axis the desired amount
             TrendPlunge rotatedTrendPlunge = TrendPlunge.EnsureBearingValidRange(
-                TrendPlunge.GetRotatedTrendPlunge(DipsAPIConverterHelpers.ToData(settings.RotationAxis), settings.CWRotationAngle.AngleRadians, ((Planar)pole).GetPoleBearing()
+                TrendPlunge.GetRotatedTrendPlunge(DipsAPIConverterHelpers.ToData(settings.RotationAxis), settings.CWRotationAngle.AngleRadians, pole.GetPoleBearing()
                 ), false);
 
             // Once we get the rotated bearing, create a discontinuity with that
@@ -77,7 +77,7 @@ namespace DipsProject
             {
                 Orientation1 = AngleData.FromRadians(rotatedTrendPlunge.Trend),
                 Orientation2 = AngleData.FromRadians(rotatedTrendPlunge.Plunge),
-                Quantity = ((Planar)pole).Quantity,
+                Quantity = pole.Quantity,
                 ExtraData = new() { RawData = rawData }
             };
         }

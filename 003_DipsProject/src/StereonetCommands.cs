@@ -199,9 +199,9 @@ public sealed partial class StereonetCommands : CommandList
 				// On a view switch every checkable model is recomputed from the new view; a view
 				// without the interface, or no view at all, leaves the toggle unchecked.
 				applyWeightingModel.IsChecked = m.Value?.ContentViewModel is IAppliesWeighting { ApplyWeighting: true };
-				((CheckableUICommandModel)vectorModeModels[0]).IsChecked = (m.Value?.ContentViewModel as IVectorModeSettings)?.VectorMode.Value is
+				vectorModeModels[0].IsChecked = (m.Value?.ContentViewModel as IVectorModeSettings)?.VectorMode.Value is
 					eVectorMode.Pole;
-				((CheckableUICommandModel)vectorModeModels[1]).IsChecked = (m.Value?.ContentViewModel as IVectorModeSettings)?.VectorMode.Value is
+				vectorModeModels[1].IsChecked = (m.Value?.ContentViewModel as IVectorModeSettings)?.VectorMode.Value is
 					eVectorMode.Dip;
 				togglePoleSelectionModel.IsChecked =
 					m.Value?.ContentViewModel is DipsStereonet2DUCViewModel { IsPoleSelectionModeActive: true };
@@ -218,8 +218,8 @@ public sealed partial class StereonetCommands : CommandList
 			// weighting.
 			if (m.ContentViewModel.Equals(avr.ActiveDocumentView?.ContentViewModel))
 			{
-				((CheckableUICommandModel)vectorModeModels[0]).IsChecked = m.VectorMode is eVectorMode.Pole;
-				((CheckableUICommandModel)vectorModeModels[1]).IsChecked = m.VectorMode is eVectorMode.Dip;
+				vectorModeModels[0].IsChecked = m.VectorMode is eVectorMode.Pole;
+				vectorModeModels[1].IsChecked = m.VectorMode is eVectorMode.Dip;
 			}
 		});
 

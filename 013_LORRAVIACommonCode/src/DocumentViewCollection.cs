@@ -29,8 +29,7 @@ namespace LORRAVIA.CommonCode
 
             // Returns the live list, not a copy, so closing views while enumerating this result
             // changes it underneath the caller.
-            IEnumerable<IDocumentViewModel> returnItem = viewModels;
-            return returnItem;
+            return viewModels;
         }
 
         public int Count => DocumentViews.Count;

@@ -225,8 +225,7 @@ namespace DipsProject.ImportCSV
         public object GetData(int columnIndex)
         {
             var columnHandler = dataHandler.GetColumnHandler(columnIndex);
-            object ret = columnHandler.GetValue(rowValue);
-            return ret;
+            return columnHandler.GetValue(rowValue);
         }
 
         /// <summary>

@@ -5,8 +5,8 @@ using System.Threading.Tasks;
 using MessagePack;
 using MessagePack.Formatters;
 
-using LORRAVIAJson;
-using LORRAVIAJson.Resolvers;
+using Utf8Json;
+using Utf8Json.Resolvers;
 
 namespace LORRAVIA.Serialization
 {

@@ -1,3 +1,5 @@
+// Stand-in for the Utf8Json library's standard resolvers: written from the callers in this
+// product, not from the library's source.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -6,7 +8,7 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Text.Json.Serialization.Metadata;
 
-namespace LORRAVIAJson.Resolvers
+namespace Utf8Json.Resolvers
 {
     /// <summary>
     /// The four standard ways of mapping objects: public members only or also non-public ones,

@@ -1,8 +1,11 @@
+// Stand-in for the Utf8Json library (no package registry here serves it): written from the
+// callers in this product, not from the library's source; it reads and writes JSON through
+// System.Text.Json.
 using System;
 using System.IO;
 using System.Threading.Tasks;
 
-namespace LORRAVIAJson
+namespace Utf8Json
 {
     /// <summary>
     /// Decides how objects map to JSON; the serializer reads and writes through its options.

@@ -887,10 +887,8 @@ namespace DipsProject
             setWindowOptions = new List<SetWindowEntityVisibility>(fileData.Sets.SetList.Count);
             setOptions = new List<SetEntityVisibility>(fileData.Sets.SetList.Count);
 
-            foreach (SetData setData in fileData.Sets.SetList)
+            foreach (SetData currentSet in fileData.Sets.SetList)
             {
-                var currentSet = setData;
-
                 // Only the first window decides the window type. A set with no windows makes
                 // First() throw.
                 var setWindow = currentSet.SetWindows.First();

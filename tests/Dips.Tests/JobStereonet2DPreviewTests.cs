@@ -88,56 +88,13 @@ public class JobStereonet2DPreviewTests
 
    /// <summary>
    /// The corners of a freehand set window imported in its Edit Coordinates dialog reach the
-   /// window's preview and so the set saved.
+   /// window's preview and so the set saved; a row left with an empty cell is dropped from the
+   /// corners, as OK closes the dialog.
    /// </summary>
-   [Fact]
-   public void AFreehandSetWindowKeepsTheCornersImportedInEditCoordinates()
-   {
-      var csv = Path.Combine(Path.GetTempPath(), $"JobPreview-{Guid.NewGuid():N}.csv");
-      var recipient = new object();
-      var launcher = new JobWorkspace.Launcher(csv) { ThrowOnError = true };
-      var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, Poles);
-      try
-      {
-         var (stereonet, preview) = Open(ws);
-         (double, double)[] corners = [(100, 30), (140, 30), (140, 50), (100, 50)];
-         var convention = project.ReportingOrientationConvention.Value;
-         File.WriteAllLines(csv, corners.Select(c => SphericalConverter.ConvertFromTrendPlunge(new TrendPlunge(c.Item1 * TestPoles.Deg, c.Item2 * TestPoles.Deg), convention))
-            .Select(c => FormattableString.Invariant($"{c.Item1},{c.Item2}")));
-         launcher.OnShow = vm =>
-         {
-            if (vm is EditCoordinatesDialogVM edit)
-            {
-               edit.GridVM.ImportCSV();
-               edit.OkayAction();
-            }
-         };
-
-         ws.stereonetCommands!.AddFreehandSetWindowCommand.Execute(null);
-         Mouse(stereonet, preview.Press, 200, 10);
-         Mouse(stereonet, preview.Release, 200, 10);
-         Done(preview);
-         var dialog = Assert.IsType<FreehandSetWindowDialogVM>(Assert.Single(launcher.Shown));
-         dialog.EditCoordinatesPrimaryWindowCommand.Execute(null);
-         dialog.OkayAction();
-
-         var saved = Assert.Single(project.entityManager.Sets.GetAllTrackedStates).Value.SetWindowEntityInfo.WrappedFreehandSetWindow.PrimaryWindow.Polygon;
-         Assert.Equal(corners, saved.Select(c => (Math.Round(c.Trend.Degrees, 6), Math.Round(c.Plunge.Degrees, 6))));
-         Assert.Equal(5, AddedSet(stereonet).SetResults.Value.NumPoles);
-      }
-      finally
-      {
-         JobWorkspace.Release(ws, recipient, launcher);
-         File.Delete(csv);
-      }
-   }
-
-   /// <summary>
-   /// A row left with an empty cell in a freehand set window's Edit Coordinates dialog is dropped
-   /// from the corners, as OK closes the dialog.
-   /// </summary>
-   [Fact]
-   public void AFreehandSetWindowDropsARowWithAnEmptyCellInEditCoordinates()
+   [Theory]
+   [InlineData(false)]
+   [InlineData(true)]
+   public void AFreehandSetWindowKeepsTheCornersImportedInEditCoordinates(bool withAnEmptyCell)
    {
       var csv = Path.Combine(Path.GetTempPath(), $"JobPreview-{Guid.NewGuid():N}.csv");
       var recipient = new object();
@@ -150,7 +107,8 @@ public class JobStereonet2DPreviewTests
          var convention = project.ReportingOrientationConvention.Value;
          var lines = corners.Select(c => SphericalConverter.ConvertFromTrendPlunge(new TrendPlunge(c.Item1 * TestPoles.Deg, c.Item2 * TestPoles.Deg), convention))
             .Select(c => FormattableString.Invariant($"{c.Item1},{c.Item2}")).ToList();
-         lines.Insert(2, "120,");
+         if (withAnEmptyCell)
+            lines.Insert(2, "120,");
          File.WriteAllLines(csv, lines);
          launcher.OnShow = vm =>
          {
@@ -171,6 +129,7 @@ public class JobStereonet2DPreviewTests
 
          var saved = Assert.Single(project.entityManager.Sets.GetAllTrackedStates).Value.SetWindowEntityInfo.WrappedFreehandSetWindow.PrimaryWindow.Polygon;
          Assert.Equal(corners, saved.Select(c => (Math.Round(c.Trend.Degrees, 6), Math.Round(c.Plunge.Degrees, 6))));
+         Assert.Equal(5, AddedSet(stereonet).SetResults.Value.NumPoles);
       }
       finally
       {

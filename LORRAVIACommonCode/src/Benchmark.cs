@@ -11,11 +11,11 @@ namespace LORRAVIA.CommonCode
     public class Benchmark : Stopwatch, IBenchmark
     {   
         private string _event_name;
-        private Dictionary<string, HashSet<long>> _event_time;
+        private Dictionary<string, List<long>> _event_time;
         public Benchmark()
         {
             this._event_name = "";
-            this._event_time = new Dictionary<string, HashSet<long>>();
+            this._event_time = new Dictionary<string, List<long>>();
         }
 
         private void start_event(string event_name = "")
@@ -82,16 +82,14 @@ namespace LORRAVIA.CommonCode
 
         public void AddEventTime(string key, long value)
         {
-            // The set for a key is created on its first use.
+            // The list for a key is created on its first use.
             if (!this._event_time.TryGetValue(key, out var value_set))
             {
-                value_set = new HashSet<long>();
+                value_set = new List<long>();
                 this._event_time.Add(key, value_set);
             }
 
-            var summed = value_set.Sum() + value;
-            value_set.Clear();
-            value_set.Add(summed);
+            value_set.Add(value);
         }
     }
 }

@@ -73,11 +73,9 @@ public class ComputeSets : IDisposable {
     public void RemoveAt(int index) {
         var set = SetList.RemoveAt(index);
         SetStatisticsSettingsList.RemoveAt(index);
-        var unweightedTask = UnweightedSetStatisticsOutputs.RemoveAt(index);
-        var weightedTask = WeightedSetStatisticsOutputs.RemoveAt(index);
+        UnweightedSetStatisticsOutputs.RemoveAt(index).Dispose();
+        WeightedSetStatisticsOutputs.RemoveAt(index).Dispose();
         set2Results.Remove(set);
-        unweightedTask.Dispose();
-        weightedTask.Dispose();
     }
 
     /// <summary>

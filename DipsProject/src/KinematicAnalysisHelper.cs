@@ -151,11 +151,11 @@ namespace DipsProject
                     // Each plane of the pair is converted from its pole bearing back to dip and
                     // dip direction using the DIPS convention.
                     var orientation1 = SphericalConverter.ConvertFromTrendPlunge(ip.PlanePair.Item1.GetPoleBearing(), eOrientationConvention.DipDipDirectionOrientation);
-                    csv.WriteField(Math.Round(orientation1.Item2, FPAngle.NumberOfDegreeDecimalPlaces));
                     csv.WriteField(Math.Round(orientation1.Item1, FPAngle.NumberOfDegreeDecimalPlaces));
+                    csv.WriteField(Math.Round(orientation1.Item2, FPAngle.NumberOfDegreeDecimalPlaces));
                     var orientation2 = SphericalConverter.ConvertFromTrendPlunge(ip.PlanePair.Item2.GetPoleBearing(), eOrientationConvention.DipDipDirectionOrientation);
-                    csv.WriteField(Math.Round(orientation2.Item2, FPAngle.NumberOfDegreeDecimalPlaces));
                     csv.WriteField(Math.Round(orientation2.Item1, FPAngle.NumberOfDegreeDecimalPlaces));
+                    csv.WriteField(Math.Round(orientation2.Item2, FPAngle.NumberOfDegreeDecimalPlaces));
                     // Direct toppling takes precedence. An intersection that meets both toppling
                     // criteria is labelled only "Direct Toppling".
                     csv.WriteField(directTopplingResult ? "Direct Toppling" : (obliqueTopplingResult ? "Oblique Toppling" : string.Empty));

@@ -153,6 +153,41 @@ public class JobKinematicTests
     }
 
     [Fact]
+    public void TheCriticalIntersectionsExportWritesEachPlanesDipUnderDipAndItsDipDirectionUnderDipDirection()
+    {
+        // Planes dipping 60 towards 330 and 030 meet in the line 0/56, which slides as a wedge on both out of the slope (dipping 70 towards 0).
+        using var ui = new JobWorkspace.UiThread();
+        var recipient = new object();
+        var path = Path.Combine(Path.GetTempPath(), $"JobKinematic-{Guid.NewGuid():N}.csv");
+        var launcher = new JobWorkspace.Launcher(path) { ThrowOnError = true };
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, [(150, 30), (210, 30)]);
+        try
+        {
+            ui.Until(() => project.PoleDataGridProcessedDataVM.GetAllPoles().Count() == 2);
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            stereonet.intersectionEntity.SelectedIntersectionType = IntersectionTypeVM.AllPoleIntersections;
+            stereonet.KinematicAnalysisEntity.IsVisible = true;
+            stereonet.KinematicAnalysisEntity.FailureMode = FailureModeOptionVM.WedgeSliding;
+            var legend = Assert.IsType<KinematicAnalysisLegendVM>(stereonet.LegendVM.LegendVMs.Single(l => l.Name == "Kinematic Analysis").LegendContent);
+            ui.Until(() => legend.Items.ToList().Any(i => i.Critical == 1)); // the analysis runs in the background
+
+            stereonet.KinematicAnalysisEntity.ExportCriticalIntersectionsCommand.Execute(null);
+            var lines = File.ReadLines(path).ToList();
+            var header = lines.Single(line => line.StartsWith("Trend")).Split(',');
+            var row = lines.Single(line => line.EndsWith("Sliding Both Planes")).Split(',');
+            string Field(string name) => row[Array.IndexOf(header, name)];
+            Assert.Equal(("60", "60"), (Field("Plane 1 Dip (°)"), Field("Plane 2 Dip (°)")));
+            Assert.Equal(new[] { "30", "330" }, new[] { Field("Plane 1 Dip Direction (°)"), Field("Plane 2 Dip Direction (°)") }.Order());
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
     public void TheSensitivityChartSweepsSlopeDipAndFrictionEachAboutItsCurrentValue()
     {
         // Planes dipping 71.5 and 31.5 towards the slope's 0 slide while flatter than the slope and steeper than friction; the one dipping 80 towards 180 never does.

@@ -187,6 +187,38 @@ public class JobKinematicTests
         }
     }
 
+    [Theory]
+    // Lateral limits are swept only in the modes that have them: choosing one of those keeps the sweep the user ticked, and so
+    // does opening the dialog again on the settings it gave; choosing another clears it.
+    [InlineData("PlanarSliding", true)]
+    [InlineData("FlexuralToppling", true)]
+    [InlineData("DirectToppling", true)]
+    [InlineData("PlanarSlidingNoLimits", false)]
+    [InlineData("WedgeSliding", false)]
+    public void TheSensitivityDialogKeepsTheLateralLimitsSweepOnlyInTheModesThatHaveLimits(string mode, bool kept)
+    {
+        using var ui = new JobWorkspace.UiThread();
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true };
+        var (ws, _) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (180, 45));
+        try
+        {
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            ws.stereonetCommands!.SlopeKinematicSensitivityCommand.Execute(null);
+            var dialog = Assert.IsType<KinematicSensitivityAnalysisDialogVM>(launcher.Shown.Single());
+            dialog.KinematicSensitivityVM.LateralLimits.IsChecked = true;
+            dialog.SelectedFailureModeOption = EnumViewModel<eFailureModeOption, FailureModeOptionVM>.FromEnumValue(Enum.Parse<eFailureModeOption>(mode));
+            Assert.Equal(kept, dialog.GetModel().LateralLimits.Apply);
+
+            var reopened = new KinematicSensitivityAnalysisDialogVM(dialog.GetModel(), []);
+            Assert.Equal(kept, reopened.GetModel().LateralLimits.Apply);
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
     [Fact]
     public void TheSensitivityChartSweepsSlopeDipAndFrictionEachAboutItsCurrentValue()
     {

@@ -26,8 +26,8 @@ namespace DipsProject.ViewModels
             // Created first because the SelectedFailureModeOption setter below may clear
             // LateralLimits.IsChecked on it.
             this.KinematicSensitivityVM = new KinematicSensitivityVM(model);
-            // Running the setter here can switch off lateral limits loaded from the model when the
-            // mode is a sliding mode.
+            // Running the setter here switches off lateral limits loaded from the model when the
+            // mode has no lateral limits.
             SelectedFailureModeOption = EnumViewModel<eFailureModeOption, FailureModeOptionVM>.FromEnumValue(model.FailureModeOption);
             // A missing intersection options block falls back to all pole intersections.
             SelectedIntersectionOption = EnumViewModel<eIntersectionType, IntersectionTypeVM>.FromEnumValue(model.IntersectionOptions?.IntersectionType ?? eIntersectionType.AllPoleIntersections);
@@ -149,11 +149,10 @@ namespace DipsProject.ViewModels
             set
             {
                 // Lateral limit sensitivity is unchecked whenever a mode is chosen where
-                // IsLateralLimitEnabled is true.
+                // IsLateralLimitEnabled is false.
                 if (SetProperty(ref selectedFailureModeOption, value))
                 {
-                    if (value.enumValue == eFailureModeOption.FlexuralToppling || value.enumValue == eFailureModeOption.PlanarSliding
-                            || value.enumValue == eFailureModeOption.DirectToppling)
+                    if (!IsLateralLimitEnabled)
                     {
                         this.KinematicSensitivityVM.LateralLimits.IsChecked = false;
                     }

@@ -131,4 +131,24 @@ public class JobToolsTests
             Step(redo, 1, true, dragged: false); Step(redo, 1, true); Step(redo, 1, false); Step(redo, 2, null); Step(redo, 1, false);
             Assert.False(redo.CanExecute(null));
         });
+
+    [Fact]
+    public void TheLineFromTwoPlanesDialogShowsTheCompassTrendOfTheLineWhereTheTypedPlanesMeet()
+        => WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobTools-{Guid.NewGuid():N}.csv"), (ws, project, launcher) =>
+        {
+            ws.viewCommands!.NewStereonet2DViewCommand.Execute(null);
+            var stereonet = Assert.IsType<DipsStereonet2DUCViewModel>(ws.ActiveDocumentView!.ContentViewModel);
+            LineIntersectionCalculatorDialogVM? dialog = null;
+            launcher.OnShow = vm => dialog = (LineIntersectionCalculatorDialogVM)vm;
+            ws.annotationCommands!.AddLineFromTwoPlanesToolCommand.Execute(null);
+            var temp = (TempLineIntersectionCalculatorToolEntity)stereonet.TempEntityTracker.ActiveTempEntity!;
+            temp.GetIsReadyToComplete = () => true;
+            temp.DoneCommand.Execute(null);
+
+            // The planes typed dip 60 towards 240 and 300 (poles 060/30 and 120/30): they meet in the line plunging 56.3 towards 270.
+            dialog!.FirstPlane.Bearing = new DipsData.BearingData.TrendPlunge(60 * TestPoles.Deg, 30 * TestPoles.Deg);
+            dialog.SecondPlane.Bearing = new DipsData.BearingData.TrendPlunge(120 * TestPoles.Deg, 30 * TestPoles.Deg);
+            Assert.Equal(270, dialog.Trend, 1);
+            Assert.Equal(56.3, dialog.Plunge, 1);
+        });
 }

@@ -101,7 +101,7 @@ namespace DipsProject.ViewModels
             // Update the intersection bearing.
             if (e.PropertyName == nameof(SphericalCoordinatesVM.Bearing))
             {
-                _intersection = LineIntersectionCalculatorToolEntity.ComputeIntersection(FirstPlane.Bearing, SecondPlane.Bearing);
+                _intersection = ComputeIntersection();
 
                 // Raise property changed events.
                 OnPropertyChanged(nameof(IsIntersectionValid));

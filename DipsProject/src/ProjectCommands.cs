@@ -329,9 +329,6 @@ namespace DipsProject
         [RelayCommand(CanExecute = nameof(IsIdleState))]
         private void FilterOptions(object? a)
         {
-            // The operation is set before the project and view checks; if either check fails the
-            // method returns without resetting idle state.
-            avr?.OperationManager?.SetOperation(new CommonCode.Operation("Edit filters"));
             if (avr?.ActiveDocumentView?.Project is Project dipsProject)
             {
                 if (avr?.ActiveDocumentView is DipsDocumentViewModel dvm)
@@ -339,6 +336,9 @@ namespace DipsProject
                     var dataProvider = dvm.processedDataVM;
                     if (dataProvider is not null)
                     {
+                        // The operation is only started once the project, the view and its data
+                        // are known to exist; the dialog's Closing handler ends it.
+                        avr?.OperationManager?.SetOperation(new CommonCode.Operation("Edit filters"));
                         // Each column is offered to the filter editor by its header without units
                         // and its field name.
                         List<FilterableData> filterableColumns = dataProvider.GetColumns().Select(x => new FilterableData(x.HeaderNoUnit, x.FieldName)).ToList();

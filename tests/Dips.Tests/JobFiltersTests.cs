@@ -67,6 +67,30 @@ public class JobFiltersTests
     }
 
     /// <summary>
+    /// Filter Data while the project has no document view active opens no dialog and leaves the
+    /// project idle, so the other commands stay enabled.
+    /// </summary>
+    [Fact]
+    public void FilterDataWithNoActiveViewLeavesTheProjectIdle()
+    {
+        var recipient = new object();
+        var launcher = new JobWorkspace.Launcher { ThrowOnError = true, Answer = true };
+        var (ws, project) = JobSetsTests.WorkspaceWithPoles(recipient, launcher, (10, 20));
+        try
+        {
+            ws.ActiveDocumentView = null;
+            ws.ActiveProject = project;
+            ws.projectCommands!.FilterOptionsCommand.Execute(null);
+            Assert.Empty(launcher.Shown);
+            Assert.True(project.operationManager.isIdleState);
+        }
+        finally
+        {
+            JobWorkspace.Release(ws, recipient, launcher);
+        }
+    }
+
+    /// <summary>
     /// A filter whose removal was undone, edited after the filter before it has gone, is shown
     /// edited in the Filter pane, in its own place.
     /// </summary>

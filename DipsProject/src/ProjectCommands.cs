@@ -450,11 +450,9 @@ namespace DipsProject
         [RelayCommand(CanExecute = nameof(IsIdleState))]
         private void OrientationData(string? focusTraverseID = null)
         {
-            // The operation is set before the project check, so a missing project returns without
-            // resetting idle state.
-            avr?.OperationManager?.SetOperation(new CommonCode.Operation("Edit orientation data"));
             if (avr?.ActiveDocumentView?.Project is not Project proj) return;
             if (avr?.ActiveDocumentView?.Project is not Project project) return;
+            avr?.OperationManager?.SetOperation(new CommonCode.Operation("Edit orientation data"));
 
             // The helper is declared first so each view-model factory call can capture it by
             // reference; it is assigned before any view model is created.

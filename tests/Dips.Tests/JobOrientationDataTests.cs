@@ -150,6 +150,23 @@ public class JobOrientationDataTests
     }
 
     /// <summary>
+    /// Orientation Data while the project has no document view active opens no dialog and leaves
+    /// the project idle, so the other commands stay enabled.
+    /// </summary>
+    [Fact]
+    public void OrientationDataWithNoActiveViewLeavesTheProjectIdle()
+    {
+        WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobOrientationData-{Guid.NewGuid():N}.csv"), (ws, project, launcher) =>
+        {
+            ws.ActiveDocumentView = null;
+            ws.ActiveProject = project;
+            ws.projectCommands!.OrientationDataCommand.Execute(null);
+            Assert.Empty(launcher.Shown);
+            Assert.True(project.operationManager.isIdleState);
+        });
+    }
+
+    /// <summary>
     /// A curved borehole surveyed by one reading 10 m down a vertical hole: a joint 5 m along it
     /// lies 5 m below the collar.
     /// </summary>

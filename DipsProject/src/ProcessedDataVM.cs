@@ -122,7 +122,6 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
     OnPropertyChanged(nameof(AppliedFilter));
     OnPropertyChanged(nameof(AppliedFilterStringForGrid));
     OnPropertyChanged(nameof(ViewingText));
-    OnPropertyChanged(nameof(IsFiltered));
 
     // In highlight mode the applied filter becomes a single highlight rule instead of hiding rows;
     // a null filter just clears the rules.
@@ -132,6 +131,8 @@ public partial class ProcessedDataVM : ObservableObject, IRegisterMessages, IPro
         this.FormattingRules.Add(new FormattingRule(filter.Value().FilterString, FormattingType.Highlight));
       }
     }
+    // IsFiltered also counts the highlight rules, so it is raised once they are in place.
+    OnPropertyChanged(nameof(IsFiltered));
 
     this.AppliedFilterChanged?.Invoke(filter);
   }

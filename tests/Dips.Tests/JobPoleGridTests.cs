@@ -73,7 +73,8 @@ public class JobPoleGridTests
     /// <summary>
     /// Editing the string of the grid's filter in the filter dialog tells the grid's view model,
     /// whose rows then are those the new string passes, and whose highlight rule in highlight mode
-    /// is the new string; the edit of another filter leaves the grid alone.
+    /// is the new string; the edit of another filter leaves the grid alone. Cleared, the grid has no
+    /// highlight rule and reads not filtered.
     /// </summary>
     [Fact]
     public void AnEditedFilterStringChangesTheGridsRows()
@@ -104,6 +105,13 @@ public class JobPoleGridTests
             Assert.Contains(nameof(ProcessedDataVM.AppliedFilterStringForGrid), told);
             Assert.Single(data.GetDataFiltered());
             Assert.Equal("[Dip] > 75", Assert.Single(data.FormattingRules).FilterString);
+
+            // Cleared, the grid reads not filtered when it is told.
+            var filteredWhenTold = new List<bool>();
+            data.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(ProcessedDataVM.IsFiltered)) filteredWhenTold.Add(data.IsFiltered); };
+            project.PoleDataGridViewActiveFilter.SetState(null).Do();
+            Assert.Empty(data.FormattingRules);
+            Assert.False(Assert.Single(filteredWhenTold));
         }
         finally
         {

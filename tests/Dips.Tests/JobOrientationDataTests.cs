@@ -1,5 +1,7 @@
 using System.IO;
+using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
+using DipsAPI;
 using DipsApp;
 using DipsProject;
 using DipsProject.ViewModels;
@@ -163,6 +165,31 @@ public class JobOrientationDataTests
             ws.projectCommands!.OrientationDataCommand.Execute(null);
             Assert.Empty(launcher.Shown);
             Assert.True(project.operationManager.isIdleState);
+        });
+    }
+
+    /// <summary>
+    /// A traverse body set through its state replaces the stored traverse's content, and undo and
+    /// redo bring back each version in turn.
+    /// </summary>
+    [Fact]
+    public void ATraverseBodySetThroughItsStateIsUndoneAndRedone()
+    {
+        WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobOrientationData-{Guid.NewGuid():N}.csv"), (ws, project, launcher) =>
+        {
+            var traverse = project.DefaultDataFactory.GetDefault<OrientationDataSet>();
+            traverse.Name = "Face 1";
+            traverse.Comments = "Logged";
+            project.entityManager.OrientationDataSets.Append(ProtoReference<OrientationDataSet>.Create(traverse)).Do();
+            var item = project.entityManager.OrientationDataSets.GetAllTrackedStates.Single(x => x.Value.Name == "Face 1");
+            var body = item.Value;
+            body.Comments = "Relogged";
+            project.entityManager.GetTraverseBodyState(item).SetState(body).Do();
+            Assert.Equal("Relogged", item.Value.Comments);
+            project.UndoRedoManager.UndoAction();
+            Assert.Equal("Logged", item.Value.Comments);
+            project.UndoRedoManager.RedoAction();
+            Assert.Equal("Relogged", item.Value.Comments);
         });
     }
 

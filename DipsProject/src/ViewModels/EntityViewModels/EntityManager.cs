@@ -43,9 +43,11 @@ public class EntityManager
         // these helpers after construction.
         GlobalMeanPlaneColor = new StateTrackedModelHelper<Color>("Global Mean Plane Color", () => globalMeanColorValue, x => globalMeanColorValue = x, x => x, undoRedoManager);
         GlobalBestFitPlaneColor = new StateTrackedModelHelper<Color>("Global Best Fit Plane Color", () => globalBestFitColorValue, x => globalBestFitColorValue = x, x => x, undoRedoManager);
-        // The getter returns the whole traverse and the clone function deep-copies it, so each
-        // undo step holds its own protobuf copy rather than a shared reference.
-        traverse = SettableSubState<DipsAPI.OrientationDataSet, DipsAPI.OrientationDataSet>.Build("Traverse", x=>x, (x,v)=>x=v, v => ProtoBuf.Serializer.DeepClone(v), undoRedoManager);
+        // The getter deep-copies the whole traverse, so each undo step holds its own protobuf copy
+        // rather than the tracked traverse itself, and the clone function passes that copy on as
+        // it is; the setter copies every field of the new body into the tracked traverse, which the
+        // set goes on holding.
+        traverse = SettableSubState<DipsAPI.OrientationDataSet, DipsAPI.OrientationDataSet>.Build("Traverse", x => ProtoBuf.Serializer.DeepClone(x), (x, v) => { foreach (var field in typeof(DipsAPI.OrientationDataSet).GetFields()) field.SetValue(x, field.GetValue(v)); }, v => v, undoRedoManager);
 
         // Each set deep-clones its items for undo snapshots and keys them by ID;
         // dipsEngine.RunComputeAll is passed as the callback after changes. Templates get no

@@ -1,7 +1,11 @@
+using System.IO;
+using AppAPI;
 using CommunityToolkit.Mvvm.Messaging;
+using DipsAPI;
 using DipsApp;
 using DipsApp.Views;
 using DipsProject;
+using DipsProject.ViewModels.EntityViewModels;
 using LORRAVIA.CommonCode;
 using StereonetRender.SKRender;
 using StereonetRender.SKRender.SKEntities;
@@ -67,5 +71,23 @@ public class JobPlanesTests
         {
             JobWorkspace.Release(ws, recipient, launcher);
         }
+    }
+
+    /// <summary>
+    /// A 2D stereonet view kept without a record for a user plane, as a file written elsewhere may
+    /// hold it, gets one, shown, when the view records are built.
+    /// </summary>
+    [Fact]
+    public void AViewWithoutARecordForAUserPlaneGetsOneShown()
+    {
+        JobOrientationDataTests.WithWorkspace(Path.Combine(Path.GetTempPath(), $"JobPlanes-{Guid.NewGuid():N}.csv"), (ws, project, launcher) =>
+        {
+            var pole = TrendPlunge.FromRadianTrendPlunge(2, 0.7);
+            project.entityManager.UserPlanes.Append(ProtoReference<PlaneEntityInfo>.Create(new PlaneEntityInfo { Plane = new DipsAPI.Plane { ID = "Bedding", Pole = pole, Quantity = 1, Weight = 1 } })).Do();
+            var views = new StateTrackedSet<Stereonet2DView>("Views", [ProtoReference<Stereonet2DView>.Create(project.DefaultDataFactory.GetDefault<Stereonet2DView>())], x => x, x => x.ViewName, project.UndoRedoManager);
+            var records = new Stereonet2DEntityViewManager(project.entityManager, project.DefaultDataFactory, project.UndoRedoManager, views);
+            var record = records.Stereonet2DViewUserPlaneEntityVisibilities.GetSettableState(views.GetAllTrackedStates.Single(), project.entityManager.UserPlanes.GetAllTrackedStates.Single());
+            Assert.True(record.Value.IsVisible);
+        });
     }
 }

@@ -84,6 +84,9 @@ public class ViewEntityStateTrackedSetHelper<TViewStateToTrack, TEntityStateToTr
         {
             foreach (var entity in entityStateTrackedSet.GetAllTrackedStates)
             {
+                // addState runs before the model is built, as in AddView and OnEntityAdding, because
+                // building the model reads the pair's state from the application's model.
+                addState(view.GetProtoReference(), entity.GetProtoReference());
 
                 // One model per view and entity pair: with 3 views and 4 entities this creates 12
                 // models and makes 12 addState calls.
@@ -98,10 +101,6 @@ public class ViewEntityStateTrackedSetHelper<TViewStateToTrack, TEntityStateToTr
                 // The indexer overwrites, so an item reported twice by GetAllTrackedStates leaves
                 // only the last model for that pair.
                 dictOfStateToTrack[(view.GetProtoReference(), entity.GetProtoReference())] = stateModel;
-
-                // addState runs after the model is built, so building the model does not depend on
-                // the pair's state already existing in the application's model.
-                addState(view.GetProtoReference(), entity.GetProtoReference());
             }
         }
 

@@ -24,8 +24,9 @@ namespace DipsProject
         private IList<IColumnVM> columns;
 
         /// <summary>
-        /// Each tracker calls its handler at once, and its ValueToTrack is read below to set
-        /// the initial visibility and units of the columns.
+        /// Each tracker delays its first call, so no handler runs before the columns and builders
+        /// exist; its ValueToTrack is read below to set the initial visibility and units of the
+        /// columns, and its handler runs on later changes.
         /// </summary>
         public ProcessedDataColumnCollectionViewModel(DynamicValue<eOrientationConvention> reportingConventionSource, DynamicValue<AllUnitFormatters> allUnitsSource, DynamicValue<bool> hasSetComputeSource)
         {

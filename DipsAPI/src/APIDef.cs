@@ -277,7 +277,7 @@ namespace DipsAPI
         /// <summary>
         /// Defaults to true, so an axis is visible unless the sender says otherwise.
         /// </summary>
-        [ProtoMember(6)]
+        [ProtoMember(6), System.ComponentModel.DefaultValue(true)]
         public bool IsVisible { get; set; } = true;
         [ProtoMember(7)]
         public bool Reverse { get; set; }
@@ -332,7 +332,7 @@ namespace DipsAPI
         public eChartMarkerType MarkerType { get; set; }
         [ProtoMember(3)]
         public double MarkerSize { get; set; }
-        [ProtoMember(4)]
+        [ProtoMember(4), System.ComponentModel.DefaultValue(true)]
         public bool CrosshairEnabled { get; set; } = true;
     }
 

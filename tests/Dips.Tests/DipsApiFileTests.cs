@@ -145,6 +145,23 @@ public class DipsApiFileTests
         Assert.Equal(Color.Gray.ToArgb(), read.Member.StereonetOverlayEntityVisibility.StereonetOverlaySettings.Color.ToArgb());
     }
 
+    [Fact]
+    public void ChartOptions_KeepAHiddenAxisAndADisabledCrosshairOverTheWire()
+    {
+        var options = new XYChartOptions
+        {
+            XAxis = new AxisOptions { IsVisible = false },
+            YAxis = new AxisOptions(),
+            SeriesOptionsList = [new XYSeriesOptions { CrosshairEnabled = false }, new XYSeriesOptions()],
+        };
+
+        var read = (XYChartOptions)Serializer.DeepClone<ChartOptions>(options);
+
+        Assert.False(read.XAxis.IsVisible);
+        Assert.True(read.YAxis.IsVisible);
+        Assert.Equal([false, true], read.SeriesOptionsList.Cast<XYSeriesOptions>().Select(s => s.CrosshairEnabled));
+    }
+
     private static byte[] Record<T>(T value)
     {
         var ms = new MemoryStream();

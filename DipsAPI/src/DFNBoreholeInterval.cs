@@ -27,11 +27,11 @@ public class DFNBoreholeInterval
 	/// </summary>
 	public double ActualP10()
 	{
-		return Gen_RealizationIntersectionCount / (DepthEnd - DepthStart);
+		return ExistingIntersectionCount / (DepthEnd - DepthStart);
 	}
 
 	public double SimulatedP10()
 	{
-		return ExistingIntersectionCount / (DepthEnd - DepthStart);
+		return Gen_RealizationIntersectionCount / (DepthEnd - DepthStart);
 	}
 }

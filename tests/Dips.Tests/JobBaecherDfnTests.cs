@@ -104,6 +104,14 @@ public class JobBaecherDfnTests
         }
     }
 
+    [Fact]
+    public void AnIntervalsActualP10CountsTheExistingIntersectionsAndItsSimulatedP10TheGeneratedOnes()
+    {
+        var interval = new DipsAPI.DFNBoreholeInterval { DepthStart = 10, DepthEnd = 12, ExistingIntersectionCount = 4, Gen_RealizationIntersectionCount = 6 };
+        Assert.Equal(2, interval.ActualP10());
+        Assert.Equal(3, interval.SimulatedP10());
+    }
+
     /// <summary>
     /// A set's size distribution that draws with a spread (Normal, Gamma) takes the standard
     /// deviation typed in the wizard into the template it realizes.

@@ -45,8 +45,8 @@ public static class RLGLMultiMesh
 		// A negative count means every instance from offset to the end. The result is then clamped
 		// so it never reads past the last instance.
 		int drawCount = count < 0 ? multiMesh.Instances.Count - offset : count;
-		if (drawCount <= 0) return;
 		drawCount = Math.Min(drawCount, multiMesh.Instances.Count - offset);
+		if (drawCount <= 0) return;
 
 		var mesh = multiMesh.BaseMesh;
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -390,9 +391,9 @@ namespace GeometryIO
                         var x = mesh.Vertex3Components[i];
                         var y = mesh.Vertex3Components[i+1];
                         var z = mesh.Vertex3Components[i+2];
-                        // Doubles are formatted with the current culture, which is the same
+                        // Doubles are formatted with the invariant culture, which is the same
                         // culture that OffReader uses when it parses them.
-                        builder.Append($"{x} {y} {z}");
+                        builder.Append($"{x.ToString(CultureInfo.InvariantCulture)} {y.ToString(CultureInfo.InvariantCulture)} {z.ToString(CultureInfo.InvariantCulture)}");
                         builder.Append(Environment.NewLine);
                     }
                     for (int i = 0; i < mesh.Triangle3Indices.Length; i+=3)

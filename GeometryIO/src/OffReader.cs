@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 namespace GeometryIO;
@@ -48,8 +49,8 @@ class OffReader
         token = double.NaN;
         bool success = nextString(reader, out string str);
         if (!success) return false;
-        // double.TryParse uses the current culture, matching how MeshWrite formats OFF numbers.
-        bool success2 = double.TryParse(str, out token);
+        // The invariant culture is used, matching how MeshWrite formats OFF numbers.
+        bool success2 = double.TryParse(str, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out token);
         return success2;
     }
     

@@ -54,18 +54,23 @@ public class GeometryIOTests
         }
     }
 
-    [Fact]
-    public void Obj_written_where_the_decimal_mark_is_a_comma_reads_back_the_same()
+    [Theory]
+    [InlineData(GeometryExtension.Obj)]
+    [InlineData(GeometryExtension.Off)]
+    public void Mesh_written_where_the_decimal_mark_is_a_comma_uses_a_point_and_reads_back_the_same(GeometryExtension ext)
     {
         var culture = CultureInfo.CurrentCulture;
         CultureInfo.CurrentCulture = new CultureInfo("de-DE");
         try
         {
             var meshes = TwoMeshes();
-            Assert.True(GIO.MeshWrite(GeometryExtension.Obj, meshes, out byte[] bytes));
+            Assert.True(GIO.MeshWrite(ext, meshes, out byte[] bytes));
+            Assert.DoesNotContain(",", Encoding.UTF8.GetString(bytes));
 
-            Assert.True(GIO.MeshExtract(GeometryExtension.Obj, bytes, out _, out var vertices));
-            Assert.Equal(meshes[0].Vertex3Components.Concat(meshes[1].Vertex3Components), vertices);
+            Assert.True(GIO.MeshExtract(ext, bytes, out var triangles, out var vertices));
+            var expected = Corners(meshes[0].Triangle3Indices, meshes[0].Vertex3Components)
+                .Concat(Corners(meshes[1].Triangle3Indices, meshes[1].Vertex3Components)).ToList();
+            Assert.Equal(expected, Corners(triangles, vertices));
         }
         finally
         {

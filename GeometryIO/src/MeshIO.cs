@@ -664,6 +664,19 @@ namespace GeometryIO
                             addTri(q1, q3, q4, ref trianglesIndicesIn3s, ref vertexDoublesIn3s, ref vertexMap, ref obj);
                         }
                     }
+                    else
+                    {
+                        // Larger polygons are fanned from their first corner the same way:
+                        // Tri(1,2,3) + Tri(1,3,4) + Tri(1,4,5) ...
+                        var corners = face.VertexIndexList;
+                        if (corners.All(c => c >= 1 && c <= totalVertices))
+                        {
+                            for (int i = 1; i + 1 < corners.Length; i++)
+                            {
+                                addTri(corners[0], corners[i], corners[i + 1], ref trianglesIndicesIn3s, ref vertexDoublesIn3s, ref vertexMap, ref obj);
+                            }
+                        }
+                    }
                 }
             }
 

@@ -93,6 +93,17 @@ public class GeometryIOTests
         Assert.Equal(new double[][] { [5, 5, 5], [0, 0, 0], [2, 0, 0] }, corners.Skip(12));
     }
 
+    [Fact]
+    public void Obj_file_face_with_five_corners_is_fanned_from_its_first_corner()
+    {
+        string obj = "v 0 0 0\nv 2 0 0\nv 3 2 0\nv 1 3 0\nv -1 2 0\nf 1 2 3 4 5\n";
+
+        Assert.True(GIO.MeshExtract(GeometryExtension.Obj, Encoding.UTF8.GetBytes(obj), out var triangles, out var vertices));
+
+        Assert.Equal([0, 1, 2, 0, 2, 3, 0, 3, 4], triangles);
+        Assert.Equal([0, 0, 0, 2, 0, 0, 3, 2, 0, 1, 3, 0, -1, 2, 0], vertices);
+    }
+
     [Theory]
     [InlineData("off\n3 1 0\n0 0 0\n1 0 0\n0 1 0\n3 0 1 2\n")]
     [InlineData("OFF\n3 1 0\n0 0 0\n1 0 0\n0 1 0\n3 0 1 3\n")]

@@ -100,6 +100,9 @@ public class LorraviaTests
         values.Archive();
         Assert.Equal([project[1], project[4]], values.OrderedStageValues().Select(kv => kv.Key));
         Assert.Equal("b", values[project[3]]);
+
+        values.RemoveAfter(project[1]);
+        Assert.Equal(["default", "b", "b", "b", "b", "b"], project.Select(s => values[s]));
     }
 
     [Fact]

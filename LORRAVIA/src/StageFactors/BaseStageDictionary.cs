@@ -123,7 +123,7 @@ namespace LORRAVIA.StageFactors
 		public void RemoveAfter(Stage s)
 		{
             List<Stage> stages = new List<Stage>();
-            int i = StageManager.IndexOf(s);
+            int i = StageManager.IndexOf(s) + 1;
 
             while(i < StageManager.Count)
             {

@@ -145,19 +145,19 @@ namespace LORRAVIA
         }
 
         /* Gets the statistics of the values in this container (optionally filtered)
-         * Returns default statistics when no distribution to fit is given
+         * Returns the statistics unfitted when no distribution to fit is given
          * Fits the given distribution to the available statistics
          */
         public Statistics GetValidStatistics(StatsDistribution fit_dist, Dictionary<StatsDistributionType, bool> selectedDistributions = null)
         {
-            // Without a distribution, the statistics come back empty, with no data added.
+            // Without a distribution, the statistics come back with the data added but nothing fitted.
             Statistics retValue = new Statistics(true, true, 10116);
-            if (fit_dist is null)
-                return retValue;
 
             List<double> dataOut = new List<double>();
             get_valid_data(ref dataOut);
             retValue.add_data(dataOut);
+            if (fit_dist is null)
+                return retValue;
 
             // Reset precedes fitting so earlier fit state does not leak into this one; the fit may
             // replace fit_dist through ref.

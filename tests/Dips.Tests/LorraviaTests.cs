@@ -145,6 +145,9 @@ public class LorraviaTests
         Assert.Equal((49.75, 0.0, 99.5), (fit.mean, fit.min, fit.max));
         Assert.Equal(49.75, stats.get_mean(), 12);
         Assert.True(fit.isInUse);
+
+        var unfitted = samples.GetValidStatistics(null);
+        Assert.Equal((49.75, 0.0, 99.5), (unfitted.get_mean(), unfitted.get_min(), unfitted.get_max()));
     }
 
     [Theory]

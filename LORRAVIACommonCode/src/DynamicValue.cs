@@ -294,6 +294,13 @@ public static class DynamicValue
             // never added and then adds it once.
             currentT = source.Value;
             hookupNewT(source.Value);
+            source.ValueChanged += SourceChanged;
+        }
+
+        private void SourceChanged(T newValue)
+        {
+            hookupNewT(newValue);
+            ValueChanged?.Invoke(Value);
         }
 
         private void hookupNewT(T newValue)

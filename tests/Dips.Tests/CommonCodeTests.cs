@@ -61,6 +61,24 @@ public partial class CommonCodeTests
     }
 
     [Fact]
+    public void PropertyOfADynamicItemFollowsOnlyTheCurrentItem()
+    {
+        var first = new Source { Number = 1 };
+        var second = new Source { Number = 100 };
+        var holder = new Source { Number = 0 };
+        var watched = holder.DynamicValueFromINotifyProperty("Number", () => holder.Number == 0 ? first : second)
+            .DynamicValueFromDynamicINotifyProperty("Number", (Source s) => s.Number);
+        var seen = new List<int>();
+        watched.ValueChanged += seen.Add;
+
+        holder.Number = 1;
+        first.Number = 5;
+        second.Number = 200;
+
+        Assert.Equal(new[] { 100, 200 }, seen);
+    }
+
+    [Fact]
     public void MaybeINotifyChainReportsPropertyChangesOfTheFirstItem()
     {
         var item = new Source { Number = 7 };
